@@ -1,0 +1,9 @@
+using MelnoTec.ERP.Connection.ServerV2;
+using MelnoTec.Mapping.Abstractions;
+
+namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping;
+
+[GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.ERPScanProfile), typeof(Connection.ERPScanProfile))]
+internal partial class ERPScanProfileMapper
+{
+}

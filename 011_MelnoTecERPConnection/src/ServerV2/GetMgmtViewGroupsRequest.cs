@@ -1,0 +1,18 @@
+using System.Reflection;
+using System.Text.Json.Serialization;
+
+namespace MelnoTec.ERP.Connection.ServerV2
+{
+    /// <summary>
+    /// Fetches view groups by id.
+    /// </summary>
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    internal class GetMgmtViewGroupsRequest
+    {
+        /// <summary>
+        /// A null array is sent as JSON null.
+        /// </summary>
+        [JsonPropertyName("ids")]
+        public int[] Ids { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace MelnoTec.ERP.Connection.ServerV2
+{
+    /// <summary>
+    /// Value order is part of the serialized form; append new kinds at the end.
+    /// </summary>
+    [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    [Serializable]
+    internal enum MgmtDMSConfigEntityType 
+    {
+        CurrentEntity = 0,
+        EntityId = 1,
+        UserExpr = 2,
+        GroupExpr = 3,
+        VirtualGroupExpr = 4,
+    }
+}

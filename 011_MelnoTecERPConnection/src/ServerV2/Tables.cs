@@ -1,0 +1,71 @@
+using System;
+
+namespace MelnoTec.ERP.Connection.ServerV2
+{
+    /// <summary>
+    /// Values are serialized, so the non-sequential grouping (Destroy 7, Export 8 after the import
+    /// actions) must stay as numbered.
+    /// </summary>
+    [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    [Serializable]
+    internal enum MgmtScriptActionType
+    {
+        ExportedToClient = 0,
+        PostOperationCreate = 1,
+        PostOperationEdit = 2,
+        PostOperationDelete = 3,
+        OnCredObjectsChanged = 4,
+        ApplicationImport_BeforeImport = 5,
+        ApplicationImport_AfterImport = 6,
+        PostOperationDestroy = 7,
+        PostOperationExport = 8,
+    }
+
+    /// <summary>
+    /// Flags may be combined, e.g. OnlyNew | SingleTransaction = 5; None (0) means no strategy bit
+    /// is set.
+    /// </summary>
+    [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    [Serializable]
+    [Flags]
+    internal enum MgmtScheduledActionExecutionStrategy
+    {
+        None = 0,
+        OnlyNew = 0b00000001,
+        AllMissed = 0b00000010,
+        SingleTransaction = 0b00000100,
+    }
+
+    /// <summary>
+    /// Zero is Inactive, so a schedule whose unit is never set stays inactive by default.
+    /// </summary>
+    [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    [Serializable]
+    internal enum MgmtScheduledActionUnitType
+    {
+        Inactive = 0,
+        IntervalMinutes = 1,
+        Day = 2,
+        Week = 3,
+        Month = 4,
+        Year = 5,
+    };
+
+    [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    [Serializable]
+    internal enum MgmtInterfaceType
+    {
+        Reference = 0,
+        ExtReference = 1,
+    }
+
+    [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    [Serializable]
+    internal enum MenuConfigType
+    {
+        ViewItem = 0,
+        GroupItem = 1,
+        RefItem = 2,
+        ActionItem = 3
+    }
+}

@@ -1,0 +1,40 @@
+using System.ComponentModel;
+
+namespace TorroNix.Config
+{
+    /// <summary>
+    /// Toolbar item whose icon, text and description follow the ConfigModel it was created with.
+    /// </summary>
+    internal class AcquireLockControlToolbarItem : ConfigControlToolbarItem
+    {
+        ConfigModel parent;
+
+        public AcquireLockControlToolbarItem(ConfigModel parent) :
+            base()
+        {
+            this.parent = parent;
+
+            // A weak handler lets the parent model's event avoid keeping this item alive. A change
+            // to Active is raised as Description, and ButtonSize is forwarded unchanged.
+            System.Windows.WeakEventManager<ConfigModel, PropertyChangedEventArgs>.AddHandler(this.parent, "PropertyChanged",
+                (s , e) => {
+                    if (e.PropertyName == "Active")
+                        RaisePropertyChanged("Description");
+                    else if(e.PropertyName == "ButtonSize")
+                        RaisePropertyChanged("ButtonSize");
+                });
+        }
+
+        public override string IconName
+        {
+            get { return parent.AcquireLockIconName; }
+            // The value always comes from the parent, so assignments are ignored.
+            set { }
+        }
+        public override string Name
+        {
+            get { return parent.AcquireLockText; }
+            set { }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using System.Runtime.Serialization;
+namespace TorroNix.IPC;
+[DataContract(Namespace = "http://schemas.melnotec.example/RenlarelSME/")]
+public class CloseResult : RequestResult
+{
+}

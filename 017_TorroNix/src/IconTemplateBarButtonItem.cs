@@ -1,0 +1,14 @@
+using DevExpress.Xpf.Bars;
+
+namespace TorroNix
+{
+    internal class IconTemplateBarButtonItem : BarButtonItem
+    {
+        public IconTemplateBarButtonItem()
+        {
+            // Only the glyph template is set, and the data context is left unchanged. The template
+            // binds against whatever data context the item inherits.
+            GlyphTemplate = BarItemEx.IconTemplate;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace MelnoTec.DMS.Connection
+{
+    /// <summary>
+    /// Modus für den Verzeichnisexport
+    /// </summary>
+    public enum DirectoryExportMode
+    {
+        /// <summary>
+        /// Alle Versionen exportieren
+        /// </summary>
+        ExportAllVersions,
+
+
+        /// <summary>
+        /// Nur die neueste Version exportieren
+        /// </summary>
+        ExportNewestVersion,
+
+
+        /// <summary>
+        /// Die neueste Version inklusive Metadaten exportieren
+        /// </summary>
+        ExportNewestVersionInclMetaData,
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+
+namespace MelnoTec.DMS.ClientPlugin.API.Credentials
+{
+    public enum CredentialObjectType
+    {
+        /// <summary>
+        /// Zero value, used when the type is not known.
+        /// </summary>
+        Unknown = 0,
+        User = 1,
+        Group = 2,
+        VirtualGroup = 3,
+        Custom = 4
+    }
+
+    /// <summary>
+    /// Comparable, so objects can be sorted for display.
+    /// </summary>
+    public interface ICredentialObject : IComparable<ICredentialObject>, IComparable
+    {
+        string Id { get; }
+
+        CredentialObjectType Type { get; }
+
+        string Name { get; }
+
+        string DisplayName { get; set; }
+
+        string Description { get; }
+
+        string Login { get; }
+
+        string SourceName { get; }
+
+        string SourceDisplayName { get; }
+
+        /// <summary>
+        /// Marks the object that stands for all users.
+        /// </summary>
+        bool IsEverybody { get; }
+    }
+}

@@ -1,0 +1,20 @@
+using MelnoTec.DMS.ClientPlugin.API.Credentials;
+using System;
+using System.ServiceModel;
+using System.Windows;
+namespace MelnoTec.DMS.ClientPlugin.API
+{
+    [Flags]
+    public enum LinkFlags
+    {
+        /// <summary>
+        /// Bit flags; combine Silent, Inline and Invoice with a bitwise OR.
+        /// </summary>
+        None = 0,
+        Silent = 0x0001,
+        Inline = 0x0002,
+        Invoice = 0x0004
+    }
+
+
+}

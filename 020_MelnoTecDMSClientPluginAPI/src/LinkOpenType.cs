@@ -1,0 +1,27 @@
+using MelnoTec.DMS.ClientPlugin.API.Credentials;
+
+namespace MelnoTec.DMS.ClientPlugin.API
+{
+    public enum LinkOpenType
+    {
+        /// <summary>
+        /// Goto target file with context
+        /// </summary>
+        Goto = 0,
+
+        /// <summary>
+        /// Open target file in default application
+        /// </summary>
+        Open,
+
+        /// <summary>
+        /// Edit target file in default application
+        /// </summary>
+        Edit,
+
+        /// <summary>
+        /// defer evaluation to UIManager implementation
+        /// </summary>
+        Default
+    }
+}

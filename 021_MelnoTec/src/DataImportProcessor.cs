@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MelnoTec.Common;
+using MelnoTec.ERP.Util.DataImport;
+
+/// <summary>
+/// Sends each ImportPayload to the current ERP connection and turns the outcome into one result per
+/// payload.
+/// </summary>
+internal sealed class DataImportProcessor : IImportProcessor
+{
+  public DataImportProcessor()
+  {
+  }
+
+  public bool Accepts(IConfig config, EvaluationVars vars)
+  {
+    return true;
+  }
+
+  public IEnumerable<IImportResult> ProcessEntries(IEnumerable<EntryBase> entries)
+  {
+    List<IImportResult> results = new List<IImportResult>();
+    // Entries of any other type are silently skipped.
+    foreach (ImportPayload payload in entries.OfType<ImportPayload>())
+    {
+      try
+      {
+        // Wait blocks until the import finishes, so a failure surfaces here as an exception.
+        Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetCurrentErpConnection().ImportData(payload.GetFileConfig().Name, payload.GetHeaderRowCount(), payload.GetFields().Select(field => field.InternalName).ToArray(), payload.GetRows(), (IProgressStatus) null).Wait();
+        ExecutionRecord record = new ExecutionRecord();
+        record.SetOwner(payload.GetFile());
+        record.SetRetryCount(0);
+        record.SetSubject(string.Format(StringTable.yf(-1086279673)));
+        record.SetMailbox(ResultStatus.Success);
+        results.Add(record);
+      }
+      catch (Exception ex)
+      {
+        Logging.WriteException(ex);
+        ExecutionRecord record = new ExecutionRecord();
+        record.SetOwner(payload.GetFile());
+        record.SetRetryCount(3);
+        record.SetSubject(string.Format(StringTable.yf(-1086279291), (object) ex.Unwrap().Message));
+        record.SetMailbox(ResultStatus.Failed);
+        results.Add(record);
+      }
+    }
+    return (IEnumerable<IImportResult>) results;
+  }
+}

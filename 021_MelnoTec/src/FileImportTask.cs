@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MelnoTec.Common;
+using MelnoTec.DMS.Connection;
+using MelnoTec.ERP.Util;
+
+/// <summary>
+/// Import, der mehrere Dateien in eine Übergeordnetes DMS-Objekt importiert
+/// </summary>
+internal sealed class FileImportTask : DmsImportTask
+{
+    IFileLock usesLockProvider;
+    bool useFileDateOverrides;
+
+    internal FileImportTask(IFileLock usesLockProvider, ConnectionTokens logExtension = null, bool useFileDateOverrides = false) : base(logExtension)
+    {
+        this.usesLockProvider = usesLockProvider;
+        this.useFileDateOverrides = useFileDateOverrides;
+    }
+
+    /// <summary>
+    /// Records one execution record for each missing, failed or throwing file and continues with
+    /// the next row; successful imports are remembered by their new DMS id.
+    /// </summary>
+    protected override void CollectEntries(IList<IImportResult> errors, IEnumerable<EntryBase> pjis)
+    {
+        foreach (ImportContext cji in pjis.OfType<ImportContext>())
+        {
+            // Dateidaten auslesen
+            string strFile = ((Dictionary<string, object>)cji.GetLineData())[ConfigProps.File_FileName].ToString();
+            try
+            {
+                var fileInfo = new FileInfo(strFile);
+                if(!fileInfo.Exists)
+                {
+                    var notFoundRecord = new ExecutionRecord();
+                    notFoundRecord.SetOwner(cji.GetFile());
+                    // Missing files and failed imports are critical with 3 retries; exceptions are
+                    // system errors with 7 retries for a locked file, otherwise 3.
+                    notFoundRecord.SetRetryCount(3);
+                    notFoundRecord.SetSubject(String.Format(Resources.importFileNotFound, strFile));
+                    notFoundRecord.SetMailbox(ResultStatus.Critical);
+                    errors.Add(notFoundRecord);
+                    continue;
+                }
+
+                // Datei öffnen
+                using (var fileStream = this.usesLockProvider.OpenFile(strFile))
+                {
+                    string newFileId = null, newFilePath = null;
+                    bool ok = false;
+                    if (this.useFileDateOverrides)
+                    {
+                        var fileInfoDates = fileInfo.GetFileImportDates();
+                        ok = runner.ImportFile(true, Path.GetFileName(strFile), fileStream, cji.GetLineData(), cji.GetFileProperties(), fileInfoDates, out newFileId, out newFilePath);
+                    }
+                    else
+                    {
+                        ok = runner.ImportFile(true, Path.GetFileName(strFile), fileStream, cji.GetLineData(), cji.GetFileProperties(), null, out newFileId, out newFilePath);
+                    }
+
+                    // An import counts as failed when it reports false or returns no new file id.
+                    if(!ok || string.IsNullOrEmpty(newFileId))
+                    {
+                        var failedRecord = new ExecutionRecord();
+                        failedRecord.SetOwner(cji.GetFile());
+                        failedRecord.SetRetryCount(3);
+                        failedRecord.SetSubject(String.Format(Resources.fileImportError, strFile, newFilePath));
+                        failedRecord.SetMailbox(ResultStatus.Critical);
+                        errors.Add(failedRecord);
+                    }
+                    else
+                    {
+                        // Adding a file id that is already in knownItems throws, which is caught
+                        // below and recorded as an import error.
+                        knownItems.Add(newFileId, cji.GetFile());
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                var errorRecord = new ExecutionRecord();
+                errorRecord.SetOwner(cji.GetFile());
+                errorRecord.SetRetryCount(ex is FileLockedException ? 7 : 3);
+                errorRecord.SetSubject(String.Format(Resources.fileImportError2, strFile, ex.Unwrap().Message));
+                errorRecord.SetMailbox(ResultStatus.System);
+                errorRecord.SetError(ex);
+                errors.Add(errorRecord);
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MelnoTec.Common;
+using MelnoTec.DMS.Connection;
+using MelnoTec.DMS.Connection.Types;
+using MelnoTec.ERP.Util;
+
+sealed class ScanImportProcessor : IImportProcessor
+{
+    public IEnumerable<IImportResult> ProcessEntries(IEnumerable<EntryBase> entries)
+    {
+        var items = new List<IImportResult>();
+        // Entries that are not FileEntryAdapter are skipped without any result.
+        foreach (var item in entries.OfType<FileEntryAdapter>())
+        {
+            try
+            {
+                BackgroundTask<ScanImportResult> task;
+                Logging.WriteInfo(StringTable.Get(-1086279603), item.GetSource().FileName());
+                using (Stream stream = item.OpenStream())
+                {
+                    task = Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetDmsConnection().ScanImport(stream, null);
+                    // Handlers are attached after ScanImport returns, so output raised before this
+                    // point is not logged.
+                    task.Output += (s, a)
+                    => {
+                        if (a.Error)
+                        {
+                            Logging.WriteError(a.Message, Array.Empty<object>());
+                        }
+                        else
+                        {
+                            Logging.WriteInfo(a.Message, Array.Empty<object>());
+                        }
+                    };
+                    task.Progress += (s, a)
+                    => {
+                        string message = a.Status;
+                        string step = null;
+                        // A step parameter, when present, is appended to the status, e.g.
+                        // "Uploading ⇾ OCR".
+                        if (a.Parameters?.TryGetValue(StringTable.Get(-1086288506), out step) ?? false)
+                        {
+                            message += " ⇾ " + step;
+                        }
+
+                        Logging.WriteDebug(message, Array.Empty<object>());
+                    };
+                    // Blocks until the upload finishes, keeping the stream open for the whole
+                    // upload.
+                    task.Task.Wait();
+                }
+
+                var success = new ExecutionRecord();
+                success.SetOwner(item.GetFile());
+                success.SetRetryCount(0);
+                success.SetSubject(String.Format(StringTable.Get(-1086279673)));
+                success.SetMailbox(ResultStatus.Success);
+                items.Add(success);
+            }
+            catch (FileLockedException ex)
+            {
+                var locked = new ExecutionRecord();
+                locked.SetOwner(item.GetFile());
+                locked.SetRetryCount(7);
+                locked.SetSubject(String.Format(StringTable.Get(-1086279626), item.GetSource().FileName(), ex.Unwrap().Message));
+                locked.SetMailbox(ResultStatus.Error);
+                locked.SetError(ex);
+                items.Add(locked);
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteException(ex);
+                var failed = new ExecutionRecord();
+                failed.SetOwner(item.GetFile());
+                failed.SetRetryCount(3);
+                failed.SetSubject(String.Format(StringTable.Get(-1086279291), ex.Unwrap().Message));
+                failed.SetMailbox(ResultStatus.Failed);
+                items.Add(failed);
+            }
+        }
+
+        return items;
+    }
+}

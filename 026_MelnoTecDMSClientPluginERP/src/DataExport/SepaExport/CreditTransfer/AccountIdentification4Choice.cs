@@ -1,0 +1,35 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport.CreditTransfer
+{
+    /// <summary>
+    /// Provides the means for a choice between different options for identification of an account.
+    /// </summary>
+    [GeneratedCode("xsd", "4.8.3928.0")]
+    [Serializable]
+    [DebuggerStepThrough]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:pain.001.001.09")]
+    [XmlInclude(typeof(AccountIdentification4Choice_SCT_SCTinst))]
+    [XmlInclude(typeof(AccountIdentification4Choice_SCT_SCTinst_2))]
+    public class AccountIdentification4Choice
+    {
+        private string? itemField;
+
+        /// <remarks/>
+        [XmlElement("IBAN")]
+        public string? Item
+        {
+            get
+            {
+                return itemField;
+            }
+            set
+            {
+                itemField = value;
+            }
+        }
+    }
+}

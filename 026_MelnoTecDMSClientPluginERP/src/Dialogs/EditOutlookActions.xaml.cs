@@ -1,0 +1,17 @@
+using MelnoTec.SME.GUI.Controls;
+using DevExpress.Xpf.Editors;
+using System.Windows;
+
+namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
+{
+    /// <summary>
+    /// Interaction logic for EditOutlookActions.xaml
+    /// </summary>
+    public partial class EditOutlookActions : Window
+    {
+        public EditOutlookActions()
+        {
+            InitializeComponent();
+        }
+    }
+}

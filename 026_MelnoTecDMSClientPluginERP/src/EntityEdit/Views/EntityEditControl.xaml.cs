@@ -1,0 +1,55 @@
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media.Animation;
+using MelnoTec.Common;
+using MelnoTec.DMS.ClientPlugin.API;
+using MelnoTec.DMS.ClientPlugin.API.Enums;
+using MelnoTec.DMS.ClientPlugin.ERP.Data;
+using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
+using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
+using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Notes;
+using MelnoTec.DMS.ClientPlugin.ERP.PAC;
+using MelnoTec.DMS.ClientPlugin.ERP.Tools;
+using MelnoTec.DMS.ClientPlugin.ERP.Tools.Commands;
+using MelnoTec.SME.Util;
+using DevExpress.Xpf.Docking.Base;
+using DevExpress.Xpf.Ribbon;
+using static MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models.EntityEditModel;
+using static MelnoTec.DMS.ClientPlugin.ERP.SharedConstants;
+using GridColumn = DevExpress.Xpf.Grid.GridColumn;
+
+namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views {
+  /// <summary>
+  /// Interaction logic for EntityEditControl.xaml
+  /// </summary>
+  internal partial class EntityEditControl : UserControl {
+    public EntityEditControl() {
+      InitializeComponent();
+    }
+
+    #region Private Functions
+
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+      Focus();
+    }
+
+    /// <summary>
+    /// Passes the edit area's width, not this control's, to the model.
+    /// </summary>
+    private void OnSizeChanged(object sender, SizeChangedEventArgs e)
+    {
+      if (DataContext is EntityEditModel model)
+      {
+        model.DialogWidth = contentCtrl.ActualWidth;
+      }
+    }
+
+    private void OnUnloaded(object sender, RoutedEventArgs e)
+    {
+    }
+    #endregion
+  }
+}

@@ -1,0 +1,65 @@
+using System.ComponentModel;
+using System.Windows;
+using MelnoTec.Common.Base.Command;
+using MelnoTec.DMS.ClientPlugin.ERP.Localization;
+using DevExpress.Mvvm;
+namespace MelnoTec.DMS.ClientPlugin.ERP
+{
+    /// <summary>
+    /// Status bar hint that is visible while the bound model has an enabled, non-null filter and
+    /// allows filtering, or always when ShowAlways is set.
+    /// </summary>
+    internal class FilterWarningStatusBarItem : StatusBarItemBase
+    {
+        ERPGridModelBase m_model;
+
+        internal FilterWarningStatusBarItem() : base()
+        {
+            this.IsVisible = false;
+            this.ShowAlways = false;
+        }
+
+        public ERPGridModelBase Model
+        {
+            get { return m_model; }
+            set
+            {
+                if (this.m_model != value)
+                {
+                    // The weak event manager is used so the status bar item does not keep the
+                    // model alive; the old model must be unhooked before switching.
+                    if (m_model != null)
+                        PropertyChangedEventManager.RemoveHandler(m_model, ModelPropertyChanged, string.Empty);
+                    m_model = value;
+                    if (m_model != null)
+                    {
+                        PropertyChangedEventManager.AddHandler(m_model, ModelPropertyChanged, string.Empty);
+                        this.IsVisible = this.ShowAlways || (m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter);
+                    }
+                    else
+                        this.IsVisible = this.ShowAlways;
+                }
+            }
+        }
+
+        public bool ShowAlways
+        {
+            get { return this.GetValue<bool>(); }
+            set
+            {
+                if (this.SetValue<bool>(value))
+                {
+                    this.IsVisible = this.ShowAlways || (m_model != null && m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter);
+                }
+            }
+        }
+
+        void ModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // ShowAlways is not included here, so a model change can hide the item even while
+            // ShowAlways is true.
+            if (e.PropertyName == nameof(m_model.AllowFilter) || e.PropertyName == nameof(m_model.IsFilterEnabled) || e.PropertyName == nameof(m_model.FilterCriteria))
+                IsVisible = m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter;
+        }
+    }
+}
