@@ -507,7 +507,8 @@ namespace MelnoTec.Common.GUI.DynamicListView
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			SelectedItem = GetItemAt(e.Y);
+			// GetItemAt counts from the top of clientArea, inside the border.
+			SelectedItem = GetItemAt(e.Y - clientArea.Top);
 			if (SelectedItem >= 0)
 			{
 				EnsureVisible(SelectedItem);
@@ -521,7 +522,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 		protected override void OnDoubleClick(EventArgs e)
 		{
 			Point p = PointToClient(Control.MousePosition);
-			SelectedItem = GetItemAt(p.Y);
+			SelectedItem = GetItemAt(p.Y - clientArea.Top);
 			if (SelectedItem >= 0)
 			{
 				EnsureVisible(SelectedItem);
