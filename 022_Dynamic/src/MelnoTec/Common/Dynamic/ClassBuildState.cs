@@ -17,6 +17,9 @@ namespace MelnoTec.Common.Dynamic
 
         public System.Reflection.Emit.TypeBuilder TypeBuilder { get; private set; }
 
+        /// <summary>The parameterless constructor; classes derived from this one in the same pass call it.</summary>
+        internal System.Reflection.Emit.ConstructorBuilder Constructor { get; set; }
+
         private readonly System.Collections.Generic.Dictionary<string, FieldBuildState> fields = new System.Collections.Generic.Dictionary<string, FieldBuildState>();
         public System.Collections.Generic.Dictionary<string, FieldBuildState> Fields => fields;
 

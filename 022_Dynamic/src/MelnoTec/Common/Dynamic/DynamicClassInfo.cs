@@ -17,9 +17,15 @@ namespace MelnoTec.Common.Dynamic
             Interfaces = interfaces;
         }
 
-        public DynamicClassInfo(string namePrefix, DynamicClassInfo baseType) : this(namePrefix, new DynamicClassRef(baseType))
+        /// <summary>A null base type means no base class.</summary>
+        public DynamicClassInfo(string namePrefix, DynamicClassInfo baseType) : this(namePrefix, baseType == null ? null : new DynamicClassRef(baseType))
         {
 
+        }
+
+        /// <summary>Base class and interfaces given as existing types.</summary>
+        public DynamicClassInfo(string namePrefix, System.Type baseClass, System.Type[] interfaces) : this(namePrefix, new KnownTypeRef(baseClass), interfaces.Select(i => new KnownTypeRef(i)).ToArray())
+        {
         }
 
         public string NamePrefix { get; }

@@ -88,7 +88,7 @@ namespace MelnoTec.Common.Expression {
         throw new ExpressionException("Function name cannot be empty");
       }
 
-      if (!System.Text.RegularExpressions.Regex.Match(name, "^@{0,1}[a-zA_Z\\\\.$_][0-9a-zA_Z\\\\.$_]*$").Success) {
+      if (!System.Text.RegularExpressions.Regex.Match(name, "^\\^{0,1}@{0,1}[a-zA-Z\\\\.$_][0-9a-zA-Z\\\\.$_]*$").Success) {
         throw new ExpressionException("Unsupported name used for function");
       }
 
@@ -111,7 +111,7 @@ namespace MelnoTec.Common.Expression {
         throw new ExpressionException("Function name cannot be empty");
       }
 
-      if (!System.Text.RegularExpressions.Regex.Match(name, "^@{0,1}[a-zA_Z\\\\.$_][0-9a-zA_Z\\\\.$_]*$").Success) {
+      if (!System.Text.RegularExpressions.Regex.Match(name, "^\\^{0,1}@{0,1}[a-zA-Z\\\\.$_][0-9a-zA-Z\\\\.$_]*$").Success) {
         throw new ExpressionException("Unsupported name used for function");
       }
 
@@ -134,7 +134,7 @@ namespace MelnoTec.Common.Expression {
         throw new ExpressionException("Function name cannot be empty");
       }
 
-      if (!System.Text.RegularExpressions.Regex.Match(name, "^@{0,1}[a-zA_Z\\\\.$_][0-9a-zA_Z\\\\.$_]*$").Success) {
+      if (!System.Text.RegularExpressions.Regex.Match(name, "^\\^{0,1}@{0,1}[a-zA-Z\\\\.$_][0-9a-zA-Z\\\\.$_]*$").Success) {
         throw new ExpressionException("Unsupported name used for function");
       }
 
@@ -180,10 +180,22 @@ namespace MelnoTec.Common.Expression {
 
 
 
+    /// <summary>
+    /// Names are registered as patterns such as "^substr$": the registration named exactly as the
+    /// operation comes first, else the first one whose pattern matches it.
+    /// </summary>
+    static FunctionRegistration FindFunction(Dictionary<string, FunctionRegistration> list, string operation) {
+      FunctionRegistration ff;
+      if (list.TryGetValue(operation, out ff)) {
+        return ff;
+      }
+      return list.Values.FirstOrDefault(f => System.Text.RegularExpressions.Regex.IsMatch(operation, f.Name));
+    }
+
     public override object Evaluate(EvaluationContext ctx) {
       FunctionRegistration ff;
 
-      if (!FunctionList.TryGetValue(Operation, out ff)) {
+      if ((ff = FindFunction(FunctionList, Operation)) == null) {
         throw new ExpressionContextException(Context, "Unable to find function for operator '" + Operation + "'", this, Start + Operation.Length / 2);
       }
 
@@ -223,7 +235,7 @@ namespace MelnoTec.Common.Expression {
         name = t.Name;
 
         FunctionRegistration ff;
-        if (LinqFunctionList.TryGetValue(Operation, out ff) && obj is IEnumerable) {
+        if ((ff = FindFunction(LinqFunctionList, Operation)) != null && obj is IEnumerable) {
           if (param.Length < ff.MinParams || param.Length > ff.MaxParams) {
             throw new ExpressionContextException(Context, "Parameters to Linq function '" + Operation + "' does not match for this function", this, Start + Operation.Length / 2);
           }

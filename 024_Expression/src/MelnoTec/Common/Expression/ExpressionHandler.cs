@@ -9,13 +9,11 @@ namespace MelnoTec.Common.Expression
     public class ExpressionHandler
     {
         /// <summary>
-        /// Both patterns are matched against the text before a bracket, so the trailing "(" or "["
-        /// anchors the name to sit directly in front of it. They define no named groups, so
-        /// Groups["FUNCTION"] and Groups["VARNAME"] below come back unsuccessful with an empty
-        /// value and index 0.
+        /// Both patterns are matched against the text up to and including a bracket, so the
+        /// trailing "(" or "[" anchors the name to sit directly in front of it.
         /// </summary>
-        private static Regex ry = new Regex(@"(\w|_)+\s*\($", RegexOptions.Compiled);
-        private static Regex rz = new Regex(@"(\w|_)+\s*\[$", RegexOptions.Compiled);
+        private static Regex ry = new Regex(@"(?<FUNCTION>(\w|_)+)\s*\($", RegexOptions.Compiled);
+        private static Regex rz = new Regex(@"(?<VARNAME>(\w|_)+)\s*\[$", RegexOptions.Compiled);
         /// <summary>
         /// Parses the whole string. Throws on a null input because input.Length is read first.
         /// </summary>
@@ -87,8 +85,9 @@ namespace MelnoTec.Common.Expression
                 return c;
             }
             // The unary prefixes are checked only after binary parsing fails. For example, "!a==b"
-            // splits at "==" first and becomes (!a)==b.
-            if (ji.StartsWithText("!"))
+            // splits at "==" first and becomes (!a)==b. A placeholder key starts with "!" as well
+            // and is no negation.
+            if (ji.StartsWithText("!") && !ji.StartsWithText("!INPUTIDX"))
             {
                 return new ExpressionNot(e, ji.GetOriginalIndex(0), ParseOperand(e, ji.SliceFrom(1), ref idxtable));
             }
@@ -140,7 +139,7 @@ namespace MelnoTec.Common.Expression
             for (int i = ji.IndexOfCharFrom('(', searchFrom); i >= 0; i = ji.IndexOfCharFrom('(', searchFrom))
             {
                 nested = 0;
-                string tmp = ji.GetText(0, i);
+                string tmp = ji.GetText(0, i + 1);
                 Match mtmp = ry.Match(tmp);
                 if (!mtmp.Success)
                 {
@@ -168,7 +167,6 @@ namespace MelnoTec.Common.Expression
                     }
                     continue;
                 }
-                // This group is not defined in ry, so func is empty and ofunc is 0.
                 string func = mtmp.Groups["FUNCTION"].Value;
                 int ofunc = mtmp.Groups["FUNCTION"].Index;
                 exParams = new List<Expression>();
@@ -324,9 +322,7 @@ namespace MelnoTec.Common.Expression
             // first "[" without a name leaves later "[" untouched.
             for (int i = ji.IndexOfChar('['); i >= 1; i = ji.IndexOfChar('['))
             {
-                // On this text rz needs a word and a "[" to end the slice, but GetText(0, i) stops
-                // before the "[" itself.
-                string tmp = ji.GetText(0, i);
+                string tmp = ji.GetText(0, i + 1);
                 Match mtmp = rz.Match(tmp);
                 if (!mtmp.Success)
                 {
@@ -369,9 +365,8 @@ namespace MelnoTec.Common.Expression
                             }
                             Expression dummy = new ExpressionArray(e, pStart, pLength, ret);
                             string tmpkey = String.Format("!INPUTIDX{0}!", idxtable.Count);
-                            // The inserted text is "INPUTIDX" followed by the key, so it differs
-                            // from the key stored in the table.
-                            ji.ReplaceRange(i, last - (i - 1), "INPUTIDX" + tmpkey);
+                            // The index becomes an accessor of the name before it, as in "x.key".
+                            ji.ReplaceRange(i, last - (i - 1), "." + tmpkey);
                             idxtable.Add(tmpkey, dummy);
                             break;
                         }

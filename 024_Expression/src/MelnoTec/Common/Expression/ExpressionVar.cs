@@ -13,6 +13,15 @@ namespace MelnoTec.Common.Expression {
 	/// </summary>
 	public class ExpressionVar : Expression {
 		/// <summary>
+		/// Name of the variable that holds the current item, for example inside where(...)
+		/// </summary>
+		public const string thisObject = "this";
+		/// <summary>
+		/// Name of the variable that holds the enclosing item and its own dataContext
+		/// </summary>
+		public const string dataContext = "dataContext";
+
+		/// <summary>
 		/// The name of the variable if applicable
 		/// </summary>
 		private string var;
