@@ -38,7 +38,7 @@ namespace MelnoTec.DMS
             return false;
         }
 
-        public static string HeaderEncode(string value)
+        public static string HeaderEncode(this string value)
         {
             if (value == null)
                 return null;

@@ -22,7 +22,7 @@ namespace MelnoTec.BAF.Connection
 
         }
 
-        public BAFException(RequestResultType type, int code, string message, Exception innerException = null)
+        public BAFException(RequestResultType type, int code, string message = null, Exception innerException = null)
             : base("ERPException", innerException)
         {
             m_type = type;
@@ -130,7 +130,7 @@ namespace MelnoTec.BAF.Connection
         internal BAFInitException(InitializeResult res, int code, string message, Exception innerException = null)
             : base(RequestResultType.InitializeError, code, message, innerException)
         {
-            m_type = res.Result;
+            m_type = (InitializeResultType)res.Result;
         }
 
 

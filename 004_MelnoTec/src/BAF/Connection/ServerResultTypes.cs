@@ -60,6 +60,7 @@ namespace MelnoTec.BAF.Connection
 		InvalidApplication = 19,
 		RootDirNotEmpty = 20,
 		RootDirCredentialsMissing = 21,
-		NotCreateRootDir = 22
+		NotCreateRootDir = 22,
+		LuceneError = 23
 	}
 }
