@@ -23,9 +23,9 @@ internal abstract class LinkedXmlSection : XmlSection
     /// <summary>
     /// Gets linked xml config or immidiate parent if there is no link.
     /// </summary>
-    internal override XmlSection CloneSection
+    internal override XmlSection CloneSection()
     {
-        get { return xmlConfig == null ? this.parent : xmlConfig; }
+        return xmlConfig == null ? this.parent : xmlConfig;
     }
 
     /// <summary>
@@ -54,13 +54,13 @@ internal abstract class LinkedXmlSection : XmlSection
                 // Relative file paths are resolved against the directory of the root config's
                 // file.
                 if (!Path.IsPathRooted(file))
-                    file = Path.GetFullPath(UtilityFunctions.PathFileCombine(Path.GetDirectoryName(root.Location), file));
+                    file = Path.GetFullPath(UtilityFunctions.PathFileCombine(Path.GetDirectoryName(root.GetFilePath()), file));
                 // Configs are cached under the lower-cased full path, so two links to the same
                 // file share one XmlConfig.
-                if (root.XmlDocumentStore.GetConfigs().ContainsKey(file.ToLower()))
-                    root = root.XmlDocumentStore.GetConfigs()[file.ToLower()];
+                if (root.GetRegistry().GetConfigs().ContainsKey(file.ToLower()))
+                    root = root.GetRegistry().GetConfigs()[file.ToLower()];
                 else
-                    root = new XmlConfig(file, root.ValidationLevel, root.XmlDocumentStore);
+                    root = new XmlConfig(file, root.GetUpdateSeconds(), root.GetRegistry());
                 linkedNode = root.LoadRootNode(forceLinkDoc, out doc);
                 // Once a file is linked, CloneSection returns the linked config instead of the
                 // parent.
@@ -101,9 +101,9 @@ internal abstract class LinkedXmlSection : XmlSection
     {
         // The walk follows CloneSection until it is null; the top section is expected to be an
         // XmlConfig, otherwise root is null.
-        XmlSection root = CloneSection;
-        while (root.CloneSection != null)
-            root = root.CloneSection;
+        XmlSection root = CloneSection();
+        while (root.CloneSection() != null)
+            root = root.CloneSection();
 
         return root as XmlConfig;
     }

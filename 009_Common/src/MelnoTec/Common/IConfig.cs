@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MelnoTec.Common
 {
-    public enum HashType { CRC32, MD5, SHA1, SHA256, SHA384, SHA512 }
+    public enum HashType { CRC32, MD5, SHA1, SHA256, SHA384, SHA512, Md5 = MD5, Sha256 = SHA256, SHA2_256 = SHA256 }
     public enum FrameworkVersion { Net20, Net30, Net35, Net35Sp1, Net40, Net45, Net451, Net452, Net46, Net461, Net462, Net47, Net471, Net472, Net48, Net481 }
     public interface IConfig
     {

@@ -52,6 +52,14 @@ internal static class StringResolver
         return Resolve(id, true);
     }
 
+    /// <summary>
+    /// The name the callers in 009, 016 and 018 use for Lookup.
+    /// </summary>
+    internal static string GetString(int id)
+    {
+        return Lookup(id);
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static string Resolve(int id, bool addToCache)
     {
