@@ -5,17 +5,17 @@ namespace MelnoTec.Common
 {
     public static class EventHandlerExt
     {
-        public static void Raise(EventHandler handler, object sender)
+        public static void Raise(this EventHandler handler, object sender)
         {
             Raise(handler, sender, EventArgs.Empty);
         }
 
-        public static void Raise(EventHandler handler, object sender, EventArgs e)
+        public static void Raise(this EventHandler handler, object sender, EventArgs e)
         {
             handler?.Invoke(sender, e);
         }
 
-        public static void Raise<T>(EventHandler<T> handler, object sender, T e)
+        public static void Raise<T>(this EventHandler<T> handler, object sender, T e)
         {
             handler?.Invoke(sender, e);
         }
