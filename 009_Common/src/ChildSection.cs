@@ -85,13 +85,14 @@ internal sealed class ChildSection : LinkedXmlSection
 		XmlNode node = this._section.LoadRootNode(true, out p_ownerDocument);
 		XmlNode result;
 		lock (p_ownerDocument) {
-			result = ResolveNode(node.SelectSingleNode("/" + this._name), p_create, ref p_ownerDocument);
+			result = ResolveNode(node.SelectSingleNode("grp[@name=\"" + this._name + "\"]"), p_create, ref p_ownerDocument);
 			if ((result != null) || (!p_create)) {
 				return result;
 			}
-			result = p_ownerDocument.CreateElement(this._name);
-			node.AppendChild(result);
-			return result;
+			XmlElement grp = p_ownerDocument.CreateElement("grp");
+			grp.SetAttribute("name", this._name);
+			node.AppendChild(grp);
+			return grp;
 		}
 	}
 

@@ -36,12 +36,17 @@ namespace MelnoTec.Mapping.Concrete
             // converter for a collection type takes precedence.
             if (typeMapper == null && typeof(IEnumerable).IsAssignableFrom(typeof(TSource)))
             {
-                // Handle specific types for IEnumerable and arrays
-                Type sourceEnumerableType = typeof(TSource).IsGenericType && typeof(TSource).GetGenericTypeDefinition() == typeof(IEnumerable<>)
+                // Handle specific types for IEnumerable and arrays. An array's own element type is
+                // used: on Mono an enum array also lists IEnumerable<> of the enum's underlying type.
+                Type sourceEnumerableType = typeof(TSource).IsArray
+                    ? typeof(IEnumerable<>).MakeGenericType(typeof(TSource).GetElementType())
+                    : typeof(TSource).IsGenericType && typeof(TSource).GetGenericTypeDefinition() == typeof(IEnumerable<>)
                     ? typeof(TSource)
                     : typeof(TSource).GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
 
-                Type destinationEnumerableType = typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(IEnumerable<>)
+                Type destinationEnumerableType = typeof(T).IsArray
+                    ? typeof(IEnumerable<>).MakeGenericType(typeof(T).GetElementType())
+                    : typeof(T).IsGenericType && typeof(T).GetGenericTypeDefinition() == typeof(IEnumerable<>)
                     ? typeof(T)
                     : typeof(T).GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
 

@@ -215,7 +215,7 @@ namespace MelnoTec.Common
             if (rootNode == null)
                 return false;
 
-            return rootNode.SelectSingleNode("grp[@name=\"" + name) != null;
+            return rootNode.SelectSingleNode("grp[@name=\"" + name + "\"]") != null;
         }
 
         public string GetStringSetting(string name)
@@ -347,7 +347,7 @@ namespace MelnoTec.Common
                 return ret;
             }
 
-            XmlNodeList nodes = rootNode.SelectNodes("grp[@name=\"" + section + "\"]/lst[@name=\"" + name);
+            XmlNodeList nodes = rootNode.SelectNodes("grp[@name=\"" + section + "\"]/lst[@name=\"" + name + "\"]");
 
             if (nodes == null || nodes.Count == 0)
                 return ret;
@@ -633,7 +633,7 @@ namespace MelnoTec.Common
             if (rootNode == null)
                 return false;
 
-            XmlNode grpNode = rootNode.SelectSingleNode("grp[@name=\"" + name);
+            XmlNode grpNode = rootNode.SelectSingleNode("grp[@name=\"" + name + "\"]");
             return grpNode != null && grpNode.PreviousSibling != null && grpNode.PreviousSibling is XmlComment;
         }
 
@@ -663,7 +663,7 @@ namespace MelnoTec.Common
             if (rootNode == null)
                 return null;
 
-            XmlNode grpNode = rootNode.SelectSingleNode("grp[@name=\"" + name);
+            XmlNode grpNode = rootNode.SelectSingleNode("grp[@name=\"" + name + "\"]");
 
             if (grpNode != null && grpNode.PreviousSibling != null && grpNode.PreviousSibling is XmlComment)
             {
