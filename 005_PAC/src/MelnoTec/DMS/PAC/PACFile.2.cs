@@ -15,7 +15,7 @@ namespace MelnoTec.DMS.PAC
     /// <summary>
     /// Provides read and write access to PAC files.
     /// </summary>
-    public partial class PACFile : IDisposable, IProgressJob
+    public partial class PACFile : IDisposable, IPacArchive
     {
         /// <summary>
         /// Modifies the folder given by ID with the given properties. Renames if necessary.
@@ -25,7 +25,7 @@ namespace MelnoTec.DMS.PAC
         /// <param name="name" >Name of folder.</param>
         /// <param name='fields'>Null can be passed if field assignments did not change.</param>
         /// <param name="configuration">Null can be passed if configuration did not change.</param>
-        public void ModifyFolder(string id, string name, PacFolderField[] fields, PacStringKeyValue[] configuration)
+        public void ModifyFolder(string id, string name, PacFolderField[] fields, PacStringKeyValue[] configuration = null)
         {
             if (this.ReadOnly)
             {
@@ -541,9 +541,9 @@ namespace MelnoTec.DMS.PAC
                     // Only the last added address is compared, so deduplication relies on equal
                     // addresses arriving next to each other. curr is null only before the first
                     // add, which lets the first nonzero version through unconditionally.
-                    if (item.x.Version != 0 && (curr == null || addrList.Last() != item.x))
+                    if (item.First.Version != "0" && (curr == null || addrList.Last() != item.First))
                     {
-                        curr = addrList.AddLast(item.x);
+                        curr = addrList.AddLast(item.First);
                     }
                 }
 
@@ -587,7 +587,7 @@ namespace MelnoTec.DMS.PAC
                 yield break;
             }
 
-            IEnumerable<FieldValue> values = this._change.PerformSearch(fileldID, keys[0], op);
+            IEnumerable<FieldValue> values = this._changeDetection.PerformSearch(fileldID, keys[0], op);
             foreach (FieldValue v in values)
             {
                 if (v.Datatype == "DATE")
@@ -608,7 +608,7 @@ namespace MelnoTec.DMS.PAC
                         // Remove version 0 and avoid duplicates
                         if (v.VersionID != "0")
                         {
-                            yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr(v.RecordID, uint.Parse(v.VersionID)), v.Datatype);
+                            yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr { FileGUID = v.RecordID, Version = v.VersionID }, v.Datatype);
                         }
                     }
                 }
@@ -628,7 +628,7 @@ namespace MelnoTec.DMS.PAC
                         // Remove version 0 and avoid duplicates
                         if (v.VersionID != "0")
                         {
-                            yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr(v.RecordID, uint.Parse(v.VersionID)), v.Datatype);
+                            yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr { FileGUID = v.RecordID, Version = v.VersionID }, v.Datatype);
                         }
                     }
 
@@ -640,7 +640,7 @@ namespace MelnoTec.DMS.PAC
                             // Remove version 0 and avoid duplicates
                             if (v.VersionID != "0")
                             {
-                                yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr(v.RecordID, uint.Parse(v.VersionID)), v.Datatype);
+                                yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr { FileGUID = v.RecordID, Version = v.VersionID }, v.Datatype);
                             }
                         }
 
@@ -683,11 +683,11 @@ namespace MelnoTec.DMS.PAC
         /// </summary>
         private IEnumerable<ComparablePair<PacObjectAddr, string>> SearchMetaValues(List<string> keys, string fieldID, string op)
         {
-            IEnumerable<PacObjectAddr> pacObjects = this._change.PerformSearch(keys, op);
+            IEnumerable<PacObjectAddr> pacObjects = this._changeDetection.PerformSearch(keys, op);
 
             foreach (PacObjectAddr o in pacObjects)
             {
-                yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr(o.Record, o.Version), Constants.SEARCHSTRING_ID);
+                yield return new ComparablePair<PacObjectAddr, string>(new PacObjectAddr { FileGUID = o.FileGUID, Version = o.Version }, Constants.SEARCHSTRING_ID);
             }
         }
 
@@ -1005,7 +1005,7 @@ namespace MelnoTec.DMS.PAC
                         {
                             // A lookup failure, such as no reachable directory, is swallowed so
                             // the fallback below applies.
-                            userString = UserPrincipal.Current.DisplayName;
+                            userString = PACFile.CurrentPrincipalDisplayName();
                         }
                         catch (Exception)
                         {
@@ -1039,7 +1039,7 @@ namespace MelnoTec.DMS.PAC
                 {
                     // The SID is cached for the process lifetime; favorites keys and FileUserId
                     // both depend on it.
-                    PACFile.cachedCurrentUserId = WindowsIdentity.GetCurrent().User.Value;
+                    PACFile.cachedCurrentUserId = PACFile.CurrentUserSid();
                 }
 
                 return PACFile.cachedCurrentUserId;

@@ -47,7 +47,16 @@ namespace MelnoTec.DMS.PAC
             /// Works like OverrideReadOnly - but does not allow changes.
             /// If a password is given the encryption key is verified
             /// </summary>
-            PerformUpgrade
+            PerformUpgrade,
+
+            // the names the callers use for the same options
+            Normal = Default,
+            Recover = DoRecovery,
+            IgnoreRecover = IgnoreRecovery,
+            /// <summary>
+            /// Loads an archive from a stream to read it.
+            /// </summary>
+            Load = ReadOnly,
         }
         #endregion // Options
     }

@@ -15,7 +15,7 @@ namespace MelnoTec.DMS.PAC
         /// <summary>
         /// Creates a new folder.
         /// </summary>
-        public string CreateFolder(string parent, string name, PacFolderField[] fields, PacStringKeyValue[] configuration)
+        public string CreateFolder(string parent, string name, PacFolderField[] fields = null, PacStringKeyValue[] configuration = null)
         //=====================================================================
         {
             if (ReadOnly)
@@ -212,7 +212,7 @@ namespace MelnoTec.DMS.PAC
             Func<string, string, PacSubfileLink[], PacLinkRef[]> selectLinks = (fileId, version, links) =>
                 (links == null)
                     ? noLinks
-                    : links.Where(l => l.SubfileId == subfileId).Select(l => new PacLinkRef { FileId = fileId, FileVersion = version, Link = l }).ToArray();
+                    : links.Where(l => l.SubfileId == subfileId).Select(l => new PacLinkRef { FileId = fileId, Version = version, Link = l }).ToArray();
 
             // The query is lazy. It must be enumerated while the lock is held, which GetFileDeps
             // does by calling ToArray inside the lock.
@@ -263,7 +263,7 @@ namespace MelnoTec.DMS.PAC
         /// <summary>
         /// Modifies metadata of a file. Depending on parameters this this can include metadata, links to OL objects, and general metadata. Null can be supplied for metadata and links values if they should not be modified.
         /// </summary>
-        public void ModifyFile(string id, string name, PacFieldData[] data, PacSubfileLink[] links)
+        public void ModifyFile(string id, string name, PacFieldData[] data, PacSubfileLink[] links = null)
         //=====================================================================
         {
             if (ReadOnly)
@@ -671,7 +671,7 @@ namespace MelnoTec.DMS.PAC
         /// <summary>
         /// Creates a new file, uploads the data, and returns the id of the new file.
         /// </summary>
-        public string CreateFile(IProgressStatus progress, string parent, string name, System.IO.Stream inStream, PacFieldData[] metadata)
+        public string CreateFile(IProgressStatus progress, string parent, string name, System.IO.Stream inStream, PacFieldData[] metadata = null)
         //=====================================================================
         {
             if (ReadOnly)

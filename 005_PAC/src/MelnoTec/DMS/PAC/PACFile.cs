@@ -11,9 +11,9 @@ using Ionic.Zip;
 
 namespace MelnoTec.DMS.PAC
 {
-	public partial class PACFile : IDisposable, IProgressJob
+	public partial class PACFile : IDisposable, IPacArchive
 	{
-		public static PACFile Open( IProgressStatus progress, string filename, string password, OpenType openType )
+		public static PACFile Open( IProgressStatus progress, string filename, string password, OpenType openType = OpenType.Default )
 		{
 			if (String.IsNullOrEmpty( filename ))
 				throw new PacException( -1, PacErrorType.InvalidFileName );
@@ -489,7 +489,7 @@ namespace MelnoTec.DMS.PAC
 		{
 			PacFSEntry[] all;
 			lock (this) {
-				all = Entries.Values.Where( p => 0 != ((p.Type & types) & ~PacFSEntryType.File) && null!=linkEntries[p.Id] ).Select( p => p.Clone() ).ToArray();
+				all = Entries.Values.Where( new LockedEntryFilter { typeMask = types, Owner = this }.MatchesTypeAndLockOwner ).Select( p => p.Clone() ).ToArray();
 			}
 			return all;
 		}

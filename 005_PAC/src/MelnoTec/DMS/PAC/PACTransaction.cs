@@ -37,13 +37,13 @@ namespace MelnoTec.DMS.PAC
             File = file;
             State = new PacState();
             State.Configuration = File.Configuration.Clone();
-            State.Entries = File.Entries.GetObjects();
-            State.Files = File.Files.GetObjects();
-            State.Folders = File.Folders.GetObjects();
-            State.Fields = File.MetaFields.GetObjects();
-            State.FileLog = File.FileLog.GetSaveDatas();
-            State.Journal = File.Journal.GetSaveDatas();
-            State.SavedQueries = File.SavedQueries.GetObjects();
+            State.Entries = File.Entries.ToValueArray();
+            State.Files = File.Files.ToValueArray();
+            State.Folders = File.Folders.ToValueArray();
+            State.Fields = File.MetaFields.ToValueArray();
+            State.FileLog = File.FileLog.ToArray();
+            State.Journal = File.Journal.ToArray();
+            State.SavedQueries = File.SavedQueries.ToValueArray();
             State.Favorites = FavoriteExtensions.ToFavoriteArray(File.Favorites);
         }
 
@@ -108,10 +108,10 @@ namespace MelnoTec.DMS.PAC
             var newSave = PacExtensions.ToMonotonicMicroseconds(DateTime.Now, save + 1);
             saveFileName = string.Format("{0:x}", newSave);
             byte[] saveData;
-            var file = UtilityFunctions.PathFileCombine(File.Guard.GetDirectory(), @"state." + saveFileName + @".lck");
+            var file = UtilityFunctions.PathFileCombine(File.Guard.GetName(), @"state." + saveFileName + @".lck");
             try // Versuchen zu speichern
             {
-                var folder = File.Folders[@"\"];
+                var folder = File.Folders[Constants.RootFolderId];
                 folder.Modified = DateTime.Now;
                 folder.ModifiedBy = PACFile.CurrentUser;
                 var pacState = new PacState();
@@ -149,7 +149,7 @@ namespace MelnoTec.DMS.PAC
                     saveFileName = string.Format("{0:x}", save);
                     try
                     {
-                        System.IO.File.Delete(UtilityFunctions.PathFileCombine(File.Guard.GetDirectory(), @"state." + saveFileName + @".lck"));
+                        System.IO.File.Delete(UtilityFunctions.PathFileCombine(File.Guard.GetName(), @"state." + saveFileName + @".lck"));
                     }
                     catch (Exception ex)
                     {
@@ -190,9 +190,9 @@ namespace MelnoTec.DMS.PAC
             foreach (var X in State.Fields)
                 File.MetaFields.Add(X.Id, X);
             File.Favorites.Clear();
-            // Favourites are stored as "Id|Owner" keys.
+            // Favourites are stored as "Id;Owner" keys.
             foreach (var X in State.Favorites)
-                File.Favorites.Add(X.Id + '|' + X.Owner);
+                File.Favorites.Add(X.Id + ';' + X.Owner);
             File.FileLog.Clear();
             foreach (var X in State.FileLog)
                 File.FileLog.Add(X);

@@ -57,6 +57,21 @@ namespace MelnoTec.DMS.PAC
     NotClosedWrongVersion,
     FailedBackup,
     UnauthorizedAccess,
+    FileIsVersioned,
+    ExpieredFile,
+
+    // the names the connection layer uses for the same errors
+    Already_Open = AlreadyOpen,
+    Requires_Upgrade = NeedsUpgrade,
+    Not_Closed_Recoverable = NotClosedRecoverable,
+    Not_Closed_NoRecover = NotClosedNotRecoverable,
+    Not_Closed_Wrong_version = NotClosedWrongVersion,
+    Wrong_Password = InvalidPassword,
+    User_Lacks_Permission = UnauthorizedAccess,
+    Already_Locked = AlreadyLocked,
+    Already_Permanent_Locked = AlreadyLocked,
+    Unknown_MetaField = FieldNotExists,
+    Empty_String = InvalidName,
   };
   /// <summary> PAC file system entry flags </summary>
   [Flags]
@@ -78,6 +93,7 @@ namespace MelnoTec.DMS.PAC
     FolderLink = 0x80,
 
     // filesystem only types have bit 8-10 set
+    Hidden = 0x100,
     DeletedFile = 0x400,
 
     // subfile has bit 24 set
@@ -102,6 +118,14 @@ namespace MelnoTec.DMS.PAC
     /// </summary>
     TypeMask = 0xFFFF,
     FlagMask = 0x7FFF0000,
+    /// <summary>
+    /// Every type and flag bit.
+    /// </summary>
+    Any = TypeMask | FlagMask,
+    /// <summary>
+    /// The directories of the file system part.
+    /// </summary>
+    Space = Folder,
   }
   /// <summary> PAC field data flags </summary>
   [Flags]
@@ -120,6 +144,10 @@ namespace MelnoTec.DMS.PAC
 
     FileAttachment = 0x10000,
     SyncedToWorkingCopy = 0x20000,
+    /// <summary>
+    /// The synchronisation state of a link; SyncedToWorkingCopy is its only flag.
+    /// </summary>
+    SyncedMask = SyncedToWorkingCopy,
 
     PdfDocument = 0x1000000,
     EInvoicePreview = 0x2000000,
@@ -152,6 +180,10 @@ namespace MelnoTec.DMS.PAC
     Copy,
     Delete,
     Rename,
+    /// <summary>
+    /// Found by a look-up: file data that is not in the zip content yet but in a temporary file.
+    /// </summary>
+    Create,
   }
   [Flags]
   public enum PacGetFilesFlag : ulong
@@ -203,6 +235,13 @@ namespace MelnoTec.DMS.PAC
   /// <summary>
   /// Values are implicit by position, and Unknown is not the zero value here.
   /// </summary>
+  /// <summary>
+  /// Kind of item a journal entry is about.
+  /// </summary>
+  internal enum PacJournalItemType
+  {
+    FSEntry,
+  }
   internal enum PacJournalParameterName
   {
     OldPath,

@@ -33,6 +33,17 @@ namespace MelnoTec.DMS.PAC
             return ( PacFieldData )MemberwiseClone ();
         }
 
+        /// <summary>
+        /// True for the export information of a file, which GetFile hands out only on request.
+        /// </summary>
+        internal Boolean Export
+        {
+            get
+            {
+                return FieldId == Constants.ExportDocumentFieldId;
+            }
+        }
+
         #region IExtensibleDataObject implementation
 
         public ExtensionDataObject ExtensionData

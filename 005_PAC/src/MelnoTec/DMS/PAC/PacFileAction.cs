@@ -44,5 +44,13 @@ namespace MelnoTec.DMS.PAC
         {
             return Clone ();
         }
+
+        /// <summary>
+        /// True for the name of the zip entry this action reads from.
+        /// </summary>
+        public Boolean SrcNameComparer ( String fileName )
+        {
+            return fileName == SrcName;
+        }
     }
 }

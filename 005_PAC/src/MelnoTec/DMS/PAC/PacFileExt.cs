@@ -188,7 +188,7 @@ namespace MelnoTec.DMS.PAC
     /// <param name="ver">The new version. </param>
     /// <param name="data">Folder fields and values information.</param>
     /// <param name="links">Subfile information. Null if no subfiles are associated.</param>
-    public void CreateVersion(String id, String ver, PacFieldData[] data, PacSubfileLink[] links)
+    public void CreateVersion(String id, String ver, PacFieldData[] data, PacSubfileLink[] links = null)
     {
       if (ReadOnly)
       {
@@ -248,7 +248,7 @@ namespace MelnoTec.DMS.PAC
         {
           // Entries with this field id are accepted only when every such entry has Flags exactly
           // 1. They are kept on the version but stripped from the file's current field data below.
-          if (verinfo.FieldData.Where(p => p.FieldId == Resources._000295).All(p => (int)p.Flags == 1))
+          if (verinfo.FieldData.Where(p => p.FieldId == Resources._000295).All(p => (int)p.Flags.Enum == 1))
           {
             this.EnsureFieldEntry();
           }

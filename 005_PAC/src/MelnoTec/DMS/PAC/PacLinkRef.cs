@@ -8,5 +8,13 @@ namespace MelnoTec.DMS.PAC
 		public string FileId;
 		public string Version;
 		public PacSubfileLink Link;
+
+		/// <summary>
+		/// A copy with its own link, so changing the copy does not touch the stored link.
+		/// </summary>
+		public PacLinkRef Clone()
+		{
+			return new PacLinkRef { FileId = FileId, Version = Version, Link = Link.Clone() };
+		}
 	}
 }
