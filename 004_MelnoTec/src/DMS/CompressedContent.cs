@@ -42,12 +42,5 @@ namespace MelnoTec.DMS
             length = -1;
             return false;
         }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-                m_content.Dispose();
-            base.Dispose(disposing);
-        }
     }
 }
