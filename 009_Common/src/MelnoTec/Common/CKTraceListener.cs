@@ -303,9 +303,9 @@ namespace MelnoTec.Common
                     BaseLine.AppendFormat("{0};", GetFieldValue(fields, headerKey));
                 }
 
-                // Adds a random value below 2^30 (1073741824) to the prefix. Every physical line
-                // of one message shares it.
-                BaseLine.AppendFormat("R{0};", myRandom.Next(1 << 30));
+                // Opens the quoted Message field (closed after each message line below) with a
+                // random value below 2^30 (1073741824). Every physical line of one message shares it.
+                BaseLine.AppendFormat("\"R{0};", myRandom.Next(1 << 30));
 
                 string sIndent = string.Empty;
                 if (IndentLevel > 0)

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+using System.Linq;
+using MelnoTec.Common;
+using MelnoTec.Common.Base.CSV;
+using Xunit;
+
+namespace Program.Tests.Common
+{
+    public class LogFileTests
+    {
+        [Fact]
+        public void AppTraceListenerWritesCsvLogReadableWithHeader()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "h009-log-" + Guid.NewGuid().ToString("N"));
+            var listener = new AppTraceListener("Test App.Log") { LogPath = dir };
+            string marker = Guid.NewGuid().ToString("N");
+            Logging.Listeners.Add(listener);
+            try
+            {
+                Logging.WriteInfo("first {0}; second", marker);
+                Logging.WriteError("failed " + marker);
+            }
+            finally
+            {
+                Logging.Listeners.Remove(listener);
+            }
+
+            string file = Path.Combine(dir, DateTime.Now.ToString("yyyy-MM-dd") + "_Test_App_Log.log");
+            var csv = new CsvData();
+            using (var stream = File.OpenRead(file))
+            {
+                new CsvReader { Header = true }.Read(stream, ref csv);
+            }
+            Directory.Delete(dir, true);
+
+            Assert.Equal(new[] { "Date", "Time", "Machine", "User", "ProcessId", "ThreadId", "Type", "Message" }, csv.Headers);
+            int message = Array.IndexOf(csv.Headers, "Message"), type = Array.IndexOf(csv.Headers, "Type");
+            string[][] rows = csv.Data.Where(r => r.Length == csv.Headers.Length && r[message].Contains(marker)).ToArray();
+            Assert.Equal(2, rows.Length);
+            Assert.Equal("Info", rows[0][type]);
+            Assert.EndsWith(";first " + marker + "; second", rows[0][message]);
+            Assert.Equal("Error", rows[1][type]);
+        }
+
+        [Fact]
+        public void FiltersRouteBySourceAndLevelAndLinesOfOneMessageShareTheirTag()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "h009-log-" + Guid.NewGuid().ToString("N"));
+            string marker = Guid.NewGuid().ToString("N");
+            var main = new AppTraceListener("Main") { LogPath = dir, FileName = "main.log" };
+            var mainFilter = new CKTraceFilter { AndAboveEventMask = SourceLevels.Information };
+            mainFilter.DeniedSources.Add("datev");
+            main.Filter = mainFilter;
+            var datev = new AppTraceListener("Datev") { LogPath = dir, FileName = "datev.log", WriteHash = true };
+            var datevFilter = new CKTraceFilter();
+            datevFilter.AllowedSources.Add("datev");
+            datev.Filter = datevFilter;
+            Logging.Listeners.Add(main);
+            Logging.Listeners.Add(datev);
+            try
+            {
+                Logging.WriteInfo("one " + marker + "\r\ntwo " + marker);
+                Logging.WriteDebug("debug " + marker);
+                Logging.WriteWarnWithSource("datev", "upload " + marker);
+            }
+            finally
+            {
+                Logging.Listeners.Remove(main);
+                Logging.Listeners.Remove(datev);
+            }
+
+            string[] mainLines = File.ReadAllLines(Path.Combine(dir, "main.log")).Where(l => l.Contains(marker)).ToArray();
+            string[] datevLines = File.ReadAllLines(Path.Combine(dir, "datev.log"));
+            Directory.Delete(dir, true);
+
+            Assert.Equal(2, mainLines.Length);
+            Func<string, string> tag = l => l.Split(new[] { ";\"R" }, StringSplitOptions.None)[1].Split(';')[0];
+            Assert.Equal(tag(mainLines[0]), tag(mainLines[1]));
+            Assert.EndsWith("two " + marker + "\"", mainLines[1]);
+            Assert.EndsWith(";Message;Hash", datevLines[0]);
+            Assert.Contains("upload " + marker + "\";", datevLines.Single(l => l.Contains(marker)));
+        }
+    }
+}
