@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 
 namespace MelnoTec.DATEVconnect
@@ -15,6 +16,16 @@ namespace MelnoTec.DATEVconnect
         private const string _AuthorityProductive = "https://login.datev.de/openid";
         private const string _AuthoritySandbox = "https://login.datev.de/openidsandbox";
 
+        /// <summary>
+        /// The addresses in use: the constants above, unless the host's appSettings
+        /// (DatevBaseUriSandbox, DatevBaseUriProductive, DatevAuthoritySandbox,
+        /// DatevAuthorityProductive) or a caller set others, such as a stand-in on this machine.
+        /// </summary>
+        public static string BaseUriSandbox { get; set; } = ConfigurationManager.AppSettings["DatevBaseUriSandbox"] ?? _BaseUriSandbox;
+        public static string BaseUriProductive { get; set; } = ConfigurationManager.AppSettings["DatevBaseUriProductive"] ?? _BaseUriProductive;
+        public static string AuthoritySandbox { get; set; } = ConfigurationManager.AppSettings["DatevAuthoritySandbox"] ?? _AuthoritySandbox;
+        public static string AuthorityProductive { get; set; } = ConfigurationManager.AppSettings["DatevAuthorityProductive"] ?? _AuthorityProductive;
+
         internal static readonly string[] AdditionalEndpoints = { "https://sandbox-api.datev.de", "https://api.datev.de", "https://api-test.datev.de", "https://api-qsa.datev.de", "https://api.dev.datev.de", "https://api.qs.datev.de", "https://api.pp.datev.de" };
         private const string _GetClients = "v2/clients";
         private const string _CreateJobId = "dxso-jobs";
@@ -23,10 +34,10 @@ namespace MelnoTec.DATEVconnect
 
         public static System.Uri AuhorityUri(bool useSandbox)
         {
-            string baseUri = _AuthorityProductive;
+            string baseUri = AuthorityProductive;
             if(useSandbox)
             {
-                baseUri = _AuthoritySandbox;
+                baseUri = AuthoritySandbox;
             }
 
             return new System.Uri(baseUri);
@@ -34,10 +45,10 @@ namespace MelnoTec.DATEVconnect
 
         public static System.Uri GetClientsUri(bool useSandbox)
         {
-            string baseUri = _BaseUriProductive;    
+            string baseUri = BaseUriProductive;    
             if (useSandbox)
             {
-                baseUri = _BaseUriSandbox;
+                baseUri = BaseUriSandbox;
             }
 
             string getClientsUri = _GetClients;

@@ -79,5 +79,18 @@ namespace MelnoTec.DATEVconnect
         /// stores the list of available DATEV-Import folder names
         /// </summary>
         public const string ConfiguratedFolderNames = "configurated_folder_names";
+
+        /// <summary>
+        /// stores the HTTP status code of a failed request, and its reason phrase
+        /// </summary>
+        public const string HTTP_CODE = "http_code";
+        public const string HTTP_CODE_TEXT = "http_code_text";
+    }
+
+    /// <summary>
+    /// The desktop client's name for the detail keys.
+    /// </summary>
+    public class DetailName : DatevExceptionDetails
+    {
     }
 }

@@ -31,6 +31,6 @@ namespace MelnoTec.DATEVconnect
         /// <summary>
         /// Raised after tokens change so listeners can reload them.
         /// </summary>
-        event EventHandler TokenChangedEvent;
+        event EventHandler TokenChange;
     }
 }

@@ -13,5 +13,10 @@ namespace MelnoTec.DATEVconnect.TypeWrapper
         PartlyProcessed = 4,
         CancelledSuccessfully = 5,
         CouldNotCancel = 6,
+
+        /// <summary>
+        /// The desktop client's name for a job that was only partly processed.
+        /// </summary>
+        PartiallyCancelled = PartlyProcessed,
     }
 }

@@ -10,6 +10,15 @@ namespace MelnoTec.DATEVconnect.TypeWrapper
         Unkown = -1,
         Information = 1,
         Warning = 2,
-        Error = 3
+        Error = 3,
+
+        /// <summary>
+        /// Names the desktop client uses: Info and Exception are Information and Error under
+        /// other names; Debug and Success are its own.
+        /// </summary>
+        Info = Information,
+        Exception = Error,
+        Debug = 4,
+        Success = 5
     }
 }
