@@ -160,56 +160,65 @@ namespace MelnoTec.DMS.PAC
         {
             fileStream = stream;
             filePath = (stream is FileStream) ? ((FileStream)stream).Name : string.Empty;
-            readOnlyFlag = openType == OpenType.ReadOnly || openType == OpenType.PerformUpgrade || !stream.CanWrite;
+            // The archive owns the stream; it is closed when the archive cannot be opened.
+            try {
+                readOnlyFlag = openType == OpenType.ReadOnly || openType == OpenType.PerformUpgrade || !stream.CanWrite;
 
-            ushort formatVersion;
-            stream.Seek(0, SeekOrigin.Begin);
-            Guard = HeaderCodec.ReadHeader(stream, out formatVersion);
-            if (Guard == null)
-                throw new PacException(-134, formatVersion > 2 ? PacErrorType.FileVersionTooNew : PacErrorType.InvalidFile, filePath);
-            if (formatVersion == 1) {
-                // The first format is only checked for a conflicting revision; its content has to
-                // be upgraded.
-                ((IProgressJob)new PacFileReader(stream)).Accept(filePath);
-                throw new PacException(-169, PacErrorType.NeedsUpgrade, filePath);
+                ushort formatVersion;
+                stream.Seek(0, SeekOrigin.Begin);
+                Guard = HeaderCodec.ReadHeader(stream, out formatVersion);
+                if (Guard == null)
+                    throw new PacException(-134, formatVersion > 2 ? PacErrorType.FileVersionTooNew : PacErrorType.InvalidFile, filePath);
+                if (formatVersion == 1) {
+                    // The first format is only checked for a conflicting revision; its content has to
+                    // be upgraded.
+                    ((IProgressJob)new PacFileReader(stream)).Accept(filePath);
+                    throw new PacException(-169, PacErrorType.NeedsUpgrade, filePath);
+                }
+                // An archive made read-only is opened read-only.
+                if (Guard.IsLocked())
+                    readOnlyFlag = true;
+
+                // A primary header on opening means the last writer did not close the archive.
+                string recoveryDir = null;
+                if (!readOnlyFlag && Guard.IsPrimary()) {
+                    string dir = Guard.GetName();
+                    bool recoverable = !String.IsNullOrEmpty(dir) && Directory.Exists(dir) && Directory.GetFiles(dir, "state.*.lck").Length > 0;
+                    if (recoverable && (openType == OpenType.DoRecovery || openType == OpenType.OverrideReadOnly))
+                        recoveryDir = dir;
+                    else if (openType != OpenType.IgnoreRecovery && openType != OpenType.OverrideReadOnly)
+                        throw new PacException(-170, recoverable ? PacErrorType.NotClosedRecoverable : PacErrorType.NotClosedNotRecoverable, filePath);
+                }
+
+                zipFile = ReadZip(stream);
+                PacState state = ReadState(zipFile);
+                if (state == null)
+                    throw new PacException(-135, PacErrorType.InvalidFile, filePath);
+                if (recoveryDir != null) {
+                    // The newest snapshot of the unclosed session, with its file log and temporary files.
+                    string last = Directory.GetFiles(recoveryDir, "state.*.lck").OrderBy(p => p.Length).ThenBy(p => p, StringComparer.Ordinal).Last();
+                    using (var lck = File.OpenRead(last))
+                        state = PACTransaction.ReadState(lck);
+                    SaveCounter = Convert.ToUInt64(Path.GetFileName(last).Split('.')[1], 16);
+                }
+                ApplyState(state);
+
+                if (!TryDecryptPayload(password, Configuration.DataKey, out this.password) && openType != OpenType.OverrideReadOnly)
+                    throw new PacException(-3, PacErrorType.InvalidPassword);
+
+                if (!readOnlyFlag) {
+                    Guard.SetName(recoveryDir ?? CreateWorkingDirectory());
+                    Guard.SetDescription(CurrentUser + " (" + Environment.MachineName + ")");
+                    Guard.SetPrimary(true);
+                    HeaderCodec.WriteHeader(fileStream, Guard);
+                    modified = recoveryDir != null;
+                }
             }
-            // An archive made read-only is opened read-only.
-            if (Guard.IsLocked())
-                readOnlyFlag = true;
-
-            // A primary header on opening means the last writer did not close the archive.
-            string recoveryDir = null;
-            if (!readOnlyFlag && Guard.IsPrimary()) {
-                string dir = Guard.GetName();
-                bool recoverable = !String.IsNullOrEmpty(dir) && Directory.Exists(dir) && Directory.GetFiles(dir, "state.*.lck").Length > 0;
-                if (recoverable && (openType == OpenType.DoRecovery || openType == OpenType.OverrideReadOnly))
-                    recoveryDir = dir;
-                else if (openType != OpenType.IgnoreRecovery && openType != OpenType.OverrideReadOnly)
-                    throw new PacException(-170, recoverable ? PacErrorType.NotClosedRecoverable : PacErrorType.NotClosedNotRecoverable, filePath);
-            }
-
-            zipFile = ReadZip(stream);
-            PacState state = ReadState(zipFile);
-            if (state == null)
-                throw new PacException(-135, PacErrorType.InvalidFile, filePath);
-            if (recoveryDir != null) {
-                // The newest snapshot of the unclosed session, with its file log and temporary files.
-                string last = Directory.GetFiles(recoveryDir, "state.*.lck").OrderBy(p => p.Length).ThenBy(p => p, StringComparer.Ordinal).Last();
-                using (var lck = File.OpenRead(last))
-                    state = PACTransaction.ReadState(lck);
-                SaveCounter = Convert.ToUInt64(Path.GetFileName(last).Split('.')[1], 16);
-            }
-            ApplyState(state);
-
-            if (!TryDecryptPayload(password, Configuration.DataKey, out this.password) && openType != OpenType.OverrideReadOnly)
-                throw new PacException(-3, PacErrorType.InvalidPassword);
-
-            if (!readOnlyFlag) {
-                Guard.SetName(recoveryDir ?? CreateWorkingDirectory());
-                Guard.SetDescription(CurrentUser + " (" + Environment.MachineName + ")");
-                Guard.SetPrimary(true);
-                HeaderCodec.WriteHeader(fileStream, Guard);
-                modified = recoveryDir != null;
+            catch {
+                if (zipFile != null)
+                    zipFile.Dispose();
+                stream.Dispose();
+                throw;
             }
         }
 
