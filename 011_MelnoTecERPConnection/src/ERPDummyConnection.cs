@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using MelnoTec.Common;
-using MelnoTec.Common.Base.IO;
 using Newtonsoft.Json;
 using Remote.Linq.Async;
 using Remote.Linq.Newtonsoft.Json;

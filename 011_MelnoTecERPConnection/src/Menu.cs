@@ -13,7 +13,7 @@ namespace MelnoTec.ERP.Connection
 	/// binding.
 	/// </summary>
 	[Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
-	public class ERPMenu : Common.BindableClass, IERPMenu, IIndicatorConfig
+	public class ERPMenu : BindableClass, IERPMenu, IIndicatorConfig
 	{
 		public string Id
 		{
@@ -37,6 +37,18 @@ namespace MelnoTec.ERP.Connection
 		{
 			get => GetProperty<string>("ActionName");
 			set => SetProperty(value, "ActionName");
+		}
+
+		public string Action
+		{
+			get => GetProperty<string>("Action");
+			set => SetProperty(value, "Action");
+		}
+
+		public string ActionParameter
+		{
+			get => GetProperty<string>("ActionParameter");
+			set => SetProperty(value, "ActionParameter");
 		}
 
 		public string Icon
@@ -111,7 +123,7 @@ namespace MelnoTec.ERP.Connection
 		public IERPMenu Clone(ERPConnection conn) { return conn.MapTo<ERPMenu, ERPMenu>(this); } 
 	}
 	[Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
-	public class MenuGroup : Common.BindableClass, IMenuGroup
+	public class MenuGroup : BindableClass, IMenuGroup
 	{
 		public string Name
 		{
@@ -134,7 +146,7 @@ namespace MelnoTec.ERP.Connection
 		public IMenuGroup Clone(ERPConnection conn) { return conn.MapTo<MenuGroup, MenuGroup>(this); } 
 	}
 	[Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
-	public class MenuItem : Common.BindableClass, IMenuItem, IIndicatorConfig
+	public class MenuItem : BindableClass, IMenuItem, IIndicatorConfig
 	{
 		public string Id
 		{

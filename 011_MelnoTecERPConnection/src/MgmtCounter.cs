@@ -9,7 +9,7 @@ namespace MelnoTec.ERP.Connection
   /// <summary>
   /// A numbered counter whose values are formatted by Mask.
   /// </summary>
-  public class MgmtCounter : MelnoTec.Common.Base.BindableClass
+  public class MgmtCounter : BindableClass
   {
     public string Name { get => GetProperty<string>(); set => SetProperty(value); }
 

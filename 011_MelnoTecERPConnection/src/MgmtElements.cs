@@ -9,7 +9,7 @@ namespace MelnoTec.ERP.Connection
   /// The whole element set loaded at once: root properties and every application, table, interface,
   /// dialog, view group and view.
   /// </summary>
-  public class MgmtElements : MelnoTec.Common.Base.BindableClass
+  public class MgmtElements : BindableClass
   {
     /// <summary>
     /// Has no Clone of its own; copy its parts through their own Clone methods.

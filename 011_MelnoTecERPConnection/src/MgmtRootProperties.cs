@@ -9,7 +9,7 @@ namespace MelnoTec.ERP.Connection
   /// Settings at the root of the administration tree: scan templates, credential rules, menu and
   /// user configuration.
   /// </summary>
-  public class MgmtRootProperties : MelnoTec.Common.Base.BindableClass
+  public class MgmtRootProperties : BindableClass
   {
     public MgmtChangeState State { get => GetProperty<MgmtChangeState>(); set => SetProperty(value); }
 

@@ -9,7 +9,7 @@ namespace MelnoTec.ERP.Connection
   /// Scan profile for one table: OCR, barcode and direct-profile switches, scan configurations and
   /// field assignments.
   /// </summary>
-  public class MgmtScanProfile : MelnoTec.Common.Base.BindableClass
+  public class MgmtScanProfile : BindableClass
   {
     public int Id { get => GetProperty<int>(); set => SetProperty(value); }
 
@@ -59,7 +59,7 @@ namespace MelnoTec.ERP.Connection
   /// <summary>
   /// Sets one field of a scanned entry, from Value or from Expression.
   /// </summary>
-  public class MgmtScanProfileFieldAssignment : MelnoTec.Common.Base.BindableClass
+  public class MgmtScanProfileFieldAssignment : BindableClass
   {
     public string FieldName { get => GetProperty<string>(); set => SetProperty(value); }
 
@@ -71,7 +71,7 @@ namespace MelnoTec.ERP.Connection
   /// <summary>
   /// One template of a scan profile, with page handling and barcode matching.
   /// </summary>
-  public class MgmtScanConfig : MelnoTec.Common.Base.BindableClass
+  public class MgmtScanConfig : BindableClass
   {
     public string TemplateFile { get => GetProperty<string>(); set => SetProperty(value); }
 

@@ -10,7 +10,7 @@ namespace MelnoTec.ERP.Connection
   /// A job run on a schedule: TimeUnit and Interval set how often, and ExecutionAt and
   /// ExecutionDays set when.
   /// </summary>
-  public class MgmtScheduledAction : MelnoTec.Common.Base.BindableClass
+  public class MgmtScheduledAction : BindableClass
   {
     public int Id { get => GetProperty<int>(); set => SetProperty(value); }
 
@@ -63,7 +63,7 @@ namespace MelnoTec.ERP.Connection
   /// One script step with a callback name, its type and raw parameters; it has no State and no
   /// Clone.
   /// </summary>
-  public class MgmtScriptAction : MelnoTec.Common.Base.BindableClass
+  public class MgmtScriptAction : BindableClass
   {
     public string Name { get => GetProperty<string>(); set => SetProperty(value); }
 

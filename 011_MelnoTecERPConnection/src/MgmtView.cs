@@ -11,7 +11,7 @@ namespace MelnoTec.ERP.Connection
   /// change state. Every property is stored through the bindable base, so each set raises a change
   /// notification for bindings.
   /// </summary>
-  public class MgmtView : MelnoTec.Common.Base.BindableClass
+  public class MgmtView : BindableClass
   {
     public int Id { get => GetProperty<int>(); set => SetProperty(value); }
 

@@ -9,7 +9,7 @@ namespace MelnoTec.ERP.Connection
   /// One action offered on a view, in the toolbar, the context menu or both, with an optional
   /// dialog and permission.
   /// </summary>
-  public class MgmtViewAction : MelnoTec.Common.Base.BindableClass
+  public class MgmtViewAction : BindableClass
   {
     public ERPActionType ActionType { get => GetProperty<ERPActionType>(); set => SetProperty(value); }
 

@@ -10,7 +10,7 @@ namespace MelnoTec.ERP.Connection
   /// One column of a view, bound either to table columns or to an interface field, with display and
   /// sort settings.
   /// </summary>
-  public class MgmtViewColumn : MelnoTec.Common.Base.BindableClass
+  public class MgmtViewColumn : BindableClass
   {
     public MgmtViewColumnType Type { get => GetProperty<MgmtViewColumnType>(); set => SetProperty(value); }
 

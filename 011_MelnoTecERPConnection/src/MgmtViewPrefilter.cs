@@ -7,7 +7,7 @@ namespace MelnoTec.ERP.Connection
   /// <summary>
   /// One key and value setting of a prefilter; ConfigType tells how Value is to be read.
   /// </summary>
-  public class MgmtViewPrefilterConfiguration : MelnoTec.Common.Base.BindableClass
+  public class MgmtViewPrefilterConfiguration : BindableClass
   {
     public string Key { get => GetProperty<string>(); set => SetProperty(value); }
 
@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection
   /// <summary>
   /// A named filter applied to a view before display, optionally backed by its own view.
   /// </summary>
-  public class MgmtViewPrefilter : MelnoTec.Common.Base.BindableClass
+  public class MgmtViewPrefilter : BindableClass
   {
     public string Name { get => GetProperty<string>(); set => SetProperty(value); }
 

@@ -9,7 +9,7 @@ namespace MelnoTec.ERP.Connection
   /// <summary>
   /// Virtual group of an application, tied to an entity by EntityId.
   /// </summary>
-  public class MgmtVirtualGroup : MelnoTec.Common.Base.BindableClass
+  public class MgmtVirtualGroup : BindableClass
   {
     public int Id { get => GetProperty<int>(); set => SetProperty(value); }
 
@@ -40,7 +40,7 @@ namespace MelnoTec.ERP.Connection
   /// <summary>
   /// Grants or, when Deny is set, withholds a permission, optionally only when Condition holds.
   /// </summary>
-  public class MgmtPermissionRule : MelnoTec.Common.Base.BindableClass
+  public class MgmtPermissionRule : BindableClass
   {
     public string Permission { get => GetProperty<string>(); set => SetProperty(value); }
 

@@ -14,20 +14,4 @@ namespace MelnoTec.ERP.Connection
         public Dictionary<string, string> Values { get {return GetProperty<Dictionary<string, string>>();} set {SetProperty(value);}}
         public DateTime? Timestamp { get {return GetProperty<DateTime?>();} set {SetProperty(value);}}
     }
-
-	/// <summary>
-	/// Carries a batch of notifications to event handlers; only this assembly can create it.
-	/// </summary>
-	public class NotificationEventArgs : EventArgs
-	{
-		internal NotificationEventArgs(Notification[] notifications)
-		{
-			Notifications = notifications;
-		}
-
-		/// <summary>
-		/// Private setter: handlers read the batch but cannot replace it.
-		/// </summary>
-		public Notification[] Notifications { get; private set; }
-	}
 }

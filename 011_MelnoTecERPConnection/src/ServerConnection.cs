@@ -131,6 +131,7 @@ namespace MelnoTec.ERP.Connection
         public bool WithData { get => GetProperty<bool>(); set => SetProperty(value); }
         public string ExportID { get => GetProperty<string>(); set => SetProperty(value); }
         public string RootDirSuggestion { get => GetProperty<string>(); set => SetProperty(value); }
+        public bool KeepPermission { get => GetProperty<bool>(); set => SetProperty(value); }
         public MgmtExportHistoryEntry[] History { get => GetProperty<MgmtExportHistoryEntry[]>(); set => SetProperty(value); }
     }
 

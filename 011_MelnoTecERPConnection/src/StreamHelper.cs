@@ -1,5 +1,5 @@
 using MelnoTec.Common;
-using MelnoTec.DMS.Globals;
+using static MelnoTec.DMS.Globals;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

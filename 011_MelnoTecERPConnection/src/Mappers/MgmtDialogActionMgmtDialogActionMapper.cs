@@ -5,17 +5,17 @@ namespace MelnoTec.ERP.Connection.Mappers
     /// mapper, so any reference-typed member, such as ExtendedConfiguration, stays shared with the
     /// source.
     /// </summary>
-    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MgmtDialogAction), typeof(global::MgmtDialogAction))]
-    internal class MgmtDialogActionMgmtDialogActionMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MgmtDialogAction, global::MgmtDialogAction>
+    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtDialogAction), typeof(global::MelnoTec.ERP.Connection.MgmtDialogAction))]
+    internal class MgmtDialogActionMgmtDialogActionMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtDialogAction, global::MelnoTec.ERP.Connection.MgmtDialogAction>
     {
-        protected override global::MgmtDialogAction Map(global::MgmtDialogAction source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        protected override global::MelnoTec.ERP.Connection.MgmtDialogAction Map(global::MelnoTec.ERP.Connection.MgmtDialogAction source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
         {
             // A null action maps to null, which keeps null entries in a dialog's Actions array at
             // their positions.
             if(source is null)
                 return null;
             
-            return new global::MgmtDialogAction()
+            return new global::MelnoTec.ERP.Connection.MgmtDialogAction()
             {
                 State = source.State,
                 Name = source.Name,

@@ -7,15 +7,15 @@ namespace MelnoTec.ERP.Connection.Mappers
     /// TableId and InterfaceId are copied apart from the nested objects, so the copy keeps whatever
     /// id and object the source had, even where they disagree.
     /// </summary>
-    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MgmtDialog), typeof(global::MgmtDialog))]
-    internal class MgmtDialogMgmtDialogMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MgmtDialog, global::MgmtDialog>
+    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtDialog), typeof(global::MelnoTec.ERP.Connection.MgmtDialog))]
+    internal class MgmtDialogMgmtDialogMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtDialog, global::MelnoTec.ERP.Connection.MgmtDialog>
     {
-        protected override global::MgmtDialog Map(global::MgmtDialog source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        protected override global::MelnoTec.ERP.Connection.MgmtDialog Map(global::MelnoTec.ERP.Connection.MgmtDialog source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
         {
             if(source is null)
                 return null;
             
-            return new global::MgmtDialog()
+            return new global::MelnoTec.ERP.Connection.MgmtDialog()
             {
                 Id = source.Id,
                 State = source.State,
@@ -23,9 +23,9 @@ namespace MelnoTec.ERP.Connection.Mappers
                 Timestamp = source.Timestamp,
                 ApplicationId = source.ApplicationId,
                 TableId = source.TableId,
-                Table = mapper.Map<global::MgmtTable, global::MgmtTable>(source.Table),
+                Table = mapper.Map<global::MelnoTec.ERP.Connection.MgmtTable, global::MelnoTec.ERP.Connection.MgmtTable>(source.Table),
                 InterfaceId = source.InterfaceId,
-                Interface = mapper.Map<global::MgmtInterface, global::MgmtInterface>(source.Interface),
+                Interface = mapper.Map<global::MelnoTec.ERP.Connection.MgmtInterface, global::MelnoTec.ERP.Connection.MgmtInterface>(source.Interface),
                 Name = source.Name,
                 InternalName = source.InternalName,
                 TableName = source.TableName,
@@ -35,8 +35,8 @@ namespace MelnoTec.ERP.Connection.Mappers
                 LayoutConfig = source.LayoutConfig,
                 Script = source.Script,
                 ShowSystemFields = source.ShowSystemFields,
-                Fields = source.Fields?.Select(a => mapper.Map<global::MgmtDialogField, global::MgmtDialogField>(a))?.ToArray(),
-                Actions = source.Actions?.Select(a => mapper.Map<global::MgmtDialogAction, global::MgmtDialogAction>(a))?.ToArray(),
+                Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtDialogField, global::MelnoTec.ERP.Connection.MgmtDialogField>(a))?.ToArray(),
+                Actions = source.Actions?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtDialogAction, global::MelnoTec.ERP.Connection.MgmtDialogAction>(a))?.ToArray(),
                 IconName = source.IconName,
                 ExtendedConfiguration = source.ExtendedConfiguration,
                 SingleEntityOnly = source.SingleEntityOnly,

@@ -6,15 +6,15 @@ namespace MelnoTec.ERP.Connection.Mappers
     /// Copies an export field. SubFields go back through this same mapping, so a whole tree of
     /// groups and fields is copied to any depth.
     /// </summary>
-    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MgmtExportField), typeof(global::MgmtExportField))]
-    internal class MgmtExportFieldMgmtExportFieldMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MgmtExportField, global::MgmtExportField>
+    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtExportField), typeof(global::MelnoTec.ERP.Connection.MgmtExportField))]
+    internal class MgmtExportFieldMgmtExportFieldMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtExportField, global::MelnoTec.ERP.Connection.MgmtExportField>
     {
-        protected override global::MgmtExportField Map(global::MgmtExportField source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        protected override global::MelnoTec.ERP.Connection.MgmtExportField Map(global::MelnoTec.ERP.Connection.MgmtExportField source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
         {
             if(source is null)
                 return null;
             
-            return new global::MgmtExportField()
+            return new global::MelnoTec.ERP.Connection.MgmtExportField()
             {
                 Name = source.Name,
                 DisplayName = source.DisplayName,
@@ -30,7 +30,7 @@ namespace MelnoTec.ERP.Connection.Mappers
                 Optional = source.Optional,
                 ShowInDialog = source.ShowInDialog,
                 IsGroup = source.IsGroup,
-                SubFields = source.SubFields?.Select(a => mapper.Map<global::MgmtExportField, global::MgmtExportField>(a))?.ToArray()
+                SubFields = source.SubFields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtExportField, global::MelnoTec.ERP.Connection.MgmtExportField>(a))?.ToArray()
             };
         }
     }

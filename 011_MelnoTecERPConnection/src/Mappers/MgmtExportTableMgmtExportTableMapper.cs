@@ -6,19 +6,19 @@ namespace MelnoTec.ERP.Connection.Mappers
     /// Copies an export table. Each of its fields is mapped, so nested SubFields are copied as
     /// well.
     /// </summary>
-    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MgmtExportTable), typeof(global::MgmtExportTable))]
-    internal class MgmtExportTableMgmtExportTableMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MgmtExportTable, global::MgmtExportTable>
+    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtExportTable), typeof(global::MelnoTec.ERP.Connection.MgmtExportTable))]
+    internal class MgmtExportTableMgmtExportTableMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtExportTable, global::MelnoTec.ERP.Connection.MgmtExportTable>
     {
-        protected override global::MgmtExportTable Map(global::MgmtExportTable source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        protected override global::MelnoTec.ERP.Connection.MgmtExportTable Map(global::MelnoTec.ERP.Connection.MgmtExportTable source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
         {
             if(source is null)
                 return null;
             
-            return new global::MgmtExportTable()
+            return new global::MelnoTec.ERP.Connection.MgmtExportTable()
             {
                 FieldName = source.FieldName,
                 DisplayName = source.DisplayName,
-                Fields = source.Fields?.Select(a => mapper.Map<global::MgmtExportField, global::MgmtExportField>(a))?.ToArray()
+                Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtExportField, global::MelnoTec.ERP.Connection.MgmtExportField>(a))?.ToArray()
             };
         }
     }

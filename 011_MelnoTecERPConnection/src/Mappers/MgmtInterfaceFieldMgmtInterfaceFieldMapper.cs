@@ -4,16 +4,16 @@ namespace MelnoTec.ERP.Connection.Mappers
     /// Copies an interface field with plain assignments only, so Mapping and ExtendedConfiguration
     /// are shared with the source if they are reference types.
     /// </summary>
-    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MgmtInterfaceField), typeof(global::MgmtInterfaceField))]
-    internal class MgmtInterfaceFieldMgmtInterfaceFieldMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MgmtInterfaceField, global::MgmtInterfaceField>
+    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtInterfaceField), typeof(global::MelnoTec.ERP.Connection.MgmtInterfaceField))]
+    internal class MgmtInterfaceFieldMgmtInterfaceFieldMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtInterfaceField, global::MelnoTec.ERP.Connection.MgmtInterfaceField>
     {
-        protected override global::MgmtInterfaceField Map(global::MgmtInterfaceField source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        protected override global::MelnoTec.ERP.Connection.MgmtInterfaceField Map(global::MelnoTec.ERP.Connection.MgmtInterfaceField source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
         {
             // A null source gives null, which keeps null entries in an interface's Fields array.
             if(source is null)
                 return null;
             
-            return new global::MgmtInterfaceField()
+            return new global::MelnoTec.ERP.Connection.MgmtInterfaceField()
             {
                 Id = source.Id,
                 FieldName = source.FieldName,

@@ -7,15 +7,15 @@ namespace MelnoTec.ERP.Connection.Mappers
     /// MappingTableId, MappingTableColumnId and MappingViewGroupId ids are copied as they are and
     /// are not checked against the mapped objects.
     /// </summary>
-    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MgmtInterface), typeof(global::MgmtInterface))]
-    internal class MgmtInterfaceMgmtInterfaceMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MgmtInterface, global::MgmtInterface>
+    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtInterface), typeof(global::MelnoTec.ERP.Connection.MgmtInterface))]
+    internal class MgmtInterfaceMgmtInterfaceMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtInterface, global::MelnoTec.ERP.Connection.MgmtInterface>
     {
-        protected override global::MgmtInterface Map(global::MgmtInterface source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        protected override global::MelnoTec.ERP.Connection.MgmtInterface Map(global::MelnoTec.ERP.Connection.MgmtInterface source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
         {
             if(source is null)
                 return null;
             
-            return new global::MgmtInterface()
+            return new global::MelnoTec.ERP.Connection.MgmtInterface()
             {
                 ApplicationId = source.ApplicationId,
                 State = source.State,
@@ -29,11 +29,11 @@ namespace MelnoTec.ERP.Connection.Mappers
                 MappingViewGroupId = source.MappingViewGroupId,
                 Mandatory = source.Mandatory,
                 ExtendedConfiguration = source.ExtendedConfiguration,
-                Fields = source.Fields?.Select(a => mapper.Map<global::MgmtInterfaceField, global::MgmtInterfaceField>(a))?.ToArray(),
-                ReferencingColumn = mapper.Map<global::MgmtTableColumnWithTable, global::MgmtTableColumnWithTable>(source.ReferencingColumn),
+                Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtInterfaceField, global::MelnoTec.ERP.Connection.MgmtInterfaceField>(a))?.ToArray(),
+                ReferencingColumn = mapper.Map<global::MelnoTec.ERP.Connection.MgmtTableColumnWithTable, global::MelnoTec.ERP.Connection.MgmtTableColumnWithTable>(source.ReferencingColumn),
                 HasError = source.HasError,
                 Timestamp = source.Timestamp,
-                InterfaceMapping = mapper.Map<global::MgmtInterfaceMapping, global::MgmtInterfaceMapping>(source.InterfaceMapping)
+                InterfaceMapping = mapper.Map<global::MelnoTec.ERP.Connection.MgmtInterfaceMapping, global::MelnoTec.ERP.Connection.MgmtInterfaceMapping>(source.InterfaceMapping)
             };
         }
     }

@@ -6,15 +6,15 @@ namespace MelnoTec.ERP.Connection.Mappers
     /// Copies a scheduled job, including its run state: LastExecution, ExecutedSuccessfully and
     /// LastMessage. The copy therefore reports the same last run as the source.
     /// </summary>
-    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MgmtScheduledAction), typeof(global::MgmtScheduledAction))]
-    internal class MgmtScheduledActionMgmtScheduledActionMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MgmtScheduledAction, global::MgmtScheduledAction>
+    [global::MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtScheduledAction), typeof(global::MelnoTec.ERP.Connection.MgmtScheduledAction))]
+    internal class MgmtScheduledActionMgmtScheduledActionMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtScheduledAction, global::MelnoTec.ERP.Connection.MgmtScheduledAction>
     {
-        protected override global::MgmtScheduledAction Map(global::MgmtScheduledAction source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        protected override global::MelnoTec.ERP.Connection.MgmtScheduledAction Map(global::MelnoTec.ERP.Connection.MgmtScheduledAction source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
         {
             if(source is null)
                 return null;
             
-            return new global::MgmtScheduledAction()
+            return new global::MelnoTec.ERP.Connection.MgmtScheduledAction()
             {
                 Id = source.Id,
                 Timestamp = source.Timestamp,

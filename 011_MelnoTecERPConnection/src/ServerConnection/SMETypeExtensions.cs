@@ -4,8 +4,6 @@ using System.Reflection;
 using Aqua.Dynamic;
 using Aqua.TypeSystem;
 using MelnoTec.SME.SharedTypes;
-using MelnoTec.ERP.Connection.GlobalViews;
-using MelnoTec.ERP.Connection.GlobalViews.V2;
 using si = MelnoTec.ERP.Connection.ServerV2;
 using st = MelnoTec.SME.SharedTypes;
 

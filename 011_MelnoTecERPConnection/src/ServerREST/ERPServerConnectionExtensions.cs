@@ -1,5 +1,4 @@
 using melnotec = MelnoTec.ERP.Connection.ServerV2;
-using MelnoTec.ERP.Connection.Models;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

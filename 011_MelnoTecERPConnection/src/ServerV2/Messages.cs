@@ -1,4 +1,3 @@
-using MelnoTec.ERP.Connection.Events;
 using System;
 using System.Text.Json.Serialization;
 

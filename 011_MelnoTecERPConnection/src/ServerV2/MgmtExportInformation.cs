@@ -1,4 +1,3 @@
-using MelnoTec.ERP.Connection.ServerV2.Export;
 using System.Text.Json.Serialization;
 
 namespace MelnoTec.ERP.Connection.ServerV2

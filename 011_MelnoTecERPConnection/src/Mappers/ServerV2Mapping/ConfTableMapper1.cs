@@ -1,4 +1,3 @@
-using MelnoTec.Common.Utils;
 using MelnoTec.ERP.Connection.ServerV2;
 using MelnoTec.Mapping.Abstractions;
 using System.Linq;

@@ -5,7 +5,7 @@ using MelnoTec.Mapping.Abstractions;
 namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping;
 
 [GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.ERPFileImportConfig), typeof(Connection.ERPFileImportConfig), IgnoredMembers = [nameof(ERPFileImportConfig.FilenameRegex)])]
-internal partial class ERPFileImportConfigMapper
+internal partial class ERPFileImportConfigMapper : global::MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.ServerV2.ERPFileImportConfig, global::MelnoTec.ERP.Connection.ERPFileImportConfig>
 {
     // Manual Mapping
     private void AfterMapping(MelnoTec.ERP.Connection.ServerV2.ERPFileImportConfig source, Connection.ERPFileImportConfig destination, IMapper mapper)
@@ -22,5 +22,21 @@ internal partial class ERPFileImportConfigMapper
                 destination.ImportFields = source.FieldList.Select(f => new Connection.ERPImportField { InternalName = f, DisplayName = f }).ToArray();
             }
         }
+    }
+
+    protected override global::MelnoTec.ERP.Connection.ERPFileImportConfig Map(global::MelnoTec.ERP.Connection.ServerV2.ERPFileImportConfig source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+    {
+        if (source is null)
+            return null;
+
+        var result = new global::MelnoTec.ERP.Connection.ERPFileImportConfig
+        {
+            Type = source.Type,
+            Name = source.Name,
+            Config = source.Config,
+            ImportFields = source.ImportFields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPImportField, global::MelnoTec.ERP.Connection.ERPImportField>(a)).ToArray(),
+        };
+        AfterMapping(source, result, mapper);
+        return result;
     }
 }

@@ -20,6 +20,42 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             // ERPEntityPropertyMapper1 to pick its value encoding.
             destination.Properties = source.Properties?.Select(p => mapper.Map<ERPEntityPropertyBase, ERPEntityProperty>(p)).ToArray();
         }
+
+        protected override global::MelnoTec.ERP.Connection.ServerV2.ERPEntity Map(global::MelnoTec.ERP.Connection.ERPEntity source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPEntity
+            {
+                __PrivateData = source.__PrivateData,
+                Id = source.Id,
+                Created = source.Created,
+                CreatedBy = source.CreatedBy,
+                CreatedByDisplay = source.CreatedByDisplay,
+                CreatedOnBehalfOf = source.CreatedOnBehalfOf,
+                CreatedOnBehalfOfDisplay = source.CreatedOnBehalfOfDisplay,
+                ExtendedInfo = source.ExtendedInfo,
+                Modified = source.Modified,
+                ModifiedBy = source.ModifiedBy,
+                ModifiedByDisplay = source.ModifiedByDisplay,
+                ModifiedOnBehalfOf = source.ModifiedOnBehalfOf,
+                ModifiedOnBehalfOfDisplay = source.ModifiedOnBehalfOfDisplay,
+                Archived = source.Archived,
+                ArchivedBy = source.ArchivedBy,
+                ArchivedByDisplay = source.ArchivedByDisplay,
+                ArchivedOnBehalfOf = source.ArchivedOnBehalfOf,
+                ArchivedOnBehalfOfDisplay = source.ArchivedOnBehalfOfDisplay,
+                ExpirationDate = source.ExpirationDate,
+                State = mapper.Map<global::MelnoTec.ERP.Connection.EntityState, global::MelnoTec.ERP.Connection.ServerV2.EntityState>(source.State),
+                ActionReference = source.ActionReference,
+                ReferenceState = mapper.Map<global::MelnoTec.ERP.Connection.EntityRefenceState, global::MelnoTec.ERP.Connection.ServerV2.EntityRefenceState>(source.ReferenceState),
+                ReferenceChangeReference = source.ReferenceChangeReference,
+                LockedBy = source.LockedBy,
+            };
+            AfterMapping(source, result, mapper);
+            return result;
+        }
     }
 
     [GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.ERPEntity), typeof(ERPEntity), IgnoredMembers = new[] { nameof(ERPEntity.Properties) })]
@@ -35,6 +71,42 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 return;
             }
             destination.Properties = new System.Collections.ObjectModel.ObservableCollection<ERPEntityPropertyBase>(source.Properties.Select(p => mapper.Map<ERPEntityProperty, ERPEntityPropertyBase>(p)));
+        }
+
+        protected override global::MelnoTec.ERP.Connection.ERPEntity Map(global::MelnoTec.ERP.Connection.ServerV2.ERPEntity source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ERPEntity
+            {
+                __PrivateData = source.__PrivateData,
+                Id = source.Id,
+                Created = source.Created,
+                CreatedBy = source.CreatedBy,
+                CreatedByDisplay = source.CreatedByDisplay,
+                CreatedOnBehalfOf = source.CreatedOnBehalfOf,
+                CreatedOnBehalfOfDisplay = source.CreatedOnBehalfOfDisplay,
+                Modified = source.Modified,
+                ModifiedBy = source.ModifiedBy,
+                ModifiedByDisplay = source.ModifiedByDisplay,
+                ModifiedOnBehalfOf = source.ModifiedOnBehalfOf,
+                ModifiedOnBehalfOfDisplay = source.ModifiedOnBehalfOfDisplay,
+                Archived = source.Archived,
+                ArchivedBy = source.ArchivedBy,
+                ArchivedByDisplay = source.ArchivedByDisplay,
+                ArchivedOnBehalfOf = source.ArchivedOnBehalfOf,
+                ArchivedOnBehalfOfDisplay = source.ArchivedOnBehalfOfDisplay,
+                ExpirationDate = source.ExpirationDate,
+                State = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.EntityState, global::MelnoTec.ERP.Connection.EntityState>(source.State),
+                ActionReference = source.ActionReference,
+                ReferenceState = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.EntityRefenceState, global::MelnoTec.ERP.Connection.EntityRefenceState>(source.ReferenceState),
+                ReferenceChangeReference = source.ReferenceChangeReference,
+                ExtendedInfo = source.ExtendedInfo,
+                LockedBy = source.LockedBy,
+            };
+            AfterMapping(source, result, mapper);
+            return result;
         }
     }
 
@@ -110,7 +182,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             MelnoTec.ERP.Connection.ServerV2.ERPEntityProperty destination = new MelnoTec.ERP.Connection.ServerV2.ERPEntityProperty();
 
             destination.FieldName = sp.FieldName;
-            destination.Type = mapper.Map<Mappers.ServerV2Mapping.ERPStorageType, MelnoTec.ERP.Connection.ServerV2.ERPStorageType>(sp.Type);
+            destination.Type = mapper.Map<global::MelnoTec.ERP.Connection.ERPStorageType, MelnoTec.ERP.Connection.ServerV2.ERPStorageType>(sp.Type);
             // A new dictionary is built so the server object never shares the client's Options
             // instance.
             destination.Options = sp.Options?.Select(k => k).ToDictionary(k => k.Key, v => v.Value) ?? new Dictionary<string, string>();
@@ -137,7 +209,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 case ERPEntityEntityProperty pEntity:
                     // Unlike the reverse direction, a null Entities list stays null here rather
                     // than becoming empty.
-                    destination.Entities = pEntity.Entities?.Select(e => mapper.Map<MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.ERPEntity, MelnoTec.ERP.Connection.ServerV2.ERPEntity>(e)).ToArray();
+                    destination.Entities = pEntity.Entities?.Select(e => mapper.Map<global::MelnoTec.ERP.Connection.ERPEntity, MelnoTec.ERP.Connection.ServerV2.ERPEntity>(e)).ToArray();
                     break;
                 default:
                     // Every concrete property subtype must have a case here; a new subtype added
@@ -160,39 +232,145 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 destination.InternalName = source.DisplayName;
             }
         }
+
+        protected override global::MelnoTec.ERP.Connection.ERPExportConfig Map(global::MelnoTec.ERP.Connection.ServerV2.ERPExportConfig source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ERPExportConfig
+            {
+                InternalName = source.InternalName,
+                DisplayName = source.DisplayName,
+                ExportTypeId = source.ExportTypeId,
+                Version = source.Version,
+                MultiExport = source.MultiExport,
+                Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPExportField, global::MelnoTec.ERP.Connection.ERPExportField>(a)).ToArray(),
+                AdditioanlConfigJson = source.AdditioanlConfigJson,
+                HasPostOperation = source.HasPostOperation,
+            };
+            AfterMapping(source, result, mapper);
+            return result;
+        }
     }
 
     [GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportEntity), typeof(ERPExportEntity))]
     internal class ERPExportEntityMapper : TypeMapperBase<MelnoTec.ERP.Connection.ServerV2.ERPExportEntity, ERPExportEntity>
     {
+        protected override global::MelnoTec.ERP.Connection.ERPExportEntity Map(global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ERPExportEntity
+            {
+                Properties = source.Properties?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty, global::MelnoTec.ERP.Connection.ERPExportProperty>(a)).ToArray(),
+            };
+            return result;
+        }
     }
 
     [GeneratedMapper(typeof(ERPExportEntity), typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportEntity))]
     internal class ERPExportEntityMapper1 : TypeMapperBase<ERPExportEntity, MelnoTec.ERP.Connection.ServerV2.ERPExportEntity>
     {
+        protected override global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity Map(global::MelnoTec.ERP.Connection.ERPExportEntity source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity
+            {
+                Properties = source.Properties?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ERPExportProperty, global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty>(a)).ToArray(),
+            };
+            return result;
+        }
     }
 
     [GeneratedMapper(typeof(ERPExportEntityProperty), typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty))]
     internal class ERPExportEntityPropertyMapper : TypeMapperBase<ERPExportEntityProperty, MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty>
     {
+        protected override global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty Map(global::MelnoTec.ERP.Connection.ERPExportEntityProperty source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty
+            {
+                DataType = mapper.Map<global::MelnoTec.ERP.Connection.ERPDataType, global::MelnoTec.ERP.Connection.ServerV2.ERPDataType>(source.DataType),
+                Properties = mapper.Map<global::System.Collections.Generic.Dictionary<string, string>, global::System.Collections.Generic.Dictionary<string, string>>(source.Properties),
+            };
+            return result;
+        }
     }
 
     [GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty), typeof(ERPExportEntityProperty))]
     internal class ERPExportEntityPropertyMapper1 : TypeMapperBase<MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty, ERPExportEntityProperty>
     {
+        protected override global::MelnoTec.ERP.Connection.ERPExportEntityProperty Map(global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ERPExportEntityProperty
+            {
+                DataType = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPDataType, global::MelnoTec.ERP.Connection.ERPDataType>(source.DataType),
+                Properties = mapper.Map<global::System.Collections.Generic.Dictionary<string, string>, global::System.Collections.Generic.Dictionary<string, string>>(source.Properties),
+            };
+            return result;
+        }
     }
 
     [GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportField), typeof(ERPExportField))]
     internal class ERPExportFieldMapper : TypeMapperBase<MelnoTec.ERP.Connection.ServerV2.ERPExportField, ERPExportField>
     {
+        protected override global::MelnoTec.ERP.Connection.ERPExportField Map(global::MelnoTec.ERP.Connection.ServerV2.ERPExportField source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ERPExportField
+            {
+                Name = source.Name,
+                TableColumnName = source.TableColumnName,
+                Expression = source.Expression,
+                SubFields = source.SubFields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPExportField, global::MelnoTec.ERP.Connection.ERPExportField>(a)).ToArray(),
+            };
+            return result;
+        }
     }
 
     [GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportProperty), typeof(ERPExportProperty))]
     internal class ERPExportPropertyMapper : TypeMapperBase<MelnoTec.ERP.Connection.ServerV2.ERPExportProperty, ERPExportProperty>
     {
+        protected override global::MelnoTec.ERP.Connection.ERPExportProperty Map(global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ERPExportProperty
+            {
+                FieldName = source.FieldName,
+                Value = source.Value,
+                Entities = source.Entities?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity, global::MelnoTec.ERP.Connection.ERPExportEntity>(a)).ToArray(),
+            };
+            return result;
+        }
     }
     [GeneratedMapper(typeof(ERPExportProperty), typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportProperty))]
     internal class ERPExportPropertyMapper1 : TypeMapperBase<ERPExportProperty, MelnoTec.ERP.Connection.ServerV2.ERPExportProperty>
     {
+        protected override global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty Map(global::MelnoTec.ERP.Connection.ERPExportProperty source, global::MelnoTec.Mapping.Abstractions.IMapper mapper)
+        {
+            if (source is null)
+                return null;
+
+            var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty
+            {
+                FieldName = source.FieldName,
+                Value = source.Value,
+                Entities = source.Entities?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ERPExportEntity, global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity>(a)).ToArray(),
+            };
+            return result;
+        }
     }
 }

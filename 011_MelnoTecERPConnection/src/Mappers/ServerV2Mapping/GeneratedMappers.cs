@@ -5,7 +5,6 @@ using ERPConnection = MelnoTec.ERP.Connection;
 using System;
 using ERPConnectionServerV2 = MelnoTec.ERP.Connection.ServerV2;
 using System.Linq;
-using MelnoTec.SME.SharedTypes.Models.API;
 
 namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 {

@@ -6,17 +6,17 @@ using System.Linq;
 namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 {
 	///<summary>
-	/// Mapper from type "MelnoTec.ERP.Connection.ServerV2.MgmtDialog" to "MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog"
+	/// Mapper from type "MelnoTec.ERP.Connection.ServerV2.MgmtDialog" to "global::MelnoTec.ERP.Connection.MgmtDialog"
 	///</summary>
-	[MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.MgmtDialog), typeof(global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog))]
-	internal class MgmtDialogMapper1 : MelnoTec.Mapping.Abstractions.TypeMapperBase<MelnoTec.ERP.Connection.ServerV2.MgmtDialog, global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog>
+	[MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(MelnoTec.ERP.Connection.ServerV2.MgmtDialog), typeof(global::MelnoTec.ERP.Connection.MgmtDialog))]
+	internal class MgmtDialogMapper1 : MelnoTec.Mapping.Abstractions.TypeMapperBase<MelnoTec.ERP.Connection.ServerV2.MgmtDialog, global::MelnoTec.ERP.Connection.MgmtDialog>
 	{
 		/// <summary>
 		/// Converts a server dialog to the client dialog, returning null for null input. This is
 		/// the reverse of MgmtDialogMapper. Member order differs between the two, but the set of
 		/// members is the same and must stay that way.
 		/// </summary>
-		protected override global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog? Map(MelnoTec.ERP.Connection.ServerV2.MgmtDialog? source, MelnoTec.Mapping.Abstractions.IMapper mapper)
+		protected override global::MelnoTec.ERP.Connection.MgmtDialog? Map(MelnoTec.ERP.Connection.ServerV2.MgmtDialog? source, MelnoTec.Mapping.Abstractions.IMapper mapper)
 		{
 			if (source is null)
 			{
@@ -26,17 +26,17 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// Each field element in the Fields list is passed to MgmtDialogFieldMapper through the
 			// shared mapper. A null entry in the server list throws there instead of producing a
 			// null element.
-			var result = new global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog
+			var result = new global::MelnoTec.ERP.Connection.MgmtDialog
 			{
 				Id = source.Id,
-				State = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtChangeState, global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtChangeState>(source.State),
+				State = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtChangeState, global::MelnoTec.ERP.Connection.MgmtChangeState>(source.State),
 				IsInternal = source.IsInternal,
 				Timestamp = source.Timestamp,
 				ApplicationId = source.ApplicationId,
 				TableId = source.TableId,
-				Table = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtTable, global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtTable>(source.Table),
+				Table = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtTable, global::MelnoTec.ERP.Connection.MgmtTable>(source.Table),
 				InterfaceId = source.InterfaceId,
-				Interface = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtInterface, global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtInterface>(source.Interface),
+				Interface = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtInterface, global::MelnoTec.ERP.Connection.MgmtInterface>(source.Interface),
 				Name = source.Name,
 				InternalName = source.InternalName,
 				TableName = source.TableName,
@@ -46,8 +46,8 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				LayoutConfig = source.LayoutConfig,
 				Script = source.Script,
 				ShowSystemFields = source.ShowSystemFields,
-				Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogField, global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialogField>(a)).ToArray(),
-				Actions = source.Actions?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogAction, global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialogAction>(a)).ToArray(),
+				Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogField, global::MelnoTec.ERP.Connection.MgmtDialogField>(a)).ToArray(),
+				Actions = source.Actions?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogAction, global::MelnoTec.ERP.Connection.MgmtDialogAction>(a)).ToArray(),
 				IconName = source.IconName,
 				ExtendedConfiguration = source.ExtendedConfiguration,
 				SingleEntityOnly = source.SingleEntityOnly,

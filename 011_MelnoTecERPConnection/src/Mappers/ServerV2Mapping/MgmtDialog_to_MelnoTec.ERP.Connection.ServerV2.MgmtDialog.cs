@@ -6,17 +6,17 @@ using System.Linq;
 namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 {
 	///<summary>
-	/// Mapper from type "MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog" to "MelnoTec.ERP.Connection.ServerV2.MgmtDialog"
+	/// Mapper from type "global::MelnoTec.ERP.Connection.MgmtDialog" to "MelnoTec.ERP.Connection.ServerV2.MgmtDialog"
 	///</summary>
-	[MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog), typeof(MelnoTec.ERP.Connection.ServerV2.MgmtDialog))]
-	internal class MgmtDialogMapper : MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog, MelnoTec.ERP.Connection.ServerV2.MgmtDialog>
+	[MelnoTec.Mapping.Abstractions.GeneratedMapper(typeof(global::MelnoTec.ERP.Connection.MgmtDialog), typeof(MelnoTec.ERP.Connection.ServerV2.MgmtDialog))]
+	internal class MgmtDialogMapper : MelnoTec.Mapping.Abstractions.TypeMapperBase<global::MelnoTec.ERP.Connection.MgmtDialog, MelnoTec.ERP.Connection.ServerV2.MgmtDialog>
 	{
 		/// <summary>
 		/// Converts a client dialog to the server dialog, returning null for null input. Table and
 		/// Interface are converted as nested objects, while TableId and InterfaceId are copied
 		/// separately. Nothing here checks that an id matches its object.
 		/// </summary>
-		protected override MelnoTec.ERP.Connection.ServerV2.MgmtDialog? Map(global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialog? source, MelnoTec.Mapping.Abstractions.IMapper mapper)
+		protected override MelnoTec.ERP.Connection.ServerV2.MgmtDialog? Map(global::MelnoTec.ERP.Connection.MgmtDialog? source, MelnoTec.Mapping.Abstractions.IMapper mapper)
 		{
 			if (source is null)
 			{
@@ -29,12 +29,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			var result = new MelnoTec.ERP.Connection.ServerV2.MgmtDialog
 			{
 				Id = source.Id,
-				State = mapper.Map<global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtChangeState, global::MelnoTec.ERP.Connection.ServerV2.MgmtChangeState>(source.State),
+				State = mapper.Map<global::MelnoTec.ERP.Connection.MgmtChangeState, global::MelnoTec.ERP.Connection.ServerV2.MgmtChangeState>(source.State),
 				ApplicationId = source.ApplicationId,
 				TableId = source.TableId,
-				Table = mapper.Map<global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtTable, global::MelnoTec.ERP.Connection.ServerV2.MgmtTable>(source.Table),
+				Table = mapper.Map<global::MelnoTec.ERP.Connection.MgmtTable, global::MelnoTec.ERP.Connection.ServerV2.MgmtTable>(source.Table),
 				InterfaceId = source.InterfaceId,
-				Interface = mapper.Map<global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtInterface, global::MelnoTec.ERP.Connection.ServerV2.MgmtInterface>(source.Interface),
+				Interface = mapper.Map<global::MelnoTec.ERP.Connection.MgmtInterface, global::MelnoTec.ERP.Connection.ServerV2.MgmtInterface>(source.Interface),
 				Name = source.Name,
 				InternalName = source.InternalName,
 				TableName = source.TableName,
@@ -44,13 +44,13 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				LayoutConfig = source.LayoutConfig,
 				Script = source.Script,
 				ShowSystemFields = source.ShowSystemFields,
-				Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialogField, global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogField>(a)).ToArray(),
+				Fields = source.Fields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtDialogField, global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogField>(a)).ToArray(),
 				IconName = source.IconName,
 				IsInternal = source.IsInternal,
 				ExtendedConfiguration = source.ExtendedConfiguration,
 				SingleEntityOnly = source.SingleEntityOnly,
 				Timestamp = source.Timestamp,
-				Actions = source.Actions?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.Mappers.ServerV2Mapping.MgmtDialogAction, global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogAction>(a)).ToArray(),
+				Actions = source.Actions?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtDialogAction, global::MelnoTec.ERP.Connection.ServerV2.MgmtDialogAction>(a)).ToArray(),
 				HasError = source.HasError,
 			};
 

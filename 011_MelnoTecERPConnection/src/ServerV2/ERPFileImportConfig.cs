@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+namespace MelnoTec.ERP.Connection.ServerV2
+{
+    /// <summary>
+    /// Wire form of ERPFileImportConfig: how files of one type are imported into a view.
+    /// </summary>
+    [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    internal class ERPFileImportConfig
+    {
+        [JsonPropertyName("type")]
+        public string Type { get; set; }
+        [JsonPropertyName("name")]
+        public string Name { get; set; }
+        [JsonPropertyName("filenameRegex")]
+        public string FilenameRegex { get; set; }
+        [JsonPropertyName("config")]
+        public string Config { get; set; }
+        [JsonPropertyName("importFields")]
+        public ERPImportField[] ImportFields { get; set; }
+    }
+}
