@@ -233,6 +233,7 @@ namespace MelnoTec.DMS.PAC
             pac.zipFile = new ZipFile();
             pac.Guard = new PacRecord(1);
             pac.Guard.SetName(pac.CreateWorkingDirectory());
+            pac.Guard.SetDescription(CurrentUser + " (" + Environment.MachineName + ")");
             pac.Guard.SetPrimary(true);
 
             var state = new PacState();
