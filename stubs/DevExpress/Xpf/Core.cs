@@ -1,9 +1,14 @@
-// Stand-in for DevExpress (DevExpress.Xpf.Core): windows, decorators, tab control, theme and splash screen
-// helpers as plain WPF elements; nothing of their own is rendered.
+// Stand-in for DevExpress (DevExpress.Xpf.Core): windows, decorators, tab control, theme, splash screen and layout
+// helpers as plain WPF elements and classes; nothing of their own is rendered.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
+using System.Windows.Media;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI;
 
@@ -31,13 +36,25 @@ namespace DevExpress.Xpf.Core
     {
     }
 
-    public class DXTabControl : System.Windows.Controls.Primitives.Selector
+    public class DXTabControl : Selector
     {
     }
 
     public class DXTabItem : HeaderedContentControl
     {
     }
+
+    public enum HeaderLocation { None, Left, Top, Right, Bottom }
+
+    public class TabControlViewBase : DependencyObject
+    {
+    }
+
+    public class TabControlMultiLineView : TabControlViewBase
+    {
+    }
+
+    public enum TabContentCacheMode { None, CacheAllTabs, CacheTabsOnSelecting }
 
     public class BackgroundPanel : ContentControl
     {
@@ -62,7 +79,6 @@ namespace DevExpress.Xpf.Core
 
     public class ThemeManager : DependencyObject
     {
-        // Read through reflection by the desktop client at start.
         static object buildInStylesLock = new object();
     }
 
@@ -78,11 +94,68 @@ namespace DevExpress.Xpf.Core
     {
     }
 
+    public static class ThemedMessageBox
+    {
+    }
+
     public static class CompatibilitySettings
     {
     }
 
     public class DialogService : ServiceBase
+    {
+    }
+
+    public enum SplashScreenClosingMode { Default, OnParentClosed, ManualOnly }
+
+    public class SplashScreenOwner
+    {
+    }
+
+    public class WindowContentHolder : ContentControl
+    {
+    }
+
+    public class CancelRoutedEventArgs : RoutedEventArgs
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Core.Native
+{
+    public static class LayoutHelper
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Core.Commands
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Core.FilteringUI
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Core.DataProcessing
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.DataView.Native
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
     {
     }
 }

@@ -1,0 +1,504 @@
+// Stand-in for DevExpress (Pdf, RichEdit, Spreadsheet, Office, CodeParser and their WPF viewers): the document
+// types and members callers use; no document engine and no rendering.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.IO;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace DevExpress.Pdf
+{
+    public class PdfDocumentProcessor : IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    public class PdfDocument
+    {
+    }
+
+    public class PdfPage
+    {
+    }
+
+    public class PdfPoint
+    {
+    }
+
+    public class PdfRectangle
+    {
+    }
+
+    public class PdfOrientedRectangle
+    {
+    }
+
+    public class PdfRGBColor
+    {
+    }
+
+    public class PdfPrinterSettings
+    {
+    }
+
+    public enum PdfPrintPageOrientation { Auto, Portrait, Landscape }
+
+    public enum PdfPrintScaleMode { ActualSize, Fit, CustomScale }
+
+    public class PdfForm
+    {
+    }
+
+    public class PdfImage
+    {
+    }
+
+    public class PdfXObject
+    {
+    }
+
+    public class PdfFileAttachment
+    {
+    }
+
+    public class PdfTransformationMatrix
+    {
+    }
+
+    public abstract class PdfCommand
+    {
+    }
+
+    public class PdfCommandGroup : PdfCommand
+    {
+    }
+
+    public class PdfModifyTransformationMatrixCommand : PdfCommand
+    {
+    }
+
+    public class PdfPaintImageCommand : PdfCommand
+    {
+    }
+
+    public class PdfPaintXObjectCommand : PdfCommand
+    {
+    }
+
+    public class PdfSaveGraphicsStateCommand : PdfCommand
+    {
+    }
+
+    public class PdfRestoreGraphicsStateCommand : PdfCommand
+    {
+    }
+
+    public class PdfPageRenderingParameters
+    {
+    }
+
+    public class PdfDocumentPosition
+    {
+    }
+
+    public class PdfDocumentArea
+    {
+    }
+
+    public class PdfTextSelection
+    {
+    }
+
+    public interface IPdfPage
+    {
+    }
+
+    public class PdfPageWord
+    {
+    }
+
+    public interface IPdfDocumentSelectionResults
+    {
+    }
+
+    public class PdfDocumentSelectionResults : IPdfDocumentSelectionResults
+    {
+    }
+
+    public class PdfTextMarkupAnnotationBuilder
+    {
+    }
+
+    public enum PdfTextMarkupAnnotationType { Highlight, Underline, StrikeOut, Squiggly }
+
+    public class PdfACompatibility
+    {
+    }
+}
+
+namespace DevExpress.Pdf.Native
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Pdf.ContentGeneration.Commands
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.DocumentViewer
+{
+    public abstract class DocumentViewerControl : Control
+    {
+    }
+
+    public enum ZoomMode { Custom, ActualSize, FitToWidth, FitToVisible, PageLevel }
+
+    public enum ScrollIntoViewMode { Edge, Center, TopLeft }
+}
+
+namespace DevExpress.Xpf.PdfViewer
+{
+    public class PdfViewerControl : DevExpress.Xpf.DocumentViewer.DocumentViewerControl
+    {
+    }
+
+    public class PdfDocumentViewModel
+    {
+    }
+
+    public class PdfPageViewModel
+    {
+    }
+
+    public class UriOpeningEventArgs : EventArgs
+    {
+    }
+
+    public interface IHighlightWord
+    {
+    }
+
+    public interface IHighlighting
+    {
+    }
+}
+
+namespace DevExpress.Xpf.PdfViewer.Native.InkAnnotation
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Office
+{
+    public enum DocumentUnit { Document, Inch, Millimeter, Centimeter, Point }
+}
+
+namespace DevExpress.Office.Utils
+{
+    public static class Units
+    {
+    }
+
+    public class OfficeImage
+    {
+    }
+
+    public enum OfficeImageFormat { None, Png, Jpeg, Gif, Bmp, Tiff, Emf, Wmf, Icon, Exif, MemoryBmp }
+}
+
+namespace DevExpress.Office.Services
+{
+    public interface IUriStreamService
+    {
+    }
+
+    public interface IUriStreamProvider
+    {
+    }
+
+    public interface IUriProvider
+    {
+    }
+}
+
+namespace DevExpress.Office.Internal
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Office.Import
+{
+    public interface IImporterOptions
+    {
+    }
+
+    public interface IImporter<TFormat, TResult>
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit
+{
+    public enum DocumentFormat { Undefined, PlainText, Rtf, Html, OpenXml, Mht, WordML, Doc, OpenDocument, ePub, FlatOpc, Doct, Dotx, Dotm, Docm, Dot }
+
+    public interface IRichEditDocumentServer
+    {
+    }
+
+    public class RichEditDocumentServer : IRichEditDocumentServer, IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    public enum RichEditRulerVisibility { Auto, Visible, Hidden }
+
+    public class DocumentHelper
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.API.Native
+{
+    public class Document
+    {
+    }
+
+    public class SubDocument
+    {
+    }
+
+    public class DocumentRange
+    {
+    }
+
+    public class DocumentPosition
+    {
+    }
+
+    public class Section
+    {
+    }
+
+    public class CharacterProperties
+    {
+    }
+
+    public class SyntaxHighlightToken
+    {
+    }
+
+    public class SyntaxHighlightProperties
+    {
+    }
+
+    public class MhtDocumentImporterOptions
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.Services
+{
+    public interface ISyntaxHighlightService
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.Commands
+{
+    public abstract class RichEditCommand
+    {
+    }
+
+    public class NextPageCommand : RichEditCommand
+    {
+    }
+
+    public class PreviousPageCommand : RichEditCommand
+    {
+    }
+
+    public class StartOfDocumentCommand : RichEditCommand
+    {
+    }
+
+    public enum RichEditCommandId { None }
+}
+
+namespace DevExpress.XtraRichEdit.Export
+{
+    public class HtmlDocumentExporterOptions
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.Import
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.Internal
+{
+    public interface IDocumentImportManagerService
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.Layout
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.Model
+{
+    public class DocumentModel
+    {
+    }
+
+    public interface IDocumentModel
+    {
+    }
+}
+
+namespace DevExpress.XtraRichEdit.Model.History
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.RichEdit
+{
+    public class RichEditControl : Control
+    {
+    }
+
+    public class RichEditUICommand
+    {
+    }
+}
+
+namespace DevExpress.Spreadsheet
+{
+    public class Workbook : IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    public class DefinedNameConflictResolvingEventArgs : EventArgs
+    {
+    }
+}
+
+namespace DevExpress.Spreadsheet.Model
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraSpreadsheet.Layout
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Spreadsheet
+{
+    public class SpreadsheetControl : Control
+    {
+    }
+
+    public class SpreadsheetUICommand
+    {
+    }
+}
+
+namespace DevExpress.CodeParser
+{
+    public class SourceStringReader
+    {
+    }
+
+    public abstract class LanguageElement
+    {
+    }
+
+    public interface IElement
+    {
+    }
+
+    public interface IMethodCallStatement
+    {
+    }
+
+    public class Method : LanguageElement
+    {
+    }
+
+    public class PrimitiveExpression : LanguageElement
+    {
+    }
+
+    public enum PrimitiveType { Undefined, String, Char, Boolean, Int32, Int64, Double, Decimal, Single, Null }
+
+    public class Token
+    {
+    }
+
+    public class CategorizedToken : Token
+    {
+    }
+
+    public class TokenCollection : List<Token>
+    {
+    }
+
+    public enum TokenCategory { Unknown, Text, Keyword, Operator, PreprocessorKeyword, String, Number, Comment, XmlComment, Identifier, CssComment, CssKeyword, CssPropertyName, CssPropertyValue, CssSelector, CssStringValue, HtmlAttributeName, HtmlAttributeValue, HtmlComment, HtmlEntity, HtmlOperator, HtmlServerSideScript, HtmlString, HtmlTagDelimiter, HtmlElementName }
+
+    public interface ITokenCategoryHelper
+    {
+    }
+
+    public static class TokenCategoryHelperFactory
+    {
+    }
+
+    public enum ParserLanguageID { None, CSharp, Basic, JavaScript, Html, Xml, Css }
+
+    public static class ParserLanguage
+    {
+    }
+}
+
+namespace DevExpress.CodeParser.JavaScript
+{
+    public class JavaScriptParser
+    {
+    }
+}

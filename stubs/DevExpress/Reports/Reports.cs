@@ -1,0 +1,319 @@
+// Stand-in for DevExpress (XtraReports, XtraPrinting, report designer and printing viewers): report, band, control,
+// parameter and export-option types with the members callers use; no layout engine and no rendering.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.IO;
+using System.Drawing;
+using System.Windows.Controls;
+
+namespace DevExpress.XtraReports
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraReports.UI
+{
+    public class XtraReport : Component
+    {
+    }
+
+    public abstract class Band : Component
+    {
+    }
+
+    public class DetailBand : Band
+    {
+    }
+
+    public class TopMarginBand : Band
+    {
+    }
+
+    public class BottomMarginBand : Band
+    {
+    }
+
+    public abstract class XRControl : Component
+    {
+    }
+
+    public class XRPictureBox : XRControl
+    {
+    }
+
+    public class XRPdfContent : XRControl
+    {
+    }
+
+    public class FormattingRule : Component
+    {
+    }
+
+    public interface IReportStorage
+    {
+    }
+
+    public class FilterComponentPropertiesEventArgs : EventArgs
+    {
+    }
+
+    public delegate void FilterComponentPropertiesEventHandler(object sender, FilterComponentPropertiesEventArgs e);
+}
+
+namespace DevExpress.XtraReports.Parameters
+{
+    public class Parameter : Component
+    {
+    }
+}
+
+namespace DevExpress.XtraReports.Security
+{
+    public class ScriptPermissionManager
+    {
+    }
+
+    public enum ExecutionMode { Deny, Unrestricted }
+}
+
+namespace DevExpress.XtraReports.Expressions
+{
+    public class ExpressionBindingDescriptor
+    {
+    }
+}
+
+namespace DevExpress.XtraReports.Import
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraReports.Native.ExpressionEditor
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraReports.UserDesigner
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraPrinting
+{
+    public abstract class ExportOptionsBase
+    {
+    }
+
+    public class PdfExportOptions : ExportOptionsBase
+    {
+    }
+
+    public class HtmlExportOptions : ExportOptionsBase
+    {
+    }
+
+    public class MhtExportOptions : HtmlExportOptions
+    {
+    }
+
+    public class RtfExportOptions : ExportOptionsBase
+    {
+    }
+
+    public abstract class TextExportOptionsBase : ExportOptionsBase
+    {
+    }
+
+    public class TextExportOptions : TextExportOptionsBase
+    {
+    }
+
+    public class CsvExportOptions : TextExportOptionsBase
+    {
+    }
+
+    public class CsvExportOptionsEx : CsvExportOptions
+    {
+    }
+
+    public abstract class XlExportOptionsBase : ExportOptionsBase
+    {
+    }
+
+    public class XlsExportOptions : XlExportOptionsBase
+    {
+    }
+
+    public class XlsxExportOptions : XlExportOptionsBase
+    {
+    }
+
+    public class XlsxExportOptionsEx : XlsxExportOptions
+    {
+    }
+
+    public class ImageExportOptions : ExportOptionsBase
+    {
+    }
+
+    public enum SheetAreaType { Header, DataArea, GroupHeader, GroupFooter, TotalFooter }
+}
+
+namespace DevExpress.XtraPrinting.BarCode
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraPrinting.Drawing
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraPrinting.Native
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraPrinting.Serialization
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.XtraPrinting.Shape.Native
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Printing
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Printing.Core
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Printing.Preview
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Printing.ServiceModel.DataContracts
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Printing
+{
+    public static class PrintHelper
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Printing.Native
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Reports
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Reports.UserDesigner
+{
+    public class ReportDesigner : Control
+    {
+    }
+
+    public class ReportDesignerDocument : Control
+    {
+    }
+
+    public interface IReportDesignerUI
+    {
+    }
+
+    public interface IReportProvider
+    {
+    }
+
+    public interface IReportSerializer
+    {
+    }
+
+    public class SaveFileResult
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Reports.UserDesigner.FieldList
+{
+    public class FieldListNodeBase
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Reports.UserDesigner.Native
+{
+    public class TypeSpecificsToImageSourceConverter
+    {
+    }
+}
+
+namespace DevExpress.Xpf.ReportDesigner
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}

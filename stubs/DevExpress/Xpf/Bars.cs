@@ -1,0 +1,214 @@
+// Stand-in for DevExpress (DevExpress.Xpf.Bars, Ribbon, Docking, Layout, Controls): bar items, menus, ribbon window,
+// dock layout and wizard as plain WPF elements holding what callers set; nothing of their own is rendered.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.Collections.ObjectModel;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using DevExpress.Xpf.Core;
+
+namespace DevExpress.Xpf.Bars
+{
+    public interface IBarItem
+    {
+    }
+
+    public abstract class BarItem : FrameworkContentElement, IBarItem
+    {
+    }
+
+    public class BarButtonItem : BarItem
+    {
+    }
+
+    public class BarCheckItem : BarButtonItem
+    {
+    }
+
+    public class BarSubItem : BarItem
+    {
+    }
+
+    public class BarStaticItem : BarItem
+    {
+    }
+
+    public class BarItemSeparator : BarItem
+    {
+    }
+
+    public class BarLinkContainerItem : BarItem
+    {
+    }
+
+    public abstract class BarItemLinkBase : FrameworkContentElement, IBarItem
+    {
+    }
+
+    public class BarItemLink : BarItemLinkBase
+    {
+    }
+
+    public class BarButtonItemLink : BarItemLink
+    {
+    }
+
+    public class BarItemLinkSeparator : BarItemLinkBase
+    {
+    }
+
+    public class BarManager : Control
+    {
+    }
+
+    public class ToolBarControl : ItemsControl
+    {
+    }
+
+    public class PopupMenu : Popup
+    {
+    }
+
+    public class PopupMenuInfo
+    {
+    }
+
+    public class ToggleButton : System.Windows.Controls.Primitives.ToggleButton
+    {
+    }
+
+    public class ContextMenu : PopupMenu
+    {
+    }
+
+    public enum GlyphSize { Default, Small, Medium, Large, Custom }
+
+    public enum BarItemDisplayMode { Default, Content, ContentAndGlyph }
+
+    public class ItemClickEventArgs : RoutedEventArgs
+    {
+    }
+
+    public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
+
+    public abstract class BarManagerControllerActionBase : DependencyObject
+    {
+    }
+
+    public class InsertBarItemAction : BarManagerControllerActionBase
+    {
+    }
+
+    public class RemoveAction : BarManagerControllerActionBase
+    {
+    }
+
+    public class RemoveBarItemAndLinkAction : BarManagerControllerActionBase
+    {
+    }
+
+    public static class DefaultColumnMenuItemNames
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Bars.Native
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Ribbon
+{
+    public class DXRibbonWindow : DXWindow
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Docking
+{
+    public class DockLayoutManager : Control
+    {
+    }
+
+    public abstract class BaseLayoutItem : Control
+    {
+    }
+
+    public class LayoutPanel : BaseLayoutItem
+    {
+    }
+
+    public class LayoutGroup : BaseLayoutItem
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Docking.Base
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Layout.Core
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Layout.Core.Platform
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Layout.Native
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Xpf.LayoutControl
+{
+    public class LayoutControl : Panel
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Controls
+{
+    public class Wizard : ItemsControl
+    {
+    }
+
+    public class WizardPage : ContentControl
+    {
+    }
+
+    public class WelcomeWizardPage : WizardPage
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Wizard
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
