@@ -279,6 +279,9 @@ namespace Program.Tests.PAC
         public void OpensAnUnclosedArchiveOnlyToRecoverOrIgnoreItsLastSession()
         {
             PACFile pac = NewArchive("a.pac", "pw");
+            // Nothing is pending right after saving.
+            File.Copy(PathOf("a.pac"), PathOf("saved.pac"));
+            Assert.False(PACFile.Open(progress, PathOf("saved.pac"), "pw").ReadOnly);
             // Not in the file yet, only in the working directory's snapshot.
             pac.CreateFolder(RootFolder, "Nachher");
             Assert.Equal(PacErrorType.AlreadyOpen, Assert.Throws<PacException>(() => PACFile.Open(progress, PathOf("a.pac"), "pw")).Type);

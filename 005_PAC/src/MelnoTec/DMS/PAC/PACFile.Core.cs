@@ -179,14 +179,17 @@ namespace MelnoTec.DMS.PAC
                 if (Guard.IsLocked())
                     readOnlyFlag = true;
 
-                // A primary header on opening means the last writer did not close the archive.
+                // A primary header on opening means the last writer did not close the archive. Its
+                // working directory holds a snapshot when changes were not written yet; without the
+                // directory it is unknown whether any were.
                 string recoveryDir = null;
                 if (!readOnlyFlag && Guard.IsPrimary()) {
                     string dir = Guard.GetName();
-                    bool recoverable = !String.IsNullOrEmpty(dir) && Directory.Exists(dir) && Directory.GetFiles(dir, "state.*.lck").Length > 0;
+                    bool dirExists = !String.IsNullOrEmpty(dir) && Directory.Exists(dir);
+                    bool recoverable = dirExists && Directory.GetFiles(dir, "state.*.lck").Length > 0;
                     if (recoverable && (openType == OpenType.DoRecovery || openType == OpenType.OverrideReadOnly))
                         recoveryDir = dir;
-                    else if (openType != OpenType.IgnoreRecovery && openType != OpenType.OverrideReadOnly)
+                    else if ((recoverable || !dirExists) && openType != OpenType.IgnoreRecovery && openType != OpenType.OverrideReadOnly)
                         throw new PacException(-170, recoverable ? PacErrorType.NotClosedRecoverable : PacErrorType.NotClosedNotRecoverable, filePath);
                 }
 
