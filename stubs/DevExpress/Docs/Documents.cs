@@ -4,7 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -133,10 +135,6 @@ namespace DevExpress.Pdf
     }
 
     public enum PdfTextMarkupAnnotationType { Highlight, Underline, StrikeOut, Squiggly }
-
-    public class PdfACompatibility
-    {
-    }
 }
 
 namespace DevExpress.Pdf.Native
@@ -168,6 +166,10 @@ namespace DevExpress.Xpf.DocumentViewer
 
 namespace DevExpress.Xpf.PdfViewer
 {
+    public class PdfPresenterControl : Control
+    {
+    }
+
     public class PdfViewerControl : DevExpress.Xpf.DocumentViewer.DocumentViewerControl
     {
     }
@@ -255,6 +257,13 @@ namespace DevExpress.Office.Import
 
 namespace DevExpress.XtraRichEdit
 {
+    public class BeforeExportEventArgs : EventArgs
+    {
+        public object Options { get; set; }
+    }
+
+    public enum RichEditViewType { Simple, Draft, PrintLayout }
+
     public enum DocumentFormat { Undefined, PlainText, Rtf, Html, OpenXml, Mht, WordML, Doc, OpenDocument, ePub, FlatOpc, Doct, Dotx, Dotm, Docm, Dot }
 
     public interface IRichEditDocumentServer
@@ -391,6 +400,10 @@ namespace DevExpress.XtraRichEdit.Model.History
 
 namespace DevExpress.Xpf.RichEdit
 {
+    public class PopupMenuShowingEventArgs : RoutedEventArgs
+    {
+    }
+
     public class RichEditControl : Control
     {
     }
@@ -408,6 +421,14 @@ namespace DevExpress.Spreadsheet
     }
 
     public class DefinedNameConflictResolvingEventArgs : EventArgs
+    {
+    }
+}
+
+namespace DevExpress.Spreadsheet.Formulas
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
     {
     }
 }
@@ -441,6 +462,10 @@ namespace DevExpress.Xpf.Spreadsheet
 
 namespace DevExpress.CodeParser
 {
+    public class MethodReferenceExpression : LanguageElement
+    {
+    }
+
     public class SourceStringReader
     {
     }

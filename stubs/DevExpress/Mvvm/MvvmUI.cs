@@ -4,7 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
@@ -12,6 +14,10 @@ using DevExpress.Mvvm.UI.Interactivity;
 
 namespace DevExpress.Mvvm
 {
+    public static class MessageBoxServicePlatformExtensions
+    {
+    }
+
     public interface INotification
     {
     }
@@ -33,6 +39,10 @@ namespace DevExpress.Mvvm
 
 namespace DevExpress.Mvvm.UI
 {
+    public static class LayoutTreeHelper
+    {
+    }
+
     public class NotificationService : ServiceBase, INotificationService
     {
     }
@@ -64,6 +74,14 @@ namespace DevExpress.Mvvm.Native
 }
 
 namespace DevExpress.Mvvm.POCO
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace DevExpress.Mvvm.LightweightPubSubMessengerExtensions
 {
     // Imported by callers; none of its types is used.
     internal static class NamespaceMarker

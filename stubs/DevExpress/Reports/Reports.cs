@@ -4,27 +4,33 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.IO;
 using System.Drawing;
 using System.Windows.Controls;
 
 namespace DevExpress.XtraReports
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public static class DataSourceManager
     {
     }
 }
 
 namespace DevExpress.XtraReports.UI
 {
+    public enum DataBindingMode { Bindings, Expressions, ExpressionsAdvanced }
+
     public class XtraReport : Component
     {
     }
 
     public abstract class Band : Component
     {
+        public float Dpi { get; set; }
+        public float HeightF { get; set; }
+        public string Name { get; set; }
     }
 
     public class DetailBand : Band
@@ -89,6 +95,14 @@ namespace DevExpress.XtraReports.Expressions
     }
 }
 
+namespace DevExpress.XtraReports.Configuration
+{
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace DevExpress.XtraReports.Import
 {
     // Imported by callers; none of its types is used.
@@ -115,6 +129,8 @@ namespace DevExpress.XtraReports.UserDesigner
 
 namespace DevExpress.XtraPrinting
 {
+    public enum PdfACompatibility { None, PdfA1b, PdfA2b, PdfA3b }
+
     public abstract class ExportOptionsBase
     {
     }
@@ -170,8 +186,6 @@ namespace DevExpress.XtraPrinting
     public class ImageExportOptions : ExportOptionsBase
     {
     }
-
-    public enum SheetAreaType { Header, DataArea, GroupHeader, GroupFooter, TotalFooter }
 }
 
 namespace DevExpress.XtraPrinting.BarCode

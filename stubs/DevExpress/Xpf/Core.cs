@@ -4,7 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
@@ -123,6 +125,10 @@ namespace DevExpress.Xpf.Core
 
 namespace DevExpress.Xpf.Core.Native
 {
+    public static class ImageHelper
+    {
+    }
+
     public static class LayoutHelper
     {
     }

@@ -4,26 +4,67 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors.Settings;
+using DevExpress.Data.Helpers;
 
 namespace DevExpress.Xpf.Editors
 {
+    public abstract class EditStrategyBase
+    {
+    }
+
+    public class DateEditStrategy : EditStrategyBase
+    {
+    }
+
+    public class ProcessNewValueEventArgs : RoutedEventArgs
+    {
+    }
+
     public interface IBaseEdit
     {
+        object EditValue { get; set; }
+        bool IsReadOnly { get; set; }
+        event EditValueChangedEventHandler EditValueChanged;
+        event RoutedEventHandler EditorActivated;
     }
 
     public abstract class BaseEdit : Control, IBaseEdit
     {
+        public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register("EditValue", typeof(object), typeof(BaseEdit));
+        public object EditValue { get => (object)GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
+        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(BaseEdit));
+        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
+        public static readonly DependencyProperty DisplayFormatStringProperty = DependencyProperty.Register("DisplayFormatString", typeof(string), typeof(BaseEdit));
+        public string DisplayFormatString { get => (string)GetValue(DisplayFormatStringProperty); set => SetValue(DisplayFormatStringProperty, value); }
+        public static readonly DependencyProperty EditSettingsProperty = DependencyProperty.Register("EditSettings", typeof(BaseEditSettings), typeof(BaseEdit));
+        public BaseEditSettings EditSettings { get => (BaseEditSettings)GetValue(EditSettingsProperty); set => SetValue(EditSettingsProperty, value); }
+        public event EditValueChangedEventHandler EditValueChanged;
+        public event EditValueChangingEventHandler EditValueChanging;
+        public event RoutedEventHandler EditorActivated;
+        public event ValidationEventHandler Validate;
+        public virtual void DoValidate() { }
     }
 
     public abstract class TextEditBase : BaseEdit
     {
+        public void SelectAll() { }
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextEditBase));
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public static readonly DependencyProperty MaskTypeProperty = DependencyProperty.Register("MaskType", typeof(MaskType), typeof(TextEditBase));
+        public MaskType MaskType { get => (MaskType)GetValue(MaskTypeProperty); set => SetValue(MaskTypeProperty, value); }
+        public static readonly DependencyProperty MaskProperty = DependencyProperty.Register("Mask", typeof(string), typeof(TextEditBase));
+        public string Mask { get => (string)GetValue(MaskProperty); set => SetValue(MaskProperty, value); }
+        public static readonly DependencyProperty ShowToolTipForTrimmedTextProperty = DependencyProperty.Register("ShowToolTipForTrimmedText", typeof(bool), typeof(TextEditBase));
+        public bool ShowToolTipForTrimmedText { get => (bool)GetValue(ShowToolTipForTrimmedTextProperty); set => SetValue(ShowToolTipForTrimmedTextProperty, value); }
     }
 
     public class TextEdit : TextEditBase
@@ -32,10 +73,23 @@ namespace DevExpress.Xpf.Editors
 
     public class ButtonEdit : TextEdit
     {
+        public static readonly DependencyProperty IsTextEditableProperty = DependencyProperty.Register("IsTextEditable", typeof(bool), typeof(ButtonEdit), new PropertyMetadata(true));
+        public bool IsTextEditable { get => (bool)GetValue(IsTextEditableProperty); set => SetValue(IsTextEditableProperty, value); }
+        public ObservableCollection<ButtonInfoBase> Buttons { get; } = new ObservableCollection<ButtonInfoBase>();
     }
 
     public abstract class PopupBaseEdit : ButtonEdit
     {
+        public void ShowPopup() { }
+        public void ClosePopup() { }
+        public virtual void CancelPopup() { }
+        public event OpenPopupEventHandler PopupOpening;
+        public event RoutedEventHandler PopupOpened;
+        public event RoutedEventHandler PopupClosed;
+        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(DataTemplate), typeof(PopupBaseEdit));
+        public DataTemplate PopupContentTemplate { get => (DataTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
+        public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register("IsPopupOpen", typeof(bool), typeof(PopupBaseEdit));
+        public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
     }
 
     public abstract class LookUpEditBase : PopupBaseEdit
@@ -44,6 +98,7 @@ namespace DevExpress.Xpf.Editors
 
     public class ComboBoxEdit : LookUpEditBase
     {
+        protected virtual void OnPopupOpened() { }
     }
 
     public class DateEdit : PopupBaseEdit
@@ -84,6 +139,13 @@ namespace DevExpress.Xpf.Editors
 
     public class ButtonInfo : ButtonInfoBase
     {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(ButtonInfo));
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonInfo));
+        public object CommandParameter { get => (object)GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public static readonly DependencyProperty GlyphKindProperty = DependencyProperty.Register("GlyphKind", typeof(GlyphKind), typeof(ButtonInfo));
+        public GlyphKind GlyphKind { get => (GlyphKind)GetValue(GlyphKindProperty); set => SetValue(GlyphKindProperty, value); }
+        public event RoutedEventHandler Click;
     }
 
     public enum GlyphKind { None, User, Apply, Cancel, Clear, DropDown, Edit, Down, Left, Next, Last, Plus, Minus, Redo, Refresh, Right, Search, Undo, Up, Prev, First, Regular }
@@ -100,6 +162,8 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
+    public delegate void EditValueChangingEventHandler(object sender, EditValueChangingEventArgs e);
+
     public class OpenPopupEventArgs : RoutedEventArgs
     {
     }
@@ -114,6 +178,8 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
+    public delegate void ValidationEventHandler(object sender, ValidationEventArgs e);
+
     public class CustomDisplayTextEventArgs : RoutedEventArgs
     {
     }
@@ -124,14 +190,21 @@ namespace DevExpress.Xpf.Editors
 
     public class ColorCollection : List<Color>
     {
+        public ColorCollection() { }
+        public ColorCollection(IEnumerable<System.Windows.Media.Color> colors) : base(colors) { }
     }
 
     public class ColorPalette
     {
+        public ColorPalette(string name, IEnumerable<System.Windows.Media.Color> colors) { Name = name; Colors = new ColorCollection(colors); }
+        public string Name { get; }
+        public ColorCollection Colors { get; }
+        public static ColorPalette CreateGradientPalette(string name, ColorCollection colors) => new CustomPalette(name, colors);
     }
 
     public class CustomPalette : ColorPalette
     {
+        public CustomPalette(string name, IEnumerable<System.Windows.Media.Color> colors) : base(name, colors) { }
     }
 
     public class PaletteCollection : List<ColorPalette>
@@ -140,6 +213,7 @@ namespace DevExpress.Xpf.Editors
 
     public static class PredefinedColorCollections
     {
+        public static ColorCollection Standard { get; } = new ColorCollection();
     }
 
     public class LookUpEditableItem
@@ -159,6 +233,9 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public class ButtonEditSettings : TextEditSettings
     {
+        public static readonly DependencyProperty AllowDefaultButtonProperty = DependencyProperty.Register("AllowDefaultButton", typeof(bool), typeof(ButtonEditSettings), new PropertyMetadata(true));
+        public bool AllowDefaultButton { get => (bool)GetValue(AllowDefaultButtonProperty); set => SetValue(AllowDefaultButtonProperty, value); }
+        public ObservableCollection<ButtonInfoBase> Buttons { get; } = new ObservableCollection<ButtonInfoBase>();
     }
 
     public abstract class PopupBaseEditSettings : ButtonEditSettings
@@ -200,6 +277,10 @@ namespace DevExpress.Xpf.Editors.Settings
 
 namespace DevExpress.Xpf.Editors.Filtering
 {
+    public static class FilterControlHelpers
+    {
+    }
+
     public class ColumnFilterInfoBase
     {
     }
@@ -211,6 +292,17 @@ namespace DevExpress.Xpf.Editors.Filtering
 
 namespace DevExpress.Xpf.Editors.Helpers
 {
+    public class AsyncVisibleListWrapper
+    {
+        public AsyncListWrapper Wrapper { get; }
+    }
+
+    public enum EditorOptimizationMode { Disabled, Simple, Extended }
+
+    public class LocalaizableCriteriaToStringProcessor
+    {
+    }
+
     public interface ILookUpService
     {
     }
@@ -222,6 +314,8 @@ namespace DevExpress.Xpf.Editors.Helpers
 
 namespace DevExpress.Xpf.Editors.Validation
 {
+    public enum InvalidValueBehavior { AllowLeaveEditor, WaitForValidValue }
+
     public class BaseValidationError
     {
     }
@@ -250,8 +344,7 @@ namespace DevExpress.Xpf.Editors.EditStrategy
 
 namespace DevExpress.Xpf.Editors.Native
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class FieldAndHighlightingString
     {
     }
 }
@@ -288,8 +381,7 @@ namespace DevExpress.Xpf.Editors.DateNavigator.Controls
 
 namespace DevExpress.Xpf.Editors.ExpressionEditor
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class ExpressionEditorContainer : Control
     {
     }
 }

@@ -4,7 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -17,6 +19,26 @@ using DevExpress.Xpf.Editors.Filtering;
 
 namespace DevExpress.Xpf.Grid
 {
+    public enum WaitIndicatorType { None, Panel, Row }
+
+    public class GridControlLocalizer
+    {
+    }
+
+    public static class GridColumnTypeHelper
+    {
+    }
+
+    public class CustomComboBoxItem
+    {
+    }
+
+    public enum TableViewHitTest { None, Row, RowCell, ColumnHeader, ColumnHeaderPanel, GroupRow, DataArea }
+
+    public class RowFilterEventArgs : EventArgs
+    {
+    }
+
     public abstract class DataControlBase : Control
     {
     }
@@ -63,6 +85,49 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class ColumnBase : BaseColumn
     {
+        public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register("FieldName", typeof(string), typeof(ColumnBase));
+        public string FieldName { get => (string)GetValue(FieldNameProperty); set => SetValue(FieldNameProperty, value); }
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ColumnBase));
+        public object Header { get => (object)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public static readonly DependencyProperty HeaderCaptionProperty = DependencyProperty.Register("HeaderCaption", typeof(string), typeof(ColumnBase));
+        public string HeaderCaption { get => (string)GetValue(HeaderCaptionProperty); set => SetValue(HeaderCaptionProperty, value); }
+        public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(ColumnBase));
+        public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
+        public static readonly DependencyProperty HeaderTemplateSelectorProperty = DependencyProperty.Register("HeaderTemplateSelector", typeof(DataTemplateSelector), typeof(ColumnBase));
+        public DataTemplateSelector HeaderTemplateSelector { get => (DataTemplateSelector)GetValue(HeaderTemplateSelectorProperty); set => SetValue(HeaderTemplateSelectorProperty, value); }
+        public static readonly DependencyProperty EditSettingsProperty = DependencyProperty.Register("EditSettings", typeof(BaseEditSettings), typeof(ColumnBase));
+        public BaseEditSettings EditSettings { get => (BaseEditSettings)GetValue(EditSettingsProperty); set => SetValue(EditSettingsProperty, value); }
+        public static readonly DependencyProperty CellTemplateProperty = DependencyProperty.Register("CellTemplate", typeof(DataTemplate), typeof(ColumnBase));
+        public DataTemplate CellTemplate { get => (DataTemplate)GetValue(CellTemplateProperty); set => SetValue(CellTemplateProperty, value); }
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(ColumnBase), new PropertyMetadata(true));
+        public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
+        public static readonly DependencyProperty VisibleIndexProperty = DependencyProperty.Register("VisibleIndex", typeof(int), typeof(ColumnBase));
+        public int VisibleIndex { get => (int)GetValue(VisibleIndexProperty); set => SetValue(VisibleIndexProperty, value); }
+        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register("AllowEditing", typeof(bool), typeof(ColumnBase), new PropertyMetadata(true));
+        public bool AllowEditing { get => (bool)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
+        public static readonly DependencyProperty ReadOnlyProperty = DependencyProperty.Register("ReadOnly", typeof(bool), typeof(ColumnBase));
+        public bool ReadOnly { get => (bool)GetValue(ReadOnlyProperty); set => SetValue(ReadOnlyProperty, value); }
+        public static readonly DependencyProperty ColumnFilterModeProperty = DependencyProperty.Register("ColumnFilterMode", typeof(ColumnFilterMode), typeof(ColumnBase));
+        public ColumnFilterMode ColumnFilterMode { get => (ColumnFilterMode)GetValue(ColumnFilterModeProperty); set => SetValue(ColumnFilterModeProperty, value); }
+        public static readonly DependencyProperty FilterPopupModeProperty = DependencyProperty.Register("FilterPopupMode", typeof(FilterPopupMode), typeof(ColumnBase));
+        public FilterPopupMode FilterPopupMode { get => (FilterPopupMode)GetValue(FilterPopupModeProperty); set => SetValue(FilterPopupModeProperty, value); }
+        public static readonly DependencyProperty SortOrderProperty = DependencyProperty.Register("SortOrder", typeof(ColumnSortOrder), typeof(ColumnBase));
+        public ColumnSortOrder SortOrder { get => (ColumnSortOrder)GetValue(SortOrderProperty); set => SetValue(SortOrderProperty, value); }
+        public static readonly DependencyProperty SortIndexProperty = DependencyProperty.Register("SortIndex", typeof(int), typeof(ColumnBase), new PropertyMetadata(-1));
+        public int SortIndex { get => (int)GetValue(SortIndexProperty); set => SetValue(SortIndexProperty, value); }
+        public static readonly DependencyProperty SortModeProperty = DependencyProperty.Register("SortMode", typeof(ColumnSortMode), typeof(ColumnBase));
+        public ColumnSortMode SortMode { get => (ColumnSortMode)GetValue(SortModeProperty); set => SetValue(SortModeProperty, value); }
+        public static readonly DependencyProperty FixedProperty = DependencyProperty.Register("Fixed", typeof(FixedStyle), typeof(ColumnBase));
+        public FixedStyle Fixed { get => (FixedStyle)GetValue(FixedProperty); set => SetValue(FixedProperty, value); }
+        public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(GridColumnWidth), typeof(ColumnBase));
+        public GridColumnWidth Width { get => (GridColumnWidth)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
+        public static readonly DependencyProperty IsSmartProperty = DependencyProperty.Register("IsSmart", typeof(bool), typeof(ColumnBase));
+        public bool IsSmart { get => (bool)GetValue(IsSmartProperty); set => SetValue(IsSmartProperty, value); }
+        public static readonly DependencyProperty UnboundTypeProperty = DependencyProperty.Register("UnboundType", typeof(UnboundColumnType), typeof(ColumnBase));
+        public UnboundColumnType UnboundType { get => (UnboundColumnType)GetValue(UnboundTypeProperty); set => SetValue(UnboundTypeProperty, value); }
+        public static readonly DependencyProperty UnboundExpressionProperty = DependencyProperty.Register("UnboundExpression", typeof(string), typeof(ColumnBase));
+        public string UnboundExpression { get => (string)GetValue(UnboundExpressionProperty); set => SetValue(UnboundExpressionProperty, value); }
+        public Type FieldType { get; } = typeof(object);
     }
 
     public class GridColumn : ColumnBase
@@ -366,6 +431,17 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
+    public class EditFormRowData
+    {
+    }
+
+    public class ViewProperties
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Grid.DragDrop
+{
     public class TreeListDragOverEventArgs : EventArgs
     {
     }
@@ -378,17 +454,6 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    public class EditFormRowData
-    {
-    }
-
-    public class ViewProperties
-    {
-    }
-}
-
-namespace DevExpress.Xpf.Grid.DragDrop
-{
     public class GridDragOverEventArgs : EventArgs
     {
     }
@@ -404,8 +469,7 @@ namespace DevExpress.Xpf.Grid.DragDrop
 
 namespace DevExpress.Xpf.Grid.TreeList
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class TreeListUnboundColumnDataEventArgs : EventArgs
     {
     }
 }

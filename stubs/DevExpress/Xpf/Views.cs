@@ -4,7 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -12,6 +14,20 @@ using DevExpress.Data.Filtering;
 
 namespace DevExpress.Xpf.PivotGrid
 {
+    public enum FieldColumnTotalsLocation { Far, Near }
+
+    public enum FieldRowTotalsLocation { Far, Near, Tree }
+
+    public enum FieldSortOrder { Ascending, Descending }
+
+    public class PivotCellEventArgs : EventArgs
+    {
+    }
+
+    public class SortByCondition
+    {
+    }
+
     public class PivotGridControl : Control
     {
     }
@@ -45,8 +61,7 @@ namespace DevExpress.Xpf.PivotGrid
 
 namespace DevExpress.Xpf.PivotGrid.Internal
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class PivotGridWpfData
     {
     }
 }
@@ -69,8 +84,7 @@ namespace DevExpress.Xpf.PivotGrid.WpfCloudDataSource
 
 namespace DevExpress.XtraPivotGrid
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class PivotChartDataSource
     {
     }
 }
@@ -109,8 +123,7 @@ namespace DevExpress.PivotGrid
 
 namespace DevExpress.PivotGrid.DataCalculation
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public interface ICustomFunctionsProvider
     {
     }
 }
@@ -167,6 +180,10 @@ namespace DevExpress.PivotGrid.ServerMode
 
 namespace DevExpress.PivotGrid.ServerMode.Queryable
 {
+    public interface ICustomFunctionExpandableToSimple
+    {
+    }
+
     public class QueryableQueryExecutor
     {
     }
@@ -186,8 +203,12 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
 
 namespace DevExpress.Xpf.Charts
 {
+    public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year }
+
     public class ChartControl : Control
     {
+        public void ExportToImage(string filePath, DevExpress.XtraPrinting.ImageExportOptions options) { }
+        public void ExportToPdf(string filePath) { }
     }
 
     public enum HorizontalPosition { LeftOutside, Left, Center, Right, RightOutside }
@@ -197,6 +218,10 @@ namespace DevExpress.Xpf.Charts
 
 namespace DevExpress.Xpf.Scheduling
 {
+    public class DataSource : DependencyObject
+    {
+    }
+
     public class SchedulerControl : Control
     {
     }
@@ -276,6 +301,8 @@ namespace DevExpress.Xpf.Scheduling.VisualData
 
 namespace DevExpress.XtraScheduler
 {
+    public enum SchedulerGroupType { None, Date, Resource }
+
     public class Appointment
     {
     }
@@ -331,6 +358,10 @@ namespace DevExpress.Xpf.Map
 
 namespace DevExpress.Xpf.Core.ConditionalFormatting
 {
+    public class Format : DependencyObject
+    {
+    }
+
     public class ColorScaleFormat
     {
     }
@@ -395,14 +426,17 @@ namespace DevExpress.Xpf.Core.ServerMode
 
 namespace DevExpress.Xpf.Core.ServerMode.Native
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class WcfInstantFeedbackDataSourceWrapper
     {
     }
 }
 
 namespace DevExpress.Xpf.ExpressionEditor.Native
 {
+    public class FieldsPresenterTemplateSelector : System.Windows.Controls.DataTemplateSelector
+    {
+    }
+
     public class DocumentationControl : Control
     {
     }
