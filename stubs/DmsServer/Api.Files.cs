@@ -1,0 +1,739 @@
+// Stand-in for the DMS server (not the real server): the file system calls of the DMS client
+// (entries, folders, files and their contents and versions, move, rename, copy, delete, locks),
+// the metadata fields, the permissions and the search, each checked against the user's
+// permissions and announced on the notification sockets.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+
+namespace DmsServer
+{
+    internal partial class Api
+    {
+        private static readonly char[] InvalidNameChars = @"\/:*?""<>|".ToCharArray();
+
+        private Reply HandleFiles(Request req, JsonElement body, Session s)
+        {
+            if (Match(req, "POST", "dms/FileBrowser/GetChildEntries") != null)
+                return GetChildEntries(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/GetEntries") != null)
+                return Entries(body.Strs("ids"), e => Deny(s, e, ReadRight(e)), e => ToEntry(e), "entries");
+            if (Match(req, "POST", "dms/FileBrowser/CreateFolder") != null)
+                return CreateFolder(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/GetFolders") != null)
+                return Entries(body.Strs("ids"), e => e.Type != EntryType.Folder ? Reply.Error(RequestResultType.InvalidId) : Deny(s, e, Credential.ReadFolder), e => ToFolder(s, e), "info");
+            if (Match(req, "POST", "dms/FileBrowser/GetFiles") != null)
+                return Entries(body.Strs("ids"), e => e.Type != EntryType.File ? Reply.Error(RequestResultType.InvalidId) : Deny(s, e, Credential.Read), e => ToFile(s, e), "info");
+            if (Match(req, "POST", "dms/FileBrowser/ModifyFile") != null)
+                return ModifyFile(s, body);
+            if (Match(req, "PUT", "dms/File") != null)
+                return CreateFile(s, req);
+            if (Match(req, "POST", "dms/File") != null)
+                return UpdateFile(s, req);
+            if (Match(req, "GET", "dms/File") != null)
+                return Download(s, req);
+            if (Match(req, "POST", "dms/FileBrowser/GetVersions") != null)
+                return GetVersions(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/GetVersion") != null)
+                return GetVersion(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/CreateVersion") != null)
+                return CreateVersion(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/MoveEntry") != null)
+                return MoveEntry(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/RenameEntry") != null)
+                return RenameEntry(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/CopyEntries") != null)
+                return CopyEntries(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/DeleteEntries") != null)
+                return Delete(s, body.Strs("ids"), EntryType.File | EntryType.Folder, false);
+            if (Match(req, "POST", "dms/FileBrowser/RemoveFile") != null)
+                return Delete(s, new[] { body.Str("id") }, EntryType.File, false);
+            if (Match(req, "POST", "dms/FileBrowser/RemoveFolder") != null)
+                return Delete(s, new[] { body.Str("id") }, EntryType.Folder, true);
+            if (Match(req, "POST", "dms/FileBrowser/AcquireLock") != null)
+                return AcquireLock(s, body);
+            if (Match(req, "POST", "dms/FileBrowser/ReleaseLock") != null)
+                return ReleaseLock(s, body);
+            if (Match(req, "POST", "dms/Metadata/CreateFieldGroup") != null)
+                return CreateField(s, body.Str("parent"), new MetaField { Name = body.Str("name") }, EntryType.FieldGroup);
+            if (Match(req, "POST", "dms/Metadata/CreateField") != null)
+                return CreateField(s, body.Str("parent"), Json.Deserialize<MetaField>(body.Get("field")), EntryType.Field);
+            if (Match(req, "POST", "dms/Metadata/GetFieldData") != null)
+                return Entries(body.Strs("ids"), e => e.Type != EntryType.Field ? Reply.Error(RequestResultType.FieldNotExists) : null, ToField, "entries", RequestResultType.FieldNotExists);
+            if (Match(req, "POST", "dms/Metadata/UpdateFieldData") != null)
+                return UpdateField(s, Json.Deserialize<MetaField>(body.Get("data")));
+            if (Match(req, "POST", "dms/Credentials/GetCredentials") != null)
+                return Entries(new[] { body.Str("id") }, e => null, e => Store.Split(m_store.Effective(s.User, e)), "credentials", single: true);
+            if (Match(req, "POST", "dms/Credentials/GetRules") != null)
+                return GetRules(s, body.Str("id"));
+            if (Match(req, "POST", "dms/Search/AdvancedSearchQuery") != null)
+                return Search(s, body.Str("query"));
+            return null;
+        }
+
+        #region Helpers
+
+        private Reply Deny(Session s, Entry e, Credential needed) =>
+            (m_store.Effective(s.User, e) & needed) == needed ? null : Reply.Error(RequestResultType.PermissionDenied);
+
+        private static Credential ReadRight(Entry e) => e.Type == EntryType.Folder ? Credential.ReadFolder : e.Type == EntryType.File ? Credential.Read : 0;
+
+        /// <summary>What changing, moving away or deleting an entry needs.</summary>
+        private static Credential ChangeRight(Entry e, bool delete = false) =>
+            e.Type == EntryType.Folder ? Credential.ModifyFolder : e.Type == EntryType.File ? (delete ? Credential.Delete : Credential.Write) : Credential.ModifyFields;
+
+        /// <summary>What adding an entry of a type into a container needs.</summary>
+        private static Credential CreateRight(EntryType type) =>
+            type == EntryType.Folder ? Credential.ModifyFolder : type == EntryType.File ? Credential.Create : Credential.ModifyFields;
+
+        private static LockInfo ActiveLock(Entry e) => e.Lock != null && (e.Lock.Expires == null || e.Lock.Expires > DateTime.Now) ? e.Lock : null;
+
+        /// <summary>A session lock belongs to its session, a permanent lock to its user.</summary>
+        private static bool HeldByOther(Session s, Entry e)
+        {
+            var l = ActiveLock(e);
+            return l != null && (l.Flags.HasFlag(LockFlags.SessionLock) ? l.SessionId != s.Id : l.LockedBy != s.User.Name);
+        }
+
+        private static Reply Locked(Session s, Entry e) => HeldByOther(s, e) ? Reply.Error(RequestResultType.AlreadyLocked, 0, "Locked by " + e.Lock.LockedBy) : null;
+
+        /// <summary>A valid name that no other entry beside it carries (names compare without case).</summary>
+        private Reply CheckName(string parentId, string name, Entry self, EntryType type)
+        {
+            if (string.IsNullOrWhiteSpace(name) || name.IndexOfAny(InvalidNameChars) >= 0)
+                return Reply.Error(RequestResultType.InvalidName);
+            if (m_store.Children(parentId).Any(c => c != self && string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)))
+                return Reply.Error(type == EntryType.Folder ? RequestResultType.FolderExists : type == EntryType.File ? RequestResultType.FileExists
+                    : type == EntryType.FieldGroup ? RequestResultType.FieldGroupExists : RequestResultType.FieldExists);
+            return null;
+        }
+
+        /// <summary>Which kinds of entries a container takes: folders hold folders and files, field groups groups and fields.</summary>
+        private static bool Holds(Entry parent, EntryType type) =>
+            parent != null && (parent.Type == EntryType.Folder ? (type == EntryType.Folder || type == EntryType.File)
+                : parent.Type == EntryType.FieldGroup && (type == EntryType.FieldGroup || type == EntryType.Field));
+
+        /// <summary>Field values may only name fields that exist.</summary>
+        private Reply CheckFields(IEnumerable<FieldData> fields) =>
+            fields != null && fields.Any(f => m_store.Find(f.FieldId)?.Type != EntryType.Field) ? Reply.Error(RequestResultType.FieldNotExists) : null;
+
+        private Entry NewEntry(Session s, Entry parent, string name, EntryType type)
+        {
+            var now = DateTime.Now;
+            var e = new Entry { Id = Guid.NewGuid().ToString(), Parent = parent.Id, Name = name, Type = type, Created = now, CreatedBy = s.User.Name, Timestamp = now };
+            m_store.Entries[e.Id] = e;
+            return e;
+        }
+
+        private static void Touch(Session s, Entry e)
+        {
+            e.Modified = e.Timestamp = DateTime.Now;
+            e.ModifiedBy = s.User.Name;
+        }
+
+        /// <summary>
+        /// Looks up entries by id, checks each and answers with the converted list under the given
+        /// name (or the single value), or the first refusal.
+        /// </summary>
+        private Reply Entries<T>(string[] ids, Func<Entry, Reply> check, Func<Entry, T> convert, string name,
+            RequestResultType missing = RequestResultType.NotExists, bool single = false)
+        {
+            var result = new List<T>();
+            foreach (var id in ids)
+            {
+                var e = m_store.Find(id);
+                if (e == null)
+                    return Reply.Error(missing);
+                var refused = check(e);
+                if (refused != null)
+                    return refused;
+                result.Add(convert(e));
+            }
+            return Reply.Ok(new Dictionary<string, object> { { name, single ? (object)result.Single() : result.ToArray() } });
+        }
+
+        /// <summary>
+        /// Tells the sessions that may see the entry's parent that an entry was added, removed,
+        /// changed or (un)locked there.
+        /// </summary>
+        private void Notify(NotificationType type, Entry e, string parentId = null)
+        {
+            parentId = parentId ?? e.Parent;
+            var parent = m_store.Find(parentId);
+            var text = Json.Serialize(new SocketMessage
+            {
+                Type = "Notification",
+                Data = new Notification { Type = type, Values = new Dictionary<string, string> { { "parent", parentId }, { "item", e.Id } } },
+            });
+            foreach (var s in m_store.Sessions.Where(x => x.Notifications != null))
+            {
+                if (parent != null && parent.Type == EntryType.Folder && (m_store.Effective(s.User, parent) & Credential.ReadFolder) == 0)
+                    continue;
+                try
+                {
+                    s.Notifications.SendText(text);
+                }
+                catch (Exception)
+                {
+                    s.Notifications = null;   // the client went away
+                }
+            }
+        }
+
+        #endregion
+
+        #region Conversions
+
+        private FileSystemEntry ToEntry(Entry e)
+        {
+            var children = m_store.Children(e.Id).ToList();
+            bool container = (e.Type & EntryType.Container) != 0;
+            return new FileSystemEntry
+            {
+                Id = e.Id,
+                Name = e.Name,
+                Parent = e.Parent,
+                Type = e.Type,
+                Timestamp = e.Timestamp,
+                Lock = ActiveLock(e),
+                NumChildren = container ? (uint)children.Count(c => (c.Type & EntryType.Container) == 0) : (uint)e.Versions.Count,
+                NumContainers = container ? (uint)children.Count(c => (c.Type & EntryType.Container) != 0) : 0,
+            };
+        }
+
+        private FolderInfo ToFolder(Session s, Entry e)
+        {
+            m_store.Paths(e, out var path, out var guidPath);
+            var children = m_store.Children(e.Id).ToList();
+            return new FolderInfo
+            {
+                Name = e.Name, Id = e.Id, Created = e.Created, CreatedBy = e.CreatedBy, Modified = e.Modified, ModifiedBy = e.ModifiedBy,
+                StopInheritance = e.StopInheritance, Path = path, GuidPath = guidPath,
+                NumFiles = children.Count(c => c.Type == EntryType.File), NumFolders = children.Count(c => c.Type == EntryType.Folder),
+                Lock = ActiveLock(e), Configuration = new Dictionary<string, string>(), Credentials = Store.Split(m_store.Effective(s.User, e)),
+            };
+        }
+
+        private static FieldData[] ToFieldData(Entry e, string version, Dictionary<string, string> values) =>
+            values.Select(kv => new FieldData { FileId = e.Id, Version = version, FieldId = kv.Key, Data = kv.Value }).ToArray();
+
+        private FileDataInfo ToFile(Session s, Entry e)
+        {
+            m_store.Paths(e, out var path, out var guidPath);
+            return new FileDataInfo
+            {
+                Name = e.Name, Id = e.Id, Created = e.Created, CreatedBy = e.CreatedBy, Modified = e.Modified, ModifiedBy = e.ModifiedBy,
+                Size = e.Content.LongLength, MaxVersion = e.MaxVersion, Hash = e.Hash, Path = path, GuidPath = guidPath,
+                FieldData = ToFieldData(e, Versions.Zero, e.FieldValues), Lock = ActiveLock(e), OnLastVersion = e.OnLastVersion,
+                BinaryVersion = "", Credentials = Store.Split(m_store.Effective(s.User, e)),
+            };
+        }
+
+        private static VersionInfo ToVersion(Entry e, FileVersion v) => new VersionInfo
+        {
+            Id = e.Id, Version = v.Version, Created = v.Created, CreatedBy = v.CreatedBy, Size = v.Content.LongLength, Hash = v.Hash,
+            FieldData = ToFieldData(e, v.Version, v.FieldValues), BinaryVersion = v.Version,
+        };
+
+        private MetaField ToField(Entry e) => new MetaField
+        {
+            Id = e.Id, Name = e.Name, Type = e.FieldType, Config = e.Config, ReadOnly = e.ReadOnly,
+            Num = m_store.Children(e.Parent).OrderBy(c => c.Created).ToList().IndexOf(e),
+        };
+
+        #endregion
+
+        #region Folders and entries
+
+        private Reply GetChildEntries(Session s, JsonElement body)
+        {
+            var parent = m_store.Find(body.Str("parent") ?? Store.RootFolderId);
+            if (parent == null || (parent.Type & EntryType.Container) == 0)
+                return Reply.Error(RequestResultType.InvalidParent);
+            var refused = Deny(s, parent, ReadRight(parent));
+            if (refused != null)
+                return refused;
+            var types = (EntryType)body.Num("types");
+            return Reply.Ok(new
+            {
+                credentials = Store.Split(m_store.Effective(s.User, parent)),
+                entries = m_store.Children(parent.Id).Where(c => (c.Type & types) != 0).OrderBy(c => c.Name).Select(ToEntry).ToArray(),
+            });
+        }
+
+        private Reply CreateFolder(Session s, JsonElement body)
+        {
+            var parent = m_store.Find(body.Str("parent") ?? Store.RootFolderId);
+            if (!Holds(parent, EntryType.Folder))
+                return Reply.Error(RequestResultType.InvalidParent);
+            var name = Json.Deserialize<FolderInfo>(body.Get("info"))?.Name;
+            var refused = Deny(s, parent, CreateRight(EntryType.Folder)) ?? CheckName(parent.Id, name, null, EntryType.Folder);
+            if (refused != null)
+                return refused;
+            var e = NewEntry(s, parent, name, EntryType.Folder);
+            Notify(NotificationType.FSEntryAdded, e);
+            return Reply.Ok(new { id = e.Id });
+        }
+
+        private Reply MoveEntry(Session s, JsonElement body)
+        {
+            var e = m_store.Find(body.Str("id"));
+            if (e == null || e.Parent == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var target = m_store.Find(body.Str("newParent") ?? e.Parent);
+            if (!Holds(target, e.Type) || m_store.IsBelow(target, e.Id))
+                return Reply.Error(RequestResultType.InvalidParent);
+            var name = body.Str("newName") ?? e.Name;
+            var refused = Deny(s, e, ChangeRight(e, true)) ?? Deny(s, target, CreateRight(e.Type)) ?? Locked(s, e) ?? CheckName(target.Id, name, e, e.Type);
+            if (refused != null)
+                return refused;
+            var old = e.Parent;
+            e.Parent = target.Id;
+            e.Name = name;
+            e.Timestamp = DateTime.Now;
+            Notify(NotificationType.FSEntryRemoved, e, old);
+            Notify(NotificationType.FSEntryAdded, e);
+            return Reply.Ok();
+        }
+
+        private Reply RenameEntry(Session s, JsonElement body)
+        {
+            var e = m_store.Find(body.Str("id"));
+            if (e == null || e.Parent == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var name = body.Str("newName");
+            var refused = Deny(s, e, ChangeRight(e)) ?? Locked(s, e) ?? CheckName(e.Parent, name, e, e.Type);
+            if (refused != null)
+                return refused;
+            e.Name = name;
+            Touch(s, e);
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        /// <summary>Copies files and folders (with all they hold) into a folder under their names.</summary>
+        private Reply CopyEntries(Session s, JsonElement body)
+        {
+            var target = m_store.Find(body.Str("destination"));
+            if (target?.Type != EntryType.Folder)
+                return Reply.Error(RequestResultType.InvalidParent);
+            var sources = body.Strs("ids").Select(m_store.Find).ToList();
+            foreach (var e in sources)
+            {
+                if (e == null || e.Parent == null || !Holds(target, e.Type))
+                    return Reply.Error(RequestResultType.NotExists);
+                if (m_store.IsBelow(target, e.Id))
+                    return Reply.Error(RequestResultType.InvalidParent);
+                var refused = Deny(s, e, ReadRight(e)) ?? Deny(s, target, CreateRight(e.Type)) ?? CheckName(target.Id, e.Name, null, e.Type);
+                if (refused != null)
+                    return refused;
+            }
+            foreach (var e in sources)
+                Notify(NotificationType.FSEntryAdded, Copy(s, e, target));
+            return Reply.Ok();
+        }
+
+        private Entry Copy(Session s, Entry e, Entry target)
+        {
+            var c = NewEntry(s, target, e.Name, e.Type);
+            c.Content = e.Content;
+            c.Hash = e.Hash;
+            c.MaxVersion = e.MaxVersion;
+            c.OnLastVersion = e.OnLastVersion;
+            foreach (var kv in e.FieldValues)
+                c.FieldValues[kv.Key] = kv.Value;
+            c.Versions.AddRange(e.Versions.Select(v => new FileVersion { Version = v.Version, Content = v.Content, Hash = v.Hash, Created = v.Created, CreatedBy = v.CreatedBy, FieldValues = new Dictionary<string, string>(v.FieldValues) }));
+            foreach (var child in m_store.Children(e.Id).ToList())
+                Copy(s, child, c);
+            return c;
+        }
+
+        /// <summary>Deletes entries with all they hold; an empty folder only, where asked.</summary>
+        private Reply Delete(Session s, string[] ids, EntryType types, bool onlyEmpty)
+        {
+            var entries = ids.Select(m_store.Find).ToList();
+            foreach (var e in entries)
+            {
+                if (e == null || e.Parent == null)
+                    return Reply.Error(RequestResultType.NotExists);
+                if ((e.Type & types) == 0)
+                    return Reply.Error(RequestResultType.InvalidId);
+                if (onlyEmpty && m_store.Children(e.Id).Any())
+                    return Reply.Error(RequestResultType.NotEmpty);
+                var refused = Deny(s, e, ChangeRight(e, true)) ?? m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).Select(x => Locked(s, x)).FirstOrDefault(r => r != null);
+                if (refused != null)
+                    return refused;
+            }
+            foreach (var e in entries)
+            {
+                foreach (var x in m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).ToList())
+                    m_store.Entries.Remove(x.Id);
+                Notify(NotificationType.FSEntryRemoved, e);
+            }
+            return Reply.Ok();
+        }
+
+        #endregion
+
+        #region Files and versions
+
+        private Entry FindFile(string id) => m_store.Find(id) is Entry e && e.Type == EntryType.File ? e : null;
+
+        private Reply ModifyFile(Session s, JsonElement body)
+        {
+            var info = Json.Deserialize<FileDataInfo>(body.Get("info"));
+            var e = FindFile(info?.Id);
+            if (e == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? CheckFields(info.FieldData)
+                ?? (info.Name != null ? CheckName(e.Parent, info.Name, e, e.Type) : null);
+            if (refused != null)
+                return refused;
+            e.Name = info.Name ?? e.Name;
+            if (info.FieldData != null)
+            {
+                e.FieldValues.Clear();
+                foreach (var f in info.FieldData)
+                    e.FieldValues[f.FieldId] = f.Data;
+            }
+            Touch(s, e);
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        /// <summary>
+        /// The uploaded content: the request body, which ends with the MD5 of what precedes it
+        /// when the client says withHash; null when that hash does not match.
+        /// </summary>
+        private static byte[] Upload(Request req)
+        {
+            if (!req.Query.TryGetValue("withHash", out var withHash) || withHash != "true")
+                return req.Body;
+            if (req.Body.Length < 16)
+                return null;
+            var data = req.Body.Take(req.Body.Length - 16).ToArray();
+            using (var md5 = MD5.Create())
+                return md5.ComputeHash(data).SequenceEqual(req.Body.Skip(data.Length)) ? data : null;
+        }
+
+        private Reply CreateFile(Session s, Request req)
+        {
+            req.Query.TryGetValue("parent", out var parentId);
+            req.Query.TryGetValue("name", out var name);
+            var parent = m_store.Find(parentId);
+            if (!Holds(parent, EntryType.File))
+                return Reply.Error(RequestResultType.InvalidParent);
+            var metadata = req.Header("metadata");
+            var fields = metadata == null ? null : Json.Deserialize<FieldData[]>(Uri.UnescapeDataString(metadata));
+            var refused = Deny(s, parent, CreateRight(EntryType.File)) ?? CheckName(parent.Id, name, null, EntryType.File) ?? CheckFields(fields);
+            if (refused != null)
+                return refused;
+            var data = Upload(req);
+            if (data == null)
+                return Reply.Error(RequestResultType.DataCorrupted);
+            var e = NewEntry(s, parent, name, EntryType.File);
+            e.Content = data;
+            e.Hash = Store.Md5Hex(data);
+            foreach (var f in fields ?? new FieldData[0])
+                e.FieldValues[f.FieldId] = f.Data;
+            Notify(NotificationType.FSEntryAdded, e);
+            return Reply.Ok(new { id = e.Id });
+        }
+
+        /// <summary>New content for a file; it is no longer on its last version until one is made.</summary>
+        private Reply UpdateFile(Session s, Request req)
+        {
+            req.Query.TryGetValue("id", out var id);
+            var e = FindFile(id);
+            if (e == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e);
+            if (refused != null)
+                return refused;
+            var data = Upload(req);
+            if (data == null)
+                return Reply.Error(RequestResultType.DataCorrupted);
+            e.Content = data;
+            e.Hash = Store.Md5Hex(data);
+            e.OnLastVersion = false;
+            Touch(s, e);
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        /// <summary>
+        /// The content of a file (the working content for no version, "active" or the zero
+        /// version), with its MD5 appended when the client asks withHash; its length in size.
+        /// </summary>
+        private Reply Download(Session s, Request req)
+        {
+            req.Query.TryGetValue("id", out var id);
+            req.Query.TryGetValue("version", out var version);
+            var e = FindFile(id);
+            if (e == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = Deny(s, e, Credential.Read);
+            if (refused != null)
+                return refused;
+            var data = version == null || version == "active" || Versions.IsZero(version) ? e.Content
+                : e.Versions.FirstOrDefault(v => Versions.Compare(v.Version, version) == 0)?.Content;
+            if (data == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var reply = new Reply { RawBody = data };
+            if (req.Query.TryGetValue("withHash", out var withHash) && withHash == "true")
+            {
+                using (var md5 = MD5.Create())
+                    reply.RawBody = data.Concat(md5.ComputeHash(data)).ToArray();
+            }
+            reply.Headers["size"] = data.Length.ToString();
+            return reply;
+        }
+
+        /// <summary>Versions of files, by file id ("id") or of one version ("id@version").</summary>
+        private Reply GetVersions(Session s, JsonElement body)
+        {
+            var result = new List<VersionInfo>();
+            foreach (var id in body.Strs("ids"))
+            {
+                int at = id.IndexOf('@');
+                var e = FindFile(at < 0 ? id : id.Substring(0, at));
+                if (e == null)
+                    return Reply.Error(RequestResultType.NotExists);
+                var refused = Deny(s, e, Credential.Read);
+                if (refused != null)
+                    return refused;
+                result.AddRange(e.Versions.Where(v => at < 0 || Versions.Compare(v.Version, id.Substring(at + 1)) == 0).Select(v => ToVersion(e, v)));
+            }
+            return Reply.Ok(new { versions = result.ToArray() });
+        }
+
+        private Reply GetVersion(Session s, JsonElement body)
+        {
+            var e = FindFile(body.Str("id"));
+            var v = e?.Versions.FirstOrDefault(x => Versions.Compare(x.Version, body.Str("version")) == 0);
+            if (v == null)
+                return Reply.Error(RequestResultType.NotExists);
+            return Deny(s, e, Credential.Read) ?? Reply.Ok(new { version = ToVersion(e, v) });
+        }
+
+        /// <summary>
+        /// Keeps the file's current content as a new version, which must be higher than the last;
+        /// the field values given become the file's.
+        /// </summary>
+        private Reply CreateVersion(Session s, JsonElement body)
+        {
+            var info = Json.Deserialize<VersionInfo>(body.Get("info"));
+            var e = FindFile(info?.Id);
+            if (e == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = Deny(s, e, Credential.Version) ?? Locked(s, e) ?? CheckFields(info.FieldData);
+            if (refused != null)
+                return refused;
+            if (Versions.IsZero(info.Version) || Versions.Compare(info.Version, e.MaxVersion) <= 0)
+                return Reply.Error(RequestResultType.InvalidVersion);
+            if (info.FieldData != null)
+            {
+                e.FieldValues.Clear();
+                foreach (var f in info.FieldData)
+                    e.FieldValues[f.FieldId] = f.Data;
+            }
+            var version = Versions.Format(info.Version);
+            e.Versions.Add(new FileVersion { Version = version, Content = e.Content, Hash = e.Hash, Created = DateTime.Now, CreatedBy = s.User.Name, FieldValues = new Dictionary<string, string>(e.FieldValues) });
+            e.MaxVersion = version;
+            e.OnLastVersion = true;
+            e.Timestamp = DateTime.Now;
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        #endregion
+
+        #region Locks
+
+        private Reply AcquireLock(Session s, JsonElement body)
+        {
+            var flags = (LockFlags)body.Num("flags");
+            var entries = body.Strs("ids").Select(m_store.Find).ToList();
+            if (entries.Any(e => e == null))
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = entries.Select(e => Deny(s, e, ChangeRight(e))).FirstOrDefault(r => r != null);
+            if (refused != null)
+                return refused;
+            var failed = entries.Where(e => HeldByOther(s, e)).ToList();
+            var failedEntries = failed.Select(ToEntry).ToArray();
+            if (failed.Count > 0 && !flags.HasFlag(LockFlags.AllowPartial))
+                return Reply.Error(RequestResultType.AlreadyLocked, 0, "Locked by " + failed[0].Lock.LockedBy, new { successed = new object[0], failed = failedEntries });
+            var expires = body.Get("expires");
+            foreach (var e in entries.Except(failed))
+            {
+                e.Lock = new LockInfo
+                {
+                    LockedBy = s.User.Name, LockId = body.Str("lockId") ?? s.Id, Flags = flags & (LockFlags.SessionLock | LockFlags.PermanentLock),
+                    Expires = expires.ValueKind == JsonValueKind.String ? expires.GetDateTime() : (DateTime?)null,
+                    LockTimestamp = DateTime.Now, LockGroup = body.Str("lockGroup"), SessionId = s.Id,
+                };
+                Notify(NotificationType.FSEntryLockChanged, e);
+            }
+            return Reply.Ok(new { successed = entries.Except(failed).Select(ToEntry).ToArray(), failed = failedEntries });
+        }
+
+        /// <summary>
+        /// Releases this session's session locks, this user's permanent locks of the lock group,
+        /// or - with DropLock and the right to - anyone's lock.
+        /// </summary>
+        private Reply ReleaseLock(Session s, JsonElement body)
+        {
+            var flags = (LockFlags)body.Num("flags");
+            var group = body.Str("lockGroup");
+            var entries = body.Strs("ids").Select(m_store.Find).ToList();
+            if (entries.Any(e => e == null))
+                return Reply.Error(RequestResultType.NotExists);
+            if (flags.HasFlag(LockFlags.DropLock))
+            {
+                var refused = entries.Select(e => Deny(s, e, Credential.DropLocks)).FirstOrDefault(r => r != null);
+                if (refused != null)
+                    return refused;
+            }
+            var released = entries.Where(e => ActiveLock(e) is LockInfo l && (flags.HasFlag(LockFlags.DropLock)
+                || (l.Flags.HasFlag(LockFlags.SessionLock) ? flags.HasFlag(LockFlags.SessionLock) && l.SessionId == s.Id
+                    : flags.HasFlag(LockFlags.PermanentLock) && l.LockedBy == s.User.Name && l.LockGroup == group))).ToList();
+            foreach (var e in released)
+            {
+                e.Lock = null;
+                Notify(NotificationType.FSEntryLockChanged, e);
+            }
+            var failed = entries.Except(released).ToList();
+            var result = new { successed = released.Select(ToEntry).ToArray(), failed = failed.Select(ToEntry).ToArray() };
+            if (failed.Count == 0)
+                return Reply.Ok(result);
+            return Reply.Error(ActiveLock(failed[0]) == null ? RequestResultType.NotLocked : RequestResultType.NotOwnLock, 0, null, result);
+        }
+
+        #endregion
+
+        #region Metadata fields
+
+        private Reply CreateField(Session s, string parentId, MetaField field, EntryType type)
+        {
+            var parent = m_store.Find(parentId ?? Store.RootFieldGroupId);
+            if (!Holds(parent, type))
+                return Reply.Error(RequestResultType.InvalidParent);
+            var refused = Deny(s, parent, Credential.ModifyFields) ?? CheckName(parent.Id, field?.Name, null, type);
+            if (refused != null)
+                return refused;
+            var e = NewEntry(s, parent, field.Name, type);
+            e.FieldType = field.Type;
+            e.Config = field.Config;
+            Notify(NotificationType.FSEntryAdded, e);
+            return Reply.Ok(new { id = e.Id });
+        }
+
+        private Reply UpdateField(Session s, MetaField field)
+        {
+            var e = m_store.Find(field?.Id);
+            if (e?.Type != EntryType.Field)
+                return Reply.Error(RequestResultType.FieldNotExists);
+            var refused = Deny(s, e, Credential.ModifyFields) ?? (field.Name != null ? CheckName(e.Parent, field.Name, e, e.Type) : null);
+            if (refused != null)
+                return refused;
+            e.Name = field.Name ?? e.Name;
+            e.FieldType = field.Type ?? e.FieldType;
+            e.Config = field.Config;
+            Touch(s, e);
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        #endregion
+
+        #region Permissions and search
+
+        /// <summary>
+        /// The rules on an entry and, marked inherited, the inheritable rules of its parents up to
+        /// one that stops inheritance.
+        /// </summary>
+        private Reply GetRules(Session s, string id)
+        {
+            var entry = m_store.Find(id);
+            if (entry == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = Deny(s, entry, ReadRight(entry));
+            if (refused != null)
+                return refused;
+            var rules = new List<CredRule>();
+            for (var e = entry; e != null; e = e.StopInheritance ? null : m_store.Find(e.Parent))
+            {
+                foreach (var r in e.Rules.Where(r => e == entry || r.Inheritable))
+                {
+                    var user = m_store.Users.FirstOrDefault(u => u.Id == r.ObjectId);
+                    var group = m_store.Groups.FirstOrDefault(g => g.Id == r.ObjectId);
+                    rules.Add(new CredRule
+                    {
+                        ResourceId = e.Id,
+                        Object = user != null ? new CredObject { Id = user.Id, Type = CredObjectType.User, Name = user.DisplayName, Login = user.Name }
+                            : new CredObject { Id = r.ObjectId, Type = group != null ? CredObjectType.Group : CredObjectType.Unknown, Name = group?.Name },
+                        Allowed = Store.Split(r.Allowed), Denied = Store.Split(r.Denied), Inherited = e != entry, Inheritable = r.Inheritable,
+                    });
+                }
+            }
+            return Reply.Ok(new { stopInheritance = entry.StopInheritance, hideInaccessible = false, rules = rules.ToArray() });
+        }
+
+        /// <summary>
+        /// Files the user may read whose name or field values hold every word of the query (a
+        /// quoted phrase counts as one word), case ignored.
+        /// </summary>
+        private Reply Search(Session s, string query)
+        {
+            var terms = Regex.Matches(query ?? "", "\"([^\"]*)\"|(\\S+)").Cast<Match>()
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).Where(t => t.Length > 0).ToList();
+            if (terms.Count == 0)
+                return Reply.Error(RequestResultType.InvalidQuery);
+            var hits = m_store.Entries.Values
+                .Where(e => e.Type == EntryType.File && (m_store.Effective(s.User, e) & Credential.Read) != 0)
+                .Where(e => terms.All(t => new[] { e.Name }.Concat(e.FieldValues.Values).Any(v => v != null && v.IndexOf(t, StringComparison.OrdinalIgnoreCase) >= 0)))
+                .OrderBy(e => e.Name)
+                .Select(e => new FileQueryResult
+                {
+                    File = ToFile(s, e),
+                    Versions = new[] { new FileVersionQueryResult { Version = e.OnLastVersion ? ToVersion(e, e.Versions.Last()) : null, Highlight = new Dictionary<string, string>() } },
+                }).ToArray();
+            return Reply.Ok(new { hits });
+        }
+
+        #endregion
+    }
+
+    /// <summary>Version numbers as major.minor.patch.build, written 000.000.000.000.</summary>
+    internal static class Versions
+    {
+        public const string Zero = "000.000.000.000";
+
+        private static uint[] Parts(string version)
+        {
+            var parts = new uint[4];
+            var text = (version ?? "").Split('.');
+            for (int i = 0; i < 4 && i < text.Length; i++)
+                uint.TryParse(text[i], out parts[i]);
+            return parts;
+        }
+
+        public static int Compare(string a, string b)
+        {
+            var x = Parts(a);
+            var y = Parts(b);
+            for (int i = 0; i < 4; i++)
+                if (x[i] != y[i])
+                    return x[i].CompareTo(y[i]);
+            return 0;
+        }
+
+        public static bool IsZero(string version) => Parts(version).All(p => p == 0);
+
+        public static string Format(string version) => string.Join(".", Parts(version).Select(p => p.ToString("000")));
+    }
+}
