@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -353,6 +354,7 @@ namespace DevExpress.XtraRichEdit.Export
 {
     public class HtmlDocumentExporterOptions
     {
+        public System.Text.Encoding Encoding { get; set; }
     }
 }
 
@@ -468,10 +470,14 @@ namespace DevExpress.CodeParser
 
     public class SourceStringReader
     {
+        public SourceStringReader(string source) { Source = source; }
+        public string Source { get; }
     }
 
     public abstract class LanguageElement
     {
+        public LanguageElement NextSibling { get; set; }
+        public string Name { get; set; }
     }
 
     public interface IElement
@@ -484,6 +490,7 @@ namespace DevExpress.CodeParser
 
     public class Method : LanguageElement
     {
+        public int ParameterCount { get; set; }
     }
 
     public class PrimitiveExpression : LanguageElement
@@ -525,5 +532,6 @@ namespace DevExpress.CodeParser.JavaScript
 {
     public class JavaScriptParser
     {
+        public LanguageElement Parse(SourceStringReader reader) => JavaScriptMethodScanner.Parse(reader);
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -11,11 +12,13 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 using DevExpress.Mvvm.UI.Interactivity;
+using DevExpress.Mvvm.UI;
 
 namespace DevExpress.Mvvm
 {
     public static class MessageBoxServicePlatformExtensions
     {
+        public static MessageBoxResult Show(this IMessageBoxService service, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon) => MessageBoxEnumsConverter.ToMessageBoxResult(service.Show(messageBoxText, caption, MessageBoxEnumsConverter.ToMessageButton(button), MessageBoxEnumsConverter.ToMessageIcon(icon), MessageResult.None));
     }
 
     public interface INotification
@@ -34,6 +37,7 @@ namespace DevExpress.Mvvm
 
     public interface ISplashScreenManagerService
     {
+        void Close();
     }
 }
 
@@ -41,6 +45,8 @@ namespace DevExpress.Mvvm.UI
 {
     public static class LayoutTreeHelper
     {
+        public static IEnumerable<DependencyObject> GetVisualChildren(DependencyObject root) { if (root == null) yield break; int count = System.Windows.Media.VisualTreeHelper.GetChildrenCount(root); for (int i = 0; i < count; i++) { var child = System.Windows.Media.VisualTreeHelper.GetChild(root, i); yield return child; foreach (var nested in GetVisualChildren(child)) yield return nested; } }
+        public static IEnumerable<DependencyObject> GetVisualParents(DependencyObject child, DependencyObject stopNode = null) { for (var parent = child == null ? null : System.Windows.Media.VisualTreeHelper.GetParent(child); parent != null && parent != stopNode; parent = System.Windows.Media.VisualTreeHelper.GetParent(parent)) yield return parent; }
     }
 
     public class NotificationService : ServiceBase, INotificationService
@@ -51,6 +57,12 @@ namespace DevExpress.Mvvm.UI
 
     public static class MessageBoxEnumsConverter
     {
+        public static MessageBoxButton ToMessageBoxButton(MessageButton button) { switch (button) { case MessageButton.OKCancel: return MessageBoxButton.OKCancel; case MessageButton.YesNo: return MessageBoxButton.YesNo; case MessageButton.YesNoCancel: return MessageBoxButton.YesNoCancel; default: return MessageBoxButton.OK; } }
+        public static MessageBoxImage ToMessageBoxImage(MessageIcon icon) { switch (icon) { case MessageIcon.Error: return MessageBoxImage.Error; case MessageIcon.Question: return MessageBoxImage.Question; case MessageIcon.Warning: return MessageBoxImage.Warning; case MessageIcon.Information: return MessageBoxImage.Information; default: return MessageBoxImage.None; } }
+        public static MessageBoxResult ToMessageBoxResult(MessageResult result) { switch (result) { case MessageResult.OK: return MessageBoxResult.OK; case MessageResult.Cancel: return MessageBoxResult.Cancel; case MessageResult.Yes: return MessageBoxResult.Yes; case MessageResult.No: return MessageBoxResult.No; default: return MessageBoxResult.None; } }
+        public static MessageResult ToMessageResult(MessageBoxResult result) { switch (result) { case MessageBoxResult.OK: return MessageResult.OK; case MessageBoxResult.Cancel: return MessageResult.Cancel; case MessageBoxResult.Yes: return MessageResult.Yes; case MessageBoxResult.No: return MessageResult.No; default: return MessageResult.None; } }
+        public static MessageButton ToMessageButton(MessageBoxButton button) { switch (button) { case MessageBoxButton.OKCancel: return MessageButton.OKCancel; case MessageBoxButton.YesNo: return MessageButton.YesNo; case MessageBoxButton.YesNoCancel: return MessageButton.YesNoCancel; default: return MessageButton.OK; } }
+        public static MessageIcon ToMessageIcon(MessageBoxImage icon) { switch (icon) { case MessageBoxImage.Error: return MessageIcon.Error; case MessageBoxImage.Question: return MessageIcon.Question; case MessageBoxImage.Warning: return MessageIcon.Warning; case MessageBoxImage.Information: return MessageIcon.Information; default: return MessageIcon.None; } }
     }
 
     public interface IEventArgsConverter
@@ -62,6 +74,8 @@ namespace DevExpress.Mvvm.UI.Native
 {
     public interface IWindowSurrogate
     {
+        void Close();
+        event CancelEventHandler Closing;
     }
 }
 

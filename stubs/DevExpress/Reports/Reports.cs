@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -59,6 +60,8 @@ namespace DevExpress.XtraReports.UI
 
     public class FormattingRule : Component
     {
+        public string Condition { get; set; }
+        public string Name { get; set; }
     }
 
     public interface IReportStorage
@@ -83,6 +86,9 @@ namespace DevExpress.XtraReports.Security
 {
     public class ScriptPermissionManager
     {
+        public ScriptPermissionManager(ExecutionMode scriptExecutionMode) { ScriptExecutionMode = scriptExecutionMode; }
+        public static ScriptPermissionManager GlobalInstance { get; set; }
+        public ExecutionMode ScriptExecutionMode { get; }
     }
 
     public enum ExecutionMode { Deny, Unrestricted }
@@ -185,6 +191,8 @@ namespace DevExpress.XtraPrinting
 
     public class ImageExportOptions : ExportOptionsBase
     {
+        public DevExpress.Drawing.DXImageFormat Format { get; set; }
+        public int Resolution { get; set; } = 96;
     }
 }
 

@@ -4,10 +4,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
@@ -122,6 +122,8 @@ namespace DevExpress.Xpf.Bars
 
     public class InsertBarItemAction : BarManagerControllerActionBase
     {
+        public IBarItem Item { get; set; }
+        public int ItemIndex { get; set; } = -1;
     }
 
     public class RemoveAction : BarManagerControllerActionBase

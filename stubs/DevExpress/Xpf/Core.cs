@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -26,6 +27,9 @@ namespace DevExpress.Xpf.Core
 
     public class DXDialogWindow : ThemedWindow
     {
+        protected virtual void BeforeShow() { }
+        protected virtual void CloseCore(UICommand command) { Close(); }
+        public ObservableCollection<UICommand> CommandsSource { get; } = new ObservableCollection<UICommand>();
     }
 
     public class ThemedMessageBoxWindow : ThemedWindow
@@ -40,6 +44,12 @@ namespace DevExpress.Xpf.Core
 
     public class DXTabControl : Selector
     {
+        public void ForEachTabItem(Action<DXTabItem> action) { foreach (var item in Items) { var tab = item as DXTabItem ?? ItemContainerGenerator.ContainerFromItem(item) as DXTabItem; if (tab != null) action(tab); } }
+        protected virtual void OnLoaded(object sender, RoutedEventArgs e) { }
+        protected virtual void OnSelectedIndexChanged(int oldValue, int newValue) { }
+        protected virtual void OnSelectedItemChanged(object oldValue, object newValue) { }
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TabControlViewBase), typeof(DXTabControl));
+        public TabControlViewBase View { get => (TabControlViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
     }
 
     public class DXTabItem : HeaderedContentControl
@@ -106,6 +116,7 @@ namespace DevExpress.Xpf.Core
 
     public class DialogService : ServiceBase
     {
+        protected virtual Window CreateDialogWindow(object view) => new DXDialogWindow { Content = view };
     }
 
     public enum SplashScreenClosingMode { Default, OnParentClosed, ManualOnly }
@@ -127,10 +138,14 @@ namespace DevExpress.Xpf.Core.Native
 {
     public static class ImageHelper
     {
+        public static ImageSource CreateImageFromCoreEmbeddedResource(string resourceName) => null;
     }
 
     public static class LayoutHelper
     {
+        public static Rect GetScreenRect(FrameworkElement element) { if (element == null || PresentationSource.FromVisual(element) == null) return Rect.Empty; var topLeft = element.PointToScreen(new Point(0, 0)); return new Rect(topLeft, new Size(element.ActualWidth, element.ActualHeight)); }
+        public static FrameworkElement FindElementByName(DependencyObject root, string name) => FindElement(root, e => e.Name == name);
+        public static FrameworkElement FindElement(DependencyObject root, Predicate<FrameworkElement> predicate) { if (root == null) return null; if (root is FrameworkElement fe && predicate(fe)) return fe; int count = root is System.Windows.Media.Visual || root is System.Windows.Media.Media3D.Visual3D ? System.Windows.Media.VisualTreeHelper.GetChildrenCount(root) : 0; for (int i = 0; i < count; i++) { var found = FindElement(System.Windows.Media.VisualTreeHelper.GetChild(root, i), predicate); if (found != null) return found; } return null; }
     }
 }
 

@@ -4,10 +4,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
@@ -17,6 +17,8 @@ using DevExpress.Data.Helpers;
 
 namespace DevExpress.Xpf.Editors
 {
+    public delegate void CustomDisplayTextEventHandler(object sender, CustomDisplayTextEventArgs e);
+
     public abstract class EditStrategyBase
     {
     }
@@ -94,6 +96,18 @@ namespace DevExpress.Xpf.Editors
 
     public abstract class LookUpEditBase : PopupBaseEdit
     {
+        public void RefreshData() { }
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(LookUpEditBase));
+        public object ItemsSource { get => (object)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public static readonly DependencyProperty DisplayMemberProperty = DependencyProperty.Register("DisplayMember", typeof(string), typeof(LookUpEditBase));
+        public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
+        public static readonly DependencyProperty ValueMemberProperty = DependencyProperty.Register("ValueMember", typeof(string), typeof(LookUpEditBase));
+        public string ValueMember { get => (string)GetValue(ValueMemberProperty); set => SetValue(ValueMemberProperty, value); }
+        public static readonly DependencyProperty AutoCompleteProperty = DependencyProperty.Register("AutoComplete", typeof(bool), typeof(LookUpEditBase));
+        public bool AutoComplete { get => (bool)GetValue(AutoCompleteProperty); set => SetValue(AutoCompleteProperty, value); }
+        public static readonly DependencyProperty ImmediatePopupProperty = DependencyProperty.Register("ImmediatePopup", typeof(bool), typeof(LookUpEditBase));
+        public bool ImmediatePopup { get => (bool)GetValue(ImmediatePopupProperty); set => SetValue(ImmediatePopupProperty, value); }
+        public event CustomDisplayTextEventHandler CustomDisplayText;
     }
 
     public class ComboBoxEdit : LookUpEditBase
@@ -154,12 +168,18 @@ namespace DevExpress.Xpf.Editors
 
     public class EditValueChangedEventArgs : RoutedEventArgs
     {
+        public object NewValue { get; set; }
+        public object OldValue { get; set; }
     }
 
     public delegate void EditValueChangedEventHandler(object sender, EditValueChangedEventArgs e);
 
     public class EditValueChangingEventArgs : RoutedEventArgs
     {
+        public bool IsCancel { get; set; }
+        public object NewValue { get; set; }
+        public object OldValue { get; set; }
+        public bool Handled { get; set; }
     }
 
     public delegate void EditValueChangingEventHandler(object sender, EditValueChangingEventArgs e);
@@ -279,6 +299,7 @@ namespace DevExpress.Xpf.Editors.Filtering
 {
     public static class FilterControlHelpers
     {
+        public static CriteriaOperator ToCriteria(object node) => node as CriteriaOperator;
     }
 
     public class ColumnFilterInfoBase
@@ -301,14 +322,18 @@ namespace DevExpress.Xpf.Editors.Helpers
 
     public class LocalaizableCriteriaToStringProcessor
     {
+        public static string Process(CriteriaOperator op) => CriteriaOperator.ToString(op);
     }
 
     public interface ILookUpService
     {
+        void Destroy();
+        void RefreshData();
     }
 
     public interface IPopupContentOwner
     {
+        FrameworkElement Child { get; }
     }
 }
 
@@ -383,6 +408,7 @@ namespace DevExpress.Xpf.Editors.ExpressionEditor
 {
     public class ExpressionEditorContainer : Control
     {
+        protected virtual void InitializeContent() { }
     }
 }
 

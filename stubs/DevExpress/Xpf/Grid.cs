@@ -4,10 +4,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Data;
@@ -19,14 +19,19 @@ using DevExpress.Xpf.Editors.Filtering;
 
 namespace DevExpress.Xpf.Grid
 {
+    public delegate void FilterPopupEventHandler(object sender, FilterPopupEventArgs e);
+
     public enum WaitIndicatorType { None, Panel, Row }
 
     public class GridControlLocalizer
     {
+        public static GridControlLocalizer Active { get; } = new GridControlLocalizer();
+        public string GetLocalizedString(GridControlStringId id) => id.ToString();
     }
 
     public static class GridColumnTypeHelper
     {
+        public static BaseEditSettings CreateEditSettings(Type columnType) => columnType == typeof(bool) || columnType == typeof(bool?) ? new CheckEditSettings() : columnType == typeof(DateTime) || columnType == typeof(DateTime?) ? new DateEditSettings() : (BaseEditSettings)new TextEditSettings();
     }
 
     public class CustomComboBoxItem
@@ -41,6 +46,28 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class DataControlBase : Control
     {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(DataControlBase));
+        public object ItemsSource { get => (object)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register("FilterCriteria", typeof(CriteriaOperator), typeof(DataControlBase));
+        public CriteriaOperator FilterCriteria { get => (CriteriaOperator)GetValue(FilterCriteriaProperty); set => SetValue(FilterCriteriaProperty, value); }
+        public static readonly DependencyProperty FilterStringProperty = DependencyProperty.Register("FilterString", typeof(string), typeof(DataControlBase));
+        public string FilterString { get => (string)GetValue(FilterStringProperty); set => SetValue(FilterStringProperty, value); }
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(DataControlBase));
+        public object SelectedItem { get => (object)GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register("CurrentItem", typeof(object), typeof(DataControlBase));
+        public object CurrentItem { get => (object)GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
+        public static readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register("AutoGenerateColumns", typeof(bool), typeof(DataControlBase));
+        public bool AutoGenerateColumns { get => (bool)GetValue(AutoGenerateColumnsProperty); set => SetValue(AutoGenerateColumnsProperty, value); }
+        public event ItemsSourceChangedEventHandler ItemsSourceChanged;
+        public event SelectedItemChangedEventHandler SelectedItemChanged;
+        public event CurrentItemChangedEventHandler CurrentItemChanged;
+        public event RoutedEventHandler FilterChanged;
+        public event CustomColumnDisplayTextEventHandler CustomColumnDisplayText;
+        public event CustomColumnSortEventHandler CustomColumnSort;
+        public event GridColumnDataEventHandler CustomUnboundColumnData;
+        public void RefreshData() { }
+        public void BeginDataUpdate() { }
+        public void EndDataUpdate() { }
     }
 
     public abstract class GridDataControlBase : DataControlBase
@@ -49,6 +76,15 @@ namespace DevExpress.Xpf.Grid
 
     public class GridControl : GridDataControlBase
     {
+        protected virtual ColumnFilterInfoBase CreateDateColumnFilterInfo(ColumnBase column) => new DateAltColumnFilterInfo();
+        protected virtual void DoUpdateRow(int rowHandle) { }
+        protected virtual FilterColumn GetFilterColumnFromGridColumn(ColumnBase column, bool getUniqueColumnValues, bool useFilterClauseHelper, bool ignoreColumnFilterMode) => new GridFilterColumn(column, useFilterClauseHelper, getUniqueColumnValues);
+        protected virtual void UpdateRowCore(int controllerRowHandle) { }
+        public ObservableCollection<GridColumn> Columns { get; } = new ObservableCollection<GridColumn>();
+        public GridSummaryItemCollection TotalSummary { get; } = new GridSummaryItemCollection();
+        public GridSummaryItemCollection GroupSummary { get; } = new GridSummaryItemCollection();
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TableView), typeof(GridControl));
+        public TableView View { get => (TableView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
     }
 
     public class TreeListControl : GridDataControlBase
@@ -57,6 +93,23 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class DataViewBase : Control
     {
+        public static readonly DependencyProperty FocusedRowHandleProperty = DependencyProperty.Register("FocusedRowHandle", typeof(int), typeof(DataViewBase));
+        public int FocusedRowHandle { get => (int)GetValue(FocusedRowHandleProperty); set => SetValue(FocusedRowHandleProperty, value); }
+        public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register("AllowEditing", typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
+        public bool AllowEditing { get => (bool)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
+        public static readonly DependencyProperty ShowGroupPanelProperty = DependencyProperty.Register("ShowGroupPanel", typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
+        public bool ShowGroupPanel { get => (bool)GetValue(ShowGroupPanelProperty); set => SetValue(ShowGroupPanelProperty, value); }
+        public static readonly DependencyProperty SearchControlProperty = DependencyProperty.Register("SearchControl", typeof(object), typeof(DataViewBase));
+        public object SearchControl { get => (object)GetValue(SearchControlProperty); set => SetValue(SearchControlProperty, value); }
+        public static readonly DependencyProperty WaitIndicatorTypeProperty = DependencyProperty.Register("WaitIndicatorType", typeof(WaitIndicatorType), typeof(DataViewBase));
+        public WaitIndicatorType WaitIndicatorType { get => (WaitIndicatorType)GetValue(WaitIndicatorTypeProperty); set => SetValue(WaitIndicatorTypeProperty, value); }
+        public event GridMenuEventHandler ShowGridMenu;
+        public event RowDoubleClickEventHandler RowDoubleClick;
+        public event FilterPopupEventHandler ShowFilterPopup;
+        public void CloseEditor() { }
+        public void ShowEditor() { }
+        public void MoveNextRow() { }
+        public void MovePrevRow() { }
     }
 
     public abstract class GridDataViewBase : DataViewBase
@@ -65,6 +118,7 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class GridViewBase : GridDataViewBase
     {
+        public void ScrollIntoView(object item) { }
     }
 
     public class TableView : GridViewBase
@@ -199,6 +253,16 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class SummaryItemBase : DependencyObject
     {
+        public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register("FieldName", typeof(string), typeof(SummaryItemBase));
+        public string FieldName { get => (string)GetValue(FieldNameProperty); set => SetValue(FieldNameProperty, value); }
+        public static readonly DependencyProperty DisplayFormatProperty = DependencyProperty.Register("DisplayFormat", typeof(string), typeof(SummaryItemBase));
+        public string DisplayFormat { get => (string)GetValue(DisplayFormatProperty); set => SetValue(DisplayFormatProperty, value); }
+        public static readonly DependencyProperty SummaryTypeProperty = DependencyProperty.Register("SummaryType", typeof(SummaryItemType), typeof(SummaryItemBase));
+        public SummaryItemType SummaryType { get => (SummaryItemType)GetValue(SummaryTypeProperty); set => SetValue(SummaryTypeProperty, value); }
+        public static readonly DependencyProperty ShowInColumnProperty = DependencyProperty.Register("ShowInColumn", typeof(string), typeof(SummaryItemBase));
+        public string ShowInColumn { get => (string)GetValue(ShowInColumnProperty); set => SetValue(ShowInColumnProperty, value); }
+        public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(SummaryItemBase));
+        public object Tag { get => (object)GetValue(TagProperty); set => SetValue(TagProperty, value); }
     }
 
     public class GridSummaryItem : SummaryItemBase
@@ -235,6 +299,7 @@ namespace DevExpress.Xpf.Grid
 
     public class GridTableViewBehavior : DataViewBehavior
     {
+        protected virtual bool EndRowEdit(bool isModified) => true;
     }
 
     public class GridRuntimeStringCollection : Collection<RuntimeStringIdInfo>
@@ -271,6 +336,7 @@ namespace DevExpress.Xpf.Grid
 
     public class EditFormOwner
     {
+        protected virtual void OnEditFormClosed(bool? saved) { }
     }
 
     public class EditFormColumnSource
@@ -279,10 +345,18 @@ namespace DevExpress.Xpf.Grid
 
     public class FilterColumn
     {
+        public string FieldName { get; set; }
+        public object ColumnCaption { get; set; }
+        public Type ColumnType { get; set; }
+        public BaseEditSettings EditSettings { get; set; }
+        public DataTemplate HeaderTemplate { get; set; }
+        public DataTemplateSelector HeaderTemplateSelector { get; set; }
     }
 
     public class GridFilterColumn : FilterColumn
     {
+        public GridFilterColumn(ColumnBase column, bool useFilterClauseHelper, bool getUniqueColumnValues) { Column = column; }
+        public ColumnBase Column { get; }
     }
 
     public class InverseBooleanConverter
@@ -335,6 +409,10 @@ namespace DevExpress.Xpf.Grid
 
     public class GridMenuEventArgs : RoutedEventArgs
     {
+        public List<BarManagerControllerActionBase> Customizations { get; } = new List<BarManagerControllerActionBase>();
+        public GridMenuType MenuType { get; set; }
+        public GridMenuInfo MenuInfo { get; set; }
+        public bool Handled { get; set; }
     }
 
     public delegate void GridMenuEventHandler(object sender, GridMenuEventArgs e);
@@ -365,6 +443,14 @@ namespace DevExpress.Xpf.Grid
 
     public class CustomColumnSortEventArgs : EventArgs
     {
+        public bool Handled { get; set; }
+        public int Result { get; set; }
+        public ColumnSortOrder SortOrder { get; set; }
+        public object Value1 { get; set; }
+        public object Value2 { get; set; }
+        public int ListSourceRowIndex1 { get; set; }
+        public int ListSourceRowIndex2 { get; set; }
+        public ColumnBase Column { get; set; }
     }
 
     public delegate void CustomColumnSortEventHandler(object sender, CustomColumnSortEventArgs e);

@@ -4,10 +4,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Data.Filtering;
@@ -402,6 +402,8 @@ namespace DevExpress.Xpf.Core.DataSources
 {
     public abstract class ListSourceDataSourceBase : Control
     {
+        public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(object), typeof(ListSourceDataSourceBase));
+        public object Data { get => (object)GetValue(DataProperty); set => SetValue(DataProperty, value); }
     }
 }
 
@@ -421,6 +423,11 @@ namespace DevExpress.Xpf.Core.ServerMode
 
     public class GetSourceEventArgs : EventArgs
     {
+        public object QueryableSource { get; set; }
+        public object Tag { get; set; }
+        public string KeyExpression { get; set; }
+        public DevExpress.Data.ODataLinq.ODataServerModeExtender Extender { get; } = new DevExpress.Data.ODataLinq.ODataServerModeExtender();
+        public bool AreSourceRowsThreadSafe { get; set; }
     }
 }
 
@@ -439,6 +446,7 @@ namespace DevExpress.Xpf.ExpressionEditor.Native
 
     public class DocumentationControl : Control
     {
+        protected virtual void SetSelectedOperator(ItemInfoBase item) { }
     }
 
     public class ItemInfoBase

@@ -356,6 +356,14 @@ namespace DevExpress.Data.Filtering
         public FunctionOperatorType OperatorType { get; set; }
         public CriteriaOperatorCollection Operands { get; }
 
+        /// <summary>The name of a custom function (its first operand), else the name of the operator type.</summary>
+        public string ExtractFunctionName()
+        {
+            if (OperatorType == FunctionOperatorType.Custom || OperatorType == FunctionOperatorType.CustomNonDeterministic)
+                return Operands.Count > 0 ? (Operands[0] as OperandValue)?.Value as string : null;
+            return OperatorType.ToString();
+        }
+
         public override T Accept<T>(ICriteriaVisitor<T> visitor) => visitor.Visit(this);
     }
 
