@@ -15,7 +15,7 @@ namespace MelnoTec.ERP.Connection
 		internal ERPRESTInitException(InitializeResult res, int code, string message, Exception innerException = null)
 			: base(RequestResultType.InitializeError, code, message, innerException)
 		{
-			m_type = res.Result;
+			m_type = (InitializeResultType)res.Result;
 		}
 
 		/// <summary>

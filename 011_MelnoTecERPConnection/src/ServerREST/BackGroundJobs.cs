@@ -78,16 +78,16 @@ namespace MelnoTec.ERP.Connection.ServerREST
 					job.OnNewNotification();
 					// Jobs that need a result stay registered after JobFinished and complete only
 					// when ProcessJobResult receives the result message.
-					if (message.Notification.Type == NotificationType.JobFinished && !job.NeedsResult)
+					if (message.Notification.Type == ServerV2.NotificationType.JobFinished && !job.NeedsResult)
 					{
 						job.Finish(null);
 						isReady = true;
 					}
-					if (message.Notification.Type == NotificationType.JobError)
+					if (message.Notification.Type == ServerV2.NotificationType.JobError)
 					{
 						OnError(job, message.Notification.Values);
 					}
-					if (message.Notification.Type == NotificationType.JobProgress)
+					if (message.Notification.Type == ServerV2.NotificationType.JobProgress)
 					{
 						OnProgress(job, message.Notification.Values);
 					}

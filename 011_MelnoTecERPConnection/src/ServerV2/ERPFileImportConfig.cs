@@ -18,6 +18,11 @@ namespace MelnoTec.ERP.Connection.ServerV2
         public string FilenameRegex { get; set; }
         [JsonPropertyName("config")]
         public string Config { get; set; }
+        /// <summary>
+        /// Plain field names, read when no ImportFields are sent.
+        /// </summary>
+        [JsonPropertyName("fieldList")]
+        public string[] FieldList { get; set; }
         [JsonPropertyName("importFields")]
         public ERPImportField[] ImportFields { get; set; }
     }
