@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Media;
+using DevExpress.Xpf.DocumentViewer;
 
 namespace DevExpress.Pdf
 {
@@ -156,6 +157,10 @@ namespace DevExpress.Pdf.ContentGeneration.Commands
 
 namespace DevExpress.Xpf.DocumentViewer
 {
+    public interface IDocument
+    {
+    }
+
     public abstract class DocumentViewerControl : Control
     {
     }
@@ -169,10 +174,13 @@ namespace DevExpress.Xpf.PdfViewer
 {
     public class PdfPresenterControl : Control
     {
+        protected virtual void UpdateInternal() { }
     }
 
     public class PdfViewerControl : DevExpress.Xpf.DocumentViewer.DocumentViewerControl
     {
+        protected virtual void OnDocumentChanged(IDocument oldValue, IDocument newValue) { }
+        protected virtual void OnDocumentLoaded() { }
     }
 
     public class PdfDocumentViewModel
@@ -217,6 +225,10 @@ namespace DevExpress.Office.Utils
 
     public class OfficeImage
     {
+        public OfficeImageFormat RawFormat { get; set; }
+        public byte[] GetImageBytes(OfficeImageFormat format) => imageBytes;
+        byte[] imageBytes = new byte[0];
+        public static string GetContentType(OfficeImageFormat format) { switch (format) { case OfficeImageFormat.Png: return "image/png"; case OfficeImageFormat.Jpeg: return "image/jpeg"; case OfficeImageFormat.Gif: return "image/gif"; case OfficeImageFormat.Bmp: return "image/bmp"; case OfficeImageFormat.Tiff: return "image/tiff"; case OfficeImageFormat.Emf: return "image/x-emf"; case OfficeImageFormat.Wmf: return "image/x-wmf"; case OfficeImageFormat.Icon: return "image/x-icon"; default: return "application/octet-stream"; } }
     }
 
     public enum OfficeImageFormat { None, Png, Jpeg, Gif, Bmp, Tiff, Emf, Wmf, Icon, Exif, MemoryBmp }
@@ -274,6 +286,10 @@ namespace DevExpress.XtraRichEdit
     public class RichEditDocumentServer : IRichEditDocumentServer, IDisposable
     {
         public void Dispose() { }
+        public T GetService<T>() where T : class => null;
+        public void LoadDocument(Stream stream, DocumentFormat format) { }
+        public void SaveDocument(Stream stream, DocumentFormat format) { }
+        public DevExpress.XtraRichEdit.API.Native.Document Document { get; } = new DevExpress.XtraRichEdit.API.Native.Document();
     }
 
     public enum RichEditRulerVisibility { Auto, Visible, Hidden }
@@ -368,6 +384,8 @@ namespace DevExpress.XtraRichEdit.Import
 
 namespace DevExpress.XtraRichEdit.Internal
 {
+    public enum RefreshAction { AllDocument, Zoom, Selection, Transforms }
+
     public interface IDocumentImportManagerService
     {
     }
@@ -408,6 +426,11 @@ namespace DevExpress.Xpf.RichEdit
 
     public class RichEditControl : Control
     {
+        public event EventHandler<DevExpress.XtraRichEdit.BeforeExportEventArgs> BeforeExport;
+        public DevExpress.XtraRichEdit.API.Native.Document Document { get; } = new DevExpress.XtraRichEdit.API.Native.Document();
+        protected virtual void RefreshView(DevExpress.XtraRichEdit.Internal.RefreshAction refreshAction) { }
+        public event EventHandler SelectionChanged;
+        public T GetService<T>() where T : class => null;
     }
 
     public class RichEditUICommand
@@ -420,6 +443,7 @@ namespace DevExpress.Spreadsheet
     public class Workbook : IDisposable
     {
         public void Dispose() { }
+        public void LoadDocument(string fileName) { }
     }
 
     public class DefinedNameConflictResolvingEventArgs : EventArgs

@@ -31,10 +31,6 @@ namespace DevExpress.Mvvm
 
     public enum NotificationResult { None, Activated, Dropped, TimedOut, ApplicationHidden, UserCanceled }
 
-    public interface IDocument
-    {
-    }
-
     public interface ISplashScreenManagerService
     {
         void Close();

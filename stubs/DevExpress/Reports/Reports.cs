@@ -11,6 +11,8 @@ using System.Windows.Input;
 using System.IO;
 using System.Drawing;
 using System.Windows.Controls;
+using DevExpress.XtraPrinting;
+using DevExpress.Export;
 
 namespace DevExpress.XtraReports
 {
@@ -25,6 +27,14 @@ namespace DevExpress.XtraReports.UI
 
     public class XtraReport : Component
     {
+        public object DataSource { get; set; }
+        public string DisplayName { get; set; }
+        public void ExportToPdf(string path, PdfExportOptions options) { }
+        public void ExportToPdf(Stream stream, PdfExportOptions options) { }
+        public static event FilterComponentPropertiesEventHandler FilterComponentProperties;
+        public DetailBand Detail { get; }
+        public TopMarginBand TopMargin { get; }
+        public BottomMarginBand BottomMargin { get; }
     }
 
     public abstract class Band : Component
@@ -159,6 +169,7 @@ namespace DevExpress.XtraPrinting
 
     public abstract class TextExportOptionsBase : ExportOptionsBase
     {
+        public System.Text.Encoding Encoding { get; set; } = System.Text.Encoding.UTF8;
     }
 
     public class TextExportOptions : TextExportOptionsBase
@@ -175,6 +186,9 @@ namespace DevExpress.XtraPrinting
 
     public abstract class XlExportOptionsBase : ExportOptionsBase
     {
+        public bool RawDataMode { get; set; }
+        public string SheetName { get; set; } = "Sheet";
+        public bool ShowGridLines { get; set; }
     }
 
     public class XlsExportOptions : XlExportOptionsBase
@@ -187,6 +201,8 @@ namespace DevExpress.XtraPrinting
 
     public class XlsxExportOptionsEx : XlsxExportOptions
     {
+        public event CustomizeCellEventHandler CustomizeCell;
+        public DevExpress.Export.ExportType ExportType { get; set; }
     }
 
     public class ImageExportOptions : ExportOptionsBase
@@ -272,6 +288,7 @@ namespace DevExpress.Xpf.Printing
 {
     public static class PrintHelper
     {
+        public static void Print(object source) { }
     }
 }
 
@@ -293,12 +310,19 @@ namespace DevExpress.Xpf.Reports
 
 namespace DevExpress.Xpf.Reports.UserDesigner
 {
+    public class ReportDesignerDiagram
+    {
+        public void SetHasChanges(bool value) { HasChanges = value; }
+        public bool HasChanges { get; set; }
+    }
+
     public class ReportDesigner : Control
     {
     }
 
     public class ReportDesignerDocument : Control
     {
+        public ReportDesignerDiagram Diagram { get; }
     }
 
     public interface IReportDesignerUI
@@ -329,6 +353,8 @@ namespace DevExpress.Xpf.Reports.UserDesigner.Native
 {
     public class TypeSpecificsToImageSourceConverter
     {
+        public virtual object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => null;
+        public virtual object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 }
 

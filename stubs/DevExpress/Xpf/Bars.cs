@@ -92,10 +92,19 @@ namespace DevExpress.Xpf.Bars
 
     public class PopupMenu : Popup
     {
+        public IEnumerable ItemLinksSource { get; set; }
+        public ObservableCollection<IBarItem> Items { get; } = new ObservableCollection<IBarItem>();
+        public event CancelEventHandler Opening;
+        public void ShowPopup(UIElement control) { PlacementTarget = control; IsOpen = true; }
+        public void ClosePopup() { IsOpen = false; }
     }
 
     public class PopupMenuInfo
     {
+        public IEnumerable ItemLinksSource { get; set; }
+        public DataTemplateSelector ItemTemplateSelector { get; set; }
+        public System.Windows.Controls.Primitives.PlacementMode Placement { get; set; }
+        public void ShowPopup(UIElement placementTarget) { var menu = new PopupMenu { ItemLinksSource = ItemLinksSource, PlacementTarget = placementTarget, Placement = Placement }; menu.IsOpen = true; }
     }
 
     public class ToggleButton : System.Windows.Controls.Primitives.ToggleButton
@@ -220,6 +229,26 @@ namespace DevExpress.Xpf.Controls
 
     public class WizardPage : ContentControl
     {
+        public static readonly DependencyProperty AllowBackProperty = DependencyProperty.Register("AllowBack", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
+        public bool AllowBack { get => (bool)GetValue(AllowBackProperty); set => SetValue(AllowBackProperty, value); }
+        public static readonly DependencyProperty AllowNextProperty = DependencyProperty.Register("AllowNext", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
+        public bool AllowNext { get => (bool)GetValue(AllowNextProperty); set => SetValue(AllowNextProperty, value); }
+        public static readonly DependencyProperty AllowFinishProperty = DependencyProperty.Register("AllowFinish", typeof(bool), typeof(WizardPage));
+        public bool AllowFinish { get => (bool)GetValue(AllowFinishProperty); set => SetValue(AllowFinishProperty, value); }
+        public static readonly DependencyProperty AllowCancelProperty = DependencyProperty.Register("AllowCancel", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
+        public bool AllowCancel { get => (bool)GetValue(AllowCancelProperty); set => SetValue(AllowCancelProperty, value); }
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(WizardPage));
+        public object Header { get => (object)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(WizardPage));
+        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+        public static readonly DependencyProperty ShowBackProperty = DependencyProperty.Register("ShowBack", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
+        public bool ShowBack { get => (bool)GetValue(ShowBackProperty); set => SetValue(ShowBackProperty, value); }
+        public static readonly DependencyProperty ShowNextProperty = DependencyProperty.Register("ShowNext", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
+        public bool ShowNext { get => (bool)GetValue(ShowNextProperty); set => SetValue(ShowNextProperty, value); }
+        public static readonly DependencyProperty ShowFinishProperty = DependencyProperty.Register("ShowFinish", typeof(bool), typeof(WizardPage));
+        public bool ShowFinish { get => (bool)GetValue(ShowFinishProperty); set => SetValue(ShowFinishProperty, value); }
+        public static readonly DependencyProperty ShowCancelProperty = DependencyProperty.Register("ShowCancel", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
+        public bool ShowCancel { get => (bool)GetValue(ShowCancelProperty); set => SetValue(ShowCancelProperty, value); }
     }
 
     public class WelcomeWizardPage : WizardPage

@@ -87,6 +87,7 @@ namespace DevExpress.Xpf.Core
     public class SvgImageSourceExtension : MarkupExtension
     {
         public override object ProvideValue(IServiceProvider serviceProvider) => null;
+        public Uri Uri { get; set; }
     }
 
     public class ThemeManager : DependencyObject
@@ -108,6 +109,7 @@ namespace DevExpress.Xpf.Core
 
     public static class ThemedMessageBox
     {
+        public static MessageBoxResult Show(Window owner, string title, string text, MessageBoxButton messageBoxButtons, MessageBoxResult defaultButton, MessageBoxImage icon) => owner == null ? MessageBox.Show(text, title, messageBoxButtons, icon, defaultButton) : MessageBox.Show(owner, text, title, messageBoxButtons, icon, defaultButton);
     }
 
     public static class CompatibilitySettings
@@ -123,6 +125,9 @@ namespace DevExpress.Xpf.Core
 
     public class SplashScreenOwner
     {
+        public static readonly DependencyProperty PreferVisualTreeForOwnerSearchProperty = DependencyProperty.RegisterAttached("PreferVisualTreeForOwnerSearch", typeof(bool), typeof(SplashScreenOwner));
+        public static bool GetPreferVisualTreeForOwnerSearch(DependencyObject obj) => (bool)obj.GetValue(PreferVisualTreeForOwnerSearchProperty);
+        public static void SetPreferVisualTreeForOwnerSearch(DependencyObject obj, bool value) => obj.SetValue(PreferVisualTreeForOwnerSearchProperty, value);
     }
 
     public class WindowContentHolder : ContentControl

@@ -29,6 +29,8 @@ namespace DevExpress.Xpf.Editors
 
     public class ProcessNewValueEventArgs : RoutedEventArgs
     {
+        public string DisplayText { get; set; }
+        public bool Handled { get; set; }
     }
 
     public interface IBaseEdit
@@ -125,10 +127,21 @@ namespace DevExpress.Xpf.Editors
 
     public class SpinEdit : TextEdit
     {
+        public static readonly DependencyProperty EditValueTypeProperty = DependencyProperty.Register("EditValueType", typeof(Type), typeof(SpinEdit));
+        public Type EditValueType { get => (Type)GetValue(EditValueTypeProperty); set => SetValue(EditValueTypeProperty, value); }
+        public static readonly DependencyProperty IsFloatValueProperty = DependencyProperty.Register("IsFloatValue", typeof(bool), typeof(SpinEdit));
+        public bool IsFloatValue { get => (bool)GetValue(IsFloatValueProperty); set => SetValue(IsFloatValueProperty, value); }
+        public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue", typeof(decimal?), typeof(SpinEdit));
+        public decimal? MinValue { get => (decimal?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
+        public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(decimal?), typeof(SpinEdit));
+        public decimal? MaxValue { get => (decimal?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
     }
 
     public class PasswordBoxEdit : TextEditBase
     {
+        public void SelectAll() { }
+        public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register("Password", typeof(string), typeof(PasswordBoxEdit));
+        public string Password { get => (string)GetValue(PasswordProperty); set => SetValue(PasswordProperty, value); }
     }
 
     public class CheckEdit : BaseEdit
@@ -186,6 +199,7 @@ namespace DevExpress.Xpf.Editors
 
     public class OpenPopupEventArgs : RoutedEventArgs
     {
+        public bool Cancel { get; set; }
     }
 
     public delegate void OpenPopupEventHandler(object sender, OpenPopupEventArgs e);
@@ -260,6 +274,7 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public abstract class PopupBaseEditSettings : ButtonEditSettings
     {
+        protected virtual IBaseEdit CreateEditor(bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo, DevExpress.Xpf.Editors.Helpers.EditorOptimizationMode optimizationMode) => null;
     }
 
     public abstract class LookUpEditSettingsBase : PopupBaseEditSettings
@@ -276,6 +291,7 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public class SpinEditSettings : ButtonEditSettings
     {
+        protected virtual void AssignToEditCore(IBaseEdit edit) { }
     }
 
     public class MemoEditSettings : PopupBaseEditSettings

@@ -42,6 +42,9 @@ namespace DevExpress.Xpf.Grid
 
     public class RowFilterEventArgs : EventArgs
     {
+        public bool Handled { get; set; }
+        public int ListSourceRowIndex { get; set; }
+        public bool Visible { get; set; }
     }
 
     public abstract class DataControlBase : Control
@@ -431,6 +434,8 @@ namespace DevExpress.Xpf.Grid
 
     public class SelectedItemChangedEventArgs : RoutedEventArgs
     {
+        public object NewItem { get; set; }
+        public object OldItem { get; set; }
     }
 
     public delegate void SelectedItemChangedEventHandler(object sender, SelectedItemChangedEventArgs e);
@@ -501,6 +506,7 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListNodeEventArgs : RoutedEventArgs
     {
+        public TreeListNode Node { get; set; }
     }
 
     public class TreeListNodeChangedEventArgs : TreeListNodeEventArgs

@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Media;
 using DevExpress.Data.Filtering;
+using DevExpress.Xpf.PivotGrid.Internal;
 
 namespace DevExpress.Xpf.PivotGrid
 {
@@ -30,10 +31,47 @@ namespace DevExpress.Xpf.PivotGrid
 
     public class PivotGridControl : Control
     {
+        protected virtual PivotGridWpfData CreateData() => new PivotGridWpfData();
+        protected virtual void RaiseAsyncOperationCompleted() { }
+        public PivotGridWpfData GridData { get; } = new PivotGridWpfData();
+        public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register("FilterCriteria", typeof(CriteriaOperator), typeof(PivotGridControl));
+        public CriteriaOperator FilterCriteria { get => (CriteriaOperator)GetValue(FilterCriteriaProperty); set => SetValue(FilterCriteriaProperty, value); }
+        public static readonly DependencyProperty DateTimeMeasureUnitProperty = DependencyProperty.Register("DateTimeMeasureUnit", typeof(DevExpress.Xpf.Charts.DateTimeMeasureUnit), typeof(PivotGridControl));
+        public DevExpress.Xpf.Charts.DateTimeMeasureUnit DateTimeMeasureUnit { get => (DevExpress.Xpf.Charts.DateTimeMeasureUnit)GetValue(DateTimeMeasureUnitProperty); set => SetValue(DateTimeMeasureUnitProperty, value); }
+        public ObservableCollection<PivotGridField> Fields { get; } = new ObservableCollection<PivotGridField>();
     }
 
     public class PivotGridField : FrameworkContentElement
     {
+        public static readonly DependencyProperty AreaProperty = DependencyProperty.Register("Area", typeof(FieldArea), typeof(PivotGridField));
+        public FieldArea Area { get => (FieldArea)GetValue(AreaProperty); set => SetValue(AreaProperty, value); }
+        public static readonly DependencyProperty AreaIndexProperty = DependencyProperty.Register("AreaIndex", typeof(int), typeof(PivotGridField), new PropertyMetadata(-1));
+        public int AreaIndex { get => (int)GetValue(AreaIndexProperty); set => SetValue(AreaIndexProperty, value); }
+        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(string), typeof(PivotGridField));
+        public string Caption { get => (string)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
+        public static readonly DependencyProperty CellFormatProperty = DependencyProperty.Register("CellFormat", typeof(string), typeof(PivotGridField));
+        public string CellFormat { get => (string)GetValue(CellFormatProperty); set => SetValue(CellFormatProperty, value); }
+        public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register("FieldName", typeof(string), typeof(PivotGridField));
+        public string FieldName { get => (string)GetValue(FieldNameProperty); set => SetValue(FieldNameProperty, value); }
+        public static readonly DependencyProperty GroupIntervalProperty = DependencyProperty.Register("GroupInterval", typeof(FieldGroupInterval), typeof(PivotGridField));
+        public FieldGroupInterval GroupInterval { get => (FieldGroupInterval)GetValue(GroupIntervalProperty); set => SetValue(GroupIntervalProperty, value); }
+        public static readonly DependencyProperty ShowGroupIntervalNameProperty = DependencyProperty.Register("ShowGroupIntervalName", typeof(bool), typeof(PivotGridField));
+        public bool ShowGroupIntervalName { get => (bool)GetValue(ShowGroupIntervalNameProperty); set => SetValue(ShowGroupIntervalNameProperty, value); }
+        public static readonly DependencyProperty ShowSummaryTypeNameProperty = DependencyProperty.Register("ShowSummaryTypeName", typeof(bool), typeof(PivotGridField));
+        public bool ShowSummaryTypeName { get => (bool)GetValue(ShowSummaryTypeNameProperty); set => SetValue(ShowSummaryTypeNameProperty, value); }
+        public ObservableCollection<SortByCondition> SortByConditions { get; } = new ObservableCollection<SortByCondition>();
+        public static readonly DependencyProperty SortByFieldProperty = DependencyProperty.Register("SortByField", typeof(PivotGridField), typeof(PivotGridField));
+        public PivotGridField SortByField { get => (PivotGridField)GetValue(SortByFieldProperty); set => SetValue(SortByFieldProperty, value); }
+        public static readonly DependencyProperty SortOrderProperty = DependencyProperty.Register("SortOrder", typeof(FieldSortOrder), typeof(PivotGridField));
+        public FieldSortOrder SortOrder { get => (FieldSortOrder)GetValue(SortOrderProperty); set => SetValue(SortOrderProperty, value); }
+        public static readonly DependencyProperty SummaryTypeProperty = DependencyProperty.Register("SummaryType", typeof(FieldSummaryType), typeof(PivotGridField));
+        public FieldSummaryType SummaryType { get => (FieldSummaryType)GetValue(SummaryTypeProperty); set => SetValue(SummaryTypeProperty, value); }
+        public static readonly DependencyProperty TopValueCountProperty = DependencyProperty.Register("TopValueCount", typeof(int), typeof(PivotGridField));
+        public int TopValueCount { get => (int)GetValue(TopValueCountProperty); set => SetValue(TopValueCountProperty, value); }
+        public static readonly DependencyProperty TopValueShowOthersProperty = DependencyProperty.Register("TopValueShowOthers", typeof(bool), typeof(PivotGridField));
+        public bool TopValueShowOthers { get => (bool)GetValue(TopValueShowOthersProperty); set => SetValue(TopValueShowOthersProperty, value); }
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(PivotGridField), new PropertyMetadata(true));
+        public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
     }
 
     public enum FieldArea { RowArea, ColumnArea, FilterArea, DataArea }
@@ -44,14 +82,18 @@ namespace DevExpress.Xpf.PivotGrid
 
     public class PivotGridCsvExportOptions
     {
+        public DevExpress.Export.ExportType ExportType { get; set; }
     }
 
     public class PivotGridXlsxExportOptions
     {
+        public DevExpress.Export.ExportType ExportType { get; set; }
     }
 
     public class PivotFieldEventArgs : EventArgs
     {
+        public PivotFieldEventArgs(PivotGridField field) { Field = field; }
+        public PivotGridField Field { get; }
     }
 
     public class DataAreaElement
@@ -61,7 +103,7 @@ namespace DevExpress.Xpf.PivotGrid
 
 namespace DevExpress.Xpf.PivotGrid.Internal
 {
-    public class PivotGridWpfData
+    public class PivotGridWpfData : DevExpress.XtraPivotGrid.Data.PivotGridData
     {
     }
 }
@@ -84,15 +126,31 @@ namespace DevExpress.Xpf.PivotGrid.WpfCloudDataSource
 
 namespace DevExpress.XtraPivotGrid
 {
+    public class PivotChartDataSourceOptions
+    {
+        public bool AutoTransposeChart { get; set; }
+    }
+
     public class PivotChartDataSource
     {
+        public void InvalidateChartData() { }
+        public void InvalidateChartDataSourceCells() { }
+        public PivotChartDataSourceOptions Options { get; } = new PivotChartDataSourceOptions();
     }
 }
 
 namespace DevExpress.XtraPivotGrid.Data
 {
+    public class PivotGridFilterOptions
+    {
+        public bool Enabled { get; set; } = true;
+    }
+
     public class PivotGridData
     {
+        public int ColumnCellCount { get; set; }
+        public PivotGridFilterOptions Filter { get; } = new PivotGridFilterOptions();
+        public DevExpress.PivotGrid.ServerMode.PivotState VisualItemsState { get; set; }
     }
 
     public interface IColumn
@@ -108,6 +166,7 @@ namespace DevExpress.XtraPivotGrid.Localization
 
     public class PivotGridResLocalizer : PivotGridLocalizer
     {
+        public virtual string GetLocalizedString(PivotGridStringId id) => id.ToString();
     }
 
     public enum PivotGridStringId { GrandTotal, Total }
@@ -130,6 +189,17 @@ namespace DevExpress.PivotGrid.DataCalculation
 
 namespace DevExpress.PivotGrid.QueryMode
 {
+    public class QueryAreas<TColumn>
+    {
+        public QueryArea ColumnValues { get; } = new QueryArea();
+        public QueryArea RowValues { get; } = new QueryArea();
+    }
+
+    public class QueryArea
+    {
+        public QueryMember[] GetHierarchyMembers(int index) => null;
+    }
+
     public class QueryMember
     {
     }
@@ -144,6 +214,7 @@ namespace DevExpress.PivotGrid.QueryMode
 
     public class QueryDataSourceModel<TColumn>
     {
+        public QueryAreas<TColumn> Areas { get; } = new QueryAreas<TColumn>();
     }
 
     public abstract class QueryExecutorBase<TColumn, TCriteria>
@@ -175,6 +246,7 @@ namespace DevExpress.PivotGrid.ServerMode
 
     public class PivotState
     {
+        public object QueryModeModel { get; set; }
     }
 }
 
@@ -279,6 +351,9 @@ namespace DevExpress.Xpf.Scheduling.Common
 {
     public class SchedulerLocalizer
     {
+        protected virtual void PopulateStringTable() { }
+        protected void AddString(SchedulerStringId id, string value) { strings[id] = value; }
+        readonly Dictionary<SchedulerStringId, string> strings = new Dictionary<SchedulerStringId, string>();
     }
 
     public enum SchedulerStringId { Caption_Appointment }
