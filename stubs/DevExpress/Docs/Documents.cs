@@ -221,6 +221,8 @@ namespace DevExpress.Office.Utils
 {
     public static class Units
     {
+        public static int DocumentsToPixels(int value, float dpi) => (int)Math.Round(value * dpi / 300f);
+        public static float PointsToDocumentsF(float value) => value * 300f / 72f;
     }
 
     public class OfficeImage
@@ -238,10 +240,12 @@ namespace DevExpress.Office.Services
 {
     public interface IUriStreamService
     {
+        void RegisterProvider(IUriStreamProvider provider);
     }
 
     public interface IUriStreamProvider
     {
+        System.IO.Stream GetStream(string uri);
     }
 
     public interface IUriProvider
@@ -290,6 +294,7 @@ namespace DevExpress.XtraRichEdit
         public void LoadDocument(Stream stream, DocumentFormat format) { }
         public void SaveDocument(Stream stream, DocumentFormat format) { }
         public DevExpress.XtraRichEdit.API.Native.Document Document { get; } = new DevExpress.XtraRichEdit.API.Native.Document();
+        public void CreateNewDocument() { Document.Text = string.Empty; }
     }
 
     public enum RichEditRulerVisibility { Auto, Visible, Hidden }
@@ -301,30 +306,6 @@ namespace DevExpress.XtraRichEdit
 
 namespace DevExpress.XtraRichEdit.API.Native
 {
-    public class Document
-    {
-    }
-
-    public class SubDocument
-    {
-    }
-
-    public class DocumentRange
-    {
-    }
-
-    public class DocumentPosition
-    {
-    }
-
-    public class Section
-    {
-    }
-
-    public class CharacterProperties
-    {
-    }
-
     public class SyntaxHighlightToken
     {
     }
@@ -431,6 +412,9 @@ namespace DevExpress.Xpf.RichEdit
         protected virtual void RefreshView(DevExpress.XtraRichEdit.Internal.RefreshAction refreshAction) { }
         public event EventHandler SelectionChanged;
         public T GetService<T>() where T : class => null;
+        public void CreateNewDocument(bool raiseDocumentClosing = true) { Document.Text = string.Empty; }
+        public float DpiX { get; } = 96;
+        public float DpiY { get; } = 96;
     }
 
     public class RichEditUICommand
@@ -502,6 +486,7 @@ namespace DevExpress.CodeParser
     {
         public LanguageElement NextSibling { get; set; }
         public string Name { get; set; }
+        public LanguageElement FirstChild { get; set; }
     }
 
     public interface IElement

@@ -70,6 +70,7 @@ namespace DevExpress.Mvvm
         string DirectoryName { get; }
         long Length { get; }
         bool Exists { get; }
+        Stream OpenRead();
     }
 
     public static class FileInfoExtensions

@@ -101,7 +101,7 @@ namespace DevExpress.XtraReports.Security
         public ExecutionMode ScriptExecutionMode { get; }
     }
 
-    public enum ExecutionMode { Deny, Unrestricted }
+    public enum ExecutionMode { Deny, Unrestricted, Restricted }
 }
 
 namespace DevExpress.XtraReports.Expressions

@@ -101,6 +101,12 @@ namespace DevExpress.Xpf.Core
 
     public static class DXSplashScreen
     {
+        public static bool IsActive { get; private set; }
+        public static void Show(Type splashScreenType, WindowStartupLocation startupLocation, SplashScreenOwner owner) { IsActive = true; }
+        public static void Show<T>() { IsActive = true; }
+        public static void SetState(object state) { State = state; }
+        public static object State { get; set; }
+        public static void Close() { IsActive = false; State = null; }
     }
 
     public static class DXMessageBox

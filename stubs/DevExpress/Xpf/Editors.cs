@@ -25,6 +25,8 @@ namespace DevExpress.Xpf.Editors
 
     public class DateEditStrategy : EditStrategyBase
     {
+        protected virtual bool SpinUp() => false;
+        protected virtual bool SpinDown() => false;
     }
 
     public class ProcessNewValueEventArgs : RoutedEventArgs

@@ -223,7 +223,7 @@ namespace DevExpress.Xpf.Grid
 
     public enum GridControlRuntimeStringId { GroupFooterSummary, GroupSummary, TotalSummary }
 
-    public enum GridControlStringId { MenuColSortByCustomOrderUp, MenuColSortByCustomOrderDown }
+    public enum GridControlStringId { MenuColSortByCustomOrderUp, MenuColSortByCustomOrderDown, PopupFilterCaptionText }
 
     public class RowData : DependencyObject
     {
@@ -524,10 +524,6 @@ namespace DevExpress.Xpf.Grid
     }
 
     public class EditFormRowData
-    {
-    }
-
-    public class ViewProperties
     {
     }
 }

@@ -27,6 +27,8 @@ namespace DevExpress.Xpf.PivotGrid
 
     public class SortByCondition
     {
+        public PivotGridField Field { get; set; }
+        public object Value { get; set; }
     }
 
     public class PivotGridControl : Control
@@ -76,7 +78,7 @@ namespace DevExpress.Xpf.PivotGrid
 
     public enum FieldArea { RowArea, ColumnArea, FilterArea, DataArea }
 
-    public enum FieldGroupInterval { Default, Date, DateDay, DateDayOfWeek, DateDayOfYear, DateWeekOfMonth, DateWeekOfYear, DateMonth, DateQuarter, DateYear, YearAge, MonthAge, WeekAge, DayAge, Alphabetical, Numeric, Hour, Minute, Second, DateMonthYear, DateQuarterYear, DateHour, DateHourMinute, DateHourMinuteSecond, Custom }
+    public enum FieldGroupInterval { Default, Date, DateDay, DateDayOfWeek, DateDayOfYear, DateWeekOfMonth, DateWeekOfYear, DateMonth, DateQuarter, DateYear, YearAge, MonthAge, WeekAge, DayAge, Alphabetical, Numeric, Hour, Minute, Second, DateMonthYear, DateQuarterYear, DateHour, DateHourMinute, DateHourMinuteSecond, Custom, DateWeekYear }
 
     public enum FieldSummaryType { Count, Sum, Min, Max, Average, StdDev, StdDevp, Var, Varp, Custom, CountDistinct, Median, Mode }
 
@@ -169,7 +171,7 @@ namespace DevExpress.XtraPivotGrid.Localization
         public virtual string GetLocalizedString(PivotGridStringId id) => id.ToString();
     }
 
-    public enum PivotGridStringId { GrandTotal, Total }
+    public enum PivotGridStringId { GrandTotal, Total, ConditionAverage, ConditionCount, ConditionMax, ConditionMin, ConditionMultiplication, ConditionNoCalculation, ConditionStdDev, ConditionSum, cbDragDropFieldsCaption }
 }
 
 namespace DevExpress.PivotGrid
@@ -184,6 +186,7 @@ namespace DevExpress.PivotGrid.DataCalculation
 {
     public interface ICustomFunctionsProvider
     {
+        ICustomFunctionOperator GetCustomFunction(string name);
     }
 }
 
@@ -254,6 +257,7 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
 {
     public interface ICustomFunctionExpandableToSimple
     {
+        CriteriaOperator Expand(CriteriaOperatorCollection operands, bool isServerMode);
     }
 
     public class QueryableQueryExecutor
@@ -275,7 +279,7 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
 
 namespace DevExpress.Xpf.Charts
 {
-    public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year }
+    public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year, Unknwon }
 
     public class ChartControl : Control
     {
@@ -356,7 +360,7 @@ namespace DevExpress.Xpf.Scheduling.Common
         readonly Dictionary<SchedulerStringId, string> strings = new Dictionary<SchedulerStringId, string>();
     }
 
-    public enum SchedulerStringId { Caption_Appointment }
+    public enum SchedulerStringId { Caption_Appointment, Menu_ContextMenuItemCaptionCopy, Menu_ContextMenuItemCaptionDelete, Menu_ContextMenuItemCaptionInsert, Menu_ContextMenuItemCaptionMove, Menu_ContextMenuItemCaptionProperties }
 }
 
 namespace DevExpress.Xpf.Scheduling.Visual
