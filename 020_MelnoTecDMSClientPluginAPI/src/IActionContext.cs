@@ -3,15 +3,6 @@ using System.Collections.Generic;
 namespace MelnoTec.DMS.ClientPlugin.API
 {
 	/// <summary>
-	/// Visible is the first member and therefore the enum's default value.
-	/// </summary>
-	public enum ItemVisibility
-	{
-		Visible,
-		Invisible
-	}
-
-	/// <summary>
 	/// The context of the actions to be queried
 	/// </summary>
 	public interface IActionContext

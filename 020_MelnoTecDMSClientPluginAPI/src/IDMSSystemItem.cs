@@ -20,7 +20,12 @@ namespace MelnoTec.DMS.ClientPlugin.API
 		Version,
 		Incomplete,
 		User,
-		CustomType
+		CustomType,
+
+		// Names the ERP plug-in (026) uses: a DMS file is a document.
+		Document = File,
+		DocumentReference,
+		ExternalDocument
 	}
 
 	/// <summary>

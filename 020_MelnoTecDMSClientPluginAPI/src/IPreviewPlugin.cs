@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 namespace MelnoTec.DMS.ClientPlugin.API
 {
-    public interface IPreviewPlugin
+    public interface IPreviewPlugin : IDMSPlugin
     {
         /// <summary>
         /// Save current state (used for session store)

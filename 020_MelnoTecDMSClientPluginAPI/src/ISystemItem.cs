@@ -1,35 +1,10 @@
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.Builder;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
 namespace MelnoTec.DMS.ClientPlugin.API
 {
-    /// <summary>
-    /// Kind of node in the system item tree.
-    /// </summary>
-    public enum SystemItemType
-    {
-        Custom,
-
-        File,
-
-        Version,
-
-        Folder,
-
-        Server,
-
-        Cloud,
-
-        Pac,
-
-        FileLink,
-
-        FolderLink
-    }
-
     [Flags]
     public enum ItemVisibility
     {
@@ -42,7 +17,31 @@ namespace MelnoTec.DMS.ClientPlugin.API
         ContentViewStructure = TreeViewStructure << 2,
         ContentView = ContentViewStructure << 1,
         ActionStructure = ContentView << 1,
-        RootMenu = ActionStructure << 1
+        RootMenu = ActionStructure << 1,
+
+        // Names the host (017) and the plug-ins use for the same areas.
+        TreeStructure = TreeViewStructure,
+        Tree = TreeViewStructure,
+        TreeView = TreeViewStructure,
+        ContentStructure = ContentViewStructure,
+        ListView = ContentView,
+        MainMenu = RootMenu,
+
+        // Further areas and focus states named by the host and the plug-ins.
+        SideBarNavigation = RootMenu << 1,
+        View = SideBarNavigation << 1,
+        Channels = View << 1,
+        Search = Channels << 1,
+        Favorites = Search << 1,
+        System = Favorites << 1,
+        ConnectionProperty = System << 1,
+        ConnectionEditProperty = ConnectionProperty << 1,
+        MainPage = ConnectionEditProperty << 1,
+        MenuBarContainer = MainPage << 1,
+        NodeWithoutChildren = MenuBarContainer << 1,
+        irrelevant = NodeWithoutChildren << 1,
+
+        All = -1
     }
 
     [Flags]
