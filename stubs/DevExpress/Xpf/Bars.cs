@@ -84,6 +84,9 @@ namespace DevExpress.Xpf.Bars
 
     public class BarManager : Control
     {
+        public static readonly DependencyProperty DXContextMenuProperty = DependencyProperty.RegisterAttached("DXContextMenu", typeof(IBarItem), typeof(BarManager));
+        public static IBarItem GetDXContextMenu(DependencyObject obj) => (IBarItem)obj.GetValue(DXContextMenuProperty);
+        public static void SetDXContextMenu(DependencyObject obj, IBarItem value) => obj.SetValue(DXContextMenuProperty, value);
     }
 
     public class ToolBarControl : ItemsControl
@@ -167,10 +170,16 @@ namespace DevExpress.Xpf.Docking
 {
     public class DockLayoutManager : Control
     {
+        public static readonly DependencyProperty LayoutRootProperty = DependencyProperty.Register("LayoutRoot", typeof(LayoutGroup), typeof(DockLayoutManager));
+        public LayoutGroup LayoutRoot { get => (LayoutGroup)GetValue(LayoutRootProperty); set => SetValue(LayoutRootProperty, value); }
     }
 
     public abstract class BaseLayoutItem : Control
     {
+        public static readonly DependencyProperty ShowCaptionProperty = DependencyProperty.Register("ShowCaption", typeof(bool), typeof(BaseLayoutItem), new PropertyMetadata(true));
+        public bool ShowCaption { get => (bool)GetValue(ShowCaptionProperty); set => SetValue(ShowCaptionProperty, value); }
+        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(BaseLayoutItem));
+        public object Caption { get => (object)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
     }
 
     public class LayoutPanel : BaseLayoutItem
@@ -179,6 +188,8 @@ namespace DevExpress.Xpf.Docking
 
     public class LayoutGroup : BaseLayoutItem
     {
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(LayoutGroup));
+        public Orientation Orientation { get => (Orientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
     }
 }
 
@@ -225,6 +236,10 @@ namespace DevExpress.Xpf.Controls
 {
     public class Wizard : ItemsControl
     {
+        public event CancelEventHandler Next;
+        public event CancelEventHandler Finish;
+        public event CancelEventHandler Back;
+        public event CancelEventHandler Cancel;
     }
 
     public class WizardPage : ContentControl

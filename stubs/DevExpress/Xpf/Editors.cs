@@ -148,6 +148,14 @@ namespace DevExpress.Xpf.Editors
 
     public class CheckEdit : BaseEdit
     {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(CheckEdit));
+        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(CheckEdit), new PropertyMetadata(false));
+        public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
+        public static readonly DependencyProperty IsThreeStateProperty = DependencyProperty.Register("IsThreeState", typeof(bool), typeof(CheckEdit));
+        public bool IsThreeState { get => (bool)GetValue(IsThreeStateProperty); set => SetValue(IsThreeStateProperty, value); }
+        public event RoutedEventHandler Checked;
+        public event RoutedEventHandler Unchecked;
     }
 
     public class SearchControl : ButtonEdit

@@ -21,6 +21,8 @@ namespace DevExpress.Xpf.Grid
 {
     public delegate void FilterPopupEventHandler(object sender, FilterPopupEventArgs e);
 
+    public enum TreeDerivationMode { Selfreference, ChildNodesSelector, HierarchicalDataTemplate }
+
     public enum WaitIndicatorType { None, Panel, Row }
 
     public class GridControlLocalizer
@@ -92,6 +94,8 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListControl : GridDataControlBase
     {
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TreeListView), typeof(TreeListControl));
+        public TreeListView View { get => (TreeListView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
     }
 
     public abstract class DataViewBase : Control
@@ -126,6 +130,13 @@ namespace DevExpress.Xpf.Grid
 
     public class TableView : GridViewBase
     {
+        public event EventHandler<CustomCellAppearanceEventArgs> CustomCellAppearance;
+        public event EventHandler<CustomRowAppearanceEventArgs> CustomRowAppearance;
+        public static readonly DependencyProperty AutoWidthProperty = DependencyProperty.Register("AutoWidth", typeof(bool), typeof(TableView));
+        public bool AutoWidth { get => (bool)GetValue(AutoWidthProperty); set => SetValue(AutoWidthProperty, value); }
+        public static readonly DependencyProperty ShowSearchPanelModeProperty = DependencyProperty.Register("ShowSearchPanelMode", typeof(bool), typeof(TableView));
+        public bool ShowSearchPanelMode { get => (bool)GetValue(ShowSearchPanelModeProperty); set => SetValue(ShowSearchPanelModeProperty, value); }
+        public TableViewHitInfo CalcHitInfo(DependencyObject d) => new TableViewHitInfo();
     }
 
     public class CardView : GridViewBase
@@ -134,6 +145,20 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListView : DataViewBase
     {
+        public static readonly DependencyProperty ChildNodesSelectorProperty = DependencyProperty.Register("ChildNodesSelector", typeof(IChildNodesSelector), typeof(TreeListView));
+        public IChildNodesSelector ChildNodesSelector { get => (IChildNodesSelector)GetValue(ChildNodesSelectorProperty); set => SetValue(ChildNodesSelectorProperty, value); }
+        public static readonly DependencyProperty TreeDerivationModeProperty = DependencyProperty.Register("TreeDerivationMode", typeof(TreeDerivationMode), typeof(TreeListView));
+        public TreeDerivationMode TreeDerivationMode { get => (TreeDerivationMode)GetValue(TreeDerivationModeProperty); set => SetValue(TreeDerivationModeProperty, value); }
+        public static readonly DependencyProperty ChildNodesPathProperty = DependencyProperty.Register("ChildNodesPath", typeof(string), typeof(TreeListView));
+        public string ChildNodesPath { get => (string)GetValue(ChildNodesPathProperty); set => SetValue(ChildNodesPathProperty, value); }
+        public static readonly DependencyProperty KeyFieldNameProperty = DependencyProperty.Register("KeyFieldName", typeof(string), typeof(TreeListView));
+        public string KeyFieldName { get => (string)GetValue(KeyFieldNameProperty); set => SetValue(KeyFieldNameProperty, value); }
+        public static readonly DependencyProperty ParentFieldNameProperty = DependencyProperty.Register("ParentFieldName", typeof(string), typeof(TreeListView));
+        public string ParentFieldName { get => (string)GetValue(ParentFieldNameProperty); set => SetValue(ParentFieldNameProperty, value); }
+        public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();
+        public event EventHandler<TreeListNodeChangedEventArgs> NodeChanged;
+        public TreeListNode GetNodeByContent(object content) => FindNode(Nodes, content);
+        public static TreeListNode FindNode(IEnumerable<TreeListNode> nodes, object content) { foreach (var node in nodes) { if (Equals(node.Content, content)) return node; var found = FindNode(node.Nodes, content); if (found != null) return found; } return null; }
     }
 
     public abstract class BaseColumn : FrameworkContentElement
@@ -239,6 +264,11 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListNode
     {
+        public object Content { get; set; }
+        public bool IsExpanded { get; set; }
+        public bool? IsChecked { get; set; }
+        public TreeListNode ParentNode { get; set; }
+        public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();
     }
 
     public class TreeListNodeCollection : Collection<TreeListNode>
@@ -247,6 +277,10 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListNodeIterator
     {
+        public TreeListNodeIterator(TreeListNodeCollection nodes, bool visibleOnly) { this.pending = new Stack<TreeListNode>(nodes.Reverse()); }
+        readonly Stack<TreeListNode> pending;
+        public TreeListNode Current { get; set; }
+        public bool MoveNext() { if (pending.Count == 0) { Current = null; return false; } Current = pending.Pop(); foreach (var child in Current.Nodes.Reverse()) pending.Push(child); return true; }
     }
 
     public interface IChildNodesSelector
