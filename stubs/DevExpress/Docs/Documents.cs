@@ -18,18 +18,31 @@ namespace DevExpress.Pdf
     public class PdfDocumentProcessor : IDisposable
     {
         public void Dispose() { }
+        public PdfDocument Document { get; set; }
+        public void LoadDocument(Stream stream) { Document = new PdfDocument(); }
+        public void LoadDocument(string fileName) { if (!File.Exists(fileName)) throw new FileNotFoundException(fileName); Document = new PdfDocument(); }
+        public void CreateEmptyDocument() { Document = new PdfDocument(); }
+        public void SaveDocument(Stream stream) { }
+        public void Print(PdfPrinterSettings settings) { }
+        public System.Drawing.Bitmap CreateBitmap(int pageNumber, PdfPageRenderingParameters parameters) => new System.Drawing.Bitmap(1, 1);
     }
 
     public class PdfDocument
     {
+        public IList<PdfPage> Pages { get; } = new List<PdfPage>();
     }
 
     public class PdfPage
     {
+        public IList<PdfCommand> Commands { get; } = new List<PdfCommand>();
+        public int Rotate { get; set; }
     }
 
-    public class PdfPoint
+    public struct PdfPoint
     {
+        public PdfPoint(double x, double y) { X = x; Y = y; }
+        public double X { get; }
+        public double Y { get; }
     }
 
     public class PdfRectangle
@@ -46,18 +59,27 @@ namespace DevExpress.Pdf
 
     public class PdfPrinterSettings
     {
+        public System.Drawing.Printing.PrinterSettings Settings { get; } = new System.Drawing.Printing.PrinterSettings();
+        public int[] PageNumbers { get; set; } = new int[0];
+        public PdfPrintPageOrientation PageOrientation { get; set; }
+        public PdfPrintScaleMode ScaleMode { get; set; }
+        public float Scale { get; set; } = 100;
+        public bool PrintInGrayscale { get; set; }
     }
 
     public enum PdfPrintPageOrientation { Auto, Portrait, Landscape }
 
     public enum PdfPrintScaleMode { ActualSize, Fit, CustomScale }
 
-    public class PdfForm
+    public class PdfForm : PdfXObject
     {
+        public IList<PdfCommand> Commands { get; } = new List<PdfCommand>();
     }
 
-    public class PdfImage
+    public class PdfImage : PdfXObject
     {
+        public int Width { get; set; }
+        public int Height { get; set; }
     }
 
     public class PdfXObject
@@ -70,6 +92,16 @@ namespace DevExpress.Pdf
 
     public class PdfTransformationMatrix
     {
+        public PdfTransformationMatrix() : this(1, 0, 0, 1, 0, 0) { }
+        public PdfTransformationMatrix(double a, double b, double c, double d, double e, double f) { A = a; B = b; C = c; D = d; E = e; F = f; }
+        public double A { get; }
+        public double B { get; }
+        public double C { get; }
+        public double D { get; }
+        public double E { get; }
+        public double F { get; }
+        public static PdfTransformationMatrix Multiply(PdfTransformationMatrix m1, PdfTransformationMatrix m2) => new PdfTransformationMatrix(m1.A * m2.A + m1.B * m2.C, m1.A * m2.B + m1.B * m2.D, m1.C * m2.A + m1.D * m2.C, m1.C * m2.B + m1.D * m2.D, m1.E * m2.A + m1.F * m2.C + m2.E, m1.E * m2.B + m1.F * m2.D + m2.F);
+        public PdfPoint Transform(PdfPoint point) => new PdfPoint(A * point.X + C * point.Y + E, B * point.X + D * point.Y + F);
     }
 
     public abstract class PdfCommand
@@ -78,18 +110,22 @@ namespace DevExpress.Pdf
 
     public class PdfCommandGroup : PdfCommand
     {
+        public IList<PdfCommand> Children { get; } = new List<PdfCommand>();
     }
 
     public class PdfModifyTransformationMatrixCommand : PdfCommand
     {
+        public PdfTransformationMatrix Matrix { get; set; }
     }
 
     public class PdfPaintImageCommand : PdfCommand
     {
+        public PdfImage Image { get; set; }
     }
 
     public class PdfPaintXObjectCommand : PdfCommand
     {
+        public PdfXObject XObject { get; set; }
     }
 
     public class PdfSaveGraphicsStateCommand : PdfCommand
@@ -102,6 +138,9 @@ namespace DevExpress.Pdf
 
     public class PdfPageRenderingParameters
     {
+        public int Resolution { get; }
+        PdfPageRenderingParameters(int resolution) { Resolution = resolution; }
+        public static PdfPageRenderingParameters CreateWithResolution(int dpi) => new PdfPageRenderingParameters(dpi);
     }
 
     public class PdfDocumentPosition

@@ -71,6 +71,7 @@ namespace DevExpress.Mvvm
         long Length { get; }
         bool Exists { get; }
         Stream OpenRead();
+        FileAttributes Attributes { get; }
     }
 
     public static class FileInfoExtensions

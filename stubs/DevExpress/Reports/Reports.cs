@@ -16,7 +16,8 @@ using DevExpress.Export;
 
 namespace DevExpress.XtraReports
 {
-    public static class DataSourceManager
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
     {
     }
 }
@@ -24,70 +25,12 @@ namespace DevExpress.XtraReports
 namespace DevExpress.XtraReports.UI
 {
     public enum DataBindingMode { Bindings, Expressions, ExpressionsAdvanced }
-
-    public class XtraReport : Component
-    {
-        public object DataSource { get; set; }
-        public string DisplayName { get; set; }
-        public void ExportToPdf(string path, PdfExportOptions options) { }
-        public void ExportToPdf(Stream stream, PdfExportOptions options) { }
-        public static event FilterComponentPropertiesEventHandler FilterComponentProperties;
-        public DetailBand Detail { get; }
-        public TopMarginBand TopMargin { get; }
-        public BottomMarginBand BottomMargin { get; }
-    }
-
-    public abstract class Band : Component
-    {
-        public float Dpi { get; set; }
-        public float HeightF { get; set; }
-        public string Name { get; set; }
-    }
-
-    public class DetailBand : Band
-    {
-    }
-
-    public class TopMarginBand : Band
-    {
-    }
-
-    public class BottomMarginBand : Band
-    {
-    }
-
-    public abstract class XRControl : Component
-    {
-    }
-
-    public class XRPictureBox : XRControl
-    {
-    }
-
-    public class XRPdfContent : XRControl
-    {
-    }
-
-    public class FormattingRule : Component
-    {
-        public string Condition { get; set; }
-        public string Name { get; set; }
-    }
-
-    public interface IReportStorage
-    {
-    }
-
-    public class FilterComponentPropertiesEventArgs : EventArgs
-    {
-    }
-
-    public delegate void FilterComponentPropertiesEventHandler(object sender, FilterComponentPropertiesEventArgs e);
 }
 
 namespace DevExpress.XtraReports.Parameters
 {
-    public class Parameter : Component
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
     {
     }
 }
@@ -106,7 +49,8 @@ namespace DevExpress.XtraReports.Security
 
 namespace DevExpress.XtraReports.Expressions
 {
-    public class ExpressionBindingDescriptor
+    // Imported by callers; none of its types is used.
+    internal static class NamespaceMarker
     {
     }
 }
@@ -125,6 +69,16 @@ namespace DevExpress.XtraReports.Import
     internal static class NamespaceMarker
     {
     }
+}
+
+namespace DevExpress.XtraReports.Localization
+{
+    public static class ReportLocalizer
+    {
+        public static string GetString(ReportStringId id) => id.ToString();
+    }
+
+    public enum ReportStringId { SaveDialog_Title, UD_Title }
 }
 
 namespace DevExpress.XtraReports.Native.ExpressionEditor
@@ -153,6 +107,7 @@ namespace DevExpress.XtraPrinting
 
     public class PdfExportOptions : ExportOptionsBase
     {
+        public PdfACompatibility PdfACompatibility { get; set; }
     }
 
     public class HtmlExportOptions : ExportOptionsBase
@@ -178,6 +133,7 @@ namespace DevExpress.XtraPrinting
 
     public class CsvExportOptions : TextExportOptionsBase
     {
+        public bool SkipEmptyRows { get; set; } = true;
     }
 
     public class CsvExportOptionsEx : CsvExportOptions
@@ -318,6 +274,10 @@ namespace DevExpress.Xpf.Reports.UserDesigner
 
     public class ReportDesigner : Control
     {
+        public DevExpress.XtraReports.UI.IReportStorage ReportStorage { get; set; }
+        public ReportDesignerDocument OpenDocument(string reportID) => new ReportDesignerDocument();
+        public ReportDesignerDocument OpenDocument(DevExpress.XtraReports.UI.XtraReport report) => new ReportDesignerDocument();
+        public void NewDocument(DevExpress.XtraReports.UI.XtraReport report) { }
     }
 
     public class ReportDesignerDocument : Control
@@ -327,10 +287,14 @@ namespace DevExpress.Xpf.Reports.UserDesigner
 
     public interface IReportDesignerUI
     {
+        void DoWithOpenFileDialogService(Action<DevExpress.Mvvm.IOpenFileDialogService> action);
+        void DoWithSaveFileDialogService(Action<DevExpress.Mvvm.ISaveFileDialogService> action);
+        void DoWithMessageBoxService(Action<DevExpress.Mvvm.IMessageBoxService> action);
     }
 
     public interface IReportProvider
     {
+        DevExpress.XtraReports.UI.XtraReport GetReport();
     }
 
     public interface IReportSerializer
@@ -346,15 +310,19 @@ namespace DevExpress.Xpf.Reports.UserDesigner.FieldList
 {
     public class FieldListNodeBase
     {
+        public object DataSource { get; set; }
+        public string DataMember { get; set; }
     }
 }
 
 namespace DevExpress.Xpf.Reports.UserDesigner.Native
 {
-    public class TypeSpecificsToImageSourceConverter
+    public class TypeSpecificsToImageSourceConverter : System.Windows.Data.IValueConverter
     {
-        public virtual object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => null;
-        public virtual object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
+        protected virtual System.Windows.Media.ImageSource Convert(DevExpress.Xpf.Reports.UserDesigner.FieldList.FieldListNodeBase value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => null;
+        protected virtual DevExpress.Xpf.Reports.UserDesigner.FieldList.FieldListNodeBase ConvertBack(System.Windows.Media.ImageSource value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => null;
+        object System.Windows.Data.IValueConverter.Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => Convert(value as DevExpress.Xpf.Reports.UserDesigner.FieldList.FieldListNodeBase, targetType, parameter, culture);
+        object System.Windows.Data.IValueConverter.ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => ConvertBack(value as System.Windows.Media.ImageSource, targetType, parameter, culture);
     }
 }
 

@@ -170,8 +170,15 @@ namespace DevExpress.Xpf.Docking
 {
     public class DockLayoutManager : Control
     {
+        public BaseLayoutItem GetItem(string name) => null;
+        public DockController DockController { get; } = new DockController();
         public static readonly DependencyProperty LayoutRootProperty = DependencyProperty.Register("LayoutRoot", typeof(LayoutGroup), typeof(DockLayoutManager));
         public LayoutGroup LayoutRoot { get => (LayoutGroup)GetValue(LayoutRootProperty); set => SetValue(LayoutRootProperty, value); }
+    }
+
+    public class DockController
+    {
+        public bool Hide(BaseLayoutItem item) { if (item == null) return false; item.Visibility = Visibility.Collapsed; return true; }
     }
 
     public abstract class BaseLayoutItem : Control

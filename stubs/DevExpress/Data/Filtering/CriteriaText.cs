@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using DevExpress.Data.Filtering.Exceptions;
 
 namespace DevExpress.Data.Filtering
 {
@@ -182,15 +183,6 @@ namespace DevExpress.Data.Filtering
                 default: return "'" + value.ToString().Replace("'", "''") + "'";
             }
         }
-    }
-
-    public class CriteriaParserException : Exception
-    {
-        public CriteriaParserException(string message) : base(message) { }
-        public CriteriaParserException(string message, int line, int column) : base(message) { Line = line; Column = column; }
-
-        public int Line { get; }
-        public int Column { get; }
     }
 
     internal sealed class CriteriaParser
@@ -739,5 +731,17 @@ namespace DevExpress.Data.Filtering
         {
             tokens.Add(new Token { Kind = kind, Text = tokenText, Value = value, Position = position });
         }
+    }
+}
+
+namespace DevExpress.Data.Filtering.Exceptions
+{
+    public class CriteriaParserException : Exception
+    {
+        public CriteriaParserException(string message) : base(message) { }
+        public CriteriaParserException(string message, int line, int column) : base(message) { Line = line; Column = column; }
+
+        public int Line { get; }
+        public int Column { get; }
     }
 }
