@@ -4,7 +4,6 @@ using MelnoTec.DMS.Connection.CloudServiceV1;
 using MelnoTec.DMS.Connection.CloudServerV2;
 using MelnoTec.DMS.Connection.REST;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.DMS.Connection.WCF;
 using Microsoft.OData.Client;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 
 using MelnoTec.Common;
-using MelnoTec.DMS.DC;
 using MelnoTec.DMS.Connection.Types;
 using System.Net;
 using System.Collections.Concurrent;

@@ -60,6 +60,13 @@ namespace MelnoTec.DMS.Connection
         public static readonly string FILE_IMPORT_DATE = "file_import_date";
         public static readonly string INFIX_SEARCH = "infix_search";
 
+        /// <summary>
+        /// Search options (keys of the options passed to PerformSearch) that the server search
+        /// reads by their presence.
+        /// </summary>
+        public static readonly string SearchFallthroughOption = "fallthrough";
+        public static readonly string SearchMetaSessionOption = "metasession";
+
 
 
 		/// <summary>
@@ -142,7 +149,7 @@ namespace MelnoTec.DMS.Connection
         internal abstract void AcquirePermanentLockInternal(string groupId, string[] items, string machineId, DateTime? expire);
         internal abstract bool ReleasePermanentLockInternal(string groupId, string[] items, bool noExceptions);
         internal abstract void DropLockInternal(string groupId, string[] items);
-        internal abstract string CreateFolderInternal(string parent, FolderInfo info, FileSystemEditOptions opt);
+        internal abstract string CreateFolderInternal(string parent, FolderInfo info, FileSystemEditOptions opt = FileSystemEditOptions.None);
         internal abstract Task<string> CreateFolderInternalAsync(string parent, FolderInfo info, FileSystemEditOptions opt);
         internal abstract FolderInfo[] GetFoldersInternal(string[] ids);
         internal abstract Task<FolderInfo[]> GetFoldersInternalAsync(string[] ids);

@@ -42,7 +42,7 @@ namespace MelnoTec.DMS.Connection
         /// </summary>
         /// <param name="code">The error code</param>
         /// <param name="message">The message for the error</param>
-        public DMSException(RequestResultType type, int code, String message, DMSConnection connection, Exception innerException = null) : base("DMSException", innerException)
+        public DMSException(RequestResultType type, int code, String message, DMSConnection connection = null, Exception innerException = null) : base("DMSException", innerException)
         {
             // The base message "DMSException" is never shown because Message is overridden.
             m_type = type;

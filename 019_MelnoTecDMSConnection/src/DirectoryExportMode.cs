@@ -21,5 +21,11 @@ namespace MelnoTec.DMS.Connection
         /// Die neueste Version inklusive Metadaten exportieren
         /// </summary>
         ExportNewestVersionInclMetaData,
+
+        // Names the callers use for the modes above
+        ExportAll = ExportAllVersions,
+        ExportLatest = ExportNewestVersion,
+        OnlyCurrentVersion = ExportNewestVersion,
+        ExportLatestIncludingHistory = ExportNewestVersionInclMetaData,
     }
 }

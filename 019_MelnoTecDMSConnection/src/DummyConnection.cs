@@ -1,10 +1,7 @@
 using MelnoTec.Common;
 using MelnoTec.Common.Base;
-using MelnoTec.DMS.Connection.OData;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.DMS.PAC;
-using MelnoTec.DMS.PAC.PACFaults;
-using MelnoTec.ScanApi;
 using Microsoft.OData.Client;
 using System;
 using System.Collections;

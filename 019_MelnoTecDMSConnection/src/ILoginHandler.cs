@@ -83,7 +83,7 @@ namespace MelnoTec.DMS.Connection
         /// <summary>
         /// called on login fail
         /// </summary>
-        void LoginFailed(bool dropCredentials, bool byAutoLogin, string message);
+        void LoginFailed(bool dropCredentials, bool byAutoLogin, string message = null);
 
         /// <summary>
         /// called when the change has been done

@@ -1,5 +1,4 @@
 using MelnoTec.DMS.PAC;
-using MelnoTec.DMS.Connection.Events;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.Common;
 using System;

@@ -130,7 +130,7 @@ namespace MelnoTec.DMS.Connection
         /// <summary>
         ///     Initializes a new instance of the <see cref="PACException" /> class.
         /// </summary>
-        internal PACException(PacException ex, DMSConnection connection)
+        internal PACException(PacException ex, DMSConnection connection = null)
             : base(TypeFromError(ex.Type), ex.Id, ex.Message, connection, ex)
         {
             // The public type and the internal kind come from the same PAC code. IntTypeFromError

@@ -580,7 +580,7 @@ namespace MelnoTec.DMS.Connection
 		/// alone. When both are given, the first sequence's links come first and the order is kept,
 		/// so group links precede attachment links when called with (GroupData, AttachmentData).
 		/// </summary>
-		public static PAC.PacSubfileLink[] ToSubfileLinkArray(IEnumerable<GroupData> from1, IEnumerable<GroupData> from2)
+		public static PAC.PacSubfileLink[] ToSubfileLinkArray(this IEnumerable<GroupData> from1, IEnumerable<GroupData> from2)
 		{
 			if (from1 == null && from2 == null) return null;
 

@@ -106,19 +106,19 @@ namespace MelnoTec.DMS.Connection
 
             // System fields are always appended. FieldMap must hold these ids, or the indexer
             // throws KeyNotFoundException.
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000002"], Flags = 0 }); // DFOXX_SIGN
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000018"], Flags = 0 }); // DFOXX_LINK
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000001"], Flags = 0 }); // DFOXX_NAME
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000004"], Flags = 0 }); // DFOXX_TEMPLATE_CLASS
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000014"], Flags = 0 }); // DFOXX_CHANGED
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000003"], Flags = 0 }); // DFOXX_TYPE
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000006"], Flags = 0 }); // DFOXX_OWNER
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000005"], Flags = 0 }); // DFOXX_GROUP
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000015"], Flags = 0 }); // DFOXX_DELETED
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000011"], Flags = 0 }); // DFOXX_SCANNED
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000002"], Flags = PacFieldFlags.None }); // DFOXX_SIGN
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000018"], Flags = PacFieldFlags.None }); // DFOXX_LINK
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000001"], Flags = PacFieldFlags.None }); // DFOXX_NAME
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000004"], Flags = PacFieldFlags.None }); // DFOXX_TEMPLATE_CLASS
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000014"], Flags = PacFieldFlags.None }); // DFOXX_CHANGED
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000003"], Flags = PacFieldFlags.None }); // DFOXX_TYPE
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000006"], Flags = PacFieldFlags.None }); // DFOXX_OWNER
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000005"], Flags = PacFieldFlags.None }); // DFOXX_GROUP
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000015"], Flags = PacFieldFlags.None }); // DFOXX_DELETED
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000011"], Flags = PacFieldFlags.None }); // DFOXX_SCANNED
             folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000008"], Flags = PacFieldFlags.SystemReadOnly }); // DFOXX_RIGHTS
             folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000007"], Flags = PacFieldFlags.SystemReadOnly }); // DFOXX_DATE
-            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000016"], Flags = 0 }); // DFOXX_TEMPLATE_ID
+            folderFields.Add(new PacFolderField { FieldId = m_export.FieldMap["00000000-0000-4000-a000-100000000016"], Flags = PacFieldFlags.None }); // DFOXX_TEMPLATE_ID
 
             // The exported root is not created again; its settings are applied to the server root
             // folder.

@@ -1,5 +1,4 @@
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.App;
 using System.Threading.Tasks;
 
 namespace MelnoTec.DMS.Connection

@@ -1,6 +1,5 @@
 using System;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.App;
 
 namespace MelnoTec.DMS.Connection
 {

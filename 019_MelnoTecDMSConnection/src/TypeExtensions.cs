@@ -1,6 +1,5 @@
 using System;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.App;
 using System.Linq;
 
 namespace MelnoTec.DMS.Connection

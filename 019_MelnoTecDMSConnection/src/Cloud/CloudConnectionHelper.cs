@@ -5,12 +5,12 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading.Tasks;
-using MelnoTec.Common.Utility;
 using MelnoTec.DMS.Connection.CloudServiceV1;
 using MelnoTec.DMS.Connection.CloudServerV2;
 using MelnoTec.DMS.Connection.REST;
 using MelnoTec.DMS.Connection.ServerV2;
 using MelnoTec.DMS.Connection.Types;
+using RequestResultType = MelnoTec.DMS.Connection.Types.RequestResultType;
 
 namespace MelnoTec.DMS.Connection.Cloud
 {
@@ -193,7 +193,7 @@ namespace MelnoTec.DMS.Connection.Cloud
         /// throw HttpStatusException so callers can react to each status; any other failure throws
         /// DMSException.
         /// </summary>
-        internal static async Task<U> PerformCloudRequest<T,U>(System.Net.Http.HttpMethod method, string uri, string path, IDictionary<string, string> headers, T req, System.Threading.CancellationToken canncellationToken = default(System.Threading.CancellationToken))
+        internal static async Task<U> PerformCloudRequest<T,U>(System.Net.Http.HttpMethod method, string uri, string path, IDictionary<string, string> headers = null, T req = null, System.Threading.CancellationToken canncellationToken = default(System.Threading.CancellationToken))
             where T : class
             where U : class
         {

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using MelnoTec.Common;
-using MelnoTec.Common.Utility;
 using MelnoTec.DMS.Connection.CloudServiceV1;
 using MelnoTec.DMS.Connection.REST;
 using MelnoTec.DMS.Connection.Types;

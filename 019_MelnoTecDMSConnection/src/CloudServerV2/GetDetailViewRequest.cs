@@ -21,6 +21,7 @@ namespace MelnoTec.DMS.Connection.CloudServerV2
     internal enum GetUriResultType
     {
         Ok = 0,
+        OK = Ok,
         InvalidID = 1,
         Error = 2,
     }

@@ -23,6 +23,8 @@ namespace MelnoTec.DMS.Connection.CloudServiceV1
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Ok = 0,
         
+        OK = Ok,
+        
         [System.Runtime.Serialization.EnumMemberAttribute()]
         InvalidID = 1,
         

@@ -13,12 +13,11 @@ using Microsoft.OData.Edm;
 using Microsoft.OData.Edm.Csdl;
 
 using MelnoTec.Common;
-using MelnoTec.Common.Security;
-using MelnoTec.Common.Security.Cryptography;
 using MelnoTec.DMS.Connection.ServerV2;
 using MelnoTec.DMS.Connection.Types;
 
 using V2Api = MelnoTec.DMS.Connection.ServerV2;
+using RequestResultType = MelnoTec.DMS.Connection.Types.RequestResultType;
 
 namespace MelnoTec.DMS.Connection.REST
 {
@@ -37,33 +36,12 @@ namespace MelnoTec.DMS.Connection.REST
 			// Task.Run runs the post on a pool thread, so blocking on Result does not wait on the
 			// caller's synchronization context and cannot deadlock it. Throw raises the call's
 			// exception here, before any socket is opened.
-			V2Api.WebSocketResult res = Task.Run(() => PostWS<PerformQueryRequest, V2Api.WebSocketResult>(0, req)).Result.Throw();
+			V2Api.WebSocketResult res = Task.Run(() => RunWebSocketQuery(req)).Result.Throw();
 
+			// The socket thread queues each message of the query socket; null marks the normal end,
+			// an exception the failure that ended it. Both are handled on the consuming side below.
 			BlockingCollection<object> queue = new BlockingCollection<object>();
-			Task.Run(async () =>
-			{
-				try
-				{
-					// The port from the reply is used only when Ports reports it available for
-					// Version30; otherwise 0 is passed, and so is a null Ports.
-					using (var ws = await ConnectWebSocket((Ports?.IsAvailable(PanDMSVersion.Version30, res.Port) == true) ? res.Port : 0, CancellationToken.None))
-					{
-						ws.FilePath = res.FilePath;
-						// The handler runs on the receive loop and only queues the message; all
-						// decoding happens on the consuming side.
-						ws.ReceiveAsync = (Action<WebSocketMessage>)((msg) => queue.Add(msg));
-
-						await ws.Start(WebSocketMessageType.Request, "PerformQueryNext");
-						while (await ws.Receive()) ;
-					}
-				}
-				catch (Exception ex)
-				{
-					// Failures of the socket task cannot reach the caller directly, so they are
-					// queued and rethrown on the consuming thread at the next Take.
-					queue.Add(ex);
-				}
-			});
+			Task.Run(() => StartWebSocketThread(this, req, res, queue));
 
 			while (true)
 			{
@@ -113,7 +91,8 @@ namespace MelnoTec.DMS.Connection.REST
 							Type = rres.Type,
 							Code = rres.Code,
 							CallId = rres.CallId,
-							Message = rres.Message
+							Message = rres.Message,
+							Exception = new ServerRESTException(rres.Type, rres.Code, rres.Message, rres.CallId, this)
 						}.Throw();
 						// Reached only if Throw returned instead of throwing; reading then
 						// continues with the next message.
@@ -269,6 +248,11 @@ namespace MelnoTec.DMS.Connection.REST
 		/// changing the text.
 		/// </summary>
 		public HttpStatusException(HttpStatusCode statusCode, HttpRequestException inner) : base(inner.Message, inner)
+		{
+			StatusCode = statusCode;
+		}
+
+		public HttpStatusException(HttpStatusCode statusCode, string message = null) : base(message ?? statusCode.ToString())
 		{
 			StatusCode = statusCode;
 		}

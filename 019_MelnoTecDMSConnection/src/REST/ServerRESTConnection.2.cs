@@ -13,6 +13,8 @@ using CredRule = MelnoTec.DMS.Connection.Types.CredRule;
 using Credential = MelnoTec.DMS.Connection.Types.Credential;
 using SavedLogin = MelnoTec.DMS.Connection.Types.SavedLogin;
 using SaveRulesInfo = MelnoTec.DMS.Connection.Types.SaveRulesInfo;
+using Notification = MelnoTec.DMS.Connection.ServerV2.Notification;
+using NotificationType = MelnoTec.DMS.Connection.ServerV2.NotificationType;
 
 namespace MelnoTec.DMS.Connection.REST
 {
@@ -267,7 +269,7 @@ namespace MelnoTec.DMS.Connection.REST
             req.Types = types.Select(t => ServerRESTTypeConversions.ToRESTType(t)).ToArray();
             GetObjectsResult res = Task.Run<CallResult<GetObjectsResult>>(async () =>
                 await PerformRequest<GetObjectsRequest, GetObjectsResult>(
-                    Net.Http.HttpMethod.Post, "dms/Credentials/GetObjects", req)).Result.Throw();
+                    System.Net.Http.HttpMethod.Post, "dms/Credentials/GetObjects", req)).Result.Throw();
 
             return res.Objects.Select(o => ServerRESTTypeConversions.ToDMSType(o)).ToArray();
         }
@@ -284,7 +286,7 @@ namespace MelnoTec.DMS.Connection.REST
             req.Obj = obj;
             GetRulesResult res = Task.Run<CallResult<GetRulesResult>>(async () =>
                 await PerformRequest<GetRulesRequest, GetRulesResult>(
-                    Net.Http.HttpMethod.Post, "dms/Credentials/GetRules", req)).Result.Throw();
+                    System.Net.Http.HttpMethod.Post, "dms/Credentials/GetRules", req)).Result.Throw();
             stopInheritance = res.StopInheritance;
             hideInaccesible = res.HideInaccessible;
 
@@ -310,7 +312,7 @@ namespace MelnoTec.DMS.Connection.REST
 
             Task.Run<CallResult<object>>(async () =>
                 await PerformRequest<SaveRulesRequest>(
-                    Net.Http.HttpMethod.Post, "dms/Credentials/SaveRules", req)).Result.Throw();
+                    System.Net.Http.HttpMethod.Post, "dms/Credentials/SaveRules", req)).Result.Throw();
         }
 
         internal override Credential[] GetCredentialsInternal(string obj)
@@ -321,7 +323,7 @@ namespace MelnoTec.DMS.Connection.REST
             req.Obj = obj;
             GetCredentialsResult res = Task.Run<CallResult<GetCredentialsResult>>(async () =>
                 await PerformRequest<GetCredentialsRequest, GetCredentialsResult>(
-                    Net.Http.HttpMethod.Post, "dms/Credentials/GetCredentials", req)).Result.Throw();
+                    System.Net.Http.HttpMethod.Post, "dms/Credentials/GetCredentials", req)).Result.Throw();
 
             return ServerRESTTypeConversions.ToDMSArray(res.Credentials);
         }
@@ -332,7 +334,7 @@ namespace MelnoTec.DMS.Connection.REST
 
             GetServerRulesResult res = Task.Run<CallResult<GetServerRulesResult>>(async () =>				
                 await PerformRequest<GetServerRulesResult>(
-                    Net.Http.HttpMethod.Get, "dms/Credentials/GetServerRules")).Result.Throw();
+                    System.Net.Http.HttpMethod.Get, "dms/Credentials/GetServerRules")).Result.Throw();
 
             return ServerRESTTypeConversions.ToDMSArray(res.Rules);
         }
@@ -378,7 +380,7 @@ namespace MelnoTec.DMS.Connection.REST
 
             Task.Run<CallResult<object>>(async () =>
                 await PerformRequest<SaveServerRulesRequest>(
-                    Net.Http.HttpMethod.Post, "dms/Credentials/SaveServerRules", req)).Result.Throw();
+                    System.Net.Http.HttpMethod.Post, "dms/Credentials/SaveServerRules", req)).Result.Throw();
         }
 
         public override string WarnTextDiskQuota => tr._("Wenden Sie sich bitte an Ihren Administrator, um zusätzlichen Speicherplatz zu erhalten.");
@@ -395,7 +397,7 @@ namespace MelnoTec.DMS.Connection.REST
 
             Task.Run<CallResult<object>>(async () =>
                 await PerformRequest<SaveCredRulesRequest>(
-                    Net.Http.HttpMethod.Post, "dms/Credentials/SaveCredRules", req)).Result.Throw();
+                    System.Net.Http.HttpMethod.Post, "dms/Credentials/SaveCredRules", req)).Result.Throw();
         }
 
         internal override void DropSavedLoginsInternal(SavedLogin[] logins)
@@ -411,7 +413,7 @@ namespace MelnoTec.DMS.Connection.REST
 
             Task.Run<CallResult<object>>(async () =>
                 await PerformRequest<DropSavedLoginsRequest>(
-                    Net.Http.HttpMethod.Post, "dms/Core/DropSavedLogins", req)).Result.Throw();
+                    System.Net.Http.HttpMethod.Post, "dms/Core/DropSavedLogins", req)).Result.Throw();
         }
 
         #region Challenge Response Protocol

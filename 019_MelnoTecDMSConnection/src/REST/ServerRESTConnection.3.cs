@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Resources;
-using MelnoTec.DMS.Connection.PAC;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.Common.FileSystem;
 using System.Drawing.Imaging;
 using System.Collections.Concurrent;
-using MelnoTec.XML;
 using System.Net.NetworkInformation;
 using System.Threading;
 using System.Threading.Tasks;
 using Timer = System.Threading.Timer;
 using Microsoft.OData.Client;
-using MelnoTec.DMS.Connection.Server;
 using Microsoft.OData.Edm;
 using Microsoft.OData.Edm.Validation;
 using System.Net;
@@ -25,13 +21,12 @@ using MelnoTec.DMS.Connection.ServerV2;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Net.WebSockets;
-using MelnoTec.DMS.Connection.DataContracts;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using MelnoTec.DMS.Connection.DataContracts.ServerConfig;
-using MelnoTec.DMS.Connection.DataContracts.Backup;
 using System.Security.Policy;
 using Microsoft.OData;
+using LoginResultType = MelnoTec.DMS.Connection.Types.LoginResultType;
+using Notification = MelnoTec.DMS.Connection.ServerV2.Notification;
 
 
 namespace MelnoTec.DMS.Connection.REST

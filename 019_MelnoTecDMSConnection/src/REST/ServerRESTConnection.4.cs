@@ -10,6 +10,8 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using LoginResultType = MelnoTec.DMS.Connection.Types.LoginResultType;
+using RequestResultType = MelnoTec.DMS.Connection.ServerV2.RequestResultType;
+using SavedLoginState = MelnoTec.DMS.Connection.ServerV2.SavedLoginState;
 
 namespace MelnoTec.DMS.Connection.REST
 {

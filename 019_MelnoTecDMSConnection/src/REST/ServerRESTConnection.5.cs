@@ -1,10 +1,9 @@
 using MelnoTec.DMS.Connection.ServerV2;
 using MelnoTec.DMS.Connection.Types;
 using FileSystemEntryType = MelnoTec.DMS.Connection.Types.FileSystemEntryType;
-using JobOperation = MelnoTec.DMS.Connection.Types.JobOperation;
 using Notification = MelnoTec.DMS.Connection.Types.Notification;
+using NotificationType = MelnoTec.DMS.Connection.Types.NotificationType;
 using RequestResultType = MelnoTec.DMS.Connection.Types.RequestResultType;
-using Utils = MelnoTec.DMS.Connection.Types.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

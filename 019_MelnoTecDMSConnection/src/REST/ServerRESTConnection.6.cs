@@ -2,7 +2,6 @@ using MelnoTec.DMS.PAC;
 using Serialize = System.Runtime.Serialization;
 using System.IO;
 using System.Threading.Tasks;
-using MelnoTec.Common.Http;
 using System.Net.Http;
 using System;
 using System.Collections.Generic;
@@ -18,6 +17,7 @@ using FileDataInfo = MelnoTec.DMS.Connection.Types.FileDataInfo;
 using GetFilesFlag = MelnoTec.DMS.Connection.Types.GetFilesFlag;
 using VersionInfo = MelnoTec.DMS.Connection.Types.VersionInfo;
 using PathResult = MelnoTec.DMS.Connection.Types.PathResult;
+using LockFlags = MelnoTec.DMS.Connection.ServerV2.LockFlags;
 
 namespace MelnoTec.DMS.Connection.REST {
 	public partial class ServerRESTConnection : DMSConnection, IServerConnection {

@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using MelnoTec.Common;
-using MelnoTec.DMS.Connection.REST._Internal;
 using MelnoTec.DMS.Connection.Types;
 
 namespace MelnoTec.DMS.Connection.REST

@@ -14,6 +14,11 @@ using MelveVo;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.ServerV2;
 using MelnoTec.DMS.Connection.Types;
+using UserManagementGroup = MelnoTec.DMS.Connection.Types.UserManagementGroup;
+using UserManagementUser = MelnoTec.DMS.Connection.Types.UserManagementUser;
+using UserManagementPasswordPolicy = MelnoTec.DMS.Connection.Types.UserManagementPasswordPolicy;
+using RequestResultType = MelnoTec.DMS.Connection.Types.RequestResultType;
+using LoginResultType = MelnoTec.DMS.Connection.Types.LoginResultType;
 
 namespace MelnoTec.DMS.Connection.REST
 {
@@ -484,7 +489,7 @@ namespace MelnoTec.DMS.Connection.REST
 
         /// <summary>
         /// The request runs when enumeration starts, not at the call, since this is an iterator. No
-        /// authentication check is made and the result is not passed through Throw.
+        /// authentication check is made; a failed call throws when enumeration starts.
         /// </summary>
         internal override IEnumerable<SearchFileResult> PerformSearchInternal(string query, Dictionary<String, String> options) {
             var res = Task.Run(async () => await PerformRequest<AdvancedSearchQueryRequest, AdvancedSearchQueryResult>(
@@ -492,7 +497,7 @@ namespace MelnoTec.DMS.Connection.REST
                     Query = query,
                     Fallthrough = options?.ContainsKey(SearchFallthroughOption) ?? false,
                     MetaSession = options?.ContainsKey(SearchMetaSessionOption) ?? false,
-                }, default(CancellationToken))).Result;
+                }, default(CancellationToken))).Result.Throw();
 
             foreach (var version in res.Data.Hits) {
                 yield return version.ToDMSType();

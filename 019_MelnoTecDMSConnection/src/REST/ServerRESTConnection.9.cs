@@ -14,10 +14,7 @@ using System.IO;
 
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.DMS.Connection.ExtensionMethods;
 using MelnoTec.DMS.Connection.ServerV2;
-using MelnoTec.DMS.Connection.ClientTypes;
-using MelnoTec.Common.Encryption;
 
 namespace MelnoTec.DMS.Connection.REST
 {

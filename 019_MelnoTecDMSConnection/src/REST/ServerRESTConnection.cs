@@ -14,6 +14,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
+using System.Reflection;
 
 namespace MelnoTec.DMS.Connection.REST
 {
@@ -221,6 +222,156 @@ namespace MelnoTec.DMS.Connection.REST
 
         private HttpClient HttpClient { get; set; }
 
+        /// <summary>
+        /// Sends one request and reads the reply. Properties marked APIQueryValue go to the query
+        /// string, APIHeaderValue ones to headers (HeaderEncode; non-strings as JSON). The body is
+        /// the HttpContent itself, the Data stream of an IStreamRequest, or the request as JSON;
+        /// a GET carries no body. The reply's Result* headers give the call result; its body is
+        /// read for Ok and LoginError: as the raw stream when U is Stream, as the Data of an
+        /// IStreamResult (whose APIHeaderValue properties come from the reply headers), or as
+        /// JSON.
+        /// </summary>
+        private async Task<CallResult<U>> PerformRequestInt<T, U>(HttpClient client, HttpMethod method, string path, IDictionary<string, string> headers, T req, CancellationToken canncellationToken = default(CancellationToken))
+            where T : class where U : class
+        {
+            var cmdUri = new UriBuilder(new Uri(ConnectionUri).Append(path));
+            if (req != null)
+            {
+                foreach (var p in req.GetType().GetProperties())
+                {
+                    var qValue = p.GetCustomAttribute<APIQueryValueAttribute>();
+                    if (qValue == null)
+                        continue;
+                    var value = p.GetValue(req);
+                    if (value == null)
+                        continue;
+                    string strValue = (p.PropertyType == typeof(string)) ? (string)value : JsonSerializer.Serialize(value, p.PropertyType, SerializerOptions);
+                    if (cmdUri.Query?.Length > 1)
+                        cmdUri.Query = cmdUri.Query.Substring(1) + "&" + qValue.Name + "=" + WebUtility.UrlEncode(strValue);
+                    else
+                        cmdUri.Query = qValue.Name + "=" + WebUtility.UrlEncode(strValue);
+                }
+            }
+
+            HttpRequestMessage request = new HttpRequestMessage(method, cmdUri.Uri);
+            if (headers != null)
+            {
+                foreach (var h in headers)
+                    request.Headers.Add(h.Key, h.Value);
+            }
+
+            if (req != null)
+            {
+                foreach (var p in req.GetType().GetProperties())
+                {
+                    var hValue = p.GetCustomAttribute<APIHeaderValueAttribute>();
+                    if (hValue == null)
+                        continue;
+                    var value = p.GetValue(req);
+                    if (value == null)
+                        continue;
+                    if (p.PropertyType == typeof(string))
+                        request.Headers.Add(hValue.Name, ((string)value).HeaderEncode());
+                    else
+                        request.Headers.Add(hValue.Name, JsonSerializer.Serialize(value, p.PropertyType, SerializerOptions).HeaderEncode());
+                }
+            }
+
+            HttpContent content = null;
+            HttpResponseMessage response = null;
+            bool keepResponse = false;
+
+            try
+            {
+                if (req != null && method != HttpMethod.Get)
+                {
+                    if (req is HttpContent c)
+                    {
+                        content = c;
+                    }
+                    else if (req is IStreamRequest sr)
+                    {
+                        content = new StreamContent(sr.Data, Globals.NetworkBufferSize);
+                        content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
+                        request.Headers.TransferEncodingChunked = true;
+                    }
+                    else
+                    {
+                        content = new JsonContent<T>(req, SerializerOptions);
+                        if (typeof(T).GetCustomAttribute<APIHugePayloadAttribute>() != null)
+                        {
+                            content = new CompressedContent(content, "gzip");
+                            request.Headers.TransferEncodingChunked = true;
+                        }
+                    }
+                    request.Content = content;
+                }
+
+                PrepareRequest?.Invoke(request);
+
+                response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, canncellationToken).ConfigureAwait(false);
+
+                HandleResponse?.Invoke(response);
+
+                // 400 Bad Request still carries the result in the Result* headers; any other HTTP
+                // failure is reported with its status code.
+                if (response.StatusCode != HttpStatusCode.BadRequest)
+                {
+                    try
+                    {
+                        response.EnsureSuccessStatusCode();
+                    }
+                    catch (HttpRequestException hre)
+                    {
+                        throw new HttpStatusException(response.StatusCode, hre);
+                    }
+                }
+
+                CallResult<U> rv = HandleServerResult<U>(response);
+
+                if (rv.Type == RequestResultType.Ok || rv.Type == RequestResultType.LoginError)
+                {
+                    if (typeof(U) == typeof(Stream))
+                    {
+                        rv.Response = (U)(object)await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
+                        keepResponse = true;
+                    }
+                    else if (typeof(IStreamResult).IsAssignableFrom(typeof(U)))
+                    {
+                        var sres = (IStreamResult)Activator.CreateInstance(typeof(U));
+                        foreach (var p in typeof(U).GetProperties())
+                        {
+                            var hValue = p.GetCustomAttribute<APIHeaderValueAttribute>();
+                            if (hValue == null || !response.Headers.TryGetValues(hValue.Name, out var values))
+                                continue;
+                            var value = RESTUtil.HeaderDecode(values.First());
+                            p.SetValue(sres, p.PropertyType == typeof(string) ? value : JsonSerializer.Deserialize(value, p.PropertyType, SerializerOptions));
+                        }
+                        sres.Data = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
+                        rv.Response = (U)sres;
+                        keepResponse = true;
+                    }
+                    else
+                    {
+                        var resStr = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                        if (!string.IsNullOrWhiteSpace(resStr))
+                            rv.Response = JsonSerializer.Deserialize<U>(resStr, SerializerOptions);
+                    }
+                }
+
+                return rv;
+            }
+            finally
+            {
+                if (!keepResponse)
+                {
+                    response?.Dispose();
+                    request?.Dispose();
+                    content?.Dispose();
+                }
+            }
+        }
+
         public Action<HttpRequestMessage> PrepareRequest { get; set; }
         public Action<HttpResponseMessage> HandleResponse { get; set; }
 
@@ -409,7 +560,7 @@ namespace MelnoTec.DMS.Connection.REST
                         this.HasSession = false;
                         this.m_needsLogin = true;
                         this.m_sessionId = "";
-                        base.Token = null;
+                        Token = null;
                         MelnoTec.Common.Logging.WriteInfo("Session lost: " + this.Uri, Array.Empty<object>());
                     }
                     finally
@@ -498,70 +649,73 @@ namespace MelnoTec.DMS.Connection.REST
 
                         if (receiveResult.MessageType == System.Net.WebSockets.WebSocketMessageType.Text)
                         {
-                            var message = await JsonSerializer.DeserializeAsync<ServerRESTConnection.WebSocketMessage>(ms, SerializerOptions);
+                            var message = await JsonSerializer.DeserializeAsync<WebSocketMessage>(ms, SerializerOptions);
                             switch (message.Type)
                             {
-                                case ServerRESTConnection.WebSocketMessageType.Ping:
-                                    // ignore
-                                    break;
-                                case ServerRESTConnection.WebSocketMessageType.Log:
-                                    switch (message.LogType)
+                                case "Ping":
+                                    // The pong goes out on its own task, so the receive loop keeps reading.
+                                    _ = Task.Run(async () =>
                                     {
-                                        case "info":
-                                            MelnoTec.Common.Logging.WriteInfo(message.Text);
-                                            break;
-                                        case "warning":
-                                            MelnoTec.Common.Logging.WriteWarning(message.Text);
-                                            break;
-                                        case "error":
-                                            MelnoTec.Common.Logging.WriteError(message.Text);
-                                            break;
-                                        default:
-                                            Console.WriteLine($"Unknown log type: {message.LogType}");
-                                            break;
+                                        var pong = new WebSocketMessage<object>();
+                                        pong.Type = "Pong";
+                                        await webSocket.SendAsync(pong.Serialize(), System.Net.WebSockets.WebSocketMessageType.Text, true, cancellationToken);
+                                    });
+                                    break;
+                                case Globals.BgJobOutputMessage:
+                                    var output = message.GetData<Dictionary<string, string>>();
+                                    bt.OnOutput(GetValueOrEmpty<T, U>(output, "output"), UtilityFunctions.ToBool(GetValueOrEmpty<T, U>(output, "error")), output);
+                                    break;
+                                case Globals.BgJobProgressMessage:
+                                    var progress = message.GetData<Dictionary<string, string>>();
+                                    if (double.TryParse(GetValueOrEmpty<T, U>(progress, "progress"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dProgress))
+                                        bt.OnProgress(dProgress, GetValueOrEmpty<T, U>(progress, "action"), progress);
+                                    break;
+                                case Globals.BgJobHaltMessage:
+                                    // The halt handler may wait for the user, so it runs off the receive loop. A handler
+                                    // answering null, or no handler, cancels the job; any dictionary resumes it.
+                                    _ = Task.Run(async () =>
+                                    {
+                                        var data = message.GetData<Dictionary<string, string>>();
+                                        var haltTask = bt.HaltHandler?.Invoke(data);
+                                        var relMsg = new WebSocketMessage<Dictionary<string, string>>();
+                                        relMsg.Data = haltTask != null ? await haltTask : null;
+                                        relMsg.Type = (relMsg.Data == null) ? Globals.BgJobCancelMessage : Globals.BgJobResumeMessage;
+                                        await webSocket.SendAsync(relMsg.Serialize(), System.Net.WebSockets.WebSocketMessageType.Text, true, cancellationToken);
+                                    });
+                                    break;
+                                case Globals.BgJobErrorMessage:
+                                    {
+                                        var error = message.GetData<Dictionary<string, string>>();
+                                        // The type defaults to Failed when missing or not numeric; a missing code is 0.
+                                        var errorType = RequestResultType.Failed;
+                                        if (int.TryParse(GetValueOrEmpty<T, U>(error, "type"), out int eType))
+                                            errorType = (RequestResultType)eType;
+                                        int.TryParse(GetValueOrEmpty<T, U>(error, "code"), out int eCode);
+                                        completionSource.TrySetException(new ServerRESTException(errorType, eCode, GetValueOrEmpty<T, U>(error, "message"), 0, this));
+                                        _ = webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", cancellationToken);
                                     }
                                     break;
-                                case ServerRESTConnection.WebSocketMessageType.Progress:
-                                    bt.TotalWorkingSteps = message.Progress.Total;
-                                    bt.WorkingStep = message.Progress.Step;
-                                    bt.DoWorkingChanged(bt, EventArgs.Empty);
+                                case Globals.BgJobFinishMessage:
+                                    // A finish without a RequestResultMessage before it completes with default(T); an
+                                    // earlier result stays in place.
+                                    completionSource.TrySetResult(default(T));
+                                    _ = webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", cancellationToken);
                                     break;
-                                case ServerRESTConnection.WebSocketMessageType.Result: 
+                                case "RequestResultMessage":
                                     {
-                                        var res = message.Result;
-                                        // The server names the result type, and it must match the
-                                        // simple name of U exactly. A mismatch throws, and the
-                                        // general catch below turns that into a fault of the task.
-                                        if (res.ResultType != typeof(U).Name)
-                                        {
-                                            throw new Exception($"Result has incompatible type. Expected: {typeof(U).Name} - Got: {res.ResultType}");
-                                        }
-                                        var data = res.Result;
-                                        // If the payload is not a JsonElement, no result is set
-                                        // here and the loop keeps reading. The task then ends only
-                                        // through a later message, a close or an error.
-                                        if (data is JsonElement)
-                                        {
-                                            var j = ((JsonElement)data).GetRawText();
-
-                                            var result = JsonSerializer.Deserialize<U>(j);
-
-                                            // SetResult throws if the task was already completed.
-                                            // A second Result message therefore lands in the
-                                            // general catch, which logs it and leaves the first
-                                            // result in place.
-                                            completionSource.SetResult(convert(result));
-                                        }
+                                        var cr = HandleServerResult<U>(message.GetData<RequestResultMessage>());
+                                        if (cr.Exception != null)
+                                            completionSource.TrySetException(cr.Exception);
+                                        else
+                                            completionSource.TrySetResult(convert(cr.Response));
                                     }
                                     break;
-                                case ServerRESTConnection.WebSocketMessageType.Exception:
-                                    {
-                                        var res = message.Exception;
-                                        completionSource.TrySetException(new ServerRESTException(res.Type, res.Code, res.Message, 0, this));
-                                        return;
-                                    }
+                                case Globals.BgJobStartMessage:
+                                case "Pong":
+                                    // Ignore
+                                    break;
                                 default:
-                                    Console.WriteLine($"Received unknown message type: {message.Type} - {message.Text}");
+                                    Logging.WriteError("Ignoring invalid message '" + message.Type + "'.");
                                     break;
                             }
                         }

@@ -1,17 +1,5 @@
-using MelnoTec.DMS.PAC.ServerV2.Favorite.Responses;
-using MelnoTec.DMS.PAC.ServerV2.Query.Responses;
-using MelnoTec.DMS.PAC.ServerV2.QueryResults.Responses;
-using MelnoTec.DMS.PAC.ServerV2.File.Responses;
-using MelnoTec.DMS.PAC.ServerV2.Path.Responses;
-using MelnoTec.DMS.PAC.ServerV2.MetaData.Responses;
-using MelnoTec.DMS.PAC.ServerV2.Rule.Responses;
-using MelnoTec.DMS.PAC.ServerV2.UserManagement.Responses;
-using MelnoTec.DMS.PAC.ServerV2.Credential.Responses;
 using System.IO;
 using System.Reflection;
-using MelnoTec.DMS.PAC.ServerV2.Import.Responses;
-using MelnoTec.DMS.PAC.ServerV2.ChangeNotification.Responses;
-using MelnoTec.DMS.PAC.ServerV2.Configuration.Responses;
 
 
 namespace MelnoTec.DMS.Connection.ServerV2

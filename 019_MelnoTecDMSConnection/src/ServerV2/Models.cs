@@ -12,19 +12,10 @@ using System.Text.Json.Serialization;
 using System.Threading;
 
 using MelnoTec.Common.Base;
-using MelnoTec.DMS.Connection.Server;
 using MelnoTec.DMS.PAC;
-using MelnoTec.DMS.PAC.Datatypes;
-using MelnoTec.DMS.PAC.Exceptions;
-using MelnoTec.DMS.PAC.Misc;
-using MelnoTec.DMS.PAC.Server;
-using MelnoTec.DMS.PAC.Util;
 
 using Microsoft.OData.Client;
 
-using CredRule = MelnoTec.DMS.PAC.CredRule;
-using SmtpConfiguration = MelnoTec.DMS.PAC.SmtpConfiguration;
-using UserManagementEntity = MelnoTec.DMS.PAC.UserManagementEntity;
 
 namespace MelnoTec.DMS.Connection.ServerV2
 {

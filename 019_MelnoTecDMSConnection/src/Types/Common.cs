@@ -206,7 +206,8 @@ namespace MelnoTec.DMS.Connection.Types
         ErrorMessage = 47,
         MailSignInvalidCertificate = 48,
         MailSignError = 49,
-        MailSignExpired = 50
+        MailSignExpired = 50,
+        RequestCouldNotBeSend = 51
     };
 
     /// <summary>
@@ -219,6 +220,7 @@ namespace MelnoTec.DMS.Connection.Types
     {
         None = 0,
         WithExportInfo = 1,
+        Export = WithExportInfo,
     };
 
     #endregion
@@ -455,7 +457,8 @@ namespace MelnoTec.DMS.Connection.Types
     /// </summary>
     public enum QueryableType
     {
-        ODataV4Ex = 0
+        ODataV4Ex = 0,
+        ODataV3 = 1
     }
 
     #endregion

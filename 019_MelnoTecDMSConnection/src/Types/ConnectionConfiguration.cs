@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MelnoTec.App;
 using MelnoTec.Common;
 
 namespace MelnoTec.DMS.Connection.Types

@@ -1,4 +1,3 @@
-using MelnoTec.App;
 using MelnoTec.Common;
 
 namespace MelnoTec.DMS.Connection.Types

@@ -1,4 +1,3 @@
-using MelnoTec.DMS.Connection.Types.Serialization;
 using System;
 using System.Reflection;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MelnoTec.App;
 
 namespace MelnoTec.DMS.Connection.Types
 {
@@ -161,5 +160,32 @@ namespace MelnoTec.DMS.Connection.Types
         /// Expirationdate of the certificate
         /// </summary>
         public DateTime? NotAfter { get; set; }
+    }
+
+    /// <summary>
+    /// Represents the client credentials for the oauth sign
+    /// </summary>
+    public class SmtpOAuthClientCredentialsConfiguration
+    {
+        /// <summary>
+        /// Tenant of the application
+        /// </summary>
+        public string TenantId { get; set; }
+        /// <summary>
+        /// Client id of the application
+        /// </summary>
+        public string ClientId { get; set; }
+        /// <summary>
+        /// Client secret of the application
+        /// </summary>
+        public string ClientSecret { get; set; }
+        /// <summary>
+        /// Indicates whether the server holds a client secret
+        /// </summary>
+        public bool ClientSecretSet { get; set; }
+        /// <summary>
+        /// PEM encoded certificate of the application
+        /// </summary>
+        public string CertificatePem { get; set; }
     }
 }

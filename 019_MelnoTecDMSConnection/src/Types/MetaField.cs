@@ -1,5 +1,4 @@
 using System;
-using MelnoTec.App;
 
 namespace MelnoTec.DMS.Connection.Types
 {

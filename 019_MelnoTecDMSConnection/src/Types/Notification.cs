@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MelnoTec.App;
 
 namespace MelnoTec.DMS.Connection.Types
 {

@@ -1,4 +1,3 @@
-using MelnoTec.App;
 
 namespace MelnoTec.DMS.Connection.Types
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MelnoTec.App;
 
 namespace MelnoTec.DMS.Connection.Types
 {

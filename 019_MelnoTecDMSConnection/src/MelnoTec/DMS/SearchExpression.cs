@@ -524,7 +524,7 @@ namespace MelnoTec.DMS
         /// <summary>Parses a search text into its components.</summary>
         /// <param name="input">The text that is searched.</param>
         /// <returns>Search expression object containing the translated search.</returns>
-        public static SearchExpression Parse(string input, Dictionary<string, string> names)
+        public static SearchExpression Parse(string input, Dictionary<string, string> names = null)
         {
             Dictionary<string, SearchExpression> parts = new Dictionary<string, SearchExpression>();
             input = input.Replace("\r", "");

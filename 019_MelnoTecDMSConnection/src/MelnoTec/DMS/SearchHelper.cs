@@ -16,7 +16,7 @@ namespace MelnoTec.DMS
         /// field means a metadata search with the given operator.
         /// </summary>
         public delegate IEnumerable<VersionList> PerformSearchDelegate(List<string> keys, string field, SearchExpression.Operator op, object[] param);
-        public static IEnumerable<VersionList> PerformExpressionSearch(SearchExpression expr, PerformSearchDelegate performSearch, object[] param)
+        public static IEnumerable<VersionList> PerformExpressionSearch(SearchExpression expr, PerformSearchDelegate performSearch, object[] param = null)
         {
             if (expr is SearchExpression.Var)
             {
