@@ -8,5 +8,6 @@ namespace DevExpress.Xpf.ExpressionEditor
 {
     public class ExpressionEditorControl : Control
     {
+        public DevExpress.Data.Controls.ExpressionEditor.ExpressionEditorContext Context { get; set; } = new DevExpress.Data.Controls.ExpressionEditor.ExpressionEditorContext();
     }
 }

@@ -367,8 +367,16 @@ namespace DevExpress.XtraRichEdit.Services
 
 namespace DevExpress.XtraRichEdit.Commands
 {
+    public class ScrollHorizontallyByPhysicalOffsetCommand : RichEditCommand
+    {
+        public ScrollHorizontallyByPhysicalOffsetCommand(DevExpress.Xpf.RichEdit.RichEditControl control) { Control = control; }
+        public DevExpress.Xpf.RichEdit.RichEditControl Control { get; }
+        public int PhysicalOffset { get; set; }
+    }
+
     public abstract class RichEditCommand
     {
+        public virtual void Execute() { }
     }
 
     public class NextPageCommand : RichEditCommand
@@ -476,8 +484,7 @@ namespace DevExpress.Spreadsheet
 
 namespace DevExpress.Spreadsheet.Formulas
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class ParsedExpression
     {
     }
 }

@@ -161,6 +161,15 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public DocumentRange AppendText(string value) => InsertText(Range.End, value);
 
+        // Plain text as HTML: escaped, one paragraph a line.
+        public string GetHtmlText(DocumentRange range, DevExpress.Office.Services.IUriProvider uriProvider)
+        {
+            var html = new StringBuilder("<html><body>");
+            foreach (var line in GetText(range).Split('\n'))
+                html.Append("<p>").Append(System.Net.WebUtility.HtmlEncode(line.TrimEnd('\r'))).Append("</p>");
+            return html.Append("</body></html>").ToString();
+        }
+
         public ParagraphsUpdateToken BeginUpdateParagraphs(DocumentRange range)
         {
             updateLevel++;

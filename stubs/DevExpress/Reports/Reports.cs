@@ -24,6 +24,8 @@ namespace DevExpress.XtraReports
 
 namespace DevExpress.XtraReports.UI
 {
+    public enum PromptBoolean { Prompt, True, False }
+
     public enum DataBindingMode { Bindings, Expressions, ExpressionsAdvanced }
 }
 
@@ -57,9 +59,16 @@ namespace DevExpress.XtraReports.Expressions
 
 namespace DevExpress.XtraReports.Configuration
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class Settings
     {
+        public static Settings Default { get; } = new Settings();
+        public UserDesignerOptions UserDesignerOptions { get; } = new UserDesignerOptions();
+    }
+
+    public class UserDesignerOptions
+    {
+        public DevExpress.XtraReports.UI.DataBindingMode DataBindingMode { get; set; }
+        public DevExpress.XtraReports.UI.PromptBoolean ConvertBindingsToExpressions { get; set; }
     }
 }
 

@@ -23,6 +23,7 @@ namespace DevExpress.Xpf.Core
 
     public class DXWindow : Window
     {
+        public enum ButtonParts { PART_CloseButton, PART_Minimize, PART_Restore, PART_Maximize }
     }
 
     public class DXDialogWindow : ThemedWindow

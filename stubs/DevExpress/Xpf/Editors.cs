@@ -58,6 +58,9 @@ namespace DevExpress.Xpf.Editors
         public event RoutedEventHandler EditorActivated;
         public event ValidationEventHandler Validate;
         public virtual void DoValidate() { }
+        public void Clear() { EditValue = null; }
+        public static readonly DependencyProperty DisplayTextProperty = DependencyProperty.Register("DisplayText", typeof(string), typeof(BaseEdit));
+        public string DisplayText { get => (string)GetValue(DisplayTextProperty); set => SetValue(DisplayTextProperty, value); }
     }
 
     public abstract class TextEditBase : BaseEdit
@@ -137,6 +140,8 @@ namespace DevExpress.Xpf.Editors
         public decimal? MinValue { get => (decimal?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(decimal?), typeof(SpinEdit));
         public decimal? MaxValue { get => (decimal?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(decimal), typeof(SpinEdit));
+        public decimal Value { get => (decimal)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
     }
 
     public class PasswordBoxEdit : TextEditBase
@@ -164,6 +169,11 @@ namespace DevExpress.Xpf.Editors
 
     public class FilterControl : Control
     {
+        public static readonly DependencyProperty FilterColumnsProperty = DependencyProperty.Register("FilterColumns", typeof(IEnumerable), typeof(FilterControl));
+        public IEnumerable FilterColumns { get => (IEnumerable)GetValue(FilterColumnsProperty); set => SetValue(FilterColumnsProperty, value); }
+        public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register("FilterCriteria", typeof(CriteriaOperator), typeof(FilterControl));
+        public CriteriaOperator FilterCriteria { get => (CriteriaOperator)GetValue(FilterCriteriaProperty); set => SetValue(FilterCriteriaProperty, value); }
+        public object RootNode { get; }
     }
 
     public class HyperlinkEdit : BaseEdit

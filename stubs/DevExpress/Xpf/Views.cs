@@ -279,7 +279,7 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
 
 namespace DevExpress.Xpf.Charts
 {
-    public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year, Unknwon }
+    public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year }
 
     public class ChartControl : Control
     {
