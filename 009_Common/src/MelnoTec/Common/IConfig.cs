@@ -32,7 +32,8 @@ namespace MelnoTec.Common
     public enum ConfigValueFlag
     {
         None = 0,
-        Encrypted = 1
+        Encrypted = 1,
+        Secret = Encrypted
     }
 
     public interface IConfigComments

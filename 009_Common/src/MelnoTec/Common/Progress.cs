@@ -22,6 +22,10 @@ namespace MelnoTec.Common
         {
             s.Status(val, line1, null, force);
         }
+        public static IProgressStatusRange GetProgressRange(this IProgressStatus s, double from, double to)
+        {
+            return s.GetProgressRange(from, to, null, null, null);
+        }
         public static IProgressStatusRange GetProgressRange(this IProgressStatus s, double from, double to, string line1)
         {
             return s.GetProgressRange(from, to, line1, null, null);
