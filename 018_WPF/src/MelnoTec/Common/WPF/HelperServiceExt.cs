@@ -34,7 +34,7 @@ public static class HelperServiceExt
     /// <typeparam name="T">The type of the queried item.</typeparam>
     /// <param name="depObj">A direct or indirect child of the queried item.</param>
     /// <returns>The first parent item that matches the submitted type parameter. If not matching item can be found, a null reference is being returned.</returns>
-    public static T? GetParentOfType<T>(DependencyObject depObj) where T : class
+    public static T? GetParentOfType<T>(this DependencyObject depObj) where T : class
     {
         if (depObj == null)
             return null;

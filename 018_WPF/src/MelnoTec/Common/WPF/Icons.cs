@@ -3,6 +3,7 @@ namespace MelnoTec.Common.WPF
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 	using System.Windows;
+	using MelnoTec.SME;
 
 
 	/// <summary>

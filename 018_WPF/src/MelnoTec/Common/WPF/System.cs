@@ -358,6 +358,21 @@ namespace MelnoTec.Common.WPF
         public override event EventHandler<ExceptionEventArgs> DecodeFailed;
 
         internal IEnumerable<DysResImageSourceWrapper> GetWrappers() => _sortedSources;
+
+        /// <summary>
+        /// Makes the frame that fits the element size the current one: the smallest frame that
+        /// covers the area (higher bit depth first among equal sizes), else the largest. Size,
+        /// format and pixels are then reported from that frame.
+        /// </summary>
+        internal void SetTargetSizes(int height, int width)
+        {
+            foreach (var wrapper in _sortedSources.OrderBy(a => a.PixelWidth * a.PixelHeight).ThenByDescending(a => a.BitsPerPixel))
+            {
+                _currentSource = wrapper;
+                if (wrapper.PixelWidth * wrapper.PixelHeight >= (long)height * width)
+                    break;
+            }
+        }
     }
 
     public class DysResImageSourceWrapper
@@ -644,6 +659,12 @@ namespace MelnoTec.Common.WPF
 
         #region IGridExtensionService
         #region Methods
+
+        public void EditSelectedRow()
+        {
+            // Opens the editor on the grid's current row, e.g. right after a new row was selected.
+            Grid.View.ShowEditor();
+        }
 
         public void Refresh()
         {

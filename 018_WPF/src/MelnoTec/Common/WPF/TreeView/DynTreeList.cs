@@ -1,4 +1,3 @@
-using MelnoTec.Common.WPF.Controls;
 using DevExpress.Xpf.Grid;
 using System;
 using System.Collections.Generic;
