@@ -72,7 +72,7 @@ namespace MelnoTec.ERP.Util.DataImport
 			Reader.SkipRows = 0;
 			Reader.Header = false;
 			CsvData headerData = new CsvData();
-			Reader.Read(Stream, out headerData, false, 1);
+			Reader.Read(Stream, ref headerData, false, 1);
 			// If the stream yields no line, headers is null and the length sum below throws.
 			string[] headers = headerData.Data.FirstOrDefault();
 			// Rewind and rebuild the reader so the second pass uses the configured header and
@@ -80,7 +80,7 @@ namespace MelnoTec.ERP.Util.DataImport
 			Stream.Seek(0, SeekOrigin.Begin);
 			UpdateReader();
 			CsvData readData = new CsvData();
-			Reader.Read(Stream, out readData, false, maxCount);
+			Reader.Read(Stream, ref readData, false, maxCount);
 			fields = Fields;
 			// Each data row is the first file line followed by the record, so the column count is
 			// the first-line cell count plus the record header count. Example: 5 first-line cells

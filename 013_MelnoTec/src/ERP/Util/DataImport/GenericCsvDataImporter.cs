@@ -84,7 +84,7 @@ namespace MelnoTec.ERP.Util.DataImport
 			Stream.Seek(0, System.IO.SeekOrigin.Begin);
 			UpdateReader();
 			CsvData readData = new CsvData();
-			Reader.Read(Stream, out readData, false, maxCount);
+			Reader.Read(Stream, ref readData, false, maxCount);
 			// Columns come from the file's header row, and header characters are always replaced.
 			fields = readData.Headers.Select(s => new DataImportField(s)).ToArray();
 			ModifyHeaders(ref fields, true);

@@ -236,6 +236,7 @@ namespace MelnoTec.ERP.Util.ScanImporter
                 mf.SetWaitSubMessage(Translator._("Seite {0} von {1}...", curpage, maxpage));
 
                 ScanBatch pagematch = GetBarcodePage(proc, curpage);
+                pagematch.SetBarcodes(ReadBarcodes(pagematch.GetImageData(), mf.ViewAction?.BarcodeConfig));
                 // The bitmap bytes are released right after reading to limit memory on large
                 // scans.
                 pagematch.SetImageData(null);
@@ -244,6 +245,74 @@ namespace MelnoTec.ERP.Util.ScanImporter
             }
 
             return res;
+        }
+
+        /// <summary>
+        /// Reads the barcodes of a rendered page within the configured area (in percent of the
+        /// page), of the configured types, lengths and reading directions; without a config every
+        /// barcode on the page counts. Positions are in pixels of the page image.
+        /// </summary>
+        private static BarcodeInfo[] ReadBarcodes(byte[] imageData, ERPBarcodeConfig config)
+        {
+            using (var page = new System.Drawing.Bitmap(new MemoryStream(imageData)))
+            {
+                var area = new System.Drawing.Rectangle(0, 0, page.Width, page.Height);
+                if (config != null && config.AreaRight > config.AreaLeft && config.AreaBottom > config.AreaTop)
+                {
+                    area = System.Drawing.Rectangle.FromLTRB(page.Width * config.AreaLeft / 100, page.Height * config.AreaTop / 100, page.Width * config.AreaRight / 100, page.Height * config.AreaBottom / 100);
+                }
+
+                var reader = new ZXing.BarcodeReader { AutoRotate = true };
+                reader.Options.TryHarder = true;
+                // Type names are compared without case and underscores ("code39" is CODE_39).
+                var types = config?.BarcodeTypes?.Select(t => t.Replace("_", string.Empty)).ToList();
+                var formats = Enum.GetValues(typeof(ZXing.BarcodeFormat)).Cast<ZXing.BarcodeFormat>()
+                    .Where(f => types?.Contains(f.ToString().Replace("_", string.Empty), StringComparer.OrdinalIgnoreCase) == true).ToList();
+                if (formats.Any())
+                {
+                    reader.Options.PossibleFormats = formats;
+                }
+
+                using (var part = page.Clone(area, page.PixelFormat))
+                {
+                    return (reader.DecodeMultiple(part) ?? new ZXing.Result[0])
+                        .Where(r => config == null || (r.Text.Length >= config.MinLength && (config.MaxLength <= 0 || r.Text.Length <= config.MaxLength)))
+                        .Select(r => new BarcodeInfo
+                        {
+                            Barcode = r.Text,
+                            Type = r.BarcodeFormat.ToString(),
+                            Left = area.Left + (int)r.ResultPoints.Min(p => p.X),
+                            Top = area.Top + (int)r.ResultPoints.Min(p => p.Y),
+                            Right = area.Left + (int)r.ResultPoints.Max(p => p.X),
+                            Bottom = area.Top + (int)r.ResultPoints.Max(p => p.Y),
+                            Direction = GetDirection(r.ResultPoints)
+                        })
+                        .Where(b => config == null || !(config.LeftToRight || config.RightToLeft || config.TopToBottom || config.BottomToTop)
+                            || (b.Direction == BarcodeDirection.LeftToRight && config.LeftToRight) || (b.Direction == BarcodeDirection.RightToLeft && config.RightToLeft)
+                            || (b.Direction == BarcodeDirection.TopToBottom && config.TopToBottom) || (b.Direction == BarcodeDirection.BottomToTop && config.BottomToTop))
+                        .ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The reading direction on the page: from the first to the last point of a 1D barcode, from
+        /// the top left to the top right finder pattern of a 2D one (image y grows downwards).
+        /// </summary>
+        private static BarcodeDirection GetDirection(ZXing.ResultPoint[] points)
+        {
+            if (points == null || points.Length < 2)
+            {
+                return BarcodeDirection.LeftToRight;
+            }
+            var from = points.Length > 2 ? points[1] : points[0];
+            var to = points.Length > 2 ? points[2] : points[points.Length - 1];
+            float dx = to.X - from.X, dy = to.Y - from.Y;
+            if (Math.Abs(dx) >= Math.Abs(dy))
+            {
+                return dx >= 0 ? BarcodeDirection.LeftToRight : BarcodeDirection.RightToLeft;
+            }
+            return dy >= 0 ? BarcodeDirection.TopToBottom : BarcodeDirection.BottomToTop;
         }
 
         /// <summary>
