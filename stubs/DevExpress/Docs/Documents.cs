@@ -220,6 +220,7 @@ namespace DevExpress.Xpf.PdfViewer
     {
         protected virtual void OnDocumentChanged(IDocument oldValue, IDocument newValue) { }
         protected virtual void OnDocumentLoaded() { }
+        public object ActualCommandProvider { get; }
     }
 
     public class PdfDocumentViewModel
@@ -353,8 +354,10 @@ namespace DevExpress.XtraRichEdit.API.Native
     {
     }
 
-    public class MhtDocumentImporterOptions
+    public class MhtDocumentImporterOptions : DevExpress.Office.Import.IImporterOptions
     {
+        public virtual DocumentFormat Format => DocumentFormat.Mht;
+        public string SourceUri { get; set; }
     }
 }
 

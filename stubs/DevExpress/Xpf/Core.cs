@@ -31,6 +31,10 @@ namespace DevExpress.Xpf.Core
         protected virtual void BeforeShow() { }
         protected virtual void CloseCore(UICommand command) { Close(); }
         public ObservableCollection<UICommand> CommandsSource { get; } = new ObservableCollection<UICommand>();
+        protected const string AdornerElementName = "PART_Adorner";
+        protected static IEnumerable<UICommand> GenerateUICommands(MessageButton dialogButtons, MessageResult? defaultButton = null, MessageResult? cancelButton = null) { var results = dialogButtons == MessageButton.OK ? new[] { MessageResult.OK } : dialogButtons == MessageButton.OKCancel ? new[] { MessageResult.OK, MessageResult.Cancel } : dialogButtons == MessageButton.YesNo ? new[] { MessageResult.Yes, MessageResult.No } : new[] { MessageResult.Yes, MessageResult.No, MessageResult.Cancel }; return results.Select(r => new UICommand(r, r.ToString(), null, r == (defaultButton ?? results[0]), r == (cancelButton ?? results[results.Length - 1]))).ToList(); }
+        public bool IsDialogMode { get; set; }
+        protected virtual void OnClose() { }
     }
 
     public class ThemedMessageBoxWindow : ThemedWindow
@@ -51,6 +55,7 @@ namespace DevExpress.Xpf.Core
         protected virtual void OnSelectedItemChanged(object oldValue, object newValue) { }
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TabControlViewBase), typeof(DXTabControl));
         public TabControlViewBase View { get => (TabControlViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
+        public DXTabItem GetTabItem(object item) => item as DXTabItem ?? ItemContainerGenerator.ContainerFromItem(item) as DXTabItem;
     }
 
     public class DXTabItem : HeaderedContentControl
@@ -83,6 +88,9 @@ namespace DevExpress.Xpf.Core
 
     public class AdornerContainer : Decorator
     {
+        public AdornerContainer() { }
+        public AdornerContainer(UIElement adornedElement, UIElement child) { AdornedElement = adornedElement; Child = child; }
+        public UIElement AdornedElement { get; }
     }
 
     public class SvgImageSourceExtension : MarkupExtension
@@ -135,6 +143,8 @@ namespace DevExpress.Xpf.Core
         public static readonly DependencyProperty PreferVisualTreeForOwnerSearchProperty = DependencyProperty.RegisterAttached("PreferVisualTreeForOwnerSearch", typeof(bool), typeof(SplashScreenOwner));
         public static bool GetPreferVisualTreeForOwnerSearch(DependencyObject obj) => (bool)obj.GetValue(PreferVisualTreeForOwnerSearchProperty);
         public static void SetPreferVisualTreeForOwnerSearch(DependencyObject obj, bool value) => obj.SetValue(PreferVisualTreeForOwnerSearchProperty, value);
+        public SplashScreenOwner(DependencyObject owner) { Owner = owner; }
+        public DependencyObject Owner { get; }
     }
 
     public class WindowContentHolder : ContentControl

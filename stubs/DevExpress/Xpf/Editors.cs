@@ -14,6 +14,7 @@ using System.Windows.Media;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Data.Helpers;
+using DevExpress.Xpf.Grid;
 
 namespace DevExpress.Xpf.Editors
 {
@@ -21,12 +22,16 @@ namespace DevExpress.Xpf.Editors
 
     public abstract class EditStrategyBase
     {
+        protected EditStrategyBase(BaseEdit editor) { Editor = editor; }
+        public BaseEdit Editor { get; }
+        public virtual bool DoValidate() => true;
     }
 
     public class DateEditStrategy : EditStrategyBase
     {
         protected virtual bool SpinUp() => false;
         protected virtual bool SpinDown() => false;
+        public DateEditStrategy(DateEdit editor) : base(editor) { }
     }
 
     public class ProcessNewValueEventArgs : RoutedEventArgs
@@ -120,10 +125,12 @@ namespace DevExpress.Xpf.Editors
     public class ComboBoxEdit : LookUpEditBase
     {
         protected virtual void OnPopupOpened() { }
+        protected virtual bool ShouldApplyPopupSize => true;
     }
 
     public class DateEdit : PopupBaseEdit
     {
+        protected virtual EditStrategyBase CreateEditStrategy() => new DateEditStrategy(this);
     }
 
     public class MemoEdit : PopupBaseEdit
@@ -294,7 +301,7 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public abstract class PopupBaseEditSettings : ButtonEditSettings
     {
-        protected virtual IBaseEdit CreateEditor(bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo, DevExpress.Xpf.Editors.Helpers.EditorOptimizationMode optimizationMode) => null;
+        public virtual IBaseEdit CreateEditor(bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo, DevExpress.Xpf.Editors.Helpers.EditorOptimizationMode optimizationMode) => null;
     }
 
     public abstract class LookUpEditSettingsBase : PopupBaseEditSettings
@@ -344,6 +351,8 @@ namespace DevExpress.Xpf.Editors.Filtering
 
     public class DateAltColumnFilterInfo : ColumnFilterInfoBase
     {
+        public DateAltColumnFilterInfo(ColumnBase column) { Column = column; }
+        public ColumnBase Column { get; }
     }
 }
 

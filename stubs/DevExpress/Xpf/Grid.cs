@@ -81,7 +81,7 @@ namespace DevExpress.Xpf.Grid
 
     public class GridControl : GridDataControlBase
     {
-        protected virtual ColumnFilterInfoBase CreateDateColumnFilterInfo(ColumnBase column) => new DateAltColumnFilterInfo();
+        protected virtual ColumnFilterInfoBase CreateDateColumnFilterInfo(ColumnBase column) => new DateAltColumnFilterInfo(column);
         protected virtual void DoUpdateRow(int rowHandle) { }
         protected virtual FilterColumn GetFilterColumnFromGridColumn(ColumnBase column, bool getUniqueColumnValues, bool useFilterClauseHelper, bool ignoreColumnFilterMode) => new GridFilterColumn(column, useFilterClauseHelper, getUniqueColumnValues);
         protected virtual void UpdateRowCore(int controllerRowHandle) { }
@@ -90,6 +90,8 @@ namespace DevExpress.Xpf.Grid
         public GridSummaryItemCollection GroupSummary { get; } = new GridSummaryItemCollection();
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TableView), typeof(GridControl));
         public TableView View { get => (TableView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
+        public int[] GetSelectedRowHandles() => new int[0];
+        public object GetRow(int rowHandle) => (ItemsSource as IList) != null && rowHandle >= 0 && rowHandle < ((IList)ItemsSource).Count ? ((IList)ItemsSource)[rowHandle] : null;
     }
 
     public class TreeListControl : GridDataControlBase
@@ -115,8 +117,10 @@ namespace DevExpress.Xpf.Grid
         public event FilterPopupEventHandler ShowFilterPopup;
         public void CloseEditor() { }
         public void ShowEditor() { }
-        public void MoveNextRow() { }
-        public void MovePrevRow() { }
+        public virtual void MoveNextRow() { }
+        public virtual void MovePrevRow() { }
+        public DataControlBase DataControl { get; }
+        public bool IsRowCellMenuEnabled { get; set; } = true;
     }
 
     public abstract class GridDataViewBase : DataViewBase
@@ -126,6 +130,7 @@ namespace DevExpress.Xpf.Grid
     public abstract class GridViewBase : GridDataViewBase
     {
         public void ScrollIntoView(object item) { }
+        public GridControl Grid { get; }
     }
 
     public class TableView : GridViewBase
@@ -137,6 +142,9 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty ShowSearchPanelModeProperty = DependencyProperty.Register("ShowSearchPanelMode", typeof(bool), typeof(TableView));
         public bool ShowSearchPanelMode { get => (bool)GetValue(ShowSearchPanelModeProperty); set => SetValue(ShowSearchPanelModeProperty, value); }
         public TableViewHitInfo CalcHitInfo(DependencyObject d) => new TableViewHitInfo();
+        protected virtual DataViewBehavior CreateViewBehavior() => new GridTableViewBehavior(this);
+        protected virtual IEditFormOwner CreateEditFormOwner() => new EditFormOwner(this);
+        protected virtual SearchStringToFilterCriteriaEventArgs CreateSearchStringToFilterCriteriaEventArgs(string searchString, CriteriaOperator filterCriteria, List<DevExpress.Xpf.Editors.Native.FieldAndHighlightingString> highlighting) => new SearchStringToFilterCriteriaEventArgs(DataControl, searchString, filterCriteria, highlighting);
     }
 
     public class CardView : GridViewBase
@@ -159,6 +167,9 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<TreeListNodeChangedEventArgs> NodeChanged;
         public TreeListNode GetNodeByContent(object content) => FindNode(Nodes, content);
         public static TreeListNode FindNode(IEnumerable<TreeListNode> nodes, object content) { foreach (var node in nodes) { if (Equals(node.Content, content)) return node; var found = FindNode(node.Nodes, content); if (found != null) return found; } return null; }
+        public RowData FocusedRowData { get; }
+        public event EventHandler<TreeListNodeEventArgs> NodeExpanded;
+        public event EventHandler<TreeListNodeEventArgs> NodeCollapsed;
     }
 
     public abstract class BaseColumn : FrameworkContentElement
@@ -269,6 +280,10 @@ namespace DevExpress.Xpf.Grid
         public bool? IsChecked { get; set; }
         public TreeListNode ParentNode { get; set; }
         public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        public bool? IsExpandButtonVisible { get; set; }
+        public System.Windows.Media.ImageSource Image { get; set; }
     }
 
     public class TreeListNodeCollection : Collection<TreeListNode>
@@ -322,7 +337,7 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    public class GridCellMenuInfo
+    public class GridCellMenuInfo : GridMenuInfo
     {
     }
 
@@ -337,6 +352,8 @@ namespace DevExpress.Xpf.Grid
     public class GridTableViewBehavior : DataViewBehavior
     {
         protected virtual bool EndRowEdit(bool isModified) => true;
+        public GridTableViewBehavior(DataViewBase view) { View = view; }
+        public DataViewBase View { get; }
     }
 
     public class GridRuntimeStringCollection : Collection<RuntimeStringIdInfo>
@@ -371,9 +388,11 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    public class EditFormOwner
+    public class EditFormOwner : IEditFormOwner
     {
         protected virtual void OnEditFormClosed(bool? saved) { }
+        public EditFormOwner(DataViewBase view) { View = view; }
+        public DataViewBase View { get; }
     }
 
     public class EditFormColumnSource
@@ -396,8 +415,10 @@ namespace DevExpress.Xpf.Grid
         public ColumnBase Column { get; }
     }
 
-    public class InverseBooleanConverter
+    public class InverseBooleanConverter : System.Windows.Data.IValueConverter
     {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value is bool b ? !b : value;
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value is bool b ? !b : value;
     }
 
     public abstract class FormatConditionBase : DependencyObject
@@ -524,6 +545,11 @@ namespace DevExpress.Xpf.Grid
 
     public class SearchStringToFilterCriteriaEventArgs : EventArgs
     {
+        public SearchStringToFilterCriteriaEventArgs(DataControlBase source, string searchString, CriteriaOperator filterCriteria, List<DevExpress.Xpf.Editors.Native.FieldAndHighlightingString> highlighting) { Source = source; SearchString = searchString; Filter = filterCriteria; Highlighting = highlighting; }
+        public DataControlBase Source { get; }
+        public string SearchString { get; }
+        public CriteriaOperator Filter { get; set; }
+        public List<DevExpress.Xpf.Editors.Native.FieldAndHighlightingString> Highlighting { get; }
     }
 
     public class SubstituteFilterEventArgs : EventArgs

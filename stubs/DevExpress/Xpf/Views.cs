@@ -29,6 +29,8 @@ namespace DevExpress.Xpf.PivotGrid
     {
         public PivotGridField Field { get; set; }
         public object Value { get; set; }
+        public SortByCondition() { }
+        public SortByCondition(PivotGridField field, object value) { Field = field; Value = value; }
     }
 
     public class PivotGridControl : Control
@@ -41,6 +43,13 @@ namespace DevExpress.Xpf.PivotGrid
         public static readonly DependencyProperty DateTimeMeasureUnitProperty = DependencyProperty.Register("DateTimeMeasureUnit", typeof(DevExpress.Xpf.Charts.DateTimeMeasureUnit), typeof(PivotGridControl));
         public DevExpress.Xpf.Charts.DateTimeMeasureUnit DateTimeMeasureUnit { get => (DevExpress.Xpf.Charts.DateTimeMeasureUnit)GetValue(DateTimeMeasureUnitProperty); set => SetValue(DateTimeMeasureUnitProperty, value); }
         public ObservableCollection<PivotGridField> Fields { get; } = new ObservableCollection<PivotGridField>();
+        public void BeginUpdate() { }
+        public System.Threading.Tasks.Task EndUpdateAsync() => System.Threading.Tasks.Task.FromResult(true);
+        public void ReloadData() { }
+        public bool IsAsyncInProgress { get; }
+        public object ThreadSafeAccessible { get; }
+        public static readonly DependencyProperty BestFitProperty = DependencyProperty.Register("BestFit", typeof(bool), typeof(PivotGridControl));
+        public bool BestFit { get => (bool)GetValue(BestFitProperty); set => SetValue(BestFitProperty, value); }
     }
 
     public class PivotGridField : FrameworkContentElement
@@ -74,6 +83,12 @@ namespace DevExpress.Xpf.PivotGrid
         public bool TopValueShowOthers { get => (bool)GetValue(TopValueShowOthersProperty); set => SetValue(TopValueShowOthersProperty, value); }
         public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(PivotGridField), new PropertyMetadata(true));
         public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
+        public static readonly DependencyProperty ShowInCustomizationFormProperty = DependencyProperty.Register("ShowInCustomizationForm", typeof(bool), typeof(PivotGridField), new PropertyMetadata(true));
+        public bool ShowInCustomizationForm { get => (bool)GetValue(ShowInCustomizationFormProperty); set => SetValue(ShowInCustomizationFormProperty, value); }
+        public static readonly DependencyProperty ShowInExpressionEditorProperty = DependencyProperty.Register("ShowInExpressionEditor", typeof(bool), typeof(PivotGridField), new PropertyMetadata(true));
+        public bool ShowInExpressionEditor { get => (bool)GetValue(ShowInExpressionEditorProperty); set => SetValue(ShowInExpressionEditorProperty, value); }
+        public static readonly DependencyProperty ShowInPrefilterProperty = DependencyProperty.Register("ShowInPrefilter", typeof(bool), typeof(PivotGridField), new PropertyMetadata(true));
+        public bool ShowInPrefilter { get => (bool)GetValue(ShowInPrefilterProperty); set => SetValue(ShowInPrefilterProperty, value); }
     }
 
     public enum FieldArea { RowArea, ColumnArea, FilterArea, DataArea }
@@ -237,6 +252,9 @@ namespace DevExpress.PivotGrid.ServerMode
 
     public class ServerModeDataSource
     {
+        protected virtual DevExpress.PivotGrid.QueryMode.QueryDataSource<ServerModeColumn> CreateInstance() => null;
+        public bool CaseSensitiveDataBinding { get; set; }
+        public DevExpress.PivotGrid.QueryMode.QueryMetadata<ServerModeColumn> Metadata { get; set; }
     }
 
     public class ServerModeDrillDownQueryCriteria
@@ -262,10 +280,23 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
 
     public class QueryableQueryExecutor
     {
+        public QueryableQueryExecutor(IQueryable queryable) { Queryable = queryable; }
+        public IQueryable Queryable { get; }
+        public QuerySyntaxHelper SyntaxHelper { get; } = new QuerySyntaxHelper();
     }
 
-    public static class EntityCriteriaHelper
+    public class QuerySyntaxHelper
     {
+        public bool IsEntity { get; set; }
+        public bool IsPostgre { get; set; }
+        public bool EscapeIdentifier { get; set; }
+    }
+
+    public class EntityCriteriaHelper
+    {
+        public int DateFirst { get; set; } = 7;
+        protected virtual Type DBFunctionsType => typeof(DbFunctions);
+        protected virtual Type SqlFunctionsType => typeof(SqlFunctions);
     }
 
     public static class DbFunctions
@@ -314,8 +345,10 @@ namespace DevExpress.Xpf.Scheduling
     {
     }
 
-    public class AppointmentWindowShowingEventArgs : EventArgs
+    public class AppointmentWindowShowingEventArgs : DevExpress.Xpf.Core.CancelRoutedEventArgs
     {
+        public object Appointment { get; set; }
+        public Window Window { get; set; }
     }
 
     public delegate void AppointmentWindowShowingEventHandler(object sender, AppointmentWindowShowingEventArgs e);
@@ -326,13 +359,13 @@ namespace DevExpress.Xpf.Scheduling
 
     public delegate void CustomAppointmentBackgroundEventHandler(object sender, CustomAppointmentBackgroundEventArgs e);
 
-    public class GotoDateWindowShowingEventArgs : EventArgs
+    public class GotoDateWindowShowingEventArgs : DevExpress.Xpf.Core.CancelRoutedEventArgs
     {
     }
 
     public delegate void GotoDateWindowShowingEventHandler(object sender, GotoDateWindowShowingEventArgs e);
 
-    public class PopupMenuShowingEventArgs : EventArgs
+    public class PopupMenuShowingEventArgs : RoutedEventArgs
     {
     }
 
@@ -490,6 +523,9 @@ namespace DevExpress.Xpf.Core.ServerMode
 {
     public class ODataInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
     {
+        protected virtual object CreateDataSourceWrapper() => null;
+        protected virtual void Data_GetSource(object sender, GetSourceEventArgs e) { }
+        protected virtual void Data_DismissSource(object sender, GetSourceEventArgs e) { }
     }
 
     public class WcfInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
@@ -526,6 +562,10 @@ namespace DevExpress.Xpf.ExpressionEditor.Native
     public class DocumentationControl : Control
     {
         protected virtual void SetSelectedOperator(ItemInfoBase item) { }
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(DocumentationControl));
+        public object SelectedItem { get => (object)GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public static readonly DependencyProperty SelectedOperatorInfoProperty = DependencyProperty.Register("SelectedOperatorInfo", typeof(object), typeof(DocumentationControl));
+        public object SelectedOperatorInfo { get => (object)GetValue(SelectedOperatorInfoProperty); set => SetValue(SelectedOperatorInfoProperty, value); }
     }
 
     public class ItemInfoBase
