@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
 
 namespace MelnoTec.ERP.Util.vCard {
 	public class VCard {
@@ -73,6 +76,73 @@ namespace MelnoTec.ERP.Util.vCard {
 		}
 		public List<Adress> Adresses {
 			get { return adresses; }
+		}
+
+		/// <summary>
+		/// The card as vCard 3.0 text, as VCardParser reads it back.
+		/// </summary>
+		public string ToVcf() {
+			StringBuilder vcf = new StringBuilder();
+			vcf.Append("BEGIN:VCARD\r\nVERSION:3.0\r\n");
+			vcf.Append("N:").Append(Escape(surname)).Append(';').Append(Escape(forename)).Append(";;").Append(Escape(title)).Append(";\r\n");
+			vcf.Append("FN:").Append(Escape(displayName)).Append("\r\n");
+			AppendLine(vcf, "ORG", null, Escape(organisation));
+			AppendLine(vcf, "TITLE", null, Escape(position));
+			AppendLine(vcf, "NOTE", null, Escape(note));
+			AppendLine(vcf, "URL", null, Escape(url));
+			AppendLine(vcf, "BDAY", null, birthday?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+			foreach (MailAdress mail in mails) {
+				AppendLine(vcf, "EMAIL", Types(mail.Type, false, mail.IsPreferred, "INTERNET"), Escape(mail.Adress));
+			}
+			foreach (PhoneNumber phone in telephone) {
+				AppendLine(vcf, "TEL", Types(phone.Type, phone.IsFax, phone.IsPreferred, null), Escape(phone.Number));
+			}
+			foreach (Adress adr in adresses) {
+				string value = string.Join(";", new[] { adr.PostOfficeBox, adr.ExtendedAdress, adr.Street, adr.City, adr.Region, adr.PostalCode, adr.Country }.Select(Escape));
+				AppendLine(vcf, "ADR", Types(adr.Type, false, adr.IsPreferred, null), value);
+			}
+			vcf.Append("END:VCARD\r\n");
+			return vcf.ToString();
+		}
+
+		private static void AppendLine(StringBuilder vcf, string name, string types, string value) {
+			if (!string.IsNullOrEmpty(value) && value.Trim(';').Length > 0) {
+				vcf.Append(name);
+				if (!string.IsNullOrEmpty(types)) {
+					vcf.Append(";TYPE=").Append(types);
+				}
+				vcf.Append(':').Append(value).Append("\r\n");
+			}
+		}
+
+		private static string Types(VSCType type, bool fax, bool preferred, string first) {
+			List<string> types = new List<string>();
+			if (first != null) {
+				types.Add(first);
+			}
+			// Named here: ToString of a value with two names (CELL, Mobile) may give either.
+			switch (type) {
+				case VSCType.WORK:
+					types.Add("WORK");
+					break;
+				case VSCType.HOME:
+					types.Add("HOME");
+					break;
+				case VSCType.CELL:
+					types.Add("CELL");
+					break;
+			}
+			if (fax) {
+				types.Add("FAX");
+			}
+			if (preferred) {
+				types.Add("PREF");
+			}
+			return string.Join(",", types);
+		}
+
+		private static string Escape(string text) {
+			return (text ?? string.Empty).Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\n", "\\n");
 		}
 	}
 }
