@@ -172,12 +172,11 @@ namespace MelnoTec.PDF.Print
                 case PrintDuplexMode.Simplex:
                     return Duplex.Simplex;
                 case PrintDuplexMode.DuplexShortEdge:
-                    // Duplex.Vertical is the System.Drawing value for flipping on the short edge
-                    // and Horizontal is the value for the long edge, so this cross-over is
-                    // deliberate.
-                    return Duplex.Vertical;
-                case PrintDuplexMode.DuplexLongEdge:
+                    // Duplex.Horizontal is the System.Drawing value for short-edge binding
+                    // (DMDUP_HORIZONTAL) and Vertical the value for long-edge binding.
                     return Duplex.Horizontal;
+                case PrintDuplexMode.DuplexLongEdge:
+                    return Duplex.Vertical;
                 default:
                     return Duplex.Default;
             }

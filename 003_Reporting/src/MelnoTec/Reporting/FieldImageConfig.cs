@@ -16,6 +16,9 @@ namespace MelnoTec.Reporting
         Default,
         SystemFields,
         Folder,
-        File
+        File,
+        Embedded,
+        Multiline,
+        Generated
     }
 }

@@ -226,6 +226,7 @@ namespace MelnoTec.Reporting
                 var prop = new MetadataProperty();
 
                 prop.DisplayName = propertyInfo.GetCustomAttributes(typeof(DisplayNameAttribute), false).OfType<DisplayNameAttribute>()?.FirstOrDefault()?.DisplayName;
+                prop.ImageType = propertyInfo.GetCustomAttributes(typeof(FieldImageAttribute), false).OfType<FieldImageAttribute>().FirstOrDefault()?.Type ?? FieldImageType.Default;
                 prop.Name = propertyInfo.Name;
                 if (propertyInfo.PropertyType.IsGenericType &&
                     propertyInfo.PropertyType.GetInterfaces().Any(c => c.IsGenericType && c.GetGenericTypeDefinition() == typeof(IList<>) && c.GetGenericArguments()[0] == propertyInfo.PropertyType.GetGenericArguments()[0]))

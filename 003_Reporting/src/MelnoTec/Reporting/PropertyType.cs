@@ -9,5 +9,10 @@ namespace MelnoTec.Reporting
         SubType,
         NullableBuildIn,
         BuildIn,
+        // The same values under the names the ERP plug-in uses.
+        Collection = List,
+        Relation = SubType,
+        NullableSimple = NullableBuildIn,
+        Simple = BuildIn,
     }
 }

@@ -88,7 +88,7 @@ namespace MelnoTec.Reporting
                 document = reportDesigner.OpenDocument(report);
             }
 
-            if (report.HasChanges() && document != null)
+            if (report.HasUnsavedChanges() && document != null)
             {
                 document.Diagram?.SetHasChanges(true);
             }

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Reports.UserDesigner;
 using DevExpress.XtraReports.UI;
-using MelnoTec.Common.Json;
 
 namespace MelnoTec.Reporting
 {

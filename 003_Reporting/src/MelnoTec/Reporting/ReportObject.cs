@@ -77,9 +77,9 @@ namespace MelnoTec.Reporting
         /// <summary>
         /// Every failure, whether in the header, the body or the layout, ends as an exception with
         /// the same German message, with the cause as the inner exception. Passing false for
-        /// withMetadataDataSource skips building a data source from the stored metadata.
+        /// loadEmptyParameters skips building the empty sample data source from the stored metadata.
         /// </summary>
-        public static ReportObject Load(Stream stream, bool withMetadataDataSource = true)
+        public static ReportObject Load(Stream stream, bool loadEmptyParameters = true)
         {
             ushort headerValue;
             ResourceHeader info = ResourceHeaderIO.ReadHeader(stream, out headerValue);
@@ -112,7 +112,7 @@ namespace MelnoTec.Reporting
                     // gets assigned.
                     report.SetVersion(1);
                     ReportHelper.ReplaceDataSources(report);
-                    if(withMetadataDataSource) {
+                    if(loadEmptyParameters) {
                         // A file without metadata leaves DataSource null.
                         report.DataSource = file.Metadata?.CreateDataSource();
                     }
@@ -144,7 +144,7 @@ namespace MelnoTec.Reporting
                     report.LoadLayoutFromXml(new MemoryStream(file.Data), false);
                     report.SetVersion(2);
                     ReportHelper.ReplaceDataSources(report);
-                    if(withMetadataDataSource) {
+                    if(loadEmptyParameters) {
                         report.DataSource = file.Metadata?.CreateDataSource(null);
                     }
                 } catch(Exception ex) {
