@@ -214,6 +214,7 @@ namespace DevExpress.Xpf.PdfViewer
     public class PdfPresenterControl : Control
     {
         protected virtual void UpdateInternal() { }
+        public void Update() => UpdateInternal();
     }
 
     public class PdfViewerControl : DevExpress.Xpf.DocumentViewer.DocumentViewerControl
@@ -221,6 +222,9 @@ namespace DevExpress.Xpf.PdfViewer
         protected virtual void OnDocumentChanged(IDocument oldValue, IDocument newValue) { }
         protected virtual void OnDocumentLoaded() { }
         public object ActualCommandProvider { get; }
+        public object DocumentPresenter { get; }
+        public static readonly DependencyProperty DocumentSourceProperty = DependencyProperty.Register("DocumentSource", typeof(object), typeof(PdfViewerControl));
+        public object DocumentSource { get => (object)GetValue(DocumentSourceProperty); set => SetValue(DocumentSourceProperty, value); }
     }
 
     public class PdfDocumentViewModel
@@ -327,8 +331,9 @@ namespace DevExpress.XtraRichEdit
     {
     }
 
-    public class RichEditDocumentServer : IRichEditDocumentServer, IDisposable
+    public class RichEditDocumentServer : IRichEditDocumentServer, IDisposable, IServiceProvider
     {
+        public object GetService(Type serviceType) => null;
         public void Dispose() { }
         public T GetService<T>() where T : class => null;
         public void LoadDocument(Stream stream, DocumentFormat format) { }
@@ -356,7 +361,7 @@ namespace DevExpress.XtraRichEdit.API.Native
 
     public class MhtDocumentImporterOptions : DevExpress.Office.Import.IImporterOptions
     {
-        public virtual DocumentFormat Format => DocumentFormat.Mht;
+        protected virtual DocumentFormat Format => DocumentFormat.Mht;
         public string SourceUri { get; set; }
     }
 }
@@ -465,6 +470,8 @@ namespace DevExpress.Xpf.RichEdit
         public void CreateNewDocument(bool raiseDocumentClosing = true) { Document.Text = string.Empty; }
         public float DpiX { get; } = 96;
         public float DpiY { get; } = 96;
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public class RichEditUICommand

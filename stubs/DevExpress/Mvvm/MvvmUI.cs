@@ -77,9 +77,9 @@ namespace DevExpress.Mvvm.UI.Native
 
 namespace DevExpress.Mvvm.Native
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public static class MayBe
     {
+        public static void Do<T>(this T input, Action<T> action) where T : class { if (input != null) action(input); }
     }
 }
 

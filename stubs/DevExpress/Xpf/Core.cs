@@ -32,7 +32,7 @@ namespace DevExpress.Xpf.Core
         protected virtual void CloseCore(UICommand command) { Close(); }
         public ObservableCollection<UICommand> CommandsSource { get; } = new ObservableCollection<UICommand>();
         protected const string AdornerElementName = "PART_Adorner";
-        protected static IEnumerable<UICommand> GenerateUICommands(MessageButton dialogButtons, MessageResult? defaultButton = null, MessageResult? cancelButton = null) { var results = dialogButtons == MessageButton.OK ? new[] { MessageResult.OK } : dialogButtons == MessageButton.OKCancel ? new[] { MessageResult.OK, MessageResult.Cancel } : dialogButtons == MessageButton.YesNo ? new[] { MessageResult.Yes, MessageResult.No } : new[] { MessageResult.Yes, MessageResult.No, MessageResult.Cancel }; return results.Select(r => new UICommand(r, r.ToString(), null, r == (defaultButton ?? results[0]), r == (cancelButton ?? results[results.Length - 1]))).ToList(); }
+        protected static IEnumerable<UICommand> GenerateUICommands(MessageBoxButton dialogButtons, MessageBoxResult? defaultButton = null, MessageBoxResult? cancelButton = null) { var results = dialogButtons == MessageBoxButton.OK ? new[] { MessageBoxResult.OK } : dialogButtons == MessageBoxButton.OKCancel ? new[] { MessageBoxResult.OK, MessageBoxResult.Cancel } : dialogButtons == MessageBoxButton.YesNo ? new[] { MessageBoxResult.Yes, MessageBoxResult.No } : new[] { MessageBoxResult.Yes, MessageBoxResult.No, MessageBoxResult.Cancel }; return results.Select(r => new UICommand(r, r.ToString(), null, r == (defaultButton ?? results[0]), r == (cancelButton ?? results[results.Length - 1]))).ToList(); }
         public bool IsDialogMode { get; set; }
         protected virtual void OnClose() { }
     }
@@ -56,6 +56,7 @@ namespace DevExpress.Xpf.Core
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TabControlViewBase), typeof(DXTabControl));
         public TabControlViewBase View { get => (TabControlViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public DXTabItem GetTabItem(object item) => item as DXTabItem ?? ItemContainerGenerator.ContainerFromItem(item) as DXTabItem;
+        public void SelectItem(object item) { SelectedItem = item; }
     }
 
     public class DXTabItem : HeaderedContentControl
@@ -86,11 +87,12 @@ namespace DevExpress.Xpf.Core
     {
     }
 
-    public class AdornerContainer : Decorator
+    public class AdornerContainer : System.Windows.Documents.Adorner
     {
-        public AdornerContainer() { }
-        public AdornerContainer(UIElement adornedElement, UIElement child) { AdornedElement = adornedElement; Child = child; }
-        public UIElement AdornedElement { get; }
+        public AdornerContainer(UIElement adornedElement, UIElement child) : base(adornedElement) { Child = child; if (child != null) AddVisualChild(child); }
+        public UIElement Child { get; }
+        protected override int VisualChildrenCount => Child == null ? 0 : 1;
+        protected override System.Windows.Media.Visual GetVisualChild(int index) => Child;
     }
 
     public class SvgImageSourceExtension : MarkupExtension
@@ -147,7 +149,7 @@ namespace DevExpress.Xpf.Core
         public DependencyObject Owner { get; }
     }
 
-    public class WindowContentHolder : ContentControl
+    public class WindowContentHolder : Window
     {
     }
 

@@ -286,6 +286,7 @@ namespace DevExpress.Xpf.Editors.Settings
 {
     public abstract class BaseEditSettings : DependencyObject
     {
+        public System.Windows.Data.BindingExpressionBase SetBinding(DependencyProperty dp, System.Windows.Data.BindingBase binding) => System.Windows.Data.BindingOperations.SetBinding(this, dp, binding);
     }
 
     public class TextEditSettings : BaseEditSettings
@@ -302,6 +303,8 @@ namespace DevExpress.Xpf.Editors.Settings
     public abstract class PopupBaseEditSettings : ButtonEditSettings
     {
         public virtual IBaseEdit CreateEditor(bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo, DevExpress.Xpf.Editors.Helpers.EditorOptimizationMode optimizationMode) => null;
+        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(DataTemplate), typeof(PopupBaseEditSettings));
+        public DataTemplate PopupContentTemplate { get => (DataTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
     }
 
     public abstract class LookUpEditSettingsBase : PopupBaseEditSettings
@@ -454,6 +457,8 @@ namespace DevExpress.Xpf.Editors.ExpressionEditor
     public class ExpressionEditorContainer : Control
     {
         protected virtual void InitializeContent() { }
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ExpressionEditorContainer));
+        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 }
 

@@ -73,6 +73,7 @@ namespace DevExpress.Xpf.Grid
         public void RefreshData() { }
         public void BeginDataUpdate() { }
         public void EndDataUpdate() { }
+        public void SelectItem(int rowHandle) { }
     }
 
     public abstract class GridDataControlBase : DataControlBase
@@ -92,6 +93,7 @@ namespace DevExpress.Xpf.Grid
         public TableView View { get => (TableView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public int[] GetSelectedRowHandles() => new int[0];
         public object GetRow(int rowHandle) => (ItemsSource as IList) != null && rowHandle >= 0 && rowHandle < ((IList)ItemsSource).Count ? ((IList)ItemsSource)[rowHandle] : null;
+        public void SelectItem(object item) { SelectedItem = item; }
     }
 
     public class TreeListControl : GridDataControlBase
@@ -121,6 +123,7 @@ namespace DevExpress.Xpf.Grid
         public virtual void MovePrevRow() { }
         public DataControlBase DataControl { get; }
         public bool IsRowCellMenuEnabled { get; set; } = true;
+        public bool IsEditFormVisible { get; }
     }
 
     public abstract class GridDataViewBase : DataViewBase
@@ -133,7 +136,7 @@ namespace DevExpress.Xpf.Grid
         public GridControl Grid { get; }
     }
 
-    public class TableView : GridViewBase
+    public class TableView : GridViewBase, ITableView
     {
         public event EventHandler<CustomCellAppearanceEventArgs> CustomCellAppearance;
         public event EventHandler<CustomRowAppearanceEventArgs> CustomRowAppearance;
@@ -263,6 +266,7 @@ namespace DevExpress.Xpf.Grid
 
     public class RowData : DependencyObject
     {
+        public object Row { get; set; }
     }
 
     public class GridCellData : DependencyObject
@@ -282,7 +286,7 @@ namespace DevExpress.Xpf.Grid
         public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();
         public event PropertyChangedEventHandler PropertyChanged;
         protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        public bool? IsExpandButtonVisible { get; set; }
+        public DevExpress.Utils.DefaultBoolean IsExpandButtonVisible { get; set; }
         public System.Windows.Media.ImageSource Image { get; set; }
     }
 
@@ -391,8 +395,8 @@ namespace DevExpress.Xpf.Grid
     public class EditFormOwner : IEditFormOwner
     {
         protected virtual void OnEditFormClosed(bool? saved) { }
-        public EditFormOwner(DataViewBase view) { View = view; }
-        public DataViewBase View { get; }
+        public EditFormOwner(ITableView view) { View = view; }
+        public ITableView View { get; }
     }
 
     public class EditFormColumnSource
@@ -453,7 +457,7 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    public class UniqueDuplicateRuleFormatCondition : FormatConditionBase
+    public class UniqueDuplicateRuleFormatCondition : ExpressionConditionBase
     {
     }
 

@@ -10,7 +10,9 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Media;
+using DevExpress.Xpf.Core.ServerMode.Native;
 using DevExpress.Data.Filtering;
+using DevExpress.Data.ODataLinq;
 using DevExpress.Xpf.PivotGrid.Internal;
 
 namespace DevExpress.Xpf.PivotGrid
@@ -50,6 +52,8 @@ namespace DevExpress.Xpf.PivotGrid
         public object ThreadSafeAccessible { get; }
         public static readonly DependencyProperty BestFitProperty = DependencyProperty.Register("BestFit", typeof(bool), typeof(PivotGridControl));
         public bool BestFit { get => (bool)GetValue(BestFitProperty); set => SetValue(BestFitProperty, value); }
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public class PivotGridField : FrameworkContentElement
@@ -224,6 +228,7 @@ namespace DevExpress.PivotGrid.QueryMode
 
     public class QueryMetadata<TColumn>
     {
+        public DevExpress.PivotGrid.DataCalculation.ICustomFunctionsProvider CustomFunctionsProvider { get; set; }
     }
 
     public class QueryDataSource<TColumn>
@@ -259,6 +264,7 @@ namespace DevExpress.PivotGrid.ServerMode
 
     public class ServerModeDrillDownQueryCriteria
     {
+        public CriteriaOperator Filter { get; set; }
     }
 
     public class CriteriaColumn
@@ -523,9 +529,15 @@ namespace DevExpress.Xpf.Core.ServerMode
 {
     public class ODataInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
     {
-        protected virtual object CreateDataSourceWrapper() => null;
+        protected virtual WcfInstantFeedbackDataSourceWrapper CreateDataSourceWrapper() => null;
         protected virtual void Data_GetSource(object sender, GetSourceEventArgs e) { }
         protected virtual void Data_DismissSource(object sender, GetSourceEventArgs e) { }
+        public static readonly DependencyProperty KeyExpressionProperty = DependencyProperty.Register("KeyExpression", typeof(string), typeof(ODataInstantFeedbackDataSource));
+        public string KeyExpression { get => (string)GetValue(KeyExpressionProperty); set => SetValue(KeyExpressionProperty, value); }
+        public object ContextField { get; set; }
+        public object QueryField { get; set; }
+        public string KeyExpressionField { get; set; }
+        protected static string[] CreateKeyExpressionArray(string keyExpression) => (keyExpression ?? string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(k => k.Trim()).ToArray();
     }
 
     public class WcfInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
@@ -535,21 +547,14 @@ namespace DevExpress.Xpf.Core.ServerMode
     public class EntityInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
     {
     }
-
-    public class GetSourceEventArgs : EventArgs
-    {
-        public object QueryableSource { get; set; }
-        public object Tag { get; set; }
-        public string KeyExpression { get; set; }
-        public DevExpress.Data.ODataLinq.ODataServerModeExtender Extender { get; } = new DevExpress.Data.ODataLinq.ODataServerModeExtender();
-        public bool AreSourceRowsThreadSafe { get; set; }
-    }
 }
 
 namespace DevExpress.Xpf.Core.ServerMode.Native
 {
     public class WcfInstantFeedbackDataSourceWrapper
     {
+        public WcfInstantFeedbackDataSourceWrapper(Func<object> createSource, Action<object> refresh, Action<object, bool> setAreSourceRowsThreadSafe, Action<object, string> setDefaultSorting, Action<object, string> setKeyExpression, Action<object> subscribeGetSource, Action<object> subscribeDismissSource, Action<object> unsubscribeGetSource, Action<object> unsubscribeDismissSource, Action<object, string> setFixedFilterString) { Source = createSource(); subscribeGetSource(Source); subscribeDismissSource(Source); }
+        public object Source { get; }
     }
 }
 
