@@ -255,8 +255,11 @@ namespace DevExpress.PivotGrid.ServerMode
     {
     }
 
-    public class ServerModeDataSource
+    public class ServerModeDataSource : DevExpress.PivotGrid.QueryMode.QueryDataSource<ServerModeColumn>
     {
+        public ServerModeDataSource(DevExpress.PivotGrid.QueryMode.IPivotQueryExecutor executor) : this(executor, false) { }
+        public ServerModeDataSource(DevExpress.PivotGrid.QueryMode.IPivotQueryExecutor executor, bool caseSensitiveDataBinding) { Executor = executor; CaseSensitiveDataBinding = caseSensitiveDataBinding; }
+        public DevExpress.PivotGrid.QueryMode.IPivotQueryExecutor Executor { get; }
         protected virtual DevExpress.PivotGrid.QueryMode.QueryDataSource<ServerModeColumn> CreateInstance() => null;
         public bool CaseSensitiveDataBinding { get; set; }
         public DevExpress.PivotGrid.QueryMode.QueryMetadata<ServerModeColumn> Metadata { get; set; }
@@ -300,6 +303,8 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
 
     public class EntityCriteriaHelper
     {
+        public EntityCriteriaHelper(System.Reflection.Assembly assembly) { Assembly = assembly; }
+        public System.Reflection.Assembly Assembly { get; }
         public int DateFirst { get; set; } = 7;
         protected virtual Type DBFunctionsType => typeof(DbFunctions);
         protected virtual Type SqlFunctionsType => typeof(SqlFunctions);
@@ -567,13 +572,15 @@ namespace DevExpress.Xpf.ExpressionEditor.Native
     public class DocumentationControl : Control
     {
         protected virtual void SetSelectedOperator(ItemInfoBase item) { }
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(DocumentationControl));
-        public object SelectedItem { get => (object)GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(ItemInfoBase), typeof(DocumentationControl));
+        public ItemInfoBase SelectedItem { get => (ItemInfoBase)GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public static readonly DependencyProperty SelectedOperatorInfoProperty = DependencyProperty.Register("SelectedOperatorInfo", typeof(object), typeof(DocumentationControl));
         public object SelectedOperatorInfo { get => (object)GetValue(SelectedOperatorInfoProperty); set => SetValue(SelectedOperatorInfoProperty, value); }
     }
 
     public class ItemInfoBase
     {
+        public string DisplayName { get; set; }
+        public string Description { get; set; }
     }
 }

@@ -224,6 +224,9 @@ namespace DevExpress.Data.Filtering
             OperatorType = type;
         }
 
+        public BinaryOperator(CriteriaOperator leftOperand, object rightValue, BinaryOperatorType type)
+            : this(leftOperand, FromValue(rightValue), type) { }
+
         public BinaryOperator(string propertyName, object value, BinaryOperatorType type)
             : this(new OperandProperty(propertyName), FromValue(value), type) { }
 
