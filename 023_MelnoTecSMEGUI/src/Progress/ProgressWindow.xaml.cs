@@ -209,7 +209,36 @@ namespace MelnoTec.SME.GUI.Progress
             KeepTitle = 0x04,
 
             /// <summary>Wait until the window is visible.</summary>
-            WaitVisible = 0x08
+            WaitVisible = 0x08,
+
+            // Names the callers use for the flags above.
+            CancelAllowed = Cancel,
+            Cancelable = Cancel,
+            IsCancelAllowed = Cancel,
+            UserCanCancel = Cancel,
+            ShowCancelButton = Cancel,
+            ShowProgress = Progress,
+            NoCancel = None,
+            DisableCancel = None,
+
+            // Further requests the callers pass; the window itself reads Cancel, Progress and KeepTitle.
+            BackgroundAllowed = 0x10,
+            AllowRunInBackground = BackgroundAllowed,
+            Modal = 0x20,
+            ShowText = 0x40,
+            ClosesSelf = 0x80,
+            AutoClose = ClosesSelf,
+            Indeterminate = 0x100,
+            CanRetry = 0x200,
+            PopUp = 0x400,
+            RequestDelayed = 0x800,
+            ProgressBarOnly = 0x1000,
+            ShowImmediately = 0x2000,
+            NoDialogResult = 0x4000,
+            IgnoreErrors = 0x8000,
+            DoublifyProgress = 0x10000,
+            ShowUploadDetails = 0x20000,
+            ShowUploadMetadata = 0x40000
         }
         #endregion
     }

@@ -102,6 +102,15 @@ namespace MelnoTec.SME.GUI.Progress
             ProgressWindow.Show(pwin, label, action, options);
         }
 
+        /// <summary>Start a new job that returns a value, showing a progress window until it ends.</summary>
+        /// <param name="pwin">Parent window.</param>
+        /// <param name="action">Executable code; its result is returned.</param>
+        /// <param name="options">Options.</param>
+        public static T RunJob<T>(IParentWindow pwin, string label, Func<IProgressParentWindow, T> action, ProgressWindow.Options options = ProgressWindow.Options.Progress)
+        {
+            return ProgressWindow.Show(pwin, label, action, options);
+        }
+
         /// <summary>Status wrapper for the parent window whose progress target is set later.</summary>
         private sealed class ParentWindowStatus : IProgressStatus, IWindow
         {
