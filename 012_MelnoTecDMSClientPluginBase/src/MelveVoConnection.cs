@@ -5,6 +5,7 @@ using System.Linq;
 using MelnoTec.Common;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
+using ItemNotificationEventArgs = MelnoTec.DMS.ClientPlugin.API.ItemNotificationEventArgs;
 
 namespace MelnoTec.DMS.ClientPlugin.Base
 {
@@ -152,6 +153,8 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 		public override string UserName => Call<string>("GetUserName");
 
 		public override string ConnectionName => Call<string>("GetConnectionName");
+
+		public override string ConnectionId => Call<string>("GetConnectionId");
 
 		public override string UserDisplayName => Call<string>("GetUserDisplayName");
 

@@ -10,6 +10,10 @@ namespace MelnoTec.DMS.ClientPlugin.Base
     /// </summary>
     public class MenuItemBase : BindableClass, IMenuItem
     {
+        public MenuItemBase() : this(null, null)
+        {
+        }
+
         public MenuItemBase(string id, string name)
         {
             Name = name;

@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Windows;
 
-namespace TorroNix
+namespace MelnoTec.DMS.ClientPlugin.Base
 {
     /// <summary>
     /// Stores property values in a name-keyed dictionary and raises PropertyChanged only when a
