@@ -336,10 +336,12 @@ namespace DevExpress.XtraRichEdit
         public object GetService(Type serviceType) => null;
         public void Dispose() { }
         public T GetService<T>() where T : class => null;
-        public void LoadDocument(Stream stream, DocumentFormat format) { }
-        public void SaveDocument(Stream stream, DocumentFormat format) { }
+        public void LoadDocument(Stream stream, DocumentFormat format) { using (var reader = new StreamReader(stream, System.Text.Encoding.UTF8, true, 4096, true)) Document.Text = reader.ReadToEnd(); }
+        public void SaveDocument(Stream stream, DocumentFormat format) { var bytes = System.Text.Encoding.UTF8.GetBytes(Document.Text); stream.Write(bytes, 0, bytes.Length); }
         public DevExpress.XtraRichEdit.API.Native.Document Document { get; } = new DevExpress.XtraRichEdit.API.Native.Document();
         public void CreateNewDocument() { Document.Text = string.Empty; }
+        public void LoadDocument(string fileName) => LoadDocument(fileName, DocumentFormat.PlainText);
+        public void LoadDocument(string fileName, DocumentFormat format) { using (var stream = File.OpenRead(fileName)) LoadDocument(stream, format); }
     }
 
     public enum RichEditRulerVisibility { Auto, Visible, Hidden }

@@ -270,6 +270,8 @@ namespace DevExpress.Xpf.Editors
 
     public class PaletteCollection : List<ColorPalette>
     {
+        public PaletteCollection(string name, ColorPalette[] palettes) : base(palettes) { Name = name; }
+        public string Name { get; }
     }
 
     public static class PredefinedColorCollections
