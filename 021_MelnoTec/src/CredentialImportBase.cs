@@ -31,7 +31,7 @@ abstract class CredentialImportBase : MappedImportBase
   static Credential[] deniedDocuments = new Credential[0];
   static string[] fileFieldsGetFiles = new[] { "read", "dmscloud.timestamp", "dmscloud.globalid", "dmscloud.storageid" };
 
-  protected override (int, IImportProcessor) InitParser(IImportSource source, EvaluationVars startVars)
+  protected override (int, IImportProcessor) CreateProcessor(IImportSource source, EvaluationVars startVars)
   {
     try
     {

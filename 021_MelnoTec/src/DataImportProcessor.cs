@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelnoTec.Common;
+using MelnoTec.Common.Expression;
 using MelnoTec.ERP.Util.DataImport;
 
 /// <summary>

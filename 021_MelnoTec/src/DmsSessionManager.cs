@@ -320,7 +320,7 @@ internal sealed class DmsSessionManager : Singleton<DmsSessionManager>
     {
         // Any RootPropertiesChanged notification marks the cache stale; the reload happens lazily
         // on next access.
-        if (e?.Notifications?.Any(it => it.Type == NotificationType.RootPropertiesChanged) ?? false)
+        if (e?.Notifications?.Any(it => it.Type == MelnoTec.ERP.Connection.NotificationType.RootPropertiesChanged) ?? false)
             this.rootPropertiesDirty = true;
     }
 

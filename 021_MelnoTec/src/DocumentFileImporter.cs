@@ -87,8 +87,8 @@ sealed class DocumentFileImporter : MappedImportBase
                 }
 
                 var tmp = new ImportContext();
-                tmp.SetOwner(fsInfo.GetFile());
-                tmp.SetFieldSettings(new List<TextSanitizer>());
+                tmp.SetSource(fsInfo.GetFile());
+                tmp.SetParts(new List<TextSanitizer>());
                 tmp.SetVariables(new EvaluationVars());
 
                 foreach (var item in (Dictionary<string, object>)fsInfo.GetVariables())
@@ -100,7 +100,7 @@ sealed class DocumentFileImporter : MappedImportBase
                 {
                     // Mappings are cloned so each item can change its copies without touching the
                     // shared list.
-                    tmp.GetFieldSettings().Add((TextSanitizer)mapping.Clone());
+                    tmp.GetColumns().Add((TextSanitizer)mapping.Clone());
                 }
 
                 resultItem = tmp;

@@ -31,7 +31,7 @@ internal sealed class ExecutionRecord : IImportResult, IFileEntry
         file = value;
     }
 
-    public int GetRetryCount()
+    public int StatusCode()
     {
         return retryCount;
     }

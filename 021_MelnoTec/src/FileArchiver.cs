@@ -643,14 +643,14 @@ internal class FileArchiver : IImportSource
         foreach (IImportResult result in groupResults)
         {
           string filePath = (result.GetFile() as FileSource).GetFilePath();
-          if (result.ExitCode() == 0)
+          if (result.StatusCode() == 0)
           {
             this.RecordPrimaryFailure(filePath, 0);
           }
           else
           {
             failed = true;
-            exitCode = Math.Max(exitCode, result.ExitCode());
+            exitCode = Math.Max(exitCode, result.StatusCode());
             Logging.WriteError(StringTable.yf(-1086291521), filePath);
             if (!string.IsNullOrEmpty(result.Text()))
             {
@@ -659,10 +659,10 @@ internal class FileArchiver : IImportSource
               else
                 Logging.WriteError(result.Text());
             }
-            this.RecordSecondaryFailure(filePath, result.ExitCode());
+            this.RecordSecondaryFailure(filePath, result.StatusCode());
           }
         }
-        if (!this.Loader.HasData)
+        if (!this.Loader.HasData())
         {
           // The group file is archived only when every one of its documents has a result and none
           // failed; otherwise it goes to the error folder with a code of at least 3.

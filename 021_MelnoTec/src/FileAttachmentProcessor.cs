@@ -57,7 +57,7 @@ sealed class FileAttachmentProcessor : CredentialImportBase
             return;
         }
 
-        if (mailEntry.Message != null)
+        if (mailEntry.Message() != null)
         {
             try
             {
@@ -66,7 +66,7 @@ sealed class FileAttachmentProcessor : CredentialImportBase
                 // exactly one message, otherwise the mail is rejected.
                 if (Config.GetBoolSetting(StringTable.Get(-1086276902), false))
                 {
-                    IEnumerable<MessagePart> multiparts = mailEntry.Message.Attachments.OfType<MessagePart>();
+                    IEnumerable<MessagePart> multiparts = mailEntry.Message().Attachments.OfType<MessagePart>();
                     // workaround - write to a memory stream to correctly load the MessagePart attachments into the MimeMessage
                     if (multiparts.Count() > 1)
                     {
@@ -75,7 +75,7 @@ sealed class FileAttachmentProcessor : CredentialImportBase
 
                     if (multiparts.Count() == 0)
                     {
-                        multiparts = mailEntry.Message.BodyParts.OfType<MessagePart>();
+                        multiparts = mailEntry.Message().BodyParts.OfType<MessagePart>();
 
                         if (multiparts.Count() != 1)
                         {
@@ -95,13 +95,13 @@ sealed class FileAttachmentProcessor : CredentialImportBase
 
                 // The variables are built after any replacement, so they describe the inner
                 // message.
-                EvaluationVars evalVars = MailMessageVars.BuildEvaluationVars(mailEntry.Message);
+                EvaluationVars evalVars = MailMessageVars.BuildEvaluationVars(mailEntry.Message());
 
                 MailMessageItem row = new MailMessageItem();
                 row.SetSource(mailEntry.GetFile());
                 row.SetParts(new List<TextSanitizer>());
                 row.SetVariables(new EvaluationVars());
-                row.SetMessage(mailEntry.Message);
+                row.SetMessage(mailEntry.Message());
 
                 transformedItem = BuildRequest(mailEntry, row, evalVars);
             }

@@ -24,6 +24,6 @@ sealed class FileEntryAdapter : EntryBase, IFileEntry
     /// </summary>
     public Stream OpenStream()
     {
-        return GetSource().File.GetFileLock().OpenFile(GetSource().FileName);
+        return GetSource().File().GetFileLock().OpenFile(GetSource().FileName());
     }
 }

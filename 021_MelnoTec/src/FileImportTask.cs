@@ -29,7 +29,7 @@ internal sealed class FileImportTask : DmsImportTask
         foreach (ImportContext cji in pjis.OfType<ImportContext>())
         {
             // Dateidaten auslesen
-            string strFile = ((Dictionary<string, object>)cji.GetLineData())[ConfigProps.File_FileName].ToString();
+            string strFile = ((Dictionary<string, object>)cji.GetVariables())[ConfigProps.File_FileName].ToString();
             try
             {
                 var fileInfo = new FileInfo(strFile);
@@ -54,11 +54,11 @@ internal sealed class FileImportTask : DmsImportTask
                     if (this.useFileDateOverrides)
                     {
                         var fileInfoDates = fileInfo.GetFileImportDates();
-                        ok = runner.ImportFile(true, Path.GetFileName(strFile), fileStream, cji.GetLineData(), cji.GetFileProperties(), fileInfoDates, out newFileId, out newFilePath);
+                        ok = runner.ImportFile(true, Path.GetFileName(strFile), fileStream, cji.GetVariables(), cji.GetColumns(), fileInfoDates, out newFileId, out newFilePath);
                     }
                     else
                     {
-                        ok = runner.ImportFile(true, Path.GetFileName(strFile), fileStream, cji.GetLineData(), cji.GetFileProperties(), null, out newFileId, out newFilePath);
+                        ok = runner.ImportFile(true, Path.GetFileName(strFile), fileStream, cji.GetVariables(), cji.GetColumns(), null, out newFileId, out newFilePath);
                     }
 
                     // An import counts as failed when it reports false or returns no new file id.

@@ -50,7 +50,7 @@ public sealed class HostService : System.ServiceProcess.ServiceBase
 
     // The capability flags are taken from the session hooks and must be set in the constructor,
     // before the service is handed to the service control manager.
-    this.CanHandlePowerEvent = serviceHooks.CanHandlePowerEvent();
+    this.CanHandlePowerEvent = serviceHooks.IsConnected();
     this.CanHandleSessionChangeEvent = serviceHooks.CanRead();
     this.CanPauseAndContinue = serviceHooks.CanWrite();
     this.CanShutdown = serviceHooks.IsAuthenticated();

@@ -30,7 +30,7 @@ sealed class ImapMailSource : MailJob
 
     internal override void ExecuteCore(IConfig config, EvaluationVars evalVars)
     {
-        this.config = StateStoreFactory.Create(config);
+        this.config = StateStoreFactory.CreateProtocol(config);
         this.config.Initialize(config, AccountSourceFlags.Imap);
         MailStepSettings settings = new MailStepSettings();
         settings.Start(config, evalVars);
@@ -133,23 +133,23 @@ sealed class ImapMailSource : MailJob
                     // An entry whose move failed is staged and skipped on later fetches.
                     try
                     {
-                        if (entry.Result == 0)
+                        if (entry.StatusCode() == 0)
                         {
                             MoveToFolder(entry, okFolder);
                             count++;
                         }
                         else
                         {
-                            maxResult = Math.Max(maxResult, entry.Result);
-                            if (!string.IsNullOrEmpty(entry.Text))
+                            maxResult = Math.Max(maxResult, entry.StatusCode());
+                            if (!string.IsNullOrEmpty(entry.Text()))
                             {
-                                if (entry.Error != null)
+                                if (entry.Error() != null)
                                 {
-                                    Logging.WriteError(entry.Text, entry.Error);
+                                    Logging.WriteError(entry.Text(), entry.Error());
                                 }
                                 else
                                 {
-                                    Logging.WriteError(entry.Text);
+                                    Logging.WriteError(entry.Text());
                                 }
                             }
 
@@ -183,7 +183,7 @@ sealed class ImapMailSource : MailJob
             case ProcessingMode.Delete:
                 foreach (IImportResult entry in entries)
                 {
-                    if (entry.Result == 0)
+                    if (entry.StatusCode() == 0)
                     {
                         try
                         {
@@ -208,17 +208,17 @@ sealed class ImapMailSource : MailJob
 
                     // Failed imports stay in the inbox. They raise maxResult and are staged so
                     // they are not fetched again this cycle.
-                    maxResult = Math.Max(maxResult, entry.Result);
+                    maxResult = Math.Max(maxResult, entry.StatusCode());
                     StageEntry(entry);
-                    if (!string.IsNullOrEmpty(entry.Text))
+                    if (!string.IsNullOrEmpty(entry.Text()))
                     {
-                        if (entry.Error != null)
+                        if (entry.Error() != null)
                         {
-                            Logging.WriteError(entry.Text, entry.Error);
+                            Logging.WriteError(entry.Text(), entry.Error());
                         }
                         else
                         {
-                            Logging.WriteError(entry.Text);
+                            Logging.WriteError(entry.Text());
                         }
                     }
                 }

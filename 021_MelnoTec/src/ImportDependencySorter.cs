@@ -59,7 +59,7 @@ internal sealed class ImportDependencySorter : FileArchiver
 
         // Failed results are processed first, so a file shared with a successful one is moved with
         // the error code.
-        foreach (IImportResult result in results.Where(r => r.GetResultCode() != 0))
+        foreach (IImportResult result in results.Where(r => r.StatusCode() != 0))
         {
             // Results are expected to carry a FileSource; any other file type makes this cast
             // return null and throws.
@@ -72,7 +72,7 @@ internal sealed class ImportDependencySorter : FileArchiver
                     {
                         // handled keeps each related file from being moved twice, even when it is
                         // listed under several paths.
-                        if (!MoveFile(related, result.GetResultCode()))
+                        if (!MoveFile(related, result.StatusCode()))
                             failedAfterError.Add(related);
                         handled.Add(related);
                     }
@@ -80,7 +80,7 @@ internal sealed class ImportDependencySorter : FileArchiver
             }
         }
 
-        foreach (IImportResult result in results.Where(r => r.GetResultCode() == 0))
+        foreach (IImportResult result in results.Where(r => r.StatusCode() == 0))
         {
             string path = (result.GetFile() as FileArchiver.FileSource).GetFilePath();
             if (GetGroupMap().ContainsKey(path))
@@ -89,7 +89,7 @@ internal sealed class ImportDependencySorter : FileArchiver
                 {
                     if (!handled.Contains(related))
                     {
-                        if (!MoveFile(related, result.GetResultCode()))
+                        if (!MoveFile(related, result.StatusCode()))
                             failedAfterSuccess.Add(related);
                         handled.Add(related);
                     }

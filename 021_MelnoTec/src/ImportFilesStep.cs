@@ -18,7 +18,7 @@ sealed class ImportFilesStep : IImportProcessor
     {
       try
       {
-        Logging.WriteInfo("Importing {0}", importFile.GetRoot().GetName());
+        Logging.WriteInfo("Importing {0}", importFile.GetRoot().FileName());
         // The stream opened here only lives for this block; the ImportFile below is given a second
         // stream from another OpenStream call.
         using (importFile.OpenStream())
@@ -31,7 +31,7 @@ sealed class ImportFilesStep : IImportProcessor
             importDatas.Add(new ImportData { Key = "@aussteller@", Data = importFile.GetFileName() });
           }
 
-          importDatas.Add(new ImportFile { Key = "@pdfdatei@", Filename = importFile.GetRoot().GetName(), Stream = importFile.OpenStream() });
+          importDatas.Add(new ImportFile { Key = "@pdfdatei@", Filename = importFile.GetRoot().FileName(), Stream = importFile.OpenStream() });
 
           // The import targets the application and definition ids taken from the entry's own
           // definition.
@@ -52,7 +52,7 @@ sealed class ImportFilesStep : IImportProcessor
         // Inside this catch the exception is always a FileLockedException, so the retry count is
         // always 7.
         lockedRecord.SetRetryCount(ex is FileLockedException ? 7 : 3);
-        lockedRecord.SetSubject(string.Format(MelnoTec.ERP.Util.Strings.ExError, importFile.GetRoot().GetName(), ex.Unwrap().Message));
+        lockedRecord.SetSubject(string.Format(MelnoTec.ERP.Util.Strings.ExError, importFile.GetRoot().FileName(), ex.Unwrap().Message));
         lockedRecord.SetMailbox(ResultStatus.UserError);
         lockedRecord.SetError(ex);
         mailInfos.Add(lockedRecord);

@@ -9,9 +9,7 @@ using MelnoTec.Common;
 using MelnoTec.Common.Expression;
 using MelnoTec.Common.ResXImport;
 using MelnoTec.ERP.Connection;
-using MelnoTec.ERP.Connection.RequestResultEntities;
 using MelnoTec.ERP.Util;
-using MelnoTec.DMS.Connection.ERPImport;
 
 /// <summary>
 /// Carries one request's file handle together with its entity collections. The handle is the key

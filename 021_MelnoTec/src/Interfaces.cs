@@ -88,6 +88,13 @@ internal interface IFileEntry
   FileHandle GetFile();
 }
 
+/// <summary>
+/// An item that a processor takes in; it stays tied to the file it came from.
+/// </summary>
+internal interface EntryBase : IFileEntry
+{
+}
+
 internal interface IImportProcessor
 {
   IEnumerable<IImportResult> ProcessEntries(IEnumerable<EntryBase> entries);

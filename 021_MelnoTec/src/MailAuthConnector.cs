@@ -7,7 +7,6 @@ using MailKit.Net.Smtp;
 using MailKit;
 using Microsoft.Identity.Client;
 using MailKit.Security;
-using MelnoTec.Common.Decorator;
 using static MelnoTec.Common.Logging;
 using MelnoTec.Common;
 using System.Security.Cryptography.X509Certificates;
@@ -173,7 +172,7 @@ internal sealed class MailAuthConnector : MailProtocolBase
     /// connection is opened. Each stage wraps its error in its own localized message and keeps the
     /// log entry.
     /// </summary>
-    public override void SendMessage(MailService transport)
+    public override void OnMessageService(MailService transport)
     {
         AuthenticationResult result = null;
         IClientApplicationBase flowApp;

@@ -90,7 +90,7 @@ internal sealed class MailImportProcessor : DmsImportTask
                     // ex is set by the writer thread, and the check relies on Generate having
                     // drained the stream first, so a write failure reports an error even if
                     // Generate succeeded.
-                    if (!MailBuilder.Generate(false, xmlDoc, data, mail.GetVariables(), mail.GetColumns(), null, out string fileName, out string hash) || ex != null || string.IsNullOrEmpty(fileName))
+                    if (!runner.ImportFile(false, xmlDoc, data, mail.GetVariables(), mail.GetColumns(), null, out string fileName, out string hash) || ex != null || string.IsNullOrEmpty(fileName))
                     {
                         ExecutionRecord doc = new ExecutionRecord();
 
@@ -105,7 +105,7 @@ internal sealed class MailImportProcessor : DmsImportTask
                     {
                         // Only successfully written files are registered, paired with their source
                         // mail file.
-                        OutputCollector.Add(fileName, mail.GetFile());
+                        knownItems.Add(fileName, mail.GetFile());
                     }
                 }
             }

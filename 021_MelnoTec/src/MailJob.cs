@@ -69,7 +69,7 @@ internal abstract class MailJob
     {
         // Certificates are accepted only when SSL validation reports no errors at all.
         client.ServerCertificateValidationCallback = (s, c, h, e) => e == SslPolicyErrors.None;
-        CreateProtocolHandler().__nefe772dab4e82ec042947812(client);
+        CreateProtocolHandler().OnMessageService(client);
         // Stored so Disconnect can close and dispose this client later.
         messageClient = client;
     }

@@ -85,7 +85,7 @@ internal sealed class MailServerSettings : MailProtocolBase
     this.SetPassword(stringSetting2);
   }
 
-  public override void __nefe772dab4e82ec042947812(MailService service)
+  public override void OnMessageService(MailService service)
   {
     // Removes one authentication mechanism before connecting so the server cannot negotiate it.
     service.AuthenticationMechanisms.Remove(StringTable.yf(-1086282268));

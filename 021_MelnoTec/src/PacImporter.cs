@@ -10,14 +10,13 @@ using MelnoTec.Common.Expression;
 using MelnoTec.ERP.Util;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.DMSXImport;
-using MelnoTec.DMS.Connection.DMSXImport.GenericElements;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.DMS.PAC;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 
 /// <summary>
-/// Builds one package per instance: CreatePac must run before TryImportFile or SaveTo, because
+/// Builds one package per instance: CreatePac must run before ImportFile or SaveTo, because
 /// those use the package and transaction it creates.
 /// </summary>
 internal sealed class PacImporter : IDisposable
@@ -42,7 +41,7 @@ internal sealed class PacImporter : IDisposable
     private readonly ConnectionTokens _rulesConfig;
     private string _rulesFieldId;
     private string _pacFieldGroupId;
-    private string _pacRootFolderIdBase;
+    private string _pacRootFolderIdBase = PacImportDescription.DataDirectory;
     /// <summary>
     /// Root folder created lazily in the package on the first hierarchy lookup. All ERP folder
     /// paths are created beneath it.
@@ -116,7 +115,7 @@ internal sealed class PacImporter : IDisposable
             //yes - it needs to be seeked to beginning
             stream.Seek(0, SeekOrigin.Begin);
 
-            _pacFile.CreateFile(progressStatus, "/", PacImportDescription.DescriptionFilename, stream);
+            _pacFile.CreateFile(progressStatus, Resources.DMSRootFolderId, PacImportDescription.FileName, stream);
         }
     }
 
@@ -124,7 +123,7 @@ internal sealed class PacImporter : IDisposable
     /// Fügt der PAC-Datei ein Dokument hinzu.
     /// </summary>
     /// <returns>false falls ein Fehler aufgetreten ist.</returns>
-    internal bool TryImportFile(
+    internal bool ImportFile(
         bool isUriMode,
         string parameter,
         Stream dmsFileData,
@@ -285,7 +284,7 @@ internal sealed class PacImporter : IDisposable
                         return false;
                     }
 
-                    archiveDate = _config.Connection().GetArchiveDate(evaluationVars);
+                    archiveDate = _config.Connection().ComputeEndDate(evaluationVars);
                 }
             }
 
@@ -360,7 +359,7 @@ internal sealed class PacImporter : IDisposable
             {
                 if (string.IsNullOrEmpty(_pacFieldGroupId))
                 {
-                    _pacFieldGroupId = _pacFile.CreateFieldGroup("DMSImport", "Meta fields");
+                    _pacFieldGroupId = _pacFile.CreateFieldGroup("00000000-0000-4000-a000-000000000001", "Meta fields");
                 }
 
                 // For keys without an exact name match, a case-insensitive match supplies the type
@@ -454,7 +453,7 @@ internal sealed class PacImporter : IDisposable
         string curPath = _pacRootFolderIdBase;
         if (String.IsNullOrEmpty(_pacRootFolderId))
         {
-            _pacRootFolderId = _pacFile.CreateFolder("/", curPath);
+            _pacRootFolderId = _pacFile.CreateFolder(Resources.DMSRootFolderId, curPath);
         }
 
         string result = _pacRootFolderId;

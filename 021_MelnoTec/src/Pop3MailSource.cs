@@ -95,7 +95,7 @@ sealed class Pop3MailSource : MailJob
 
     internal override void ExecuteCore(IConfig config, EvaluationVars evalVars)
     {
-        this.config = StateStoreFactory.Create(config);
+        this.config = StateStoreFactory.CreateProtocol(config);
         this.config.Initialize(config, AccountSourceFlags.Pop3);
         step = new ModeValidationStep();
         step.Start(config, evalVars);
@@ -117,23 +117,23 @@ sealed class Pop3MailSource : MailJob
         {
             // del by uid
 
-            IImportResult[] del = entries.Where(e => e.Result == 0).ToArray();
+            IImportResult[] del = entries.Where(e => e.StatusCode() == 0).ToArray();
             // Failed entries are logged and staged so later fetches in this cycle skip them
             // instead of importing them again.
-            IImportResult[] errs = entries.Where(e => e.Result != 0).ToArray();
+            IImportResult[] errs = entries.Where(e => e.StatusCode() != 0).ToArray();
             if (errs.Length != 0)
             {
                 foreach (var item in errs)
                 {
-                    if (!string.IsNullOrEmpty(item.Text))
+                    if (!string.IsNullOrEmpty(item.Text()))
                     {
-                        if (item.Error != null)
+                        if (item.Error() != null)
                         {
-                            Logging.WriteError(item.Text, item.Error);
+                            Logging.WriteError(item.Text(), item.Error());
                         }
                         else
                         {
-                            Logging.WriteError(item.Text);
+                            Logging.WriteError(item.Text());
                         }
                     }
                     StageEntry(item);

@@ -75,7 +75,7 @@ internal sealed class ProviderRegistry : PollingWorker
   /// Stops at the first invalid or failing source and then skips the sync entirely, leaving the
   /// previous set of items untouched.
   /// </summary>
-  protected override bool __n778ecda07da4020c1eccdbb1()
+  protected override bool BeforeThreadWork()
   {
     Dictionary<string, Schedule> providers = new Dictionary<string, Schedule>();
     foreach (FactoryEntry entry in this.factories)

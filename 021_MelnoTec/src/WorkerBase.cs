@@ -16,7 +16,7 @@ public abstract class WorkerBase : IDmsSession, IDisposable
     {
     }
 
-    public virtual bool IsBusy()
+    public virtual bool IsConnected()
     {
         return false;
     }

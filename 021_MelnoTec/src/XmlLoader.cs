@@ -67,11 +67,8 @@ internal sealed class XmlLoader : IGroupResolver
   /// <summary>
   /// Always false, so GetExitCode also moves each group's source file.
   /// </summary>
-  public bool HasData
+  public bool HasData()
   {
-    get
-    {
-      return false;
-    }
+    return false;
   }
 }

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using MelnoTec.Common.Expression;
+
+/// <summary>
+/// One file to import into the DMS: its handle, its variables (the line data) and the metadata
+/// fields to set on it.
+/// </summary>
+internal sealed class ImportContext : IEvaluableRow, EntryBase, IFileEntry
+{
+    private FileHandle file;
+    private EvaluationVars variables;
+    private IList<TextSanitizer> fields;
+
+    public FileHandle GetFile()
+    {
+        return file;
+    }
+
+    public void SetSource(FileHandle value)
+    {
+        file = value;
+    }
+
+    public EvaluationVars GetVariables()
+    {
+        return variables;
+    }
+
+    public void SetVariables(EvaluationVars value)
+    {
+        variables = value;
+    }
+
+    public IList<TextSanitizer> GetColumns()
+    {
+        return fields;
+    }
+
+
+    public void SetParts(IList<TextSanitizer> value)
+    {
+        fields = value;
+    }
+
+}
