@@ -191,12 +191,17 @@ namespace DevExpress.Xpf.Docking
         public object Caption { get => (object)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
     }
 
+    [System.Windows.Markup.ContentProperty("Content")]
     public class LayoutPanel : BaseLayoutItem
     {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(LayoutPanel));
+        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
+    [System.Windows.Markup.ContentProperty("Items")]
     public class LayoutGroup : BaseLayoutItem
     {
+        public ObservableCollection<BaseLayoutItem> Items { get; } = new ObservableCollection<BaseLayoutItem>();
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(LayoutGroup));
         public Orientation Orientation { get => (Orientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
     }

@@ -58,7 +58,8 @@ namespace DevExpress.Xpf.Editors
         public string DisplayFormatString { get => (string)GetValue(DisplayFormatStringProperty); set => SetValue(DisplayFormatStringProperty, value); }
         public static readonly DependencyProperty EditSettingsProperty = DependencyProperty.Register("EditSettings", typeof(BaseEditSettings), typeof(BaseEdit));
         public BaseEditSettings EditSettings { get => (BaseEditSettings)GetValue(EditSettingsProperty); set => SetValue(EditSettingsProperty, value); }
-        public event EditValueChangedEventHandler EditValueChanged;
+        public static readonly RoutedEvent EditValueChangedEvent = EventManager.RegisterRoutedEvent("EditValueChanged", RoutingStrategy.Direct, typeof(EditValueChangedEventHandler), typeof(BaseEdit));
+        public event EditValueChangedEventHandler EditValueChanged { add => AddHandler(EditValueChangedEvent, value); remove => RemoveHandler(EditValueChangedEvent, value); }
         public event EditValueChangingEventHandler EditValueChanging;
         public event RoutedEventHandler EditorActivated;
         public event ValidationEventHandler Validate;
@@ -92,7 +93,7 @@ namespace DevExpress.Xpf.Editors
         public ObservableCollection<ButtonInfoBase> Buttons { get; } = new ObservableCollection<ButtonInfoBase>();
     }
 
-    public abstract class PopupBaseEdit : ButtonEdit
+    public class PopupBaseEdit : ButtonEdit
     {
         public void ShowPopup() { }
         public void ClosePopup() { }

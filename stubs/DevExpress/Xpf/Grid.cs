@@ -23,6 +23,8 @@ namespace DevExpress.Xpf.Grid
 
     public enum TreeDerivationMode { Selfreference, ChildNodesSelector, HierarchicalDataTemplate }
 
+    public enum MultiSelectMode { None, Row, Cell, MultipleRow }
+
     public enum WaitIndicatorType { None, Panel, Row }
 
     public class GridControlLocalizer
@@ -74,6 +76,10 @@ namespace DevExpress.Xpf.Grid
         public void BeginDataUpdate() { }
         public void EndDataUpdate() { }
         public void SelectItem(int rowHandle) { }
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register("SelectedItems", typeof(IList), typeof(DataControlBase));
+        public IList SelectedItems { get => (IList)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
+        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(DataControlBase));
+        public MultiSelectMode SelectionMode { get => (MultiSelectMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
     }
 
     public abstract class GridDataControlBase : DataControlBase
@@ -152,6 +158,8 @@ namespace DevExpress.Xpf.Grid
 
     public class CardView : GridViewBase
     {
+        public static readonly DependencyProperty CardTemplateProperty = DependencyProperty.Register("CardTemplate", typeof(DataTemplate), typeof(CardView));
+        public DataTemplate CardTemplate { get => (DataTemplate)GetValue(CardTemplateProperty); set => SetValue(CardTemplateProperty, value); }
     }
 
     public class TreeListView : DataViewBase
