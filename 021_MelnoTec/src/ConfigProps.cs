@@ -1,13 +1,14 @@
 /// <summary>
-/// Setting names of a job's DMS section, of the plug-in settings handed to the DMS login, and the
+/// Setting names of a job's DMS section (user name and password as 019's ConsoleLoginHandler reads
+/// them), of the plug-in settings handed to the DMS login, and the
 /// variable that holds an imported file's path.
 /// </summary>
 internal static class ConfigProps
 {
     public const string DMS = "DMS";
-    public const string URI = "URI";
-    public const string User = "User";
-    public const string Password = "Password";
+    public const string URI = "uri";
+    public const string User = "username";
+    public const string Password = "password";
     public const string DefaultLanguage = "DefaultLanguage";
 
     public const string PluginConfig = "PluginConfig";

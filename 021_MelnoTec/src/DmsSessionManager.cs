@@ -81,7 +81,7 @@ internal sealed class DmsSessionManager : Singleton<DmsSessionManager>
             Logout();
         }
 
-        DMSConnection connection = DMSConnectionFactory.GetConnection(dmsUsername, dmsPassword, Database, pluginConfig, Server);
+        DMSConnection connection = DMSConnectionFactory.GetConnection(dmsConnectionUrl, Database, Server, pluginConfig);
         // Falls es sich um ein PAC handelt, sicherstellen das das PAC existiert
         if (connection is PACConnection)
         {
