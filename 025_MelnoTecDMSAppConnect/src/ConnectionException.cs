@@ -32,6 +32,11 @@ namespace MelnoTec.DMS.App.Connect
         /// Uses the enum name as the message, so the text is only as descriptive as the
         /// ExceptionErrorType member.
         /// </summary>
+        internal ConnectionException(ExceptionErrorType type)
+            : this(type, 0)
+        {
+        }
+
         internal ConnectionException(ExceptionErrorType type, long code)
             : base(type.ToString())
         {

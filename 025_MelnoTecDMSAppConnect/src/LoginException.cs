@@ -16,7 +16,7 @@ namespace MelnoTec.DMS.App.Connect
         /// Konstruktor für die Portabilitätsklasse.
         /// </summary>
         /// <param name="ex">Ausnahme, die die Basis der Portierung ist.</param>
-        internal LoginException(Connection.DMSLoginException ex)
+        internal LoginException(MelnoTec.DMS.Connection.DMSLoginException ex)
             : base(ex.Message, ex)
         {
             // Type is mapped to the app-level enum while Code keeps the raw connection value, so

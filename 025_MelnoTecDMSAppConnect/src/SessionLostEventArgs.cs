@@ -33,7 +33,7 @@ namespace MelnoTec.DMS.App.Connect
         /// Konstruktor für die Portabilitätsklasse.
         /// </summary>
         /// <param name="args">Eingabe basierend für Konvertierung</param>
-        internal SessionLostEventArgs(Connection.SessionLostEventArgs args)
+        internal SessionLostEventArgs(MelnoTec.DMS.Connection.SessionLostEventArgs args)
         {
             // Copies the values from the connection-layer args, so later changes to that object
             // are not seen here; a null args throws a NullReferenceException.

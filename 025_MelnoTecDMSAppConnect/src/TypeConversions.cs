@@ -297,6 +297,9 @@ namespace MelnoTec.DMS.App.Connect
 			if (flags.HasFlag(DmsConnTypes.SubfileFlags.PermissionDenied))
 				ret |= SubfileFlags.PermissionDenied;
 
+			if (flags.HasFlag(DmsConnTypes.SubfileFlags.FileAttachment))
+				ret |= SubfileFlags.Attachement;
+
 
 			if (flags.HasFlag(DmsConnTypes.SubfileFlags.SyncedToWorkingCopy))
 				ret |= SubfileFlags.SyncedToWorkingCopy;
@@ -338,6 +341,9 @@ namespace MelnoTec.DMS.App.Connect
 
 			if (flags.HasFlag(SubfileFlags.PermissionDenied))
 				ret |= DmsConnTypes.SubfileFlags.PermissionDenied;
+
+			if (flags.HasFlag(SubfileFlags.Attachement))
+				ret |= DmsConnTypes.SubfileFlags.FileAttachment;
 
 
 			if (flags.HasFlag(SubfileFlags.SyncedToWorkingCopy))
@@ -715,6 +721,183 @@ namespace MelnoTec.DMS.App.Connect
 			// than an exception; a null Versions list gives null Versions, and an entry whose
 			// Version is null yields a null element in the array.
 			return new SearchFileResult() { File = result?.File?.ToAppAPI(), Versions = result?.Versions?.Select(v => v.Version?.ToAppAPI()).ToArray() };
+		}
+
+		/// <summary>
+		/// Rights and object types keep the connection layer's numbers, so they convert by value.
+		/// </summary>
+		public static Credential ToAppAPI(this DmsConnTypes.Credential credential) => (Credential)credential;
+
+		public static Credential[] ToAppAPI(this DmsConnTypes.Credential[] credentials) => credentials?.Select(c => c.ToAppAPI()).ToArray();
+
+		public static DmsConnTypes.Credential[] FromAppAPI(this Credential[] credentials) => credentials?.Select(c => (DmsConnTypes.Credential)c).ToArray();
+
+		public static DmsConnTypes.CredObjectType[] FromAppAPI(this CredObjectType[] types) => types.Select(t => (DmsConnTypes.CredObjectType)t).ToArray();
+
+		public static CredObject ToAppAPI(this DmsConnTypes.CredObject o)
+		{
+			if (o == null) return null;
+
+			return new CredObject()
+			{
+				Id = o.Id,
+				Type = (CredObjectType)o.Type,
+				Name = o.Name,
+				Description = o.Description,
+				Login = o.Login,
+				SourceName = o.SourceName,
+				SourceDisplayName = o.SourceDisplayName
+			};
+		}
+
+		public static DmsConnTypes.CredObject FromAppAPI(this CredObject o)
+		{
+			if (o == null) return null;
+
+			return new DmsConnTypes.CredObject()
+			{
+				Id = o.Id,
+				Type = (DmsConnTypes.CredObjectType)o.Type,
+				Name = o.Name,
+				Description = o.Description,
+				Login = o.Login,
+				SourceName = o.SourceName,
+				SourceDisplayName = o.SourceDisplayName
+			};
+		}
+
+		public static CredRule ToAppAPI(this DmsConnTypes.CredRule rule)
+		{
+			return new CredRule()
+			{
+				ResourceId = rule.ResourceId,
+				Object = rule.Object.ToAppAPI(),
+				Allowed = rule.Allowed.ToAppAPI(),
+				Denied = rule.Denied.ToAppAPI(),
+				Inherited = rule.Inherited,
+				Inheritable = rule.Inheritable,
+				SourceName = rule.SourceName,
+				SourceDisplayName = rule.SourceDisplayName
+			};
+		}
+
+		public static DmsConnTypes.CredRule FromAppAPI(this CredRule rule)
+		{
+			return new DmsConnTypes.CredRule()
+			{
+				ResourceId = rule.ResourceId,
+				Object = rule.Object.FromAppAPI(),
+				Allowed = rule.Allowed.FromAppAPI(),
+				Denied = rule.Denied.FromAppAPI(),
+				Inherited = rule.Inherited,
+				Inheritable = rule.Inheritable,
+				SourceName = rule.SourceName,
+				SourceDisplayName = rule.SourceDisplayName
+			};
+		}
+
+		private static UserManagementCustomId[] ToAppAPI(this DmsConnTypes.UserManagementCustomId[] ids) =>
+			ids?.Select(c => new UserManagementCustomId() { Id = c.Id, SourceName = c.SourceName, SourceDisplayName = c.SourceDisplayName }).ToArray();
+
+		private static DmsConnTypes.UserManagementCustomId[] FromAppAPI(this UserManagementCustomId[] ids) =>
+			ids?.Select(c => new DmsConnTypes.UserManagementCustomId() { Id = c.Id, SourceName = c.SourceName, SourceDisplayName = c.SourceDisplayName }).ToArray();
+
+		public static UserManagementUser ToAppAPI(this DmsConnTypes.UserManagementUser u)
+		{
+			return new UserManagementUser()
+			{
+				Name = u.Name,
+				Id = u.Id,
+				ParentGroups = u.ParentGroups,
+				Description = u.Description,
+				EntityAttributes = u.EntityAttributes,
+				CustomIds = u.CustomIds.ToAppAPI(),
+				Forename = u.Forename,
+				Surname = u.Surname,
+				DisplayName = u.DisplayName,
+				PasswordPolicyName = u.PasswordPolicyName,
+				Enabled = u.Enabled,
+				PasswordChangeForced = u.PasswordChangeForced,
+				PasswordChangeDenied = u.PasswordChangeDenied,
+				Expires = u.Expires,
+				Password = u.Password,
+				HasPassword = u.HasPassword,
+				Locked = u.Locked
+			};
+		}
+
+		public static DmsConnTypes.UserManagementUser FromAppAPI(this UserManagementUser u)
+		{
+			return new DmsConnTypes.UserManagementUser()
+			{
+				Name = u.Name,
+				Id = u.Id,
+				ParentGroups = u.ParentGroups,
+				Description = u.Description,
+				EntityAttributes = u.EntityAttributes,
+				CustomIds = u.CustomIds.FromAppAPI(),
+				Forename = u.Forename,
+				Surname = u.Surname,
+				DisplayName = u.DisplayName,
+				PasswordPolicyName = u.PasswordPolicyName,
+				Enabled = u.Enabled,
+				PasswordChangeForced = u.PasswordChangeForced,
+				PasswordChangeDenied = u.PasswordChangeDenied,
+				Expires = u.Expires,
+				Password = u.Password,
+				HasPassword = u.HasPassword,
+				Locked = u.Locked
+			};
+		}
+
+		public static UserManagementGroup ToAppAPI(this DmsConnTypes.UserManagementGroup g)
+		{
+			return new UserManagementGroup()
+			{
+				Name = g.Name,
+				Id = g.Id,
+				ParentGroups = g.ParentGroups,
+				Description = g.Description,
+				EntityAttributes = g.EntityAttributes,
+				CustomIds = g.CustomIds.ToAppAPI(),
+				ChildUsers = g.ChildUsers,
+				ChildGroups = g.ChildGroups
+			};
+		}
+
+		public static DmsConnTypes.UserManagementGroup FromAppAPI(this UserManagementGroup g)
+		{
+			return new DmsConnTypes.UserManagementGroup()
+			{
+				Name = g.Name,
+				Id = g.Id,
+				ParentGroups = g.ParentGroups,
+				Description = g.Description,
+				EntityAttributes = g.EntityAttributes,
+				CustomIds = g.CustomIds.FromAppAPI(),
+				ChildUsers = g.ChildUsers,
+				ChildGroups = g.ChildGroups
+			};
+		}
+
+		public static UserManagementPasswordPolicy ToAppAPI(this DmsConnTypes.UserManagementPasswordPolicy p)
+		{
+			return new UserManagementPasswordPolicy()
+			{
+				Name = p.Name,
+				Description = p.Description,
+				MaxLength = p.MaxLength,
+				MinLength = p.MinLength,
+				MaxLifetime = p.MaxLifetime,
+				MinLifetime = p.MinLifetime,
+				CompareLastPasswords = p.CompareLastPasswords,
+				CompareUserDataLenth = p.CompareUserDataLenth,
+				LockoutDuration = p.LockoutDuration,
+				LockoutObservationWindow = p.LockoutObservationWindow,
+				MaxFailedAttemps = p.MaxFailedAttemps,
+				MinCharTypes = p.MinCharTypes,
+				CompareDictionaryLength = p.CompareDictionaryLength
+			};
 		}
 	}
 }

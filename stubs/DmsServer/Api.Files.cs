@@ -702,7 +702,7 @@ namespace DmsServer
                     File = ToFile(s, e),
                     Versions = new[] { new FileVersionQueryResult { Version = e.OnLastVersion ? ToVersion(e, e.Versions.Last()) : null, Highlight = new Dictionary<string, string>() } },
                 }).ToArray();
-            return Reply.Ok(new { hits });
+            return Reply.Ok(new { data = new { hits } });
         }
 
         #endregion

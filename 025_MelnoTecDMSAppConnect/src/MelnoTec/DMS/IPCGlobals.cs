@@ -1,0 +1,32 @@
+using System.ServiceModel;
+
+namespace MelnoTec.DMS
+{
+    /// <summary>
+    /// Names and limits the desktop client and the programs talking to it over named pipes share.
+    /// </summary>
+    public static class IPCGlobals
+    {
+        /// <summary>
+        /// Start of the pipe addresses of the client's second interface generation; the client
+        /// adds its session name.
+        /// </summary>
+        public const string PipeName_Interface2 = "net.pipe://localhost/MelnoTec.DMS/Interface2/";
+
+        /// <summary>
+        /// Lifts the binding's size limits, since files and listings travel whole; streamed
+        /// transfers only where asked.
+        /// </summary>
+        public static void SetupBindingLimits(NetNamedPipeBinding binding, bool streamed)
+        {
+            binding.MaxReceivedMessageSize = int.MaxValue;
+            binding.MaxBufferSize = int.MaxValue;
+            binding.MaxBufferPoolSize = int.MaxValue;
+            binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+            binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+            binding.ReaderQuotas.MaxBytesPerRead = int.MaxValue;
+            binding.ReaderQuotas.MaxDepth = 128;
+            binding.TransferMode = streamed ? TransferMode.Streamed : TransferMode.Buffered;
+        }
+    }
+}
