@@ -37,14 +37,14 @@ namespace DevExpress.Xpf.Core
         protected virtual void OnClose() { }
     }
 
-    public class ThemedMessageBoxWindow : ThemedWindow
-    {
-    }
-
     public enum WindowTitleAlignment { Left, Center, Right }
 
     public class LoadingDecorator : Decorator
     {
+        public static readonly DependencyProperty SplashScreenDataContextProperty = DependencyProperty.Register("SplashScreenDataContext", typeof(object), typeof(LoadingDecorator));
+        public object SplashScreenDataContext { get => (object)GetValue(SplashScreenDataContextProperty); set => SetValue(SplashScreenDataContextProperty, value); }
+        public static readonly DependencyProperty IsSplashScreenShownProperty = DependencyProperty.Register("IsSplashScreenShown", typeof(bool), typeof(LoadingDecorator));
+        public bool IsSplashScreenShown { get => (bool)GetValue(IsSplashScreenShownProperty); set => SetValue(IsSplashScreenShownProperty, value); }
     }
 
     public class DXTabControl : Selector
@@ -103,6 +103,11 @@ namespace DevExpress.Xpf.Core
 
     public class ThemeManager : DependencyObject
     {
+        public static readonly DependencyProperty ThemeNameProperty = DependencyProperty.RegisterAttached("ThemeName", typeof(string), typeof(ThemeManager));
+        public static string GetThemeName(DependencyObject obj) => (string)obj.GetValue(ThemeNameProperty);
+        public static void SetThemeName(DependencyObject obj, string value) => obj.SetValue(ThemeNameProperty, value);
+        public static string ApplicationThemeName { get; set; }
+        public static string ActualApplicationThemeName => ApplicationThemeName;
         static object buildInStylesLock = new object();
     }
 
@@ -127,6 +132,7 @@ namespace DevExpress.Xpf.Core
     public static class ThemedMessageBox
     {
         public static MessageBoxResult Show(Window owner, string title, string text, MessageBoxButton messageBoxButtons, MessageBoxResult defaultButton, MessageBoxImage icon) => owner == null ? MessageBox.Show(text, title, messageBoxButtons, icon, defaultButton) : MessageBox.Show(owner, text, title, messageBoxButtons, icon, defaultButton);
+        public static ImageSource GetMessageBoxIcon(MessageBoxImage image, bool large) => null;
     }
 
     public static class CompatibilitySettings

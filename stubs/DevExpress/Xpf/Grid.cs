@@ -100,6 +100,7 @@ namespace DevExpress.Xpf.Grid
         public int[] GetSelectedRowHandles() => new int[0];
         public object GetRow(int rowHandle) => (ItemsSource as IList) != null && rowHandle >= 0 && rowHandle < ((IList)ItemsSource).Count ? ((IList)ItemsSource)[rowHandle] : null;
         public void SelectItem(object item) { SelectedItem = item; }
+        public object GetRowByListIndex(int listIndex) => ItemsSource is IList list && listIndex >= 0 && listIndex < list.Count ? list[listIndex] : null;
     }
 
     public class TreeListControl : GridDataControlBase
@@ -179,8 +180,8 @@ namespace DevExpress.Xpf.Grid
         public TreeListNode GetNodeByContent(object content) => FindNode(Nodes, content);
         public static TreeListNode FindNode(IEnumerable<TreeListNode> nodes, object content) { foreach (var node in nodes) { if (Equals(node.Content, content)) return node; var found = FindNode(node.Nodes, content); if (found != null) return found; } return null; }
         public RowData FocusedRowData { get; }
-        public event EventHandler<TreeListNodeEventArgs> NodeExpanded;
-        public event EventHandler<TreeListNodeEventArgs> NodeCollapsed;
+        public event TreeListNodeEventHandler NodeExpanded;
+        public event TreeListNodeEventHandler NodeCollapsed;
     }
 
     public abstract class BaseColumn : FrameworkContentElement
@@ -285,7 +286,7 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    public class TreeListNode
+    public class TreeListNode : INotifyPropertyChanged
     {
         public object Content { get; set; }
         public bool IsExpanded { get; set; }
@@ -581,6 +582,8 @@ namespace DevExpress.Xpf.Grid
         public TreeListNode Node { get; set; }
     }
 
+    public delegate void TreeListNodeEventHandler(object sender, TreeListNodeEventArgs e);
+
     public class TreeListNodeChangedEventArgs : TreeListNodeEventArgs
     {
     }
@@ -588,10 +591,6 @@ namespace DevExpress.Xpf.Grid
     public enum NodeChangeType { Add, Remove, Expand, Collapse, CheckBox, Content, IsCheckBoxEnabled, Image, ExpandButtonVisibility }
 
     public class TreeListShowingEditorEventArgs : DevExpress.Xpf.Core.CancelRoutedEventArgs
-    {
-    }
-
-    public class CanceledEventArgs : RoutedEventArgs
     {
     }
 
