@@ -58,10 +58,8 @@ internal sealed class MailImportProcessor : DmsImportTask
 
                     continue;
                 }
+                // The evaluated caption is the name the mail is stored under.
                 var xmlDoc = ExpressionProcessing.Process(ConfigStore.GetWorkflowCaption(), mail.GetVariables());
-                // The evaluated caption is used as a folder path and always ends with a backslash.
-                if (!xmlDoc.EndsWith(@"\", StringComparison.InvariantCultureIgnoreCase))
-                    xmlDoc = xmlDoc + @"\";
                 // The message is written on another thread into this fixed 512 KiB ring buffer
                 // while Generate reads from it, so messages larger than the buffer can stream
                 // through.

@@ -17,6 +17,7 @@ namespace Program.Tests.ImportRobot
     /// logged in to the DMS (here a local archive, "file:" address), the files grouped by the
     /// job's loader, each added to an import package, the package saved.
     /// </summary>
+    [Collection("DmsSession")]
     public class DmsImportPackageTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "h021-" + Guid.NewGuid().ToString("N"));

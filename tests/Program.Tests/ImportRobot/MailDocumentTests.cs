@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using MelnoTec.Common;
+using MelnoTec.Common.Expression;
+using MelnoTec.DMS.PAC;
+using MimeKit;
+using Xunit;
+
+namespace Program.Tests.ImportRobot
+{
+    /// <summary>
+    /// An .eml file as the mail jobs take it past their hidden-string settings: read as a MIME
+    /// message, its variables built, and the message stored as a document of an import package by
+    /// MailImportProcessor (which DmsImportTask.ProcessEntries hands its package builder).
+    /// </summary>
+    [Collection("DmsSession")]
+    public class MailDocumentTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "h021-" + Guid.NewGuid().ToString("N"));
+        readonly IProgressStatus progress = Singleton<DummyProgressStatus>.Instance;
+
+        public MailDocumentTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Singleton<DmsSessionManager, DmsSessionManager>.Instance.Logout();
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        const string Eml = "From: Anna Berg <anna@example.org>\r\nTo: Import <import@example.org>\r\nSubject: Rechnung 4711\r\nDate: Tue, 5 Mar 2024 10:00:00 +0100\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b\"\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nAnbei die Rechnung.\r\n--b\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=\"r4711.pdf\"\r\nContent-Transfer-Encoding: base64\r\n\r\nJVBERi0xLjQK\r\n--b--\r\n";
+
+        [Fact]
+        public void EmlFileBecomesMailDocument()
+        {
+            string eml = Path.Combine(dir, "in.eml");
+            File.WriteAllText(eml, Eml);
+            MimeMessage message = MimeMessage.Load(eml);
+
+            EvaluationVars vars = MailMessageVars.BuildEvaluationVars(message);
+            Assert.Equal("Rechnung 4711", vars["Empfang.Subject"]);
+            Assert.Equal("anna@example.org", vars["Absender.Name"]);
+            Assert.Equal("r4711.pdf", vars["Anlage"]);
+            Assert.Equal("1", vars["Anlagen.Vorhanden"]);
+
+            string target = Path.Combine(dir, "target.dmsx");
+            PACFile created = PACFile.NewPac(progress, "", true);
+            created.SaveTo(progress, target);
+            created.SaveTo(progress, target + ".bak");
+            var dms = new TestConfig { ["uri"] = new Uri(target).AbsoluteUri, ["username"] = "importer", ["password"] = "" };
+            Assert.True(Singleton<DmsSessionManager, DmsSessionManager>.Instance.Login(dms, Constants.SYSTEM_VISIBLE_NAME, "test", true));
+
+            var item = new MailMessageItem();
+            item.SetSource(new TestFile());
+            item.SetParts(new List<TextSanitizer>());
+            item.SetVariables(vars);
+            item.SetMessage(message);
+
+            var settings = new ImportSettings();
+            settings.SetDatabase("Post");
+            var runner = new PacImporter(settings);
+            runner.CreatePac();
+            ConfigStore.SetWorkflowCaption(Strings.Receiver_DefaultWorkflowName);
+            var processor = new MailImportProcessor(null);
+            typeof(DmsImportTask).GetField("runner", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(processor, runner);
+            var results = new List<IImportResult>();
+            typeof(MailImportProcessor).GetMethod("CollectEntries", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(processor, new object[] { results, new EntryBase[] { item } });
+            Assert.Empty(results.Select(r => r.Text()));
+
+            string package = Path.Combine(dir, "import.pac");
+            runner.SaveTo(package);
+            using (PACFile pac = PACFile.Open(progress, package, "", PACFile.OpenType.ReadOnly))
+            {
+                var data = pac.GetEntries(Resources.DMSRootFolderId, PacFSEntryType.Folder).Single(e => e.Name == "data");
+                var folder = pac.GetEntries(data.Id, PacFSEntryType.Folder).Single(e => e.Name == "Post");
+                var stored = pac.GetEntries(folder.Id, PacFSEntryType.File).Single();
+                var stream = new MemoryStream();
+                pac.ExtractToStream(progress, stored.Id, null, stream, out byte[] hash);
+                Assert.Equal("Rechnung 4711", MimeMessage.Load(new MemoryStream(stream.ToArray())).Subject);
+            }
+        }
+
+        sealed class TestFile : FileHandle
+        {
+        }
+    }
+}
