@@ -25,11 +25,15 @@ namespace DevExpress.Pdf
         public void SaveDocument(Stream stream) { }
         public void Print(PdfPrinterSettings settings) { }
         public System.Drawing.Bitmap CreateBitmap(int pageNumber, PdfPageRenderingParameters parameters) => new System.Drawing.Bitmap(1, 1);
+        public PdfPageWord NextWord() => null;
+        public void CreateEmptyDocument(string path) { Document = new PdfDocument(); }
     }
 
     public class PdfDocument
     {
         public IList<PdfPage> Pages { get; } = new List<PdfPage>();
+        public List<PdfFileAttachment> FileAttachments { get; } = new List<PdfFileAttachment>();
+        public string Title { get; set; }
     }
 
     public class PdfPage
@@ -47,14 +51,28 @@ namespace DevExpress.Pdf
 
     public class PdfRectangle
     {
+        public PdfRectangle(double left, double bottom, double right, double top) { Left = left; Bottom = bottom; Right = right; Top = top; }
+        public double Left { get; }
+        public double Bottom { get; }
+        public double Right { get; }
+        public double Top { get; }
+        public double Width => Right - Left;
+        public double Height => Top - Bottom;
+        public PdfPoint BottomLeft => new PdfPoint(Left, Bottom);
+        public PdfPoint TopRight => new PdfPoint(Right, Top);
     }
 
     public class PdfOrientedRectangle
     {
+        public PdfRectangle BoundingRectangle { get; set; }
     }
 
     public class PdfRGBColor
     {
+        public PdfRGBColor(double r, double g, double b) { R = r; G = g; B = b; }
+        public double R { get; }
+        public double G { get; }
+        public double B { get; }
     }
 
     public class PdfPrinterSettings
@@ -88,6 +106,8 @@ namespace DevExpress.Pdf
 
     public class PdfFileAttachment
     {
+        public byte[] Data { get; set; }
+        public string FileName { get; set; }
     }
 
     public class PdfTransformationMatrix
@@ -145,22 +165,34 @@ namespace DevExpress.Pdf
 
     public class PdfDocumentPosition
     {
+        public PdfDocumentPosition(int pageNumber, PdfPoint point) { PageNumber = pageNumber; Point = point; }
+        public int PageNumber { get; }
+        public PdfPoint Point { get; }
     }
 
     public class PdfDocumentArea
     {
+        public PdfDocumentArea(int pageNumber, PdfRectangle area) { PageNumber = pageNumber; Area = area; }
+        public int PageNumber { get; }
+        public PdfRectangle Area { get; }
     }
 
     public class PdfTextSelection
     {
+        public IList<PdfOrientedRectangle> Highlights { get; set; } = new List<PdfOrientedRectangle>();
     }
 
     public interface IPdfPage
     {
+        int PageNumber { get; }
+        PdfDocumentArea PageArea { get; }
     }
 
     public class PdfPageWord
     {
+        public int PageNumber { get; set; }
+        public IList<PdfOrientedRectangle> Rectangles { get; set; } = new List<PdfOrientedRectangle>();
+        public string Text { get; set; }
     }
 
     public interface IPdfDocumentSelectionResults
@@ -169,10 +201,16 @@ namespace DevExpress.Pdf
 
     public class PdfDocumentSelectionResults : IPdfDocumentSelectionResults
     {
+        public PdfTextSelection Selection { get; set; }
     }
 
     public class PdfTextMarkupAnnotationBuilder
     {
+        public PdfTextMarkupAnnotationBuilder(IEnumerable<PdfOrientedRectangle> rectangles, PdfTextMarkupAnnotationType type) { Rectangles = rectangles.ToList(); Type = type; }
+        public List<PdfOrientedRectangle> Rectangles { get; }
+        public PdfTextMarkupAnnotationType Type { get; }
+        public PdfRGBColor Color { get; set; }
+        public double Opacity { get; set; } = 1;
     }
 
     public enum PdfTextMarkupAnnotationType { Highlight, Underline, StrikeOut, Squiggly }
@@ -267,6 +305,7 @@ namespace DevExpress.Office.Utils
     {
         public static int DocumentsToPixels(int value, float dpi) => (int)Math.Round(value * dpi / 300f);
         public static float PointsToDocumentsF(float value) => value * 300f / 72f;
+        public static float PixelsToDocuments(float value, float dpi) => value * 300f / dpi;
     }
 
     public class OfficeImage
@@ -483,14 +522,35 @@ namespace DevExpress.Xpf.RichEdit
 
 namespace DevExpress.Spreadsheet
 {
+    public class DefinedName
+    {
+        public string Name { get; set; }
+        public string RefersTo { get; set; }
+        public DevExpress.Spreadsheet.Formulas.ParsedExpression ParsedExpression { get; set; }
+    }
+
+    public class Worksheet
+    {
+        public string Name { get; set; }
+    }
+
+    public class WorksheetCollection : List<Worksheet>
+    {
+        public Worksheet ActiveWorksheet { get; set; }
+    }
+
     public class Workbook : IDisposable
     {
         public void Dispose() { }
         public void LoadDocument(string fileName) { }
+        public List<DefinedName> DefinedNames { get; } = new List<DefinedName>();
+        public WorksheetCollection Worksheets { get; } = new WorksheetCollection();
     }
 
     public class DefinedNameConflictResolvingEventArgs : EventArgs
     {
+        public bool Handled { get; set; }
+        public bool UseExistingName { get; set; }
     }
 }
 
@@ -532,6 +592,9 @@ namespace DevExpress.CodeParser
 {
     public class MethodReferenceExpression : LanguageElement
     {
+        public object Parent { get; set; }
+        public object Qualifier { get; set; }
+        public int StartLine { get; set; }
     }
 
     public class SourceStringReader
@@ -549,15 +612,19 @@ namespace DevExpress.CodeParser
 
     public interface IElement
     {
+        IEnumerable Children { get; }
+        string Name { get; }
     }
 
     public interface IMethodCallStatement
     {
+        IList Arguments { get; }
     }
 
     public class Method : LanguageElement
     {
         public int ParameterCount { get; set; }
+        public IEnumerable AllStatements { get; } = new List<object>();
     }
 
     public class PrimitiveExpression : LanguageElement
@@ -568,10 +635,31 @@ namespace DevExpress.CodeParser
 
     public class Token
     {
+        public SourceRange Range { get; set; }
+        public string Value { get; set; }
+    }
+
+    public class SourceRange
+    {
+        public SourcePoint Start { get; set; }
+        public SourcePoint End { get; set; }
+    }
+
+    public struct SourcePoint
+    {
+        public SourcePoint(int line, int offset) { Line = line; Offset = offset; }
+        public int Line { get; }
+        public int Offset { get; }
+    }
+
+    public class PlainTokenCategoryHelper : ITokenCategoryHelper
+    {
+        public TokenCollection GetTokens(string text) => new TokenCollection();
     }
 
     public class CategorizedToken : Token
     {
+        public TokenCategory Category { get; set; }
     }
 
     public class TokenCollection : List<Token>
@@ -582,16 +670,19 @@ namespace DevExpress.CodeParser
 
     public interface ITokenCategoryHelper
     {
+        TokenCollection GetTokens(string text);
     }
 
     public static class TokenCategoryHelperFactory
     {
+        public static ITokenCategoryHelper CreateHelper(ParserLanguageID language) => new PlainTokenCategoryHelper();
     }
 
-    public enum ParserLanguageID { None, CSharp, Basic, JavaScript, Html, Xml, Css }
+    public enum ParserLanguageID { None, CSharp, Basic, JavaScript, Html, Xml, Css, JSON }
 
     public static class ParserLanguage
     {
+        public static ParserLanguageID FromFileExtension(string extension) { switch ((extension ?? string.Empty).TrimStart('.').ToLowerInvariant()) { case "cs": return ParserLanguageID.CSharp; case "vb": return ParserLanguageID.Basic; case "js": return ParserLanguageID.JavaScript; case "htm": case "html": return ParserLanguageID.Html; case "xml": case "xaml": return ParserLanguageID.Xml; case "css": return ParserLanguageID.Css; case "json": return ParserLanguageID.JSON; default: return ParserLanguageID.None; } }
     }
 }
 

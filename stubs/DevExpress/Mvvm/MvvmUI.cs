@@ -23,6 +23,8 @@ namespace DevExpress.Mvvm
 
     public interface INotification
     {
+        void Hide();
+        System.Threading.Tasks.Task<NotificationResult> ShowAsync();
     }
 
     public interface INotificationService
@@ -47,9 +49,26 @@ namespace DevExpress.Mvvm.UI
 
     public class NotificationService : ServiceBase, INotificationService
     {
+        public INotification CreateCustomNotification(object viewModel) => new CustomNotification(this, viewModel);
+        public TimeSpan CustomNotificationDuration { get; set; } = TimeSpan.FromSeconds(6);
+        public NotificationPosition CustomNotificationPosition { get; set; }
+        public Style CustomNotificationStyle { get; set; }
+        public DataTemplate CustomNotificationTemplate { get; set; }
+        public int CustomNotificationVisibleMaxCount { get; set; } = 3;
+        public bool UseWin8NotificationsIfAvailable { get; set; } = true;
     }
 
     public enum NotificationPosition { BottomRight, TopRight }
+
+    public class CustomNotification : INotification
+    {
+        public CustomNotification(NotificationService service, object viewModel) { Service = service; ViewModel = viewModel; }
+        public NotificationService Service { get; }
+        public object ViewModel { get; }
+        System.Threading.Tasks.TaskCompletionSource<NotificationResult> completion;
+        public System.Threading.Tasks.Task<NotificationResult> ShowAsync() { completion = new System.Threading.Tasks.TaskCompletionSource<NotificationResult>(); var duration = Service.CustomNotificationDuration; System.Threading.Tasks.Task.Delay(duration).ContinueWith(_ => completion.TrySetResult(NotificationResult.TimedOut)); return completion.Task; }
+        public void Hide() { completion?.TrySetResult(NotificationResult.UserCanceled); }
+    }
 
     public static class MessageBoxEnumsConverter
     {

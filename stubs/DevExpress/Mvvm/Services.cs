@@ -147,8 +147,11 @@ namespace DevExpress.Mvvm
 
         public DateTimeRange(DateTime start, TimeSpan duration) : this(start, start + duration) { }
 
+        public static DateTimeRange Empty => new DateTimeRange();
+
         public DateTime Start { get; }
         public DateTime End { get; }
+        public bool IsValid => Start <= End;
         public TimeSpan Duration => End - Start;
         public bool IsEmpty => Start == End;
 

@@ -37,18 +37,24 @@ namespace DevExpress.Xpf.Bars
         public event ItemClickEventHandler ItemClick;
         public static readonly DependencyProperty GlyphTemplateProperty = DependencyProperty.Register("GlyphTemplate", typeof(DataTemplate), typeof(BarItem));
         public DataTemplate GlyphTemplate { get => (DataTemplate)GetValue(GlyphTemplateProperty); set => SetValue(GlyphTemplateProperty, value); }
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(BarItem));
+        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(BarItem));
+        public object CommandParameter { get => (object)GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
     }
 
     public class BarButtonItem : BarItem
     {
-        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(BarButtonItem));
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(BarButtonItem));
-        public object CommandParameter { get => (object)GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public static readonly DependencyProperty KeyGestureProperty = DependencyProperty.Register("KeyGesture", typeof(KeyGesture), typeof(BarButtonItem));
+        public KeyGesture KeyGesture { get => (KeyGesture)GetValue(KeyGestureProperty); set => SetValue(KeyGestureProperty, value); }
+        public static readonly DependencyProperty ShowKeyGestureProperty = DependencyProperty.Register("ShowKeyGesture", typeof(bool), typeof(BarButtonItem));
+        public bool ShowKeyGesture { get => (bool)GetValue(ShowKeyGestureProperty); set => SetValue(ShowKeyGestureProperty, value); }
     }
 
     public class BarCheckItem : BarButtonItem
     {
+        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(BarCheckItem), new PropertyMetadata(false));
+        public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
     }
 
     public class BarSubItem : BarItem
@@ -66,10 +72,12 @@ namespace DevExpress.Xpf.Bars
 
     public class BarLinkContainerItem : BarItem
     {
+        public Collection<IBarItem> Items { get; } = new ObservableCollection<IBarItem>();
     }
 
     public abstract class BarItemLinkBase : FrameworkContentElement, IBarItem
     {
+        public object Parent { get; set; }
     }
 
     public class BarItemLink : BarItemLinkBase
@@ -126,6 +134,8 @@ namespace DevExpress.Xpf.Bars
 
     public class ItemClickEventArgs : RoutedEventArgs
     {
+        public BarItem Item { get; set; }
+        public BarItemLinkBase Link { get; set; }
     }
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
@@ -142,10 +152,12 @@ namespace DevExpress.Xpf.Bars
 
     public class RemoveAction : BarManagerControllerActionBase
     {
+        public string ElementName { get; set; }
     }
 
     public class RemoveBarItemAndLinkAction : BarManagerControllerActionBase
     {
+        public string ItemName { get; set; }
     }
 
     public static class DefaultColumnMenuItemNames

@@ -113,6 +113,8 @@ namespace DevExpress.Xpf.Core
 
     public static class ApplicationThemeHelper
     {
+        public static string ApplicationThemeName { get; set; }
+        public static void UpdateApplicationThemeName() { ThemeManager.ApplicationThemeName = ApplicationThemeName; }
     }
 
     public static class DXSplashScreen
@@ -137,6 +139,7 @@ namespace DevExpress.Xpf.Core
 
     public static class CompatibilitySettings
     {
+        public static bool RenderPDFPageContentWithDirectX { get; set; }
     }
 
     public class DialogService : ServiceBase
@@ -161,6 +164,7 @@ namespace DevExpress.Xpf.Core
 
     public class CancelRoutedEventArgs : RoutedEventArgs
     {
+        public bool Cancel { get; set; }
     }
 }
 

@@ -387,6 +387,7 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListDataController
     {
+        public static bool DisableThreadingProblemsDetection { get; set; }
     }
 
     public class InlineCollectionInfo

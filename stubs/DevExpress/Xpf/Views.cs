@@ -321,12 +321,13 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
 
 namespace DevExpress.Xpf.Charts
 {
-    public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year }
+    public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year, Unknwon }
 
     public class ChartControl : Control
     {
         public void ExportToImage(string filePath, DevExpress.XtraPrinting.ImageExportOptions options) { }
         public void ExportToPdf(string filePath) { }
+        public void ExportToImage(System.IO.Stream stream) { }
     }
 
     public enum HorizontalPosition { LeftOutside, Left, Center, Right, RightOutside }
@@ -485,12 +486,28 @@ namespace DevExpress.Xpf.Core.ConditionalFormatting
     {
     }
 
-    public class ColorScaleFormat
+    public class ColorScaleFormat : DependencyObject
     {
+        public static readonly DependencyProperty ColorMaxProperty = DependencyProperty.Register("ColorMax", typeof(System.Windows.Media.Color), typeof(ColorScaleFormat));
+        public System.Windows.Media.Color ColorMax { get => (System.Windows.Media.Color)GetValue(ColorMaxProperty); set => SetValue(ColorMaxProperty, value); }
+        public static readonly DependencyProperty ColorMiddleProperty = DependencyProperty.Register("ColorMiddle", typeof(System.Windows.Media.Color), typeof(ColorScaleFormat));
+        public System.Windows.Media.Color ColorMiddle { get => (System.Windows.Media.Color)GetValue(ColorMiddleProperty); set => SetValue(ColorMiddleProperty, value); }
+        public static readonly DependencyProperty ColorMinProperty = DependencyProperty.Register("ColorMin", typeof(System.Windows.Media.Color), typeof(ColorScaleFormat));
+        public System.Windows.Media.Color ColorMin { get => (System.Windows.Media.Color)GetValue(ColorMinProperty); set => SetValue(ColorMinProperty, value); }
     }
 
-    public class DataBarFormat
+    public class DataBarFormat : DependencyObject
     {
+        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(System.Windows.Media.Brush), typeof(DataBarFormat));
+        public System.Windows.Media.Brush BorderBrush { get => (System.Windows.Media.Brush)GetValue(BorderBrushProperty); set => SetValue(BorderBrushProperty, value); }
+        public static readonly DependencyProperty BorderBrushNegativeProperty = DependencyProperty.Register("BorderBrushNegative", typeof(System.Windows.Media.Brush), typeof(DataBarFormat));
+        public System.Windows.Media.Brush BorderBrushNegative { get => (System.Windows.Media.Brush)GetValue(BorderBrushNegativeProperty); set => SetValue(BorderBrushNegativeProperty, value); }
+        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(double), typeof(DataBarFormat));
+        public double BorderThickness { get => (double)GetValue(BorderThicknessProperty); set => SetValue(BorderThicknessProperty, value); }
+        public static readonly DependencyProperty FillProperty = DependencyProperty.Register("Fill", typeof(System.Windows.Media.Brush), typeof(DataBarFormat));
+        public System.Windows.Media.Brush Fill { get => (System.Windows.Media.Brush)GetValue(FillProperty); set => SetValue(FillProperty, value); }
+        public static readonly DependencyProperty FillNegativeProperty = DependencyProperty.Register("FillNegative", typeof(System.Windows.Media.Brush), typeof(DataBarFormat));
+        public System.Windows.Media.Brush FillNegative { get => (System.Windows.Media.Brush)GetValue(FillNegativeProperty); set => SetValue(FillNegativeProperty, value); }
     }
 
     public class IconSetFormat
@@ -511,6 +528,11 @@ namespace DevExpress.Xpf.Core.ConditionalFormatting
 
     public class CustomAppearanceEventArgs : EventArgs
     {
+        public object ConditionalValue { get; set; }
+        public bool Handled { get; set; }
+        public object OriginalValue { get; set; }
+        public DependencyProperty Property { get; set; }
+        public object Result { get; set; }
     }
 }
 

@@ -98,6 +98,13 @@ namespace DevExpress.Data.Filtering
 
         public static string ToString(CriteriaOperator criteria) => ReferenceEquals(criteria, null) ? string.Empty : criteria.ToString();
 
+        // The text form that older versions wrote; this stand-in writes one form only.
+        public string LegacyToString() => ToString();
+
+        public static CriteriaOperator operator &(CriteriaOperator left, CriteriaOperator right) => And(left, right);
+        public static CriteriaOperator operator |(CriteriaOperator left, CriteriaOperator right) => Or(left, right);
+        public static CriteriaOperator operator !(CriteriaOperator operand) => ReferenceEquals(operand, null) ? null : new UnaryOperator(UnaryOperatorType.Not, operand);
+
         public override string ToString() => CriteriaToStringVisitor.Format(this);
 
         public override bool Equals(object obj) => obj is CriteriaOperator other && GetType() == other.GetType() && ToString() == other.ToString();
