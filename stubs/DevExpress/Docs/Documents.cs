@@ -65,6 +65,8 @@ namespace DevExpress.Pdf
     public class PdfOrientedRectangle
     {
         public PdfRectangle BoundingRectangle { get; set; }
+        public IList<PdfOrientedRectangle> MarkupRectangles { get; set; } = new List<PdfOrientedRectangle>();
+        public int PageIndex { get; set; }
     }
 
     public class PdfRGBColor
@@ -211,6 +213,7 @@ namespace DevExpress.Pdf
         public PdfTextMarkupAnnotationType Type { get; }
         public PdfRGBColor Color { get; set; }
         public double Opacity { get; set; } = 1;
+        public PdfRectangle Rect => Rectangles.Count == 0 ? null : new PdfRectangle(Rectangles.Min(r => r.BoundingRectangle?.Left ?? 0), Rectangles.Min(r => r.BoundingRectangle?.Bottom ?? 0), Rectangles.Max(r => r.BoundingRectangle?.Right ?? 0), Rectangles.Max(r => r.BoundingRectangle?.Top ?? 0));
     }
 
     public enum PdfTextMarkupAnnotationType { Highlight, Underline, StrikeOut, Squiggly }
@@ -629,6 +632,8 @@ namespace DevExpress.CodeParser
 
     public class PrimitiveExpression : LanguageElement
     {
+        public PrimitiveType PrimitiveType { get; set; }
+        public object PrimitiveValue { get; set; }
     }
 
     public enum PrimitiveType { Undefined, String, Char, Boolean, Int32, Int64, Double, Decimal, Single, Null }

@@ -19,6 +19,7 @@ namespace DevExpress.Xpf.Core
 {
     public class ThemedWindow : Window
     {
+        public static bool RoundCorners { get; set; }
     }
 
     public class DXWindow : Window
@@ -67,6 +68,8 @@ namespace DevExpress.Xpf.Core
 
     public class TabControlViewBase : DependencyObject
     {
+        public static readonly DependencyProperty HeaderLocationProperty = DependencyProperty.Register("HeaderLocation", typeof(HeaderLocation), typeof(TabControlViewBase));
+        public HeaderLocation HeaderLocation { get => (HeaderLocation)GetValue(HeaderLocationProperty); set => SetValue(HeaderLocationProperty, value); }
     }
 
     public class TabControlMultiLineView : TabControlViewBase
@@ -85,6 +88,8 @@ namespace DevExpress.Xpf.Core
 
     public class DropDownButton : SimpleButton
     {
+        public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register("IsPopupOpen", typeof(bool), typeof(DropDownButton));
+        public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
     }
 
     public class AdornerContainer : System.Windows.Documents.Adorner
@@ -180,6 +185,8 @@ namespace DevExpress.Xpf.Core.Native
         public static Rect GetScreenRect(FrameworkElement element) { if (element == null || PresentationSource.FromVisual(element) == null) return Rect.Empty; var topLeft = element.PointToScreen(new Point(0, 0)); return new Rect(topLeft, new Size(element.ActualWidth, element.ActualHeight)); }
         public static FrameworkElement FindElementByName(DependencyObject root, string name) => FindElement(root, e => e.Name == name);
         public static FrameworkElement FindElement(DependencyObject root, Predicate<FrameworkElement> predicate) { if (root == null) return null; if (root is FrameworkElement fe && predicate(fe)) return fe; int count = root is System.Windows.Media.Visual || root is System.Windows.Media.Media3D.Visual3D ? System.Windows.Media.VisualTreeHelper.GetChildrenCount(root) : 0; for (int i = 0; i < count; i++) { var found = FindElement(System.Windows.Media.VisualTreeHelper.GetChild(root, i), predicate); if (found != null) return found; } return null; }
+        public static T FindParentObject<T>(DependencyObject child) where T : class { for (var d = child; d != null; d = System.Windows.Media.VisualTreeHelper.GetParent(d) ?? LogicalTreeHelper.GetParent(d)) if (d is T found) return found; return null; }
+        public static bool IsChildElementEx(DependencyObject root, DependencyObject element, bool useLogicalTree) { for (var d = element; d != null; d = useLogicalTree ? LogicalTreeHelper.GetParent(d) : (d is System.Windows.Media.Visual || d is System.Windows.Media.Media3D.Visual3D ? System.Windows.Media.VisualTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d))) if (d == root) return true; return false; }
     }
 }
 

@@ -13,6 +13,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors.Settings;
+using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Data.Helpers;
 using DevExpress.Xpf.Grid;
 
@@ -67,6 +68,15 @@ namespace DevExpress.Xpf.Editors
         public void Clear() { EditValue = null; }
         public static readonly DependencyProperty DisplayTextProperty = DependencyProperty.Register("DisplayText", typeof(string), typeof(BaseEdit));
         public string DisplayText { get => (string)GetValue(DisplayTextProperty); set => SetValue(DisplayTextProperty, value); }
+        public static readonly DependencyProperty AllowNullInputProperty = DependencyProperty.Register("AllowNullInput", typeof(bool), typeof(BaseEdit));
+        public bool AllowNullInput { get => (bool)GetValue(AllowNullInputProperty); set => SetValue(AllowNullInputProperty, value); }
+        public static readonly DependencyProperty EditValueTypeProperty = DependencyProperty.Register("EditValueType", typeof(Type), typeof(BaseEdit));
+        public Type EditValueType { get => (Type)GetValue(EditValueTypeProperty); set => SetValue(EditValueTypeProperty, value); }
+        public static readonly DependencyProperty ShowBorderProperty = DependencyProperty.Register("ShowBorder", typeof(bool), typeof(BaseEdit), new PropertyMetadata(true));
+        public bool ShowBorder { get => (bool)GetValue(ShowBorderProperty); set => SetValue(ShowBorderProperty, value); }
+        public static readonly DependencyProperty InvalidValueBehaviorProperty = DependencyProperty.Register("InvalidValueBehavior", typeof(InvalidValueBehavior), typeof(BaseEdit));
+        public InvalidValueBehavior InvalidValueBehavior { get => (InvalidValueBehavior)GetValue(InvalidValueBehaviorProperty); set => SetValue(InvalidValueBehaviorProperty, value); }
+        public FrameworkElement EditCore { get; set; }
     }
 
     public abstract class TextEditBase : BaseEdit
@@ -80,10 +90,17 @@ namespace DevExpress.Xpf.Editors
         public string Mask { get => (string)GetValue(MaskProperty); set => SetValue(MaskProperty, value); }
         public static readonly DependencyProperty ShowToolTipForTrimmedTextProperty = DependencyProperty.Register("ShowToolTipForTrimmedText", typeof(bool), typeof(TextEditBase));
         public bool ShowToolTipForTrimmedText { get => (bool)GetValue(ShowToolTipForTrimmedTextProperty); set => SetValue(ShowToolTipForTrimmedTextProperty, value); }
+        public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(TextEditBase));
+        public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
     }
 
     public class TextEdit : TextEditBase
     {
+        public static readonly DependencyProperty MaskUseAsDisplayFormatProperty = DependencyProperty.Register("MaskUseAsDisplayFormat", typeof(bool), typeof(TextEdit));
+        public bool MaskUseAsDisplayFormat { get => (bool)GetValue(MaskUseAsDisplayFormatProperty); set => SetValue(MaskUseAsDisplayFormatProperty, value); }
+        public int CaretIndex { get => EditCore is TextBox box ? box.CaretIndex : 0; set { if (EditCore is TextBox box) box.CaretIndex = value; } }
+        public string SelectedText { get => EditCore is TextBox box ? box.SelectedText : string.Empty; set { if (EditCore is TextBox box) box.SelectedText = value; } }
+        public int SelectionLength { get => EditCore is TextBox box ? box.SelectionLength : 0; set { if (EditCore is TextBox box) box.SelectionLength = value; } }
     }
 
     public class ButtonEdit : TextEdit
@@ -91,6 +108,8 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty IsTextEditableProperty = DependencyProperty.Register("IsTextEditable", typeof(bool), typeof(ButtonEdit), new PropertyMetadata(true));
         public bool IsTextEditable { get => (bool)GetValue(IsTextEditableProperty); set => SetValue(IsTextEditableProperty, value); }
         public ObservableCollection<ButtonInfoBase> Buttons { get; } = new ObservableCollection<ButtonInfoBase>();
+        public static readonly DependencyProperty AllowDefaultButtonProperty = DependencyProperty.Register("AllowDefaultButton", typeof(bool), typeof(ButtonEdit), new PropertyMetadata(true));
+        public bool AllowDefaultButton { get => (bool)GetValue(AllowDefaultButtonProperty); set => SetValue(AllowDefaultButtonProperty, value); }
     }
 
     public class PopupBaseEdit : ButtonEdit
@@ -121,6 +140,8 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty ImmediatePopupProperty = DependencyProperty.Register("ImmediatePopup", typeof(bool), typeof(LookUpEditBase));
         public bool ImmediatePopup { get => (bool)GetValue(ImmediatePopupProperty); set => SetValue(ImmediatePopupProperty, value); }
         public event CustomDisplayTextEventHandler CustomDisplayText;
+        public static readonly DependencyProperty ApplyItemTemplateToSelectedItemProperty = DependencyProperty.Register("ApplyItemTemplateToSelectedItem", typeof(bool), typeof(LookUpEditBase));
+        public bool ApplyItemTemplateToSelectedItem { get => (bool)GetValue(ApplyItemTemplateToSelectedItemProperty); set => SetValue(ApplyItemTemplateToSelectedItemProperty, value); }
     }
 
     public class ComboBoxEdit : LookUpEditBase
@@ -132,6 +153,16 @@ namespace DevExpress.Xpf.Editors
     public class DateEdit : PopupBaseEdit
     {
         protected virtual EditStrategyBase CreateEditStrategy() => new DateEditStrategy(this);
+        public static readonly DependencyProperty MaskUseAsDisplayFormatProperty = DependencyProperty.Register("MaskUseAsDisplayFormat", typeof(bool), typeof(DateEdit));
+        public bool MaskUseAsDisplayFormat { get => (bool)GetValue(MaskUseAsDisplayFormatProperty); set => SetValue(MaskUseAsDisplayFormatProperty, value); }
+        public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(DateTime?), typeof(DateEdit));
+        public DateTime? MaxValue { get => (DateTime?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
+        public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue", typeof(DateTime?), typeof(DateEdit));
+        public DateTime? MinValue { get => (DateTime?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
+        public static readonly DependencyProperty ShowClearButtonProperty = DependencyProperty.Register("ShowClearButton", typeof(bool), typeof(DateEdit), new PropertyMetadata(true));
+        public bool ShowClearButton { get => (bool)GetValue(ShowClearButtonProperty); set => SetValue(ShowClearButtonProperty, value); }
+        public static readonly DependencyProperty ShowWeekNumbersProperty = DependencyProperty.Register("ShowWeekNumbers", typeof(bool), typeof(DateEdit));
+        public bool ShowWeekNumbers { get => (bool)GetValue(ShowWeekNumbersProperty); set => SetValue(ShowWeekNumbersProperty, value); }
     }
 
     public class MemoEdit : PopupBaseEdit
@@ -150,6 +181,10 @@ namespace DevExpress.Xpf.Editors
         public decimal? MaxValue { get => (decimal?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(decimal), typeof(SpinEdit));
         public decimal Value { get => (decimal)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
+        public static readonly DependencyProperty MaskShowPlaceHoldersProperty = DependencyProperty.Register("MaskShowPlaceHolders", typeof(bool), typeof(SpinEdit), new PropertyMetadata(true));
+        public bool MaskShowPlaceHolders { get => (bool)GetValue(MaskShowPlaceHoldersProperty); set => SetValue(MaskShowPlaceHoldersProperty, value); }
+        public static readonly DependencyProperty MaskUseAsDisplayFormatProperty = DependencyProperty.Register("MaskUseAsDisplayFormat", typeof(bool), typeof(SpinEdit));
+        public bool MaskUseAsDisplayFormat { get => (bool)GetValue(MaskUseAsDisplayFormatProperty); set => SetValue(MaskUseAsDisplayFormatProperty, value); }
     }
 
     public class PasswordBoxEdit : TextEditBase
@@ -203,7 +238,7 @@ namespace DevExpress.Xpf.Editors
         public event RoutedEventHandler Click;
     }
 
-    public enum GlyphKind { None, User, Apply, Cancel, Clear, DropDown, Edit, Down, Left, Next, Last, Plus, Minus, Redo, Refresh, Right, Search, Undo, Up, Prev, First, Regular }
+    public enum GlyphKind { None, Ellipsis, User, Apply, Cancel, Clear, DropDown, Edit, Down, Left, Next, Last, Plus, Minus, Redo, Refresh, Right, Search, Undo, Up, Prev, First, Regular }
 
     public enum MaskType { None, DateTime, DateTimeAdvancingCaret, Numeric, RegEx, Regular, Simple, TimeSpan, TimeSpanAdvancingCaret }
 
@@ -238,16 +273,25 @@ namespace DevExpress.Xpf.Editors
 
     public class ValidationEventArgs : RoutedEventArgs
     {
+        public object ErrorContent { get; set; }
+        public DevExpress.XtraEditors.DXErrorProvider.ErrorType ErrorType { get; set; }
+        public bool IsValid { get; set; } = true;
+        public object Value { get; set; }
     }
 
     public delegate void ValidationEventHandler(object sender, ValidationEventArgs e);
 
     public class CustomDisplayTextEventArgs : RoutedEventArgs
     {
+        public string DisplayText { get; set; }
+        public object EditValue { get; set; }
+        public bool Handled { get; set; }
     }
 
     public class HyperlinkEditRequestNavigationEventArgs : RoutedEventArgs
     {
+        public object NavigationUrl { get; set; }
+        public bool Handled { get; set; }
     }
 
     public class ColorCollection : List<Color>
@@ -282,6 +326,8 @@ namespace DevExpress.Xpf.Editors
 
     public class LookUpEditableItem
     {
+        public object EditValue { get; set; }
+        public string DisplayText { get; set; }
     }
 }
 
@@ -394,6 +440,7 @@ namespace DevExpress.Xpf.Editors.Validation
 
     public class BaseValidationError
     {
+        public object ErrorContent { get; set; }
     }
 }
 
@@ -422,6 +469,8 @@ namespace DevExpress.Xpf.Editors.Native
 {
     public class FieldAndHighlightingString
     {
+        public string Field { get; set; }
+        public string Highlighting { get; set; }
     }
 }
 

@@ -16,6 +16,7 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Editors.Filtering;
+using DevExpress.Xpf.Core.ConditionalFormatting;
 
 namespace DevExpress.Xpf.Grid
 {
@@ -40,6 +41,8 @@ namespace DevExpress.Xpf.Grid
 
     public class CustomComboBoxItem
     {
+        public object DisplayValue { get; set; }
+        public object EditValue { get; set; }
     }
 
     public enum TableViewHitTest { None, Row, RowCell, ColumnHeader, ColumnHeaderPanel, GroupRow, DataArea }
@@ -80,6 +83,7 @@ namespace DevExpress.Xpf.Grid
         public IList SelectedItems { get => (IList)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
         public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(DataControlBase));
         public MultiSelectMode SelectionMode { get => (MultiSelectMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
+        public object GetRow(int rowHandle) => ItemsSource is IList list && rowHandle >= 0 && rowHandle < list.Count ? list[rowHandle] : null;
     }
 
     public abstract class GridDataControlBase : DataControlBase
@@ -233,6 +237,8 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty UnboundExpressionProperty = DependencyProperty.Register("UnboundExpression", typeof(string), typeof(ColumnBase));
         public string UnboundExpression { get => (string)GetValue(UnboundExpressionProperty); set => SetValue(UnboundExpressionProperty, value); }
         public Type FieldType { get; } = typeof(object);
+        public bool HasTotalSummaries => TotalSummaries.Count > 0;
+        public List<GridTotalSummaryData> TotalSummaries { get; } = new List<GridTotalSummaryData>();
     }
 
     public class GridColumn : ColumnBase
@@ -265,7 +271,11 @@ namespace DevExpress.Xpf.Grid
 
     public enum SelectionState { None, Selected, Focused, FocusedAndSelected, Highlighted }
 
-    public enum DefaultColumnChooserState { Default }
+    public class DefaultColumnChooserState
+    {
+        public Point Location { get; set; }
+        public Size Size { get; set; }
+    }
 
     public enum EditFormShowMode { None, Dialog, Inline, InlineHideRow }
 
@@ -429,6 +439,11 @@ namespace DevExpress.Xpf.Grid
         public ColumnBase Column { get; }
     }
 
+    public class ExcelColumnFilterSettings
+    {
+        public IList<object> FilterItems { get; } = new List<object>();
+    }
+
     public class InverseBooleanConverter : System.Windows.Data.IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value is bool b ? !b : value;
@@ -437,14 +452,24 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class FormatConditionBase : DependencyObject
     {
+        public static readonly DependencyProperty ApplyToRowProperty = DependencyProperty.Register("ApplyToRow", typeof(bool), typeof(FormatConditionBase));
+        public bool ApplyToRow { get => (bool)GetValue(ApplyToRowProperty); set => SetValue(ApplyToRowProperty, value); }
     }
 
     public abstract class ExpressionConditionBase : FormatConditionBase
     {
+        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(Format), typeof(ExpressionConditionBase));
+        public Format Format { get => (Format)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
     }
 
     public class FormatCondition : ExpressionConditionBase
     {
+        public static readonly DependencyProperty Value1Property = DependencyProperty.Register("Value1", typeof(object), typeof(FormatCondition));
+        public object Value1 { get => (object)GetValue(Value1Property); set => SetValue(Value1Property, value); }
+        public static readonly DependencyProperty Value2Property = DependencyProperty.Register("Value2", typeof(object), typeof(FormatCondition));
+        public object Value2 { get => (object)GetValue(Value2Property); set => SetValue(Value2Property, value); }
+        public static readonly DependencyProperty ValueRuleProperty = DependencyProperty.Register("ValueRule", typeof(ConditionRule), typeof(FormatCondition));
+        public ConditionRule ValueRule { get => (ConditionRule)GetValue(ValueRuleProperty); set => SetValue(ValueRuleProperty, value); }
     }
 
     public abstract class IndicatorFormatConditionBase : FormatConditionBase
@@ -453,14 +478,20 @@ namespace DevExpress.Xpf.Grid
 
     public class ColorScaleFormatCondition : IndicatorFormatConditionBase
     {
+        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(ColorScaleFormat), typeof(ColorScaleFormatCondition));
+        public ColorScaleFormat Format { get => (ColorScaleFormat)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
     }
 
     public class DataBarFormatCondition : IndicatorFormatConditionBase
     {
+        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(DataBarFormat), typeof(DataBarFormatCondition));
+        public DataBarFormat Format { get => (DataBarFormat)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
     }
 
     public class IconSetFormatCondition : IndicatorFormatConditionBase
     {
+        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(IconSetFormat), typeof(IconSetFormatCondition));
+        public IconSetFormat Format { get => (IconSetFormat)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
     }
 
     public class TopBottomRuleFormatCondition : ExpressionConditionBase
@@ -497,6 +528,8 @@ namespace DevExpress.Xpf.Grid
 
     public class CurrentItemChangedEventArgs : RoutedEventArgs
     {
+        public object NewItem { get; set; }
+        public object OldItem { get; set; }
     }
 
     public delegate void CurrentItemChangedEventHandler(object sender, CurrentItemChangedEventArgs e);
@@ -525,6 +558,7 @@ namespace DevExpress.Xpf.Grid
         public int ListSourceRowIndex1 { get; set; }
         public int ListSourceRowIndex2 { get; set; }
         public ColumnBase Column { get; set; }
+        public DataControlBase Source { get; set; }
     }
 
     public delegate void CustomColumnSortEventHandler(object sender, CustomColumnSortEventArgs e);
@@ -535,6 +569,11 @@ namespace DevExpress.Xpf.Grid
 
     public class CustomColumnDisplayTextEventArgs : EventArgs
     {
+        public ColumnBase Column { get; set; }
+        public string DisplayText { get; set; }
+        public object Value { get; set; }
+        public int RowHandle { get; set; }
+        public int ListSourceIndex { get; set; }
     }
 
     public delegate void CustomColumnDisplayTextEventHandler(object sender, CustomColumnDisplayTextEventArgs e);
@@ -547,14 +586,33 @@ namespace DevExpress.Xpf.Grid
 
     public class CustomCellAppearanceEventArgs : RoutedEventArgs
     {
+        public SelectionState CellSelectionState { get; set; }
+        public SelectionState RowSelectionState { get; set; }
+        public ColumnBase Column { get; set; }
+        public DependencyProperty Property { get; set; }
+        public object Result { get; set; }
+        public int RowHandle { get; set; }
+        public object OriginalValue { get; set; }
+        public object ConditionalValue { get; set; }
+        public bool Handled { get; set; }
     }
 
     public class CustomRowAppearanceEventArgs : RoutedEventArgs
     {
+        public SelectionState RowSelectionState { get; set; }
+        public DependencyProperty Property { get; set; }
+        public object Result { get; set; }
+        public int RowHandle { get; set; }
+        public object OriginalValue { get; set; }
+        public object ConditionalValue { get; set; }
+        public bool Handled { get; set; }
     }
 
     public class FilterPopupEventArgs : RoutedEventArgs
     {
+        public ColumnBase Column { get; set; }
+        public DevExpress.Xpf.Editors.ComboBoxEdit ComboBoxEdit { get; set; }
+        public ExcelColumnFilterSettings ExcelColumnFilterSettings { get; set; }
     }
 
     public class SearchStringToFilterCriteriaEventArgs : EventArgs
@@ -604,26 +662,51 @@ namespace DevExpress.Xpf.Grid.DragDrop
 {
     public class TreeListDragOverEventArgs : EventArgs
     {
+        public bool AllowDrop { get; set; } = true;
+        public IList DraggedRows { get; set; } = new List<object>();
+        public DropTargetType DropTargetType { get; set; }
+        public bool Handled { get; set; }
+        public bool ShowDragInfo { get; set; } = true;
+        public TreeListNode TargetNode { get; set; }
     }
 
     public class TreeListDropEventArgs : EventArgs
     {
+        public IList DraggedRows { get; set; } = new List<object>();
+        public DropTargetType DropTargetType { get; set; }
+        public bool Handled { get; set; }
+        public TreeListNode TargetNode { get; set; }
     }
 
     public class TreeListStartDragEventArgs : EventArgs
     {
+        public bool CanDrag { get; set; } = true;
+        public TreeListNode Node { get; set; }
     }
 
     public class GridDragOverEventArgs : EventArgs
     {
+        public bool ShowDragInfo { get; set; } = true;
+        public bool AllowDrop { get; set; } = true;
+        public bool Handled { get; set; }
+        public IList DraggedRows { get; set; } = new List<object>();
+        public DropTargetType DropTargetType { get; set; }
+        public object TargetRow { get; set; }
     }
 
     public class GridDroppedEventArgs : EventArgs
     {
+        public IList DraggedRows { get; set; } = new List<object>();
+        public DropTargetType DropTargetType { get; set; }
+        public object TargetRow { get; set; }
+        public bool Handled { get; set; }
     }
 
     public class GridStartDragEventArgs : EventArgs
     {
+        public bool CanDrag { get; set; } = true;
+        public object Row { get; set; }
+        public IList Records { get; set; } = new List<object>();
     }
 }
 

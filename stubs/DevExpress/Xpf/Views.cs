@@ -484,6 +484,26 @@ namespace DevExpress.Xpf.Core.ConditionalFormatting
 {
     public class Format : DependencyObject
     {
+        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(System.Windows.Media.Brush), typeof(Format));
+        public System.Windows.Media.Brush Background { get => (System.Windows.Media.Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
+        public static readonly DependencyProperty FontFamilyProperty = DependencyProperty.Register("FontFamily", typeof(System.Windows.Media.FontFamily), typeof(Format));
+        public System.Windows.Media.FontFamily FontFamily { get => (System.Windows.Media.FontFamily)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
+        public static readonly DependencyProperty FontSizeProperty = DependencyProperty.Register("FontSize", typeof(double), typeof(Format));
+        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
+        public static readonly DependencyProperty FontStretchProperty = DependencyProperty.Register("FontStretch", typeof(FontStretch), typeof(Format));
+        public FontStretch FontStretch { get => (FontStretch)GetValue(FontStretchProperty); set => SetValue(FontStretchProperty, value); }
+        public static readonly DependencyProperty FontStyleProperty = DependencyProperty.Register("FontStyle", typeof(FontStyle), typeof(Format));
+        public FontStyle FontStyle { get => (FontStyle)GetValue(FontStyleProperty); set => SetValue(FontStyleProperty, value); }
+        public static readonly DependencyProperty FontWeightProperty = DependencyProperty.Register("FontWeight", typeof(FontWeight), typeof(Format));
+        public FontWeight FontWeight { get => (FontWeight)GetValue(FontWeightProperty); set => SetValue(FontWeightProperty, value); }
+        public static readonly DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(System.Windows.Media.Brush), typeof(Format));
+        public System.Windows.Media.Brush Foreground { get => (System.Windows.Media.Brush)GetValue(ForegroundProperty); set => SetValue(ForegroundProperty, value); }
+        public static readonly DependencyProperty IconProperty = DependencyProperty.Register("Icon", typeof(System.Windows.Media.ImageSource), typeof(Format));
+        public System.Windows.Media.ImageSource Icon { get => (System.Windows.Media.ImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
+        public static readonly DependencyProperty IconVerticalAlignmentProperty = DependencyProperty.Register("IconVerticalAlignment", typeof(VerticalAlignment), typeof(Format));
+        public VerticalAlignment IconVerticalAlignment { get => (VerticalAlignment)GetValue(IconVerticalAlignmentProperty); set => SetValue(IconVerticalAlignmentProperty, value); }
+        public static readonly DependencyProperty TextDecorationsProperty = DependencyProperty.Register("TextDecorations", typeof(TextDecorationCollection), typeof(Format));
+        public TextDecorationCollection TextDecorations { get => (TextDecorationCollection)GetValue(TextDecorationsProperty); set => SetValue(TextDecorationsProperty, value); }
     }
 
     public class ColorScaleFormat : DependencyObject
@@ -508,14 +528,34 @@ namespace DevExpress.Xpf.Core.ConditionalFormatting
         public System.Windows.Media.Brush Fill { get => (System.Windows.Media.Brush)GetValue(FillProperty); set => SetValue(FillProperty, value); }
         public static readonly DependencyProperty FillNegativeProperty = DependencyProperty.Register("FillNegative", typeof(System.Windows.Media.Brush), typeof(DataBarFormat));
         public System.Windows.Media.Brush FillNegative { get => (System.Windows.Media.Brush)GetValue(FillNegativeProperty); set => SetValue(FillNegativeProperty, value); }
+        public static readonly DependencyProperty MarginProperty = DependencyProperty.Register("Margin", typeof(Thickness), typeof(DataBarFormat));
+        public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
+        public static readonly DependencyProperty ZeroLineBrushProperty = DependencyProperty.Register("ZeroLineBrush", typeof(System.Windows.Media.Brush), typeof(DataBarFormat));
+        public System.Windows.Media.Brush ZeroLineBrush { get => (System.Windows.Media.Brush)GetValue(ZeroLineBrushProperty); set => SetValue(ZeroLineBrushProperty, value); }
+        public static readonly DependencyProperty ZeroLineThicknessProperty = DependencyProperty.Register("ZeroLineThickness", typeof(double), typeof(DataBarFormat));
+        public double ZeroLineThickness { get => (double)GetValue(ZeroLineThicknessProperty); set => SetValue(ZeroLineThicknessProperty, value); }
     }
 
-    public class IconSetFormat
+    public class IconSetFormat : DependencyObject
     {
+        public static readonly DependencyProperty ElementThresholdTypeProperty = DependencyProperty.Register("ElementThresholdType", typeof(ConditionalFormattingValueType), typeof(IconSetFormat));
+        public ConditionalFormattingValueType ElementThresholdType { get => (ConditionalFormattingValueType)GetValue(ElementThresholdTypeProperty); set => SetValue(ElementThresholdTypeProperty, value); }
+        public static readonly DependencyProperty ElementsProperty = DependencyProperty.Register("Elements", typeof(IconSetElementCollection), typeof(IconSetFormat));
+        public IconSetElementCollection Elements { get => (IconSetElementCollection)GetValue(ElementsProperty); set => SetValue(ElementsProperty, value); }
+        public static readonly DependencyProperty IconSetTypeProperty = DependencyProperty.Register("IconSetType", typeof(DevExpress.Export.Xl.XlCondFmtIconSetType), typeof(IconSetFormat));
+        public DevExpress.Export.Xl.XlCondFmtIconSetType IconSetType { get => (DevExpress.Export.Xl.XlCondFmtIconSetType)GetValue(IconSetTypeProperty); set => SetValue(IconSetTypeProperty, value); }
+        public static readonly DependencyProperty IconVerticalAlignmentProperty = DependencyProperty.Register("IconVerticalAlignment", typeof(VerticalAlignment), typeof(IconSetFormat));
+        public VerticalAlignment IconVerticalAlignment { get => (VerticalAlignment)GetValue(IconVerticalAlignmentProperty); set => SetValue(IconVerticalAlignmentProperty, value); }
     }
 
-    public class IconSetElement
+    public class IconSetElement : DependencyObject
     {
+        public static readonly DependencyProperty IconProperty = DependencyProperty.Register("Icon", typeof(System.Windows.Media.ImageSource), typeof(IconSetElement));
+        public System.Windows.Media.ImageSource Icon { get => (System.Windows.Media.ImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
+        public static readonly DependencyProperty ThresholdComparisonTypeProperty = DependencyProperty.Register("ThresholdComparisonType", typeof(ThresholdComparisonType), typeof(IconSetElement));
+        public ThresholdComparisonType ThresholdComparisonType { get => (ThresholdComparisonType)GetValue(ThresholdComparisonTypeProperty); set => SetValue(ThresholdComparisonTypeProperty, value); }
+        public static readonly DependencyProperty ThresholdProperty = DependencyProperty.Register("Threshold", typeof(double), typeof(IconSetElement));
+        public double Threshold { get => (double)GetValue(ThresholdProperty); set => SetValue(ThresholdProperty, value); }
     }
 
     public class IconSetElementCollection : List<IconSetElement>
@@ -549,6 +589,10 @@ namespace DevExpress.Xpf.Core.DataSources
     {
         public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(object), typeof(ListSourceDataSourceBase));
         public object Data { get => (object)GetValue(DataProperty); set => SetValue(DataProperty, value); }
+        public static readonly DependencyProperty AreSourceRowsThreadSafeProperty = DependencyProperty.Register("AreSourceRowsThreadSafe", typeof(bool), typeof(ListSourceDataSourceBase));
+        public bool AreSourceRowsThreadSafe { get => (bool)GetValue(AreSourceRowsThreadSafeProperty); set => SetValue(AreSourceRowsThreadSafeProperty, value); }
+        public static readonly DependencyProperty KeyExpressionProperty = DependencyProperty.Register("KeyExpression", typeof(string), typeof(ListSourceDataSourceBase));
+        public string KeyExpression { get => (string)GetValue(KeyExpressionProperty); set => SetValue(KeyExpressionProperty, value); }
     }
 }
 
@@ -565,14 +609,26 @@ namespace DevExpress.Xpf.Core.ServerMode
         public object QueryField { get; set; }
         public string KeyExpressionField { get; set; }
         protected static string[] CreateKeyExpressionArray(string keyExpression) => (keyExpression ?? string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(k => k.Trim()).ToArray();
+        public static readonly DependencyProperty DataServiceContextProperty = DependencyProperty.Register("DataServiceContext", typeof(object), typeof(ODataInstantFeedbackDataSource));
+        public object DataServiceContext { get => (object)GetValue(DataServiceContextProperty); set => SetValue(DataServiceContextProperty, value); }
+        public static readonly DependencyProperty QueryProperty = DependencyProperty.Register("Query", typeof(IQueryable), typeof(ODataInstantFeedbackDataSource));
+        public IQueryable Query { get => (IQueryable)GetValue(QueryProperty); set => SetValue(QueryProperty, value); }
     }
 
     public class WcfInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
     {
+        public static readonly DependencyProperty DataServiceContextProperty = DependencyProperty.Register("DataServiceContext", typeof(object), typeof(WcfInstantFeedbackDataSource));
+        public object DataServiceContext { get => (object)GetValue(DataServiceContextProperty); set => SetValue(DataServiceContextProperty, value); }
+        public static readonly DependencyProperty QueryProperty = DependencyProperty.Register("Query", typeof(IQueryable), typeof(WcfInstantFeedbackDataSource));
+        public IQueryable Query { get => (IQueryable)GetValue(QueryProperty); set => SetValue(QueryProperty, value); }
+        public static readonly DependencyProperty UseExtendedDataQueryProperty = DependencyProperty.Register("UseExtendedDataQuery", typeof(bool), typeof(WcfInstantFeedbackDataSource));
+        public bool UseExtendedDataQuery { get => (bool)GetValue(UseExtendedDataQueryProperty); set => SetValue(UseExtendedDataQueryProperty, value); }
     }
 
     public class EntityInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
     {
+        public static readonly DependencyProperty QueryableSourceProperty = DependencyProperty.Register("QueryableSource", typeof(IQueryable), typeof(EntityInstantFeedbackDataSource));
+        public IQueryable QueryableSource { get => (IQueryable)GetValue(QueryableSourceProperty); set => SetValue(QueryableSourceProperty, value); }
     }
 }
 
