@@ -274,14 +274,22 @@ namespace DevExpress.Xpf.PdfViewer
 
     public class PdfPageViewModel
     {
+        public DevExpress.Pdf.PdfPage Page { get; set; }
     }
 
     public class UriOpeningEventArgs : EventArgs
     {
+        public bool Handled { get; set; }
+        public Uri Uri { get; set; }
     }
 
     public interface IHighlightWord
     {
+        bool CaseSensitive { get; }
+        Func<IHighlightWord, System.Windows.Media.Color> Color { get; }
+        string Content { get; }
+        bool ExactMatch { get; }
+        bool MatchInfixes { get; }
     }
 
     public interface IHighlighting
@@ -443,7 +451,7 @@ namespace DevExpress.XtraRichEdit.Commands
     {
     }
 
-    public enum RichEditCommandId { None }
+    public enum RichEditCommandId { None, CopySelection }
 }
 
 namespace DevExpress.XtraRichEdit.Export
@@ -502,6 +510,7 @@ namespace DevExpress.Xpf.RichEdit
 {
     public class PopupMenuShowingEventArgs : RoutedEventArgs
     {
+        public DevExpress.Xpf.Bars.PopupMenu Menu { get; set; }
     }
 
     public class RichEditControl : Control
@@ -516,10 +525,40 @@ namespace DevExpress.Xpf.RichEdit
         public float DpiY { get; } = 96;
         public event PropertyChangedEventHandler PropertyChanged;
         protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        public RichEditView ActiveView { get; } = new RichEditView();
+        public event EventHandler ActiveViewChanged;
+        public DevExpress.XtraRichEdit.RichEditViewType ActiveViewType { get; set; }
+        public System.Windows.Controls.Primitives.ScrollBar HorizontalScrollBar { get; }
+        public Visibility HorizontalScrollBarVisibility { get; set; }
+        public string HtmlText { get => Document.GetHtmlText(Document.Range, null); set => Document.Text = System.Text.RegularExpressions.Regex.Replace(value ?? string.Empty, "<[^>]*>", string.Empty); }
+        public event EventHandler InitializeDocument;
+        public RichEditControlOptions Options { get; } = new RichEditControlOptions();
+        public void ReplaceService<T>(T service) where T : class { services[typeof(T)] = service; }
+        readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
+        public string Text { get => Document.Text; set => Document.Text = value; }
     }
 
     public class RichEditUICommand
     {
+        public static ICommand ViewZoomIn { get; } = new DevExpress.Mvvm.DelegateCommand<object>(_ => { });
+        public static ICommand ViewZoomOut { get; } = new DevExpress.Mvvm.DelegateCommand<object>(_ => { });
+        public DevExpress.XtraRichEdit.Commands.RichEditCommandId CommandId { get; set; }
+    }
+
+    public class RichEditView
+    {
+        public System.Drawing.Color BackColor { get; set; } = System.Drawing.Color.White;
+    }
+
+    public class RichEditControlOptions
+    {
+        public RulerOptions HorizontalRuler { get; } = new RulerOptions();
+        public RulerOptions VerticalRuler { get; } = new RulerOptions();
+    }
+
+    public class RulerOptions
+    {
+        public DevExpress.XtraRichEdit.RichEditRulerVisibility Visibility { get; set; }
     }
 }
 

@@ -312,6 +312,11 @@ namespace DevExpress.Xpf.Reports.UserDesigner
 
     public class SaveFileResult
     {
+        public bool Cancelled { get; set; }
+        public object ExistingFileId { get; set; }
+        public string ExistingFileLink { get; set; }
+        public string Filename { get; set; }
+        public object ParentDirectoryId { get; set; }
     }
 }
 

@@ -290,7 +290,7 @@ namespace DevExpress.Xpf.Editors
 
     public class HyperlinkEditRequestNavigationEventArgs : RoutedEventArgs
     {
-        public object NavigationUrl { get; set; }
+        public string NavigationUrl { get; set; }
         public bool Handled { get; set; }
     }
 

@@ -105,12 +105,31 @@ namespace DevExpress.Xpf.Grid
         public object GetRow(int rowHandle) => (ItemsSource as IList) != null && rowHandle >= 0 && rowHandle < ((IList)ItemsSource).Count ? ((IList)ItemsSource)[rowHandle] : null;
         public void SelectItem(object item) { SelectedItem = item; }
         public object GetRowByListIndex(int listIndex) => ItemsSource is IList list && listIndex >= 0 && listIndex < list.Count ? list[listIndex] : null;
+        public DevExpress.Data.GridDataController DataController { get; } = new DevExpress.Data.GridDataController();
+        public int FindRow(object row) => ItemsSource is IList list ? list.IndexOf(row) : -1;
+        public int GetChildRowCount(int groupRowHandle) => 0;
+        public int GetChildRowHandle(int groupRowHandle, int childIndex) => InvalidRowHandle;
+        public int GetRowHandleByVisibleIndex(int visibleIndex) => visibleIndex;
+        public const int InvalidRowHandle = int.MinValue;
+        public const int NewItemRowHandle = -2147483647;
+        public const int AutoFilterRowHandle = -2147483646;
+        public static readonly DependencyProperty IsFilterEnabledProperty = DependencyProperty.Register("IsFilterEnabled", typeof(bool), typeof(GridControl), new PropertyMetadata(true));
+        public bool IsFilterEnabled { get => (bool)GetValue(IsFilterEnabledProperty); set => SetValue(IsFilterEnabledProperty, value); }
+        public bool IsGroupRowExpanded(int rowHandle) => false;
+        public bool IsGroupRowHandle(int rowHandle) => rowHandle < 0 && rowHandle != InvalidRowHandle;
+        public event GridSelectionChangedEventHandler SelectionChanged;
+        public static readonly DependencyProperty ShowLoadingPanelProperty = DependencyProperty.Register("ShowLoadingPanel", typeof(bool), typeof(GridControl));
+        public bool ShowLoadingPanel { get => (bool)GetValue(ShowLoadingPanelProperty); set => SetValue(ShowLoadingPanelProperty, value); }
+        public IList VisibleItems => ItemsSource as IList;
+        public int VisibleRowCount => (ItemsSource as ICollection)?.Count ?? 0;
     }
 
     public class TreeListControl : GridDataControlBase
     {
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TreeListView), typeof(TreeListControl));
         public TreeListView View { get => (TreeListView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
+        public void ClearSorting() { }
+        public System.Collections.ObjectModel.ObservableCollection<TreeListColumn> Columns { get; } = new System.Collections.ObjectModel.ObservableCollection<TreeListColumn>();
     }
 
     public abstract class DataViewBase : Control
@@ -159,6 +178,14 @@ namespace DevExpress.Xpf.Grid
         protected virtual DataViewBehavior CreateViewBehavior() => new GridTableViewBehavior(this);
         protected virtual IEditFormOwner CreateEditFormOwner() => new EditFormOwner(this);
         protected virtual SearchStringToFilterCriteriaEventArgs CreateSearchStringToFilterCriteriaEventArgs(string searchString, CriteriaOperator filterCriteria, List<DevExpress.Xpf.Editors.Native.FieldAndHighlightingString> highlighting) => new SearchStringToFilterCriteriaEventArgs(DataControl, searchString, filterCriteria, highlighting);
+        public BaseEdit ActiveEditor { get; }
+        public DefaultColumnChooserState ColumnChooserState { get; set; }
+        public PopupMenu DataControlMenu { get; }
+        public System.Collections.ObjectModel.ObservableCollection<FormatConditionBase> FormatConditions { get; } = new System.Collections.ObjectModel.ObservableCollection<FormatConditionBase>();
+        public bool IsEditing { get; }
+        public void SelectCell(int rowHandle, ColumnBase column) { }
+        public GridRuntimeStringCollection RuntimeLocalizationStrings { get; } = new GridRuntimeStringCollection();
+        public int TopRowIndex { get; set; }
     }
 
     public class CardView : GridViewBase
@@ -186,6 +213,9 @@ namespace DevExpress.Xpf.Grid
         public RowData FocusedRowData { get; }
         public event TreeListNodeEventHandler NodeExpanded;
         public event TreeListNodeEventHandler NodeCollapsed;
+        public event EventHandler<TreeListCustomColumnSortEventArgs> CustomColumnSort;
+        public void ExpandAllNodes() { foreach (var node in Nodes) node.ExpandAll(); }
+        public bool EnableImmediatePosting { get; set; }
     }
 
     public abstract class BaseColumn : FrameworkContentElement
@@ -239,6 +269,8 @@ namespace DevExpress.Xpf.Grid
         public Type FieldType { get; } = typeof(object);
         public bool HasTotalSummaries => TotalSummaries.Count > 0;
         public List<GridTotalSummaryData> TotalSummaries { get; } = new List<GridTotalSummaryData>();
+        public static readonly DependencyProperty GroupIndexProperty = DependencyProperty.Register("GroupIndex", typeof(int), typeof(ColumnBase), new PropertyMetadata(-1));
+        public int GroupIndex { get => (int)GetValue(GroupIndexProperty); set => SetValue(GroupIndexProperty, value); }
     }
 
     public class GridColumn : ColumnBase
@@ -251,6 +283,10 @@ namespace DevExpress.Xpf.Grid
 
     public struct GridColumnWidth
     {
+        public GridColumnWidth(double value) : this(value, GridColumnUnitType.Pixel) { }
+        public GridColumnWidth(double value, GridColumnUnitType unitType) { Value = value; UnitType = unitType; }
+        public double Value { get; }
+        public GridColumnUnitType UnitType { get; }
     }
 
     public enum GridColumnUnitType { Pixel, Star, Auto }
@@ -279,17 +315,23 @@ namespace DevExpress.Xpf.Grid
 
     public enum EditFormShowMode { None, Dialog, Inline, InlineHideRow }
 
-    public enum GridControlRuntimeStringId { GroupFooterSummary, GroupSummary, TotalSummary }
+    public enum GridControlRuntimeStringId { GroupFooterSummary, GroupSummary, TotalSummary, GroupFooterSummaryText }
 
-    public enum GridControlStringId { MenuColSortByCustomOrderUp, MenuColSortByCustomOrderDown, PopupFilterCaptionText }
+    public enum GridControlStringId { MenuColSortByCustomOrderUp, MenuColSortByCustomOrderDown, MenuColSortByGreaterType, MenuColSortByGroupSummarySortingRemove, MenuColSortByLessType, MenuColSortBySummary, PopupFilterCaptionText }
 
     public class RowData : DependencyObject
     {
         public object Row { get; set; }
+        public DataViewBase View { get; set; }
+        public int RowHandle { get; set; }
     }
 
     public class GridCellData : DependencyObject
     {
+        public ColumnBase Column { get; set; }
+        public DataViewBase View { get; set; }
+        public object Value { get; set; }
+        public RowData RowData { get; set; }
     }
 
     public class EditGridCellData : GridCellData
@@ -307,6 +349,10 @@ namespace DevExpress.Xpf.Grid
         protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         public DevExpress.Utils.DefaultBoolean IsExpandButtonVisible { get; set; }
         public System.Windows.Media.ImageSource Image { get; set; }
+        public void ExpandAll() { IsExpanded = true; foreach (var child in Nodes) child.ExpandAll(); }
+        public bool HasChildren => Nodes.Count > 0;
+        public bool IsCheckBoxEnabled { get; set; } = true;
+        public int Level => ParentNode == null ? 0 : ParentNode.Level + 1;
     }
 
     public class TreeListNodeCollection : Collection<TreeListNode>
@@ -342,6 +388,10 @@ namespace DevExpress.Xpf.Grid
 
     public class GridSummaryItem : SummaryItemBase
     {
+        public static readonly DependencyProperty ShowInGroupColumnFooterProperty = DependencyProperty.Register("ShowInGroupColumnFooter", typeof(string), typeof(GridSummaryItem));
+        public string ShowInGroupColumnFooter { get => (string)GetValue(ShowInGroupColumnFooterProperty); set => SetValue(ShowInGroupColumnFooterProperty, value); }
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(GridSummaryItem), new PropertyMetadata(true));
+        public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
     }
 
     public class GridSummaryItemCollection : ObservableCollection<GridSummaryItem>
@@ -354,18 +404,31 @@ namespace DevExpress.Xpf.Grid
 
     public class GridTotalSummaryData : GridSummaryData
     {
+        public GridTotalSummaryData(SummaryItemBase item, object value, ColumnBase column) { Item = item; Value = value; Column = column; }
+        public SummaryItemBase Item { get; }
+        public object Value { get; }
+        public ColumnBase Column { get; }
     }
 
     public class TableViewHitInfo
     {
+        public ColumnBase Column { get; set; }
+        public TableViewHitTest HitTest { get; set; }
+        public bool InRow { get; set; }
+        public bool InRowCell { get; set; }
+        public int RowHandle { get; set; } = GridControl.InvalidRowHandle;
     }
 
     public class GridCellMenuInfo : GridMenuInfo
     {
+        public object OriginalRow { get; set; }
+        public int RowHandle { get; set; }
     }
 
     public class GridMenuInfo
     {
+        public ColumnBase Column { get; set; }
+        public PopupMenu Menu { get; set; }
     }
 
     public class DataViewBehavior
@@ -385,6 +448,9 @@ namespace DevExpress.Xpf.Grid
 
     public class RuntimeStringIdInfo
     {
+        public RuntimeStringIdInfo(GridControlRuntimeStringId id, string value) { Id = id; Value = value; }
+        public GridControlRuntimeStringId Id { get; }
+        public string Value { get; }
     }
 
     public class LightweightCellEditor : ContentControl
@@ -402,6 +468,7 @@ namespace DevExpress.Xpf.Grid
 
     public class InlineCollectionInfo
     {
+        public object TextSource { get; set; }
     }
 
     public interface ITableView
@@ -454,6 +521,16 @@ namespace DevExpress.Xpf.Grid
     {
         public static readonly DependencyProperty ApplyToRowProperty = DependencyProperty.Register("ApplyToRow", typeof(bool), typeof(FormatConditionBase));
         public bool ApplyToRow { get => (bool)GetValue(ApplyToRowProperty); set => SetValue(ApplyToRowProperty, value); }
+        public static readonly DependencyProperty ExpressionProperty = DependencyProperty.Register("Expression", typeof(string), typeof(FormatConditionBase));
+        public string Expression { get => (string)GetValue(ExpressionProperty); set => SetValue(ExpressionProperty, value); }
+        public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register("FieldName", typeof(string), typeof(FormatConditionBase));
+        public string FieldName { get => (string)GetValue(FieldNameProperty); set => SetValue(FieldNameProperty, value); }
+        public static readonly DependencyProperty FixedProperty = DependencyProperty.Register("Fixed", typeof(bool), typeof(FormatConditionBase));
+        public bool Fixed { get => (bool)GetValue(FixedProperty); set => SetValue(FixedProperty, value); }
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(FormatConditionBase), new PropertyMetadata(true));
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        public static readonly DependencyProperty PredefinedFormatNameProperty = DependencyProperty.Register("PredefinedFormatName", typeof(string), typeof(FormatConditionBase));
+        public string PredefinedFormatName { get => (string)GetValue(PredefinedFormatNameProperty); set => SetValue(PredefinedFormatNameProperty, value); }
     }
 
     public abstract class ExpressionConditionBase : FormatConditionBase
@@ -474,6 +551,12 @@ namespace DevExpress.Xpf.Grid
 
     public abstract class IndicatorFormatConditionBase : FormatConditionBase
     {
+        public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(object), typeof(IndicatorFormatConditionBase));
+        public object MaxValue { get => (object)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
+        public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue", typeof(object), typeof(IndicatorFormatConditionBase));
+        public object MinValue { get => (object)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
+        public static readonly DependencyProperty SelectiveExpressionProperty = DependencyProperty.Register("SelectiveExpression", typeof(string), typeof(IndicatorFormatConditionBase));
+        public string SelectiveExpression { get => (string)GetValue(SelectiveExpressionProperty); set => SetValue(SelectiveExpressionProperty, value); }
     }
 
     public class ColorScaleFormatCondition : IndicatorFormatConditionBase
@@ -496,13 +579,19 @@ namespace DevExpress.Xpf.Grid
 
     public class TopBottomRuleFormatCondition : ExpressionConditionBase
     {
+        public static readonly DependencyProperty RuleProperty = DependencyProperty.Register("Rule", typeof(TopBottomRule), typeof(TopBottomRuleFormatCondition));
+        public TopBottomRule Rule { get => (TopBottomRule)GetValue(RuleProperty); set => SetValue(RuleProperty, value); }
+        public static readonly DependencyProperty ThresholdProperty = DependencyProperty.Register("Threshold", typeof(double), typeof(TopBottomRuleFormatCondition));
+        public double Threshold { get => (double)GetValue(ThresholdProperty); set => SetValue(ThresholdProperty, value); }
     }
 
     public class UniqueDuplicateRuleFormatCondition : ExpressionConditionBase
     {
+        public static readonly DependencyProperty RuleProperty = DependencyProperty.Register("Rule", typeof(UniqueDuplicateRule), typeof(UniqueDuplicateRuleFormatCondition));
+        public UniqueDuplicateRule Rule { get => (UniqueDuplicateRule)GetValue(RuleProperty); set => SetValue(RuleProperty, value); }
     }
 
-    public enum FormatConditionType { Expression }
+    public enum FormatConditionType { Unknown, Expression, FormatCondition, ColorScaleFormatCondition, DataBarFormatCondition, IconSetFormatCondition, TopBottomRuleFormatCondition, UniqueDuplicateRuleFormatCondition }
 
     public enum ConditionRule { None, Equal, NotEqual, Between, NotBetween, Less, Greater, GreaterOrEqual, LessOrEqual, Expression }
 
@@ -516,12 +605,15 @@ namespace DevExpress.Xpf.Grid
         public GridMenuType MenuType { get; set; }
         public GridMenuInfo MenuInfo { get; set; }
         public bool Handled { get; set; }
+        public object TargetElement { get; set; }
     }
 
     public delegate void GridMenuEventHandler(object sender, GridMenuEventArgs e);
 
     public class RowDoubleClickEventArgs : RoutedEventArgs
     {
+        public TableViewHitInfo HitInfo { get; set; }
+        public int RowHandle { get; set; }
     }
 
     public delegate void RowDoubleClickEventHandler(object sender, RowDoubleClickEventArgs e);
@@ -565,6 +657,11 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListCustomColumnSortEventArgs : EventArgs
     {
+        public bool Handled { get; set; }
+        public TreeListNode Node1 { get; set; }
+        public TreeListNode Node2 { get; set; }
+        public int Result { get; set; }
+        public ColumnBase Column { get; set; }
     }
 
     public class CustomColumnDisplayTextEventArgs : EventArgs
@@ -580,6 +677,11 @@ namespace DevExpress.Xpf.Grid
 
     public class GridColumnDataEventArgs : EventArgs
     {
+        public bool IsGetData { get; set; }
+        public bool IsSetData { get; set; }
+        public int ListSourceRowIndex { get; set; }
+        public object Value { get; set; }
+        public ColumnBase Column { get; set; }
     }
 
     public delegate void GridColumnDataEventHandler(object sender, GridColumnDataEventArgs e);
@@ -626,11 +728,14 @@ namespace DevExpress.Xpf.Grid
 
     public class SubstituteFilterEventArgs : EventArgs
     {
+        public CriteriaOperator Filter { get; set; }
     }
 
     public class GridSelectionChangedEventArgs : RoutedEventArgs
     {
     }
+
+    public delegate void GridSelectionChangedEventHandler(object sender, GridSelectionChangedEventArgs e);
 
     public class GridLayoutChangedEventArgs : EventArgs
     {
@@ -645,12 +750,15 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListNodeChangedEventArgs : TreeListNodeEventArgs
     {
+        public NodeChangeType ChangeType { get; set; }
     }
 
     public enum NodeChangeType { Add, Remove, Expand, Collapse, CheckBox, Content, IsCheckBoxEnabled, Image, ExpandButtonVisibility }
 
     public class TreeListShowingEditorEventArgs : DevExpress.Xpf.Core.CancelRoutedEventArgs
     {
+        public ColumnBase Column { get; set; }
+        public int RowHandle { get; set; }
     }
 
     public class EditFormRowData
@@ -714,6 +822,10 @@ namespace DevExpress.Xpf.Grid.TreeList
 {
     public class TreeListUnboundColumnDataEventArgs : EventArgs
     {
+        public bool IsGetData { get; set; }
+        public bool IsSetData { get; set; }
+        public TreeListNode Node { get; set; }
+        public object Value { get; set; }
     }
 }
 
@@ -753,6 +865,10 @@ namespace DevExpress.Xpf.Grid.LookUp
 {
     public class LookUpEdit : DevExpress.Xpf.Editors.LookUpEditBase
     {
+        public void BeginDataUpdate() { }
+        public void EndDataUpdate() { }
+        public GridControl GetGridControl() => null;
+        public object GetItemByKeyValue(object keyValue) => (ItemsSource as IEnumerable)?.Cast<object>().FirstOrDefault(i => string.IsNullOrEmpty(ValueMember) ? Equals(i, keyValue) : Equals(DevExpress.Data.Filtering.CriteriaEvaluator.GetProperty(i, ValueMember), keyValue));
     }
 
     public class LookUpEditSettings : DevExpress.Xpf.Editors.Settings.LookUpEditSettingsBase

@@ -25,6 +25,8 @@ namespace DevExpress.Xpf.PivotGrid
 
     public class PivotCellEventArgs : EventArgs
     {
+        public int ColumnFieldIndex { get; set; }
+        public int RowFieldIndex { get; set; }
     }
 
     public class SortByCondition
@@ -339,14 +341,44 @@ namespace DevExpress.Xpf.Scheduling
 {
     public class DataSource : DependencyObject
     {
+        public AppointmentLabelMappings AppointmentLabelMappings { get; set; }
+        public object AppointmentLabelsSource { get; set; }
+        public AppointmentMappings AppointmentMappings { get; set; } = new AppointmentMappings();
+        public object AppointmentsSource { get; set; }
     }
 
     public class SchedulerControl : Control
     {
+        public static readonly DependencyProperty ActiveViewIndexProperty = DependencyProperty.Register("ActiveViewIndex", typeof(int), typeof(SchedulerControl));
+        public int ActiveViewIndex { get => (int)GetValue(ActiveViewIndexProperty); set => SetValue(ActiveViewIndexProperty, value); }
+        public static readonly DependencyProperty AllowAppointmentCopyProperty = DependencyProperty.Register("AllowAppointmentCopy", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
+        public bool AllowAppointmentCopy { get => (bool)GetValue(AllowAppointmentCopyProperty); set => SetValue(AllowAppointmentCopyProperty, value); }
+        public static readonly DependencyProperty AllowAppointmentCreateProperty = DependencyProperty.Register("AllowAppointmentCreate", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
+        public bool AllowAppointmentCreate { get => (bool)GetValue(AllowAppointmentCreateProperty); set => SetValue(AllowAppointmentCreateProperty, value); }
+        public static readonly DependencyProperty AllowAppointmentDeleteProperty = DependencyProperty.Register("AllowAppointmentDelete", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
+        public bool AllowAppointmentDelete { get => (bool)GetValue(AllowAppointmentDeleteProperty); set => SetValue(AllowAppointmentDeleteProperty, value); }
+        public static readonly DependencyProperty AllowAppointmentDragProperty = DependencyProperty.Register("AllowAppointmentDrag", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
+        public bool AllowAppointmentDrag { get => (bool)GetValue(AllowAppointmentDragProperty); set => SetValue(AllowAppointmentDragProperty, value); }
+        public static readonly DependencyProperty AllowAppointmentDragBetweenResourcesProperty = DependencyProperty.Register("AllowAppointmentDragBetweenResources", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
+        public bool AllowAppointmentDragBetweenResources { get => (bool)GetValue(AllowAppointmentDragBetweenResourcesProperty); set => SetValue(AllowAppointmentDragBetweenResourcesProperty, value); }
+        public static readonly DependencyProperty AllowAppointmentResizeProperty = DependencyProperty.Register("AllowAppointmentResize", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
+        public bool AllowAppointmentResize { get => (bool)GetValue(AllowAppointmentResizeProperty); set => SetValue(AllowAppointmentResizeProperty, value); }
+        public static readonly DependencyProperty AllowInplaceEditorProperty = DependencyProperty.Register("AllowInplaceEditor", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
+        public bool AllowInplaceEditor { get => (bool)GetValue(AllowInplaceEditorProperty); set => SetValue(AllowInplaceEditorProperty, value); }
+    }
+
+    public class GotoDateViewModel
+    {
+        public DateTime Date { get; set; }
     }
 
     public class AppointmentItem
     {
+        public object Id { get; set; }
+        public object LabelId { get; set; }
+        public DateTime Start { get; set; }
+        public DateTime End { get; set; }
+        public string Subject { get; set; }
     }
 
     public class AppointmentMappings
@@ -367,18 +399,24 @@ namespace DevExpress.Xpf.Scheduling
 
     public class CustomAppointmentBackgroundEventArgs : EventArgs
     {
+        public AppointmentItem AppointmentItem { get; set; }
+        public System.Windows.Media.Brush Background { get; set; }
     }
 
     public delegate void CustomAppointmentBackgroundEventHandler(object sender, CustomAppointmentBackgroundEventArgs e);
 
     public class GotoDateWindowShowingEventArgs : DevExpress.Xpf.Core.CancelRoutedEventArgs
     {
+        public GotoDateViewModel ViewModel { get; set; } = new GotoDateViewModel();
+        public Window Window { get; set; }
     }
 
     public delegate void GotoDateWindowShowingEventHandler(object sender, GotoDateWindowShowingEventArgs e);
 
     public class PopupMenuShowingEventArgs : RoutedEventArgs
     {
+        public object Menu { get; set; }
+        public ContextMenuType MenuType { get; set; }
     }
 
     public delegate void PopupMenuShowingEventHandler(object sender, PopupMenuShowingEventArgs e);
@@ -403,6 +441,7 @@ namespace DevExpress.Xpf.Scheduling.Common
         protected virtual void PopulateStringTable() { }
         protected void AddString(SchedulerStringId id, string value) { strings[id] = value; }
         readonly Dictionary<SchedulerStringId, string> strings = new Dictionary<SchedulerStringId, string>();
+        public static SchedulerLocalizer Active { get; set; }
     }
 
     public enum SchedulerStringId { Caption_Appointment, Menu_ContextMenuItemCaptionCopy, Menu_ContextMenuItemCaptionDelete, Menu_ContextMenuItemCaptionInsert, Menu_ContextMenuItemCaptionMove, Menu_ContextMenuItemCaptionProperties }
@@ -458,6 +497,8 @@ namespace DevExpress.Xpf.PropertyGrid
 
     public class CustomExpandEventArgs : EventArgs
     {
+        public bool IsExpanded { get; set; }
+        public bool IsInitializing { get; set; }
     }
 }
 
@@ -473,10 +514,19 @@ namespace DevExpress.Xpf.Map
 {
     public class MapControl : Control
     {
+        public MapOptions Map { get; } = new MapOptions();
     }
 
     public struct GeoPoint
     {
+        public GeoPoint(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
+        public double Latitude { get; }
+        public double Longitude { get; }
+    }
+
+    public class MapOptions
+    {
+        public bool UseSprings { get; set; } = true;
     }
 }
 
