@@ -323,9 +323,9 @@ namespace MelnoTec.DMS.Connection
         {
             get
             {
-                // Any status other than NoConnection counts as connected, including states that
-                // fall between connecting and logging in.
-                return Status != ConnectionStatus.NoConnection;
+                // Any status other than Disconnected counts as connected, including a session whose
+                // server has not answered for a while (NoConnectionLevel1/2, NoConnection).
+                return Status != ConnectionStatus.Disconnected;
             }
         }
 
@@ -1934,7 +1934,7 @@ namespace MelnoTec.DMS.Connection
         /// <param name="opt">If <i>FileSystemEditOptions.Overwrite</i> is given and the file already exists the current meta data will be replaced by the supplied data, otherwise an exception is thrown</param>
         /// <param name="importDates">A structure that holds the desired date values to set to the created file/version</param>
         /// <returns>Id of the new file or throws an exception</returns>
-        public string CreateFile(IProgressStatus progress, string parentId, string name, Stream stream, FieldData[] metadata, FileSystemEditOptions opt = FileSystemEditOptions.None, FileImportDates importDates = null)
+        public string CreateFile(IProgressStatus progress, string parentId, string name, Stream stream, FieldData[] metadata = null, FileSystemEditOptions opt = FileSystemEditOptions.None, FileImportDates importDates = null)
         {
             try
             {

@@ -58,6 +58,10 @@ namespace MelnoTec.DMS.Connection
             /// An item notification recent edits were changed
             /// </summary>
             RecentEditsChanged,
+
+            // Names the callers use for the members above
+            ItemContentChanged = ItemChanged,
+            ItemLocked = ItemLockChanged,
         }
 
         /// <summary>

@@ -331,10 +331,10 @@ namespace MelnoTec.DMS.Connection
                 case PacErrorType.DiscQuotaExceeded:
                     return RequestResultType.DiscQuotaExceeded;
 
-                case PacErrorType.FileIsGrouped:
+                case PacErrorType.FileIsLinked:
                     return RequestResultType.FileIsGrouped;
 
-                case PacErrorType.InvalidGroupData:
+                case PacErrorType.InvalidSubfileLink:
                     return RequestResultType.InvalidGroupData;
 
                 default:

@@ -929,7 +929,7 @@ namespace MelnoTec.DMS.Connection
             if (FileMap.ContainsKey(item.FileInfo.Id))
             {
                 var createdId = FileMap[item.FileInfo.Id];
-                PAC.RemoveFile(createdId);
+                PAC.RemoveFile(createdId, false);
             }
         }
 

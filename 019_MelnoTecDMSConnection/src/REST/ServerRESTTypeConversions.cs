@@ -664,6 +664,8 @@ namespace MelnoTec.DMS.Connection.REST
         res |= Types.FieldFlags.Optional;
       if( (from & ServerV2.FieldFlags.PerVersion) != 0 )
         res |= Types.FieldFlags.PerVersion;
+      if( (from & ServerV2.FieldFlags.AlwaysCopy) != 0 )
+        res |= Types.FieldFlags.AlwaysCopy;
       if( (from & ServerV2.FieldFlags.RefField) != 0 )
         res |= Types.FieldFlags.RefField;
       if( (from & ServerV2.FieldFlags.RefFilename) != 0 )
@@ -678,6 +680,8 @@ namespace MelnoTec.DMS.Connection.REST
         res |= ServerV2.FieldFlags.Optional;
       if( (from & Types.FieldFlags.PerVersion) != 0 )
         res |= ServerV2.FieldFlags.PerVersion;
+      if( (from & Types.FieldFlags.AlwaysCopy) != 0 )
+        res |= ServerV2.FieldFlags.AlwaysCopy;
       if( (from & Types.FieldFlags.RefField) != 0 )
         res |= ServerV2.FieldFlags.RefField;
       if( (from & Types.FieldFlags.RefFilename) != 0 )

@@ -49,6 +49,7 @@ namespace MelnoTec.DMS.Connection.ServerV2
         None = 0,
         Optional = 1, // Field is optional
         PerVersion = 1 << 1, // Field value is unique per version
+        AlwaysCopy = 1 << 2, // Field value is copied into new entries, not kept from an existing one
 
         RefField = (1 << 8), // Field is a reference to another field's content
         RefFilename = (1 << 9) // Field is a reference to a files name

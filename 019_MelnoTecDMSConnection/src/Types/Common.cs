@@ -22,6 +22,8 @@ namespace MelnoTec.DMS.Connection.Types
         NoConnectionLevel1 = 2,
         NoConnectionLevel2 = 3,
         NoConnection = 4,
+        NotInitialized = 5,
+        DisconnectedInactivity = 6,
     };
 
     /// <summary>
@@ -349,6 +351,7 @@ namespace MelnoTec.DMS.Connection.Types
 
         Optional = 1, // Field is optional
         PerVersion = 2, // Field value is unique per version
+        AlwaysCopy = 1 << 2, // Field value is copied into new entries, not kept from an existing one
 
         /// <summary>
         /// RefField and RefFilename start at bit 8, keeping bits 2 to 7 apart from them.
