@@ -375,10 +375,20 @@ namespace DevExpress.XtraRichEdit
 
     public enum RichEditViewType { Simple, Draft, PrintLayout }
 
-    public enum DocumentFormat { Undefined, PlainText, Rtf, Html, OpenXml, Mht, WordML, Doc, OpenDocument, ePub, FlatOpc, Doct, Dotx, Dotm, Docm, Dot }
+    public struct DocumentFormat
+    {
+        public DocumentFormat(int value) { Value = value; }
+        public int Value { get; }
+        public static readonly DocumentFormat Undefined = new DocumentFormat(0), PlainText = new DocumentFormat(1), Rtf = new DocumentFormat(2), Html = new DocumentFormat(3), OpenXml = new DocumentFormat(4), Mht = new DocumentFormat(5), WordML = new DocumentFormat(6), OpenDocument = new DocumentFormat(7), Doc = new DocumentFormat(9);
+        public override bool Equals(object obj) => obj is DocumentFormat other && other.Value == Value;
+        public override int GetHashCode() => Value;
+        public static bool operator ==(DocumentFormat a, DocumentFormat b) => a.Value == b.Value;
+        public static bool operator !=(DocumentFormat a, DocumentFormat b) => a.Value != b.Value;
+    }
 
     public interface IRichEditDocumentServer
     {
+        DevExpress.XtraRichEdit.API.Native.Document Document { get; }
     }
 
     public class RichEditDocumentServer : IRichEditDocumentServer, IDisposable, IServiceProvider
@@ -398,6 +408,7 @@ namespace DevExpress.XtraRichEdit
 
     public class DocumentHelper
     {
+        public static int GetParagraphStart(DevExpress.XtraRichEdit.API.Native.Paragraph paragraph) => paragraph.Range.Start.ToInt();
     }
 }
 
@@ -405,10 +416,16 @@ namespace DevExpress.XtraRichEdit.API.Native
 {
     public class SyntaxHighlightToken
     {
+        public SyntaxHighlightToken(int start, int length, SyntaxHighlightProperties properties) { Start = start; Length = length; Properties = properties; }
+        public int Start { get; }
+        public int Length { get; }
+        public SyntaxHighlightProperties Properties { get; }
     }
 
     public class SyntaxHighlightProperties
     {
+        public System.Drawing.Color? ForeColor { get; set; }
+        public System.Drawing.Color? BackColor { get; set; }
     }
 
     public class MhtDocumentImporterOptions : DevExpress.Office.Import.IImporterOptions
@@ -437,18 +454,25 @@ namespace DevExpress.XtraRichEdit.Commands
     public abstract class RichEditCommand
     {
         public virtual void Execute() { }
+        public RichEditCommand() { }
+        public RichEditCommand(object control) { Control = control; }
+        public object Control { get; }
+        public virtual bool CanExecute() => Control != null;
     }
 
     public class NextPageCommand : RichEditCommand
     {
+        public NextPageCommand(object control) : base(control) { }
     }
 
     public class PreviousPageCommand : RichEditCommand
     {
+        public PreviousPageCommand(object control) : base(control) { }
     }
 
     public class StartOfDocumentCommand : RichEditCommand
     {
+        public StartOfDocumentCommand(object control) : base(control) { }
     }
 
     public enum RichEditCommandId { None, CopySelection }
@@ -476,6 +500,7 @@ namespace DevExpress.XtraRichEdit.Internal
 
     public interface IDocumentImportManagerService
     {
+        void RegisterImporter(object importer);
     }
 }
 
@@ -491,6 +516,12 @@ namespace DevExpress.XtraRichEdit.Model
 {
     public class DocumentModel
     {
+        public DocumentModelInternalApi InternalAPI { get; } = new DocumentModelInternalApi();
+    }
+
+    public class DocumentModelInternalApi
+    {
+        public void LoadDocumentMhtContent(Stream stream, DevExpress.Office.Import.IImporterOptions options) { }
     }
 
     public interface IDocumentModel
@@ -536,6 +567,7 @@ namespace DevExpress.Xpf.RichEdit
         public void ReplaceService<T>(T service) where T : class { services[typeof(T)] = service; }
         readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
         public string Text { get => Document.Text; set => Document.Text = value; }
+        public RichEditViews Views { get; } = new RichEditViews();
     }
 
     public class RichEditUICommand
@@ -545,15 +577,29 @@ namespace DevExpress.Xpf.RichEdit
         public DevExpress.XtraRichEdit.Commands.RichEditCommandId CommandId { get; set; }
     }
 
+    public class RichEditViews
+    {
+        public RichEditView DraftView { get; set; } = new RichEditView();
+        public RichEditView SimpleView { get; set; } = new RichEditView();
+        public RichEditView PrintLayoutView { get; set; } = new RichEditView();
+    }
+
+    public class DocumentSaveOptions
+    {
+        public string CurrentFileName { get; set; } = string.Empty;
+    }
+
     public class RichEditView
     {
         public System.Drawing.Color BackColor { get; set; } = System.Drawing.Color.White;
+        public float ZoomFactor { get; set; } = 1;
     }
 
     public class RichEditControlOptions
     {
         public RulerOptions HorizontalRuler { get; } = new RulerOptions();
         public RulerOptions VerticalRuler { get; } = new RulerOptions();
+        public DocumentSaveOptions DocumentSaveOptions { get; } = new DocumentSaveOptions();
     }
 
     public class RulerOptions
@@ -587,6 +633,8 @@ namespace DevExpress.Spreadsheet
         public void LoadDocument(string fileName) { }
         public List<DefinedName> DefinedNames { get; } = new List<DefinedName>();
         public WorksheetCollection Worksheets { get; } = new WorksheetCollection();
+        public void CreateNewDocument() { DefinedNames.Clear(); Worksheets.Clear(); Worksheets.Add(new Worksheet { Name = "Sheet1" }); }
+        public void Append(Workbook other) { if (other != null) Worksheets.AddRange(other.Worksheets); }
     }
 
     public class DefinedNameConflictResolvingEventArgs : EventArgs
@@ -623,10 +671,32 @@ namespace DevExpress.Xpf.Spreadsheet
 {
     public class SpreadsheetControl : Control
     {
+        public event EventHandler ActiveSheetChanged;
+        public SpreadsheetView ActiveView { get; } = new SpreadsheetView();
+        public event EventHandler<DevExpress.Spreadsheet.DefinedNameConflictResolvingEventArgs> DefinedNameConflictResolving;
+        public DevExpress.Spreadsheet.Workbook Document { get; } = new DevExpress.Spreadsheet.Workbook();
+        public SpreadsheetOptions Options { get; } = new SpreadsheetOptions();
     }
 
     public class SpreadsheetUICommand
     {
+        public static ICommand ViewZoomIn { get; } = new DevExpress.Mvvm.DelegateCommand<object>(_ => { });
+        public static ICommand ViewZoomOut { get; } = new DevExpress.Mvvm.DelegateCommand<object>(_ => { });
+    }
+
+    public class SpreadsheetView
+    {
+        public float ZoomFactor { get; set; } = 1;
+    }
+
+    public class SpreadsheetOptions
+    {
+        public SpreadsheetCopyOptions Copy { get; } = new SpreadsheetCopyOptions();
+    }
+
+    public class SpreadsheetCopyOptions
+    {
+        public bool KeepSourceThemeColors { get; set; }
     }
 }
 

@@ -16,6 +16,10 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public int ToInt() => Offset;
 
+        // Updates of the document that holds this position are not tracked here; the pair brackets a change.
+        public SubDocument BeginUpdateDocument() => null;
+        public void EndUpdateDocument(SubDocument document) { }
+
         public int CompareTo(DocumentPosition other) => Offset.CompareTo(other?.Offset ?? 0);
         public override bool Equals(object obj) => obj is DocumentPosition other && other.Offset == Offset;
         public override int GetHashCode() => Offset;
@@ -55,6 +59,8 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public int Index { get; }
         public DocumentRange Range { get; }
+
+        public int GetParagraphStart() => Range.Start.ToInt();
     }
 
     public class ParagraphCollection : IEnumerable<Paragraph>
@@ -245,5 +251,16 @@ namespace DevExpress.XtraRichEdit.API.Native
         public float DefaultTabWidth { get; set; } = 720;
 
         public DevExpress.Office.DocumentUnit Unit { get; set; }
+
+        // The highlighting to show; the plain-text model keeps it and draws nothing.
+        public IList<SyntaxHighlightToken> SyntaxHighlights { get; private set; } = new List<SyntaxHighlightToken>();
+
+        public void ApplySyntaxHighlight(List<SyntaxHighlightToken> tokens) => SyntaxHighlights = tokens ?? new List<SyntaxHighlightToken>();
+
+        public CharacterProperties BeginUpdateCharacters(int start, int length) => DefaultCharacterProperties;
+
+        public CharacterProperties BeginUpdateCharacters(DocumentRange range) => DefaultCharacterProperties;
+
+        public void EndUpdateCharacters(CharacterProperties properties) { }
     }
 }

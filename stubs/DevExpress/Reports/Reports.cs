@@ -147,6 +147,7 @@ namespace DevExpress.XtraPrinting
 
     public class CsvExportOptionsEx : CsvExportOptions
     {
+        public event DevExpress.Export.CustomizeCellEventHandler CustomizeCell;
     }
 
     public abstract class XlExportOptionsBase : ExportOptionsBase
@@ -313,7 +314,7 @@ namespace DevExpress.Xpf.Reports.UserDesigner
     public class SaveFileResult
     {
         public bool Cancelled { get; set; }
-        public object ExistingFileId { get; set; }
+        public string ExistingFileId { get; set; }
         public string ExistingFileLink { get; set; }
         public string Filename { get; set; }
         public object ParentDirectoryId { get; set; }

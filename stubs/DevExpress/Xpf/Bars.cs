@@ -82,6 +82,7 @@ namespace DevExpress.Xpf.Bars
 
     public class BarItemLink : BarItemLinkBase
     {
+        public BarItem Item { get; set; }
     }
 
     public class BarButtonItemLink : BarItemLink
@@ -110,6 +111,7 @@ namespace DevExpress.Xpf.Bars
         public event CancelEventHandler Opening;
         public void ShowPopup(UIElement control) { PlacementTarget = control; IsOpen = true; }
         public void ClosePopup() { IsOpen = false; }
+        public System.Collections.ObjectModel.ObservableCollection<BarItemLinkBase> ItemLinks { get; } = new System.Collections.ObjectModel.ObservableCollection<BarItemLinkBase>();
     }
 
     public class PopupMenuInfo

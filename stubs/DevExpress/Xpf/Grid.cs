@@ -154,6 +154,7 @@ namespace DevExpress.Xpf.Grid
         public DataControlBase DataControl { get; }
         public bool IsRowCellMenuEnabled { get; set; } = true;
         public bool IsEditFormVisible { get; }
+        public int TopRowIndex { get; set; }
     }
 
     public abstract class GridDataViewBase : DataViewBase
@@ -186,6 +187,8 @@ namespace DevExpress.Xpf.Grid
         public void SelectCell(int rowHandle, ColumnBase column) { }
         public GridRuntimeStringCollection RuntimeLocalizationStrings { get; } = new GridRuntimeStringCollection();
         public int TopRowIndex { get; set; }
+        public static readonly DependencyProperty SearchStringProperty = DependencyProperty.Register("SearchString", typeof(string), typeof(TableView));
+        public string SearchString { get => (string)GetValue(SearchStringProperty); set => SetValue(SearchStringProperty, value); }
     }
 
     public class CardView : GridViewBase

@@ -185,6 +185,7 @@ namespace DevExpress.XtraPivotGrid.Localization
 {
     public class PivotGridLocalizer
     {
+        public static PivotGridLocalizer Active { get; set; }
     }
 
     public class PivotGridResLocalizer : PivotGridLocalizer
@@ -365,6 +366,21 @@ namespace DevExpress.Xpf.Scheduling
         public bool AllowAppointmentResize { get => (bool)GetValue(AllowAppointmentResizeProperty); set => SetValue(AllowAppointmentResizeProperty, value); }
         public static readonly DependencyProperty AllowInplaceEditorProperty = DependencyProperty.Register("AllowInplaceEditor", typeof(bool), typeof(SchedulerControl), new PropertyMetadata(true));
         public bool AllowInplaceEditor { get => (bool)GetValue(AllowInplaceEditorProperty); set => SetValue(AllowInplaceEditorProperty, value); }
+        public event AppointmentWindowShowingEventHandler AppointmentWindowShowing;
+        public event CustomAppointmentBackgroundEventHandler CustomAppointmentBackground;
+        public DataSource DataSource { get; set; }
+        public DayOfWeek FirstDayOfWeek { get; set; }
+        public event GotoDateWindowShowingEventHandler GotoDateWindowShowing;
+        public DevExpress.XtraScheduler.SchedulerGroupType GroupType { get; set; }
+        public SchedulerOptionsWindows OptionsWindows { get; } = new SchedulerOptionsWindows();
+        public event PopupMenuShowingEventHandler PopupMenuShowing;
+        public System.Collections.ObjectModel.ObservableCollection<AppointmentItem> SelectedAppointments { get; } = new System.Collections.ObjectModel.ObservableCollection<AppointmentItem>();
+        public static readonly DependencyProperty SelectedIntervalProperty = DependencyProperty.Register("SelectedInterval", typeof(DevExpress.Mvvm.DateTimeRange), typeof(SchedulerControl));
+        public DevExpress.Mvvm.DateTimeRange SelectedInterval { get => (DevExpress.Mvvm.DateTimeRange)GetValue(SelectedIntervalProperty); set => SetValue(SelectedIntervalProperty, value); }
+        public DateTime Start { get; set; }
+        public IList<DevExpress.Mvvm.DateTimeRange> VisibleIntervals { get; } = new List<DevExpress.Mvvm.DateTimeRange>();
+        public event VisibleIntervalsChangedEventHandler VisibleIntervalsChanged;
+        public TimeSpanRange WorkTime { get; set; }
     }
 
     public class GotoDateViewModel
@@ -383,10 +399,21 @@ namespace DevExpress.Xpf.Scheduling
 
     public class AppointmentMappings
     {
+        public Mapping AllDay { get; set; }
+        public Mapping Description { get; set; }
+        public Mapping End { get; set; }
+        public Mapping Id { get; set; }
+        public Mapping LabelId { get; set; }
+        public Mapping Start { get; set; }
+        public Mapping Subject { get; set; }
+        public Mapping Location { get; set; }
     }
 
     public class AppointmentLabelMappings
     {
+        public Mapping Color { get; set; }
+        public Mapping Id { get; set; }
+        public Mapping Caption { get; set; }
     }
 
     public class AppointmentWindowShowingEventArgs : DevExpress.Xpf.Core.CancelRoutedEventArgs
@@ -423,6 +450,8 @@ namespace DevExpress.Xpf.Scheduling
 
     public class VisibleIntervalsChangedEventArgs : EventArgs
     {
+        public IList<DateTime> VisibleDates { get; set; } = new List<DateTime>();
+        public IList<DevExpress.Mvvm.DateTimeRange> VisibleIntervals { get; set; } = new List<DevExpress.Mvvm.DateTimeRange>();
     }
 
     public delegate void VisibleIntervalsChangedEventHandler(object sender, VisibleIntervalsChangedEventArgs e);
@@ -431,6 +460,22 @@ namespace DevExpress.Xpf.Scheduling
 
     public struct TimeSpanRange
     {
+        public TimeSpanRange(TimeSpan start, TimeSpan end) { Start = start; End = end; }
+        public TimeSpan Start { get; }
+        public TimeSpan End { get; }
+    }
+
+    public class SchedulerOptionsWindows
+    {
+        public Type GotoDateWindowType { get; set; }
+        public Type AppointmentWindowType { get; set; }
+    }
+
+    public class Mapping
+    {
+        public Mapping() { }
+        public Mapping(string fieldName) { FieldName = fieldName; }
+        public string FieldName { get; set; }
     }
 }
 
@@ -465,18 +510,6 @@ namespace DevExpress.Xpf.Scheduling.VisualData
 namespace DevExpress.XtraScheduler
 {
     public enum SchedulerGroupType { None, Date, Resource }
-
-    public class Appointment
-    {
-    }
-
-    public class AppointmentBaseCollection : List<Appointment>
-    {
-    }
-
-    public class SchedulerStorage
-    {
-    }
 
     public enum AppointmentType { Normal, Pattern, Occurrence, ChangedOccurrence, DeletedOccurrence }
 }
@@ -527,6 +560,7 @@ namespace DevExpress.Xpf.Map
     public class MapOptions
     {
         public bool UseSprings { get; set; } = true;
+        public event RoutedEventHandler Loaded;
     }
 }
 
