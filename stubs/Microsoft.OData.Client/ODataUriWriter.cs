@@ -198,7 +198,11 @@ namespace Microsoft.OData.Client
 
         private string WriteMember(MemberExpression m)
         {
-            if (m.Expression is ParameterExpression)
+            // A member of the row, also when the row is first cast to its actual type.
+            var target = m.Expression;
+            while (target is UnaryExpression u && (u.NodeType == ExpressionType.Convert || u.NodeType == ExpressionType.TypeAs))
+                target = u.Operand;
+            if (target is ParameterExpression)
                 return m.Member.Name;
             if (m.Member.DeclaringType == typeof(string) && m.Member.Name == nameof(string.Length))
                 return "length(" + WriteFilter(m.Expression) + ")";

@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading;
+using System.Threading.Tasks;
+using MelnoTec.Common;
+using MelnoTec.ERP.Connection;
+using MelnoTec.ERP.Connection.ServerREST;
+using Xunit;
+using si = MelnoTec.ERP.Connection.ServerV2;
+
+namespace Program.Tests.ERP
+{
+    /// <summary>
+    /// The ERP client's jobs through ERPConnection as 021 and 026 create it (InitializeAPI,
+    /// ERPServerRESTConnection, InitializeSession), against the ERP server stand-in
+    /// (stubs/ErpServer) started in-process on a free port of 127.0.0.1.
+    /// </summary>
+    public class ErpConnectionTests : IDisposable
+    {
+        private const int ContactsRef = 100;
+        private readonly ErpServer.Server m_server;
+        private readonly List<ERPConnection> m_connections = new List<ERPConnection>();
+
+        public ErpConnectionTests()
+        {
+            m_server = new ErpServer.Server(new ErpServer.Store());
+            m_server.Start();
+            ERPConnection.InitializeAPI("WeldaVik");
+        }
+
+        public void Dispose()
+        {
+            m_connections.ForEach(c => c.Dispose());
+            m_server.Dispose();
+        }
+
+        private class ConnectionInfo : IERPServerRESTConnectionInfo
+        {
+            public string ConnectionUri { get; set; }
+            public string SessionID { get; set; }
+            public string Token { get; set; }
+            public bool AddCredentials => false;
+            public string UserName => "alice";
+            public string Password => null;
+        }
+
+        private ERPServerRESTConnection Connect()
+        {
+            var c = new ERPServerRESTConnection(new ConnectionInfo { ConnectionUri = m_server.BaseUri.ToString().TrimEnd('/'), SessionID = "erp-session", Token = "erp-token" });
+            m_connections.Add(c);
+            c.InitializeSession();
+            return c;
+        }
+
+        private class RecordingStatus : DummyProgressStatus
+        {
+            public ConcurrentQueue<double> Values { get; } = new ConcurrentQueue<double>();
+            public override void Status(double val, string line1, string line2, bool force) => Values.Enqueue(val);
+        }
+
+        [Fact]
+        public void InitializeSession_ReadsTheServer_AndRefusesAWrongApiVersionOrKey()
+        {
+            var c = Connect();
+            Assert.Equal(74u, c.ServerAPI);
+            Assert.Equal("ErpServer", c.ServerConfiguration["serverName"]);
+
+            m_server.Store.ApiVersion = 70;
+            var ex = Assert.Throws<ERPRESTInitException>(() => Connect());
+            Assert.Contains("ERP-Serverversion", ex.Message);
+
+            m_server.Store.ApiVersion = 74;
+            ERPConnection.InitializeAPI("SomeoneElse");
+            Assert.Throws<ERPRESTInitException>(() => Connect());
+        }
+
+        [Fact]
+        public void Calls_WithAWrongToken_AreRefused()
+        {
+            var c = new ERPServerRESTConnection(new ConnectionInfo { ConnectionUri = m_server.BaseUri.ToString(), SessionID = "erp-session", Token = "wrong" });
+            m_connections.Add(c);
+            var ex = Assert.ThrowsAny<ERPException>(() => c.InitializeSession());
+            Assert.Equal(RequestResultType.NotAuthenticated, ex.Type);
+        }
+
+        [Fact]
+        public void Navigation_GivesApplicationsViewGroupsViewsAndTheirStructure()
+        {
+            var c = Connect();
+            var app = Assert.Single(c.GetApplications(null));
+            Assert.Equal("crm", app.Name);
+
+            var group = Assert.Single(c.GetChildViewGroups(10, null));
+            Assert.Equal("Kontakte", group.DisplayName);
+
+            var view = Assert.Single(c.GetViews(group.ViewId.Value));
+            Assert.Equal(ContactsRef, view.Actions.ViewRef);
+            Assert.Equal(new[] { "Name", "City", "Revenue", "Since", "Active" }, view.Info.ViewColumns.Select(col => col.FieldName));
+            Assert.Equal(ERPStorageType.Decimal, view.Info.ViewColumns[2].StorageType);
+
+            var structure = c.GetViewStructure();
+            Assert.Equal(2, structure.ViewGroups.Length);
+            Assert.Equal("Kontakte", Assert.Single(structure.Views).Name);
+
+            var path = c.GetViewGroupPath(view.Id, out var pathApp);
+            Assert.Equal("crm", pathApp.Name);
+            Assert.Equal("CRM", Assert.Single(path).DisplayName);
+        }
+
+        [Fact]
+        public void GridRows_AreQueriedThroughTheQueryable()
+        {
+            var c = Connect();
+            var view = c.GetViews(20).Single();
+            var result = c.GetViewQuerable(view.Info, view.Actions.ViewRef);
+            var rows = result.Queryable;
+
+            Assert.Equal(3, rows.Count());
+
+            var rowType = rows.ElementType;
+            var p = Expression.Parameter(typeof(ERPViewEntity), "e");
+            var cityIs = Expression.Lambda<Func<ERPViewEntity, bool>>(
+                Expression.Equal(Expression.Property(Expression.Convert(p, rowType), "City"), Expression.Constant("Hamburg")), p);
+            var hamburg = Assert.Single(rows.Where(cityIs).ToList());
+            Assert.Equal(2, hamburg.__Id);
+            Assert.Equal(300m, rowType.GetProperty("Revenue").GetValue(hamburg));
+            Assert.Equal(new DateTime(2021, 1, 15), rowType.GetProperty("Since").GetValue(hamburg));
+
+            var page = rows.Where(e => e.__Id > 1).OrderByDescending(e => e.__Id).Skip(1).Take(1).ToList();
+            Assert.Equal(2, Assert.Single(page).__Id);
+
+            // A quote in a value survives the query string.
+            var name = Expression.Lambda<Func<ERPViewEntity, bool>>(
+                Expression.Call(Expression.Property(Expression.Convert(p, rowType), "Name"), typeof(string).GetMethod("StartsWith", new[] { typeof(string) }), Expression.Constant("O'B")), p);
+            Assert.Equal(3, Assert.Single(rows.Where(name).ToList()).__Id);
+        }
+
+        [Fact]
+        public void Dialog_NewEntity_Save_AndRead()
+        {
+            var c = Connect();
+            var notified = new ManualResetEventSlim();
+            c.Notifications += (s, e) =>
+            {
+                if (e.Notifications.Any(n => n.Type == NotificationType.ViewDataChanged && n.Values["viewRef"] == "100"))
+                    notified.Set();
+            };
+
+            var dialog = c.GetDialog(ContactsRef);
+            Assert.Equal("Kontakte", dialog.Title);
+            Assert.Equal(5, dialog.Fields.Length);
+
+            var entity = c.GetNewEntity(ContactsRef);
+            Assert.Equal(0, entity.Id);
+            Assert.Equal("Berlin", entity.GetProperties<ERPEntityStringProperty>("City").Single().Value);
+            Assert.True(entity.GetProperties<ERPEntityBooleanProperty>("Active").Single().Value);
+            entity.GetProperties<ERPEntityStringProperty>("Name").Single().Value = "Neu AG";
+            entity.GetProperties<ERPEntityDecimalProperty>("Revenue").Single().Value = 99.5m;
+
+            var saved = c.SaveEntities(ContactsRef, entity).Result.Single();
+            Assert.Equal(4, saved.Id);
+            Assert.True(notified.Wait(5000));
+
+            var read = c.GetEntities(ContactsRef, saved.Id).Single();
+            Assert.Equal("Neu AG", read.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
+            Assert.Equal(99.5m, read.GetProperties<ERPEntityDecimalProperty>("Revenue").Single().Value);
+
+            read.GetProperties<ERPEntityStringProperty>("City").Single().Value = "Köln";
+            c.SaveEntities(ContactsRef, read).Wait();
+            Assert.Equal("Köln", c.GetEntities(ContactsRef, saved.Id).Single().GetProperties<ERPEntityStringProperty>("City").Single().Value);
+        }
+
+        [Fact]
+        public void NamedLock_ExcludesOthers_UntilItIsReleased()
+        {
+            var c = Connect();
+            var held = c.AcquireNamedLock("export", exclusive: true);
+
+            var ex = Assert.Throws<ERPException>(() => c.AcquireNamedLock("export"));
+            Assert.Equal(RequestResultType.AlreadyLocked, ex.Type);
+
+            held.Dispose();
+            EntryLock again = null;
+            for (int i = 0; i < 50 && again == null; i++)
+            {
+                try { again = c.AcquireNamedLock("export"); }
+                catch (ERPException) { Thread.Sleep(100); }
+            }
+            Assert.NotNull(again);
+            // A shared lock admits a second shared holder.
+            c.AcquireNamedLock("export").Dispose();
+        }
+
+        [Fact]
+        public async Task ImportData_RunsAsABackgroundJob_WithProgress()
+        {
+            var c = Connect();
+            var status = new RecordingStatus();
+            await c.ImportData("contacts", ContactsRef, new[] { "Name", "City", "Revenue" },
+                new[] { new[] { "Alpha", "Bonn", "10.5" }, new[] { "Beta", "Kiel", "20" } }, status);
+
+            var view = c.GetViews(20).Single();
+            Assert.Equal(5, c.GetViewQuerable(view.Info, view.Actions.ViewRef).Queryable.Count());
+            Assert.Contains(100.0, status.Values);
+
+            // A column the table lacks fails the job with the server's error.
+            var failing = c.ImportData("contacts", ContactsRef, new[] { "Nope" }, new[] { new[] { "x" } });
+            var ex = await Assert.ThrowsAsync<ERPException>(() => failing);
+            Assert.Equal(RequestResultType.InvalidImportData, ex.Type);
+        }
+
+        [Fact]
+        public void Mapping_ClientAndWireTypes_BothWays()
+        {
+            var c = Connect();
+            var entity = new ERPEntity
+            {
+                Id = 7,
+                State = EntityState.Edit,
+                Properties = new System.Collections.ObjectModel.ObservableCollection<ERPEntityPropertyBase>
+                {
+                    new ERPEntityStringProperty { FieldName = "Name", Type = ERPStorageType.String, Value = "X" },
+                    new ERPEntityIntegerProperty { FieldName = "Count", Type = ERPStorageType.Integer, Value = 3 },
+                    new ERPEntityDateTimeProperty { FieldName = "Since", Type = ERPStorageType.DateTime, Value = new DateTime(2020, 2, 29) },
+                }
+            };
+            var wire = c.MapTo<ERPEntity, si::ERPEntity>(entity);
+            Assert.Equal(7, wire.Id);
+            Assert.Equal(si::EntityState.Edit, wire.State);
+            Assert.Equal("3", wire.Properties.Single(p => p.FieldName == "Count").Value);
+            var back = c.MapTo<si::ERPEntity, ERPEntity>(wire);
+            Assert.Equal(new DateTime(2020, 2, 29), back.GetProperties<ERPEntityDateTimeProperty>("Since").Single().Value);
+            Assert.Equal("X", back.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
+
+            var iface = new MgmtInterface
+            {
+                Id = 3, Name = "ext", Type = MgmtInterfaceType.ExtReference, State = MgmtChangeState.Edit,
+                Fields = new[] { new MgmtInterfaceField { FieldName = "a", Type = ERPDataType.Text, StorageType = ERPStorageType.String, Mandatory = true } }
+            };
+            var wireIface = c.MapTo<MgmtInterface, si::MgmtInterface>(iface);
+            Assert.Equal(si::MgmtChangeState.Edit, wireIface.State);
+            var backIface = c.MapTo<si::MgmtInterface, MgmtInterface>(wireIface);
+            Assert.Equal("ext", backIface.Name);
+            Assert.True(Assert.Single(backIface.Fields).Mandatory);
+            Assert.Equal(ERPDataType.Text, backIface.Fields[0].Type);
+        }
+    }
+}
