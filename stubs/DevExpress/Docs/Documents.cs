@@ -593,6 +593,9 @@ namespace DevExpress.Xpf.RichEdit
     {
         public System.Drawing.Color BackColor { get; set; } = System.Drawing.Color.White;
         public float ZoomFactor { get; set; } = 1;
+        public DevExpress.Portable.PortablePadding Padding { get; set; }
+        public int PageCount { get; set; } = 1;
+        public event EventHandler PageCountChanged;
     }
 
     public class RichEditControlOptions
@@ -625,6 +628,7 @@ namespace DevExpress.Spreadsheet
     public class WorksheetCollection : List<Worksheet>
     {
         public Worksheet ActiveWorksheet { get; set; }
+        public Worksheet this[string name] => this.FirstOrDefault(w => w.Name == name);
     }
 
     public class Workbook : IDisposable

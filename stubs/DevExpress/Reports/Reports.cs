@@ -317,7 +317,7 @@ namespace DevExpress.Xpf.Reports.UserDesigner
         public string ExistingFileId { get; set; }
         public string ExistingFileLink { get; set; }
         public string Filename { get; set; }
-        public object ParentDirectoryId { get; set; }
+        public string ParentDirectoryId { get; set; }
     }
 }
 

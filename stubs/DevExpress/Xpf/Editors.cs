@@ -169,7 +169,7 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
-    public class SpinEdit : TextEdit
+    public class SpinEdit : ButtonEdit
     {
         public static readonly DependencyProperty EditValueTypeProperty = DependencyProperty.Register("EditValueType", typeof(Type), typeof(SpinEdit));
         public Type EditValueType { get => (Type)GetValue(EditValueTypeProperty); set => SetValue(EditValueTypeProperty, value); }

@@ -561,6 +561,8 @@ namespace DevExpress.Xpf.Map
     {
         public bool UseSprings { get; set; } = true;
         public event RoutedEventHandler Loaded;
+        public void Zoom(double zoomLevel) { ZoomLevel = zoomLevel; }
+        public double ZoomLevel { get; set; } = 1;
     }
 }
 
