@@ -1,0 +1,24 @@
+using MelnoTec.Common.WPF;
+using Xunit;
+
+namespace Program.Tests.WPF
+{
+    public class IconsTests
+    {
+        [Fact]
+        public void RegisteredIconsAreFoundByNameAndAlternativeName()
+        {
+            Assert.True(Icons.SystemIcons.ContainsKey(MelnoTec.SME.Icon.ExclamationMark));
+
+            var icon = new IconInfo("h018.test") { AlternativeNames = new[] { "h018.alias" }, Path = "M 0,0 L 1,1" };
+            Icons.RegisterCustomIcon(icon);
+            Assert.Same(icon, Icons.CustomIcons["h018.test"]);
+            Assert.Same(icon, Icons.CustomIconsAlternativeName["h018.alias"]);
+
+            // A second icon under the same name replaces the first.
+            var replacement = new IconInfo("h018.test");
+            Icons.RegisterCustomIcon(replacement);
+            Assert.Same(replacement, Icons.CustomIcons["h018.test"]);
+        }
+    }
+}
