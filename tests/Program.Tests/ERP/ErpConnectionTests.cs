@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
+using LinqExpression = System.Linq.Expressions.Expression;
 using System.Threading;
 using System.Threading.Tasks;
 using MelnoTec.Common;
@@ -121,9 +121,9 @@ namespace Program.Tests.ERP
             Assert.Equal(3, rows.Count());
 
             var rowType = rows.ElementType;
-            var p = Expression.Parameter(typeof(ERPViewEntity), "e");
-            var cityIs = Expression.Lambda<Func<ERPViewEntity, bool>>(
-                Expression.Equal(Expression.Property(Expression.Convert(p, rowType), "City"), Expression.Constant("Hamburg")), p);
+            var p = LinqExpression.Parameter(typeof(ERPViewEntity), "e");
+            var cityIs = LinqExpression.Lambda<Func<ERPViewEntity, bool>>(
+                LinqExpression.Equal(LinqExpression.Property(LinqExpression.Convert(p, rowType), "City"), LinqExpression.Constant("Hamburg")), p);
             var hamburg = Assert.Single(rows.Where(cityIs).ToList());
             Assert.Equal(2, hamburg.__Id);
             Assert.Equal(300m, rowType.GetProperty("Revenue").GetValue(hamburg));
@@ -133,8 +133,8 @@ namespace Program.Tests.ERP
             Assert.Equal(2, Assert.Single(page).__Id);
 
             // A quote in a value survives the query string.
-            var name = Expression.Lambda<Func<ERPViewEntity, bool>>(
-                Expression.Call(Expression.Property(Expression.Convert(p, rowType), "Name"), typeof(string).GetMethod("StartsWith", new[] { typeof(string) }), Expression.Constant("O'B")), p);
+            var name = LinqExpression.Lambda<Func<ERPViewEntity, bool>>(
+                LinqExpression.Call(LinqExpression.Property(LinqExpression.Convert(p, rowType), "Name"), typeof(string).GetMethod("StartsWith", new[] { typeof(string) }), LinqExpression.Constant("O'B")), p);
             Assert.Equal(3, Assert.Single(rows.Where(name).ToList()).__Id);
         }
 
