@@ -312,7 +312,7 @@ namespace MelnoTec.DMS.App.Connect
                 {
                     try
                     {
-                        m_connection.Login(ConsoleProgressStatus.Instance, string.Empty, string.Empty);
+                        m_connection.Login(ConsoleProgressStatus.Instance, string.Empty, string.Empty, null);
                         // this will fail, but we are still logged:
                     }
                     catch (Exception)

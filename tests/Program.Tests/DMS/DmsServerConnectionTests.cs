@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using MelnoTec.Common;
+using MelnoTec.DMS.Connection;
+using MelnoTec.DMS.Connection.Types;
+using OtpNet;
+using Xunit;
+using Server = DmsServer;
+
+namespace Program.Tests.DMS
+{
+    /// <summary>
+    /// The DMS client's jobs, each through DMSConnectionFactory.GetConnection against the DMS
+    /// server stand-in (stubs/DmsServer) started in-process on a free port of 127.0.0.1.
+    /// </summary>
+    public class DmsServerConnectionTests : IDisposable
+    {
+        private const string BobKey = "JBSWY3DPEHPK3PXPJBSWY3DPEHPK3PXP";
+        private readonly Server.Server m_server;
+        private readonly List<DMSConnection> m_connections = new List<DMSConnection>();
+        private readonly Server.Group m_staff;
+
+        public DmsServerConnectionTests()
+        {
+            var store = new Server.Store { ServerName = "Archive", Version = "4.5.2.0" };
+            var alice = store.AddUser("alice", "alice-pw", "Alice Meier");
+            var bob = store.AddUser("bob", "bob-pw", "Bob Schulz");
+            bob.SecondFactorRequired = true;
+            bob.SecondFactorKey = BobKey;
+            var carol = store.AddUser("carol", "carol-pw", "Carol Brandt");
+            m_staff = store.AddGroup("Staff", alice, bob, carol);
+            store.Grant(Server.Store.RootFolderId, m_staff.Id, Server.Credential.ReadFolder | Server.Credential.ModifyFolder | Server.Credential.Read
+                | Server.Credential.Write | Server.Credential.Create | Server.Credential.Delete | Server.Credential.Version);
+            store.Grant(Server.Store.RootFieldGroupId, m_staff.Id, Server.Credential.ModifyFields);
+            m_server = new Server.Server(store);
+            m_server.Start();
+        }
+
+        public void Dispose()
+        {
+            m_connections.ForEach(c => c.Dispose());
+            m_server.Dispose();
+        }
+
+        private Server.Store Store => m_server.Store;
+
+        private static IProgressStatus Progress => DummyProgressStatus.Instance;
+
+        private DMSConnection Connect()
+        {
+            var c = DMSConnectionFactory.GetConnection(m_server.BaseUri.ToString(), "Archive", null, null);
+            m_connections.Add(c);
+            return c;
+        }
+
+        private DMSConnection LoggedIn(string user = "alice")
+        {
+            var c = Connect();
+            c.Login(Progress, user, user + "-pw", null);
+            return c;
+        }
+
+        /// <summary>The exception a call ends with, unwrapped from the task it ran in.</summary>
+        private static T Fails<T>(Action call) where T : Exception
+        {
+            var ex = Record.Exception(call);
+            while (ex is AggregateException || ex is TargetInvocationException)
+                ex = ex.InnerException;
+            return Assert.IsAssignableFrom<T>(ex);
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        private static byte[] Md5(byte[] data)
+        {
+            using (var md5 = MD5.Create())
+                return md5.ComputeHash(data);
+        }
+
+        private string Upload(DMSConnection c, string parent, string name, string text, FieldData[] metadata = null) =>
+            c.CreateFile(Progress, parent, name, new MemoryStream(Encoding.UTF8.GetBytes(text)), metadata ?? new FieldData[0]);
+
+        private string Download(DMSConnection c, string id, string version = "000.000.000.000")
+        {
+            var hash = version == "000.000.000.000" ? c.GetFile(id).Hash : c.GetVersions(new[] { id + "@" + version }).Single().Hash;
+            var ms = new MemoryStream();
+            c.DownloadToStream(Progress, id, version, ms, UtilityFunctions.FromHexString(hash));
+            return Encoding.UTF8.GetString(ms.ToArray());
+        }
+
+        private string[] Names(DMSConnection c, string parent) =>
+            c.GetChildEntries(parent, FileSystemEntryType.Folder | FileSystemEntryType.File).Entries.Select(e => e.Name).OrderBy(n => n).ToArray();
+
+        [Fact]
+        public void Login_ReadsServerAndSession()
+        {
+            var c = LoggedIn();
+
+            Assert.True(c.Connected);
+            Assert.Equal(Store.ServerId, c.ConnectionId);
+            Assert.Equal("4.5.2.0", ((ServerConnection)c).ServerVersion);
+            Assert.Equal("Alice Meier", c.UserDisplayName);
+            var info = c.GetServerInformation();
+            Assert.Equal("3", info.InformationValues.Single(v => v.Name == "Users").CurrentValue);
+            Assert.Equal("1", info.InformationValues.Single(v => v.Name == "Sessions").CurrentValue);
+        }
+
+        [Fact]
+        public void Login_WithWrongPassword_IsRefused()
+        {
+            var c = Connect();
+
+            var ex = Fails<DMSLoginException>(() => c.Login(Progress, "alice", "wrong", null));
+
+            Assert.Equal(LoginResultType.WrongUsernameOrPassword, ex.Type);
+            Assert.False(c.Connected);
+            Assert.Empty(Store.Sessions);
+        }
+
+        [Fact]
+        public void Login_AsksForTheSecondFactor_WhereTheServerRequiresIt()
+        {
+            var c = Connect();
+
+            Assert.Equal(LoginResultType.SecondFactorRequired, Fails<DMSLoginException>(() => c.Login(Progress, "bob", "bob-pw", null)).Type);
+            Assert.Equal(LoginResultType.InvalidSecondFactor, Fails<DMSLoginException>(() => c.Login(Progress, "bob", "bob-pw", "000000x")).Type);
+            c.Login(Progress, "bob", "bob-pw", new Totp(Base32Encoding.ToBytes(BobKey)).ComputeTotp());
+
+            Assert.True(c.Connected);
+            Assert.Equal("bob", c.UserName);
+        }
+
+        [Fact]
+        public void ChangePassword_TheNewOneLogsIn_TheOldOneNoLonger()
+        {
+            var c = LoggedIn();
+            Assert.Equal(LoginResultType.PasswordTooShort, Fails<DMSLoginException>(() => c.ChangePassword("alice", "alice-pw", "x", null)).Type);
+
+            c.ChangePassword("alice", "alice-pw", "secret-2", null);
+
+            Assert.True(c.Connected);
+            Assert.Single(Store.Sessions);
+            Assert.Equal(LoginResultType.WrongUsernameOrPassword, Fails<DMSLoginException>(() => Connect().Login(Progress, "alice", "alice-pw", null)).Type);
+            var again = Connect();
+            again.Login(Progress, "alice", "secret-2", null);
+            Assert.True(again.Connected);
+        }
+
+        [Fact]
+        public void Disconnect_EndsTheSession()
+        {
+            var c = LoggedIn();
+
+            c.Disconnect(false);
+
+            WaitFor(() => !c.Connected);
+            WaitFor(() => Store.Sessions.Count == 0);
+        }
+
+        [Fact]
+        public void CreateFolder_AndListTheEntries()
+        {
+            var c = LoggedIn();
+
+            var projects = c.CreateFolder(null, new FolderInfo { Name = "Projects" });
+            c.CreateFolder(projects, new FolderInfo { Name = "2024" });
+            Upload(c, projects, "plan.txt", "plan");
+
+            Assert.Equal(new[] { "2024", "plan.txt" }, Names(c, projects));
+            var folder = c.GetFolder(projects);
+            Assert.Equal("Projects", folder.Name);
+            Assert.Equal(1, folder.NumFolders);
+            Assert.Equal(1, folder.NumFiles);
+            Assert.Equal(RequestResultType.FolderExists, Fails<DMSException>(() => c.CreateFolder(null, new FolderInfo { Name = "projects" })).Type);
+        }
+
+        [Fact]
+        public void Upload_Download_Update_AndListTheVersions()
+        {
+            var c = LoggedIn();
+            var folder = c.CreateFolder(null, new FolderInfo { Name = "Letters" });
+
+            var id = Upload(c, folder, "offer.txt", "first draft");
+            Assert.Equal("first draft", Download(c, id));
+            Assert.Equal(Md5(Encoding.UTF8.GetBytes("first draft")), UtilityFunctions.FromHexString(c.GetFile(id).Hash));
+
+            c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = new FieldData[0] });
+            c.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second draft")));
+
+            Assert.Equal("second draft", Download(c, id));
+            var versions = c.GetVersions(new[] { id });
+            Assert.Equal("000.000.001.000", versions.Single().Version);
+            Assert.Equal("first draft", Download(c, id, "000.000.001.000"));
+            Assert.False(c.GetFile(id).OnLastVersion);
+            Assert.Equal(RequestResultType.InvalidVersion, Fails<DMSException>(() => c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = new FieldData[0] })).Type);
+        }
+
+        [Fact]
+        public void Move_Rename_Copy_AndDelete()
+        {
+            var c = LoggedIn();
+            var inbox = c.CreateFolder(null, new FolderInfo { Name = "Inbox" });
+            var done = c.CreateFolder(null, new FolderInfo { Name = "Done" });
+            var id = Upload(c, inbox, "scan.pdf", "pdf");
+
+            c.MoveEntry(id, null, done);
+            c.RenameEntry(id, "invoice.pdf");
+            c.CopyEntries(Progress, new[] { id }, inbox);
+
+            Assert.Equal(new[] { "invoice.pdf" }, Names(c, inbox));
+            Assert.Equal(new[] { "invoice.pdf" }, Names(c, done));
+            Assert.Equal(RequestResultType.FileExists, Fails<DMSException>(() => c.MoveEntry(id, null, inbox)).Type);
+
+            c.DeleteEntries(new[] { id });
+
+            Assert.Empty(Names(c, done));
+            var copy = c.GetChildEntries(inbox, FileSystemEntryType.File).Entries.Single();
+            Assert.Equal("pdf", Download(c, copy.Id));
+        }
+
+        [Fact]
+        public void Lock_KeepsOthersOut_UntilReleased()
+        {
+            var alice = LoggedIn();
+            var carol = LoggedIn("carol");
+            var folder = alice.CreateFolder(null, new FolderInfo { Name = "Contracts" });
+            var id = Upload(alice, folder, "contract.txt", "v1");
+
+            var held = alice.AcquireLock(new[] { id }, false);
+
+            Assert.Equal("alice", carol.GetEntries(new[] { id }).Single().Lock.LockedBy);
+            Assert.Equal(RequestResultType.AlreadyLocked, Fails<DMSException>(() => carol.AcquireLock(new[] { id }, false)).Type);
+            Assert.Null(carol.AcquireLock(new[] { id }, true));
+            Assert.Equal(RequestResultType.AlreadyLocked, Fails<DMSException>(() => carol.UpdateFile(Progress, id, new MemoryStream(new byte[] { 1 }))).Type);
+
+            held.Dispose();
+
+            Assert.Null(carol.GetEntries(new[] { id }).Single().Lock);
+            carol.AcquireLock(new[] { id }, false).Dispose();
+        }
+
+        [Fact]
+        public void MetadataFields_AreWrittenAndRead()
+        {
+            var c = LoggedIn();
+            var group = c.CreateFieldGroup("00000000-0000-4000-a000-000000000001", "Invoice");
+            var number = c.CreateField(group, new MetaField { Name = "Number", Type = "line", Config = "" });
+
+            c.UpdateFieldData(new MetaField { Id = number, Name = "Invoice number", Type = "line", Config = "max=20" });
+            var folder = c.CreateFolder(null, new FolderInfo { Name = "Invoices" });
+            var id = Upload(c, folder, "r-17.pdf", "pdf", new[] { new FieldData { FieldId = number, Data = "R-17" } });
+            var file = c.GetFile(id);
+            file.FieldData = new[] { new FieldData { FieldId = number, Data = "R-18" } };
+            c.ModifyFile(file);
+
+            var field = c.GetFieldData(new[] { number }).Single();
+            Assert.Equal("Invoice number", field.Name);
+            Assert.Equal("max=20", field.Config);
+            Assert.Equal("R-18", c.GetFile(id).FieldData.Single(f => f.FieldId == number).Data);
+            Assert.Equal(RequestResultType.FieldNotExists, Fails<DMSException>(() => Upload(c, folder, "x.pdf", "x", new[] { new FieldData { FieldId = Guid.NewGuid().ToString(), Data = "1" } })).Type);
+        }
+
+        [Fact]
+        public void Search_FindsFilesByNameAndFieldValue()
+        {
+            var c = LoggedIn();
+            var group = c.CreateFieldGroup("00000000-0000-4000-a000-000000000001", "Customer");
+            var name = c.CreateField(group, new MetaField { Name = "Name", Type = "line", Config = "" });
+            var folder = c.CreateFolder(null, new FolderInfo { Name = "Customers" });
+            Upload(c, folder, "letter.txt", "a", new[] { new FieldData { FieldId = name, Data = "Meier GmbH" } });
+            Upload(c, folder, "meier-offer.txt", "b");
+            Upload(c, folder, "other.txt", "c", new[] { new FieldData { FieldId = name, Data = "Schulz AG" } });
+
+            var hits = c.PerformSearch("meier", new Dictionary<string, string>()).ToList();
+
+            Assert.Equal(new[] { "letter.txt", "meier-offer.txt" }, hits.Select(h => h.File.Name).OrderBy(n => n).ToArray());
+            Assert.Single(c.PerformSearch("\"schulz ag\" other", new Dictionary<string, string>()));
+        }
+
+        [Fact]
+        public void Permissions_AreRead_WithTheInheritedRules()
+        {
+            var alice = LoggedIn();
+            var folder = alice.CreateFolder(null, new FolderInfo { Name = "Board" });
+            var carolId = Store.FindUser("carol").Id;
+            Store.Grant(folder, carolId, 0, Server.Credential.Write | Server.Credential.Create);
+            var carol = LoggedIn("carol");
+
+            var mine = alice.GetCredentials(folder);
+            var hers = carol.GetCredentials(folder);
+            var rules = carol.GetCredRules(folder, out bool stop, out bool? hide);
+
+            Assert.Contains(Credential.Write, mine);
+            Assert.Contains(Credential.Read, hers);
+            Assert.DoesNotContain(Credential.Write, hers);
+            Assert.False(stop);
+            var own = rules.Single(r => !r.Inherited);
+            Assert.Equal(carolId, own.Object.Id);
+            Assert.Equal(new[] { Credential.Write, Credential.Create }.OrderBy(x => x), own.Denied.OrderBy(x => x));
+            Assert.Equal(m_staff.Id, rules.Single(r => r.Inherited).Object.Id);
+            Assert.Equal(RequestResultType.PermissionDenied, Fails<DMSException>(() => Upload(carol, folder, "x.txt", "x")).Type);
+        }
+    }
+}
