@@ -101,7 +101,9 @@ namespace Program.Tests.AppConnect
             {
                 lock (added)
                     added.Add(e);
-                raised.Set();
+                // the folder's own "added" may still come in first
+                if (e.ParentId == folder)
+                    raised.Set();
             };
             for (int i = 0; i < 100 && !Listening(); i++)
                 Thread.Sleep(50);
