@@ -150,6 +150,12 @@ namespace MelnoTec.DMS.Connection.Types
         DiskQuotaInformation = 19,
 
         ServerInformation = 20,
+
+        // Names the callers use for the job notifications above
+        Info = JobStarted,
+        UserInteraction = JobHalt,
+        Progress = JobProgress,
+        Error = JobError,
     };
 
     /// <summary>
@@ -240,7 +246,8 @@ namespace MelnoTec.DMS.Connection.Types
         User = 1,
         Group = 2,
         VirtualGroup = 3,
-        Custom = 4
+        Custom = 4,
+        CloudUser = Custom
     };
     #endregion
 
@@ -290,6 +297,14 @@ namespace MelnoTec.DMS.Connection.Types
         Destroy = 1 << 20, // Rights to delete versions
 
         ChangeDMSParameters = 1 << 21, // Rights to change DMS Parameters, e.g. Global features
+
+        // Names the callers use for the rights above
+        READ = Read,
+        ManageFiles = Write,
+        ImportFiles = Create,
+        VersionCreate = Version,
+        PromoteFiles = Archive,
+        CanCreateFolder = ModifyFolder,
     };
     #endregion
 
@@ -327,6 +342,8 @@ namespace MelnoTec.DMS.Connection.Types
         ChildMask = File | Field | FileLink | FolderLink,
         MetadataMask = FieldGroup | Field | DeletedField | InternalField,
         FilesystemMask = Folder | File | FileLink | FolderLink,
+
+        SavedSearch = Field, // Name callers use when listing the metadata fields
     };
     #endregion
 
@@ -352,6 +369,7 @@ namespace MelnoTec.DMS.Connection.Types
         Optional = 1, // Field is optional
         PerVersion = 2, // Field value is unique per version
         AlwaysCopy = 1 << 2, // Field value is copied into new entries, not kept from an existing one
+        ReadOnly = Optional, // Name callers use: a field that need not be filled
 
         /// <summary>
         /// RefField and RefFilename start at bit 8, keeping bits 2 to 7 apart from them.

@@ -8,6 +8,11 @@ namespace MelnoTec.DMS.Connection.Types
     public class MetaField
     {
         /// <summary>
+        /// The type given to a field whose type is not known: a single line of text
+        /// </summary>
+        public const string Lookup = "line";
+
+        /// <summary>
         /// The guid of the metadata field
         /// </summary>
         public string Id { get; set; }
