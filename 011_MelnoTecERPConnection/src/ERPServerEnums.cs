@@ -151,7 +151,12 @@ namespace MelnoTec.ERP.Connection
         Destroy = 22,
         Analyze = 23,
         GetImportTemplate = 24,
-        ViewRefEntry = 25
+        ViewRefEntry = 25,
+        DialogConfig = 26,
+        // Names the import robot uses for the members above
+        ScanImport = Scan,
+        POST_MAIL = Import,
+        A_VIEW_ACTION = View
     }
 
     /// <summary>
@@ -207,7 +212,21 @@ namespace MelnoTec.ERP.Connection
         MailDocument = 16,
         Time = 17,
         DateTime = 18,
-        PhoneNo = 19
+        PhoneNo = 19,
+        Money = 20,
+        Percent = 21,
+        Color = 22,
+        Guid = 23,
+        // Names the importers and the plug-in use for the members above
+        Blob = Document,
+        DocList = Directory,
+        DocumentDirectory = Directory,
+        SubDialog = ExtReference,
+        ExtendedReference = ExtReference,
+        Decimal = DecimalNumber,
+        Integer = IntNumber,
+        String = TextLine,
+        Enumeration = Enum
     }
 
     /// <summary>
@@ -225,6 +244,9 @@ namespace MelnoTec.ERP.Connection
         Decimal = 4,
         Boolean = 5,
         Entity = 6,
+        Blob = 7,
+        // Name the importers use for the member above
+        None = Undefined,
     }
 
     /// <summary>

@@ -14,6 +14,10 @@ namespace MelnoTec.ERP.Connection
         /// </summary>
         Ok = 0,
         /// <summary>
+        /// Name the import robot uses for Ok
+        /// </summary>
+        Success = Ok,
+        /// <summary>
         /// A generic error occured
         /// </summary>
         Failed,

@@ -37,6 +37,11 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Destroy = 22,
         Analyze = 23,
         GetImportTemplate = 24,
-        ViewRefEntry = 25
+        ViewRefEntry = 25,
+        DialogConfig = 26,
+        // Names the import robot uses for the members above
+        ScanImport = Scan,
+        POST_MAIL = Import,
+        A_VIEW_ACTION = View
     }
 }

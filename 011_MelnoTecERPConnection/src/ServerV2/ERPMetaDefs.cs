@@ -30,7 +30,21 @@ namespace MelnoTec.ERP.Connection.ServerV2
         MailDocument = 16,
         Time = 17,
         DateTime = 18,
-        PhoneNo = 19
+        PhoneNo = 19,
+        Money = 20,
+        Percent = 21,
+        Color = 22,
+        Guid = 23,
+        // Names the importers and the plug-in use for the members above
+        Blob = Document,
+        DocList = Directory,
+        DocumentDirectory = Directory,
+        SubDialog = ExtReference,
+        ExtendedReference = ExtReference,
+        Decimal = DecimalNumber,
+        Integer = IntNumber,
+        String = TextLine,
+        Enumeration = Enum
     }
 
     /// <summary>
@@ -79,5 +93,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Decimal = 4,
         Boolean = 5,
         Entity = 6,
+        Blob = 7,
+        // Name the importers use for the member above
+        None = Undefined,
     }
 }
