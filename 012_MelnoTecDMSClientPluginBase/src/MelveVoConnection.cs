@@ -13,7 +13,7 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 	/// Client-side proxy for one server connection: every member is forwarded by action name over
 	/// the link, and server errors come back as ConnectionException or LoginException.
 	/// </summary>
-	public class MelveVoConnection : Connection, IConnectionCallbackHandler
+	public class MelveVoConnection : App.Connect.Connection, IConnectionCallbackHandler
 	{
 		/// <summary>
 		/// Set only by OpenConnectionInt once the server returns a handle, and released in Dispose;
