@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -12,6 +13,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
+using MelnoTec.Common.ResXImport;
 
 namespace ErpServer
 {
@@ -40,6 +42,8 @@ namespace ErpServer
                     return Reply.Error("NotAuthenticated");
                 if (s[1] == "Data" && s.Length >= 6 && s[4] == "odata")
                     return ServeRows(req, s);
+                if (s[1] + "/" + s[2] == "Core/ImportEntities")
+                    return ImportEntities(req.Body);
 
                 var body = req.Body.Length > 0 ? JsonNode.Parse(req.Body) as JsonObject : null;
                 body = body ?? new JsonObject();
@@ -60,6 +64,7 @@ namespace ErpServer
                                 ["views"] = Array(m_store.Views.Select(ViewJson))
                             });
                         case "Core/GetViewGroupPath": return ViewGroupPath((int)body["viewId"]);
+                        case "Core/GetRootProperties": return RootProperties();
                         case "Core/GetDialog": return Dialog(TableOf(body));
                         case "Core/GetNewEntity": return NewEntity(TableOf(body));
                         case "Core/GetEntities": return Entities(TableOf(body), body["ids"]?.AsArray().Select(i => (int)i));
@@ -219,6 +224,36 @@ namespace ErpServer
             });
         }
 
+        /// <summary>
+        /// The root actions and import configurations: per import configuration of a table an
+        /// Import action (4) named after the table, with the configuration as its parameter and
+        /// the table as the reference ImportData is called with; then the store's other root actions.
+        /// </summary>
+        private Reply RootProperties()
+        {
+            var tables = m_store.Tables.Where(t => t.ImportConfigs.Count > 0).ToList();
+            var actions = tables.SelectMany(t => t.ImportConfigs.Select(c => new RootAction { ActionType = 4, ActionName = t.Name, ActionParameter = c.Name, DialogRef = t.Reference }))
+                .Concat(m_store.RootActions);
+            return Json(new JsonObject
+            {
+                ["rootProps"] = new JsonObject
+                {
+                    ["rootActions"] = Array(actions.Select(a => new JsonObject
+                    {
+                        ["actionType"] = a.ActionType,
+                        ["actionName"] = a.ActionName,
+                        ["actionParameter"] = a.ActionParameter,
+                        ["dialogRef"] = a.DialogRef
+                    })),
+                    ["importConfiguration"] = Array(tables.Select(t => new JsonObject
+                    {
+                        ["table"] = t.Name,
+                        ["importConfig"] = Array(t.ImportConfigs.Select(c => new JsonObject { ["type"] = c.Type, ["name"] = c.Name, ["config"] = c.Config }))
+                    }))
+                }
+            });
+        }
+
         #endregion
 
         #region dialogs and entities
@@ -321,7 +356,7 @@ namespace ErpServer
         private Reply ImportData(JsonObject body)
         {
             var table = m_store.Table((int)body["importRef"]);
-            if (table == null)
+            if (table == null || !table.ImportConfigs.Any(c => c.Name == (string)body["importName"]))
                 return Reply.Error("NoImportConfig", (string)body["importName"]);
             var header = body["header"].AsArray().Select(h => (string)h).ToArray();
             var rows = body["data"].AsArray().Select(r => r.AsArray().Select(v => (string)v).ToArray()).ToArray();
@@ -345,6 +380,129 @@ namespace ErpServer
                 return null;
             });
             return new Reply { JobId = jobId };
+        }
+
+        /// <summary>
+        /// Imports a ResX package (the PAC archive that 013's ResXImportFile writes) as a background
+        /// job. Each transaction in it is applied whole or not at all; the job's result gives the
+        /// outcome of each.
+        /// </summary>
+        private Reply ImportEntities(byte[] package)
+        {
+            int jobId = Interlocked.Increment(ref m_nextJobId);
+            RunJob(jobId, () =>
+            {
+                var results = new JsonArray();
+                ResXImportFile file;
+                List<KeyValuePair<string, ResXImportEntity[]>> transactions;
+                try
+                {
+                    file = new ResXImportFile(new MemoryStream(package));
+                    transactions = file.EnumerateEntities().ToList();
+                }
+                catch (Exception ex)
+                {
+                    throw new JobException(36, ex.Message);   // InvalidImportData
+                }
+                using (file)
+                {
+                    for (int i = 0; i < transactions.Count; i++)
+                    {
+                        results.Add(ImportTransaction(file, transactions[i].Key, transactions[i].Value));
+                        Progress(jobId, i + 1, transactions.Count, "import");
+                    }
+                }
+                return Tuple.Create("ImportEntitiesRequestResult", (JsonNode)new JsonObject { ["importResult"] = results });
+            });
+            return new Reply { JobId = jobId };
+        }
+
+        /// <summary>
+        /// Applies the entities of one transaction: values to their columns, documents read from
+        /// the package (their hash checked). Actions that need the server's expressions or
+        /// sub-dialogs are not served by the stand-in and fail the transaction.
+        /// </summary>
+        private JsonObject ImportTransaction(ResXImportFile file, string transactionId, ResXImportEntity[] entities)
+        {
+            var changes = new List<Tuple<Table, int, Dictionary<string, object>, List<Document>>>();
+            try
+            {
+                foreach (var entity in entities)
+                {
+                    var table = m_store.Table(entity.RefId) ?? throw new JobException(21, entity.RefId.ToString(CultureInfo.InvariantCulture));   // InvalidDialogReference
+                    Dictionary<string, object> record;
+                    lock (m_store.Sync)
+                    {
+                        if (entity.CreateNewEntity)
+                            record = table.Columns.ToDictionary(c => c.FieldName, c => c.Default);
+                        else if (entity.EntityId != null && table.Records.TryGetValue(entity.EntityId.Value, out var existing))
+                            record = new Dictionary<string, object>(existing);
+                        else
+                            throw new JobException(5, entity.EntityId?.ToString(CultureInfo.InvariantCulture));   // InvalidId
+                    }
+                    var documents = new List<Document>();
+                    foreach (var action in entity.Actions)
+                    {
+                        if (action is ResXImportAssignValueAction value)
+                        {
+                            var column = table.Column(value.FieldName) ?? throw new JobException(25, value.FieldName);   // InvalidColumnName
+                            try
+                            {
+                                var text = value.Value is DateTime d ? d.ToString("o", CultureInfo.InvariantCulture) : Convert.ToString(value.Value, CultureInfo.InvariantCulture);
+                                record[column.FieldName] = column.Type == StorageType.String ? text : Table.Parse(column, text);
+                            }
+                            catch (FormatException ex)
+                            {
+                                throw new JobException(6, value.FieldName + ": " + ex.Message);   // InvalidData
+                            }
+                        }
+                        else if (action is ResXImportAssignDocumentAction doc)
+                        {
+                            documents.RemoveAll(x => x.FieldName == doc.FieldName);
+                            documents.Add(new Document { FieldName = doc.FieldName, FileName = doc.DefaultFileName + doc.DefaultFileNameExtension, Data = Read(file, doc.FileId) });
+                        }
+                        else if (action is ResXImportAddDocumentToDirectoryAction dirDoc)
+                            documents.Add(new Document { FieldName = dirDoc.FieldName, FileName = dirDoc.DefaultFileName, Data = Read(file, dirDoc.FileId), InDirectory = true });
+                        else
+                            throw new JobException(49, action.GetType().Name + " is not served by the ERP server stand-in");   // InvalidAction
+                    }
+                    changes.Add(Tuple.Create(table, entity.CreateNewEntity ? 0 : entity.EntityId.Value, record, documents));
+                }
+            }
+            catch (Exception ex)
+            {
+                return new JsonObject { ["transactionId"] = transactionId, ["type"] = (ex as JobException)?.Type ?? 36, ["code"] = 0, ["message"] = ex.Message };
+            }
+
+            lock (m_store.Sync)
+            {
+                foreach (var change in changes)
+                {
+                    int id = change.Item2 == 0 ? change.Item1.NextId++ : change.Item2;
+                    change.Item1.Records[id] = change.Item3;
+                    foreach (var doc in change.Item4)
+                    {
+                        doc.TableReference = change.Item1.Reference;
+                        doc.EntityId = id;
+                    }
+                    // A document assigned to a field replaces the one it had; a directory gains one.
+                    m_store.Documents.RemoveAll(x => x.TableReference == change.Item1.Reference && x.EntityId == id && change.Item4.Any(d => d.FieldName == x.FieldName && !d.InDirectory));
+                    m_store.Documents.AddRange(change.Item4);
+                }
+            }
+            foreach (var table in changes.Select(c => c.Item1).Distinct())
+                Send("Notification", new JsonArray(Notification(ViewDataChanged, new JsonObject { ["viewRef"] = table.Reference.ToString(CultureInfo.InvariantCulture) })));
+            return new JsonObject { ["transactionId"] = transactionId, ["type"] = 0, ["code"] = 0 };
+        }
+
+        private static byte[] Read(ResXImportFile file, string fileId)
+        {
+            using (var stream = file.ReadFileVerified(fileId))
+            using (var ms = new MemoryStream())
+            {
+                stream.CopyTo(ms);
+                return ms.ToArray();
+            }
         }
 
         private class JobException : Exception

@@ -57,22 +57,29 @@ namespace ErpServer
         private void Serve(TcpClient client)
         {
             using (client)
+                Serve(client.GetStream());
+        }
+
+        /// <summary>
+        /// Answers the one request on the stream, or keeps it as a session's socket until it ends.
+        /// Another listener on whose address the ERP calls (sme/...) arrive can hand them on here.
+        /// </summary>
+        public void Serve(Stream stream)
+        {
+            try
             {
-                try
-                {
-                    var conn = new Connection(client.GetStream());
-                    var req = HttpRequest.Read(conn);
-                    if (req == null)
-                        return;
-                    if (string.Equals(req.Header("Upgrade"), "websocket", StringComparison.OrdinalIgnoreCase))
-                        m_api.ServeSocket(req, WebSocket.Accept(req, conn));
-                    else
-                        m_api.Handle(req).Write(conn.Stream);
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine("ErpServer: " + ex.Message);
-                }
+                var conn = new Connection(stream);
+                var req = HttpRequest.Read(conn);
+                if (req == null)
+                    return;
+                if (string.Equals(req.Header("Upgrade"), "websocket", StringComparison.OrdinalIgnoreCase))
+                    m_api.ServeSocket(req, WebSocket.Accept(req, conn));
+                else
+                    m_api.Handle(req).Write(conn.Stream);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("ErpServer: " + ex.Message);
             }
         }
 

@@ -38,6 +38,7 @@ namespace ErpServer
         public List<Column> Columns = new List<Column>();
         public Dictionary<int, Dictionary<string, object>> Records = new Dictionary<int, Dictionary<string, object>>();
         public int NextId = 1;
+        public List<ImportConfig> ImportConfigs = new List<ImportConfig>();
 
         public Column Column(string name) => Columns.FirstOrDefault(c => string.Equals(c.FieldName, name, StringComparison.OrdinalIgnoreCase));
 
@@ -55,6 +56,34 @@ namespace ErpServer
                 default: return text;
             }
         }
+    }
+
+    /// <summary>An import configuration of a table: its name, the file type the client reads and the reader's settings.</summary>
+    public class ImportConfig
+    {
+        public string Name;
+        public string Type;
+        public string Config;
+    }
+
+    /// <summary>An action of the root properties that no table's import configuration gives (e.g. an XML translation table).</summary>
+    public class RootAction
+    {
+        public int ActionType;
+        public string ActionName;
+        public string ActionParameter;
+        public int DialogRef;
+    }
+
+    /// <summary>A document an import attached to a field of a record, or added to the field's directory.</summary>
+    public class Document
+    {
+        public int TableReference;
+        public int EntityId;
+        public string FieldName;
+        public string FileName;
+        public byte[] Data;
+        public bool InDirectory;
     }
 
     public class Application
@@ -93,13 +122,15 @@ namespace ErpServer
         public List<ViewGroup> ViewGroups { get; } = new List<ViewGroup>();
         public List<View> Views { get; } = new List<View>();
         public List<Table> Tables { get; } = new List<Table>();
+        public List<RootAction> RootActions { get; } = new List<RootAction>();
+        public List<Document> Documents { get; } = new List<Document>();
 
         /// <summary>Named locks: name to the number of holders and whether one holds it alone.</summary>
         public Dictionary<string, Tuple<int, bool>> NamedLocks { get; } = new Dictionary<string, Tuple<int, bool>>();
 
         public readonly object Sync = new object();
 
-        /// <summary>A store with one application "crm": a group "Kontakte" with the view of table 100.</summary>
+        /// <summary>A store with one application "crm": a group "Kontakte" with the view of table 100, which has a CSV import "Kontakte".</summary>
         public Store()
         {
             var contacts = new Table { Reference = 100, Name = "contacts", DisplayName = "Kontakte" };
@@ -108,6 +139,7 @@ namespace ErpServer
             contacts.Columns.Add(new Column { FieldName = "Revenue", DisplayName = "Umsatz", Type = StorageType.Decimal, Default = 0m });
             contacts.Columns.Add(new Column { FieldName = "Since", DisplayName = "Kunde seit", Type = StorageType.DateTime });
             contacts.Columns.Add(new Column { FieldName = "Active", DisplayName = "Aktiv", Type = StorageType.Boolean, Default = true });
+            contacts.ImportConfigs.Add(new ImportConfig { Name = "Kontakte", Type = ".csv" });
             Tables.Add(contacts);
             Add(contacts, "Müller GmbH", "Berlin", 1200.50m, new DateTime(2019, 4, 1, 0, 0, 0, DateTimeKind.Utc), true);
             Add(contacts, "Schmidt KG", "Hamburg", 300m, new DateTime(2021, 1, 15, 0, 0, 0, DateTimeKind.Utc), true);

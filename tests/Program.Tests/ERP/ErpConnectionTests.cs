@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using LinqExpression = System.Linq.Expressions.Expression;
 using System.Threading;
 using System.Threading.Tasks;
 using MelnoTec.Common;
+using MelnoTec.Common.ResXImport;
 using MelnoTec.ERP.Connection;
 using MelnoTec.ERP.Connection.ServerREST;
 using Xunit;
@@ -199,7 +201,11 @@ namespace Program.Tests.ERP
         {
             var c = Connect();
             var status = new RecordingStatus();
-            await c.ImportData("contacts", ContactsRef, new[] { "Name", "City", "Revenue" },
+            // The table's import configuration and its Import action, found as 021's data file import finds them.
+            var root = c.GetRootProperties();
+            var config = root.ImportConfiguration.Single(t => t.Table == "contacts").ImportConfig.Single();
+            var action = root.RootActions.Single(a => a.ActionType == ERPActionType.POST_MAIL && a.ActionName == "contacts" && a.ActionParameter == config.Name);
+            await c.ImportData(config.Name, action.DialogRef, new[] { "Name", "City", "Revenue" },
                 new[] { new[] { "Alpha", "Bonn", "10.5" }, new[] { "Beta", "Kiel", "20" } }, status);
 
             var view = c.GetViews(20).Single();
@@ -207,9 +213,58 @@ namespace Program.Tests.ERP
             Assert.Contains(100.0, status.Values);
 
             // A column the table lacks fails the job with the server's error.
-            var failing = c.ImportData("contacts", ContactsRef, new[] { "Nope" }, new[] { new[] { "x" } });
+            var failing = c.ImportData(config.Name, ContactsRef, new[] { "Nope" }, new[] { new[] { "x" } });
             var ex = await Assert.ThrowsAsync<ERPException>(() => failing);
             Assert.Equal(RequestResultType.InvalidImportData, ex.Type);
+        }
+
+        [Fact]
+        public async Task ImportEntities_SendsAResXPackage_AndGetsAResultPerTransaction()
+        {
+            var c = Connect();
+            var created = new ResXImportEntity { RefId = ContactsRef, CreateNewEntity = true };
+            var scan = new ResXImportAssignDocumentAction { FieldName = "Scan", DefaultFileName = "brief", DefaultFileNameExtension = ".pdf" };
+            created.Actions.AddRange(new ResXImportAction[]
+            {
+                new ResXImportAssignValueAction { FieldName = "Name", Value = "Gamma" },
+                new ResXImportAssignValueAction { FieldName = "Revenue", Value = 12.5m },
+                scan
+            });
+            var changed = new ResXImportEntity { RefId = ContactsRef, EntityId = 1 };
+            changed.Actions.AddRange(new ResXImportAction[]
+            {
+                new ResXImportAssignValueAction { FieldName = "City", Value = "Bonn" },
+                new ResXImportAssignValueAction { FieldName = "Nope", Value = "x" }
+            });
+
+            // Written as 021's ImportService and 026's ViewUploader write it: one transaction per collection.
+            // Closing the writer stops at 005's hidden string (README, 005); the package is whole after SaveTo
+            // and the writer keeps it open, hence FileShare.ReadWrite.
+            var package = Path.GetTempFileName();
+            var writer = new ResXImportFile();
+            writer.AddEntities("t1", new[] { created }, new Dictionary<ResXImportAction, byte[]> { [scan] = new byte[] { 37, 80, 68, 70 } });
+            writer.AddEntities("t2", new[] { changed }, new Dictionary<ResXImportAction, byte[]>());
+            writer.SaveTo(package);
+
+            var status = new RecordingStatus();
+            ResXImportResult[] results;
+            using (var stream = new FileStream(package, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                results = await c.ImportEntities(stream, status);
+
+            Assert.Equal(RequestResultType.Success, results.Single(r => r.TransactionId == "t1").Type);
+            var failed = results.Single(r => r.TransactionId == "t2");
+            Assert.Equal(RequestResultType.InvalidColumnName, failed.Type);
+            Assert.IsType<ERPException>(failed.Exception);
+            Assert.Contains(100.0, status.Values);
+
+            var gamma = c.GetEntities(ContactsRef, 4).Single();
+            Assert.Equal("Gamma", gamma.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
+            Assert.Equal(12.5m, gamma.GetProperties<ERPEntityDecimalProperty>("Revenue").Single().Value);
+            var doc = m_server.Store.Documents.Single();
+            Assert.Equal(new object[] { 4, "Scan", "brief.pdf" }, new object[] { doc.EntityId, doc.FieldName, doc.FileName });
+            Assert.Equal(new byte[] { 37, 80, 68, 70 }, doc.Data);
+            // A failed transaction changes nothing.
+            Assert.Equal("Berlin", c.GetEntities(ContactsRef, 1).Single().GetProperties<ERPEntityStringProperty>("City").Single().Value);
         }
 
         [Fact]
