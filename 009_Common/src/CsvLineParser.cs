@@ -65,7 +65,7 @@ internal sealed class CsvLineParser
 
 	private int EndOfQuotedPart(string p_data, int p_startPos) {
 		string restString = p_data.Substring(p_startPos);
-		int posQuote = restString.IndexOf('"');
+		int posQuote = restString.IndexOf(_quote);
 		while (posQuote >= 0) {
 			bool precededByBackslash = false;
 			if (posQuote > 0) {
@@ -73,7 +73,7 @@ internal sealed class CsvLineParser
 					precededByBackslash = !precededByBackslash;
 				}
 			}
-			if (!precededByBackslash && (posQuote < restString.Length - 1) && (restString[posQuote + 1] == '"')) {
+			if (!precededByBackslash && (posQuote < restString.Length - 1) && (restString[posQuote + 1] == _quote)) {
 				posQuote++;
 				precededByBackslash = true;
 			}
@@ -81,7 +81,7 @@ internal sealed class CsvLineParser
 				posQuote++;
 				p_startPos += posQuote;
 				restString = restString.Substring(posQuote);
-				posQuote = restString.IndexOf('"');
+				posQuote = restString.IndexOf(_quote);
 			} else {
 				return p_startPos + posQuote;
 			}
@@ -93,7 +93,7 @@ internal sealed class CsvLineParser
 		if (_quote == '\0') {
 			return p_data;
 		}
-		string noDub = "\"" + _quote;
+		string noDub = _quote.ToString() + _quote;
 		int curPos = 0;
 		while (true) {
 			curPos = p_data.IndexOf(noDub, curPos);

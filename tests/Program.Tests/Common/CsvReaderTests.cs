@@ -51,5 +51,12 @@ namespace Program.Tests.Common
             Exception ex = Assert.ThrowsAny<Exception>(() => Read("x\n1;\"open\n", new CsvReader()));
             Assert.Contains("Unusable data at line 1", ex.Message);
         }
+
+        [Fact]
+        public void ConfiguredBracketQuotesFieldsAndIsEscapedByDoubling()
+        {
+            CsvData csv = Read("'Meier, Karl',Hauptstr. 1,'O''Brien'\n", new CsvReader { Separator = ',', Bracket = '\'' });
+            Assert.Equal(new[] { "Meier, Karl", "Hauptstr. 1", "O'Brien" }, csv.Data[0]);
+        }
     }
 }

@@ -7,7 +7,8 @@ namespace MelnoTec.Common
     {
         Always,
         Once,
-        Never
+        Never,
+        LOG = Always // name 021 uses: write errors of the log file are reported each time
     }
 
     public interface IProgressReceiver

@@ -172,6 +172,8 @@ namespace MelnoTec.DMS.PAC
     PerVersion = 0x02,
     RefField = 0x100,
     RefFilename = 0x200,
+    SystemReadOnly = 0x10000, // a field only the system writes (019's repository export)
+    Modifyable = Optional, // name 021 uses
   }
   [Serializable]
   internal enum PacFileOp

@@ -3,14 +3,21 @@ using System.Security.Cryptography.X509Certificates;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
-using MelnoTec.DMS.ClientPlugin.Preview.Models;
 using System.Security;
 using MelnoTec.Common;
-using DevExpress.Xpf.Core;
 using System.Security.Cryptography;
 internal static partial class AntiTamper
 {
     private static Xtea cipher = new Xtea();
+    /// <summary>
+    /// The seed StringTable folds into its table key: IntegrityGuard's key, the same check under
+    /// its other name.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal static long GetSeed()
+    {
+        return IntegrityGuard.ComputeIntegrityKey();
+    }
     /// <summary>
     /// Returns true only when IsCalledFromOwnAssembly does.
     /// </summary>

@@ -18,6 +18,11 @@ internal static partial class StringTable
     private static byte[] sharedHeader;
     private static byte[] publicKeyToken;
     private static short headerLength;
+    [Flags]
+    private enum StringTableFlags
+    {
+        Initialized = 16
+    }
     /// <summary>
     /// Runs once per AppDomain and seeds seedAccumulator, which Decode folds into the table key the
     /// first time it opens the resource.
@@ -40,6 +45,17 @@ internal static partial class StringTable
             return value;
         }
         return Decode(id, true);
+    }
+    /// <summary>
+    /// The names the callers in 021 use for Lookup.
+    /// </summary>
+    internal static string yf(int id)
+    {
+        return Lookup(id);
+    }
+    internal static string Get(int id)
+    {
+        return Lookup(id);
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static string Decode(int id, bool store)
@@ -108,12 +124,12 @@ internal static partial class StringTable
                     int accumulator = (1146329773 + baseValue + mixValue) * factor % ((982763401 ^ baseValue) - mixValue);
                     int sequenceLength = accumulator;
                     int step = -185996407 + baseValue ^ mixValue;
-                    ITypedEnumerator<int> enumerator = ((EnumerableBase<int>)new SequenceIterators.OuterSequence(185996386 - baseValue | mixValue) { InitialCount = sequenceLength }).GetEnumerator();
+                    ITypedEnumerator<int> enumerator = ((ITypedEnumerable<int>)new NumberSequences.NestedSequence(185996386 - baseValue | mixValue) { Start = sequenceLength }).GetEnumerator();
                     try
                     {
-                        while (enumerator.__n7bc29bdfdeac1ea76266a6ef())
+                        while (enumerator.MoveNext())
                         {
-                            int current = enumerator.__n329432d584e9f001e50f2c5e();
+                            int current = enumerator.GetCurrent();
                             accumulator ^= current - step;
                             step -= accumulator + 3 >> 8;
                         }
@@ -122,7 +138,7 @@ internal static partial class StringTable
                     {
                         if (enumerator != null)
                         {
-                            enumerator.__n8340780b41059e67772d0b53();
+                            enumerator.Execute();
                         }
                     }
                     tableKey ^= ~-~-~-(-~~-~(-142098569 + baseValue + mixValue));
