@@ -100,12 +100,18 @@ internal sealed class ConnectionAddon : IConnectionAddon, IDisposable
 
     /// <summary>
     /// Shown modally with the main client window as owner, which GetOrStartDMSWindow starts if
-    /// needed; the call blocks until the dialog closes.
+    /// needed; the call blocks until the dialog closes. A dialog closed by "repeat" after its run
+    /// (DialogResult true) is opened again for the next run.
     /// </summary>
     private void ShowActDlg(ExeAction act)
     {
-        var dlg = new ExeActionsDlg(act);
-        dlg.ShowDialog(((System.Windows.Forms.IWin32Window)ResourceLoader.DmsApi.GetOrStartDMSWindow()).Handle);
+        bool? repeat;
+        do
+        {
+            var dlg = new ExeActionsDlg(act);
+            repeat = dlg.ShowDialog(((System.Windows.Forms.IWin32Window)ResourceLoader.DmsApi.GetOrStartDMSWindow()).Handle);
+        }
+        while (repeat == true);
     }
 
     #endregion Aktionen

@@ -145,8 +145,8 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 
 	private void Run()
 	{
-		// Once complete, "Repeat" only notifies subscribers and never starts the program a second
-		// time.
+		// Once complete, "Repeat" notifies subscribers and does not start the program a second
+		// time here: the dialog closes with true and ConnectionAddon.ShowActDlg opens a new one.
 		if (_isComplete)
 		{
 			_startCompleteEvent?.Invoke(this, EventArgs.Empty);

@@ -20,7 +20,22 @@ namespace MelnoTec.DMS.ClientPlugin.API
         View,
         Scan,
         Update,
-        WebPresence
+        WebPresence,
+        // Entry types an ExeActions entry names in its settings (006 ExeActionConfig.ParseExeButtonEntryType)
+        AllButtons,
+        Document,
+        DocTab,
+        Accounting,
+        AccountingAddConfiguration,
+        AccountingEditConfiguration,
+        AccountingDeleteConfiguration,
+        AccountingCollectionConfiguration,
+        AccountingArchiveConfiguration,
+        AccountingReportConfiguration,
+        DataItem,
+        OrderItem,
+        StartItemAdministration,
+        StartItemRevision
     }
 
     public interface IToolbarAction : IMenuAction

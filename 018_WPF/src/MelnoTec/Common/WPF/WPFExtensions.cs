@@ -29,7 +29,7 @@ namespace MelnoTec.Common.WPF
         /// Shows the window modally over the native window with the given handle (or on its own for
         /// IntPtr.Zero).
         /// </summary>
-        public static bool? ShowDialog(Window wnd, IntPtr owner)
+        public static bool? ShowDialog(this Window wnd, IntPtr owner)
         {
             if (owner != IntPtr.Zero)
                 new WindowInteropHelper(wnd).Owner = owner;
