@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Markup;
 using DevExpress.Xpf.Core.ServerMode.Native;
 using DevExpress.Data.Filtering;
 using DevExpress.Data.ODataLinq;
@@ -545,24 +546,83 @@ namespace DevExpress.Xpf.PropertyGrid.Designer
 
 namespace DevExpress.Xpf.Map
 {
+    [ContentProperty("Layers")]
     public class MapControl : Control
     {
-        public MapOptions Map { get; } = new MapOptions();
+        public bool UseSprings { get; set; } = true;
+        public static readonly DependencyProperty CenterPointProperty = DependencyProperty.Register("CenterPoint", typeof(GeoPoint), typeof(MapControl));
+        public GeoPoint CenterPoint { get => (GeoPoint)GetValue(CenterPointProperty); set => SetValue(CenterPointProperty, value); }
+        public static readonly DependencyProperty ZoomLevelProperty = DependencyProperty.Register("ZoomLevel", typeof(double), typeof(MapControl), new PropertyMetadata(1.0));
+        public double ZoomLevel { get => (double)GetValue(ZoomLevelProperty); set => SetValue(ZoomLevelProperty, value); }
+        public void Zoom(double zoomLevel) { ZoomLevel = zoomLevel; }
+        public LayerCollection Layers { get; } = new LayerCollection();
     }
 
-    public struct GeoPoint
+    public class GeoPoint
     {
         public GeoPoint(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
         public double Latitude { get; }
         public double Longitude { get; }
     }
 
-    public class MapOptions
+    public class LayerCollection : ObservableCollection<LayerBase>
     {
-        public bool UseSprings { get; set; } = true;
-        public event RoutedEventHandler Loaded;
-        public void Zoom(double zoomLevel) { ZoomLevel = zoomLevel; }
-        public double ZoomLevel { get; set; } = 1;
+    }
+
+    public abstract class LayerBase : Control
+    {
+    }
+
+    [ContentProperty("DataProvider")]
+    public class ImageLayer : LayerBase
+    {
+        public static readonly DependencyProperty DataProviderProperty = DependencyProperty.Register("DataProvider", typeof(MapDataProviderBase), typeof(ImageLayer));
+        public MapDataProviderBase DataProvider { get => (MapDataProviderBase)GetValue(DataProviderProperty); set => SetValue(DataProviderProperty, value); }
+    }
+
+    public abstract class MapDataProviderBase : DependencyObject
+    {
+    }
+
+    public class OpenStreetMapDataProvider : MapDataProviderBase
+    {
+    }
+
+    [ContentProperty("Data")]
+    public class VectorLayer : LayerBase
+    {
+        public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(MapDataAdapterBase), typeof(VectorLayer));
+        public MapDataAdapterBase Data { get => (MapDataAdapterBase)GetValue(DataProperty); set => SetValue(DataProperty, value); }
+    }
+
+    public abstract class MapDataAdapterBase : FrameworkElement
+    {
+    }
+
+    public class ListSourceDataAdapter : MapDataAdapterBase
+    {
+        public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register("DataSource", typeof(object), typeof(ListSourceDataAdapter));
+        public object DataSource { get => (object)GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
+        public static readonly DependencyProperty MappingsProperty = DependencyProperty.Register("Mappings", typeof(MapItemMappingInfo), typeof(ListSourceDataAdapter));
+        public MapItemMappingInfo Mappings { get => (MapItemMappingInfo)GetValue(MappingsProperty); set => SetValue(MappingsProperty, value); }
+        public static readonly DependencyProperty ItemSettingsProperty = DependencyProperty.Register("ItemSettings", typeof(MapItemSettingsBase), typeof(ListSourceDataAdapter));
+        public MapItemSettingsBase ItemSettings { get => (MapItemSettingsBase)GetValue(ItemSettingsProperty); set => SetValue(ItemSettingsProperty, value); }
+    }
+
+    public class MapItemMappingInfo : DependencyObject
+    {
+        public static readonly DependencyProperty LatitudeProperty = DependencyProperty.Register("Latitude", typeof(string), typeof(MapItemMappingInfo));
+        public string Latitude { get => (string)GetValue(LatitudeProperty); set => SetValue(LatitudeProperty, value); }
+        public static readonly DependencyProperty LongitudeProperty = DependencyProperty.Register("Longitude", typeof(string), typeof(MapItemMappingInfo));
+        public string Longitude { get => (string)GetValue(LongitudeProperty); set => SetValue(LongitudeProperty, value); }
+    }
+
+    public abstract class MapItemSettingsBase : DependencyObject
+    {
+    }
+
+    public class MapPushpinSettings : MapItemSettingsBase
+    {
     }
 }
 
