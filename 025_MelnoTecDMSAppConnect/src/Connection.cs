@@ -12,6 +12,9 @@ namespace MelnoTec.DMS.App.Connect
     /// </summary>
     public abstract class Connection : IDisposable
     {
+        /// <summary>Id of the root folder of the store (016 takes it for "no folder").</summary>
+        public const string ROOT_PATH = "00000000-0000-4000-a000-000000000000";
+
         #region Events
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DevExpress.Mvvm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
