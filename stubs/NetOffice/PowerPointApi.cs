@@ -1,0 +1,134 @@
+// Stand-in for NetOffice's PowerPointApi: an in-memory PowerPoint with its open presentations, their
+// close and window-activation events, and saving a copy of a presentation.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using NetOffice.OfficeApi;
+using NetOffice.PowerPointApi.Events;
+
+namespace NetOffice.PowerPointApi.Events
+{
+    public delegate void Application_PresentationCloseEventHandler(Presentation Pres);
+    public delegate void Application_WindowActivateEventHandler(Presentation Pres, DocumentWindow Wn);
+}
+
+namespace NetOffice.PowerPointApi
+{
+    public class Application : COMObject
+    {
+        public Application()
+        {
+            Presentations = new Presentations(this);
+            ActiveWindow = new DocumentWindow(this);
+        }
+
+        /// <summary>PowerPoint's version, e.g. "16.0"; the stand-in's can be set by the host.</summary>
+        public string Version { get; set; } = "16.0";
+
+        public Presentations Presentations { get; private set; }
+
+        public Presentation ActivePresentation { get { return Presentations.Active ?? throw HostFile.NoneOpen("presentation"); } }
+
+        public DocumentWindow ActiveWindow { get; private set; }
+
+        public event Application_PresentationCloseEventHandler PresentationCloseEvent;
+
+        public event Application_WindowActivateEventHandler WindowActivateEvent;
+
+        internal void Closing(Presentation pres) { PresentationCloseEvent?.Invoke(pres); }
+
+        internal void Activated(Presentation pres) { WindowActivateEvent?.Invoke(pres, ActiveWindow); }
+    }
+
+    public class DocumentWindow : COMObject
+    {
+        readonly Application m_app;
+
+        internal DocumentWindow(Application app) { m_app = app; }
+
+        public string Caption { get { return m_app.ActivePresentation.Name; } }
+    }
+
+    public class Presentations : COMObject, IEnumerable<Presentation>
+    {
+        readonly Application m_app;
+        readonly List<Presentation> m_items = new List<Presentation>();
+
+        internal Presentations(Application app) { m_app = app; }
+
+        internal Presentation Active { get; private set; }
+
+        public int Count { get { return m_items.Count; } }
+
+        public Presentation Open(string FileName)
+        {
+            var pres = m_items.FirstOrDefault(p => p.FullName == FileName);
+            if (pres == null)
+            {
+                pres = new Presentation(m_app, FileName);
+                m_items.Add(pres);
+            }
+            Active = pres;
+            m_app.Activated(pres);
+            return pres;
+        }
+
+        internal void Remove(Presentation pres)
+        {
+            m_items.Remove(pres);
+            if (Active == pres)
+                Active = m_items.LastOrDefault();
+        }
+
+        public IEnumerator<Presentation> GetEnumerator() { return m_items.ToList().GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class Presentation : COMObject
+    {
+        readonly Application m_app;
+        readonly HostFile m_file;
+
+        internal Presentation(Application app, string path)
+        {
+            m_app = app;
+            m_file = new HostFile(path);
+            BuiltInDocumentProperties = new DocumentProperties();
+        }
+
+        public string FullName { get { return m_file.FullName; } }
+
+        public string Name { get { return m_file.Name; } }
+
+        public object BuiltInDocumentProperties { get; private set; }
+
+        public void SaveCopyAs(string FileName)
+        {
+            m_file.CopyTo(FileName);
+        }
+
+        /// <summary>The stand-in converts nothing: the copy is the presentation as it is.</summary>
+        public void SaveCopyAs(string FileName, Enums.PpSaveAsFileType FileFormat)
+        {
+            m_file.CopyTo(FileName);
+        }
+
+        /// <summary>PowerPoint reports the close, then the presentation is gone.</summary>
+        public void Close()
+        {
+            m_app.Closing(this);
+            m_app.Presentations.Remove(this);
+        }
+    }
+}
+
+namespace NetOffice.PowerPointApi.Enums
+{
+    public enum PpSaveAsFileType
+    {
+        ppSaveAsPresentation = 1,
+        ppSaveAsDefault = 11,
+        ppSaveAsOpenXMLPresentation = 24,
+    }
+}
