@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using BriveNor.IPC;
+using TorroNix.IPC;
 using BriveNor.Models;
 using MelnoTec.Common;
 using MelnoTec.DMS;
@@ -187,6 +187,8 @@ namespace BriveNor
                     if (selRes.Action != null)
                         PerformDMSAction(selRes.Action);
                     break;
+                case "btnSave2007":
+                case "btnSaveAs2007":
                 case "btnSave":
                 case "btnSaveAs":
                     ((DocumentAddInBase)Instance).SaveCurrentDocument();

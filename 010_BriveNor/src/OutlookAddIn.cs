@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using NetOffice.OutlookApi;
 using NetOffice.OutlookApi.Enums;
-using BriveNor.IPC;
+using TorroNix.IPC;
 using Microsoft.Win32;
 using System.Text;
 using System.Windows.Forms;
@@ -549,7 +549,7 @@ namespace BriveNor
                 {
                     var ipc = FindOrStartMelveVo(parentWnd);
                     if (ipc != null)
-                        ipc.GotoLink(val, BriveNor.IPC.OpenType.Goto);
+                        ipc.GotoLink(val, OpenType.Goto);
                 }
             }
             catch (Exception ex)
@@ -1143,7 +1143,7 @@ namespace BriveNor
         /// Returns the action's field mapping with values filled from the mail, or null when no
         /// mail is given.
         /// </summary>
-        private IPC.KeyValueStrStr[] GetMailFields(MailItem mail, OutlookActionLinkModel action, Attachment attachment)
+        private KeyValueStrStr[] GetMailFields(MailItem mail, OutlookActionLinkModel action, Attachment attachment)
         {
             if (mail == null)
                 return null;

@@ -4,7 +4,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 
 using MelnoTec.DMS;
-using BriveNor.IPC;
+using TorroNix.IPC;
 using MelnoTec.Common;
 
 namespace BriveNor

@@ -130,7 +130,7 @@ namespace BriveNor
             return result;
         }
 		
-		private static string GetLocalConfFilePath()
+		internal static string GetLocalConfFilePath()
         {
             string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // For example, %AppData%\<ApplicationCompany>\MelveVo\office_addin.conf.
