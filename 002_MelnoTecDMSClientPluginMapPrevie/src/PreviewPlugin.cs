@@ -3,6 +3,7 @@ namespace MelnoTec.DMS.ClientPlugin.MapPreview
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel.Composition;
+	using System.Globalization;
 	using System.Linq;
 	using System.Net.Http;
 	using System.Threading.Tasks;
@@ -58,9 +59,8 @@ namespace MelnoTec.DMS.ClientPlugin.MapPreview
 				}
 
 				double lat, lon;
-				// TryParse uses the current culture, so under a culture with a comma decimal
-				// separator a value such as "52.5" is not read as 52.5.
-				if (!double.TryParse(coordPart[0], out lat) || !double.TryParse(coordPart[1], out lon))
+				// The URI writes the values with a decimal point, whatever the user's culture.
+				if (!double.TryParse(coordPart[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat) || !double.TryParse(coordPart[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lon))
 				{
 					return null;
 				}
