@@ -1,5 +1,9 @@
 using MelnoTec.BAF.Connection;
 using MelnoTec.DMS.ClientPlugin.BAF.Configuration;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Mvvm;
 
 /// <summary>
 /// Hosts the applications configuration editor under a shared entry lock and exposes save and

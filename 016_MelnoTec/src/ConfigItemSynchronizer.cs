@@ -30,7 +30,7 @@ internal sealed class ConfigItemSynchronizer<T, TCfg> : BatchProcessor<T, TCfg> 
         return _items;
     }
 
-    protected override void ApplyItems(IEnumerable<T>? items)
+    protected override void ProcessBatch(IEnumerable<T>? items)
     {
         // A null input means the whole list is cleared. Disposable items are disposed before
         // removal.

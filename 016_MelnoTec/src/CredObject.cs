@@ -55,6 +55,9 @@ sealed class CredObjectAdapter : CredentialBase {
         get {
             return this.cred.Name;
         }
+        set {
+            this.cred.Name = value;
+        }
     }
 
     public override string DescriptionString {
@@ -122,4 +125,41 @@ static class CredObjectMapper {
                 return BAFCredObjectType.User;
         }
     }
+}
+
+/// <summary>
+/// Wraps one credential object of the BAF server's permission rules and reads every property
+/// straight from it.
+/// </summary>
+sealed class CredentialObjectAdapter : CredentialBase {
+    BAFCredObject obj;
+
+    public CredentialObjectAdapter( BAFCredObject o ) {
+        this.obj = o;
+    }
+
+    public override BAFCredObject CreateCredential() {
+        return this.obj.Clone();
+    }
+
+    public override string Id => this.obj.Id;
+
+    // The API's type values are the server's (Unknown, User, Group, VirtualGroup, Custom, ...).
+    public override APICredObjectType Type => (APICredObjectType)this.obj.Type;
+
+    public override string Name {
+        get => this.obj.Name;
+        set => this.obj.Name = value;
+    }
+
+    public override string DescriptionString => this.obj.Description;
+
+    public override string Login => this.obj.Login;
+
+    public override string SourceName => this.obj.SourceName;
+
+    public override string SourceDisplayName => this.obj.SourceDisplayName;
+
+    public override bool IsEverybody => this.obj.Type == BAFCredObjectType.SpecialGroup
+        && String.Equals( this.obj.Name, StringResolver.GetString( -1710207352 ), StringComparison.OrdinalIgnoreCase );
 }

@@ -1,3 +1,4 @@
+using System;
 using MelnoTec.BAF.Connection;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.BAF;

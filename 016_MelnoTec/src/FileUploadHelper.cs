@@ -1,4 +1,14 @@
 using MelnoTec.DMS.ClientPlugin.BAF;
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using DevExpress.Mvvm;
+using MelnoTec.Common;
+using MelnoTec.DMS.App.Connect;
+using MelnoTec.DMS.ClientPlugin.API;
+using MelnoTec.DMS.ClientPlugin.Base;
+using Code = MelnoTec.Common;
 
 internal static class FileUploadHelper
 {

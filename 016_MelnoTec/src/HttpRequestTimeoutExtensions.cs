@@ -1,3 +1,5 @@
+using System;
+using System.Net.Http;
 /// <summary>
 /// Stores a per-request timeout in the request's property bag under a fixed key, so code later in
 /// the HTTP pipeline can read it.

@@ -1,4 +1,5 @@
 using MelnoTec.DMS.ClientPlugin.BAF;
+using MelnoTec.DMS.ClientPlugin.API;
 
 internal sealed class LinkHandler : ILinkHandler
 {

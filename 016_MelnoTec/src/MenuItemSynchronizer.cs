@@ -1,4 +1,8 @@
 using System.Collections.ObjectModel;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MelnoTec.DMS.ClientPlugin.API;
 
 /// <summary>
 /// Keeps an observable menu list matched to a set of contexts by id: stale items are removed and
@@ -31,7 +35,7 @@ internal sealed class MenuItemSynchronizer<TContext, TMenuItem> : BatchProcessor
     /// <summary>
     /// A null entry set means "no contexts", so every item is disposed and the list emptied.
     /// </summary>
-    protected override void CheckEntries(IEnumerable<TContext> entries)
+    protected override void ProcessBatch(IEnumerable<TContext> entries)
     {
         if (entries == null)
         {

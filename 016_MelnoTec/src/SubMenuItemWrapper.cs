@@ -1,3 +1,4 @@
+using DevExpress.Mvvm;
 using MelnoTec.BAF.Connection;
 using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.ClientPlugin.BAF;
@@ -7,6 +8,19 @@ internal sealed class SubMenuItemWrapper : MenuItemBase, IMenuItemViewModel
     private SubMenuItem subMenuItem;
     private ConnectionMenuItem parentMenu;
     private ConnectionAddon addon;
+
+    /// <summary>
+    /// The wrapper takes the sub item's id, so the parent's synchronizer finds it again; its command
+    /// opens the sub item's page.
+    /// </summary>
+    public SubMenuItemWrapper(ConnectionAddon addon, ConnectionMenuItem parent, SubMenuItem item)
+      : base(item.Id, item.Name)
+    {
+        Addon = addon;
+        parentMenu = parent;
+        ApplySubMenuItem(item);
+        Command = new DelegateCommand<string>(addonId => MenuItemActions.OpenMenuItem(Addon, subMenuItem, subMenuItem.Icon, addonId), addonId => subMenuItem.Url != null);
+    }
     public IIndicatorItem Item
     {
         get

@@ -1,3 +1,5 @@
+using System;
+using MelnoTec.DMS.ClientPlugin.API;
 /// <summary>
 /// Holds the parent window factory and the cookie setting for a WebView2 browser helper.
 /// </summary>

@@ -1,3 +1,9 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using DevExpress.Xpf.Core;
+using MelnoTec.DMS.ClientPlugin.API;
 /// <summary>
 /// Adapts a WPF window to the parent-window interface and forwards its closing, closed and
 /// activation events to subscribers.

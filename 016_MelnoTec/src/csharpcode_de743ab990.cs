@@ -356,6 +356,11 @@ internal static class MelveVoHolder
 	}
 
 	/// <summary>
+	/// The resource under which the server keeps the add-on's own permission rules and lock.
+	/// </summary>
+	public static string AddonInstallId => MelnoTec.BAF.BAFGlobals.BAFRootResource;
+
+	/// <summary>
 	/// Returns false when the ini file, section or key is absent, or when reading throws; only a
 	/// present key decides the result.
 	/// </summary>

@@ -13,7 +13,8 @@ namespace MelnoTec.DMS.ClientPlugin.API
         None = 0,
         Silent = 0x0001,
         Inline = 0x0002,
-        Invoice = 0x0004
+        Invoice = 0x0004,
+        OpenInline = Inline
     }
 
 

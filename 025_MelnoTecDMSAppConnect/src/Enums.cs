@@ -204,6 +204,8 @@ namespace MelnoTec.DMS.App.Connect
         Destroy = 1 << 20,
         ChangeDMSParameters = 1 << 21,
         NewSubFolder = ModifyFolder,
+        ModifyContent = Write,
+        AddChildNode = Create,
     }
 
     /// <summary>
@@ -216,6 +218,8 @@ namespace MelnoTec.DMS.App.Connect
         Group = 2,
         VirtualGroup = 3,
         Custom = 4,
+        UsernamePasswordCredentials = 5,
+        Certificate = 6,
         SpecialGroup = VirtualGroup,
         Task = Custom,
     }

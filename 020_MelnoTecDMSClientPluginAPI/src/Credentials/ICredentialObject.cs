@@ -11,7 +11,11 @@ namespace MelnoTec.DMS.ClientPlugin.API.Credentials
         User = 1,
         Group = 2,
         VirtualGroup = 3,
-        Custom = 4
+        Custom = 4,
+        UsernamePasswordCredentials = 5,
+        Certificate = 6,
+        SpecialGroup = VirtualGroup,
+        Task = Custom
     }
 
     /// <summary>

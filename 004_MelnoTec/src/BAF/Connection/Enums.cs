@@ -30,7 +30,9 @@ namespace MelnoTec.BAF.Connection
 		ApplyToMail = 2,
 		SaveAsMsg = 4,
 		ApplyToAttachment = 8,
-		SaveAttachments = 16
+		SaveAttachments = 16,
+		ApplyMail = ApplyToMail,
+		ApplyAttachment = ApplyToAttachment
 	}
 
 	[Obfuscation(Feature = "renaming", ApplyToMembers = true)]
@@ -54,7 +56,11 @@ namespace MelnoTec.BAF.Connection
 		/// <summary>
 		/// Delete
 		/// </summary>
-		Delete = 3
+		Delete = 3,
+
+		ADDED = Create,
+		MODIFIED = Edit,
+		DELETED = Delete
 	}
 
 	[Obfuscation(Feature = "renaming", ApplyToMembers = true)]
@@ -63,7 +69,15 @@ namespace MelnoTec.BAF.Connection
 		Unknown = 0,
 		User = 1,
 		Group = 2,
-		VirtualGroup = 3
+		VirtualGroup = 3,
+		Custom = 4,
+		UsernamePasswordCredentials = 5,
+		Certificate = 6,
+		Folder = 7,
+		DomainGroup = 8,
+		SpecialGroup = VirtualGroup,
+		Task = Custom,
+		UserGroup = Group
 	}
 
 	/// <summary>
@@ -101,6 +115,15 @@ namespace MelnoTec.BAF.Connection
 		/// <summary>
 		/// Process has stopped because of an error
 		/// </summary>
-		Error = 5
+		Error = 5,
+
+		UNKNOWN = Unavailable,
+		Created = Unavailable,
+		STOPPED = Stopped,
+		STARTING = Starting,
+		RUNNING = Running,
+		STOPPING = Stopping,
+		ERROR = Error,
+		HasError = Error
 	}
 }

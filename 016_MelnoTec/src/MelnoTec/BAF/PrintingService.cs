@@ -4,6 +4,16 @@ using System.Runtime.Serialization;
 
 namespace MelnoTec.BAF
 {
+    public enum PrintOrientation
+    {
+        [EnumMember(Value = "auto")]
+        Auto = 0,
+        [EnumMember(Value = "portrait")]
+        Portrait = 1,
+        [EnumMember(Value = "landscape")]
+        Landscape = 2,
+    }
+
     /// <summary>
     /// The EnumMember values are the JSON names written and read through
     /// JsonStringEnumMemberConverter.

@@ -82,6 +82,28 @@ namespace MelnoTec.Common.WPF
             return NativeGetWindowRect(hwnd, out rect);
         }
 
+        /// <summary>
+        /// Position of the window's top left corner on the screen, in pixels.
+        /// </summary>
+        public static void GetWindowPosition(this Window wnd, out int left, out int top)
+        {
+            GetWindowRect(new WindowInteropHelper(wnd).Handle, out var rect);
+            left = rect.Left;
+            top = rect.Top;
+        }
+
+        /// <summary>
+        /// Moves the window's top left corner to the given screen position in pixels.
+        /// </summary>
+        public static void SetWindowPosition(this Window wnd, int left, int top)
+        {
+            var dpi = GetDpi(wnd);
+            if (!HasValidValues(dpi))
+                dpi = new DpiScale(1, 1);
+            wnd.Left = left / dpi.DpiScaleX;
+            wnd.Top = top / dpi.DpiScaleY;
+        }
+
         public static DpiScale GetDpi(Visual visual)
         {
             return VisualTreeHelper.GetDpi(visual);

@@ -15,9 +15,9 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
     {
         private MelnoTec.BAF.Connection.ConfApplication configApplication;
 
-        private ConfigSession _controller = null;
+        private ConfigTree _controller = null;
 
-        internal ApplicationConfigurationItem(ConfigSession controller, ConfApplication application)
+        internal ApplicationConfigurationItem(ConfigTree controller, ConfApplication application)
         {            
             // The Id is the root item Id plus the application Id, so entries stay unique within
             // one session tree.
@@ -25,8 +25,8 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
             Name = application.DisplayName;
             ImageName = "PluginImage.png";
 
-            var model = new LockCommandSet(controller, application);
-            var wrapper = new LockableControlWrapper(controller.GetConfCache(), application)
+            var model = new ConfigurationPresenter(controller, application);
+            var wrapper = new ApplicationVirtualGroupsEditor(controller.GetConfCache(), application)
             {
                 LockId = application.Id.ToString(),
             };

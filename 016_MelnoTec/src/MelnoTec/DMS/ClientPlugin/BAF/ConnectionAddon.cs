@@ -18,6 +18,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using MelnoTec.Common.WPF;
+using EntryLock = MelnoTec.BAF.Connection.EntryLock;
+using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.BAF
 {
@@ -223,7 +225,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
                     Object = new BAFCredObject()
                     {
                         Id = item.Object.Id,
-                        Type = item.Object.Type,
+                        Type = (MelnoTec.BAF.Connection.CredObjectType)item.Object.Type,
                         Name = item.Object.Name,
                         Description = item.Object.Description,
                         Login = item.Object.Login,

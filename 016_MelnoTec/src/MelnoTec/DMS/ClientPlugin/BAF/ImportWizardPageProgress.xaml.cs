@@ -5,8 +5,6 @@ using MelnoTec.DMS.ClientPlugin.BAF.Models;
 
 using DevExpress.Xpf.Core;
 
-using DMSWizardPage = MelnoTec.SME.GUI.Wizard.WizardPage;
-
 namespace MelnoTec.DMS.ClientPlugin.BAF
 {
   internal partial class ImportWizardPageProgress : UserControl

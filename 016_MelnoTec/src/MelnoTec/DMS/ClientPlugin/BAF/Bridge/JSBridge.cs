@@ -344,7 +344,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
                         archive.Load();
                         dtos.Add(archive);
                     }
-                }, win: ProgressWindow.Options.Modal);
+                }, options: ProgressWindow.Options.Modal);
 
                 return await Task.Run(async () =>
                 {

@@ -23,9 +23,9 @@ public partial class ApplicationControl : UserControl
 internal class ApplicationControlModel : ViewModelBase
 {
     private ConfApplication? m_app;
-    private ConfigSession m_mgr;
+    private ConfigTree m_mgr;
 
-    public ApplicationControlModel(ConfigSession mgr, ConfApplication app)
+    public ApplicationControlModel(ConfigTree mgr, ConfApplication app)
     {
         m_mgr = mgr;
         m_app = app;

@@ -1,5 +1,4 @@
 using MelnoTec.BAF.Connection;
-using MelnoTec.DMS.ClientPlugin.Base.WPF;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using System.Collections.Generic;

@@ -233,7 +233,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
             if (ShowWarnMessageRootDir()) {
                 var res = MelveVoHolder.GetMelveVo().OpenFile(new OpenFileRequest {
                     MultiSelection = false,
-                    RootConnection = ((Connection)Parent.Cache.Addon.DMSConnection).URI.ToString(),
+                    RootConnection = ((App.Connect.Connection)Parent.Cache.Addon.DMSConnection).URI.ToString(),
                     InitialDirectory = Application.RootDir,
                     SelectFolder = true,
                     ParentWindow = Parent.HelperService
@@ -242,7 +242,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
                     // Single selection, so only the first entry is used.
                     var rootDir = res.SelectedFiles.FirstOrDefault().FileId;
                     // Picking the store's root counts as having no start folder at all.
-                    if (rootDir == Connection.ROOT_PATH) {
+                    if (rootDir == App.Connect.Connection.ROOT_PATH) {
                         rootDir = null;
                     }
                     try {
@@ -271,7 +271,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
                 return;
             }
             // A start folder that cannot be found shows as "<unknown>" rather than being cleared.
-            var folder = ((Connection)Parent.Cache.Addon.DMSConnection).GetFolders(new[] { Application.RootDir }).FirstOrDefault();
+            var folder = ((App.Connect.Connection)Parent.Cache.Addon.DMSConnection).GetFolders(new[] { Application.RootDir }).FirstOrDefault();
             if (folder != null) {
                 // The displayed path is the folder's parent path joined with its own name by "/",
                 // e.g. "/Projects" and "Alpha" give "/Projects/Alpha".

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using MelnoTec.DMS.ClientPlugin.API.Office;
 
 namespace MelnoTec.DMS.ClientPlugin.BAF.ExternalActions
 {

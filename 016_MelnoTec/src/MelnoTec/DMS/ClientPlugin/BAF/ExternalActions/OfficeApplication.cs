@@ -12,6 +12,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.ExternalActions
     [Flags]
     internal enum OfficeApplication
     {
+        None = 0,
         Word = 1,
         Excel = 2,
         PowerPoint = 4,

@@ -174,9 +174,10 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Models
       if (webMsg.Type != "pm" || webMsg.Destination != this.m_instanceId)
         return;
 
+      Action<string> callback;
       lock (m_messageCalls)
       {
-        if (!m_messageCalls.TryGetValue(webMsg.MessageId, out var callback))
+        if (!m_messageCalls.TryGetValue(webMsg.MessageId, out callback))
           return;
 
         m_messageCalls.Remove(webMsg.MessageId);

@@ -496,7 +496,7 @@ internal class ImportDialogModel : ViewModelBase,
         }
         // When the folder cannot be resolved, a placeholder name is shown rather than an empty
         // one.
-        var info = Addon.DMSConnection.GetFolders(RootDir).FirstOrDefault();
+        var info = Addon.DMSConnection.GetFolders(new[] { RootDir }).FirstOrDefault();
         if (info != null)
         {
             this.RootDirName = info.Path + "/" + info.Name;

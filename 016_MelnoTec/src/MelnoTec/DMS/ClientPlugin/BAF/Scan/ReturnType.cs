@@ -1,5 +1,3 @@
-using SmartScan.Interface;
-using SMEGUIComponents;
 
 using System.Drawing.Imaging;
 
