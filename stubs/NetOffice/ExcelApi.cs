@@ -1,8 +1,5 @@
 // Stand-in for NetOffice's ExcelApi: an in-memory Excel with its open workbooks, their before-close
 // and window-activation events, and saving a copy of a workbook.
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using NetOffice.OfficeApi;
 
 namespace NetOffice.ExcelApi
@@ -50,40 +47,18 @@ namespace NetOffice.ExcelApi
         public string Caption { get { return m_app.ActiveWorkbook.Name; } }
     }
 
-    public class Workbooks : COMObject, IEnumerable<Workbook>
+    public class Workbooks : HostCollection<Workbook>
     {
         readonly Application m_app;
-        readonly List<Workbook> m_items = new List<Workbook>();
 
         internal Workbooks(Application app) { m_app = app; }
 
-        internal Workbook Active { get; private set; }
-
-        public int Count { get { return m_items.Count; } }
-
         public Workbook Open(string Filename)
         {
-            var wb = m_items.FirstOrDefault(w => w.FullName == Filename);
-            if (wb == null)
-            {
-                wb = new Workbook(m_app, Filename);
-                m_items.Add(wb);
-            }
-            Active = wb;
+            var wb = Activate(w => w.FullName == Filename, () => new Workbook(m_app, Filename));
             m_app.Activated(wb);
             return wb;
         }
-
-        internal void Remove(Workbook wb)
-        {
-            m_items.Remove(wb);
-            if (Active == wb)
-                Active = m_items.LastOrDefault();
-        }
-
-        public IEnumerator<Workbook> GetEnumerator() { return m_items.ToList().GetEnumerator(); }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class Workbook : COMObject

@@ -36,51 +36,30 @@ namespace NetOffice.OutlookApi
 
         public _NameSpace Session { get; private set; }
 
-        public _Explorer ActiveExplorer() { return Explorers.LastOrDefault(); }
+        public _Explorer ActiveExplorer() { return Explorers.Active; }
 
-        public _Inspector ActiveInspector() { return Inspectors.LastOrDefault(); }
+        public _Inspector ActiveInspector() { return Inspectors.Active; }
     }
 
-    /// <summary>The window collections: adding a window raises the new-window event.</summary>
-    public abstract class Windows<T, TBase> : COMObject, IEnumerable<T> where T : TBase
-    {
-        readonly List<T> m_items = new List<T>();
-
-        public int Count { get { return m_items.Count; } }
-
-        /// <summary>1-based, as Office collections are.</summary>
-        public T this[int index] { get { return m_items[index - 1]; } }
-
-        protected T Added(T item)
-        {
-            m_items.Add(item);
-            return item;
-        }
-
-        public IEnumerator<T> GetEnumerator() { return m_items.GetEnumerator(); }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
-
-    public class Explorers : Windows<Explorer, _Explorer>
+    public class Explorers : HostCollection<Explorer>
     {
         public event Explorers_NewExplorerEventHandler NewExplorerEvent;
 
         public Explorer Add(string caption)
         {
-            var exp = Added(new Explorer(caption));
+            var exp = Activate(e => false, () => new Explorer(caption));
             NewExplorerEvent?.Invoke(exp);
             return exp;
         }
     }
 
-    public class Inspectors : Windows<Inspector, _Inspector>
+    public class Inspectors : HostCollection<Inspector>
     {
         public event Inspectors_NewInspectorEventHandler NewInspectorEvent;
 
         public Inspector Add(object Item)
         {
-            var ins = Added(new Inspector(Item));
+            var ins = Activate(i => false, () => new Inspector(Item));
             NewInspectorEvent?.Invoke(ins);
             return ins;
         }

@@ -1,8 +1,5 @@
 // Stand-in for NetOffice's PowerPointApi: an in-memory PowerPoint with its open presentations, their
 // close and window-activation events, and saving a copy of a presentation.
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using NetOffice.OfficeApi;
 using NetOffice.PowerPointApi.Events;
 
@@ -49,40 +46,18 @@ namespace NetOffice.PowerPointApi
         public string Caption { get { return m_app.ActivePresentation.Name; } }
     }
 
-    public class Presentations : COMObject, IEnumerable<Presentation>
+    public class Presentations : HostCollection<Presentation>
     {
         readonly Application m_app;
-        readonly List<Presentation> m_items = new List<Presentation>();
 
         internal Presentations(Application app) { m_app = app; }
 
-        internal Presentation Active { get; private set; }
-
-        public int Count { get { return m_items.Count; } }
-
         public Presentation Open(string FileName)
         {
-            var pres = m_items.FirstOrDefault(p => p.FullName == FileName);
-            if (pres == null)
-            {
-                pres = new Presentation(m_app, FileName);
-                m_items.Add(pres);
-            }
-            Active = pres;
+            var pres = Activate(p => p.FullName == FileName, () => new Presentation(m_app, FileName));
             m_app.Activated(pres);
             return pres;
         }
-
-        internal void Remove(Presentation pres)
-        {
-            m_items.Remove(pres);
-            if (Active == pres)
-                Active = m_items.LastOrDefault();
-        }
-
-        public IEnumerator<Presentation> GetEnumerator() { return m_items.ToList().GetEnumerator(); }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class Presentation : COMObject

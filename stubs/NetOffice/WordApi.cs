@@ -1,8 +1,5 @@
 // Stand-in for NetOffice's WordApi: an in-memory Word with its open documents, their closing and
 // activation events, and saving a copy of a document through its IPersistFile.
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using NetOffice.OfficeApi;
 
 namespace NetOffice.WordApi
@@ -56,50 +53,29 @@ namespace NetOffice.WordApi
         public string Caption { get { return m_app.ActiveDocument.Name; } }
     }
 
-    public class Documents : COMObject, IEnumerable<Document>
+    public class Documents : HostCollection<Document>
     {
         readonly Application m_app;
-        readonly List<Document> m_docs = new List<Document>();
         int m_new;
 
         internal Documents(Application app) { m_app = app; }
 
-        internal Document Active { get; set; }
-
-        public int Count { get { return m_docs.Count; } }
-
         /// <summary>Opens the file (or activates it when it is open already).</summary>
         public Document Open(string FileName)
         {
-            var doc = m_docs.FirstOrDefault(d => d.FullName == FileName) ?? Added(new Document(m_app, FileName));
-            doc.Activate();
+            var doc = Activate(d => d.FullName == FileName, () => new Document(m_app, FileName));
+            m_app.Activated(doc);
             return doc;
         }
 
         /// <summary>A new, unsaved document ("Document1", ...).</summary>
         public Document Add()
         {
-            var doc = Added(new Document(m_app, "Document" + (++m_new)));
-            doc.Activate();
+            var name = "Document" + (++m_new);
+            var doc = Activate(d => false, () => new Document(m_app, name));
+            m_app.Activated(doc);
             return doc;
         }
-
-        Document Added(Document doc)
-        {
-            m_docs.Add(doc);
-            return doc;
-        }
-
-        internal void Remove(Document doc)
-        {
-            m_docs.Remove(doc);
-            if (Active == doc)
-                Active = m_docs.LastOrDefault();
-        }
-
-        public IEnumerator<Document> GetEnumerator() { return m_docs.ToList().GetEnumerator(); }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class Document : COMObject
