@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.DMS.ClientPlugin.Preview.Models;
 using DevExpress.Mvvm.Native;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
