@@ -60,6 +60,7 @@ namespace DevExpress.Pdf
         public double Height => Top - Bottom;
         public PdfPoint BottomLeft => new PdfPoint(Left, Bottom);
         public PdfPoint TopRight => new PdfPoint(Right, Top);
+        public PdfPoint TopLeft => new PdfPoint(Left, Top);
     }
 
     public class PdfOrientedRectangle
@@ -67,6 +68,7 @@ namespace DevExpress.Pdf
         public PdfRectangle BoundingRectangle { get; set; }
         public IList<PdfOrientedRectangle> MarkupRectangles { get; set; } = new List<PdfOrientedRectangle>();
         public int PageIndex { get; set; }
+        public IList<PdfPoint> Vertices => BoundingRectangle == null ? new PdfPoint[0] : new[] { BoundingRectangle.TopLeft, BoundingRectangle.TopRight, new PdfPoint(BoundingRectangle.Right, BoundingRectangle.Bottom), BoundingRectangle.BottomLeft };
     }
 
     public class PdfRGBColor
@@ -199,14 +201,22 @@ namespace DevExpress.Pdf
 
     public interface IPdfDocumentSelectionResults
     {
+        string Text { get; }
     }
 
     public class PdfDocumentSelectionResults : IPdfDocumentSelectionResults
     {
         public PdfTextSelection Selection { get; set; }
+        public string Text { get; set; }
     }
 
-    public class PdfTextMarkupAnnotationBuilder
+    public abstract class PdfAnnotationBuilder
+    {
+        public abstract PdfAnnotationType AnnotationType { get; }
+        public PdfTextMarkupAnnotationBuilder AsTextMarkupAnnotationBuilder() => this as PdfTextMarkupAnnotationBuilder;
+    }
+
+    public class PdfTextMarkupAnnotationBuilder : PdfAnnotationBuilder
     {
         public PdfTextMarkupAnnotationBuilder(IEnumerable<PdfOrientedRectangle> rectangles, PdfTextMarkupAnnotationType type) { Rectangles = rectangles.ToList(); Type = type; }
         public List<PdfOrientedRectangle> Rectangles { get; }
@@ -214,7 +224,13 @@ namespace DevExpress.Pdf
         public PdfRGBColor Color { get; set; }
         public double Opacity { get; set; } = 1;
         public PdfRectangle Rect => Rectangles.Count == 0 ? null : new PdfRectangle(Rectangles.Min(r => r.BoundingRectangle?.Left ?? 0), Rectangles.Min(r => r.BoundingRectangle?.Bottom ?? 0), Rectangles.Max(r => r.BoundingRectangle?.Right ?? 0), Rectangles.Max(r => r.BoundingRectangle?.Top ?? 0));
+        public override PdfAnnotationType AnnotationType => PdfAnnotationType.TextMarkup;
+        public string Author { get; set; }
+        public string Contents { get; set; }
+        public string Name { get; set; }
     }
+
+    public enum PdfAnnotationType { TextMarkup }
 
     public enum PdfTextMarkupAnnotationType { Highlight, Underline, StrikeOut, Squiggly }
 }
@@ -266,10 +282,69 @@ namespace DevExpress.Xpf.PdfViewer
         public object DocumentPresenter { get; }
         public static readonly DependencyProperty DocumentSourceProperty = DependencyProperty.Register("DocumentSource", typeof(object), typeof(PdfViewerControl));
         public object DocumentSource { get => (object)GetValue(DocumentSourceProperty); set => SetValue(DocumentSourceProperty, value); }
+        // Nothing loads a PDF here (no PDF engine): Document stays null and the commands that need one cannot run.
+        public PdfViewerControl() { ZoomInCommand = new DevExpress.Mvvm.DelegateCommand(() => ZoomFactor *= 1.25, () => Document != null); ZoomOutCommand = new DevExpress.Mvvm.DelegateCommand(() => ZoomFactor /= 1.25, () => Document != null); SetZoomModeCommand = new DevExpress.Mvvm.DelegateCommand<ZoomMode>(mode => zoomMode = mode, mode => Document != null); NextPageCommand = new DevExpress.Mvvm.DelegateCommand(() => GoToPage(CurrentPageNumber + 1), () => CurrentPageNumber < PageCount); PreviousPageCommand = new DevExpress.Mvvm.DelegateCommand(() => GoToPage(CurrentPageNumber - 1), () => CurrentPageNumber > 1); ClockwiseRotateCommand = new DevExpress.Mvvm.DelegateCommand(() => rotationAngle = (rotationAngle + 90) % 360, () => Document != null); CounterClockwiseRotateCommand = new DevExpress.Mvvm.DelegateCommand(() => rotationAngle = (rotationAngle + 270) % 360, () => Document != null); CopyCommand = new DevExpress.Mvvm.DelegateCommand(() => Clipboard.SetText(Document.SelectionResults.Text), () => !string.IsNullOrEmpty(Document?.SelectionResults?.Text)); ShowFindTextCommand = new DevExpress.Mvvm.DelegateCommand(() => { }, () => Document != null); DeleteAnnotationCommand = new DevExpress.Mvvm.DelegateCommand(() => { }, () => Document != null); }
+        ZoomMode zoomMode;
+        int rotationAngle;
+        public int CacheSize { get; set; }
+        public ICommand ZoomInCommand { get; }
+        public ICommand ZoomOutCommand { get; }
+        public ICommand SetZoomModeCommand { get; }
+        public ICommand DeleteAnnotationCommand { get; }
+        public ICommand CopyCommand { get; }
+        public ICommand ShowFindTextCommand { get; }
+        public ICommand NextPageCommand { get; }
+        public ICommand PreviousPageCommand { get; }
+        public ICommand ClockwiseRotateCommand { get; }
+        public ICommand CounterClockwiseRotateCommand { get; }
+        public double ZoomFactor { get; set; } = 1;
+        public IPdfDocument Document { get; }
+        public int PageCount => Document?.Pages.Count() ?? 0;
+        public bool AsyncDocumentLoad { get; set; } = true;
+        public int CurrentPageNumber { get; private set; }
+        public event RoutedEventHandler DocumentLoaded;
+        public event RoutedEventHandler CurrentPageNumberChanged;
+        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
+        public event EventHandler<AnnotationCreatingEventArgs> AnnotationCreating;
+        public event EventHandler<ExceptionMessageEventArgs> ExceptionMessage;
+        public event EventHandler<SelectionEndedEventArgs> SelectionEnded;
+        public event EventHandler<AnnotationGotFocusEventArgs> AnnotationGotFocus;
+        public event UriOpeningEventHandler UriOpening;
+        public void SelectAnnotation(int pageNumber, string name) { }
+        public void Select(DevExpress.Pdf.PdfDocumentArea area) { }
+        public void HighlightSelectedText() { }
+        public void ScrollIntoView(DevExpress.Pdf.PdfDocumentPosition position, ScrollIntoViewMode mode) { GoToPage(position.PageNumber); }
+        void GoToPage(int pageNumber) { if (pageNumber < 1 || pageNumber > PageCount || pageNumber == CurrentPageNumber) return; CurrentPageNumber = pageNumber; CurrentPageNumberChanged?.Invoke(this, new RoutedEventArgs()); }
+        public static readonly DependencyProperty ShowHighlightSelectedTextButtonProperty = DependencyProperty.Register("ShowHighlightSelectedTextButton", typeof(bool), typeof(PdfViewerControl), new PropertyMetadata(true));
+        public bool ShowHighlightSelectedTextButton { get => (bool)GetValue(ShowHighlightSelectedTextButtonProperty); set => SetValue(ShowHighlightSelectedTextButtonProperty, value); }
+        public static readonly DependencyProperty ShowSidebarButtonProperty = DependencyProperty.Register("ShowSidebarButton", typeof(bool), typeof(PdfViewerControl), new PropertyMetadata(true));
+        public bool ShowSidebarButton { get => (bool)GetValue(ShowSidebarButtonProperty); set => SetValue(ShowSidebarButtonProperty, value); }
     }
 
-    public class PdfDocumentViewModel
+    public interface IPdfDocument : IDocument
     {
+        IEnumerable<DevExpress.Pdf.IPdfPage> Pages { get; }
+        DevExpress.Pdf.IPdfDocumentSelectionResults SelectionResults { get; }
+        bool IsLoaded { get; }
+    }
+
+    public class PdfDocumentViewModel : IPdfDocument
+    {
+        public IEnumerable<DevExpress.Pdf.IPdfPage> Pages { get; set; } = new List<DevExpress.Pdf.IPdfPage>();
+        public DevExpress.Pdf.IPdfDocumentSelectionResults SelectionResults { get; set; }
+        public bool IsLoaded { get; set; }
+        public PdfDocumentController DocumentController { get; } = new PdfDocumentController();
+    }
+
+    public class PdfDocumentController
+    {
+        public IList<PdfPageController> Pages { get; } = new List<PdfPageController>();
+    }
+
+    public class PdfPageController
+    {
+        // Annotations are not drawn or saved by the stand-in; the builder is dropped.
+        public void AddTextMarkupAnnotation(DevExpress.Pdf.PdfTextMarkupAnnotationBuilder builder) { }
     }
 
     public class PdfPageViewModel
@@ -283,17 +358,45 @@ namespace DevExpress.Xpf.PdfViewer
         public Uri Uri { get; set; }
     }
 
-    public interface IHighlightWord
+    public delegate void UriOpeningEventHandler(DependencyObject d, UriOpeningEventArgs e);
+
+    public class DocumentClosingEventArgs : EventArgs
     {
-        bool CaseSensitive { get; }
-        Func<IHighlightWord, System.Windows.Media.Color> Color { get; }
-        string Content { get; }
-        bool ExactMatch { get; }
-        bool MatchInfixes { get; }
+        public MessageBoxResult? SaveDialogResult { get; set; }
     }
 
-    public interface IHighlighting
+    public class AnnotationCreatingEventArgs : EventArgs
     {
+        public AnnotationCreatingEventArgs(DevExpress.Pdf.PdfAnnotationBuilder builder) { Builder = builder; }
+        public DevExpress.Pdf.PdfAnnotationBuilder Builder { get; }
+    }
+
+    public class ExceptionMessageEventArgs : EventArgs
+    {
+        public ExceptionMessageEventArgs(Exception exception) { Exception = exception; }
+        public Exception Exception { get; }
+        public ExceptionMessageAction MessageAction { get; set; }
+    }
+
+    public enum ExceptionMessageAction { ShowMessage, Cancel }
+
+    public class SelectionEndedEventArgs : EventArgs
+    {
+        public SelectionEndedEventArgs(DevExpress.Pdf.PdfDocumentPosition documentPosition) { DocumentPosition = documentPosition; }
+        public DevExpress.Pdf.PdfDocumentPosition DocumentPosition { get; }
+    }
+
+    public class AnnotationGotFocusEventArgs : EventArgs
+    {
+        public AnnotationGotFocusEventArgs(PdfAnnotationInfo annotation) { Annotation = annotation; }
+        public PdfAnnotationInfo Annotation { get; }
+    }
+
+    public class PdfAnnotationInfo
+    {
+        public PdfAnnotationInfo(int pageNumber, DevExpress.Pdf.PdfRectangle bounds) { PageNumber = pageNumber; Bounds = bounds; }
+        public int PageNumber { get; }
+        public DevExpress.Pdf.PdfRectangle Bounds { get; }
     }
 }
 
@@ -308,6 +411,13 @@ namespace DevExpress.Xpf.PdfViewer.Native.InkAnnotation
 namespace DevExpress.Office
 {
     public enum DocumentUnit { Document, Inch, Millimeter, Centimeter, Point }
+
+    public class FileDialogFilter
+    {
+        public FileDialogFilter(string description, string extensions) { Description = description; Extensions = extensions; }
+        public string Description { get; }
+        public string Extensions { get; }
+    }
 }
 
 namespace DevExpress.Office.Utils
@@ -317,6 +427,7 @@ namespace DevExpress.Office.Utils
         public static int DocumentsToPixels(int value, float dpi) => (int)Math.Round(value * dpi / 300f);
         public static float PointsToDocumentsF(float value) => value * 300f / 72f;
         public static float PixelsToDocuments(float value, float dpi) => value * 300f / dpi;
+        public static double PixelsToDocuments(double value, float dpi) => value * 300.0 / dpi;
     }
 
     public class OfficeImage
@@ -544,6 +655,8 @@ namespace DevExpress.Xpf.RichEdit
         public DevExpress.Xpf.Bars.PopupMenu Menu { get; set; }
     }
 
+    public delegate void PopupMenuShowingEventHandler(object sender, PopupMenuShowingEventArgs e);
+
     public class RichEditControl : Control
     {
         public event EventHandler<DevExpress.XtraRichEdit.BeforeExportEventArgs> BeforeExport;
@@ -568,6 +681,13 @@ namespace DevExpress.Xpf.RichEdit
         readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
         public string Text { get => Document.Text; set => Document.Text = value; }
         public RichEditViews Views { get; } = new RichEditViews();
+        // No layout is made here: updates are not batched and no point maps to a document position.
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
+        public bool ShowCaretInReadOnly { get; set; }
+        public event EventHandler UpdateUI;
+        public DevExpress.XtraRichEdit.API.Native.DocumentPosition GetPositionFromPoint(System.Drawing.PointF point) => null;
+        public event PopupMenuShowingEventHandler PopupMenuShowing;
     }
 
     public class RichEditUICommand
@@ -596,6 +716,7 @@ namespace DevExpress.Xpf.RichEdit
         public DevExpress.Portable.PortablePadding Padding { get; set; }
         public int PageCount { get; set; } = 1;
         public event EventHandler PageCountChanged;
+        public int CurrentPageIndex { get; set; }
     }
 
     public class RichEditControlOptions

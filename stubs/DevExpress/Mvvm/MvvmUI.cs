@@ -99,6 +99,7 @@ namespace DevExpress.Mvvm.Native
     public static class MayBe
     {
         public static void Do<T>(this T input, Action<T> action) where T : class { if (input != null) action(input); }
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action) { foreach (var item in source) action(item); }
     }
 }
 

@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Markup;
 using DevExpress.Xpf.Core;
 
 namespace DevExpress.Xpf.Bars
@@ -49,6 +50,8 @@ namespace DevExpress.Xpf.Bars
         public KeyGesture KeyGesture { get => (KeyGesture)GetValue(KeyGestureProperty); set => SetValue(KeyGestureProperty, value); }
         public static readonly DependencyProperty ShowKeyGestureProperty = DependencyProperty.Register("ShowKeyGesture", typeof(bool), typeof(BarButtonItem));
         public bool ShowKeyGesture { get => (bool)GetValue(ShowKeyGestureProperty); set => SetValue(ShowKeyGestureProperty, value); }
+        public static readonly DependencyProperty GlyphSizeProperty = DependencyProperty.Register("GlyphSize", typeof(GlyphSize), typeof(BarButtonItem));
+        public GlyphSize GlyphSize { get => (GlyphSize)GetValue(GlyphSizeProperty); set => SetValue(GlyphSizeProperty, value); }
     }
 
     public class BarCheckItem : BarButtonItem
@@ -57,9 +60,12 @@ namespace DevExpress.Xpf.Bars
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
     }
 
+    [ContentProperty("Items")]
     public class BarSubItem : BarItem
     {
         public ObservableCollection<IBarItem> Items { get; } = new ObservableCollection<IBarItem>();
+        public static readonly DependencyProperty ItemLinksSourceProperty = DependencyProperty.Register("ItemLinksSource", typeof(IEnumerable), typeof(BarSubItem));
+        public IEnumerable ItemLinksSource { get => (IEnumerable)GetValue(ItemLinksSourceProperty); set => SetValue(ItemLinksSourceProperty, value); }
     }
 
     public class BarStaticItem : BarItem
@@ -95,9 +101,9 @@ namespace DevExpress.Xpf.Bars
 
     public class BarManager : Control
     {
-        public static readonly DependencyProperty DXContextMenuProperty = DependencyProperty.RegisterAttached("DXContextMenu", typeof(IBarItem), typeof(BarManager));
-        public static IBarItem GetDXContextMenu(DependencyObject obj) => (IBarItem)obj.GetValue(DXContextMenuProperty);
-        public static void SetDXContextMenu(DependencyObject obj, IBarItem value) => obj.SetValue(DXContextMenuProperty, value);
+        public static readonly DependencyProperty DXContextMenuProperty = DependencyProperty.RegisterAttached("DXContextMenu", typeof(PopupMenu), typeof(BarManager));
+        public static PopupMenu GetDXContextMenu(DependencyObject obj) => (PopupMenu)obj.GetValue(DXContextMenuProperty);
+        public static void SetDXContextMenu(DependencyObject obj, PopupMenu value) => obj.SetValue(DXContextMenuProperty, value);
     }
 
     public class ToolBarControl : ItemsControl
@@ -106,7 +112,8 @@ namespace DevExpress.Xpf.Bars
 
     public class PopupMenu : Popup
     {
-        public IEnumerable ItemLinksSource { get; set; }
+        public static readonly DependencyProperty ItemLinksSourceProperty = DependencyProperty.Register("ItemLinksSource", typeof(IEnumerable), typeof(PopupMenu));
+        public IEnumerable ItemLinksSource { get => (IEnumerable)GetValue(ItemLinksSourceProperty); set => SetValue(ItemLinksSourceProperty, value); }
         public ObservableCollection<IBarItem> Items { get; } = new ObservableCollection<IBarItem>();
         public event CancelEventHandler Opening;
         public void ShowPopup(UIElement control) { PlacementTarget = control; IsOpen = true; }
