@@ -89,7 +89,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
 
         public bool CanPrint(string fileName)
         {
-            return FileTypeRegistry.GetExtensionKeys(fileName).Contains("open");
+            return FileTypeRegistry.GetOpenWithHandlers(fileName).Contains("open");
         }
 
         public void DownloadFile(string file)
