@@ -31,6 +31,10 @@ namespace MelnoTec.ERP.Connection
         /// The entry is archived by the server
         /// </summary>
         Archive,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Existing = Unchanged, None = Unchanged, Unedited = Unchanged, Inserted = Create, New = Create, Changed = Edit,
+        Dirty = Edit, Edited = Edit, Modified = Edit, Updated = Edit, Deleted = Delete, View = 8, Readonly = 9,
+        Archived = 6,
     }
     /// <summary>
     /// Indicates a reference state
@@ -48,7 +52,9 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// Reference is unset and needs to be forwarded to the server.
         /// </summary>
-        Unset
+        Unset,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Selected = Set, Deleted = Unset, Changed = 3,
     }
     /// <summary>
     /// Helper interface for entity interfaces

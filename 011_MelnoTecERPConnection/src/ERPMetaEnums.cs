@@ -31,7 +31,9 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// The element is an interface
         /// </summary>
-        Interface = 0x40
+        Interface = 0x40,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Tables = Table, Views = 128, Applications = 256,
     }
 
     /// <summary>
@@ -51,6 +53,8 @@ namespace MelnoTec.ERP.Connection
         /// An evaluated expression
         /// </summary>
         Expression,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        TableColumn = Column, ColumnPath = 3,
     }
 
     /// <summary>
@@ -66,6 +70,8 @@ namespace MelnoTec.ERP.Connection
         /// Interface is used as an external reference
         /// </summary>
         ExtReference = 1,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Normal = Reference, ExternalReference = ExtReference, EnumKeyInterface = 2, Import = 3, Export = 4,
     }
 
     /// <summary>
@@ -115,7 +121,13 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// Delete an existing element
         /// </summary>
-        Delete
+        Delete,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Neutral = Unchanged, NoChanges = Unchanged, NONE = Unchanged, None = Unchanged, Original = Unchanged,
+        Synchron = Unchanged, UNCHANGED = Unchanged, Unmodified = Unchanged, Add = Create, Added = Create,
+        CREATED = Create, Created = Create, Insert = Create, MGMT_ADDED = Create, New = Create, Changed = Edit,
+        EDITED = Edit, Edited = Edit, Modified = Edit, Update = Edit, UPDATED = Edit, Updated = Edit,
+        Deleted = Delete, DELETED = Delete, DeleteA = 4, ModifiedOrVerifiedStatus = 5, NewTable = 6,
     }
 
     /// <summary>
@@ -142,7 +154,10 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// Entity from an evaluated field expression
         /// </summary>
-        VirtualGroupExpr = 4
+        VirtualGroupExpr = 4,
+        // Names the ERP plug-in (026) uses
+        DMSKey = 5, PAVKey = 6, Parameter = 7, PAV = 8, Boolean = 9, Credential = 10, FileExpression = 11,
+        DocumentTypeExpression = 12, FolderExpression = 13, VirtualGroup = 14,
     }
 
     /// <summary>
@@ -167,7 +182,9 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// Execute action once in one transaction for all matching entries
         /// </summary>
-        SingleTransaction = 4
+        SingleTransaction = 4,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Transaction = SingleTransaction, WhenIdle = 8, Immediately = 16, PollInterval = 32, Unified = 64,
     }
 
     /// <summary>
@@ -203,7 +220,10 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// Every X of the year
         /// </summary>
-        Year = 5
+        Year = 5,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Disabled = Inactive, Never = Inactive, Minute = IntervalMinutes, Minutes = IntervalMinutes, Date = 6,
+        Hours = 7,
     }
 
     /// <summary>
@@ -247,6 +267,12 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// Script is executed after the completion after an application data export.
         /// </summary>
-        PostOperationExport
+        PostOperationExport,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Exported = ExportedToClient, Create = PostOperationCreate, Edit = PostOperationEdit,
+        Delete = PostOperationDelete, Destroy = PostOperationDestroy, Export = PostOperationExport, API_Startup = 9,
+        SchedulerAction = 10, PreSaveValidator = 11, BindingSourceSave = 12, DocumentGenerate = 13, Other = 14,
+        FormTypeSave = 15, FormTypeLoaded = 16, BindingSource = 17, BindingSourceRefresh = 18, OpenDataStep = 19,
+        LoadDataStep = 20, SaveDataStep = 21, NodeExecuted = 22,
     }
 }

@@ -41,7 +41,9 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// The column is internal and should not be used by any client
         /// </summary>
-        Internal = 0x04
+        Internal = 0x04,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Unmodified = None, Visible = None, Embedded = 8,
     }
 
     /// <summary>
@@ -115,6 +117,10 @@ namespace MelnoTec.ERP.Connection
         ModifyFolder = 0x40000,
         ImpersonateUser = 0x80000,
         Destroy = 0x100000,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        UpdateFile = Write, UploadFile = Create, DeleteFile = Delete, UploadNewVersion = Version,
+        CreateFolder = 2097152, DeleteFolder = 4194304, MoveFolder = 8388608, AddReference = 16777216,
+        BindFile = 33554432, UnbindFile = 67108864,
     }
 
     /// <summary>
@@ -156,7 +162,59 @@ namespace MelnoTec.ERP.Connection
         // Names the import robot uses for the members above
         ScanImport = Scan,
         POST_MAIL = Import,
-        A_VIEW_ACTION = View
+        A_VIEW_ACTION = View,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        None = Unknown, CREATE = Create, CreateEntity = Create, ActionEdit = Edit, AT_Edit = Edit, EDIT = Edit,
+        EditEntity = Edit, AT_Delete = Delete, DELETE = Delete, DeleteEntity = Delete, AT_Import = Import,
+        IMPORT = Import, VIEW_EXPORT = ViewExport, AT_Export = Export, EXPORT = Export,
+        ActionForeignCreate = CreateFgnEntry, ActionCopy = Clone, Copy = Clone, COPY = Clone, CopyEntity = Clone,
+        CreateClone = Clone, AT_EditRef = EditRefEntry, EditRef = EditRefEntry, EditReferenceEntity = EditRefEntry,
+        ActionView = View, VIEW = View, ViewEntity = View, RemoveReference = RemoveRef, AT_Scan = Scan,
+        SCAN_IMPORT = Scan, SCANIMPORT = Scan, GROUP = Group, GroupAction = Group, SEPARATOR = Separator,
+        DIRECT_SCAN_IMPORT = DirectScan, DirectlyScan = DirectScan, SCAN_DIRECT = DirectScan,
+        DIRECT_SCAN_IMPORT_EDIT = DirectScanEdit, DirectlyScanAndEdit = DirectScanEdit, DESTROY = Destroy,
+        ANALYSE = Analyze, AnalyzeData = Analyze, AT_AnalyzeData = Analyze, ImportTemplate = GetImportTemplate,
+        ORDER_POS = 27, VALUE_EXPORT = 28, Entity = 29, TopicSelection = 30, Selection = 31, EditDialog = 32,
+        ViewSelection = 33, ReportExport = 34, RemoveEntityFrom = 35, CopyAndEdit = 36, EditNew = 37, ShowDialog = 38,
+        CreateMultiple = 39, DeleteMultiple = 40, BulkEditMultiple = 41, BulkEdit = 42, NewTab = 43, CustomEdit = 44,
+        BusinessAction = 45, AddFile = 46, ActionEditReadonly = 47, ActionRefEditField = 48,
+        ActionRefEditFieldOld = 49, ActionEditForCreate = 50, FreeReport = 51, CreateByContainer = 52,
+        ButtonAction = 53, TransferSelectionData = 54, ChangeSelectionItemFromList = 55,
+        ChangeSelectionItemByEdit = 56, EditData = 57, CreateOrEditSelectionItemToOtherView = 58,
+        CreateOrEditSelectionItemAndLookUpRef = 59, DoubleClickSelectionItem = 60, OpenReport = 61,
+        RefreshSelection = 62, RefreshCurrentView = 63, OpenPreview = 64, ToolbarButton = 65, PopupDropdown = 66,
+        OpenFilter = 67, SelectAnalyzeView = 68, SelectionRelationButton = 69, CopyToClipboard = 70,
+        ExecuteCustomAction = 71, ViewSelectedEntity = 72, EntityView = 73, CreateCurrentEntity = 74,
+        ViewCurrentEntity = 75, SendMail = 76, CustomActionWithConfirmation = 77, SHOW_DIALOG = 78, SCAN_EDIT = 79,
+        DRAW_EDIT = 80, PAC_EDIT = 81, AVDATA_EDIT = 82, DRAW = 83, PAC = 84, AVDATA = 85, DMS_SEARCH_AND_SET = 86,
+        CreateExtReference = 87, NewVersion = 88, ChangeState = 89, ExportZipEncrypted = 90, RemoveFromMainGroup = 91,
+        PrintEnvelope = 92, ParallelApproval = 93, PaperApproval = 94, Email = 95, Mailworks = 96,
+        TransferToDevice = 97, CreateSerialDocument = 98, ExportOffice = 99, PrintEnvelopeDialog = 100,
+        ExportZipClear = 101, EBillRequest = 102, ExportOfficeMerger = 103, XRechnungReceive = 104,
+        ExportOfficeMerger_044 = 105, AttributeToFileName = 106, AttributeToFileNameCheckSearch = 107,
+        AttributeToFileNameNoSearch = 108, ImportXmlInvoiceAttributes = 109, ShowInOtherView = 110, Close = 111,
+        LoadVersions = 112, Select = 113, GetNextNumber = 114, Report = 115, SendEMail = 116, SendSMS = 117,
+        Prompt = 118, Progress = 119, PromptRow = 120, TableRefLink = 121, TableRefEdit = 122, ViewPivot = 123,
+        ViewGantt = 124, ViewKanban = 125, ShowFilterEditor = 126, ScanImportMail = 127, DesktopSearch = 128,
+        CreateExtRef = 129, OpenRef = 130, OpenShortcut = 131, OpenScript = 132, OpenExe = 133,
+        AT_ImportConfigurationXsd = 134, AT_CreateExtRef = 135, AT_Insert = 136, AT_InsertForce = 137,
+        AT_MainEditRef = 138, AT_New = 139, AT_Update = 140, AT_ClearDatabase = 141, AT_SendXmlFile = 142,
+        AT_SendXmlFileDistribution = 143, AT_GetXmlFileDistribution = 144, AT_GetXmlFile = 145,
+        AT_SendXmlFileCollection = 146, AT_GetXmlFileCollection = 147, AT_ModifyPrivilegeXmlFile = 148,
+        CloneState = 149, ScanAction = 150, AnalyzeViewData = 151, EditForeignEntity = 152,
+        EditReferenceEntityMultiple = 153, New = 154, EditCopy = 155, Substitute = 156, DeleteReferenceEntity = 157,
+        Default = 158, Execute = 159, ExecuteMultiple = 160, FlaggedDelete = 161, INSERT = 162, UPDATE = 163,
+        FILTER = 164, DOMAIN_ENTITY = 165, PRINT = 166, REPORT = 167, PROCEDURE = 168, WIZARD = 169,
+        EXPORT_MODULE = 170, FILE_SCAN = 171, FILE_SCAN_PREP = 172, MAIL = 173, REMOTE_SCAN_UI = 174,
+        REMOTE_SCAN_ERP = 175, REQUEST = 176, REQUEST_EDIT_OR_CREATE = 177, EDIT_OR_SHOW = 178, CREATE_AND_EDIT = 179,
+        MENU = 180, IMPORTFEEDBACK = 181, BARCODE_PRINT = 182, BARCODE_ADD = 183, BARCODE_DELETE = 184,
+        NORMAL_ACTION = 185, EDIT_OR_CREATE = 186, CREATE_OR_EDIT = 187, PREFILTERED_CREATE = 188,
+        PREFILTERED_COPY = 189, IMPORT_MAIL = 190, PRINT_BARCODES = 191, ANALYZE_VIEW = 192, RenderReport = 193,
+        AnalyzePivot = 194, ImportEntities = 195, NewFile = 196, NavigateDialog = 197, NavigateView = 198,
+        NavigateOutlook = 199, ExportExcel = 200, ExportPDF = 201, ProcessReports = 202, ExportWord = 203,
+        ExportCSV = 204, ExportLock = 205, ImportExcel = 206, CreateFileMergeJob = 207, ExportXLSX = 208,
+        ShowChart = 209, OpenHelp = 210, OpenScanPreApp = 211, ViewDetailView = 212, OpenDetailView = 213,
+        OpenSelectView = 214, CustomExport = 215, OpenScanApp = 216,
     }
 
     /// <summary>
@@ -183,7 +241,14 @@ namespace MelnoTec.ERP.Connection
         ExprDataType = 13,
         DateType = 14,
         DisplayType = 15,
-        ExtractionConfig = 16
+        ExtractionConfig = 16,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        String = Text, STRING = Text, StringValue = Text, Int = Number, DECIMAL = DecimalNumber,
+        DecimalValue = DecimalNumber, BOOL = Bool, Boolean = Bool, BOOLEAN = Bool, StringArray = StringList,
+        ExpressionDataType = ExprDataType, ExpressionDateType = DateType, ExpressionDisplayType = DisplayType,
+        Option = 17, Category = 18, MASK = 19, JSON = 20, DMS_DIRECTORY = 21, LargeText = 22, DMSRootPath = 23,
+        Script = 24, Enum = 25, Array = 26, Overview = 27, EntityFieldReadFormula = 28, ExpressionMask = 29,
+        ExpressionValue = 30, ENUM = 31, Group = 32, Code = 33, Time = 34, Options = 35,
     }
 
     /// <summary>
@@ -226,7 +291,52 @@ namespace MelnoTec.ERP.Connection
         Decimal = DecimalNumber,
         Integer = IntNumber,
         String = TextLine,
-        Enumeration = Enum
+        Enumeration = Enum,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        BIGSTRING_ERP = Text, ERPMemo = Text, FREE_TEXT = Text, LARGE_TEXT = Text, long_text = Text, MemoText = Text,
+        MultilineText = Text, TEXT = Text, INT = IntNumber, Int = IntNumber, Int32 = IntNumber, INTEGER = IntNumber,
+        IntegerValue = IntNumber, LONG = IntNumber, DATE = Date, DateOnly = Date, DateValue = Date,
+        ERPDataTypeDate = Date, t_Datum = Date, ForeignKey = Reference, Ref = Reference, REFERENCE = Reference,
+        DMSDocument = Document, DmsDocument = Document, DOCUMENT = Document, FILE = Document,
+        ERPExpression = Expression, ExpressionColumn = Expression, EnumValue = Enum, ERPDataTypeString = TextLine,
+        ERPString = TextLine, FixedString = TextLine, STRING = TextLine, STRING_ERP = TextLine,
+        StringValue = TextLine, t_AlphaNum = TextLine, UNICODE_STRING = TextLine, ExternalReference = ExtReference,
+        DECIMAL = DecimalNumber, DOUBLE = DecimalNumber, DoubleValue = DecimalNumber, Bool = Boolean,
+        BOOLEAN = Boolean, BooleanValue = Boolean, ERPDataTypeLogical = Boolean, Logic = Boolean, LOGICAL = Boolean,
+        Logical = Boolean, Email = Mail, EMAIL = Mail, EmailAddress = Mail, Hyperlink = Url, LinkUrl = Url, URL = Url,
+        WebUrl = Url, DIRECTORY = Directory, ERP_DIRECTORY = Directory, EMailDocument = MailDocument, t_Zeit = Time,
+        DateAndTime = DateTime, DATETIME = DateTime, ERPDataTypeDateTime = DateTime, ERPDateTime = DateTime,
+        t_Zeitstempel = DateTime, Timestamp = DateTime, Phone = PhoneNo, TelephoneNumber = PhoneNo, Currency = Money,
+        ERPMoney = Money, ColorData = Color, UUID = Guid, Memo = 24, Object = 25, ObjectReference = 26,
+        DoubleLink = 27, EnumText = 28, Number = 29, Computed = 30, FieldTransformation = 31, BinData = 32,
+        ImageData = 33, EnumKeyRef = 34, EnumReference = 35, EnumVariant = 36, EnumKeyVal = 37, EnumKey = 38,
+        GROUPED_LIST = 39, File = 40, Collection = 41, Double = 42, DMSLink = 43, URI = 44, EntityObject = 45,
+        Default = 46, Entity = 47, LookupValue = 48, DB_BINARY = 49, DB_TRANSACTION_BINARY = 50, table_link = 51,
+        Picture = 52, XML_Export = 53, Long = 54, LongTime = 55, UInt = 56, ULong = 57, Char = 58, DMSFile = 59,
+        DMSFolder = 60, MultiEnum = 61, SQL = 62, Select = 63, OCRData = 64, EntityList = 65, FolderPath = 66,
+        ERPHTML = 67, ERPDMSLink = 68, ERPBlob = 69, ERPCombo = 70, ERPImportRadio = 71, ERPVarComboList = 72,
+        CdfCBase = 73, CdfKBase = 74, CdfDocument = 75, IP = 76, Zip = 77, NZip = 78, Dynamic = 79, Table = 80,
+        ReferencedApplication = 81, StaticReferencedType = 82, ERP_INTERFACE = 83, LinkFile = 84, LinkFolder = 85,
+        TABLESET = 86, IMP_AGGREGATE = 87, Binary = 88, Link = 89, Clob = 90, Unknown = 91, DMSDocumentReference = 92,
+        Short = 93, Float = 94, Image = 95, CodeEditor = 96, FTSBox = 97, TreeBox = 98, ProgressBar = 99,
+        CheckEdit = 100, Attachment = 101, Fax = 102, Page = 103, Xml = 104, JsonB = 105, String2 = 106, USDate = 107,
+        ModuleDateTime = 108, Folder = 109, TABLE = 110, ARR_BLOB = 111, ARR_BOOL = 112, ARR_DATE = 113,
+        ARR_DECIMAL = 114, ARR_INT = 115, ARR_LINK = 116, ARR_LISTBOX = 117, ARR_STRING = 118, ARR_TIME = 119,
+        ARR_XML = 120, ARR_XMLDOC = 121, NUMBER = 122, DocumentReference = 123, Any = 124, CheckBox = 125,
+        ComboBox = 126, LookupList = 127, Archive = 128, CloudStorageLink = 129, DocumentLink = 130, FileBinary = 131,
+        FileReference = 132, Writeback = 133, NonMainRef = 134, EntityGroup = 135, UNKNOWN = 136, None = 137,
+        OriginalFilename = 138, OriginalPath = 139, OriginalFileSize = 140, Calculated = 141, AssociationTable = 142,
+        SearchReference = 143, ERPDT_Ref = 144, ERPDT_Unknown = 145, SubTable = 146, Byte = 147, MemoLink = 148,
+        ConfigurableValue = 149, Null = 150, Equity = 151, SystemEntry = 152, Task = 153, Formula = 154,
+        Password = 155, ReferenceComparison = 156, SerialNumber = 157, Dereferenceable = 158, Dependent = 159,
+        Option = 160, MultiFile = 161, MultiEntity = 162, ValueInterval = 163, DataBinary = 164,
+        DOCUMENTCATEGORY = 165, REFERENCELIST = 166, Group = 167, Related = 168, Label = 169, HTML = 170,
+        Derived = 171, SableView = 172, MgmtTable = 173, Small = 174, Medium = 175, BigInt = 176, Widetext = 177,
+        Multiline = 178, CaptureImage = 179, Quantity = 180, Entry = 181, DmsOverview = 182, List = 183,
+        References = 184, Documents = 185, HandFax = 186, SCAN = 187, IMAGE = 188, VirtualDocumentProperty = 189,
+        EntryOid = 190, DocumentOid = 191, CodeText = 192, TextFile = 193, BinaryFile = 194, PreviewImage = 195,
+        ExtensionManaged = 196, RefCol = 197, DateInfomation = 198, Subview = 199, SubviewSet = 200,
+        Filearchive = 201, FilearchiveSet = 202, ForeignKeyComboBox = 203, ForeignKeyLookUp = 204,
     }
 
     /// <summary>
@@ -247,6 +357,11 @@ namespace MelnoTec.ERP.Connection
         Blob = 7,
         // Name the importers use for the member above
         None = Undefined,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Unknown = Undefined, Text = String, Varchar = String, Int = Integer, Date = DateTime, Timestamp = DateTime,
+        Double = Decimal, Bool = Boolean, Reference = Entity, XML = 8, Guid = 9, Pict = 10, NotStored = 11,
+        External = 12, Float = 13, Original = 14, Processed = 15, OCR = 16, Thumb = 17, Scan = 18, Import = 19,
+        Import_Unrecognized = 20, Char = 21, Number = 22,
     }
 
     /// <summary>
@@ -261,6 +376,8 @@ namespace MelnoTec.ERP.Connection
         Overwrite,
         Ignore,
         Cancel,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Skip = Ignore, MarkAsConflict = 4, MarkAndUpdate = 5, DatabaseAndFile = 6, DatabaseOnly = 7, FileOnly = 8,
     }
 
     /// <summary>
@@ -273,7 +390,9 @@ namespace MelnoTec.ERP.Connection
         /// </summary>
         None = 0,
         First,
-        Cancel
+        Cancel,
+        // Names the ERP plug-in (026) uses
+        Update = 3, Insert = 4, File = 5, Directory = 6,
     }
 
     /// <summary>
@@ -287,7 +406,9 @@ namespace MelnoTec.ERP.Connection
         ODataV3,
         ODataV4,
         ODataV4Ex,
-        RemoteLinq
+        RemoteLinq,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        WCF = ODataV3, Odata = ODataV4, ODataWebApi = ODataV4Ex,
     }
 
     /// <summary>
@@ -298,5 +419,7 @@ namespace MelnoTec.ERP.Connection
         Global = 0,
         Application = 1,
         View = 2,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Root = Global, Applications = Application, Views = View,
     }
 }

@@ -18,7 +18,9 @@ namespace MelnoTec.ERP.Connection
         ///<summary>
         ///Row n+1 is not placed after row n
         ///</summary>
-        Descending
+        Descending,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        NONE = None, Undefined = None, Unspecified = None, ASC = Ascending, Asc = Ascending,
     }
 
     /// <summary>
@@ -66,6 +68,8 @@ namespace MelnoTec.ERP.Connection
         /// Write view configuration changes to the config table
         /// </summary>
         ConfView = 0x1,
+        // Names the ERP plug-in (026) uses
+        Hidden = 2, HideInClient = 4,
     }
 
     /// <summary>
@@ -80,6 +84,8 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// Evaluated expression
         /// </summary>
-        Expression
+        Expression,
+        // Names the ERP plug-in (026) uses
+        Server = 2,
     };
 }

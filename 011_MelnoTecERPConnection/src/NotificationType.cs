@@ -152,6 +152,15 @@ namespace MelnoTec.ERP.Connection
         /// <summary>
         /// User configuration was changed
         /// </summary>
-        UserConfigChanged = 33
+        UserConfigChanged = 33,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        AppChange = ApplicationChanged, AppModified = ApplicationChanged, ViewGroupCreated = ViewGroupAdded,
+        ViewGroupChange = ViewGroupChanged, ViewGroupUpdate = ViewGroupChanged, ViewGroupUpdated = ViewGroupChanged,
+        ViewGroupDeleted = ViewGroupRemoved, ViewChange = ViewChanged, ViewUpdate = ViewChanged,
+        ViewDelete = ViewRemoved, ViewData = ViewDataChanged, RootPropChange = RootPropertiesChanged,
+        UserConfigurationChanged = UserConfigChanged, DataInvalidated = 34, SaveView = 35, View = 36, ViewEntry = 37,
+        EntryUpdate = 38, Application = 39, ForegroundTaskChanged = 40, WorkflowTypeChanged = 41, Command = 42,
+        ViewStructure = 43, ical = 44, ViewActionChange = 45, ExportProfileChange = 46, ScanProfileChange = 47,
+        MenuChange = 48, DataInvalidation = 49, NodeChanged = 50,
     }
 }

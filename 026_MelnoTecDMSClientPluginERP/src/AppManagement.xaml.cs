@@ -1,11 +1,7 @@
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.TreeView;
-using MelnoTec.DMS.Api.Client;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.Services.RuntimeServices;
-using MelnoTec.DMS.ClientPlugin.API.Services.RuntimeServices.Navigation;
-using MelnoTec.DMS.ClientPlugin.API.Services.RuntimeServices.TaskPanel;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.TreeItems;
 using MelnoTec.DMS.ClientPlugin.ERP.Views;

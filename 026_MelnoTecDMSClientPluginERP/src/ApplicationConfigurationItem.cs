@@ -8,7 +8,6 @@ using System.Windows;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.ConfigurationItems;
 using MelnoTec.DMS.ClientPlugin.ERP.Configuration;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs.Configuration;
 using MelnoTec.ERP.Connection;

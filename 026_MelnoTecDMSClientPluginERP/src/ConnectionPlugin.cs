@@ -8,9 +8,7 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using MelnoTec.DMS.Client.Common.Models;
 using DevExpress.Data.Helpers;
-using MelnoTec.DMS.Client.Common.Lazy;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using MelnoTec.ERP.Connection;
 using MelnoTec.Common;
 using MelnoTec.ERP.Util;
-using MelnoTec.ERP.Connection.Context;
 using DevExpress.Xpf.Grid;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using DevExpress.Xpf.Editors;

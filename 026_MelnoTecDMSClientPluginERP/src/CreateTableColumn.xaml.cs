@@ -2,7 +2,6 @@ using MelnoTec.ERP.Connection;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin;
 using ST = MelnoTec.Common.tr;
-using MelnoTec.DMS.ClientPlugin.Controls;
 using DevExpress.Xpf.Editors;
 using System;
 using System.Collections.Generic;

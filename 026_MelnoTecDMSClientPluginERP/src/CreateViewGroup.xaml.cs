@@ -1,4 +1,3 @@
-using MelnoTec.DMS.ClientPlugin.API.TabBackOffice;
 using MelnoTec.ERP.Connection;
 using System;
 using System.Windows;

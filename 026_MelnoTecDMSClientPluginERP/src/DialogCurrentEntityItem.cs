@@ -1,6 +1,5 @@
 using System;
 using MelnoTec.ERP.Connection;
-using static MelnoTec.ERP.Connection.ERPImpl;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Grid;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 using System;
-using static MelnoTec.ERP.Connection.ERPImpl;
 using MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP

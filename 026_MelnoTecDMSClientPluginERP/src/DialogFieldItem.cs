@@ -1,6 +1,5 @@
 using MelnoTec.ERP.Connection;
 using System;
-using static MelnoTec.ERP.Connection.ERPImpl;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API.Credentials;
-using MelnoTec.DMS.ClientPlugin.API.TabBackOffice;
 using MelnoTec.DMS.ClientPlugin.Base.Credentials;
 using MelnoTec.ERP.Connection;
 using System;

@@ -4,7 +4,6 @@ using MelnoTec.DMS.ClientPlugin.ERP;
 using MelnoTec.DMS.ClientPlugin.ERP.DataExport;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Filter;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 using MelnoTec.ERP.Connection;

@@ -1,6 +1,4 @@
 using MelnoTec.ERP.Connection;
-using MelnoTec.SME.GUI.AvalonDock;
-using MelnoTec.SME.GUI.Wrapper;
 using DevExpress.Xpf.Docking;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using System.Windows;
-using MelnoTec.Common.Base.Command;
-using MelnoTec.DMS.ClientPlugin.ERP.Localization;
 using DevExpress.Mvvm;
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

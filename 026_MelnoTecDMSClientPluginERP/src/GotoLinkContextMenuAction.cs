@@ -1,5 +1,4 @@
 using System.Linq;
-using MelnoTec.Common.Base.Command;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 

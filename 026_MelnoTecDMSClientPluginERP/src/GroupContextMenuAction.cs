@@ -1,5 +1,3 @@
-using MelnoTec.Common.Base.Command;
-using MelnoTec.DMS.ClientPlugin.ERP.Localization;
 using MelnoTec.ERP.Connection;
 using NGettext;
 using System.ComponentModel;

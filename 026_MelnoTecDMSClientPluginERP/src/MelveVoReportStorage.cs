@@ -6,7 +6,6 @@ using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.App.Connect;
-using MelnoTec.DMS.App.Connect.Types;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.Reporting;

@@ -29,7 +29,6 @@ using MelnoTec.Reporting;
 using MelnoTec.DMS.ClientPlugin.ERP.Configuration;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.Common.Fields;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

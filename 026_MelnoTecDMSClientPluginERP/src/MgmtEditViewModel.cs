@@ -21,7 +21,6 @@ using System.ComponentModel;
 using System.Windows;
 using Newtonsoft.Json;
 using System.Windows.Threading;
-using MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration.ViewConfiguration;
 using MelnoTec.DMS.ClientPlugin.ERP.TreeItems;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP

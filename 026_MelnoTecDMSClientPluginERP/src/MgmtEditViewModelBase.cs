@@ -1,7 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.Nodes;
 using MelnoTec.Common.Dynamic;
 using MelnoTec.SME.GUI;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;

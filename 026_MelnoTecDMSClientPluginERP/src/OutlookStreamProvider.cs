@@ -3,7 +3,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     using System.IO;
 
     using MelnoTec.Common;
-    using MelnoTec.DMS.App.Connect.API;
 
     /// <summary>
     /// Provides one file of a dropped mail message as a stream.

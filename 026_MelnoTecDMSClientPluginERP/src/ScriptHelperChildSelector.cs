@@ -5,7 +5,6 @@ using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.ERP.Configuration;
 using MelnoTec.ERP.Connection;
 using DevExpress.Xpf.Grid;
-using w = MelnoTec.Common.w;
 using DevExpress.Mvvm.UI.Native;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP

@@ -1,13 +1,11 @@
 using System;
 using System.Security.Cryptography;
 
-using ERPDataBase.DataObjects;
 
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 using System.Windows.Controls;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
-using MelnoTec.DMS.ClientPlugin.ERP.Scripting.BusinessObjects;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS;
 
 

@@ -1,16 +1,12 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Types;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
-using MelnoTec.DMS.ClientPlugin.ERP.Commands;
 using MelnoTec.DMS.ClientPlugin.ERP.DataExport;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.Mail;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Server;
 using MelnoTec.ERP.Connection;
-using MelnoTec.ERP.Util.QueryBuilder;
 using MelnoTec.Reporting;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI;

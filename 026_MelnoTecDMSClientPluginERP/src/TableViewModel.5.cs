@@ -13,23 +13,11 @@ using MelnoTec.DMS.ClientPlugin.ERP.DataExport;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using DevExpress.Mvvm;
 using MelnoTec.Common;
-using MelnoTec.DMS.App.AppInfo.AppInterfaces;
-using MelnoTec.DMS.App.AppInfo.DisplayFunctions.AppFormProcess;
-using MelnoTec.DMS.App.AppInfo.DisplayFunctions.ViewAccess;
-using MelnoTec.DMS.ClientPlugin.ERP.ScanCenter;
 using MelnoTec.ERP.Util;
 using System.Windows.Controls;
-using MelnoTec.DMS.ClientPlugin.ERP.Controls;
 using MelnoTec.DMS.ClientPlugin.Base;
 using ICSharpCode.AvalonEdit.Document;
-using MelnoTec.DMS.ClientPlugin.ERP.MetaProperty;
-using MelnoTec.DMS.ClientPlugin.ERP.ViewModel.Scheduler;
-using MelnoTec.ERP.Util.Entity.Translation;
 using System.ComponentModel.Design;
-using MelnoTec.DMS.ClientPlugin.ERP.Controls.MetaProperty;
-using MelnoTec.DMS.ClientPlugin.ERP.Itext;
-using UserInterface;
-using MelnoTec.DMS.ClientPlugin.ERP.Edi;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -1,5 +1,4 @@
 using MelnoTec.DMS.ClientPlugin.ERP.Configuration;
-using MelnoTec.DMS.ClientPlugin.ERP.Configuration.Editors;
 using DevExpress.Xpf.Grid;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP

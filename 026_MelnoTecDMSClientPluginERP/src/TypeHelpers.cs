@@ -99,8 +99,6 @@ internal static class TypeHelpers
 			return "IconERPIntro";
 		case ERPDataType.ExtensionManaged:
 			return "IconERPOrgUnit";
-		case ERPDataType.TextLine:
-			return "IconERPOrgUnit";
 		case ERPDataType.MailDocument:
 			return "IconERPTimeEntry";
 		case ERPDataType.TelephoneNumber:

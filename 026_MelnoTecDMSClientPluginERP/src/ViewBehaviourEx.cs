@@ -8,7 +8,6 @@ using DevExpress.Xpf.PivotGrid;
 using DevExpress.Xpf.PivotGrid.Internal;
 
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Util;
 using MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP

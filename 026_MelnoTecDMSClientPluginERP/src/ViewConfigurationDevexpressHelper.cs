@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
-using MelnoTec.DMS.ClientPlugin.ERP.ExpressionEvaluation;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 

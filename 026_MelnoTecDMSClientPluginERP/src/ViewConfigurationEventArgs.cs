@@ -17,10 +17,7 @@ using DevExpress.Printing.Core;
 
 using MelnoTec.ERP.Connection;
 using ERPType = MelnoTec.ERP.Connection.Type;
-using MelnoTec.ERP.Connection.App;
-using MelnoTec.ERP.Connection.Col;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Util;
 using MelnoTec.DMS.ClientPlugin;
 using MelnoTec.DMS.ClientPlugin.ERP.Forms;
 using DevExpress.Xpf.PivotGrid;

@@ -28,6 +28,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// <summary>
         /// The column is internal and should not be used by any client (like: watched table rows)
         /// </summary>
-        Internal = 0x04
+        Internal = 0x04,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Unmodified = None, Visible = None, Embedded = 8,
     }
 }

@@ -14,5 +14,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         UserExpr = 2,
         GroupExpr = 3,
         VirtualGroupExpr = 4,
+        // Names the ERP plug-in (026) uses
+        DMSKey = 5, PAVKey = 6, Parameter = 7, PAV = 8, Boolean = 9, Credential = 10, FileExpression = 11,
+        DocumentTypeExpression = 12, FolderExpression = 13, VirtualGroup = 14,
     }
 }

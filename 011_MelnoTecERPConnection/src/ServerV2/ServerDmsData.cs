@@ -47,7 +47,10 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// <summary>
         /// Entity has expired
         /// </summary>
-        Expired
+        Expired,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Existing = Unchanged, None = Unchanged, Unedited = Unchanged, Inserted = Create, New = Create, Changed = Edit,
+        Dirty = Edit, Edited = Edit, Modified = Edit, Updated = Edit, Deleted = Delete, View = 8, Readonly = 9,
     }
 
     /// <summary>
@@ -69,7 +72,9 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// <summary>
         /// Reference is reset. No values are available
         /// </summary>
-        Unset
+        Unset,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Selected = Set, Deleted = Unset, Changed = 3,
     }
 
     /// <summary>
@@ -140,5 +145,9 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// with the same bit.
         /// </summary>
         Destroy = 0x100000,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        UpdateFile = Write, UploadFile = Create, DeleteFile = Delete, UploadNewVersion = Version,
+        CreateFolder = 2097152, DeleteFolder = 4194304, MoveFolder = 8388608, AddReference = 16777216,
+        BindFile = 33554432, UnbindFile = 67108864,
     }
 }

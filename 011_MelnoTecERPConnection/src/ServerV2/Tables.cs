@@ -19,6 +19,12 @@ namespace MelnoTec.ERP.Connection.ServerV2
         ApplicationImport_AfterImport = 6,
         PostOperationDestroy = 7,
         PostOperationExport = 8,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Exported = ExportedToClient, Create = PostOperationCreate, Edit = PostOperationEdit,
+        Delete = PostOperationDelete, Destroy = PostOperationDestroy, Export = PostOperationExport, API_Startup = 9,
+        SchedulerAction = 10, PreSaveValidator = 11, BindingSourceSave = 12, DocumentGenerate = 13, Other = 14,
+        FormTypeSave = 15, FormTypeLoaded = 16, BindingSource = 17, BindingSourceRefresh = 18, OpenDataStep = 19,
+        LoadDataStep = 20, SaveDataStep = 21, NodeExecuted = 22,
     }
 
     /// <summary>
@@ -34,6 +40,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         OnlyNew = 0b00000001,
         AllMissed = 0b00000010,
         SingleTransaction = 0b00000100,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Transaction = SingleTransaction, WhenIdle = 8, Immediately = 16, PollInterval = 32, Unified = 64,
     }
 
     /// <summary>
@@ -49,6 +57,9 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Week = 3,
         Month = 4,
         Year = 5,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Disabled = Inactive, Never = Inactive, Minute = IntervalMinutes, Minutes = IntervalMinutes, Date = 6,
+        Hours = 7,
     };
 
     [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
@@ -57,6 +68,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
     {
         Reference = 0,
         ExtReference = 1,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Normal = Reference, ExternalReference = ExtReference, EnumKeyInterface = 2, Import = 3, Export = 4,
     }
 
     [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]

@@ -26,6 +26,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
     {
         None = 0,
         ConfView = 0b00000001,
+        // Names the ERP plug-in (026) uses
+        Hidden = 2, HideInClient = 4,
     }
 
     [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
@@ -35,6 +37,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         None = 0,
         Column = 1,
         Expression = 2,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        TableColumn = Column, ColumnPath = 3,
     }
 
     /// <summary>
@@ -58,6 +62,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Global = 0,
         Application = 1,
         View = 2,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Root = Global, Applications = Application, Views = View,
     }
 
     /// <summary>
@@ -80,6 +86,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Counter = 0b00010000,
         RootProperties = 0b000100000,
         Interface = 0b001000000,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Tables = Table, Views = 128, Applications = 256,
     }
 
     [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
@@ -89,6 +97,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         None = 0,
         First = 1,
         Cancel = 2,
+        // Names the ERP plug-in (026) uses
+        Update = 3, Insert = 4, File = 5, Directory = 6,
     }
 
     /// <summary>
@@ -102,6 +112,8 @@ namespace MelnoTec.ERP.Connection.ServerV2
         None = 0,
         Overwrite = 1,
         Ignore = 2,
-        Cancel = 3
+        Cancel = 3,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Skip = Ignore, MarkAsConflict = 4, MarkAndUpdate = 5, DatabaseAndFile = 6, DatabaseOnly = 7, FileOnly = 8,
     }
 }

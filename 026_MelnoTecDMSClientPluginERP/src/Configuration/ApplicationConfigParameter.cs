@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using System;
 
 using MelnoTec.Common;
-using MelnoTec.DMS.ClientPlugin.ERP.Model;
 using MelnoTec.ERP.Configuration;
 using MelnoTec.Reporting;
 

@@ -6,16 +6,13 @@ using System.Threading.Tasks;
 using DevExpress.Xpf.Grid;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
-using MelnoTec.DMS.RemotingObjects;
 using DevExpress.Xpf.Grid.Native;
 using MelnoTec.SME.GUI;
 using MelnoTec.SME.GUI.Views;
-using MelnoTec.SME.GUI.Views.BasicViews;
 using MelnoTec.DMS.ClientPlugin.Base;
 using DevExpress.Data;
 using MelnoTec.DMS.ClientPlugin.API;
 using System.Collections.ObjectModel;
-using MelnoTec.DMS.PAC.ERP.Models;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
 {

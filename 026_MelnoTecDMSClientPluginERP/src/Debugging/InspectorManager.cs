@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-using MelnoTec.DMS.ClientPlugin.API.DTOs;
 using DevExpress.Xpf.Grid;
-using ExceptionHandling;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using MelnoTec.SME.GUI.Controls;
 using DevExpress.Xpf.Editors;
 using System.Windows;
 

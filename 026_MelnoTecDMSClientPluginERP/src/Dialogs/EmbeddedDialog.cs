@@ -1,6 +1,5 @@
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.PluginBase;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.UI;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 using MelnoTec.Common;
-using MelnoTec.Common.ERP;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using DevExpress.DataAccess.Native.ExpressionEditor;
 using DevExpress.Mvvm.DataAnnotations;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using MelnoTec.Common.ERP.CustomProperties;
 using Newtonsoft.Json;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs

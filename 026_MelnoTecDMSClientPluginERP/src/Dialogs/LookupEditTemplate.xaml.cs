@@ -2,10 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using MelnoTec.Common;
-using MelnoTec.DMS.ClientPlugin.ERP.Controls;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using localizations = MelnoTec.DMS.ClientPlugin.ERP.Properties.Localizations;
-using MelnoTec.DMS.ClientPlugin.ERP.Controls.DatabaseForm;
 using DevExpress.Xpf.Grid;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs

@@ -6,7 +6,6 @@ using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using DevExpress.Data;
 using DevExpress.Xpf.Grid;
 using MelnoTec.Common.WPF;
-using MelnoTec.DMS.ClientPlugin.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 {

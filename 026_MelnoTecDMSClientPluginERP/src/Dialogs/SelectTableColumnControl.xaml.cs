@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.DMS.ClientPlugin.API.Mvvm;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 using DevExpress.Utils;

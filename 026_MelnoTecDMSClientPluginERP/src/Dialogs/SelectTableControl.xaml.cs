@@ -1,4 +1,3 @@
-using MelnoTec.DMS.ClientPlugin.API.Mvvm;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 using System;

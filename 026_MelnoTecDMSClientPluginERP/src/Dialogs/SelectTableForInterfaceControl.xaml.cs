@@ -1,8 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.Common.Dynamic;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.DynamicUI;
-using MelnoTec.DMS.ClientPlugin.API.Utils;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;

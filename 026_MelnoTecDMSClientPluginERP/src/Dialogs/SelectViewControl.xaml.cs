@@ -1,7 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.Common.Dynamic;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.DynamicUI;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Editors;

@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using DevExpress.Xpf.Core.Native;
-using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Editors;
 using DevExpress.Xpf.Editors;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit

@@ -10,7 +10,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Mvvm;
 using System.Runtime.CompilerServices;
 using MelnoTec.ERP.Connection;
-using MelnoTec.ERP.Connection.StringExtensions;
 using DevExpress.Data;
 using DevExpress.Printing.ServiceModel.DataContracts;
 using Newtonsoft.Json;

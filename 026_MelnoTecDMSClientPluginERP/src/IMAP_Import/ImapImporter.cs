@@ -22,7 +22,6 @@ using Microsoft.Win32;
 using MelnoTec.Common.Dynamic;
 using MimeKit.Tnef;
 using Newtonsoft.Json;
-using static MelnoTec.ERP.Connection.ERPDialogInfo;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
 {

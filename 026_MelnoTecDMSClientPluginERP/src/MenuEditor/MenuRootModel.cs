@@ -1,4 +1,3 @@
-using MelnoTec.Common.WPF.Controls;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;

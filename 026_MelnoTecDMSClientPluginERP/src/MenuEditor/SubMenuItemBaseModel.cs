@@ -1,5 +1,4 @@
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.CloudConnector;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using MelnoTec.SME.GUI.Models;

@@ -17,7 +17,6 @@ using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using ScanGui.Drags;
 using Control = System.Windows.Controls.Control;
 using MelnoTec.Common.WPF;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelnoTec.DMS.ClientPlugin.ERP;
 using MelnoTec.ERP.Connection;
-using MelnoTec.DMS.ClientPlugin.ERP.Utils;
 using DevExpress.Data.Extensions;
 using DevExpress.Xpf.Grid;
 

@@ -1,5 +1,4 @@
 using MelnoTec.DMS.ClientPlugin.ERP;
-using MelnoTec.DMS.ClientPlugin.ERP.Utils;
 using MelnoTec.ERP.Connection;
 using DevExpress.Data.Extensions;
 using System;

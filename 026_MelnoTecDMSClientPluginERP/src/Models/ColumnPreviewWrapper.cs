@@ -14,7 +14,6 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.ERP.Connection;
 using System.Windows.Threading;
-using MelnoTec.DMS.ClientPlugin.Common.Configuration;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

@@ -4,7 +4,6 @@ using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 using System;
-using static MelnoTec.Common.Config.ConfigCreator;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

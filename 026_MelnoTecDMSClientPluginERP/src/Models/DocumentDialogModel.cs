@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.Ui.Expression;
 using System;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models

@@ -3,7 +3,6 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.ERP.Connection;
-using MelnoTec.ERP.Connection.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,6 @@
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.Client.Common.Shared;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Logging;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.ClientPlugin.API;

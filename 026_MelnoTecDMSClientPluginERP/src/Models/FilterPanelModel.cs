@@ -9,7 +9,6 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Grid;
-using MelnoTec.Common.Base.Command;
 using System.Windows;
 using System.Windows.Forms.Integration;
 using DevExpress.Xpf.Docking;

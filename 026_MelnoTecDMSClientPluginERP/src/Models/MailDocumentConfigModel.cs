@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
-using MelnoTec.DMS.ClientPlugin.ERP.GUI;
 using MelnoTec.ERP.Connection;
 using System.ComponentModel.Composition;
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.GUI;
 using MelnoTec.DMS.ClientPlugin.ERP.SystemItems;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;

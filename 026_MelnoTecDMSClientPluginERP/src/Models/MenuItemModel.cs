@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.GUI;
 using MelnoTec.DMS.ClientPlugin.ERP.SystemItems;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;

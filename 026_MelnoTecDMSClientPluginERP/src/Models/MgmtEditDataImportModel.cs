@@ -6,9 +6,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     using MelnoTec.ERP.Util.DataImport;
     using MelnoTec.DMS.ClientPlugin.API;
     using MelnoTec.DMS.ClientPlugin.ERP.Views;
-    using MelnoTec.DMS.UI.MS.Office;
     using MelnoTec.SME.GUI;
-    using MelnoTec.SME.GUI.Common;
     using MelnoTec.SME.GUI.Models;
     using MelnoTec.SME.GUI.Views;
     using DevExpress.Data.Filtering;

@@ -1,8 +1,4 @@
-using MelnoTec.Common.Logging;
 using MelnoTec.Common.WPF;
-using MelnoTec.DMS.ClientPlugin.ERP.Commands;
-using MelnoTec.DMS.ClientPlugin.ERP.Events;
-using MelnoTec.DMS.ClientPlugin.ERP.UI.Elements;
 using MelnoTec.ERP.Connection;
 using System;
 using System.ComponentModel;

@@ -4,20 +4,17 @@ using MelnoTec.Common.Dynamic;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.DataStructures;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs.Mgmt;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Forms;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 using MelnoTec.DMS.ClientPlugin.ERP.Views;
-using MelnoTec.DMS.ClientPlugin.ERP.Views.AddinExplorer;
 using MelnoTec.DMS.ClientPlugin.ERP.TreeItems;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using MelnoTec.SME.GUI.Models;
 using MelnoTec.SME.GUI.Views;
-using MelnoTec.SME.GUIConnection.Forms;
 using MelnoTec.SME.SharedTypes.Layout;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.PropertyGrid.Designer;
@@ -35,7 +32,6 @@ using System.Windows.Input;
 using DevExpress.Data.Filtering;
 using System.Windows.Forms;
 using MelnoTec.DMS.PAC;
-using MelnoTec.ERP.Connection.Contracts;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

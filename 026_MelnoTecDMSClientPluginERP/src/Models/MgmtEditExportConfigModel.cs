@@ -1,7 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.Common.Base;
 using MelnoTec.Common.WPF;
-using MelnoTec.DMS.ClientPlugin.ERP.Controls;
 using MelnoTec.DMS.ClientPlugin.ERP.DataExport;
 using MelnoTec.DMS.ClientPlugin.ERP.Views;
 using MelnoTec.ERP.Connection;

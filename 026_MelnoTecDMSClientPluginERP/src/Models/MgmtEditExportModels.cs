@@ -15,9 +15,7 @@ using System.Windows.Controls;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
-using MelnoTec.Common.WPF.ViewModels;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.Controls;
 using MelnoTec.ERP.Util.DataImport;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models

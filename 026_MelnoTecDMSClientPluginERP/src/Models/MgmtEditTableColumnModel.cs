@@ -8,7 +8,6 @@ using MelnoTec.ERP.Connection;
 using Newtonsoft.Json;
 using MelnoTec.Reporting;
 using DevExpress.Mvvm;
-using ScanGui;
 using DevExpress.Xpf.RichEdit;
 using DevExpress.XtraRichEdit;
 using DevExpress.XtraRichEdit.API.Native;

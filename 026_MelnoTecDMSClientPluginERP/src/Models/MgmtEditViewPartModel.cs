@@ -9,15 +9,12 @@ using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration;
 using MelnoTec.ERP.Connection;
-using MelnoTec.Reporting.Definition;
-using MelnoTec.SME.Connection;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Newtonsoft.Json.Linq;
 using System.ComponentModel;
 using MelnoTec.DMS.ClientPlugin.ERP.Configuration;
 using Newtonsoft.Json;
-using MelnoTec.ERP.Util.Connection;
 using MelnoTec.Reporting;
 using MelnoTec.SME.GUI;
 

@@ -2,14 +2,11 @@ using System;
 using System.IO;
 
 using MelnoTec.Common;
-using MelnoTec.Common.Controls;
 using MelnoTec.Common.WPF;
-using MelnoTec.Common.Dynamic.Converters;
 
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.ERP.Connection;
 using MelnoTec.ERP.Util;
-using MelnoTec.ERP.Util.MgmtExport;
 using MelnoTec.SME.GUI;
 
 using DevExpress.Mvvm;

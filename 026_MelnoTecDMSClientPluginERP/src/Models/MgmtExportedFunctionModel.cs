@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
 using MelnoTec.Common;
-using MelnoTec.Common.Dynamic.Helpers;
 using MelnoTec.Common.WPF;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;

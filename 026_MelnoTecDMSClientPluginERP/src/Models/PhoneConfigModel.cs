@@ -1,5 +1,4 @@
 using System;
-using MelnoTec.DMS.ClientPlugin.ERP.I18N;
 using MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models

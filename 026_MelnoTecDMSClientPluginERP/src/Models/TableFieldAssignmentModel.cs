@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using static MelnoTec.DMS.App.Connect.ElementCache;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models;
 using MelnoTec.ERP.Connection;
-using MelnoTec.ERP.Connection.Util;
 
 using Newtonsoft.Json;
 

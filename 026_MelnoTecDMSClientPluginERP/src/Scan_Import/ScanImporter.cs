@@ -1,15 +1,11 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Plugin;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.ViewModels;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views;
 using MelnoTec.DMS.ClientPlugin.ERP.Scan_Import;
-using MelnoTec.DMS.ClientPlugin.ERP.Util.Extensions;
 using MelnoTec.DMS.Connection;
-using MelnoTec.DMS.Connection.API;
 using MelnoTec.ERP.Connection;
 using MelnoTec.ERP.Util.ScanImporter;
 using MelnoTec.Scanning.ScanGui;

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using net.pelvevel.app.exchange;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.ERP.Util.DataPresenter;
 using MelnoTec.Common;
 using DevExpress.Xpf.Bars;
-using MelnoTec.ERP.Util.Connect;
 using MelnoTec.ERP.Connection;
 using Microsoft.ClearScript;
 

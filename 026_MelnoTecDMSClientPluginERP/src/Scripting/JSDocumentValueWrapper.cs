@@ -1,15 +1,9 @@
 using System;
 using System.Linq;
-using net.pelvevel.app.exchange;
-using MelnoTec.ERP.Util.DataPresenter;
 using System.Windows;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.Common;
-using MelnoTec.Common.Scripting;
-using MelnoTec.Scripting;
-using MelnoTec.ERP.Util.Connect;
 using MelnoTec.ERP.Util;
-using MelnoTec.ERP.Setting;
 using MelnoTec.ERP.Connection;
 using Microsoft.ClearScript;
 

@@ -1,5 +1,4 @@
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Models.Filter;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Grid;
 using Microsoft.ClearScript;

@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.Common.UnicodeSupport;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS;
 using MelnoTec.DMS.ClientPlugin.Base;

@@ -7,8 +7,6 @@ using System.Collections.ObjectModel;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.ERP.Connection;
-using MelnoTec.Common.Json;
-using MelnoTec.Common.WPF.ListView;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 {

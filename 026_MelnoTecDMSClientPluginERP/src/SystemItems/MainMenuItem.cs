@@ -1,4 +1,3 @@
-using MelnoTec.Base;
 using MelnoTec.Common;
 using MelnoTec.Common.Dynamic;
 using MelnoTec.DMS.ClientPlugin.API;

@@ -1,10 +1,7 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.EntityTableView.ViewModels;
-using MelnoTec.DMS.ClientPlugin.ERP.Tile;
 using MelnoTec.ERP.Connection;
-using MelnoTec.SME.GUI.Spell;
 using System;
 using System.Collections.Generic;
 using System.IO;

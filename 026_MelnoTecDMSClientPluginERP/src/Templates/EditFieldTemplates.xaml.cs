@@ -1,8 +1,6 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Extensions;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Templates.Dialogs;
 using MelnoTec.ERP.Connection;
 using DevExpress.Data.Helpers;
 using DevExpress.Mvvm;

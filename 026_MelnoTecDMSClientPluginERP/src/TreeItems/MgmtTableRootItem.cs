@@ -10,8 +10,6 @@ using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.Common.WPF.TreeView;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Util;
-using MelnoTec.DMS.ClientPlugin.ERP.ViewModels;
 using MelnoTec.DMS.ClientPlugin.ERP.Views;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;

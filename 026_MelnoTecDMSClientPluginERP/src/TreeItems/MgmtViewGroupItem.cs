@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using MelnoTec.Common;
-using MelnoTec.Common.Element;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.TreeView;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using MelnoTec.DMS.ClientPlugin.ERP.Session;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors;
 

@@ -1,5 +1,4 @@
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.SME.GUI.Bases;
 using MelnoTec.SME.GUI.Views;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Views

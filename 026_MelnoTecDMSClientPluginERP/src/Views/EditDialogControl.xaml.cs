@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.Util;
 using MelnoTec.ERP.Connection;
 using DevExpress.Xpf.Grid;
 using System;

@@ -1,4 +1,3 @@
-using MelnoTec.Common.WPF.Dialogs;
 using DevExpress.Xpf.Editors;
 using System.Windows.Controls;
 

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ScriptControl;
 using DevExpress.Portable.Input;
 namespace MelnoTec.DMS.ClientPlugin.ERP.Views
 {
@@ -463,7 +462,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
             return text;
         }
 
-        internal void ScriptSelectionControl_OnDoubleClick(object sender, ScriptControl.ERPTreeItem e)
+        internal void ScriptSelectionControl_OnDoubleClick(object sender, ERPTreeItem e)
         {
             if (e != null)
             {

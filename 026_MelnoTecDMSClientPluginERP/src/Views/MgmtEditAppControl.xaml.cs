@@ -4,9 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
-using MelnoTec.DMS.SharedTypes.Data.Dialog;
-using MelnoTec.ERP.Connection.Dialog.Model;
-using MelnoTec.ERP.Connection.Dialog.Services;
 using DevExpress.Mvvm.Native;
 using System.ComponentModel.DataAnnotations;
 

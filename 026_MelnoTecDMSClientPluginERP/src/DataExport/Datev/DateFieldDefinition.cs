@@ -1,5 +1,4 @@
 using System;
-using IKnow.utils.datev.csv;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
 {

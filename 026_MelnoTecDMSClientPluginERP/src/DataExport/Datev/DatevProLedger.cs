@@ -5,9 +5,8 @@ using MelnoTec.Common;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
-using MelnoTec.DMS.ClientPlugin.ExternalSystem;
-using static MelnoTec.Common.i18n6f75;
 
+using static MelnoTec.Common.i18n6f75;
 namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
 {
     /**

@@ -11,7 +11,6 @@ using MelnoTec.ERP.Connection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
-using MelnoTec.DMS.Reporting;
 using Newtonsoft.Json;
 using System.Xml.Schema;
 

@@ -1,7 +1,6 @@
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 using System.Linq;
-using MelnoTec.DMS.ClientPlugin.ERP.ExtendableData;
 using System.Collections.Generic;
 using MelnoTec.ERP.Connection;
 using System;

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using DevExpress.XtraScheduler.iCalendar;
 using System;
 using System.IO;
-using MelnoTec.DMS.ClientPlugin.ERP.ExtendableData;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.iCalendarExport
 {

@@ -4,7 +4,6 @@ using MelnoTec.ERP.Connection;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.Common;
 using System.IO;
-using MelnoTec.DMS.ClientPlugin.ERP.ExtendableData;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.vCardExport
 {

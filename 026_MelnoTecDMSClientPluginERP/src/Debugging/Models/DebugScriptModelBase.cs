@@ -1,7 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.ERP.Connection.Threading;
 using DevExpress.Mvvm;
 using System;
 using System.Diagnostics;

@@ -10,7 +10,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.Connection;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;

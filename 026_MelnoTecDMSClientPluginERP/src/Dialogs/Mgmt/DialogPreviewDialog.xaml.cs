@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.Connection;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 

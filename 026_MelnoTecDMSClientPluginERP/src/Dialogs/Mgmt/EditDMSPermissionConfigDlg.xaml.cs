@@ -3,7 +3,6 @@ using System.Windows;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.API.Credentials;
-using MelnoTec.DMS.ClientPlugin.ERP.Connection;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 using DevExpress.Xpf.Grid;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MelnoTec.Common.WPF;
-using MelnoTec.DMS.ClientPlugin.ERP.Connection;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 using DevExpress.Xpf.Grid.DragDrop;

@@ -2,10 +2,8 @@ using MelnoTec.Common.WPF.Toolbar;
 using System.Collections.Generic;
 using System.Windows.Input;
 using MelnoTec.SME.SharedTypes.Layout;
-using MelnoTec.Common.WPF.Extensions;
 using System.Windows.Media;
 using DevExpress.Mvvm;
-using MelnoTec.Common.WPF.Converters;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {

@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.App.Connect;
-using MelnoTec.DMS.ClientPlugin.ERP.Util;
 using MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models

@@ -13,7 +13,6 @@ using MelnoTec.Common.WPF;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
-using MelnoTec.DMS.ClientPlugin.ERP.Enums;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using DevExpress.Mvvm;

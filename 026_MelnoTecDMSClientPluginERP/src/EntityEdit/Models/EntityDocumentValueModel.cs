@@ -16,10 +16,8 @@ using System.IO;
 using DevExpress.Mvvm;
 using System.Linq;
 using System.Collections.Generic;
-using MelnoTec.ERP.Util.EntityUtil;
 using MelnoTec.ERP.Util;
 using MelnoTec.SME.SharedTypes;
-using MelnoTec.ERP.Util.DocumentUtil;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {

@@ -1,20 +1,13 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Logging;
 using MelnoTec.Common.WPF;
-using MelnoTec.Common.WPF.Extensions;
 using MelnoTec.DMS.App;
-using MelnoTec.DMS.ClientPlugin.API.Configured;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
-using MelnoTec.DMS.ClientPlugin.ERP.Views.SimpleControls;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using MelnoTec.SME.SharedTypes.Layout;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using DMS.Plugin.ERP.Connection;
-using DMS.Plugin.ERP.Util;
-using DMS.SharedTypes.Layout;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -23,7 +16,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using static MelnoTec.DMS.ClientPlugin.ERP.Scripting.ECMAScriptPropertyExtension;
 using static MelnoTec.DMS.ClientPlugin.ERP.Scripting.JSControlWrapperHelper;
 using Application = System.Windows.Application;
 

@@ -1,15 +1,11 @@
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
-using MelnoTec.Common.Xml;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.API;
-using MelnoTec.DMS.ClientPlugin.ERP.Controller;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 using MelnoTec.ERP.Util;
-using MelnoTec.ERP.Util.ERPRequests;
 using MelnoTec.SME.GUI;
 using DevExpress.Data;
 using DevExpress.Mvvm;

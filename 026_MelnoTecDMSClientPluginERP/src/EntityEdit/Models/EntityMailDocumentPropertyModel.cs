@@ -18,7 +18,6 @@ using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs.Mail;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Mail;
-using MelnoTec.DMS.ClientPlugin.ERP.Models.Editors;
 using MelnoTec.DMS.ClientPlugin.ERP.Models.Mail;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models

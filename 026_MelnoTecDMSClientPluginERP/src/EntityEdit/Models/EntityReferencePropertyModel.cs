@@ -1,4 +1,3 @@
-using MelnoTec.Common.WPF.ControlExtension;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
@@ -13,14 +12,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using MelnoTec.DMS.API.GUI.SupportDialogs;
 using System.Windows.Threading;
 using DevExpress.Data.Filtering;
 using DevExpress.Data.Filtering.Exceptions;
 using DevExpress.Data;
 using DevExpress.Xpf.Core;
-using MelnoTec.DMS.API;
-using MelnoTec.Common.Support;
 using System.Windows.Controls.Primitives;
 using System.Runtime.CompilerServices;
 using MelnoTec.ERP.Util;
@@ -34,12 +30,9 @@ using System.Windows.Controls.Primitives;
 using static MelnoTec.Common.Logging;
 using System.Windows.Media.Animation;
 using DevExpress.Xpf.Grid.Themes;
-using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Markers;
 using System.ComponentModel.Design;
 using System.Windows.Documents;
-using MelnoTec.ERP.Connection.Web.Requests;
 using System.Windows.Documents.Serialization;
-using MelnoTec.DMS.ClientPlugin.ERP.Models.Dialogs;
 using MelnoTec.Common;
 using DevExpress.Xpf.Layout.Core;
 using DevExpress.Xpf.Editors.Helpers;
@@ -51,7 +44,6 @@ using DevExpress.Xpf.Editors.ExpressionEditor.VTreeBuilders;
 using DevExpress.Xpf.PivotGrid.WpfCloudDataSource;
 using DevExpress.Xpf.Layout.Native;
 using DevExpress.CodeParser;
-using MelnoTec.DMS.Support;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {

@@ -1,7 +1,6 @@
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 using MelnoTec.ERP.Connection;
-using MelnoTec.SME.Common;
 using DevExpress.XtraPrinting.Shape.Native;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Collections;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;

@@ -2,7 +2,6 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.DMS.PAC.Models;
 using DevExpress.Mvvm.UI.Native;
 using DevExpress.Printing.Preview;
 using DevExpress.Xpf.Docking.Base;

@@ -5,19 +5,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.Enums;
-using MelnoTec.DMS.ClientPlugin.ERP.Data;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Notes;
-using MelnoTec.DMS.ClientPlugin.ERP.PAC;
-using MelnoTec.DMS.ClientPlugin.ERP.Tools;
-using MelnoTec.DMS.ClientPlugin.ERP.Tools.Commands;
-using MelnoTec.SME.Util;
 using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Ribbon;
 using static MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models.EntityEditModel;
-using static MelnoTec.DMS.ClientPlugin.ERP.SharedConstants;
 using GridColumn = DevExpress.Xpf.Grid.GridColumn;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views {

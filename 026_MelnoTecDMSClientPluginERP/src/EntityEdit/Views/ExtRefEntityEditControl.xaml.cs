@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.ViewModels;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;

@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.DMS.ClientPlugin.ERP.ExternalActions.CreateEntryWithFileAction;
 using MelnoTec.ERP.Connection;
 using DevExpress.CodeParser;
 using Newtonsoft.Json;

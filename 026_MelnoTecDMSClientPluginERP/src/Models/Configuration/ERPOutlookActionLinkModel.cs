@@ -1,7 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.ClientPlugin.ERP.ExternalActions;
-using MelnoTec.DMS.ClientPlugin.ERP.ExternalActions.CreateEntryWithFileAction;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
 using Newtonsoft.Json;
@@ -9,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelnoTec.DMS.ClientPlugin.ERP.ViewModels.Configuration;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 {

@@ -11,7 +11,6 @@ using MelnoTec.SME.GUI;
 using MelnoTec.SME.GUI.Models;
 using MelnoTec.SME.GUI.Views;
 using DevExpress.Mvvm;
-using MelnoTec.DMS.ClientPlugin.ERP.Util;
 using MelnoTec.ERP.Connection;
 using DevExpress.Xpf.Grid;
 

@@ -1,7 +1,5 @@
-using MelnoTec.Common.Logging;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.ERP.Commands;
 using MelnoTec.DMS.ClientPlugin.ERP.Views.Mgmt;
 using MelnoTec.ERP;
 using MelnoTec.ERP.Connection;

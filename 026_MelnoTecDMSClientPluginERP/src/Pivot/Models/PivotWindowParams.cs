@@ -1,14 +1,11 @@
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
-using MelnoTec.DevEx.Include;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using MelnoTec.Provider.Base.Extension;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static MelnoTec.DevEx.Include.dx;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
 {

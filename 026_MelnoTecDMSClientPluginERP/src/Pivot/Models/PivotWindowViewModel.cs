@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.DevEx.Include;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
@@ -7,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using static MelnoTec.DevEx.Include.dx;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
 {

@@ -1,9 +1,7 @@
 using MelnoTec.Common.WPF;
-using MelnoTec.DevEx.Include;
 using DevExpress.Mvvm.DataAnnotations;
 using System.Collections.Generic;
 using System.Linq;
-using static MelnoTec.DevEx.Include.dx;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
 {

@@ -3,7 +3,6 @@
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
-using MelnoTec.DMS.ClientPlugin.ERP.EntityView.Models;
 using MelnoTec.ERP.Connection;
 using MelnoTec.Scanning.ScanGui;
 using DocumentImportHelper = MelnoTec.DMS.ClientPlugin.ERP.Scan_Import.DocumentImportHelper;
