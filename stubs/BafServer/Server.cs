@@ -2,6 +2,7 @@
 // it is given (0 picks a free one) and answers each connection with one call, or one background
 // job's WebSocket.
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -53,19 +54,25 @@ namespace BafServer
         private void Serve(TcpClient client)
         {
             using (client)
+                Serve(client.GetStream());
+        }
+
+        /// <summary>
+        /// Answers the one request on the stream, or runs a background job over it. Another listener
+        /// on whose address the BAF calls (app/...) arrive can hand them on here.
+        /// </summary>
+        public void Serve(Stream stream)
+        {
+            try
             {
-                try
-                {
-                    var stream = client.GetStream();
-                    var reader = new ConnectionReader(stream);
-                    var req = Request.Read(reader, stream);
-                    if (req != null && !m_api.TryServeSocket(req, stream, reader))
-                        m_api.Handle(req).Write(stream);
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine("BafServer: " + ex.Message);
-                }
+                var reader = new ConnectionReader(stream);
+                var req = Request.Read(reader, stream);
+                if (req != null && !m_api.TryServeSocket(req, stream, reader))
+                    m_api.Handle(req).Write(stream);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("BafServer: " + ex.Message);
             }
         }
 

@@ -159,6 +159,9 @@ namespace DmsServer
         {
             if (!ApiMatches(body, out var api))
                 return LoginError(LoginResultType.InvalidClientVersion);
+            // A first attempt without a name (no key for a challenge-response login): the client asks for the credentials.
+            if (string.IsNullOrEmpty(body.Str("user")))
+                return LoginError(LoginResultType.AuthentificationRequired);
             var user = m_store.FindUser(body.Str("user"));
             if (user == null || user.Password != body.Str("password"))
                 return LoginError(LoginResultType.WrongUsernameOrPassword);
@@ -292,8 +295,8 @@ namespace DmsServer
             SessionId = session.Id,
             ServerUserId = session.User.Id,
             Configuration = Configuration(),
-            PluginConfiguration = new object[0],
-            PluginConfig = new object[0],
+            PluginConfiguration = m_store.PluginConfiguration.ToArray(),
+            PluginConfig = m_store.PluginConfiguration.ToArray(),
             ServerClientName = m_store.ServerName,
             SessionUserName = session.User.Name,
             SessionUserDisplayName = session.User.DisplayName,

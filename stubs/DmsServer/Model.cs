@@ -19,7 +19,7 @@ namespace DmsServer
     public enum LoginResultType
     {
         Ok = 0, InvalidClientVersion = 1, WrongUsernameOrPassword = 3, AccountDisabled = 5, PasswordTooShort = 9,
-        RecentlyUsed = 14, InvalidCredentials = 23, InvalidChallenge = 25, SecondFactorRequired = 30,
+        RecentlyUsed = 14, AuthentificationRequired = 22, InvalidCredentials = 23, InvalidChallenge = 25, SecondFactorRequired = 30,
         InitSecondFactor = 31, InvalidSecondFactor = 32,
     }
 
@@ -120,8 +120,8 @@ namespace DmsServer
         public string ServerUserId { get; set; }
         public ServerConfiguration Configuration { get; set; }
         /// <summary>The login result names it pluginConfiguration, the password change pluginConfig.</summary>
-        public object[] PluginConfiguration { get; set; }
-        public object[] PluginConfig { get; set; }
+        public PluginSetting[] PluginConfiguration { get; set; }
+        public PluginSetting[] PluginConfig { get; set; }
         public string ServerClientName { get; set; }
         public string SessionUserName { get; set; }
         public string SessionUserDisplayName { get; set; }

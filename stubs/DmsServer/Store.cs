@@ -34,6 +34,13 @@ namespace DmsServer
         /// <summary>Permission flags the server hands to every session (e.g. create_file_in_root).</summary>
         public List<string> Permissions { get; } = new List<string> { "change_password", "field_mgr", "drop_locks" };
 
+        /// <summary>
+        /// Settings of the server's plug-ins, handed to every session at login - e.g. "C4A.BAF" and
+        /// "C4A.RestApiToken", the session id and token under which the ERP and BAF services at this
+        /// address (Server.HandOn) know the client.
+        /// </summary>
+        public List<PluginSetting> PluginConfiguration { get; } = new List<PluginSetting>();
+
         public List<User> Users { get; } = new List<User>();
         public List<Group> Groups { get; } = new List<Group>();
         public List<Session> Sessions { get; } = new List<Session>();
@@ -154,6 +161,13 @@ namespace DmsServer
         internal string PendingSecondFactorKey { get; set; }
         /// <summary>Devices the user trusted after passing the second factor.</summary>
         public HashSet<string> TrustedDevices { get; } = new HashSet<string>();
+    }
+
+    public class PluginSetting
+    {
+        public string PlugIn { get; set; }
+        public string Key { get; set; }
+        public string Value { get; set; }
     }
 
     public class Group

@@ -1,0 +1,29 @@
+using System.Reflection;
+using System.Runtime.Serialization;
+
+namespace Program.Tests.ImportRobot
+{
+    internal static class Jobs
+    {
+        /// <summary>
+        /// A job as its constructor leaves it, which reads its settings through hidden strings
+        /// (Schedule.LoadSettings): the named fields set to what the settings would give.
+        /// </summary>
+        public static T Made<T>(params (string Field, object Value)[] fields)
+        {
+            object job = FormatterServices.GetUninitializedObject(typeof(T));
+            foreach (var (name, value) in fields)
+            {
+                var type = typeof(T);
+                FieldInfo field = null;
+                while (field == null && type != null)
+                {
+                    field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                    type = type.BaseType;
+                }
+                field.SetValue(job, value);
+            }
+            return (T)job;
+        }
+    }
+}
