@@ -5,7 +5,6 @@ using System.Linq;
 using System.ServiceModel;
 
 using MelnoTec.Common;
-using MelnoTec.Common.Extension;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.ClientPlugin.API;

@@ -6,7 +6,6 @@ using System.Linq;
 using Microsoft.Win32;
 
 using MelnoTec.Common;
-using MelnoTec.Common.Extension;
 using MelnoTec.Common.Expression;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;

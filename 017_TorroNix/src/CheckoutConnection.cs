@@ -10,7 +10,6 @@ using TorroNix.SystemItems;
 using MelnoTec.Common;
 using MelnoTec.DMS;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.Connection.Archiving;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.Mapping;
 

@@ -21,11 +21,9 @@ using MelnoTec.DMS;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.DMS.Connection.WebProxy.Types;
 using MelnoTec.SME.GUI.Progress;
 
 using TorroNix.Models;
-using TorroNix.OfficeExtensions;
 using TorroNix.SystemItems;
 using TorroNix.Views;
 

@@ -9,7 +9,6 @@ using MelnoTec.Common;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
-using MelnoTec.DMS.Interface;
 using MelnoTec.SME.GUI.Progress;
 using ItemNotificationEventArgs = MelnoTec.DMS.App.Connect.ItemNotificationEventArgs;
 

@@ -11,7 +11,6 @@ using System.Net;
 using System.Windows.Forms;
 using MelnoTec.Common;
 using System.Threading.Tasks;
-using MelnoTec.DMS.Connection.Interfaces;
 
 namespace TorroNix
 {

@@ -1,4 +1,4 @@
-using BgJobs;
+using static TorroNix.BgJobs;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.Connection;

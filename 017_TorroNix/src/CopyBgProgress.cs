@@ -9,7 +9,6 @@ using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.ClientPlugin.API;
 using TorroNix.Models;
 using TorroNix.SystemItems;
-using TorroNix.Configuration;
 namespace TorroNix
 {
   /// <summary>

@@ -11,15 +11,11 @@ using MelnoTec.DMS;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.DMS.ClientPlugin.API.Extensions;
 
 using TorroNix.SystemItems;
-using TorroNix.FileView.Controls;
 using TorroNix.FileView.Models;
 using MelnoTec.Common.Expression;
 using TorroNix.Dashboard;
-using TorroNix.SME.Search;
-using TorroNix.TicketView;
 
 namespace TorroNix
 {

@@ -1,15 +1,11 @@
 using TorroNix.Models;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
-using MelnoTec.Common.ServerConfiguration;
-using MelnoTec.Common.Support;
 using MelnoTec.SME.GUI.Progress;
 using MelnoTec.Common.WPF.Models;
 using System;
 using System.Collections.Generic;
-using TorroNix.Services;
 using MelnoTec.DMS.Connection;
-using MelnoTec.DMS.Connection.Interfaces;
 using MelnoTec.DMS.Connection.Types;
 using System.Windows;
 using MelnoTec.Common.WPF;

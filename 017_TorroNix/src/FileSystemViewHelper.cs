@@ -3,7 +3,6 @@ using TorroNix.FileView.Models;
 using TorroNix.PropertiesManagement.Models;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
-using MelnoTec.Common.CommandLine;
 using MelnoTec.Common.GUI;
 using MelnoTec.DMS;
 using MelnoTec.DMS.ClientPlugin.API;

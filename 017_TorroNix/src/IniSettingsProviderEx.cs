@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Data.Common;
-using MelnoTec.Ini;
 using MelnoTec;
 using MelnoTec.Common;
 

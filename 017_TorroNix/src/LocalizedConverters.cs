@@ -3,7 +3,6 @@ using System.Text;
 using System.Windows.Data;
 using System.Globalization;
 using MelveVo;
-using MelveVo.code.Design.Controls;
 using MelnoTec.Common;
 
 namespace TorroNix

@@ -5,9 +5,7 @@ using System.Windows;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.MiscEntryPoint;
 using MelnoTec.SME.GUI.Progress;
-using ScanGui;
 
 namespace TorroNix
 {

@@ -11,21 +11,17 @@ using System.Threading.Tasks;
 using SystemIcons = System.Drawing.SystemIcons;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using MelnoTec.Common.Diagnostics;
 using TorroNix.HomeView.Views;
 using TorroNix.HomeView.Models;
 using TorroNix.FileView.Views;
 using TorroNix.FileView.Models;
 using TorroNix.Notifications;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.Common.Config;
 using TorroNix.Models;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.Common.WPF;
-using MelnoTec.Common.Filesystem;
-using MelnoTec.Common.Expression.SME.DispatchModel;
 
 namespace TorroNix
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using MelnoTec.Common.WPF;
-using MelnoTec.DMS.App.Connect.Helpers;
 
 namespace TorroNix
 {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Interop;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
-using MelnoTec.DMS.App.Connect.Helpers;
 
 namespace TorroNix
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using MelnoTec.Common;
 using TorroNix;
-using MelnoTec.Common.Collections;
 using MelnoTec.Common.Expression;
 
 namespace TorroNix.Config

@@ -1,4 +1,3 @@
-using MelnoTec.Common.Collections;
 using MelnoTec.Common.Expression;
 using System;
 using Newtonsoft.Json.Linq;

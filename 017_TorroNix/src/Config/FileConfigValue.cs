@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Collections;
 using MelnoTec.Common.Expression;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Collections;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TorroNix.App;
 using TorroNix.Collections;
-using TorroNix.Config.Models;
 using TorroNix.Config.Views;
 using TorroNix.DatevExport.Config;
 using TorroNix.Models;

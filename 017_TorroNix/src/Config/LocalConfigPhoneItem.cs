@@ -1,5 +1,4 @@
 using System.Windows;
-using TorroNix.Config.Models;
 using TorroNix.Config.Views;
 using TorroNix.Controls;
 using TorroNix.Models;

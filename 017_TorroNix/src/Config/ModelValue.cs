@@ -1,6 +1,4 @@
 using System.Linq.Expressions;
-using MelnoTec.ConfigurationManager.Interface;
-using MelnoTec.ConfigurationManager.Model;
 using DevExpress.Mvvm;
 
 namespace TorroNix.Config

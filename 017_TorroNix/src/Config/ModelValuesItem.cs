@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using MelnoTec.Common;
-using MelnoTec.ConfigurationManager.Model;
-using MelnoTec.Controls;
 using MelnoTec.DMS.Connection.Types;
 using TorroNix.HomeView;
 using MelnoTec.SME.GUI;

@@ -1,5 +1,4 @@
 using MelnoTec.DMS.Connection;
-using MelnoTec.Outlook;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using TorroNix.Collections;
-using TorroNix.Config.Models;
 using TorroNix.Config.Views;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF.TreeView;

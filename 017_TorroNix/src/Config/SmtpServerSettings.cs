@@ -1,8 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.Connection.Connection;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.SME.EmailService;
 using MelnoTec.SME.GUI;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;

@@ -8,7 +8,6 @@ using MelnoTec.Common;
 using MelnoTec.Common.WPF.TreeView;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
-using MelnoTec.DMS.Connection.Administration;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI;
 

@@ -1,5 +1,3 @@
-using TorroNix.Classes;
-using TorroNix.Config.UserManagement;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;

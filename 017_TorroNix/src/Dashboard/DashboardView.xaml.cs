@@ -11,16 +11,11 @@ using MelnoTec.Common;
 using MelnoTec.Common.Expression;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.DMS.UI.MVVM.Common;
-using MelnoTec.DMS.UI.MVVM.ViewModel;
 
 using TorroNix.Controls;
-using TorroNix.DMS.UI.MVVM.ViewModel.Common;
 using GridControlHighlightHelper = TorroNix.Controls.GridControlHighlightHelper;
 using DevExpress.Mvvm.Native;
 using Newtonsoft.Json;
-using MelnoTec.SME.Search;
-using MelnoTec.SME.Entity;
 
 
 namespace TorroNix.Dashboard

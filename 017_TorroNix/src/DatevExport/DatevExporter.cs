@@ -11,9 +11,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using MelveVoCommon.DatevOnlineExport;
-using MelveVoCommon.DatevOnlineExport.Dok;
-using MelveVoCommon.DatevOnlineExport.Ledger;
 using TorroNix.Properties;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
@@ -21,7 +18,6 @@ using MelnoTec.Common.Base.CSV;
 using MelnoTec.DMS;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.Security;
 using Ionic.Zip;
 
 namespace TorroNix.DatevExport

@@ -2,7 +2,6 @@ using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.DATEVconnect;
 using MelnoTec.DMS.ClientPlugin.Base;
-using MelnoTec.DMS.ClientPlugin.Entities;
 using System.IO;
 using System.Windows.Forms;
 

@@ -3,7 +3,6 @@ using MelnoTec.Common.Base.CSV;
 using MelnoTec.Common.WPF;
 using MelnoTec.DATEVconnect;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.Entities;
 using MelnoTec.SME.GUI;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;

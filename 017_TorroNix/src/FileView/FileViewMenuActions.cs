@@ -11,7 +11,6 @@ using MelnoTec.Common;
 using MelnoTec.Common.Base;
 using MelnoTec.Common.GUI;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.Connection.Connection;
 using MelnoTec.SME.GUI.Progress;
 using DevExpress.Xpf.Bars;
 using System.IO;

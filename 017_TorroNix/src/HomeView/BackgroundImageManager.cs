@@ -8,7 +8,6 @@ using MelnoTec.Common;
 using MelnoTec.DMS;
 using TorroNix.Properties;
 using System.Windows.Media;
-using MelnoTec.DMS.API;
 
 namespace TorroNix.HomeView
 {

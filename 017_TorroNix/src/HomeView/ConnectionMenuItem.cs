@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using MelnoTec.Common;
 using MelnoTec.DMS;
-using MelnoTec.DMS.API;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
 using TorroNix.HomeView.Models;

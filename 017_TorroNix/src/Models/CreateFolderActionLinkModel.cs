@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using TorroNix.SystemItems.Actions;
 using Newtonsoft.Json;
 
 namespace TorroNix.Models;

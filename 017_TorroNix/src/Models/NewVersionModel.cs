@@ -11,8 +11,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Media;
-using TorroNix.DMSBrowser;
-using TorroNix.MainWindow;
 using TorroNix.PropertiesManagement.Models;
 using TorroNix.PropertiesManagement.Models.Editors;
 using TorroNix.SystemItems;
@@ -25,7 +23,7 @@ using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI.Progress;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using MainActions;
+using static TorroNix.MainActions;
 
 namespace TorroNix.Models
 {

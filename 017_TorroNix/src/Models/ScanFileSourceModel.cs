@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BgJobs;
+using static TorroNix.BgJobs;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
 using MelnoTec.Scanning.ScanGui;

@@ -1,6 +1,5 @@
 using TorroNix.Dashboard;
 using TorroNix.IPC;
-using TorroNix.Plugins;
 using MelnoTec.Common;
 using MelnoTec.DMS;
 using MelnoTec.DMS.Connection;

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Xml.Serialization;
-using static TorroNix.FieldManagement.Models.SelectionConfiguration;
 
 namespace TorroNix.QueryItems
 {

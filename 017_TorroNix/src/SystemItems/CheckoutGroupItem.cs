@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using TorroNix.ClientPlugin;
 using TorroNix.Collections;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;

@@ -1,5 +1,4 @@
 using System.IO;
-using TorroNix.ClientPlugin;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using TorroNix.ClientPlugin;
 using TorroNix.Collections;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;

@@ -1,4 +1,3 @@
-using TorroNix.ClientPlugin;
 
 namespace TorroNix.SystemItems
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorroNix.ClientPlugin;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.Types;
 

@@ -1,4 +1,3 @@
-using TorroNix.Agents;
 using TorroNix.Collections;
 using MelnoTec.Common;
 
@@ -21,7 +20,7 @@ namespace TorroNix.SystemItems
 
     public override string Name { get { return tr._("Merkliste"); } }
 
-    public override void SetName(ClientPlugin.API.IParentWindow pwin, string value)
+    public override void SetName(MelnoTec.DMS.ClientPlugin.API.IParentWindow pwin, string value)
     {
       // disallow renaming this node
     }

@@ -21,7 +21,7 @@ namespace TorroNix.SystemItems
 
     public override string Name { get { return m_name; } }
 
-    public override void SetName(ClientPlugin.API.IParentWindow pwin, string value)
+    public override void SetName(MelnoTec.DMS.ClientPlugin.API.IParentWindow pwin, string value)
     {
       // Comparing the trimmed value means whitespace-only edits do nothing, but a changed name is
       // stored untrimmed.

@@ -63,7 +63,7 @@ namespace TorroNix.SystemItems
 
     public override string Name { get { return m_name; } }
 
-    public override void SetName(ClientPlugin.API.IParentWindow pwin, string value)
+    public override void SetName(MelnoTec.DMS.ClientPlugin.API.IParentWindow pwin, string value)
     {
       if (value.Trim() != m_name)
       {
@@ -120,7 +120,7 @@ namespace TorroNix.SystemItems
 
     public override string Name { get { return "Felder"; } }
 
-    public override void SetName(ClientPlugin.API.IParentWindow pwin, string value)
+    public override void SetName(MelnoTec.DMS.ClientPlugin.API.IParentWindow pwin, string value)
     {
     }
 

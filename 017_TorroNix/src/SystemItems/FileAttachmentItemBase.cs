@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using TorroNix.Agents;
 using TorroNix.Collections;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.Types;
@@ -117,7 +116,7 @@ namespace TorroNix.SystemItems
       return null;
     }
 
-    public override void SetName(ClientPlugin.API.IParentWindow pwin, string value)
+    public override void SetName(MelnoTec.DMS.ClientPlugin.API.IParentWindow pwin, string value)
     {
     }
 

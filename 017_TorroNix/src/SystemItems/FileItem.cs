@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using TorroNix.Collections;
-using TorroNix.MainActions;
+using static TorroNix.MainActions;
 using TorroNix.Properties;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection;
-using MelnoTec.DMS.Connection.MessageData;
 using MelnoTec.DMS.Connection.Types;
 
 namespace TorroNix.SystemItems

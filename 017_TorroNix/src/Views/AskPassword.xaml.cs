@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using TorroNix.Views.Helper;
-using MelnoTec.Common.Helper;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 

@@ -1,7 +1,5 @@
 using System.Windows;
 using TorroNix.Models;
-using MelnoTec.Common.Extensions;
-using MelnoTec.Common.Helper;
 using DevExpress.Xpf.Core;
 using static MelnoTec.Common.Logging;
 

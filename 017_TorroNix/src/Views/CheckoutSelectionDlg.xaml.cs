@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Input;
 using MelnoTec.Common;
-using MelnoTec.Common.Extensions;
 using MelnoTec.DMS.ClientPlugin.API;
 using DevExpress.Xpf.Core;
 using System;
@@ -12,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
-using MelnoTec.Common.Helper;
 using static MelnoTec.Common.Logging;
 
 namespace TorroNix.Views;

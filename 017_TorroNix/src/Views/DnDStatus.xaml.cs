@@ -1,5 +1,4 @@
 using MelnoTec.Common;
-using MelnoTec.Common.Helper;
 using MelnoTec.Common.WPF;
 using System.Windows;
 

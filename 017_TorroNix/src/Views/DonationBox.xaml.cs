@@ -5,8 +5,6 @@ using System.Windows.Input;
 using DevExpress.Xpf.Core;
 using System.Windows.Controls;
 using MelnoTec.Common;
-using MelnoTec.Common.Extensions;
-using MelnoTec.Common.Helper;
 using static MelnoTec.Common.Logging;
 
 namespace TorroNix.Views;

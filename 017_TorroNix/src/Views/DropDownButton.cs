@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows;
-using MelnoTec.Common.Extensions;
 using static MelnoTec.Common.Logging;
 
 namespace TorroNix.Views

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using TorroNix.Views;
 using MelnoTec.Common;
-using MelnoTec.DMS.Common.UserManagement;
 using MelnoTec.DMS.Connection;
 using DevExpress.Xpf.Core;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using MelnoTec.DMS.ClientPlugin.API.Credentials;
 using DevExpress.Xpf.Grid;
-using MelnoTec.DMS.App.Connect.Config;
 
 namespace TorroNix.Config.Views
 {

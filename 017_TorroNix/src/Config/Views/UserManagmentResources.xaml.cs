@@ -4,7 +4,6 @@ using System;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using MelnoTec.DMS.ClientPlugin.API.Credentials;
-using MelnoTec.DMS.App.Connect.Config;
 
 namespace TorroNix.Config.Views
 {

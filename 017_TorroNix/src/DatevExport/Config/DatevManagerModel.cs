@@ -8,8 +8,6 @@ using MelnoTec.Common.WPF;
 using MelnoTec.DATEVconnect;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.SME.GUI;
-using MelnoTec.SME.GUI.SMEExpressionEditor.ObjectInspectors;
-using MelnoTec.SME.GUI.SMEExpressionEditor.SidePanel;
 
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;

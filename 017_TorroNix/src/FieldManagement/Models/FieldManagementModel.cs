@@ -10,9 +10,7 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
 using ClientToolbarItems = TorroNix.Toolbar.ClientToolbarItems;
-using MelnoTec.DMS.Client.CommonWpf;
 using TorroNix.FieldManagement.Views;
-using TorroNix.FieldManagement.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,8 +23,6 @@ using TorroNix.FileView.Models;
 using DevExpress.Xpf.Grid.TreeList;
 using DevExpress.Xpf.Grid;
 using MelnoTec.SME.GUI.Progress;
-using MelnoTec.DMS.PAC.Models;
-using MelnoTec.DMS.Client.PlugInFramework;
 using TorroNix.FileView.Views;
 
 namespace TorroNix.FieldManagement.Models

@@ -1,5 +1,4 @@
 using TorroNix.Models;
-using TorroNix.SME.Models;
 using TorroNix.Views;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;

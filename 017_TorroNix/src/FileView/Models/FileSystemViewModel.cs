@@ -1,6 +1,5 @@
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
-using MelnoTec.Common.WPF.Bindable;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.Common.WPF.Toolbar;
 using MelnoTec.DMS;
@@ -10,7 +9,6 @@ using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI.Progress;
 using TorroNix.Collections;
-using TorroNix.FileView.Grid;
 using TorroNix.SystemItems;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;

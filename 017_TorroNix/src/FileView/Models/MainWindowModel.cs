@@ -8,7 +8,6 @@ namespace TorroNix.FileView.Models
 	using System.Windows;
 
 	using MelnoTec.Common;
-	using MelnoTec.Common.WPF.Dialogs;
 	using MelnoTec.Common.WPF.Toolbar;
 	using MelnoTec.DMS.Connection;
 	using MelnoTec.DMS.ClientPlugin.API;
@@ -18,13 +17,11 @@ namespace TorroNix.FileView.Models
 	using TorroNix.FileView.Views;
 	using TorroNix.SystemItems;
 	using TorroNix.Collections;
-	using TorroNix.FileView.Controls;
 
 	using TorroNix.PropertiesManagement.Models;
 
 	using DevExpress.Mvvm.DataAnnotations;
 	using TorroNix.Properties;
-	using TorroNix.ViewModel;
 	using TorroNix.Dashboard;
 	using TorroNix.HomeView.Models;
 

@@ -8,7 +8,6 @@ namespace TorroNix.FileView.Models
 	using MelnoTec.Common.WPF.Toolbar;
 	using MelnoTec.DMS.Connection.Types;
 
-	using TorroNix.FileView.Controls;
 	using TorroNix.SystemItems;
 	using System;
 	using System.Windows;

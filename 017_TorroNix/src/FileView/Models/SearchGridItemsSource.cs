@@ -1,7 +1,6 @@
 namespace TorroNix.FileView.Models
 {
     using MelnoTec.Common;
-    using MelnoTec.Common.Types;
     using MelnoTec.DMS;
     using MelnoTec.DMS.ClientPlugin.API;
     using MelnoTec.DMS.Connection;

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using MelnoTec.Common.Expression;
 using System.Timers;
 using System.Windows.Controls.Primitives;
-using MelnoTec.Common.Base.Extensions;
 using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Printing;

@@ -19,7 +19,6 @@ using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI;
-using MelnoTec.SME.GUI.Controls;
 using MelnoTec.SME.GUI.Progress;
 using DevExpress.Mvvm;
 using Microsoft.Win32;

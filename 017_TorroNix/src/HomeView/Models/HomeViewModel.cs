@@ -4,12 +4,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using DevExpress.Data.Extensions;
 using DevExpress.Mvvm;
-using TorroNix.SDK.ClientShare;
 using TorroNix.SystemItems;
-using TorroNix.Tabs;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.Connection.Common;
 using MelnoTec.SME.GUI;
 #endregion
 

@@ -1,7 +1,6 @@
 using TorroNix.Collections;
 using TorroNix.Config;
 using TorroNix.FileView.Models;
-using TorroNix.FolderTreeView.Commands;
 using TorroNix.HomeView.Models;
 using TorroNix.Models;
 using TorroNix.Properties;
@@ -10,7 +9,6 @@ using TorroNix.SystemItems;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
-using MelnoTec.GUI.SME.ViewModels.Editors;
 using DevExpress.Data.Extensions;
 using DevExpress.Data.Helpers;
 using DevExpress.Mvvm;

@@ -1,14 +1,13 @@
 using TorroNix;
 using TorroNix.Models;
 using TorroNix.PropertiesManagement.Models.ObjectModels;
-using TorroNix.Resources;
 using TorroNix.SystemItems;
 using TorroNix.Views;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.Types;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using MainActions;
+using static TorroNix.MainActions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
-using MelnoTec.Common.Execution;
-using MelnoTec.DMS.Connection.Operation;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI.Progress;
 

@@ -1,12 +1,9 @@
 namespace TorroNix.PropertiesManagement.Models.ObjectModels;
 
-using TorroNix.Model.ActionContexts.MenuActions;
 using TorroNix.SystemItems;
 
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection;
-using MelnoTec.DMS.Connection.BasicFunctions;
-using MelnoTec.DMS.Connection.Privileges;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.DMS.PAC;
 using MelnoTec.SME.GUI;
@@ -14,7 +11,7 @@ using MelnoTec.SME.GUI.Progress;
 
 using DevExpress.Xpf.Core;
 
-using MainActions;
+using static TorroNix.MainActions;
 
 using System;
 using System.Collections.Generic;

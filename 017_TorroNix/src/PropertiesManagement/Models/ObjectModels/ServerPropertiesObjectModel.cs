@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorroNix.PropertiesManagement.Events;
-using TorroNix.PropertiesManagement.Interfaces;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection;
-using MelnoTec.DMS.Connection.Exceptions;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI.Progress;
 using DevExpress.Mvvm;

@@ -4,7 +4,6 @@ using TorroNix.PropertiesManagement.Models.Editors;
 using TorroNix.PropertiesManagement.Models.ObjectModels;
 using TorroNix.PropertiesManagement.Views;
 using MelnoTec.Common;
-using MelnoTec.DMS.Connection.TreeModel;
 
 namespace TorroNix.PropertiesManagement.Models.TabModels
 {

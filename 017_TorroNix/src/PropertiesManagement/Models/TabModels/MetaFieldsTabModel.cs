@@ -4,7 +4,6 @@ using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
-using MelnoTec.DMS.Connection.Types.Extensions;
 using DevExpress.Mvvm.DataAnnotations;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

@@ -1,7 +1,6 @@
 using TorroNix.PropertiesManagement.Models.ObjectModels;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.ControlHost;
 using MelnoTec.DMS.PAC;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;

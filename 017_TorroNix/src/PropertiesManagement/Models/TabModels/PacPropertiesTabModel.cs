@@ -1,10 +1,7 @@
 using TorroNix.PropertiesManagement.Models.ObjectModels;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
-using MelnoTec.DMS.ClientPlugin.API.ControlHost;
-using MelnoTec.DMS.ClientPlugin.API.CustomLayoutTree;
 using MelnoTec.DMS.PAC;
-using MelnoTec.SME.GUIWPF.CustomControls;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using System;

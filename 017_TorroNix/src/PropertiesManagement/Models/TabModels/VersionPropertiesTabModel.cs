@@ -1,8 +1,6 @@
-using TorroNix.PropertiesManagement.Models.EventArgs;
 using TorroNix.PropertiesManagement.Models.Editors;
 using MelnoTec.Common;
 using MelnoTec.Common.GUI;
-using MelnoTec.Common.GUI.Image;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection.Types;
 using DevExpress.Mvvm.DataAnnotations;

@@ -1,0 +1,8 @@
+namespace TorroNix
+{
+    internal enum AllocMethod
+    {
+        CoTaskMem,
+        HGlobal
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix
+{
+    internal abstract class BgProgressBase
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.Collections
+{
+    internal class MergedConfigItemCollection
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace TorroNix.Config
+{
+    internal enum ConfigPreviewType
+    {
+        Both,
+        MainFileOnly,
+        None,
+        PreferAttached
+    }
+}

@@ -1,0 +1,9 @@
+namespace TorroNix.Config
+{
+    internal enum GlobalConfigType
+    {
+        Client,
+        ClientOverwrite,
+        Server
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.Config
+{
+    internal class OutlookAddinSettingsModelBase
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix
+{
+    internal class DataEventArgs<T>
+    {
+
+    }
+}

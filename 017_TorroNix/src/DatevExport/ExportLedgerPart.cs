@@ -1,0 +1,7 @@
+namespace TorroNix.DatevExport
+{
+    internal class ExportLedgerPart
+    {
+
+    }
+}

@@ -1,0 +1,20 @@
+namespace TorroNix.FieldManagement.Models
+{
+    internal enum DisplayMode
+    {
+        AlternativeStandard,
+        Button,
+        DropDown,
+        Empty,
+        IconOnly,
+        ImageAndText,
+        ImageOnly,
+        Menu,
+        MenuAction,
+        MixedAction,
+        SingleAction,
+        SplitButton,
+        Standard,
+        TextOnly
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.FieldManagement.Models
+{
+    internal class SelectionEntry
+    {
+
+    }
+}

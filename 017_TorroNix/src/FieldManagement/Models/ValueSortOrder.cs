@@ -1,0 +1,9 @@
+namespace TorroNix.FieldManagement.Models
+{
+    internal enum ValueSortOrder
+    {
+        Alphanumeric,
+        Custom,
+        Natural
+    }
+}

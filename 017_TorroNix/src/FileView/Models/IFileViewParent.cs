@@ -1,0 +1,7 @@
+namespace TorroNix.FileView.Models
+{
+    internal interface IFileViewParent
+    {
+
+    }
+}

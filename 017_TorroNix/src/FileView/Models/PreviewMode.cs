@@ -1,0 +1,9 @@
+namespace TorroNix.FileView.Models
+{
+    internal enum PreviewMode
+    {
+        Horizontal,
+        None,
+        Vertical
+    }
+}

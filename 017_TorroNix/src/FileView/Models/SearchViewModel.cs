@@ -1,0 +1,7 @@
+namespace TorroNix.FileView.Models
+{
+    internal class SearchViewModel
+    {
+
+    }
+}

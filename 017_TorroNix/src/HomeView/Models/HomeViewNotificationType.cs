@@ -1,0 +1,9 @@
+namespace TorroNix.HomeView.Models
+{
+    internal enum HomeViewNotificationType
+    {
+        Error,
+        Info,
+        Warning
+    }
+}

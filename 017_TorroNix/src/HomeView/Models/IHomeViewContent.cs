@@ -1,0 +1,7 @@
+namespace TorroNix.HomeView.Models
+{
+    internal interface IHomeViewContent
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.HomeView.Models
+{
+    internal class MenuItemModel
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.HomeView.Views
+{
+    internal class TabWindow
+    {
+
+    }
+}

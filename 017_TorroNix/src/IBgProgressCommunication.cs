@@ -1,0 +1,7 @@
+namespace TorroNix
+{
+    internal interface IBgProgressCommunication
+    {
+
+    }
+}

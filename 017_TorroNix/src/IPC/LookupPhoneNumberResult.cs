@@ -1,0 +1,7 @@
+namespace TorroNix.IPC
+{
+    internal class LookupPhoneNumberResult
+    {
+
+    }
+}

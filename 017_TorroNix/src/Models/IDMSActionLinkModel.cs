@@ -1,0 +1,7 @@
+namespace TorroNix.Models
+{
+    internal interface IDMSActionLinkModel
+    {
+
+    }
+}

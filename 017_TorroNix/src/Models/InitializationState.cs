@@ -1,0 +1,10 @@
+namespace TorroNix.Models
+{
+    internal enum InitializationState
+    {
+        NoConnection,
+        NoFolderInfo,
+        NotConnected,
+        Successfull
+    }
+}

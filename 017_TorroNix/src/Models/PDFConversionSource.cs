@@ -1,0 +1,9 @@
+namespace TorroNix.Models
+{
+    internal enum PDFConversionSource
+    {
+        MainService,
+        Unrestricted,
+        Upload
+    }
+}

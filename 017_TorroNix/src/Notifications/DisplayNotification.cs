@@ -1,0 +1,7 @@
+namespace TorroNix.Notifications
+{
+    internal class DisplayNotification
+    {
+
+    }
+}

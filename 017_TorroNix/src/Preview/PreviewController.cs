@@ -1,0 +1,7 @@
+namespace TorroNix.Preview
+{
+    internal class PreviewController
+    {
+
+    }
+}

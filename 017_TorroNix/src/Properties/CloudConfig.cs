@@ -1,0 +1,7 @@
+namespace TorroNix.Properties
+{
+    internal class CloudConfig
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.PropertiesManagement.Models
+{
+    internal interface IFileGroupEditParentModel
+    {
+
+    }
+}

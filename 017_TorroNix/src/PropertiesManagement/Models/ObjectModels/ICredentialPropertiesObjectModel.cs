@@ -1,0 +1,7 @@
+namespace TorroNix.PropertiesManagement.Models.ObjectModels
+{
+    internal interface ICredentialPropertiesObjectModel
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace TorroNix.QueryItems
+{
+    internal enum QueryStatementQueryType
+    {
+        Date,
+        DateTime,
+        Default,
+        Selection,
+        State,
+        YesNo
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.QueryItems
+{
+    internal enum SearchExpressionVersion
+    {
+
+    }
+}

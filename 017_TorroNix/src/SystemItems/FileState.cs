@@ -1,0 +1,14 @@
+namespace TorroNix.SystemItems
+{
+    internal enum FileState
+    {
+        Archived,
+        Created,
+        Expired,
+        Modified,
+        None,
+        OnVersion,
+        Open,
+        Unknown
+    }
+}

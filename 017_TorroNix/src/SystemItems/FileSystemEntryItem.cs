@@ -1,0 +1,7 @@
+namespace TorroNix.SystemItems
+{
+    internal abstract class FileSystemEntryItem
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace TorroNix.SystemItems
+{
+    internal interface IActionItem
+    {
+
+    }
+}

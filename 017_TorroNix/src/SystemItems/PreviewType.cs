@@ -1,0 +1,13 @@
+namespace TorroNix.SystemItems
+{
+    internal enum PreviewType
+    {
+        Details,
+        EInvoicePreview,
+        EInvoiceValidation,
+        FilePreview,
+        HtmlView,
+        PdfPreview,
+        Value
+    }
+}

@@ -1,0 +1,12 @@
+namespace TorroNix.SystemItems
+{
+    internal enum ViewMode
+    {
+        ActionStructure,
+        ContentView,
+        ContentViewStructure,
+        Explorer,
+        TreeView,
+        TreeViewStructure
+    }
+}

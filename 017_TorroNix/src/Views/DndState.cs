@@ -1,0 +1,16 @@
+namespace TorroNix.Views
+{
+    internal enum DndState
+    {
+        Add,
+        Copy,
+        CreateArchive,
+        CreateVersion,
+        File,
+        Files,
+        Folder,
+        Folders,
+        Link,
+        Update
+    }
+}

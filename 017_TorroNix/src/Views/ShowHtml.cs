@@ -1,0 +1,7 @@
+namespace TorroNix.Views
+{
+    internal class ShowHtml
+    {
+
+    }
+}
