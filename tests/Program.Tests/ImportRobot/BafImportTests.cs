@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using MelnoTec.Common;
-using MelnoTec.Common.Expression;
 using Xunit;
 
 namespace Program.Tests.ImportRobot
@@ -29,10 +28,6 @@ namespace Program.Tests.ImportRobot
             try { Directory.Delete(dir, true); } catch { }
         }
 
-        sealed class TestFile : FileHandle
-        {
-        }
-
         [Fact]
         public void PdfIsHandedToTheBafImport()
         {
@@ -42,14 +37,9 @@ namespace Program.Tests.ImportRobot
             Assert.NotNull(Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetBafConnection(servers.DmsSection, Constants.SYSTEM_VISIBLE_NAME, "test"));
             string pdf = Path.Combine(dir, "rechnung.pdf");
             File.WriteAllText(pdf, "%PDF-1.4\n");
-            var item = new MailAttachmentContext();
-            item.SetFile(new FileArchiver());
-            item.SetSource(new TestFile());
-            item.SetFileName(pdf);
-            item.SetVariables(new EvaluationVars());
             var job = Jobs.Made<BafImportHandler>(("applicationName", "Belege"), ("importId", "eingang"));
 
-            job.Classify(item, out EntryBase entry, out IImportResult result);
+            job.Classify(Jobs.Attachment(new FileArchiver(), pdf), out EntryBase entry, out IImportResult result);
             Assert.Null(result?.Text());
             var results = new ImportFilesStep().ProcessEntries(new[] { entry }).ToArray();
 

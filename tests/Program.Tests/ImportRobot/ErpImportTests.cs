@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MelnoTec.Common;
-using MelnoTec.Common.Expression;
 using MelnoTec.Common.ResXImport;
 using MelnoTec.ERP.Util.XmlImporter;
 using Xunit;
@@ -34,20 +33,6 @@ namespace Program.Tests.ImportRobot
             try { Directory.Delete(dir, true); } catch { }
         }
 
-        sealed class TestFile : FileHandle
-        {
-        }
-
-        static MailAttachmentContext Attachment(IImportSource source, string file)
-        {
-            var item = new MailAttachmentContext();
-            item.SetFile(source);
-            item.SetSource(new TestFile());
-            item.SetFileName(file);
-            item.SetVariables(new EvaluationVars());
-            return item;
-        }
-
         [Fact]
         public void DataFileIsImportedIntoTheErpTable()
         {
@@ -56,7 +41,7 @@ namespace Program.Tests.ImportRobot
             File.WriteAllText(csv, "Name;City;Revenue\r\nAlpha;Bonn;10.5\r\nBeta;Kiel;20\r\n");
             var job = Jobs.Made<ErpFileImportTask>(("TableValue", "contacts"), ("ImportConfigName", "Kontakte"));
 
-            job.Classify(Attachment(new ContentFilter(), csv), out EntryBase entry, out IImportResult result);
+            job.Classify(Jobs.Attachment(new ContentFilter(), csv), out EntryBase entry, out IImportResult result);
             Assert.Null(result?.Text());
             var payload = Assert.IsType<ImportPayload>(entry);
             Assert.Equal(new[] { "Name", "City", "Revenue" }, payload.GetFields().Select(f => f.InternalName));
@@ -81,7 +66,7 @@ namespace Program.Tests.ImportRobot
                 ("_extractor", new XmlExtractor(() => Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetCurrentErpConnection(),
                     Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetViewActions(), source.GetFileLock())));
 
-            job.Classify(Attachment(source, xml), out EntryBase entry, out IImportResult result);
+            job.Classify(Jobs.Attachment(source, xml), out EntryBase entry, out IImportResult result);
             Assert.Null(result?.Text());
             ResXImportEntity entity = Assert.IsType<ResXImportSource>(entry).GetEntityCollections().Single().Entities.Single();
             Assert.Equal(100, entity.RefId);

@@ -1,4 +1,5 @@
 using System.Reflection;
+using MelnoTec.Common.Expression;
 using System.Runtime.Serialization;
 
 namespace Program.Tests.ImportRobot
@@ -24,6 +25,21 @@ namespace Program.Tests.ImportRobot
                 field.SetValue(job, value);
             }
             return (T)job;
+        }
+
+        /// <summary>A file of a job's source as the source hands it to the job (FileArchiver.EnumerateItems).</summary>
+        public static MailAttachmentContext Attachment(IImportSource source, string file)
+        {
+            var item = new MailAttachmentContext();
+            item.SetFile(source);
+            item.SetSource(new TestFile());
+            item.SetFileName(file);
+            item.SetVariables(new EvaluationVars());
+            return item;
+        }
+
+        sealed class TestFile : FileHandle
+        {
         }
     }
 }
