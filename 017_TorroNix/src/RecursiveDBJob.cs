@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TorroNix.SystemItems;
+using MelnoTec.DMS.Connection;
 using System.Collections;
 using System.Linq;
 

@@ -227,7 +227,7 @@ namespace TorroNix.SystemItems
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
 
-		public void OnPropertiesChanged(IEnumerable<string> propertyNames)
+		public void OnPropertiesChanged(params string[] propertyNames)
 		{
 			foreach (var name in propertyNames)
 				OnPropertyChanged(name);

@@ -1,7 +1,62 @@
+using System;
+using MelnoTec.DMS.Connection.Types;
+
 namespace TorroNix.SystemItems
 {
-    internal abstract class FileSystemEntryItem
-    {
+	/// <summary>
+	/// An item that stands for an entry of the DMS file system (folder, file, link, field, field group):
+	/// name, parent, time stamp, lock and child counts as the server reported them.
+	/// </summary>
+	internal abstract class FileSystemEntryItem : BaseItem
+	{
+		protected string m_name;
+		private FileSystemEntry m_entry;
 
-    }
+		protected FileSystemEntryItem(SystemConnection conn, FileSystemEntry fi)
+			: base(conn, fi.Id)
+		{
+			m_entry = fi;
+			m_name = fi.Name;
+			NumChildren = fi.NumChildren;
+			NumContainers = fi.NumContainers;
+		}
+
+		/// <summary>
+		/// The entry as the server last reported it.
+		/// </summary>
+		public FileSystemEntry Entry
+		{
+			get => m_entry;
+			set
+			{
+				m_entry = value;
+				m_name = value.Name;
+				NumChildren = value.NumChildren;
+				NumContainers = value.NumContainers;
+				OnPropertiesChanged(nameof(Entry), nameof(Name), nameof(Date), nameof(LockInfo), nameof(Locked), nameof(OwnLock));
+			}
+		}
+
+		/// <summary>
+		/// While set, a new name is taken as it is (no check, no rename on the server).
+		/// </summary>
+		public bool IgnorePropertyChanges { get; set; }
+
+		public override string Name => m_name;
+
+		public string ParentId => m_entry.Parent;
+
+		public string LinkTo => m_entry.LinkTo;
+
+		public override DateTime? Date => m_entry.Timestamp;
+
+		public LockInfo LockInfo => m_entry.Lock;
+
+		public bool Locked => LockInfo != null;
+
+		/// <summary>
+		/// The lock is this session's own (the server marks it so).
+		/// </summary>
+		public bool OwnLock => LockInfo?.Flags.HasFlag(LockFlags.OwnLock) == true;
+	}
 }

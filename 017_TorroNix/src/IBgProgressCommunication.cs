@@ -1,7 +1,0 @@
-namespace TorroNix
-{
-    internal interface IBgProgressCommunication
-    {
-
-    }
-}
