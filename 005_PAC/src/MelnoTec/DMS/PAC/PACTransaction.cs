@@ -1,5 +1,6 @@
 using MelnoTec.Common;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -48,10 +49,11 @@ namespace MelnoTec.DMS.PAC
         }
 
         /// <summary>
-        /// Maps each archive to the depth of its innermost open transaction. It is read and changed
-        /// only while that archive's monitor is held.
+        /// Maps each archive to the depth of its innermost open transaction. An archive's entry is
+        /// read and changed only while that archive's monitor is held; other archives change the
+        /// map from other threads at the same time.
         /// </summary>
-        static Dictionary<PACFile, int> TransactionCountForFile = new Dictionary<PACFile, int>();
+        static ConcurrentDictionary<PACFile, int> TransactionCountForFile = new ConcurrentDictionary<PACFile, int>();
 
         ~PACTransaction()
         {
@@ -212,7 +214,7 @@ namespace MelnoTec.DMS.PAC
                 // The outermost transaction removes the archive's entry. Inner ones step the depth
                 // back down.
                 if (TransactionCount == 0)
-                    TransactionCountForFile.Remove(File);
+                    TransactionCountForFile.TryRemove(File, out _);
                 else
                     TransactionCountForFile[File]--;
                 // Setting File to null makes a later commit, rollback or dispose return early, so
