@@ -1,6 +1,6 @@
 namespace TorroNix
 {
-    internal enum AllocMethod
+    public enum AllocMethod
     {
         CoTaskMem,
         HGlobal

@@ -11,6 +11,8 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
 using MelnoTec.SME.GUI.Progress;
 using ItemNotificationEventArgs = MelnoTec.DMS.App.Connect.ItemNotificationEventArgs;
+using SessionLostEventArgs = MelnoTec.DMS.App.Connect.SessionLostEventArgs;
+using CustomNotificationEventArgs = MelnoTec.DMS.App.Connect.CustomNotificationEventArgs;
 
 namespace TorroNix
 {

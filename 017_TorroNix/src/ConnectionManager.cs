@@ -11,6 +11,7 @@ using System.Net;
 using System.Windows.Forms;
 using MelnoTec.Common;
 using System.Threading.Tasks;
+using MelnoTec.DMS.PAC;
 
 namespace TorroNix
 {

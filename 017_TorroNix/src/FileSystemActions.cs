@@ -31,6 +31,7 @@ using MelnoTec.Scanning.ScanGui.Models;
 using MelnoTec.SME.GUI.Progress;
 using MelnoTec.Common.WPF.Models;
 using TorroNix.DatevExport;
+using static MelnoTec.Common.ShellNewEntries;
 using Progress = MelnoTec.SME.GUI.Progress;
 
 namespace TorroNix

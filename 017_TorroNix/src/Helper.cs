@@ -48,6 +48,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using IWin32Window = System.Windows.Forms.IWin32Window;
+using MelnoTec.DMS.ClientPlugin.API;
 
 namespace TorroNix;
 

@@ -17,6 +17,7 @@ using System.Windows.Controls;
 using TorroNix.Config.Views;
 using MelnoTec.DMS.App.Connect;
 using static MelnoTec.Common.tr;
+using UserManagementEntity = MelnoTec.DMS.Connection.Types.UserManagementEntity;
 namespace TorroNix.Config {
     /// <summary>
     /// View model shared by user and group editors. It caches editable copies of the entity's name,

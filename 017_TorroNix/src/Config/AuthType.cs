@@ -1,6 +1,6 @@
 namespace TorroNix.Config
 {
-    internal enum AuthType
+    public enum AuthType
     {
         Basic,
         Office365ClientCert,

@@ -1,6 +1,6 @@
 namespace TorroNix.Config
 {
-    internal enum ConfigPreviewType
+    public enum ConfigPreviewType
     {
         Both,
         MainFileOnly,

@@ -15,6 +15,7 @@ using TorroNix.SystemItems;
 using MelnoTec.DMS;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
+using MelnoTec.DMS.ClientPlugin.Base;
 
 namespace TorroNix.Config
 {

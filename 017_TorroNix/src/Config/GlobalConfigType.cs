@@ -1,6 +1,6 @@
 namespace TorroNix.Config
 {
-    internal enum GlobalConfigType
+    public enum GlobalConfigType
     {
         Client,
         ClientOverwrite,

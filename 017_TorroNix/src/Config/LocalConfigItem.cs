@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using TorroNix.App;
+using static TorroNix.App;
 using TorroNix.Collections;
 using TorroNix.Config.Views;
 using TorroNix.DatevExport.Config;

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Configuration;
 using System.Text;
+using MelnoTec.DMS.ClientPlugin.Base;
 
 namespace TorroNix.Config
 {

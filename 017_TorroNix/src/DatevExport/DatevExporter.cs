@@ -19,6 +19,7 @@ using MelnoTec.DMS;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection.Types;
 using Ionic.Zip;
+using ZipFile = Ionic.Zip.ZipFile;
 
 namespace TorroNix.DatevExport
 {

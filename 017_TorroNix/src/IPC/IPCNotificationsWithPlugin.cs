@@ -1,6 +1,6 @@
 namespace TorroNix.IPC
 {
-    internal interface IPCNotificationsWithPlugin
+    public interface IPCNotificationsWithPlugin
     {
 
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Newtonsoft.Json;
+using MelnoTec.DMS.ClientPlugin.Base;
 
 namespace TorroNix.Models;
 

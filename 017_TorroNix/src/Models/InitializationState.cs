@@ -1,6 +1,6 @@
 namespace TorroNix.Models
 {
-    internal enum InitializationState
+    public enum InitializationState
     {
         NoConnection,
         NoFolderInfo,

@@ -1,6 +1,6 @@
 namespace TorroNix.Models
 {
-    internal enum PDFConversionSource
+    public enum PDFConversionSource
     {
         MainService,
         Unrestricted,

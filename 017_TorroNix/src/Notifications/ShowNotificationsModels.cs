@@ -3,6 +3,7 @@ using MelnoTec.Common;
 using DevExpress.Mvvm;
 using System;
 using System.Linq.Expressions;
+using MelnoTec.DMS.ClientPlugin.Base;
 
 namespace TorroNix.Notifications
 {

@@ -1,6 +1,6 @@
 namespace TorroNix.QueryItems
 {
-    internal class QuerySon
+    internal interface QuerySon
     {
 
     }

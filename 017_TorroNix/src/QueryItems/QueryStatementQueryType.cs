@@ -1,6 +1,6 @@
 namespace TorroNix.QueryItems
 {
-    internal enum QueryStatementQueryType
+    public enum QueryStatementQueryType
     {
         Date,
         DateTime,

@@ -1,6 +1,6 @@
 namespace TorroNix.QueryItems
 {
-    internal enum SearchExpressionVersion
+    public enum SearchExpressionVersion
     {
 
     }

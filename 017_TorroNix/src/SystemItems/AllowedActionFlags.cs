@@ -1,7 +1,7 @@
 namespace TorroNix.SystemItems
 {
     [System.Flags]
-    internal enum AllowedActionFlags
+    public enum AllowedActionFlags
     {
         None = 0,
         AllowGoto = 1 << 0,

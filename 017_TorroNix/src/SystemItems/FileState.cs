@@ -1,6 +1,6 @@
 namespace TorroNix.SystemItems
 {
-    internal enum FileState
+    public enum FileState
     {
         Archived,
         Created,

@@ -1,6 +1,6 @@
 namespace TorroNix.SystemItems
 {
-    internal enum PreviewType
+    public enum PreviewType
     {
         Details,
         EInvoicePreview,

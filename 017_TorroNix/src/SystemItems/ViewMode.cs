@@ -1,6 +1,6 @@
 namespace TorroNix.SystemItems
 {
-    internal enum ViewMode
+    public enum ViewMode
     {
         ActionStructure,
         ContentView,

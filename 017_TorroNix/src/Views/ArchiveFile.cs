@@ -21,6 +21,7 @@ using DevExpress.Xpf.Core;
 using System.ComponentModel;
 
 using tr = MelnoTec.Common.tr;
+using MelnoTec.DMS.Connection;
 
 namespace TorroNix.Views {
     /// <summary>

@@ -1,6 +1,6 @@
 namespace TorroNix.Views
 {
-    internal enum DndState
+    public enum DndState
     {
         Add,
         Copy,

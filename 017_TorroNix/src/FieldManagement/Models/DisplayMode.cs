@@ -1,6 +1,6 @@
 namespace TorroNix.FieldManagement.Models
 {
-    internal enum DisplayMode
+    public enum DisplayMode
     {
         AlternativeStandard,
         Button,

@@ -1,6 +1,6 @@
 namespace TorroNix.FieldManagement.Models
 {
-    internal enum ValueSortOrder
+    public enum ValueSortOrder
     {
         Alphanumeric,
         Custom,

@@ -1,6 +1,6 @@
 namespace TorroNix.FileView.Models
 {
-    internal enum PreviewMode
+    public enum PreviewMode
     {
         Horizontal,
         None,

@@ -1,6 +1,6 @@
 namespace TorroNix.FileView.Models
 {
-    internal class SerializableDictionary<TKey,TValue>
+    public class SerializableDictionary<TKey,TValue>
     {
 
     }

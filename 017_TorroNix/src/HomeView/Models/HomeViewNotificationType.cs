@@ -1,6 +1,6 @@
 namespace TorroNix.HomeView.Models
 {
-    internal enum HomeViewNotificationType
+    public enum HomeViewNotificationType
     {
         Error,
         Info,

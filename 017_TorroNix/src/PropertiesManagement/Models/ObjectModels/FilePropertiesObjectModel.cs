@@ -20,6 +20,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media;
+using TorroNix.PropertiesManagement.Models.Editors;
 
 internal class FilePropertiesObjectModel : PropertiesObjectModelBase, IFileSystemPropertyObjectModel, ICredentialPropertiesObjectModel
 {

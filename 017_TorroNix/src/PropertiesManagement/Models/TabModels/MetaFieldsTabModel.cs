@@ -11,6 +11,7 @@ using System.Linq;
 using System.Windows;
 using D = MelnoTec.DMS.Connection.Types;
 using PropertiesObjectModelType = TorroNix.PropertiesManagement.Models.ObjectModels.FolderGroupPropertiesObjectModel;
+using TorroNix.PropertiesManagement.Models.ObjectModels;
 
 namespace TorroNix.PropertiesManagement.Models.TabModels
 {

@@ -1,7 +1,0 @@
-namespace TorroNix.FileView.Models
-{
-    internal class ColumnStates
-    {
-
-    }
-}

@@ -1,0 +1,6 @@
+namespace TorroNix.Mail
+{
+	internal class MailTo
+	{
+	}
+}
