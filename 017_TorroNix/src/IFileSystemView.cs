@@ -1,7 +1,9 @@
+using MelnoTec.DMS.ClientPlugin.API;
+
 namespace TorroNix
 {
     internal interface IFileSystemView
     {
-
+        IParentWindow Window { get; }
     }
 }

@@ -1,7 +1,9 @@
+using MelnoTec.DMS.ClientPlugin.API;
+
 namespace TorroNix.FileView.Models
 {
     internal interface IFileViewParent
     {
-
+        IParentWindow Window { get; }
     }
 }
