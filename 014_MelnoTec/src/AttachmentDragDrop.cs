@@ -61,7 +61,7 @@ internal static class AttachmentDragDrop
         descriptors[0] = new VirtualFileDataObject.FileDescriptor
         {
             Name = fileInfo.Filename,
-            Length = new long?(fileInfo.Length)
+            Length = fileInfo.Length
         };
         long? length = descriptors[0].Length;
         // 64 MiB, that is 67108864 = 64 × 1024 × 1024 bytes. Smaller files and files of unknown

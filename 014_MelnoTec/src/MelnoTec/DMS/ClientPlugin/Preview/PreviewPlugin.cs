@@ -95,9 +95,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview {
 
             m_supported.Add(".txt", txtPreview); //Text
 
-            // ".xls" is mapped to the plain text previewer, unlike the other spreadsheet
-            // extensions.
-            m_supported.Add(".xls", txtPreview); //Excel 97-2003 Arbeitsmappe
+            m_supported.Add(".xls", excelPreview); //Excel 97-2003 Arbeitsmappe
             m_supported.Add(".xlw", excelPreview); //Excel 97-2003 Arbeitsmappe
             m_supported.Add(".xlt", excelPreview); //Excel 97-2003 Vorlage
             m_supported.Add(".xlsx", excelPreview); //Excel Arbeitsmappe (MS Open XML)-

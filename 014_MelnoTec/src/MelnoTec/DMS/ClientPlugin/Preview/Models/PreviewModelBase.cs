@@ -90,6 +90,11 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models
             }
         }
 
+        /// <summary>
+        /// More than one page, so that paging means something.
+        /// </summary>
+        public bool DoesHavePages => m_numPages > 1;
+
         private int m_currPage = 1;
         public virtual int CurrentPage
         {

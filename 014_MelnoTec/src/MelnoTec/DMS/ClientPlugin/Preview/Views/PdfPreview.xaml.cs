@@ -301,7 +301,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                 {
                     WeakEventManager<ObservableCollection<IPreviewAction>, NotifyCollectionChangedEventArgs>.RemoveHandler(oldInfo.Commands as ObservableCollection<IPreviewAction>, nameof(ObservableCollection<IPreviewAction>.CollectionChanged), this.CommandCollectionChanged);
                 }
-                WeakEventManager<IPreviewInfo, EventArgs>.RemoveHandler(oldInfo, nameof(IPreviewInfo.HighlightingChanged), this.UpdateHighlighting);
+                WeakEventManager<IPreviewInfo, EventArgs>.RemoveHandler(oldInfo, nameof(IPreviewInfo.HighlightingUpdated), this.UpdateHighlighting);
             }
             if (newInfo != null)
             {
@@ -309,7 +309,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                 {
                     WeakEventManager<ObservableCollection<IPreviewAction>, NotifyCollectionChangedEventArgs>.AddHandler(newInfo.Commands as ObservableCollection<IPreviewAction>, nameof(ObservableCollection<IPreviewAction>.CollectionChanged), this.CommandCollectionChanged);
                 }
-                WeakEventManager<IPreviewInfo, EventArgs>.AddHandler(newInfo, nameof(IPreviewInfo.HighlightingChanged), this.UpdateHighlighting);
+                WeakEventManager<IPreviewInfo, EventArgs>.AddHandler(newInfo, nameof(IPreviewInfo.HighlightingUpdated), this.UpdateHighlighting);
             }
             // The selection handler is detached before the collection can be swapped and
             // reattached afterwards, so changes to the old collection never reach this view.
