@@ -22,6 +22,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     internal class ConnectionPlugin
         : IConnectionPlugin, IDisposable
     {
+        internal const string PluginName = "MelnoTec.DMS.ClientPlugin.ERP";
+
         private bool disposedValue;
 
         /// <summary>

@@ -31,6 +31,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 
         private List<Tuple<string, ERPView>> _phoneLookupViews = new();
 
+        /// <summary>
+        /// The tree's root of an ERP connection; Initialize fills it once the session is open. The
+        /// three state entries are shown at the end of the menu while the server reports its link
+        /// to the ERP system as not set up, lost or established.
+        /// </summary>
+        public RootItem(ConnectionAddon addon) : base(addon.AddonId, "ERPRoot", "ERP")
+        {
+            Addon = addon;
+            ConfigManager = new ConfigurationManager(addon);
+            _noLinkState = new MenuItemBase("ERPRoot.NoLink", tr._("ERP.Menu.NoLink")) { IconName = "Warning" };
+            _noConnectionState = new MenuItemBase("ERPRoot.NoConnection", tr._("ERP.Menu.NoConnection")) { IconName = "Error" };
+            _connectedState = new MenuItemBase("ERPRoot.Connected", tr._("ERP.Menu.Connected")) { IconName = "Ok" };
+        }
+
         public void SetInitialized()
         {
             _initialized.Set();

@@ -36,6 +36,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging.Models
         public DebugWindowModel(MgmtCache cache)
         {
             Cache = cache;
+            // Client scripts of the connection write to the open debug window.
+            cache.Addon.Debug = this;
 
             // Debugging needs Windows version 6.2 or later. SupportMessage uses the same check, so
             // the two must change together.
@@ -235,6 +237,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging.Models
         /// </summary>
         public void Dispose()
         {
+            if (Cache.Addon.Debug == this)
+                Cache.Addon.Debug = null;
+
             // Cleanly shutdown script debug
             foreach (var debugItem in ScriptDebugItems.ToArray())
                 RemoveScriptDebug(debugItem);

@@ -1,0 +1,36 @@
+using System.Collections.ObjectModel;
+using MelnoTec.ERP.Connection;
+using MelnoTec.SME.GUI;
+
+namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
+{
+    /// <summary>
+    /// The menu editor's model (of an application or of the root properties).
+    /// </summary>
+    internal interface IMenuRootModel
+    {
+        ObservableCollection<MainMenuItemBaseModel> Items { get; }
+        bool AllowNewMenu { get; }
+        ISMEHelperService HelperService { get; }
+        MenuItemBaseModel SelectedItem { get; set; }
+        string DefaultAppName { get; }
+        string DefaultViewName { get; }
+        bool IsReadOnly { get; }
+        bool HasChanges { get; }
+        bool IsRootModel { get; }
+        int? ApplicationId { get; }
+        void OnExpandAll();
+        void UpdatePreview();
+    }
+
+    /// <summary>
+    /// A menu entry that holds sub-entries.
+    /// </summary>
+    internal interface IMenuItemParentModel
+    {
+        ObservableCollection<IMenuItem> Items { get; }
+        IMenuRootModel ParentModel { get; }
+        int? ApplicationId { get; }
+        void UpdateIndicator();
+    }
+}
