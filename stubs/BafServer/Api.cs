@@ -70,11 +70,6 @@ namespace BafServer
             lock (m_store.SyncRoot)
             {
                 string[] a;
-                if ((a = Match(req, "GET", "app/core/file/*")) != null)
-                    return m_store.Files.TryGetValue(a[0], out var f)
-                        ? new Reply { RawBody = f.Content, ContentType = "application/octet-stream" }
-                        : Reply.Error(ResultType.InvalidId);
-
                 var auth = req.Header("Authorization");
                 var token = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
                 var session = m_store.Sessions.FirstOrDefault(s => s.Token == token);

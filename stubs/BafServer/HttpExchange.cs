@@ -134,8 +134,6 @@ namespace BafServer
         public string Message { get; set; }
         public string JobId { get; set; }
         public object Body { get; set; }
-        public byte[] RawBody { get; set; }
-        public string ContentType { get; set; } = "application/json; charset=utf-8";
 
         public static Reply Ok(object body = null) => new Reply { Body = body };
 
@@ -146,7 +144,7 @@ namespace BafServer
         internal void Write(Stream stream)
         {
             // A call without a result still gets a JSON body, since the client parses every Ok body.
-            var body = RawBody ?? Encoding.UTF8.GetBytes(Json.Serialize(Body ?? new object()));
+            var body = Encoding.UTF8.GetBytes(Json.Serialize(Body ?? new object()));
             var sb = new StringBuilder();
             sb.Append("HTTP/1.1 ").Append(Status).Append(' ').Append(Status == 200 ? "OK" : Status == 400 ? "Bad Request" : "Not Found").Append("\r\n");
             sb.Append("ResultType: ").Append(Type.ToString()).Append("\r\n");
@@ -156,7 +154,7 @@ namespace BafServer
             if (JobId != null)
                 sb.Append("ResultJobID: ").Append(JobId).Append("\r\n");
             sb.Append("ServerTimestamp: ").Append(DateTime.UtcNow.ToString("o")).Append("\r\n");
-            sb.Append("Content-Type: ").Append(ContentType).Append("\r\n");
+            sb.Append("Content-Type: application/json; charset=utf-8\r\n");
             sb.Append("Content-Length: ").Append(body.Length).Append("\r\n");
             sb.Append("Connection: close\r\n\r\n");
             var head = Encoding.ASCII.GetBytes(sb.ToString());
