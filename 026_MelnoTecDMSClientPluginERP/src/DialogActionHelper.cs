@@ -11,6 +11,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     /// </summary>
     internal static class DialogActionHelper
     {
+        // The names of the standard actions as the dialog designer uses them.
+        public const string CommandDlgPrev = ActionNames.GetPrev;
+        public const string CommandDlgNext = ActionNames.GetNext;
+        public const string CommandDlgNewCurrent = ActionNames.New;
+        public const string CommandDlgSaveCurrent = ActionNames.Save;
+        public const string CommandDlgSaveNew = ActionNames.SaveNew;
+        public const string CommandDlgSaveClose = ActionNames.SaveClose;
+        public const string CommandDlgScan = ActionNames.Scan;
 
         /// <summary>
         /// The names treated as built-in. GetAdditionalActions excludes exactly these, so a name

@@ -1,4 +1,5 @@
 using System;
+using MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -4,6 +4,7 @@ using Newtonsoft.Json.Converters;
 using MelnoTec.Common;
 using System.Collections.Generic;
 using System.Linq;
+using MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -35,3 +35,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         [Order(2)] URL = 2,
     }
 }
+
+namespace MelnoTec.DMS.ClientPlugin.ERP
+{
+    /// <summary>
+    /// The views a calendar list screen offers.
+    /// </summary>
+    public enum ViewTypes
+    {
+        Day,
+        WorkWeek,
+        Week,
+        Month,
+        Timeline,
+    }
+}

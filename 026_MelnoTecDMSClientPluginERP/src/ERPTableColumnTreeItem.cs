@@ -1,5 +1,6 @@
 using MelnoTec.ERP.Connection;
 using System;
+using MelnoTec.Common;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -3,6 +3,7 @@ using DevExpress.Xpf.Docking;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

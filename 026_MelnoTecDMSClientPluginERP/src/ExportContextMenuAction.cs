@@ -8,6 +8,7 @@ using DevExpress.Mvvm;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

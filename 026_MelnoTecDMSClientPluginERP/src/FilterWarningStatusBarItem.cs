@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using DevExpress.Mvvm;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {
     /// <summary>

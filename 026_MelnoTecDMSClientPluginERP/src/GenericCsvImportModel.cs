@@ -8,6 +8,7 @@ using NGettext;
 using System.IO;
 using System.Linq;
 using System.Text;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using System.Linq;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -1,6 +1,7 @@
 using MelnoTec.ERP.Connection;
 using NGettext;
 using System.ComponentModel;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {
     /// <summary>

@@ -287,8 +287,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
 
             OfficeModel = new OfficeConfigurationModel(ElementCache, view,
-                Helper.RemovePropertyFromJson(ConfigurationKeys.CONFIG_OFFICE, ref initJson),
-                Helper.RemovePropertyFromJson(ConfigurationKeys.CONFIG_OUTLOOK, ref initJson));
+                Helper.RemovePropertyFromJson(ConfigurationKeys.CONFIG_OUTLOOK, ref initJson),
+                Helper.RemovePropertyFromJson(ConfigurationKeys.CONFIG_OFFICE, ref initJson));
 
             // Pivot views
             if (IsAnalyzeSupported)
@@ -611,8 +611,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             if (this.OfficeModel != null)
             {
                 var officeConfig = this.OfficeModel.GetConfig(true);
-                extConfig = Helper.AddPropertyToJson(extConfig, ConfigurationKeys.CONFIG_OFFICE, officeConfig.Outlook);
-                extConfig = Helper.AddPropertyToJson(extConfig, ConfigurationKeys.CONFIG_OUTLOOK, officeConfig.Office);
+                extConfig = Helper.AddPropertyToJson(extConfig, ConfigurationKeys.CONFIG_OUTLOOK, officeConfig.Outlook);
+                extConfig = Helper.AddPropertyToJson(extConfig, ConfigurationKeys.CONFIG_OFFICE, officeConfig.Office);
             }
             if (this.PivotViewsModel != null)
             {

@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using MelnoTec.DMS.ClientPlugin.ERP.Properties;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -8,6 +8,7 @@ using DevExpress.Mvvm.DataAnnotations;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using MelnoTec.Common.WPF;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
 {

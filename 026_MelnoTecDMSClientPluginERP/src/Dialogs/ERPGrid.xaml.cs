@@ -36,6 +36,7 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Native;
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraPrinting;
+using TorroNix.Controls;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 

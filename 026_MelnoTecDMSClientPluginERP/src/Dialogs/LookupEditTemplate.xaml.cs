@@ -5,6 +5,7 @@ using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using localizations = MelnoTec.DMS.ClientPlugin.ERP.Properties.Localizations;
 using DevExpress.Xpf.Grid;
+using TorroNix.Controls;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 {

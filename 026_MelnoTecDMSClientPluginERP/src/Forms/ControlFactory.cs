@@ -7,6 +7,7 @@ using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Views;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Editors;
+using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Forms

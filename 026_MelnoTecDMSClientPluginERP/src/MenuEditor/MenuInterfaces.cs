@@ -34,3 +34,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
         void UpdateIndicator();
     }
 }
+
+namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
+{
+    /// <summary>
+    /// What a menu entry of the menu editor opens: a view action, a web address or a setting.
+    /// </summary>
+    public enum MenuItemType
+    {
+        [Order(0)] ViewAction,
+        [Order(1)] URL,
+        [Order(2)] Setting,
+    }
+}

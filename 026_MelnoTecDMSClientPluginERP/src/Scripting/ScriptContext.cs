@@ -18,6 +18,7 @@ using System.Windows.Threading;
 using System.Text;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using System.Text.RegularExpressions;
+using MelnoTec.DMS.ClientPlugin.ERP.Properties;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 {

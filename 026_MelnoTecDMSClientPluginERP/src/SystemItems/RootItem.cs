@@ -209,7 +209,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                                 {
                                     if (!string.IsNullOrEmpty(view.Info?.Configuration?.ExtendedConfiguration))
                                     {
-                                        var phoneConfig = view.Info.Configuration.ExtendedConfiguration.ToJObject().SelectToken("ERPProperties.phoneConfig");
+                                        var phoneConfig = view.Info.Configuration.ExtendedConfiguration.ToJObject().SelectToken(ConfigurationKeys.CONFIG_PHONE_INFOS);
                                         var phone = phoneConfig?.ToObject<PhoneConfig>();
                                         if (phone?.Enabled == true)
                                         {
@@ -297,10 +297,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                     {
                         var extendedConfigurationJToken = view.Info.Configuration.ExtendedConfiguration
                             ?.ToJObject()
-                            ?.SelectToken("ERPProperties.outlookLinks");
+                            ?.SelectToken(ConfigurationKeys.CONFIG_OUTLOOK);
                         var extendedConfigurationJTokenOffice = view.Info.Configuration.ExtendedConfiguration
                             ?.ToJObject()
-                            ?.SelectToken("ERPProperties.officeLinks");
+                            ?.SelectToken(ConfigurationKeys.CONFIG_OFFICE);
                         if (extendedConfigurationJToken != null || extendedConfigurationJTokenOffice != null)
                         {
                             var model = new OfficeConfigurationModel(extendedConfigurationJToken?.ToString(), extendedConfigurationJTokenOffice?.ToString(), Addon.Connection);

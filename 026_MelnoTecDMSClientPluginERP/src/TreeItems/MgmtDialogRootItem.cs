@@ -11,6 +11,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using MelnoTec.Common.WPF;
+using MelnoTec.Common.WPF.Models;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 {

@@ -16,3 +16,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart.Models
     {
     }
 }
+
+namespace MelnoTec.DMS.ClientPlugin.ERP.Chart.Models
+{
+    /// <summary>
+    /// File format a chart is exported to.
+    /// </summary>
+    public enum DiagramExportType
+    {
+        JPG,
+        PDF,
+    }
+}

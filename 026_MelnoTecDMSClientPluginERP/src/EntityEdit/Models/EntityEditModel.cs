@@ -20,6 +20,7 @@ using MelnoTec.SME.SharedTypes;
 using MelnoTec.SME.SharedTypes.DMS;
 using MelnoTec.SME.SharedTypes.DMS.Info;
 using DevExpress.Mvvm;
+using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {

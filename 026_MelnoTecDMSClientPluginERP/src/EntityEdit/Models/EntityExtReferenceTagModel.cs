@@ -15,6 +15,7 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Editors;
 using static MelnoTec.Common.tr;
+using MelnoTec.ERP.Util;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {

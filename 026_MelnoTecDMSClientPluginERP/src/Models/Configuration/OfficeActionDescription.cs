@@ -6,6 +6,7 @@ using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MelnoTec.ERP.Util;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 {

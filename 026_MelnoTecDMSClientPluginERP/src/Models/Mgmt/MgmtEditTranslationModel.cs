@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using MelnoTec.DMS.ClientPlugin.API;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 {

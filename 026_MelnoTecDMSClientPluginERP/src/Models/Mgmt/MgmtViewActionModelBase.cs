@@ -16,6 +16,7 @@ using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using MelnoTec.Common;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 {

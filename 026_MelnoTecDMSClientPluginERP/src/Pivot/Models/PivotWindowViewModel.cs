@@ -305,7 +305,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
                 // Columns that are not loaded or not visible are dropped, and the index passed on
                 // is the position among the kept columns.
                 var columns = tmpView.Info.ViewColumns
-                    .Where(a => (a.State & (ERPViewColumnState.NotLoaded | ERPViewColumnState.NotVisible)) == (ERPViewColumnState)0)
+                    .Where(a => (a.State & (ColumnState.Unavailable | ColumnState.Hidden)) == ColumnState.None)
                     .Select((a, i) => new ColumnInfoServerWrapper(this.Addon, tmpView.Info.Configuration, a, i)).ToList();
 
                 // InitializeFrom is called through a null-conditional chain result, so it must
