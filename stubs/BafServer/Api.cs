@@ -154,7 +154,7 @@ namespace BafServer
 
         private Reply ExecuteAction(Request req)
         {
-            var parts = Multipart.Parse(req);
+            var parts = Multipart.Parse(req.Header("Content-Type"), req.Body);
             var requestPart = parts.FirstOrDefault(p => p.Name == "request");
             if (requestPart == null)
                 return Reply.Error(ResultType.InvalidData);
@@ -196,7 +196,7 @@ namespace BafServer
             if (app == null || !app.Imports.Any(i => i.Id == import))
                 return Reply.Error(ResultType.InvalidId);
             var run = new PerformedImport { ApplicationId = app.Id.ToString(), ImportId = import, SessionId = session.Id };
-            foreach (var p in Multipart.Parse(req))
+            foreach (var p in Multipart.Parse(req.Header("Content-Type"), req.Body))
             {
                 if (p.FileName != null)
                     run.Files[p.Name] = new StoredFile { Id = p.Name, Name = p.FileName, Content = p.Content };

@@ -1,5 +1,6 @@
 // Stand-in for the BAF application server (not the real server): reads the multipart/form-data
-// bodies the client posts for imports and external actions.
+// bodies the client posts for imports and external actions. The DATEV stand-in (stubs/DatevServer)
+// compiles this file too, for the ledger files 015 uploads.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,13 +18,12 @@ namespace BafServer
 
     internal static class Multipart
     {
-        public static List<FormPart> Parse(Request req)
+        public static List<FormPart> Parse(string contentType, byte[] body)
         {
             var parts = new List<FormPart>();
-            var boundary = Parameter(req.Header("Content-Type"), "boundary");
+            var boundary = Parameter(contentType, "boundary");
             if (boundary == null)
                 return parts;
-            var body = req.Body;
             var delimiter = Encoding.ASCII.GetBytes("--" + boundary);
             int pos = IndexOf(body, delimiter, 0);
             while (pos >= 0)

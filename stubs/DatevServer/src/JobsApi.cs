@@ -148,8 +148,8 @@ namespace DatevServer
                 body = buffer.ToArray();
             }
 
-            UploadedFile file = Multipart.ReadFile(context.Request.ContentType, body, "file");
-            if (file == null || String.IsNullOrEmpty(file.Name))
+            var part = BafServer.Multipart.Parse(context.Request.ContentType, body).FirstOrDefault(p => p.Name == "file");
+            if (part == null || String.IsNullOrEmpty(part.FileName))
             {
                 Reply(context, 400, new { error = "invalid_request", error_description = "no file part" });
                 return;
@@ -162,12 +162,12 @@ namespace DatevServer
                     Reply(context, 409, new { error = "conflict", error_description = "job is finalized" });
                     return;
                 }
-                if (file.Content.Length > MaxFileSize || job.Files.Sum(f => (long)f.Content.Length) + file.Content.Length > MaxJobSize)
+                if (part.Content.Length > MaxFileSize || job.Files.Sum(f => (long)f.Content.Length) + part.Content.Length > MaxJobSize)
                 {
                     Reply(context, 413, new { error = "payload_too_large" });
                     return;
                 }
-                job.Files.Add(file);
+                job.Files.Add(new UploadedFile { Name = part.FileName, Content = part.Content });
             }
             Reply(context, 201, null);
         }
