@@ -3,6 +3,7 @@ using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API.Credentials;
 using MelnoTec.ERP.Connection;
 using System;
+using CredObjectType = MelnoTec.DMS.App.Connect.CredObjectType;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -66,3 +66,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     {
     }
 }
+
+namespace MelnoTec.DMS.ClientPlugin.ERP
+{
+    /// <summary>
+    /// Event arguments that carry one value.
+    /// </summary>
+    internal class EventArgs<T> : System.EventArgs
+    {
+        public EventArgs(T data)
+        {
+            Data = data;
+        }
+
+        public T Data { get; }
+    }
+}

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using MelnoTec.Common.WPF;
 using MelnoTec.DMS.ClientPlugin.API;
+using Message = MelnoTec.Common.WPF.Message;
 
 // ReSharper disable LocalizableElement
 

@@ -11,6 +11,7 @@ using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.Reporting;
 using DevExpress.Xpf.Reports.UserDesigner;
 using DevExpress.XtraReports.UI;
+using SaveFileResult = MelnoTec.DMS.ClientPlugin.API.SaveFileResult;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -12,12 +12,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 {
     internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContainer, IExportModel, IPrefilterModelParent
     {
-        public override string DisplayName => m_displayName;
-
-        private MelnoTec.ERP.Connection.ERPView m_view;
-        private string m_displayName;
-        private string m_appIcon;
-        private DateTime m_viewTimestamp;
 
         /// <summary>
         /// Wenn neuer ConfigWerte haben soll das Grid neugeladen werden 

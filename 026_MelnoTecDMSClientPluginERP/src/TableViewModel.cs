@@ -38,8 +38,10 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Serialization;
+using EntryLock = MelnoTec.ERP.Connection.EntryLock;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP;
+using Connection = MelnoTec.DMS.App.Connect.Connection;
 
 internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContainer, IExportModel, IPrefilterModelParent
 {

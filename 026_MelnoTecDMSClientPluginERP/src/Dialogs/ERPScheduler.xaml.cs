@@ -22,6 +22,7 @@ using System.Windows.Media;
 
 #nullable enable
 namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
+using Mapping = DevExpress.Xpf.Scheduling.Mapping;
 
 /// <summary>
 /// Interaktionslogik für ERPScheduler.xaml

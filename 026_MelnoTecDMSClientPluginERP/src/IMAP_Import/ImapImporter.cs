@@ -22,6 +22,7 @@ using Microsoft.Win32;
 using MelnoTec.Common.Dynamic;
 using MimeKit.Tnef;
 using Newtonsoft.Json;
+using EntryLock = MelnoTec.ERP.Connection.EntryLock;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
 {

@@ -6,6 +6,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
+using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 {

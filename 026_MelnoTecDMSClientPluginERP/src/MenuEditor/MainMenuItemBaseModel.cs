@@ -3,6 +3,7 @@ using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using DevExpress.Mvvm;
 using System.Collections.ObjectModel;
+using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 {

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 

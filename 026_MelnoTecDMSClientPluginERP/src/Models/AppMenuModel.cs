@@ -5,6 +5,7 @@ using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.ERP.Connection;
 using DevExpress.Mvvm;
+using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {
@@ -17,10 +18,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         ERPView m_view;
         IViewControlWrapper m_viewWrapper;
         LinkedCollectionsMenuModel<IMenuGroup, MenuGroupModel> m_subItems;
-        Func<IMenuItem, IMenuItem> m_convertItem;
+        Func<MelnoTec.ERP.Connection.IMenuItem, IMenuItem> m_convertItem;
         bool m_forPreview;
 
-        public AppMenuModel(ConnectionAddon addon, ERPViewStructure ctx, AppMenuParams para, Func<IMenuItem, IMenuItem> convertItem, bool forPreview)
+        public AppMenuModel(ConnectionAddon addon, ERPViewStructure ctx, AppMenuParams para, Func<MelnoTec.ERP.Connection.IMenuItem, IMenuItem> convertItem, bool forPreview)
         {
             m_convertItem = convertItem;
             Addon = addon;

@@ -6,6 +6,7 @@ using MelnoTec.DMS.ClientPlugin.ERP.Views;
 using DevExpress.Mvvm;
 using MelnoTec.DMS.ClientPlugin.API;
 using System.Windows.Threading;
+using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {
@@ -57,7 +58,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             }
             (ParentWindow as IParentWindowEx)?.Close();
         }
-        private static IMenuItem ConvertItem(ConnectionAddon addon, ERPViewStructure ctx, IMenuItem item)
+        private static IMenuItem ConvertItem(ConnectionAddon addon, ERPViewStructure ctx, MelnoTec.ERP.Connection.IMenuItem item)
         {
             return new SubMenuItem(addon, ctx, null, item);
         }

@@ -18,6 +18,7 @@ using DevExpress.Xpf.Core;
 using DevExpress.XtraReports.UI;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models;
+using Connection = MelnoTec.DMS.App.Connect.Connection;
 
 internal partial class DocumentConfigModelBase : ConfigModelBase
 {

@@ -21,6 +21,7 @@ using DevExpress.Xpf.Controls;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {
+  using Connection = MelnoTec.DMS.App.Connect.Connection;
   internal class ImportDialogModel : ViewModelBase, IProgressStatus, MelnoTec.Common.IWindow, IDisposable
   {
     private int? m_installedVersion;

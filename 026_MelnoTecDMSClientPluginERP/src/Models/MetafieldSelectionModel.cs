@@ -17,6 +17,7 @@ using CommonBase = MelnoTec.ERP.Connection.CommonBase;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {
+  using Connection = MelnoTec.DMS.App.Connect.Connection;
   internal class MetafieldSelectionModel : ViewModelBase
   {
     private ObservableBindingList<ColumnWithMetaField> m_fields;

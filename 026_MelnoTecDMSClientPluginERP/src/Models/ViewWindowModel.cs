@@ -31,6 +31,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using tr = MelnoTec.Common.tr;
 using Orientation = System.Windows.Controls.Orientation;
+using IMenuItem = MelnoTec.ERP.Connection.IMenuItem;
 #nullable enable
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models

@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Input;
 using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 using ERPMenuItem = MelnoTec.ERP.Connection.IMenuItem;
+using MenuConfigType = MelnoTec.ERP.Connection.MenuConfigType;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 {

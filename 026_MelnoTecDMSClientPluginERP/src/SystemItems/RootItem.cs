@@ -13,6 +13,7 @@ using MelnoTec.ERP.Connection;
 using MelnoTec.Reporting;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 {

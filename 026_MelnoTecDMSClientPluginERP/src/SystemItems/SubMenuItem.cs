@@ -20,6 +20,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using IMenuItem = MelnoTec.ERP.Connection.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 {

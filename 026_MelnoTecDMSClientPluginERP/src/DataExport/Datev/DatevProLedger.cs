@@ -9,6 +9,7 @@ using MelnoTec.DMS.ClientPlugin.Base;
 using static MelnoTec.Common.i18n6f75;
 namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
 {
+    using Connection = MelnoTec.DMS.App.Connect.Connection;
     /**
      * Repräsentiert eine Zeile im DATEV PRO-Format.
      *

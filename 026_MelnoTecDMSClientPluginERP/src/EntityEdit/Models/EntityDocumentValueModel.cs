@@ -18,6 +18,7 @@ using System.Linq;
 using System.Collections.Generic;
 using MelnoTec.ERP.Util;
 using MelnoTec.SME.SharedTypes;
+using ItemNotificationEventArgs = MelnoTec.DMS.App.Connect.ItemNotificationEventArgs;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {

@@ -22,6 +22,7 @@ using Validator = System.Windows.Controls.Validation;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {
+    using Connection = MelnoTec.DMS.App.Connect.Connection;
     internal partial class EntityEditModel : ViewModelBase, IDialogModel, IDisposable
     {
         public bool? DialogResult

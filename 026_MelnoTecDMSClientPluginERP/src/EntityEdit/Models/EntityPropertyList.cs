@@ -12,6 +12,7 @@ using System.Windows;
 using MelnoTec.Common;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.ERP.Connection;
+using EntryLock = MelnoTec.ERP.Connection.EntryLock;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 /// <summary>

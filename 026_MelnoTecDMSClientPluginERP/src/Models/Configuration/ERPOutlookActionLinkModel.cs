@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BindableClass = MelnoTec.DMS.ClientPlugin.Base.BindableClass;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 {

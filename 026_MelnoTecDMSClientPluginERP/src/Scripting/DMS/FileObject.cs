@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
 {
+    using Connection = MelnoTec.DMS.App.Connect.Connection;
 
     /// <summary>
     /// Script-facing wrapper for one stored file; m_fdi holds its metadata and is null once the

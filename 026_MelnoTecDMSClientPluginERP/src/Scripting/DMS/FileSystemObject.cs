@@ -6,6 +6,7 @@ using System.Linq;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
 {
+    using Connection = MelnoTec.DMS.App.Connect.Connection;
     /// <summary>
     /// Common base for script-visible files and directories; identity is the id fixed at
     /// construction, while Entry can be refreshed or become null.
