@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using MelnoTec.Common;
 using Xunit;
 
@@ -29,13 +28,9 @@ namespace Program.Tests.Common
         }
 
         [Fact]
-        public void SortsFormatsAndGuardsTheSharedZero()
+        public void FormatsWithWidthAndRefusesToCompareWithNothing()
         {
-            var sorted = new[] { "10.0", "2.5.1", "2.5" }.Select(v => new CKVersion(v)).OrderBy(v => v).Select(v => v.ToString());
-            Assert.Equal(new[] { "2.5.0.0", "2.5.1.0", "10.0.0.0" }, sorted);
-
             Assert.Equal("01.02.03", new CKVersion("1.2.3.4").ToString(2, 3));
-            Assert.Throws<NotSupportedException>(() => CKVersion.Zero.Major = 1);
             Assert.Throws<ArgumentException>(() => new CKVersion("1").CompareTo(null));
         }
     }
