@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Windows;
 using Microsoft.Win32;
 using System.Windows.Forms;
+using IWshRuntimeLibrary;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DevExpress.Xpf.Docking;

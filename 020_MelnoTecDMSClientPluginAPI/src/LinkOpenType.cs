@@ -22,6 +22,9 @@ namespace MelnoTec.DMS.ClientPlugin.API
         /// <summary>
         /// defer evaluation to UIManager implementation
         /// </summary>
-        Default
+        Default,
+
+        /// <summary>Names the desktop client uses: show only, open to read, and the deferred choice.</summary>
+        Normal = Goto, Read = Open, OpenAndSelect = Default, LinkOpenInNew = Default
     }
 }

@@ -13,6 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
+using TypeWrapper = MelnoTec.DATEVconnect.TypeWrapper;
 
 namespace TorroNix.DatevExport
 {

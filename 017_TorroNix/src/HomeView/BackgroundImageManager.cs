@@ -22,6 +22,16 @@ namespace TorroNix.HomeView
     [Serializable]
     public class BackgroundConfigList : List<BackgroundConfig> { };
 
+    [Serializable]
+    public class HighlightConfig
+    {
+        public string Uri { get; set; }
+        public int Color { get; set; }
+    }
+
+    [Serializable]
+    public class HighlightConfigList : List<HighlightConfig> { };
+
     /// <summary>
     /// Keeps one background image file and one highlight colour per connection URI in the user
     /// settings, and raises change events on the thread pool.

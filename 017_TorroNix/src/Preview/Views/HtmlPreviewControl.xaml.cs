@@ -1,7 +1,9 @@
 using System.Windows.Controls;
+using TheArtOfDev.HtmlRenderer.WPF;
 using MelnoTec.Common;
 using MelnoTec.DMS.App;
 using System.Security.Cryptography;
+using TheArtOfDev.HtmlRenderer.Core.Entities;
 
 namespace TorroNix.Preview.Views
 {

@@ -15,7 +15,7 @@ using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI.Progress;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using Message = MelnoTec.SME.GUI.PopupMessages.Message;
+using Message = MelnoTec.Common.WPF.Message;
 
 namespace TorroNix.PropertiesManagement.Models
 {

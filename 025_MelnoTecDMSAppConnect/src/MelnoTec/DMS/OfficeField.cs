@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MelnoTec.Common;
-using DevExpress.Mvvm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
