@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using StandInServer;
 
 namespace BafServer
 {
@@ -487,7 +488,7 @@ namespace BafServer
         {
             var job = new BackgroundJob { SessionId = session.Id, Kind = kind, Body = body };
             m_store.Jobs[job.Id] = job;
-            return new Reply { JobId = job.Id };
+            return new Reply { Headers = { ["ResultJobID"] = job.Id } };
         }
     }
 

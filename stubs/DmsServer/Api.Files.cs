@@ -9,6 +9,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using StandInServer;
 
 namespace DmsServer
 {
@@ -483,7 +484,7 @@ namespace DmsServer
                 : e.Versions.FirstOrDefault(v => Versions.Compare(v.Version, version) == 0)?.Content;
             if (data == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var reply = new Reply { RawBody = data };
+            var reply = new Reply { RawBody = data, ContentType = "application/octet-stream" };
             if (req.Query.TryGetValue("withHash", out var withHash) && withHash == "true")
             {
                 using (var md5 = MD5.Create())

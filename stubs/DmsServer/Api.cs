@@ -8,6 +8,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
 using OtpNet;
+using StandInServer;
 
 namespace DmsServer
 {

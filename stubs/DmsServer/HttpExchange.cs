@@ -1,141 +1,20 @@
-// Stand-in for the DMS server (not the real server): the HTTP/1.1 side of the stand-in. A small
-// reader and writer over a TCP connection, because HttpListener under Mono cannot accept
-// WebSockets and the client's notifications need one on the same port as the REST calls.
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Net;
+// Stand-in for the DMS server (not the real server): its replies, written by the HTTP/1.1 code the
+// stand-ins share (stubs/StandInServer).
 using System.Text;
+using StandInServer;
 
 namespace DmsServer
 {
-    /// <summary>Buffered byte reader over the connection; the WebSocket reads on through it.</summary>
-    internal class ConnectionReader
-    {
-        private readonly Stream m_stream;
-        private readonly byte[] m_buffer = new byte[16384];
-        private int m_pos, m_len;
-
-        public ConnectionReader(Stream stream) { m_stream = stream; }
-
-        public int ReadByte()
-        {
-            if (m_pos == m_len)
-            {
-                m_len = m_stream.Read(m_buffer, 0, m_buffer.Length);
-                m_pos = 0;
-                if (m_len <= 0) { m_len = 0; return -1; }
-            }
-            return m_buffer[m_pos++];
-        }
-
-        public string ReadLine()
-        {
-            var sb = new StringBuilder();
-            int b;
-            while ((b = ReadByte()) >= 0 && b != '\n')
-                if (b != '\r') sb.Append((char)b);
-            return b < 0 && sb.Length == 0 ? null : sb.ToString();
-        }
-
-        public byte[] ReadBytes(long count)
-        {
-            var data = new byte[count];
-            for (long i = 0; i < count; i++)
-            {
-                int b = ReadByte();
-                if (b < 0) throw new EndOfStreamException();
-                data[i] = (byte)b;
-            }
-            return data;
-        }
-    }
-
-    public class Request
-    {
-        public string Method { get; set; }
-        /// <summary>Decoded path segments, e.g. dms, FileBrowser, GetChildEntries.</summary>
-        public string[] Segments { get; set; }
-        public Dictionary<string, string> Query { get; } = new Dictionary<string, string>();
-        public Dictionary<string, string> Headers { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        public byte[] Body { get; set; } = new byte[0];
-
-        public string Header(string name) => Headers.TryGetValue(name, out var v) ? v : null;
-
-        public string BodyText => Encoding.UTF8.GetString(Body);
-
-        /// <summary>Reads one request head and body; null when the peer closed the connection.</summary>
-        internal static Request Read(ConnectionReader reader, Stream stream)
-        {
-            var line = reader.ReadLine();
-            if (string.IsNullOrEmpty(line))
-                return null;
-            var parts = line.Split(' ');
-            var req = new Request { Method = parts[0] };
-            string target = parts[1];
-            int q = target.IndexOf('?');
-            string path = q < 0 ? target : target.Substring(0, q);
-            req.Segments = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(WebUtility.UrlDecode).ToArray();
-            if (q >= 0)
-            {
-                foreach (var kv in target.Substring(q + 1).Split('&').Where(s => s.Length > 0))
-                {
-                    int e = kv.IndexOf('=');
-                    req.Query[WebUtility.UrlDecode(e < 0 ? kv : kv.Substring(0, e))] = e < 0 ? "" : WebUtility.UrlDecode(kv.Substring(e + 1));
-                }
-            }
-            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
-            {
-                int c = line.IndexOf(':');
-                if (c > 0)
-                    req.Headers[line.Substring(0, c).Trim()] = line.Substring(c + 1).Trim();
-            }
-
-            if (string.Equals(req.Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase))
-            {
-                var cont = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
-                stream.Write(cont, 0, cont.Length);
-            }
-
-            if ((req.Header("Transfer-Encoding") ?? "").IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0)
-            {
-                using (var ms = new MemoryStream())
-                {
-                    long size;
-                    while ((size = long.Parse(reader.ReadLine().Split(';')[0].Trim(), NumberStyles.HexNumber)) > 0)
-                    {
-                        var chunk = reader.ReadBytes(size);
-                        ms.Write(chunk, 0, chunk.Length);
-                        reader.ReadLine();
-                    }
-                    while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-                    req.Body = ms.ToArray();
-                }
-            }
-            else if (long.TryParse(req.Header("Content-Length"), out long length) && length > 0)
-            {
-                req.Body = reader.ReadBytes(length);
-            }
-            return req;
-        }
-    }
-
     /// <summary>
     /// A reply in the client's convention: the outcome in the ResultType, ResultCode and
     /// ResultMessage headers, the result as camelCase JSON in the body, or a raw file body whose
     /// length goes in the size header.
     /// </summary>
-    public class Reply
+    public class Reply : ReplyBase
     {
-        public int Status { get; set; } = 200;
         public RequestResultType Type { get; set; } = RequestResultType.Ok;
-        public int Code { get; set; }
-        public string Message { get; set; }
         public object Body { get; set; }
         public byte[] RawBody { get; set; }
-        public Dictionary<string, string> Headers { get; } = new Dictionary<string, string>();
 
         public static Reply Ok(object body = null) => new Reply { Body = body };
 
@@ -143,29 +22,9 @@ namespace DmsServer
         public static Reply Error(RequestResultType type, int code = 0, string message = null, object body = null) =>
             new Reply { Status = 400, Type = type, Code = code, Message = message, Body = body };
 
-        internal void Write(Stream stream)
-        {
-            // A call without a result still gets a JSON body, since the client parses every Ok body.
-            var body = RawBody ?? Encoding.UTF8.GetBytes(Json.Serialize(Body ?? new object()));
-            var sb = new StringBuilder();
-            sb.Append("HTTP/1.1 ").Append(Status).Append(' ').Append(Status == 200 ? "OK" : Status == 400 ? "Bad Request" : Status == 401 ? "Unauthorized" : "Not Found").Append("\r\n");
-            sb.Append("ResultType: ").Append(Type.ToString()).Append("\r\n");
-            sb.Append("ResultCode: ").Append(Code.ToString(CultureInfo.InvariantCulture)).Append("\r\n");
-            if (Message != null)
-                sb.Append("ResultMessage: ").Append(HeaderEncode(Message)).Append("\r\n");
-            foreach (var h in Headers)
-                sb.Append(h.Key).Append(": ").Append(h.Value).Append("\r\n");
-            sb.Append("Content-Type: ").Append(RawBody != null ? "application/octet-stream" : "application/json; charset=utf-8").Append("\r\n");
-            sb.Append("Content-Length: ").Append(body.Length).Append("\r\n");
-            sb.Append("Connection: close\r\n\r\n");
-            var head = Encoding.ASCII.GetBytes(sb.ToString());
-            stream.Write(head, 0, head.Length);
-            stream.Write(body, 0, body.Length);
-            stream.Flush();
-        }
+        protected override string ResultTypeName => Type.ToString();
 
-        /// <summary>Header values stay ASCII: other UTF-8 bytes, '%' and '+' go as %XX.</summary>
-        internal static string HeaderEncode(string value) =>
-            string.Concat(Encoding.UTF8.GetBytes(value).Select(b => b < 32 || b > 127 || b == '%' || b == '+' ? "%" + b.ToString("X2") : ((char)b).ToString()));
+        // A call without a result still gets a JSON body, since the client parses every Ok body.
+        protected override byte[] Content => RawBody ?? Encoding.UTF8.GetBytes(Json.Serialize(Body ?? new object()));
     }
 }

@@ -6,19 +6,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
+using StandInServer;
 
 namespace DmsServer
 {
-    public class Server : IDisposable
+    public class Server : TcpServer
     {
-        private readonly TcpListener m_listener;
         private readonly Api m_api;
 
         public Store Store { get; }
-        public int Port { get; private set; }
 
         /// <summary>
         /// Other services at this address by the first segment of their path, e.g. "sme" for the ERP
@@ -26,65 +22,25 @@ namespace DmsServer
         /// </summary>
         public Dictionary<string, Action<Stream>> HandOn { get; } = new Dictionary<string, Action<Stream>>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>The address the client is given, e.g. http://127.0.0.1:8091/.</summary>
-        public Uri BaseUri => new Uri("http://127.0.0.1:" + Port + "/");
-
-        public Server(Store store, int port = 0)
+        public Server(Store store, int port = 0) : base(port)
         {
             Store = store;
             m_api = new Api(store);
-            m_listener = new TcpListener(IPAddress.Loopback, port);
         }
 
-        public void Start()
+        protected override void Answer(Stream stream)
         {
-            m_listener.Start();
-            Port = ((IPEndPoint)m_listener.LocalEndpoint).Port;
-            Task.Run(AcceptLoop);
-        }
-
-        private async Task AcceptLoop()
-        {
-            while (true)
+            stream = RequestLine.Read(stream, out string segment);
+            if (segment != null && HandOn.TryGetValue(segment, out var service))
             {
-                TcpClient client;
-                try
-                {
-                    client = await m_listener.AcceptTcpClientAsync();
-                }
-                catch (Exception)
-                {
-                    return;   // stopped
-                }
-                _ = Task.Run(() => Serve(client));
+                service(stream);
+                return;
             }
+            var reader = new ConnectionReader(stream);
+            var req = Request.Read(reader, stream);
+            if (req != null && !m_api.TryServeSocket(req, stream, reader))
+                m_api.Handle(req).Write(stream);
         }
-
-        private void Serve(TcpClient client)
-        {
-            using (client)
-            {
-                try
-                {
-                    var stream = RequestLine.Read(client.GetStream(), out string segment);
-                    if (segment != null && HandOn.TryGetValue(segment, out var service))
-                    {
-                        service(stream);
-                        return;
-                    }
-                    var reader = new ConnectionReader(stream);
-                    var req = Request.Read(reader, stream);
-                    if (req != null && !m_api.TryServeSocket(req, stream, reader))
-                        m_api.Handle(req).Write(stream);
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine("DmsServer: " + ex.Message);
-                }
-            }
-        }
-
-        public void Dispose() => m_listener.Stop();
     }
 
     /// <summary>

@@ -14,6 +14,7 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using MelnoTec.Common.ResXImport;
+using StandInServer;
 
 namespace ErpServer
 {
@@ -23,7 +24,7 @@ namespace ErpServer
         private const int ViewDataChanged = 10, JobStarted = 12, JobFinished = 13, JobError = 14, JobProgress = 15;
 
         private readonly Store m_store;
-        private readonly ConcurrentDictionary<WebSocket, string> m_sockets = new ConcurrentDictionary<WebSocket, string>();
+        private readonly ConcurrentDictionary<WebSocketChannel, string> m_sockets = new ConcurrentDictionary<WebSocketChannel, string>();
         private int m_nextJobId = 1;
 
         public Api(Store store)
@@ -31,7 +32,7 @@ namespace ErpServer
             m_store = store;
         }
 
-        public Reply Handle(HttpRequest req)
+        public Reply Handle(Request req)
         {
             try
             {
@@ -123,7 +124,7 @@ namespace ErpServer
         }
 
         /// <summary>The session's socket: kept until the client closes it; messages go out through Send.</summary>
-        public void ServeSocket(HttpRequest req, WebSocket socket)
+        public void ServeSocket(Request req, WebSocketChannel socket)
         {
             var s = req.Segments;
             if (s.Length < 5 || s[3] != m_store.SessionId)
@@ -379,7 +380,7 @@ namespace ErpServer
                 Send("Notification", new JsonArray(Notification(ViewDataChanged, new JsonObject { ["viewRef"] = table.Reference.ToString(CultureInfo.InvariantCulture) })));
                 return null;
             });
-            return new Reply { JobId = jobId };
+            return new Reply { Headers = { ["ResultJobID"] = jobId.ToString(CultureInfo.InvariantCulture) } };
         }
 
         /// <summary>
@@ -414,7 +415,7 @@ namespace ErpServer
                 }
                 return Tuple.Create("ImportEntitiesRequestResult", (JsonNode)new JsonObject { ["importResult"] = results });
             });
-            return new Reply { JobId = jobId };
+            return new Reply { Headers = { ["ResultJobID"] = jobId.ToString(CultureInfo.InvariantCulture) } };
         }
 
         /// <summary>
@@ -555,7 +556,7 @@ namespace ErpServer
         /// sme/Data/view/{ref}/odata/v4/Entities[/$count]: the table's records as OData V4 JSON,
         /// filtered, ordered and paged by the query options.
         /// </summary>
-        private Reply ServeRows(HttpRequest req, string[] s)
+        private Reply ServeRows(Request req, string[] s)
         {
             Table table;
             lock (m_store.Sync)
