@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using MelnoTec.DMS.App.Connect;
@@ -52,14 +51,6 @@ namespace Program.Tests.AppConnect
                 return m_server.Store.Sessions.All(s => s.Notifications != null);
         }
 
-        private static T Fails<T>(Action call) where T : Exception
-        {
-            var ex = Record.Exception(call);
-            while (ex is AggregateException || ex is TargetInvocationException)
-                ex = ex.InnerException;
-            return Assert.IsAssignableFrom<T>(ex);
-        }
-
         [Fact]
         public void Login_ThenStoreAndReadAFile()
         {
@@ -84,7 +75,7 @@ namespace Program.Tests.AppConnect
             var c = Connection.CreateServerConnection("Archive", m_server.BaseUri.ToString());
             m_connections.Add(c);
 
-            var ex = Fails<LoginException>(() => c.Login("alice", "wrong"));
+            var ex = Assert.Throws<LoginException>(() => c.Login("alice", "wrong"));
 
             Assert.Equal(LoginErrorType.WrongUsernameOrPassword, ex.Type);
         }

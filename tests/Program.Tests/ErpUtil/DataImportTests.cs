@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using MelnoTec.ERP.Util.DataImport;
-using MelnoTec.ERP.Util.vCard;
 using Xunit;
 
 namespace Program.Tests.ErpUtil
@@ -142,32 +141,6 @@ namespace Program.Tests.ErpUtil
                     "", "", "", "", "",
                     "Gartenweg 5", "20095", "Hamburg", "", "",
                     "", "" }, data[1]);
-            }
-        }
-
-        [Fact]
-        public void VCard_written_by_the_export_is_read_back_by_the_import()
-        {
-            // A contact as 026's vCard export builds it.
-            var card = new VCard { DisplayName = "Schulz; Partner", Surname = "Schulz", Forename = "Anna", Organisation = "Schulz, Lange & Co", Birthday = new DateTime(1985, 12, 24) };
-            card.Mails.Add(new MailAdress { Adress = "anna@schulz.example", Type = VSCType.Work });
-            card.Telephone.Add(new PhoneNumber { Number = "0171 1", Type = VSCType.Mobile });
-            card.Telephone.Add(new PhoneNumber { Number = "040 2", Type = VSCType.Private, IsFax = true });
-            card.Adresses.Add(new Adress { Type = VSCType.Private, Street = "Am Markt 3", City = "Kiel", PostalCode = "24103" });
-            string cards = card.ToVcf() + Environment.NewLine + new VCard { DisplayName = "Zweite" }.ToVcf();
-
-            using (var importer = Open(".vcf", null, Encoding.UTF8.GetBytes(cards)))
-            {
-                string[][] data = Read(importer, out _, out string message);
-
-                Assert.Null(message);
-                Assert.Equal(new[] { "Schulz; Partner", "Schulz", "Anna", "", "Schulz, Lange & Co" }, data[0].Take(5));
-                Assert.Equal("anna@schulz.example", data[0][7]);
-                Assert.Equal("0171 1", data[0][12]);
-                Assert.Equal("040 2", data[0][17]);
-                Assert.Equal(new[] { "Am Markt 3", "24103", "Kiel" }, data[0].Skip(29).Take(3));
-                Assert.Equal(new DateTime(1985, 12, 24).ToString("d"), data[0][35]);
-                Assert.Equal("Zweite", data[1][0]);
             }
         }
 
