@@ -176,5 +176,8 @@ namespace MelnoTec.ERP.Connection
         /// </summary>
         [EnumMember]
         ActionItem = 3,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Item = ViewItem, Group = GroupItem, MenuGroup = GroupItem, Reference = RefItem, AppMenu = 4, Unknown = 5,
+        TableView = 6, MenuView = 7,
     }
 }

@@ -158,6 +158,8 @@ namespace MelnoTec.ERP.Connection
         // Names the ERP plug-in (026) uses
         DMSKey = 5, PAVKey = 6, Parameter = 7, PAV = 8, Boolean = 9, Credential = 10, FileExpression = 11,
         DocumentTypeExpression = 12, FolderExpression = 13, VirtualGroup = 14,
+        // Names the ERP plug-in (026) uses
+        TableQuery = 15, StoredProcedure = 16, Expression = 17, Entity = 18,
     }
 
     /// <summary>

@@ -67,5 +67,8 @@ namespace MelnoTec.DMS.ClientPlugin.API
 		EInvoiceValidation,
 		/// <summary>eInvoice validation data</summary>
 		EInvoiceValidationData,
+		// Names the ERP plug-in (026) uses
+		Order = 4, StandardAttachments = 5, PreviewAttachments = 6, ExternalAttachment = 7, InternalAttachment = 8,
+		Quotation = 9, Contract = 10, PNG = 11, GIF = 12,
 	}
 }

@@ -11,7 +11,9 @@ namespace MelnoTec.DMS.ClientPlugin.API
 		/// </summary>
 		TextLine, //single line text
 		Text, //multi line text
-		Date
+		Date,
+		// Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+		String = TextLine, Number = 3, CheckBox = 4, Blob = 5, Lookup = 6,
 	}
 
 	public interface IExtActionFieldInfo

@@ -35,7 +35,10 @@ namespace MelnoTec.DMS.ClientPlugin.API
         DataItem,
         OrderItem,
         StartItemAdministration,
-        StartItemRevision
+        StartItemRevision,
+        // Names the ERP plug-in (026) uses
+        ContextMenu = 30, Actions = 31, EditActions = 32, ViewActions = 33, DeleteActions = 34, Import = 35,
+        DefaultActions = 36,
     }
 
     public interface IToolbarAction : IMenuAction

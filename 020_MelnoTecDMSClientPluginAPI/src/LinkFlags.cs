@@ -14,7 +14,9 @@ namespace MelnoTec.DMS.ClientPlugin.API
         Silent = 0x0001,
         Inline = 0x0002,
         Invoice = 0x0004,
-        OpenInline = Inline
+        OpenInline = Inline,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        DoActionInline = Inline, Asgn = 8,
     }
 
 

@@ -79,6 +79,9 @@ namespace MelnoTec.ERP.Connection.ServerV2
         ViewItem = 0,
         GroupItem = 1,
         RefItem = 2,
-        ActionItem = 3
+        ActionItem = 3,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Item = ViewItem, Group = GroupItem, MenuGroup = GroupItem, Reference = RefItem, AppMenu = 4, Unknown = 5,
+        TableView = 6, MenuView = 7,
     }
 }

@@ -15,7 +15,10 @@ namespace MelnoTec.DMS.ClientPlugin.API.Credentials
         UsernamePasswordCredentials = 5,
         Certificate = 6,
         SpecialGroup = VirtualGroup,
-        Task = Custom
+        Task = Custom,
+        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        Undefined = Unknown, UserGroup = Group, MgmtVirtualGroup = VirtualGroup, File = 7, LogonDefinition = 8,
+        OperatingRole = 9, ERPDefinition = 10, Authority = 11, Role = 12,
     }
 
     /// <summary>

@@ -53,6 +53,8 @@ namespace MelnoTec.Common.WPF.Toolbar
         /// Display as a wide button.
         /// </summary>
         StretchButton = 8,
+        // How the ERP plug-in (026) shows its toolbar entries (combined as flags there)
+        TextAndImage = 16, Vertical = 32, Image = 64, Both = 128, ToolbarOnly = 256, ToolbarAndMenu = 512,
     }
 
     /// <summary>
