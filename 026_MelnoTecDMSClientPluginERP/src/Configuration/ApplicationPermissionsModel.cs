@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration;
+using Connection = MelnoTec.ERP.Connection;
 
 /// <summary>
 /// View model for one application's permission groups; removed groups are held in m_toDelete until

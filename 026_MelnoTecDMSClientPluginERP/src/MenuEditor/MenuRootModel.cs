@@ -15,6 +15,7 @@ using IMenuItem = MelnoTec.DMS.ClientPlugin.API.IMenuItem;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 {
+    using Connection = MelnoTec.ERP.Connection;
     internal class MenuRootModel : ViewModelBase, IMenuRootModel
     {
         private string m_order = string.Empty;

@@ -8,6 +8,7 @@ using w = MelnoTec.DMS.ClientPlugin.ERP.MSG;
 using Connection = MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
+    using Connection = MelnoTec.ERP.Connection;
     class MgmtEditDMSPermissionConfigModel : ViewModelBase {
         private string m_initial;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using MelnoTec.DMS.ClientPlugin.ERP.Models;
 
 namespace MelnoTec.ERP
 {

@@ -24,6 +24,9 @@ namespace MelnoTec.SME.SharedTypes.Layout
     {
         Top,
         None,
+        Bottom,
+        Left,
+        Right,
     }
 
     public enum StringSubType
