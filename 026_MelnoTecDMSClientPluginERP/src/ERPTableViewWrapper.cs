@@ -56,7 +56,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             m_Data = view;
             m_Addon = addon;
             ViewProperties = m_NeedsPreview ? ViewProperties.CanPreview : ViewProperties.None;
-            WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(m_Addon.ERPConnection, nameof(ERPConnection.TableChanged), (a, b) =>
+            WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(m_Addon.ERPConnection, nameof(ERPConnection.Notifications), (a, b) =>
             {
                 
             });

@@ -464,7 +464,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 // notifications that arrive until then are ignored.
                 disposed = true;
 
-                UI_Invoke(Addon.ERPConnection, a => WeakEventManager<ERPConnection, NotificationEventArgs>.RemoveHandler(a, nameof(ERPConnection.NotificationEvent), Instance_NotificationEvent));
+                UI_Invoke(Addon.ERPConnection, a => WeakEventManager<ERPConnection, NotificationEventArgs>.RemoveHandler(a, nameof(ERPConnection.Notifications), Instance_NotificationEvent));
 
                 foreach (var r in requests.Values)
                 {
@@ -518,7 +518,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
         void Instance_NotificationEvent_Invoke(ERPConnection c)
         {
-            WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(c, nameof(ERPConnection.NotificationEvent), Instance_NotificationEvent);
+            WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(c, nameof(ERPConnection.Notifications), Instance_NotificationEvent);
         }
 
         int PerfTest1(CountRequest a)

@@ -119,7 +119,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
         Reload();
 
         WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(
-            Addon.ERPConnection, nameof(ERPConnection.Notification), ERPConnectionNotifications
+            Addon.ERPConnection, nameof(ERPConnection.Notifications), ERPConnectionNotifications
         );
 
         // The returned lock keeps view notifications requested for this view. It is held until
@@ -363,7 +363,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
             Helper.MelveVo.ResetConfig -= MelveVo_ResetConfig;
 
             WeakEventManager<ERPConnection, NotificationEventArgs>.RemoveHandler(
-                Addon.ERPConnection, nameof(ERPConnection.Notification), ERPConnectionNotifications
+                Addon.ERPConnection, nameof(ERPConnection.Notifications), ERPConnectionNotifications
             );
 
             // Releasing the lock ends the view-change notification request made in the

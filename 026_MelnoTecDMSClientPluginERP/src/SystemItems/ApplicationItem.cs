@@ -32,7 +32,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 
 			// Weak subscription, so the connection does not keep this item alive after the tree
 			// drops it.
-			System.Windows.WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(Addon.ERPConnection, "NotificationReceived", (a, b) =>
+			System.Windows.WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(Addon.ERPConnection, nameof(ERPConnection.Notifications), (a, b) =>
 			{
 				// Only an AppModified notice carrying this item's own non-empty ApplicationId
 				// triggers a full reload.

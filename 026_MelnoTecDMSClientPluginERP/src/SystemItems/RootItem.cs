@@ -83,7 +83,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                         p => "ERPApp" + p.Id, CreateChildItem, (p, s) => s.Update(p));
                     RefreshApps();
                     ConfigManager.Initialize(ViewStructure);
-                    WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(Addon.ERPConnection, nameof(Addon.ERPConnection.Notification), (_, e) =>
+                    WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(Addon.ERPConnection, nameof(Addon.ERPConnection.Notifications), (_, e) =>
                     {
                         if (e.Notifications.Any(x => ConfigurationManager.ReloadTypes.Contains(x.Type)))
                         {

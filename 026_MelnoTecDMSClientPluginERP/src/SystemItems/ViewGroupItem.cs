@@ -32,7 +32,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             // navigation drops it.
             WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(
                 this.Addon.ERPConnection,
-            nameof(this.Addon.ERPConnection.OnNotification),
+            nameof(this.Addon.ERPConnection.Notifications),
                     (a, b) =>
                     {
                         // A change to this group itself reloads everything, which includes the

@@ -64,7 +64,7 @@ internal class PivotWindowModel : ViewModelBase
 
         // Weak subscription, so the connection does not keep this window model alive after the
         // window is gone.
-        System.Windows.WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(m_addon.ERPConnection, nameof(ERPConnection.Notification), ERPConnectionNotifications);
+        System.Windows.WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(m_addon.ERPConnection, nameof(ERPConnection.Notifications), ERPConnectionNotifications);
 
         m_changeViewItem = new ToolbarItemModel()
         {
