@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Xml.Serialization;
-using MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport.DirectDebit;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport.CreditTransfer
 {

@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml.Serialization;
-using MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport.CreditTransfer;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport.DirectDebit
 {
