@@ -13,6 +13,7 @@ using MelnoTec.SME.GUI.Progress;
 using ItemNotificationEventArgs = MelnoTec.DMS.App.Connect.ItemNotificationEventArgs;
 using SessionLostEventArgs = MelnoTec.DMS.App.Connect.SessionLostEventArgs;
 using CustomNotificationEventArgs = MelnoTec.DMS.App.Connect.CustomNotificationEventArgs;
+using EntryLock = MelnoTec.DMS.Connection.EntryLock;
 
 namespace TorroNix
 {

@@ -585,6 +585,20 @@ namespace TorroNix
 			}
 		}
 
+		/// <summary>
+		/// The machine counts as licensed only when it was activated (Helper.LicensedMachine: the
+		/// stored machine id matches this machine) and a connected server grants a client licence;
+		/// the licence count is the lowest any connected server reports. Nothing here activates a
+		/// machine, so without an activation it stays not licensed.
+		/// </summary>
+		internal static void UpdateLicenseState() {
+			short? count = null;
+			foreach (var conn in (servers?.Keys ?? Enumerable.Empty<SystemConnection>()).Concat(clouds?.Keys ?? Enumerable.Empty<SystemConnection>()).ToArray())
+				count = Min(count, GetLicenseCount(conn));
+			licenseCount = count;
+			licenseState = Helper.LicensedMachine && HasLicensedConnection();
+		}
+
 		private static T? Min<T>(T? first, T? second) where T : struct, IComparable {
 			if (first.HasValue && second.HasValue) return first.Value.CompareTo(second.Value) <= 0 ? first.Value : second.Value;
 			return first ?? second;

@@ -1,7 +1,17 @@
+using System;
+
 namespace TorroNix
 {
-    internal class DataEventArgs<T>
+    /// <summary>
+    /// Event arguments that carry one value.
+    /// </summary>
+    internal class DataEventArgs<T> : EventArgs
     {
+        public DataEventArgs(T data)
+        {
+            Data = data;
+        }
 
+        public T Data { get; }
     }
 }

@@ -8,11 +8,36 @@ namespace MelnoTec.DMS.Connection
     {
         private System.Delegate m_releaseFunc;
         private object[] m_args;
+        private bool m_forceSync;
 
         public EntryLock(System.Delegate releaseFunc, params object[] args)
         {
             m_releaseFunc = releaseFunc;
             m_args = args;
+        }
+
+        /// <summary>With forceSync, Release(false) runs the delegate on the caller's thread as well.</summary>
+        public EntryLock(bool forceSync, System.Delegate releaseFunc, params object[] args) : this(releaseFunc, args)
+        {
+            m_forceSync = forceSync;
+        }
+
+        /// <summary>
+        /// Releases once; unless sync (or forceSync) is set the delegate runs on a thread pool thread,
+        /// so the caller does not wait for the server.
+        /// </summary>
+        public void Release(bool sync)
+        {
+            if (sync || m_forceSync)
+            {
+                Release();
+                return;
+            }
+            var releaseFunc = System.Threading.Interlocked.Exchange(ref m_releaseFunc, null);
+            var args = m_args;
+            m_args = null;
+            if (releaseFunc != null)
+                System.Threading.ThreadPool.QueueUserWorkItem(delegate { releaseFunc.DynamicInvoke(args); });
         }
 
         public void Dispose()

@@ -636,6 +636,8 @@ namespace TorroNix.SystemItems
         public bool CanReadInfo => true;
         public virtual bool CanRename => false;
         public bool CanCreate => false;
+        public bool CanCreateVersion => CanCreate;
+        public bool CanArchive => false;
         public bool CanLinkTo => false;
         public GotoPath GotoPath => new GotoPath { Server = Connection, StructurePath = null, ContentPath = null };
         #endregion BaseDMSDocument properties

@@ -24,6 +24,9 @@ namespace MelnoTec.DMS.Connection.Types
         NoConnection = 4,
         NotInitialized = 5,
         DisconnectedInactivity = 6,
+        /// <summary>The desktop client's names, and its states while it logs in, reconnects or reloads its plug-ins.</summary>
+        CONNECTED = Connected, HasConnection = Connected, NOT_CONNECTED = Disconnected,
+        CONNECTING = 7, RECONNECTING = 8, REINITIALIZING = 9,
     };
 
     /// <summary>
@@ -305,6 +308,21 @@ namespace MelnoTec.DMS.Connection.Types
         VersionCreate = Version,
         PromoteFiles = Archive,
         CanCreateFolder = ModifyFolder,
+
+        // The desktop client's names for the rights above
+        ADD_FILE = Create, AddFile = Create, AddFileoptions = Create, CreateEntry = Create, CreateFileSystemEntry = Create, EditInfoCreate = Create, CreateSublink = Create,
+        EDIT = Write, File_Edit = Write, Modify = Write, Update = Write, WriteAccess = Write, EditInfoEdit = Write, SetDataSource = Write, CheckinExisting = Write, CHANGE_NAME = Write,
+        OPEN_FILE = Read, READ_INFO = Read, CanView = Read, CanReadProperties = Read, GetDataSource = Read, Copy = Read,
+        CREATE_VERSION = Version, CreateVersion = Version, Checkout = Version,
+        CanChangeCredential = ChangePermissions, ChangeCredentials = ChangePermissions, ManageAccess = ChangePermissions, SECURITY = ChangePermissions,
+        DELETE = Delete, DeleteFolder = Delete, RemoveChild = Delete,
+        DESTROY = Destroy, DeleteVersions = Destroy,
+        ARCHIVE = Archive, Expire = Archive,
+        CreateSubfolder = ModifyFolder, Rename = ModifyFolder, RestoreFolder = ModifyFolder,
+        ListView = ReadFolder,
+        WriteMetaData = ModifyFields, WriteFolderMetaData = ModifyFields,
+        // Rights the client's rights editor names that the rights above do not cover: the server grants none of them
+        Download = 1L << 22, MetaView = 1L << 23, Share = 1L << 24, LinkMetaFromClipboard = 1L << 25, LinkMetaFromFiles = 1L << 26, Templates = 1L << 27, Sign = 1L << 28,
     };
     #endregion
 

@@ -15,7 +15,7 @@ using MelnoTec.DMS.Connection.Types;
 using MelnoTec.SME.GUI.Progress;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using Message = MelnoTec.Common.WPF.Message;
+using Message = TorroNix.Message;
 
 namespace TorroNix.PropertiesManagement.Models
 {
