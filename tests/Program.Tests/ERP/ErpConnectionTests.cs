@@ -210,7 +210,8 @@ namespace Program.Tests.ERP
 
             var view = c.GetViews(20).Single();
             Assert.Equal(5, c.GetViewQuerable(view.Info, view.Actions.ViewRef).Queryable.Count());
-            Assert.Contains(100.0, status.Values);
+            // Each job message is handled on a task of its own (BgJobManager), so the last progress may come after the end.
+            Assert.True(SpinWait.SpinUntil(() => status.Values.Contains(100.0), 5000));
 
             // A column the table lacks fails the job with the server's error.
             var failing = c.ImportData(config.Name, ContactsRef, new[] { "Nope" }, new[] { new[] { "x" } });
@@ -255,7 +256,7 @@ namespace Program.Tests.ERP
             var failed = results.Single(r => r.TransactionId == "t2");
             Assert.Equal(RequestResultType.InvalidColumnName, failed.Type);
             Assert.IsType<ERPException>(failed.Exception);
-            Assert.Contains(100.0, status.Values);
+            Assert.True(SpinWait.SpinUntil(() => status.Values.Contains(100.0), 5000));
 
             var gamma = c.GetEntities(ContactsRef, 4).Single();
             Assert.Equal("Gamma", gamma.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
