@@ -668,7 +668,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
         {
             var file = files[i];
 
-            string fullPath = null;
+            string fullPath = file.FilePath;
 
             // Files without a path on disk, such as mail attachments, are first written to a
             // uniquely named file in the internet cache.

@@ -78,7 +78,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
                     // Weak handlers let a model that outlives this control not keep the control
                     // alive.
                     WeakEventManager<EntityDirectoryPropertyModel, EventArgs>.RemoveHandler(
-                        this.entityEditModel, nameof(EntityDirectoryPropertyModel.FilenameChanged),
+                        this.entityEditModel, nameof(EntityDirectoryPropertyModel.ValidationNeeded),
                         OnEntityEditModelFilenameTextChanged);
                 }
 
@@ -87,7 +87,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
                 if (this.entityEditModel != null)
                 {
                     WeakEventManager<EntityDirectoryPropertyModel, EventArgs>.AddHandler(
-                        this.entityEditModel, nameof(EntityDirectoryPropertyModel.FilenameChanged),
+                        this.entityEditModel, nameof(EntityDirectoryPropertyModel.ValidationNeeded),
                         OnEntityEditModelFilenameTextChanged);
                 }
             }

@@ -1077,7 +1077,7 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
 
         grid.Dispatcher.BeginInvoke(() =>
         {
-            var itemsSourceBinding = new Binding(nameof(ERPGridModelBase.EntitySourceRows));
+            var itemsSourceBinding = new Binding("DataSource");
             grid.SetBinding(GridControl.ItemsSourceProperty, itemsSourceBinding);
             DataSourceLoaded?.Invoke(this, EventArgs.Empty);
 
@@ -1619,6 +1619,7 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
                 result.Add(new OutlookDataFile
                 {
                     FileName = Path.GetFileName(fileName),
+                    FilePath = fileName,
                     Size = (ulong) info.Length,
                     CreationTime = info.CreationTime,
                     LastAccessTime = info.LastAccessTime,
@@ -1687,7 +1688,7 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
                 var column  = hitInfo.Column;
                 if (column != null)
                 {
-                    model.SelectedColumn = column;
+                    model.SelectedColumn = column as GridColumn;
                 }
             }
             catch (NullReferenceException)

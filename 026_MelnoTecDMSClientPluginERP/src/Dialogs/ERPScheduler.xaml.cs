@@ -124,7 +124,7 @@ internal partial class ERPScheduler : UserControl
 
   private static void OnGetGridConfiguration(object? sender, ViewConfigurationEventArgs e)
   {
-    e.Data = (object) new ERPViewConfiguration();
+    e.Data = new ERPViewConfiguration();
   }
 
   /// <summary>

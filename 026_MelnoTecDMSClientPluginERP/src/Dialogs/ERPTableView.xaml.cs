@@ -23,9 +23,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         public ERPTableView(TableViewModel model)
         {
             Model = model;
-            WeakEventManager<TableViewModel, EventArgs>.AddHandler(Model, nameof(TableViewModel.DataModelLoaded), OnDataModelLoaded);
-            WeakEventManager<TableViewModel, ViewConfigurationEventArgs>.AddHandler(Model, nameof(TableViewModel.RestoreUIConfigurationRequested), RestoreUIConfigurationRequested);
-            WeakEventManager<TableViewModel, ViewConfigurationEventArgs>.AddHandler(Model, nameof(TableViewModel.DataConfigurationRequested), DataConfigurationRequested);
+            WeakEventManager<TableViewModel, EventArgs>.AddHandler(Model, nameof(TableViewModel.ResetColumnList), OnDataModelLoaded);
+            WeakEventManager<TableViewModel, ViewConfigurationEventArgs>.AddHandler(Model, nameof(TableViewModel.RestoreViewConfiguration), RestoreUIConfigurationRequested);
+            WeakEventManager<TableViewModel, ViewConfigurationEventArgs>.AddHandler(Model, nameof(TableViewModel.GetGridConfiguration), DataConfigurationRequested);
 
             // The handlers are registered before InitializeComponent, so events raised during
             // construction already reach this view.
@@ -58,7 +58,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
                 var schedulerView = new ERPScheduler();
                 // The binding has no source and resolves through the inherited DataContext, which
                 // is the model.
-                var binding = new Binding(nameof(TableViewModel.SchedulerInformation));
+                var binding = new Binding();
                 schedulerView.SetBinding(ERPScheduler.ModelProperty, binding);
                 var selBinding = new Binding(nameof(TableViewModel.SelectedItems));
                 schedulerView.SetBinding(ERPScheduler.SelectedItemsProperty, selBinding);
@@ -71,7 +71,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
                 grid.EditMode = false;
                 grid.AllowColumnChooser = true;
 
-                var binding = new Binding(nameof(TableViewModel.GridContent));
+                var binding = new Binding();
                 grid.SetBinding(ERPGrid.ModelProperty, binding);
                 var selBinding = new Binding(nameof(TableViewModel.SelectedItems));
                 grid.SetBinding(ERPGrid.SelectedItemsProperty, selBinding);

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
-using localizations = MelnoTec.DMS.ClientPlugin.ERP.Properties.Localizations;
 using DevExpress.Xpf.Grid;
 using TorroNix.Controls;
 

@@ -63,6 +63,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             return new SubMenuItem(addon, ctx, null, item);
         }
 
+        public AppMenuWindowModel(ConnectionAddon addon, ERPViewStructure ctx, FavoriteAppWindow appWindow, IAppParentWindow parentWindow, AppMenuParams para)
+            : base(addon, ctx, para, item => ConvertItem(addon, ctx, item), false)
+        {
+            // The base constructor's Reload ran before the window was known: its restore values are handed on here.
+            AppWindow = appWindow;
+            AppWindow.RestoreId = m_restoreId;
+            AppWindow.RestoreParameters = m_restoreParam;
+            ParentWindow = parentWindow;
+            Addon.SessionLost += SessionLost;
+        }
+
         public FavoriteAppWindow AppWindow { get; }
 
         public override void Reload(AppMenuParams para)

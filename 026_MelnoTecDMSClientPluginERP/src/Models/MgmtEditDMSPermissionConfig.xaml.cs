@@ -4,11 +4,11 @@ using DevExpress.Mvvm.DataAnnotations;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using w = MelnoTec.DMS.ClientPlugin.ERP.MSG;
 using Connection = MelnoTec.ERP.Connection;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
     using Connection = MelnoTec.ERP.Connection;
+    using w = MelnoTec.DMS.ClientPlugin.ERP.MSG;
     class MgmtEditDMSPermissionConfigModel : ViewModelBase {
         private string m_initial;
 

@@ -4,6 +4,7 @@ using DevExpress.Mvvm;
 using System;
 using System.Linq;
 using static MelnoTec.Common.tr;
+using static MelnoTec.DMS.ClientPlugin.ERP.HiddenStringTables;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

@@ -66,9 +66,18 @@ namespace MelnoTec.Common.WPF
         /// Gets the working area of the screen that holds the window (the primary screen while it
         /// has no handle yet), in device independent units of the visual.
         /// </summary>
-        public static void GetWindowSize(Window wnd, Visual visual, out double height, out double width)
+        public static void GetWindowSize(this Window wnd, Visual visual, out double height, out double width)
         {
-            var screen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(wnd).Handle);
+            visual.GetWindowSize(new WindowInteropHelper(wnd).Handle, out height, out width);
+        }
+
+        /// <summary>
+        /// Gets the working area of the screen that holds the window with the given handle, in device independent
+        /// units of the visual.
+        /// </summary>
+        public static void GetWindowSize(this Visual visual, IntPtr handle, out double height, out double width)
+        {
+            var screen = System.Windows.Forms.Screen.FromHandle(handle);
             var dpi = GetDpi(visual);
             if (!HasValidValues(dpi))
                 dpi = new DpiScale(1, 1);
