@@ -37,14 +37,7 @@ namespace Program.Tests.ImportRobot
         [Fact]
         public void FolderOfFilesBecomesImportPackage()
         {
-            string target = Path.Combine(dir, "target.dmsx");
-            // A writable archive cannot be closed here (its Dispose stops at a hidden string):
-            // saving it once more elsewhere lets the target file go.
-            PACFile created = PACFile.NewPac(progress, "", true);
-            created.SaveTo(progress, target);
-            created.SaveTo(progress, target + ".bak");
-            var dms = new TestConfig { ["uri"] = new Uri(target).AbsoluteUri, ["username"] = "importer", ["password"] = "" };
-            Assert.True(Singleton<DmsSessionManager, DmsSessionManager>.Instance.Login(dms, Constants.SYSTEM_VISIBLE_NAME, "test", true));
+            Jobs.LoginToNewArchive(dir);
 
             var files = new[] { "a.txt", "b.txt" }.Select(n => Path.Combine(dir, "in", n)).ToArray();
             foreach (var f in files)

@@ -1,6 +1,11 @@
+using System;
+using System.IO;
 using System.Reflection;
+using MelnoTec.Common;
 using MelnoTec.Common.Expression;
+using MelnoTec.DMS.PAC;
 using System.Runtime.Serialization;
+using Xunit;
 
 namespace Program.Tests.ImportRobot
 {
@@ -38,7 +43,21 @@ namespace Program.Tests.ImportRobot
             return item;
         }
 
-        sealed class TestFile : FileHandle
+        /// <summary>The importer logged in to a new local archive in the folder ("file:" address in the job's DMS section).</summary>
+        public static void LoginToNewArchive(string dir)
+        {
+            IProgressStatus progress = Singleton<DummyProgressStatus>.Instance;
+            string target = Path.Combine(dir, "target.dmsx");
+            // A writable archive cannot be closed here (its Dispose stops at a hidden string):
+            // saving it once more elsewhere lets the target file go.
+            PACFile created = PACFile.NewPac(progress, "", true);
+            created.SaveTo(progress, target);
+            created.SaveTo(progress, target + ".bak");
+            var dms = new TestConfig { ["uri"] = new Uri(target).AbsoluteUri, ["username"] = "importer", ["password"] = "" };
+            Assert.True(Singleton<DmsSessionManager, DmsSessionManager>.Instance.Login(dms, Constants.SYSTEM_VISIBLE_NAME, "test", true));
+        }
+
+        internal sealed class TestFile : FileHandle
         {
         }
     }

@@ -49,15 +49,10 @@ namespace Program.Tests.ImportRobot
             Assert.Equal("r4711.pdf", vars["Anlage"]);
             Assert.Equal("1", vars["Anlagen.Vorhanden"]);
 
-            string target = Path.Combine(dir, "target.dmsx");
-            PACFile created = PACFile.NewPac(progress, "", true);
-            created.SaveTo(progress, target);
-            created.SaveTo(progress, target + ".bak");
-            var dms = new TestConfig { ["uri"] = new Uri(target).AbsoluteUri, ["username"] = "importer", ["password"] = "" };
-            Assert.True(Singleton<DmsSessionManager, DmsSessionManager>.Instance.Login(dms, Constants.SYSTEM_VISIBLE_NAME, "test", true));
+            Jobs.LoginToNewArchive(dir);
 
             var item = new MailMessageItem();
-            item.SetSource(new TestFile());
+            item.SetSource(new Jobs.TestFile());
             item.SetParts(new List<TextSanitizer>());
             item.SetVariables(vars);
             item.SetMessage(message);
@@ -84,10 +79,6 @@ namespace Program.Tests.ImportRobot
                 pac.ExtractToStream(progress, stored.Id, null, stream, out byte[] hash);
                 Assert.Equal("Rechnung 4711", MimeMessage.Load(new MemoryStream(stream.ToArray())).Subject);
             }
-        }
-
-        sealed class TestFile : FileHandle
-        {
         }
     }
 }
