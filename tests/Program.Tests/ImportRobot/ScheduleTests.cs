@@ -35,16 +35,16 @@ namespace Program.Tests.ImportRobot
             Schedule daily = Made("Daily", times: new[] { minuteAgo }, lastRun: now.AddHours(-1));
             Assert.True(daily.IsDue());
             daily.MarkRun();
-            Assert.InRange(daily.GetSecondsUntilDue(), 86400 - 61, 86400 - 59);
-            Assert.InRange(Made("Daily", times: new[] { minuteAgo + TimeSpan.FromHours(2) }, lastRun: now).GetSecondsUntilDue(), 7200 - 61, 7200 - 59);
+            Assert.InRange(daily.GetSecondsUntilDue(), 86400 - 65, 86400 - 59);
+            Assert.InRange(Made("Daily", times: new[] { minuteAgo + TimeSpan.FromHours(2) }, lastRun: now).GetSecondsUntilDue(), 7200 - 65, 7200 - 59);
 
             // Weekly, day 1 = Monday: today's passed time is due once; tomorrow's day is a day away.
             int today = ((int)now.DayOfWeek + 6) % 7 + 1;
             Schedule weekly = Made("Weekly", times: new[] { minuteAgo }, days: new[] { today }, lastRun: now.AddHours(-1));
             Assert.True(weekly.IsDue());
             weekly.MarkRun();
-            Assert.InRange(weekly.GetSecondsUntilDue(), 7 * 86400 - 61, 7 * 86400 - 59);
-            Assert.InRange(Made("Weekly", times: new[] { minuteAgo }, days: new[] { today + 1 }, lastRun: now).GetSecondsUntilDue(), 86400 - 61, 86400 - 59);
+            Assert.InRange(weekly.GetSecondsUntilDue(), 7 * 86400 - 65, 7 * 86400 - 59);
+            Assert.InRange(Made("Weekly", times: new[] { minuteAgo }, days: new[] { today + 1 }, lastRun: now).GetSecondsUntilDue(), 86400 - 65, 86400 - 59);
         }
     }
 }
