@@ -14,7 +14,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
         ConnectionAddon Addon { get; }
         int SourceId { get; }
         IEntityContainer GetEntityContainer(ERPViewAction action);
-        void ReloadDataSource(object toSelect);
+        void ReloadDataSource(object[] toSelect = null);
     }
 
     internal interface IExportScriptModel
@@ -39,12 +39,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
     /// </summary>
     internal interface IERPDataExporter
     {
-        ERPViewAction Action { get; set; }
-        ERPView View { get; set; }
-        ConnectionAddon Addon { get; set; }
-        ISMEHelperService HelperService { get; set; }
-        ExportEntitiesSets ExportEntitiesSets { get; set; }
-        MelnoTec.Common.WPF.Models.WaitWindowStatus WindowStatus { get; set; }
+        ERPViewAction Action { set; }
+        ERPView View { set; }
+        ConnectionAddon Addon { set; }
+        ISMEHelperService HelperService { set; }
+        ExportEntitiesSets ExportEntitiesSets { set; }
+        MelnoTec.Common.WPF.Models.WaitWindowStatus WindowStatus { set; }
         bool NeedsScriptContext { get; }
         bool ShouldSave { get; }
         bool DoExport(EntityEditModel editModel, out string message);

@@ -80,5 +80,105 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Properties
 		{
 			get { return (byte[])ResourceManager.GetObject("pain_008_001_08_GBIC_5", resourceCulture); }
 		}
+
+		internal static string DatevExportedField
+		{
+			get { return ResourceManager.GetString("DatevExportedField", resourceCulture); }
+		}
+
+		internal static string EK
+		{
+			get { return ResourceManager.GetString("EK", resourceCulture); }
+		}
+
+		internal static string VK
+		{
+			get { return ResourceManager.GetString("VK", resourceCulture); }
+		}
+
+		internal static string MaxReceiptFieldLengthDefault
+		{
+			get { return ResourceManager.GetString("MaxReceiptFieldLengthDefault", resourceCulture); }
+		}
+
+		internal static string DEFAULT_ENTITYACTION
+		{
+			get { return ResourceManager.GetString("DEFAULT_ENTITYACTION", resourceCulture); }
+		}
+
+		internal static string ERPMinAppMenu
+		{
+			get { return ResourceManager.GetString("ERPMinAppMenu", resourceCulture); }
+		}
+
+		internal static string ViewGroup
+		{
+			get { return ResourceManager.GetString("ViewGroup", resourceCulture); }
+		}
+
+		internal static string text_default_value
+		{
+			get { return ResourceManager.GetString("text_default_value", resourceCulture); }
+		}
+
+		internal static string text_spellchecking
+		{
+			get { return ResourceManager.GetString("text_spellchecking", resourceCulture); }
+		}
+
+		internal static string text_mandatory
+		{
+			get { return ResourceManager.GetString("text_mandatory", resourceCulture); }
+		}
+
+		internal static string text_uncloneable
+		{
+			get { return ResourceManager.GetString("text_uncloneable", resourceCulture); }
+		}
+
+		internal static string textline_mask
+		{
+			get { return ResourceManager.GetString("textline_mask", resourceCulture); }
+		}
+
+		internal static string textline_max_length
+		{
+			get { return ResourceManager.GetString("textline_max_length", resourceCulture); }
+		}
+
+		internal static string datetime_min_value
+		{
+			get { return ResourceManager.GetString("datetime_min_value", resourceCulture); }
+		}
+
+		internal static string datetime_max_value
+		{
+			get { return ResourceManager.GetString("datetime_max_value", resourceCulture); }
+		}
+
+		internal static string time_default_value
+		{
+			get { return ResourceManager.GetString("time_default_value", resourceCulture); }
+		}
+
+		internal static string datetime_mandatory
+		{
+			get { return ResourceManager.GetString("datetime_mandatory", resourceCulture); }
+		}
+
+		internal static string datetime_uncloneable
+		{
+			get { return ResourceManager.GetString("datetime_uncloneable", resourceCulture); }
+		}
+
+		/// <summary>
+		/// Texts the dialog script host writes into the script and into its error message.
+		/// </summary>
+		internal static class Messages
+		{
+			internal const string LOG_SCRIPTED_ERROR = "Fehler in onLoad:";
+			internal const string SCRIPT_AT_LOAD_FILE_CONTENT_ERRORMSG = "Das Skript des Dialogs '";
+			internal const string SCRIPT_AT_LOAD_FILE_CONTENT_SPLIT_ERRORMSG = "' konnte nicht geladen werden: ";
+		}
 	}
 }

@@ -18,6 +18,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
     /// </summary>
     internal class DatevOnlineExporter : DatevOnlineExporterBase
     {
+        /// <summary>
+        /// Name of the document set in each zip (as in the upload, see ExportArchiveWrapper).
+        /// </summary>
+        private const string FILENAME = "document.xml";
+
+        private const string EXTENSION_ZIP_ARCHIVE = "zip";
+
         protected override int Versionlimit => 8;
 
         protected override bool ExportInternal(IEnumerable<ExportArchive> archives, EntityEditModel editModel, out string message)
@@ -182,9 +189,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
         {
             // The base name carries seconds, so two exports within the same second would collide
             // without the counter loop.
-            string name = System.DateTime.Now.ToString(@"yyyyMMdd_HHmmss") + EXTENSION_ZIP_ARCHIVE;
-            // name already ends in EXTENSION_ZIP_ARCHIVE, and this adds a second, dotted copy of
-            // it, so the file carries the extension twice.
+            string name = System.DateTime.Now.ToString(@"yyyyMMdd_HHmmss");
             string extension = UtilityFunctions.DOT + EXTENSION_ZIP_ARCHIVE;
             if (!string.IsNullOrWhiteSpace(folder))
             {
@@ -199,12 +204,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
 
                 string checkname = name + extension;
                 int index = 0;
-                // The probe tries name, then name(1), name(2) and so on until one is free; the
-                // name that is returned uses UUD plus the index instead of the bracket form, so
-                // the name checked and the name returned are different.
+                // The probe tries name, then name_1, name_2 and so on until one is free.
                 while (dirInfo.GetFiles(checkname).Length != 0)
                 {
-                    checkname = $"{name}({(++index)}){extension}";
+                    checkname = $"{name}{UtilityFunctions.UUD}{(++index)}{extension}";
                 }
                 if (index > 0)
                 {

@@ -502,7 +502,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
         /// <returns>Serialisation successful</returns>
         protected bool Serialize(ExportArchive archive, string version, Stream stream, out string message)
         {
-            var serializer = new XmlSerializer(typeof(archive));
+            var serializer = new XmlSerializer(typeof(MelveVoCommon.DatevOnlineExport.Dok.archive));
             var datevArchive = archive.ToDatevType(version);
             using (var writer = new StreamWriter(stream, Encoding.UTF8, 1024, true))
             {

@@ -145,7 +145,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnline.DatevConnect
                 stream.Seek(0, SeekOrigin.Begin);
                 // On failure the method returns before the final rewind, leaving the stream
                 // positioned wherever validation stopped.
-                if (!ValidateStreamXml(stream, out message, Tuple.Create("Ledger.xsd", Resources.Belegverwaltung_online_ledger_import_v050), Tuple.Create("CommonTypes.xsd", Resources.Belegverwaltung_online_ledger_types_v050)))
+                if (!ValidateStreamXml(stream, out message, Tuple.Create(DatevOnlineConstants.LEDGER_NS, Resources.Belegverwaltung_online_ledger_import_v050), Tuple.Create("http://xml.datev.de/bedi/tps/ledger-types/v050", Resources.Belegverwaltung_online_ledger_types_v050)))
                     return false;
             }
 
@@ -165,7 +165,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnline.DatevConnect
             {
                 serializer.Serialize(sw, archiveObj);
                 stream.Seek(0, SeekOrigin.Begin);
-                if(!ValidateStreamXml(stream, out message, Tuple.Create("document-types.xsd", Resources.Document_types_v050), Tuple.Create("document.xsd", Resources.Document_v050)))
+                if(!ValidateStreamXml(stream, out message, Tuple.Create("http://xml.datev.de/bedi/tps/document-types/v050", Resources.Document_types_v050), Tuple.Create(DatevOnlineConstants.DOCUMENT_NS, Resources.Document_v050)))
                     return false;
             }
 

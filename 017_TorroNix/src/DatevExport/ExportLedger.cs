@@ -1,7 +1,0 @@
-namespace TorroNix.DatevExport
-{
-    internal class ExportLedger
-    {
-
-    }
-}
