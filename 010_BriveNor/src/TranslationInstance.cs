@@ -61,8 +61,6 @@ namespace BriveNor
                 if (!(m_instance.LoadedCultures?.Contains(cul) ?? false))
                     m_instance.LoadCulture(cul);
 
-            tr.Instance = m_instance;
-
             var ci = System.Globalization.CultureInfo.CurrentUICulture;
 
             // A specific UI culture is reduced to its neutral parent, because catalogs are keyed
@@ -112,6 +110,9 @@ namespace BriveNor
             {
                 m_instance.SetCulture(m_fallbackCulture);
             }
+
+            // Handed to tr only now that a catalog is chosen: until then Translate throws.
+            tr.Instance = m_instance;
         }
 
         private static string ReadStringSetting()
