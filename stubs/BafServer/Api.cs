@@ -21,27 +21,10 @@ namespace BafServer
             m_baseUri = baseUri;
         }
 
-        /// <summary>Segments after the pattern's fixed ones ('*' matches one), or null.</summary>
-        private static string[] Match(Request req, string method, string pattern)
-        {
-            var p = pattern.Split('/');
-            if (req.Method != method || req.Segments.Length != p.Length)
-                return null;
-            var args = new List<string>();
-            for (int i = 0; i < p.Length; i++)
-            {
-                if (p[i] == "*")
-                    args.Add(req.Segments[i]);
-                else if (!string.Equals(p[i], req.Segments[i], StringComparison.OrdinalIgnoreCase))
-                    return null;
-            }
-            return args.ToArray();
-        }
-
         /// <summary>Runs a background job over the socket the client opened for it.</summary>
         public bool TryServeSocket(Request req, Stream stream, ConnectionReader reader)
         {
-            var a = Match(req, "GET", "app/core/socket/*/*");
+            var a = req.Match("GET", "app/core/socket/*/*");
             if (a == null || !WebSocketChannel.IsUpgrade(req))
                 return false;
             BackgroundJob job;
@@ -77,44 +60,44 @@ namespace BafServer
                 if (session == null)
                     return Reply.Error(ResultType.NotAuthenticated);
 
-                if (Match(req, "POST", "app/core/initialize") != null)
+                if (req.Match("POST", "app/core/initialize") != null)
                     return Initialize(req, session);
                 if (!session.Initialized)
                     return Reply.Error(ResultType.NotInitialized);
 
-                if (Match(req, "GET", "app/core/menu") != null)
+                if (req.Match("GET", "app/core/menu") != null)
                     return Reply.Ok(new { mainItems = m_store.ActiveApplications.SelectMany(app => app.Menu.Select(m => Stamp(m, app))).ToArray() });
-                if (Match(req, "GET", "app/core/extactions") != null)
+                if (req.Match("GET", "app/core/extactions") != null)
                     return Reply.Ok(new { actions = m_store.ActiveApplications.SelectMany(app => app.Actions.Select(x => { x.ApplicationId = app.Id.ToString(); x.ApplicationName = app.DisplayName; return x; })).ToArray() });
-                if (Match(req, "POST", "app/core/execute") != null)
+                if (req.Match("POST", "app/core/execute") != null)
                     return ExecuteAction(req);
-                if (Match(req, "GET", "app/core/imports") != null)
+                if (req.Match("GET", "app/core/imports") != null)
                     return Reply.Ok(new { imports = m_store.ActiveApplications.SelectMany(app => app.Imports.Select(x => { x.ApplicationId = app.Id.ToString(); x.ApplicationName = app.DisplayName; return x; })).ToArray() });
-                if ((a = Match(req, "POST", "app/core/import/*/*")) != null)
+                if ((a = req.Match("POST", "app/core/import/*/*")) != null)
                     return PerformImport(req, session, a[0], a[1]);
-                if (Match(req, "GET", "app/config") != null)
+                if (req.Match("GET", "app/config") != null)
                     return Reply.Ok(new { applications = m_store.Applications.Select(ToConf).ToArray() });
-                if (Match(req, "POST", "app/config/save") != null)
+                if (req.Match("POST", "app/config/save") != null)
                     return SaveConfigurations(req);
-                if ((a = Match(req, "GET", "app/core/acquirelock/*")) != null)
+                if ((a = req.Match("GET", "app/core/acquirelock/*")) != null)
                     return AcquireLock(session, a[0], req.Query.TryGetValue("exclusive", out var ex) && ex == "true");
-                if ((a = Match(req, "GET", "app/core/releaselock/*")) != null)
+                if ((a = req.Match("GET", "app/core/releaselock/*")) != null)
                     return ReleaseLock(session, a[0]);
-                if (Match(req, "POST", "app/core/credrules/get") != null)
+                if (req.Match("POST", "app/core/credrules/get") != null)
                     return GetCredRules(Json.Deserialize<CredRulesRequest>(req.BodyText));
-                if (Match(req, "POST", "app/core/credrules/set") != null)
+                if (req.Match("POST", "app/core/credrules/set") != null)
                     return SetCredRules(Json.Deserialize<CredRulesRequest>(req.BodyText));
-                if (Match(req, "GET", "app/apps/list") != null)
+                if (req.Match("GET", "app/apps/list") != null)
                     return Reply.Ok(new { applications = m_store.Applications.ToArray() });
-                if ((a = Match(req, "GET", "app/apps/*/*")) != null)
+                if ((a = req.Match("GET", "app/apps/*/*")) != null)
                     return ChangeApplication(a[0], a[1]);
-                if (Match(req, "PUT", "app/apps") != null)
+                if (req.Match("PUT", "app/apps") != null)
                     return SaveApplication(Json.Deserialize<ApplicationRequest>(req.BodyText).Application);
-                if ((a = Match(req, "DELETE", "app/apps/*")) != null)
+                if ((a = req.Match("DELETE", "app/apps/*")) != null)
                     return DeleteApplication(session, a[0]);
-                if ((a = Match(req, "GET", "app/apps/package/validate/*")) != null)
+                if ((a = req.Match("GET", "app/apps/package/validate/*")) != null)
                     return Reply.Ok(Validate(a[0], out _));
-                if ((a = Match(req, "GET", "app/apps/package/install/*")) != null)
+                if ((a = req.Match("GET", "app/apps/package/install/*")) != null)
                     return InstallPackage(session, a[0], req.Query.TryGetValue("rootDir", out var dir) ? dir : null);
 
                 return new Reply { Status = 404, Type = ResultType.InvalidResource };

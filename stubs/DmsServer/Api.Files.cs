@@ -19,59 +19,59 @@ namespace DmsServer
 
         private Reply HandleFiles(Request req, JsonElement body, Session s)
         {
-            if (Match(req, "POST", "dms/FileBrowser/GetChildEntries") != null)
+            if (req.Match("POST", "dms/FileBrowser/GetChildEntries") != null)
                 return GetChildEntries(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/GetEntries") != null)
+            if (req.Match("POST", "dms/FileBrowser/GetEntries") != null)
                 return Entries(body.Strs("ids"), e => Deny(s, e, ReadRight(e)), e => ToEntry(e), "entries");
-            if (Match(req, "POST", "dms/FileBrowser/CreateFolder") != null)
+            if (req.Match("POST", "dms/FileBrowser/CreateFolder") != null)
                 return CreateFolder(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/GetFolders") != null)
+            if (req.Match("POST", "dms/FileBrowser/GetFolders") != null)
                 return Entries(body.Strs("ids"), e => e.Type != EntryType.Folder ? Reply.Error(RequestResultType.InvalidId) : Deny(s, e, Credential.ReadFolder), e => ToFolder(s, e), "info");
-            if (Match(req, "POST", "dms/FileBrowser/GetFiles") != null)
+            if (req.Match("POST", "dms/FileBrowser/GetFiles") != null)
                 return Entries(body.Strs("ids"), e => e.Type != EntryType.File ? Reply.Error(RequestResultType.InvalidId) : Deny(s, e, Credential.Read), e => ToFile(s, e), "info");
-            if (Match(req, "POST", "dms/FileBrowser/ModifyFile") != null)
+            if (req.Match("POST", "dms/FileBrowser/ModifyFile") != null)
                 return ModifyFile(s, body);
-            if (Match(req, "PUT", "dms/File") != null)
+            if (req.Match("PUT", "dms/File") != null)
                 return CreateFile(s, req);
-            if (Match(req, "POST", "dms/File") != null)
+            if (req.Match("POST", "dms/File") != null)
                 return UpdateFile(s, req);
-            if (Match(req, "GET", "dms/File") != null)
+            if (req.Match("GET", "dms/File") != null)
                 return Download(s, req);
-            if (Match(req, "POST", "dms/FileBrowser/GetVersions") != null)
+            if (req.Match("POST", "dms/FileBrowser/GetVersions") != null)
                 return GetVersions(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/GetVersion") != null)
+            if (req.Match("POST", "dms/FileBrowser/GetVersion") != null)
                 return GetVersion(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/CreateVersion") != null)
+            if (req.Match("POST", "dms/FileBrowser/CreateVersion") != null)
                 return CreateVersion(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/MoveEntry") != null)
+            if (req.Match("POST", "dms/FileBrowser/MoveEntry") != null)
                 return MoveEntry(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/RenameEntry") != null)
+            if (req.Match("POST", "dms/FileBrowser/RenameEntry") != null)
                 return RenameEntry(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/CopyEntries") != null)
+            if (req.Match("POST", "dms/FileBrowser/CopyEntries") != null)
                 return CopyEntries(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/DeleteEntries") != null)
+            if (req.Match("POST", "dms/FileBrowser/DeleteEntries") != null)
                 return Delete(s, body.Strs("ids"), EntryType.File | EntryType.Folder, false);
-            if (Match(req, "POST", "dms/FileBrowser/RemoveFile") != null)
+            if (req.Match("POST", "dms/FileBrowser/RemoveFile") != null)
                 return Delete(s, new[] { body.Str("id") }, EntryType.File, false);
-            if (Match(req, "POST", "dms/FileBrowser/RemoveFolder") != null)
+            if (req.Match("POST", "dms/FileBrowser/RemoveFolder") != null)
                 return Delete(s, new[] { body.Str("id") }, EntryType.Folder, true);
-            if (Match(req, "POST", "dms/FileBrowser/AcquireLock") != null)
+            if (req.Match("POST", "dms/FileBrowser/AcquireLock") != null)
                 return AcquireLock(s, body);
-            if (Match(req, "POST", "dms/FileBrowser/ReleaseLock") != null)
+            if (req.Match("POST", "dms/FileBrowser/ReleaseLock") != null)
                 return ReleaseLock(s, body);
-            if (Match(req, "POST", "dms/Metadata/CreateFieldGroup") != null)
+            if (req.Match("POST", "dms/Metadata/CreateFieldGroup") != null)
                 return CreateField(s, body.Str("parent"), new MetaField { Name = body.Str("name") }, EntryType.FieldGroup);
-            if (Match(req, "POST", "dms/Metadata/CreateField") != null)
+            if (req.Match("POST", "dms/Metadata/CreateField") != null)
                 return CreateField(s, body.Str("parent"), Json.Deserialize<MetaField>(body.Get("field")), EntryType.Field);
-            if (Match(req, "POST", "dms/Metadata/GetFieldData") != null)
+            if (req.Match("POST", "dms/Metadata/GetFieldData") != null)
                 return Entries(body.Strs("ids"), e => e.Type != EntryType.Field ? Reply.Error(RequestResultType.FieldNotExists) : null, ToField, "entries", RequestResultType.FieldNotExists);
-            if (Match(req, "POST", "dms/Metadata/UpdateFieldData") != null)
+            if (req.Match("POST", "dms/Metadata/UpdateFieldData") != null)
                 return UpdateField(s, Json.Deserialize<MetaField>(body.Get("data")));
-            if (Match(req, "POST", "dms/Credentials/GetCredentials") != null)
+            if (req.Match("POST", "dms/Credentials/GetCredentials") != null)
                 return Entries(new[] { body.Str("id") }, e => null, e => Store.Split(m_store.Effective(s.User, e)), "credentials", single: true);
-            if (Match(req, "POST", "dms/Credentials/GetRules") != null)
+            if (req.Match("POST", "dms/Credentials/GetRules") != null)
                 return GetRules(s, body.Str("id"));
-            if (Match(req, "POST", "dms/Search/AdvancedSearchQuery") != null)
+            if (req.Match("POST", "dms/Search/AdvancedSearchQuery") != null)
                 return Search(s, body.Str("query"));
             return null;
         }

@@ -21,30 +21,13 @@ namespace DmsServer
             m_store = store;
         }
 
-        /// <summary>Segments after the pattern's fixed ones ('*' matches one), or null.</summary>
-        private static string[] Match(Request req, string method, string pattern)
-        {
-            var p = pattern.Split('/');
-            if (req.Method != method || req.Segments.Length != p.Length)
-                return null;
-            var args = new List<string>();
-            for (int i = 0; i < p.Length; i++)
-            {
-                if (p[i] == "*")
-                    args.Add(req.Segments[i]);
-                else if (!string.Equals(p[i], req.Segments[i], StringComparison.OrdinalIgnoreCase))
-                    return null;
-            }
-            return args.ToArray();
-        }
-
         /// <summary>
         /// The session's notification socket: answers the client's pings and stays open, so that
         /// changes to the entries reach the client, until either side closes it.
         /// </summary>
         public bool TryServeSocket(Request req, Stream stream, ConnectionReader reader)
         {
-            var a = Match(req, "GET", "dms/core/socket/*/notifications");
+            var a = req.Match("GET", "dms/core/socket/*/notifications");
             if (a == null || !WebSocketChannel.IsUpgrade(req))
                 return false;
             Session session;
@@ -83,13 +66,13 @@ namespace DmsServer
             lock (m_store.SyncRoot)
             {
                 var body = Body(req);
-                if (Match(req, "GET", "server") != null)
+                if (req.Match("GET", "server") != null)
                     return ServerInformation();
-                if (Match(req, "POST", "server/Login") != null)
+                if (req.Match("POST", "server/Login") != null)
                     return Login(req, body);
-                if (Match(req, "POST", "server/LoginChallengeResponse") != null)
+                if (req.Match("POST", "server/LoginChallengeResponse") != null)
                     return LoginChallengeResponse(body);
-                if (Match(req, "POST", "server/ChangePassword") != null)
+                if (req.Match("POST", "server/ChangePassword") != null)
                     return ChangePassword(req, body);
 
                 var auth = req.Header("Authorization");
@@ -98,9 +81,9 @@ namespace DmsServer
                 if (session == null)
                     return Reply.Error(RequestResultType.NotAuthenticated);
 
-                if (Match(req, "GET", "server/Disconnect") != null)
+                if (req.Match("GET", "server/Disconnect") != null)
                     return Disconnect(session);
-                if (Match(req, "GET", "dms/Core/GetServerInformation") != null)
+                if (req.Match("GET", "dms/Core/GetServerInformation") != null)
                     return Reply.Ok(new
                     {
                         states = new[]

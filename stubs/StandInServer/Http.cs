@@ -67,6 +67,23 @@ namespace StandInServer
 
         public string BodyText => Encoding.UTF8.GetString(Body);
 
+        /// <summary>Segments after the pattern's fixed ones ('*' matches one), or null.</summary>
+        public string[] Match(string method, string pattern)
+        {
+            var p = pattern.Split('/');
+            if (Method != method || Segments.Length != p.Length)
+                return null;
+            var args = new List<string>();
+            for (int i = 0; i < p.Length; i++)
+            {
+                if (p[i] == "*")
+                    args.Add(Segments[i]);
+                else if (!string.Equals(p[i], Segments[i], StringComparison.OrdinalIgnoreCase))
+                    return null;
+            }
+            return args.ToArray();
+        }
+
         /// <summary>Reads one request head and body (chunked or gzip'd as well); null when the peer closed the connection.</summary>
         public static Request Read(ConnectionReader reader, Stream stream)
         {
