@@ -15,6 +15,10 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 	/// </summary>
 	public class MelveVoConnection : App.Connect.Connection, IConnectionCallbackHandler
 	{
+		/// <summary>Allowed-action names of the client's menu: a file may be opened from its offline copy (to edit / read only).</summary>
+		public const string FILEOPENOFFLINE = "fileOpenOffline";
+		public const string FILEOPENOFFLINEREADONLY = "fileOpenOfflineReadOnly";
+
 		/// <summary>
 		/// Set only by OpenConnectionInt once the server returns a handle, and released in Dispose;
 		/// sent with every action request.
@@ -72,7 +76,7 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 		/// <summary>
 		/// Create MelveVo Url
 		/// </summary>
-		public string CreatePluginLink(string addonId, string handleName, string param, LinkFlags flag, bool toBase64, bool withPrefix) => Call<string>(nameof(CreatePluginLink), addonId, handleName, param, (int)flag, toBase64, withPrefix);
+		public string CreatePluginLink(string addonId, string handleName, string param, LinkFlags flag, bool toBase64 = false, bool withPrefix = false) => Call<string>(nameof(CreatePluginLink), addonId, handleName, param, (int)flag, toBase64, withPrefix);
 
 		/// <summary>
 		/// Gets the user ID on the server side.

@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using MelnoTec.Common;
 using System.Threading.Tasks;
 using MelnoTec.DMS.PAC;
+using PacFavorite = TorroNix.Properties.PacFavorite;
 
 namespace TorroNix
 {

@@ -47,6 +47,10 @@ namespace TorroNix
 {
     public static class Program
     {
+        /// <summary>The command-line options the window manager reads (a link to open, a file to open).</summary>
+        internal const string CLParamDebug = LaunchOptions.UrlOption;
+        internal const string CLParamFiles = LaunchOptions.OpenDocument;
+
         public static List<string> TempFiles = new List<string>();
         public static HashSet<string> TempPaths = new HashSet<string>();
 

@@ -695,29 +695,21 @@ namespace TorroNix
 
         #region Fields
 
-        /// <summary>The field of an id, kept for the connection and reloaded when marked as changed.</summary>
+        /// <summary>The field of an id, kept for the connection; its definition loads in the background (again when marked NeedsUpdate).</summary>
         public MetadataField GetField(string id)
         {
+            MetadataField field;
             lock (m_Items)
             {
-                if (m_Fields.TryGetValue(id, out var field) && !field.NeedsUpdate)
-                    return field;
+                if (!m_Fields.TryGetValue(id, out field))
+                    m_Fields[id] = field = new MetadataField(this, id);
             }
-            var serverField = ContentConnection.GetFieldData(new[] { id })?.FirstOrDefault();
-            lock (m_Items)
-            {
-                if (m_Fields.TryGetValue(id, out var field))
-                {
-                    field.Update(serverField);
-                    return field;
-                }
-                field = new MetadataField(this, id, serverField);
-                m_Fields[id] = field;
-                return field;
-            }
+            field.Load();
+            return field;
         }
 
-        public Task<MetadataField> GetFieldAsync(string id) => Task.Run(() => GetField(id));
+        /// <summary>The field once its definition has been loaded.</summary>
+        public Task<MetadataField> GetFieldAsync(string id) => GetField(id).Load();
 
         public IEnumerable<MetaField> GetFields(string[] ids) => ContentConnection.GetFieldData(ids);
 

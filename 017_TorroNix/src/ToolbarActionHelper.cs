@@ -5,6 +5,7 @@ using System.Windows;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
+using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.SME.GUI.Progress;
 
 namespace TorroNix

@@ -59,6 +59,27 @@ namespace MelnoTec.DMS.Connection
         public static readonly string SYNCED_PDF_PREVIEWS = "synced_pdf_previews";
         public static readonly string FILE_IMPORT_DATE = "file_import_date";
         public static readonly string INFIX_SEARCH = "infix_search";
+        // Configuration permissions the desktop client asks for
+        public static readonly string ALLOW_UPLOAD_LANGUAGE_FILES = "allow_upload_language_files";
+        public static readonly string ALLOW_DOWNLOAD_LANGUAGE_FILES = "allow_download_language_files";
+        public static readonly string UPLOAD_MASSEARCH = "upload_massearch";
+        public static readonly string UPLOAD = "upload";
+        public static readonly string PERMISSION_SET = "permission_set";
+        public static readonly string PERMISSION_SECRET_SERVICES = "permission_secret_services";
+        public static readonly string CRED_FOLDER_WRITE = "cred_folder_write";
+        public static readonly string CRED_FOLDER_READ = "cred_folder_read";
+        public static readonly string BACKUPS = "backups";
+        public static readonly string SEARCH_CATALOG = "search_catalog";
+        public static readonly string DMS_PLUGIN_AUTHORING = "dms_plugin_authoring";
+        public static readonly string SYSTEM_PARTNER = "system_partner";
+        public static readonly string FAVORITE_ACTION = "favorite_action";
+        public static readonly string CAN_WRITE_METAFIELDS = "can_write_metafields";
+        public static readonly string CAN_READ_METAFIELDS = "can_read_metafields";
+        public static readonly string ACTION_DATEV_EXPORT = "action_datev_export";
+        /// <summary>Id of the server's root folder (the parent of its top-level entries).</summary>
+        public static readonly string SERVER_ROOT = "";
+        /// <summary>Name of the DMS's own login provider in password policy lists.</summary>
+        public static readonly string AUTH_PROVIDER_DMS = "dms";
 
         /// <summary>
         /// Search options (keys of the options passed to PerformSearch) that the server search

@@ -62,6 +62,12 @@ namespace MelnoTec.DMS.Connection
             // Names the callers use for the members above
             ItemContentChanged = ItemChanged,
             ItemLocked = ItemLockChanged,
+            // and the desktop client's names
+            CREATED_ENTRY = ItemAdded, DELETED_ENTRY = ItemRemoved, DELETED = ItemRemoved, Deleted = ItemRemoved,
+            UPDATED_ENTRY = ItemChanged, Updated = ItemChanged, Changed = ItemChanged, MODIFIED = ItemChanged,
+            LOCK = ItemLockChanged, Locking = ItemLockChanged, RightsChanged = ItemCredentialsChanged,
+            // notifications of their own there (handled apart from the ones above)
+            RESTORED_ENTRY = RecentEditsChanged + 1, MOVED, TRANSACTED, AttributesChanged, ItemVersionCreated, ItemVersionUpdated, ItemVersionWorkflowUpdated,
         }
 
         /// <summary>

@@ -39,6 +39,8 @@ namespace MelnoTec.DMS.ClientPlugin.API
         // Names the ERP plug-in (026) uses
         ContextMenu = 30, Actions = 31, EditActions = 32, ViewActions = 33, DeleteActions = 34, Import = 35,
         DefaultActions = 36,
+        // Names the desktop client (017) uses
+        ConfigEntry, Server, Versions, Mail, Directory, Version, DefaultAction, History, ConfigInfo, CheckInCancelDelete, AnyDownload, ViewType, Upwards, Print, Lock,
     }
 
     public interface IToolbarAction : IMenuAction

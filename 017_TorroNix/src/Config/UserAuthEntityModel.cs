@@ -55,7 +55,7 @@ namespace TorroNix.Config
 			// A null policy list becomes an empty collection so bindings and Contains checks never
 			// meet null.
 			PasswordPolicies = new ObservableCollection<string>(passwordPolicies ?? Enumerable.Empty<string>());
-			PasswordPolicyName = MelnoTec.Constants.UserManagementStandardPolicyName;
+			PasswordPolicyName = Constants.UserManagementStandardPolicyName;
 			PasswordChangeForced = true;
 			Enabled = true;
 			// A new user has no wrapped entity yet, so this mainly initialises m_homeDir and

@@ -11,6 +11,7 @@ using MelnoTec.Common;
 using MelnoTec.Common.Base;
 using MelnoTec.Common.GUI;
 using MelnoTec.DMS.ClientPlugin.API;
+using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.SME.GUI.Progress;
 using DevExpress.Xpf.Bars;
 using System.IO;

@@ -1,7 +1,8 @@
+using System;
+using System.Collections.Generic;
+
 namespace TorroNix.Properties
 {
-    internal class CloudList
-    {
-
-    }
+    [Serializable]
+    public class CloudList : List<CloudConfig> { }
 }

@@ -1,7 +1,8 @@
+using System;
+using System.Collections.Generic;
+
 namespace TorroNix.Properties
 {
-    internal class ServerList
-    {
-
-    }
+    [Serializable]
+    public class ServerList : List<ServerConfig> { }
 }

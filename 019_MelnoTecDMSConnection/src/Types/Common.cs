@@ -218,7 +218,16 @@ namespace MelnoTec.DMS.Connection.Types
         MailSignInvalidCertificate = 48,
         MailSignError = 49,
         MailSignExpired = 50,
-        RequestCouldNotBeSend = 51
+        RequestCouldNotBeSend = 51,
+
+        // The desktop client's names for the results above
+        NamedLockExists = AlreadyLocked, LockAlreadyExists = AlreadyLocked, LOCK_MISSING = NotLocked,
+        FILE_NOT_FOUND = NotExists, FileNotFound = NotExists, AlreadyExists = FileExists, EntryAlreadyExists = FileExists,
+        Error = ErrorMessage, GENERAL_ERROR_LOCALIZED = ErrorMessage, DMS_E_FUNCTION_FAILED = ErrorMessage, Unknown = InternalError, OperationFailed = InternalError,
+        DMS_E_FUNCTION_NOT_ALLOWED = PermissionDenied, NotPermitted = PermissionDenied, AccessDenied = PermissionDenied,
+        DMS_E_LOGIN_2FA_INVALID = InvalidToken, IllegalArguments = InvalidData, QueryException = InvalidQuery,
+        // and results the list above lacks
+        CHANGED_SINCE_LAST_VIEW = 52, Image2PdfException = 53, AlreadyOpen = 54, UserManagementNoMailAddressSet = 55, passwordPolicy = 56, passwordRejected = 57
     };
 
     /// <summary>
@@ -429,7 +438,10 @@ namespace MelnoTec.DMS.Connection.Types
         DropLock = (1 << 10), //< Option that can be added to a DropLock call to drop other (admin command)
         AllowPartial = (1 << 11), // Option if not all items should be locked / must be locked when using lock calls with multiple items
 
-        LockTypeMask = SessionLock | PermanentLock
+        LockTypeMask = SessionLock | PermanentLock,
+
+        // The desktop client's names
+        OWNER = OwnLock, Other = SameUser, AccessModeExclusive = PermanentLock, TypeLatestVersion = PermanentLock, HasLock = LockTypeMask,
     };
     #endregion
 
@@ -466,6 +478,15 @@ namespace MelnoTec.DMS.Connection.Types
         /// value.
         /// </summary>
         FeatureMask = PdfDocument, // Mask for all features flags
+
+        // The desktop client's names: aliases where they name a flag above, else flags of their own
+        UseMaxVersion = HeadVersion, UseLatestVersion = LastestVersion, pdfa = PdfDocument,
+        einvoice_preview = EInvoicePreview, einvoice_validationreport = EInvoiceValidation,
+        PrevFormat = 1 << 2, UseMajorVersion = 1 << 3, Meta = 1 << 4, AddGroup = 1 << 5, SPECIAL = 1 << 6, Rendered = 1 << 7,
+        Parent = 1 << 9, NotVersioned = 1 << 10, CheckedOut = 1 << 11, BinaryNotVersioned = 1 << 12, AttachLatest = 1 << 13,
+        AllowDownwardUpdate = 1 << 14, ShowIcon = 1 << 15, RenderOutdated = 1 << 18, PdfAttachmentMixed = 1 << 19,
+        PdfAttachmentMissing = 1 << 20, PdfAttachmentInvalid = 1 << 21, PdfAttachmentIncluded = 1 << 22, HasPdfAttachment = 1 << 23,
+        Group = 1 << 29,
     };
     #endregion
 

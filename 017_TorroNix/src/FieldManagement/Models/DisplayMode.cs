@@ -1,20 +1,12 @@
 namespace TorroNix.FieldManagement.Models
 {
+    /// <summary>
+    /// How the values of a selection field are shown (stored in the field's selection configuration).
+    /// </summary>
     public enum DisplayMode
     {
-        AlternativeStandard,
-        Button,
-        DropDown,
-        Empty,
-        IconOnly,
-        ImageAndText,
+        TextOnly,
         ImageOnly,
-        Menu,
-        MenuAction,
-        MixedAction,
-        SingleAction,
-        SplitButton,
-        Standard,
-        TextOnly
+        ImageAndText
     }
 }

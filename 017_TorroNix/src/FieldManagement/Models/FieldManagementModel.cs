@@ -281,21 +281,21 @@ namespace TorroNix.FieldManagement.Models
             {
                 Name = tr._("Neues Feld..."),
                 IconName = ClientToolbarItems.INSERT,
-                Mode = DisplayMode.ImageAndText,
+                Mode = MelnoTec.Common.WPF.Toolbar.DisplayMode.ImageAndText,
                 Command = new DelegateCommand(AddField, CanAddField)
             });
             MainToolbarItems.Add(new BaseToolbarItem
             {
                 Name = tr._("Neue Feldgruppe..."),
                 IconName = ClientToolbarItems.NEW_FOLDER,
-                Mode = DisplayMode.ImageAndText,
+                Mode = MelnoTec.Common.WPF.Toolbar.DisplayMode.ImageAndText,
                 Command = new DelegateCommand(AddGroup, CanAddGroup)
             });
             MainToolbarItems.Add(new BaseToolbarItem
             {
                 Name = tr._("Löschen..."),
                 IconName = ClientToolbarItems.DELETE,
-                Mode = DisplayMode.ImageAndText,
+                Mode = MelnoTec.Common.WPF.Toolbar.DisplayMode.ImageAndText,
                 Command = new DelegateCommand(Delete, CanDelete)
             });
             MainToolbarItems.Add(new BaseToolbarItem { IsSeparator = true });
@@ -303,14 +303,14 @@ namespace TorroNix.FieldManagement.Models
             {
                 Name = tr._("Speichern"),
                 IconName = ClientToolbarItems.SAVE,
-                Mode = DisplayMode.ImageAndText,
+                Mode = MelnoTec.Common.WPF.Toolbar.DisplayMode.ImageAndText,
                 Command = new DelegateCommand(Save, CanSave)
             });
             MainToolbarItems.Add(new BaseToolbarItem
             {
                 Name = tr._("Rückgängig"),
                 IconName = ClientToolbarItems.UNDO,
-                Mode = DisplayMode.ImageAndText,
+                Mode = MelnoTec.Common.WPF.Toolbar.DisplayMode.ImageAndText,
                 Command = new DelegateCommand(Revert, CanRevert)
             });
             MainToolbarItems.Add(
@@ -318,7 +318,7 @@ namespace TorroNix.FieldManagement.Models
                 {
                     Name = tr._("Schließen"),
                     IconName = ClientToolbarItems.CLOSE,
-                    Mode = DisplayMode.ImageAndText,
+                    Mode = MelnoTec.Common.WPF.Toolbar.DisplayMode.ImageAndText,
                     IsVisible = IsManagement,
                     AlignRight = true,
                     Command = new DelegateCommand(Close, CanClose)

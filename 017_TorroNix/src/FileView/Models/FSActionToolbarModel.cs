@@ -4,6 +4,7 @@ using System.Linq;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF.Toolbar;
 using MelnoTec.DMS.ClientPlugin.API;
+using MelnoTec.DMS.ClientPlugin.Base;
 
 namespace TorroNix.FileView.Models
 {

@@ -12,6 +12,13 @@ namespace MelnoTec.Common.WPF.Models
 		Retry,
 		Ignore,
 		Yes,
-		No
+		No,
+		// The desktop client's answers
+		Ok = OK,
+		Rename,
+		Skip,
+		Accepted,
+		Info,
+		Kill
 	}
 }

@@ -55,6 +55,10 @@ namespace MelnoTec.Common.WPF.Toolbar
         StretchButton = 8,
         // How the ERP plug-in (026) shows its toolbar entries (combined as flags there)
         TextAndImage = 16, Vertical = 32, Image = 64, Both = 128, ToolbarOnly = 256, ToolbarAndMenu = 512,
+        // The desktop client's names: an entry of one action, a menu of actions, an action with a menu, a drop-down
+        SingleAction = Button, MenuAction = MenuButton, MixedAction = SplitButton, DropDown = MenuButton, IconOnly = Image, ImageAndText = TextAndImage,
+        // and its fixed-mode entries (shown only while the computed mode matches)
+        Empty = 9, Menu = 10, Standard = 11, AlternativeStandard = 12,
     }
 
     /// <summary>
