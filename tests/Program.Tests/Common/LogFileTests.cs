@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 using MelnoTec.Common;
 using MelnoTec.Common.Base.CSV;
 using Xunit;
@@ -81,6 +82,38 @@ namespace Program.Tests.Common
             Assert.EndsWith("two " + marker + "\"", mainLines[1]);
             Assert.EndsWith(";Message;Hash", datevLines[0]);
             Assert.Contains("upload " + marker + "\";", datevLines.Single(l => l.Contains(marker)));
+        }
+
+        private sealed class SilentListener : TraceListener
+        {
+            public override void Write(string message) { }
+
+            public override void WriteLine(string message) { }
+        }
+
+        /// <summary>
+        /// Listeners come and go while other threads log (each Office host adds its own, the import
+        /// robot's jobs detach them while they dispose): none is lost on the way.
+        /// </summary>
+        [Fact]
+        public void ListenersAddedAndRemovedOnSeveralThreadsAtOnceAreRegisteredInBetween()
+        {
+            Task<int>[] work = Enumerable.Range(0, 4).Select(n => Task.Run(() =>
+            {
+                var listener = new SilentListener();
+                int missing = 0;
+                for (int i = 0; i < 200000; i++)
+                {
+                    Logging.Listeners.Add(listener);
+                    if (!Logging.Listeners.ToArray().Contains(listener))
+                        missing++;
+                    Logging.Listeners.Remove(listener);
+                }
+                return missing;
+            })).ToArray();
+
+            Assert.True(Task.WaitAll(work, 60000));
+            Assert.All(work, w => Assert.Equal(0, w.Result));
         }
     }
 }

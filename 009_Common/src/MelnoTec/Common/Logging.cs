@@ -13,11 +13,41 @@ namespace MelnoTec.Common
     /// </summary>
     public static class Logging
     {
-        private static readonly List<TraceListener> listeners = new List<TraceListener>();
+        private static readonly ListenerList listeners = new ListenerList();
 
-        public static List<TraceListener> Listeners
+        public static ListenerList Listeners
         {
             get { return listeners; }
+        }
+
+        /// <summary>
+        /// The registered listeners. They are added and removed while other threads log (each
+        /// Office host adds its own, the import robot's jobs detach them while disposing), so
+        /// every change and every copy takes the list's lock.
+        /// </summary>
+        public sealed class ListenerList
+        {
+            private readonly List<TraceListener> list = new List<TraceListener>();
+
+            public void Add(TraceListener listener)
+            {
+                lock (list) list.Add(listener);
+            }
+
+            public bool Remove(TraceListener listener)
+            {
+                lock (list) return list.Remove(listener);
+            }
+
+            public void Clear()
+            {
+                lock (list) list.Clear();
+            }
+
+            public TraceListener[] ToArray()
+            {
+                lock (list) return list.ToArray();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -95,11 +125,7 @@ namespace MelnoTec.Common
 
         private static void Write(TraceEventType type, string source, string message)
         {
-            TraceListener[] current;
-            lock (listeners)
-            {
-                current = listeners.ToArray();
-            }
+            TraceListener[] current = listeners.ToArray();
             var cache = new TraceEventCache();
             foreach (TraceListener listener in current)
             {
