@@ -20,6 +20,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 	{
 		#region Fields
 
+		/// <summary>
+		/// The DMS field an export writes its export date to.
+		/// </summary>
+		public const string EXPORTED_AT_FIELD = "WF_ARCHIVE_DATE";
+
 		private static CultureInfo parseCulture = CultureInfo.GetCultureInfo(w.bcm(-643512451));
 
 		#endregion Fields
@@ -167,7 +172,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 				return;
 			}
 
-			var list = entities.Where(a => a.State != ERPEntity.EntityState.Unchanged).ToArray();
+			var list = entities.Where(a => a.State != EntityState.Unchanged).ToArray();
 			if (list.Any())
 			{
 				await addOn.ERPConnection.SaveEntities(action.DialogRef, list);

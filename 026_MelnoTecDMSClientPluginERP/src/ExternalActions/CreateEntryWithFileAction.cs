@@ -23,6 +23,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.ExternalActions
     /// </summary>
     internal class CreateEntryWithFileAction : ViewModelBase, IExtAction
     {
+        /// <summary>
+        /// Id of this action in the link data of an Office/Outlook action (ActionManager).
+        /// </summary>
+        public const string ACTION_NAME = "CreateEntryWithFile";
+
         #region Fields
         /// <summary>
         /// Connection AddOn.
@@ -192,7 +197,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.ExternalActions
                     // The first save passes true and the later save passes false. The same steps
                     // run again after the attachments have been added.
                     editModel.PerformSave(true);
-                    editModel.UpdateFields(true);
+                    editModel.UpdateFields(true, false);
 
                     if (editModel.Entities == null || editModel.Entities.Length == 0)
                     {
@@ -227,7 +232,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.ExternalActions
                     }
 
                     editModel.PerformSave(false);
-                    editModel.UpdateFields(true);
+                    editModel.UpdateFields(true, false);
                 }
             }
             catch (Exception ex)

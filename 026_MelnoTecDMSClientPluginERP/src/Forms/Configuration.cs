@@ -66,6 +66,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Forms
 		[JsonExtensionData] public IDictionary<string, JToken> AdditionalData;
 	}
 
+	/// <summary>
+	/// Kind of a form column (stored with the column; a column is a plain value column unless set).
+	/// </summary>
+	public enum FormsColumnType
+	{
+		Default
+	}
+
 	internal static class FormsHelper
 	{
 		/// <summary>

@@ -674,7 +674,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Forms
             };
 
             var dataInfo = new Binding();
-            dataInfo.Path = new PropertyPath(nameof(ConfigDBViewModel.DataInfo));
+            dataInfo.Path = new PropertyPath(nameof(IConfigModelParent.DataInfo));
             dataInfo.Source = model.Parent;
 
             control.SetBinding(Dialogs.ExpressionValueEditor.DataInfoProperty, dataInfo);
@@ -704,7 +704,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Forms
                 IsReadOnly = isReadonly
             };
             var dataInfo = new Binding();
-            dataInfo.Path = new PropertyPath(nameof(ConfigModelBase.ConfigurableElement));
+            dataInfo.Path = new PropertyPath("ReferenceDataInfo");
             dataInfo.Source = model;
             control.SetBinding(Dialogs.ExpressionValueEditor.DataInfoProperty, dataInfo);
             control.ValueEditor = null;

@@ -8,6 +8,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
     /// </summary>
     internal class DateFieldDefinition : FieldDefinitionBase
     {
+        /// <summary>
+        /// Date formats of the DATEV columns (day and month of a booking line; a full date in the
+        /// header).
+        /// </summary>
+        public static class DateFormat
+        {
+            public const string DDMM = "ddMM";
+            public const string YYYYMMDD = "yyyyMMdd";
+        }
+
         private readonly string _format;
 
         public DateFieldDefinition(string header, Func<object, object> getValue, string format, bool optional = true) : base(header, getValue, optional)

@@ -36,6 +36,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
 		public const string LEDGER_PARTS_DISCOUNT_AMOUNT_FIELD = "Skontobetrag";
 		public const string LEDGER_PARTS_PERFORMANCE_DATE_FIELD = "Leistungsdatum";
 		public const string CONSULTANT_ID_FIELD = "Beraternummer";
+		// DMS fields offered for the business partner export's header values.
+		public const string BEZ_BERATERNR_FIELD = "BEZ_BERATERNR";
+		public const string BEZ_MANDANTENNR_FIELD = "BEZ_MANDANTENNR";
+		public const string BEZ_KONTENRLAENGE_FIELD = "BEZ_KONTENRLAENGE";
 		public const string CLIENT_ID_FIELD = "Mandantennummer";
 		public const string FY_BEGIN_FIELD = "Beginn Wirtschaftsjahr";
 		public const string LEDGER_ACCOUNT_LENGTH = "Sachkontennummernlänge";

@@ -212,7 +212,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
 
                 // The app id is cut to its first four characters; a configured LinkAppId takes
                 // precedence over the connected app.
-                newDoc.DMSId = TrimString(string.IsNullOrEmpty(additionalConfig.LinkAppId) ? Addon.Connection.ConnectStatus.AppId : additionalConfig.LinkAppId.Trim(), 4, TrimMode.TrimEnd);
+                newDoc.DMSId = TrimString(string.IsNullOrEmpty(additionalConfig.LinkAppId) ? MelnoTec.DMS.App.Connect.Connection.AppId : additionalConfig.LinkAppId.Trim(), 4, TrimMode.TrimEnd);
                 if (!newDoc.SetDocument(Addon, ExportHelper.GetStringValue(exportEntity, "mediaid", false), exportAsLink, out message))
                 {
                     message = prefix + message;

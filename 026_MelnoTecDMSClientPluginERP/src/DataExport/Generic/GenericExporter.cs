@@ -45,7 +45,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Generic
         /// </summary>
         public override bool ShouldSave => Action?.ExportConfig?.HasPostOperation ?? false;
 
-        private bool ExportToPAC() => string.Equals(_addConfig?.ExportFormat, GenericAdditionalConfig.ExportFormatPAC);
+        private bool ExportToPAC() => string.Equals(_addConfig?.ExportFormat, GenericAdditionalConfig.PAC_EXPORT);
 
         public override bool DoExport(EntityEditModel editModel, out string message)
         {
@@ -70,7 +70,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Generic
             {
                 return false;
             }
-            Logging.WriteInfo("GenericExporter.DoExport() - Exportkonfiguration '{0} ({1})', Zielformat '{2}'", Action.ExportConfig.DisplayName, Action.ExportConfig.InternalName, ExportToPAC() ? GenericAdditionalConfig.ExportFormatPAC : GenericAdditionalConfig.ExportFormatDisk);
+            Logging.WriteInfo("GenericExporter.DoExport() - Exportkonfiguration '{0} ({1})', Zielformat '{2}'", Action.ExportConfig.DisplayName, Action.ExportConfig.InternalName, ExportToPAC() ? GenericAdditionalConfig.PAC_EXPORT : GenericAdditionalConfig.CSV_EXPORT);
             Logging.WriteInfo("GenericExporter.DoExport() - (neuer) Zielpfad/pac gewählt: '{0}'", _destinationFolder);
             if (ExportToPAC())
             {
@@ -185,7 +185,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Generic
 
         private void FinalizeResult()
         {
-            if (string.Equals(_addConfig?.ExportFormat, GenericAdditionalConfig.ExportFormatPAC))
+            if (string.Equals(_addConfig?.ExportFormat, GenericAdditionalConfig.PAC_EXPORT))
             {
                 Logging.WriteInfo((_addConfig?.PerformReadOnlyExport ?? false) ? "GenericExporter.FinalizeResult() - Nur Lese-Daten nach PAC exportieren" : "GenericExporter.FinalizeResult() - Lese-/Schreibdaten nach PAC exportieren");
                 _pacFile.SaveTo(Singleton<DummyProgressStatus, DummyProgressStatus>.Instance, _destinationFolder);

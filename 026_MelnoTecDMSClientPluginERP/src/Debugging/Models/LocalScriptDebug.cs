@@ -36,7 +36,7 @@ internal class LocalScriptDebug : DebugScriptModelBase {
         // The port is only probed free. Another process could take it before V8 binds it, and then
         // UpdateState finds no target.
         m_port = FreeTcpPort();
-        m_runtime = new V8Runtime(V8RuntimeFlags.EnableInterruptHandling, m_port);
+        m_runtime = new V8Runtime(V8RuntimeFlags.EnableDebugging, m_port);
         m_engine = null;
         UpdateState();
     }
