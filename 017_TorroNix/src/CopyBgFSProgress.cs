@@ -180,7 +180,7 @@ namespace TorroNix
             ret = null;
             // Only the file-exists reason gets the dialog; every other halt goes to the base
             // handling.
-            if (args.ContainsKey(SystemItems.DMSConstants.REASON) && args[SystemItems.DMSConstants.REASON] == Common.DMSConstants.WREASON_FILE_EXISTS)
+            if (args.ContainsKey(DMSConstants.REASON) && args[DMSConstants.REASON] == DMSConstants.WREASON_FILE_EXISTS)
             {
                 SimpleTaskResult result = SimpleTaskResult.None;
                 bool dontRetry = false;
@@ -216,13 +216,13 @@ namespace TorroNix
                 // Info restarts the job; any other choice, including Beenden, sends the
                 // keep-counter command.
                 if (result == SimpleTaskResult.Info)
-                    ret[DMSConstants.COMMAND] = Common.DMSConstants.CMD_RESTART;
+                    ret[DMSConstants.COMMAND] = DMSConstants.CMD_RESTART;
                 else
-                    ret[DMSConstants.COMMAND] = Common.DMSConstants.CMD_KEEPCOUNTER;
+                    ret[DMSConstants.COMMAND] = DMSConstants.CMD_KEEPCOUNTER;
 
                 // add the dontRetry flag only when user was asked
                 if (dontRetry)
-                    ret[DMSConstants.FLAGS] = Common.DMSConstants.FLAG_DONTRETRY;
+                    ret[DMSConstants.FLAGS] = DMSConstants.FLAG_DONTRETRY;
                 return true;
             }
 
