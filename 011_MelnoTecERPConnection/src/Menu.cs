@@ -234,7 +234,7 @@ namespace MelnoTec.ERP.Connection
 
 		public IMenuItem Clone(ERPConnection conn) { return conn.MapTo<MenuItem, MenuItem>(this); } 
 	}
-	public class MenuConverter
+	public static class MenuConverter
 	{
 		/// <summary>
 		/// Root properties carry no application, so the menu items get a null AppId.
@@ -257,7 +257,7 @@ namespace MelnoTec.ERP.Connection
 		/// Unknown values fall back to ActionItem in both directions, so a round trip of an unknown
 		/// value does not keep it.
 		/// </summary>
-		public static MenuConfigType ConvertType(SME.SharedTypes.Menu.MenuConfigType type)
+		public static MenuConfigType ConvertType(this SME.SharedTypes.Menu.MenuConfigType type)
 		{
 			switch (type)
 			{
@@ -274,7 +274,7 @@ namespace MelnoTec.ERP.Connection
 			}
 		}
 
-		public static SME.SharedTypes.Menu.MenuConfigType ConvertType(MenuConfigType type)
+		public static SME.SharedTypes.Menu.MenuConfigType ConvertType(this MenuConfigType type)
 		{
 			switch (type)
 			{
@@ -344,7 +344,7 @@ namespace MelnoTec.ERP.Connection
 		/// <summary>
 		/// Used without an application, so the menu has no AppId and its number defaults to 0.
 		/// </summary>
-		public static IERPMenu Convert(MainMenuConfig menu)
+		public static IERPMenu Convert(this MainMenuConfig menu)
 		{
 			return new ERPMenuLegacy(menu, null);
 		}

@@ -39,7 +39,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             // First throws when no configuration has that name; this happens outside the try, so
             // the error is not shown in the message box.
-            var imapConfiguration = ERPClient.Instance.FileImportConfigurations.First(a => a.Name == viewAction.ActionParameter);
+            var imapConfiguration = IMAP_Import.ImapHelper.ImportConfiguration.First(a => a.Name == viewAction.ActionParameter);
 
             try
             {

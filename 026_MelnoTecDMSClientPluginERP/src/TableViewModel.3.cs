@@ -113,7 +113,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				m_toolbarActions = null;
 				m_contextMenuItems = null;
 				m_newContextMenuItems = null;
-				RaisePropertiesChanged(nameof(ToolbarActionsAndExportActions), nameof(ContextMenuItems), nameof(NewContextMenuItems));
+				RaisePropertiesChanged(nameof(ToolbarActions), nameof(ContextMenuItems), nameof(NewContextMenuItems));
 				// Export is offered only in grid mode and only when the view defines a matching
 				// export action.
 				IsCSVExportSupported = SchedulerInformation == null && ViewActionHelper.GetCSVExportAction(ViewActions) != null;
@@ -143,13 +143,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			{
 				try
 				{
-					DataSource = tmpDataSource;
+					m_dataSource = tmpDataSource.GetDataSource();
+					DataSource = (System.ComponentModel.IListSource)m_dataSource.Data;
+					SchedulerDataSource = tmpDataSource.Queryable;
 
 					// Focus is restored only for the grid; calendar views have no row handle to
 					// restore.
 					if (ids != null && SchedulerInformation == null)
 					{
-						FocusedRowHandle = DataController.FindRowByValue(IdColumn.ColName, ids);
+						SelectByKey(IdColumn.ColName, true, ids);
 					}
 				}
 				catch (Exception ex)
@@ -177,7 +179,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			{
 				Dispatcher.BeginInvoke((Action)(() =>
 				{
-					((IMessageBoxService)HelperService)?.ShowWarning(msg, tr._("Load Error"));
+					HelperService.ShowMessage(msg, tr._("Load Error"), MessageButton.OK, MessageIcon.Warning);
 				}));
 			}
 		}
@@ -245,7 +247,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					}
 				}
 			}
-			else if (Prefilters?.Any(p => p.IsFilterColumn) == true) return false;
+			else if (Prefilters?.Any(p => p.ValueId != null) == true) return false;
 			if (IsDashboardView)
 			{
 				if (canAccessRowsForDashboard)
@@ -254,12 +256,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				// A dashboard selection is allowed only when all rows share one id and one object
 				// name after the "action_" prefix is removed. For example, ids 7 and 7 with
 				// objects "action_order" and "order" pass.
-				var entityIds = entities.Select(a => a.GetValueOrDefault(IdColumn.ColName)).OfType<int>().ToArray();
+				var entityIds = entities.Select(a => a.GetValue(IdColumn.ColName)).OfType<int>().ToArray();
 				// If no row has an int id, FirstOrDefault yields 0 rather than null, and the All
 				// check runs over an empty array.
 				int? entityActionType = entityIds.FirstOrDefault();
 
-				var entityObjects = entities.Select(a => a.GetValueOrDefault(nameof(DashboardViewEntity.ObjectName))).OfType<string>()
+				var entityObjects = entities.Select(a => a.GetValue(nameof(DashboardViewEntity.ObjectName))).OfType<string>()
 					.Select(a => a.Replace("action_", "")).ToArray();
 				string entityObject = entityObjects.FirstOrDefault();
 
@@ -309,7 +311,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 		#region Dialog commands
 
-		EntityEditModel GetModel(ERPViewAction action, ERPViewEntity[] entities, ERPLockDictionary entityLockDict)
+		EntityEditModel GetModel(ERPViewAction action, ERPViewEntity[] entities, ERPLockDictionary entityLockDict, string actionParam = null)
 		{
 			// In a dashboard, the row's id names another view. The edit model is built from that
 			// view through a DashboardEntityContainer instead of this view's actions.
@@ -322,7 +324,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				if (string.IsNullOrEmpty(actionType))
 					actionType = DashboardViewEntity.TYPE_DASHBOARD_ACTION;
 
-				var actionTypes = entities.Select(a => a.GetValueOrDefault(nameof(DashboardViewEntity.ActionType))).OfType<int>().ToArray();
+				var actionTypes = entities.Select(a => a.GetValue(nameof(DashboardViewEntity.ActionType))).OfType<int>().ToArray();
 
 				if (recordId == null)
 					return null;
@@ -344,7 +346,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				{
 					Dispatcher.BeginInvoke((Action)(() =>
 					{
-						((DashboardViewModel)Parent)?.Reload();
+						ReloadDataSource();
 					}));
 					return null;
 				}
@@ -382,7 +384,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				var multi = action.ActionType == ERPActionType.EditReferenceEntityMultiple;
 				var refEntities = Addon.ERPConnection.GetEntities(action.DialogRef, entities.Select(a => a.__Id).ToArray()).ToArray();
 				var container = new EditReferenceEntityContainer(Addon, HelperService, action, ViewActions, View.Info.TranslationInfo);
-				return new EntityEditModel(Addon, Dispatcher, entityLockDict, false, refEntities, container, multi: multi);
+				return new EntityEditModel(Addon, Dispatcher, entityLockDict, false, refEntities, container, actionParam: actionParam);
 			}
 
 			var readOnly = false;
@@ -414,13 +416,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				created = true;
 			}
 
-			Helper.Checkpoint(this.Name(), nameof(GetModel), 1344, nameof(TableViewModel));
+			Helper.Checkpoint(DisplayName, nameof(GetModel), 1344, nameof(TableViewModel));
 			var entitiesEdit = dataContainer.GetEntites(action, entities.Select(it => it.__Id).ToArray());
-			Helper.Checkpoint(this.Name(), nameof(GetModel), 1346, nameof(TableViewModel));
+			Helper.Checkpoint(DisplayName, nameof(GetModel), 1346, nameof(TableViewModel));
 
-			var retval = new EntityEditModel(Addon, Dispatcher, entityLockDict, readOnly, entitiesEdit,
-				dataContainer, multi: created, openAsWindow: !action.ShowDialog);
-			Helper.Checkpoint(this.Name(), nameof(GetModel), 1348, nameof(TableViewModel));
+			var retval = new EntityEditModel(Addon, Dispatcher, entityLockDict, created, entitiesEdit,
+				dataContainer, readOnly: readOnly, actionParam: actionParam);
+			Helper.Checkpoint(DisplayName, nameof(GetModel), 1348, nameof(TableViewModel));
 			return retval;
 		}
 
@@ -450,39 +452,25 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 					return await Task.Run(() =>
 					{
-						Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1369, nameof(TableViewModel));
+						Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1369, nameof(TableViewModel));
 						// Locks erstellen
 						lockDict = ActionRequiresLock(action) ? new ERPLockDictionary(Addon) : null;
 						try
 						{
-							Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1378, nameof(TableViewModel));
+							Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1378, nameof(TableViewModel));
 							
 							// New creates a record, so there is nothing to lock yet.
 							if (action.ActionType != ERPActionType.New)
 							{
-								Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1383, nameof(TableViewModel));
-								// Rows are grouped by their parent entity so that each referenced
-								// entity type is locked in one call. Rows without a parent fall
-								// back to the view's own entity.
-								var lockEntities = entities.GroupBy(e => e.Parent ?? View.Info).Select(g => new
-								{
-									Entity = g.Key.ReferencedEntity,
-									Ids = g.Select(e => e.__Id).ToArray()
-								});
-								
-								
-								foreach (var e in lockEntities)
-								{
-									lockDict.LockEntities(e.Entity, false, e.Ids);
-								}
+								Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1383, nameof(TableViewModel));
+								lockDict?.AcquireLock(action.DialogRef, SourceId, entities.Select(e => e.__Id).ToArray());
 							}
 
-							DataChanged = false;
-							Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1399, nameof(TableViewModel));
-							model = GetModel(action, entities, lockDict);
-							Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1401, nameof(TableViewModel));
+							Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1399, nameof(TableViewModel));
+							model = GetModel(action, entities, lockDict, actionParam);
+							Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1401, nameof(TableViewModel));
 							model.HelperService = HelperService;
-							Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1404, nameof(TableViewModel));
+							Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1404, nameof(TableViewModel));
 							return model != null;
 						}
 						catch (Exception ex)
@@ -494,7 +482,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 							// it needs an administrator.
 							if (lockDict != null)
 							{
-								if (!lockDict.UnlockEntities(true))
+								try
+								{
+									lockDict.ReleaseAllLocks();
+								}
+								catch (Exception)
 								{
 									PrintError(tr._("Die Sperre konnte nicht aufgehoben werden. Bitte wenden Sie sich an Ihren Administrator!"));
 								}
@@ -506,24 +498,24 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 						}
 						return false;
 					});
-				}, action.ActionType == ERPActionType.New, lockDict != null);
+				});
 
 				// The dialog opens only when the background step produced a model. After a save,
 				// the callback reloads the data source.
 				if (model != null)
 				{
-					Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1429, nameof(TableViewModel));
-					var task = ModelActionHandler.HandleDialogState(model, action, doSelection, actionParam, callback, () => ReloadDataSource());
-					Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1431, nameof(TableViewModel));
+					Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1429, nameof(TableViewModel));
+					var task = HandleDialogState(model, action, doSelection, callback, () => ReloadDataSource());
+					Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1431, nameof(TableViewModel));
 					await task;
-					Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1433, nameof(TableViewModel));
+					Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1433, nameof(TableViewModel));
 				}
 			}
 			catch (Exception ex)
 			{
 				LogAndPrintException(ex);
 			}
-			Helper.Checkpoint(this.Name(), nameof(DoEditDialog), 1443, nameof(TableViewModel));
+			Helper.Checkpoint(DisplayName, nameof(DoEditDialog), 1443, nameof(TableViewModel));
 		}
 
 		bool ExecuteDialogAction(EntityEditModel model, ERPViewAction action)
@@ -562,6 +554,62 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			return new EntityEditModel(Addon, Dispatcher, entityLockDict, true, newEntities, dataContainer);
 		}
 
+		/// <summary>
+		/// Runs a step of a dialog action (locking the records, building the edit model) behind the list screen's
+		/// loading indicator.
+		/// </summary>
+		private async Task<bool> ExecuteAsync(Func<Task<bool>> step)
+		{
+			ShowLoading = true;
+			try
+			{
+				return await step();
+			}
+			finally
+			{
+				ShowLoading = false;
+			}
+		}
+
+		/// <summary>
+		/// After the edit model of an action is built: runs the action's dialog action, then shows the record dialog
+		/// unless the caller's callback handles the model itself (it gets the model, a task that completes when the
+		/// dialog is done and the wait status it works behind, and returns whether the dialog is to be shown);
+		/// afterwards the list is reloaded and, with doSelection, the records of the model are selected.
+		/// </summary>
+		private async Task HandleDialogState(EntityEditModel model, ERPViewAction action, bool doSelection, Func<EntityEditModel, Task, WaitWindowStatus, bool> callback, Action reload)
+		{
+			var done = new TaskCompletionSource<object>();
+			try
+			{
+				if (!ExecuteDialogAction(model, action))
+				{
+					return;
+				}
+
+				bool showDialog = action.ShowDialog;
+				if (callback != null)
+				{
+					var status = new WaitWindowStatus();
+					WaitWindow.Show(status, Task.Run(() => showDialog = callback(model, done.Task, status)), HelperService);
+				}
+
+				if (showDialog)
+				{
+					await OpenEntityEditDialogAsync(model);
+				}
+			}
+			finally
+			{
+				done.TrySetResult(null);
+				reload();
+				if (doSelection && model.Entities?.Length > 0)
+				{
+					SelectByKey(IdColumn.ColName, true, model.Entities.Select(e => (object)e.Id).ToArray());
+				}
+			}
+		}
+
 		#region Löschen (Delete)
 
 		public void DoDelete(params ERPViewEntity[] entities)
@@ -583,32 +631,32 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					// Every selected record is checked for an existing lock first. The operation
 					// is aborted as a whole if any record is locked, and a short notice is shown
 					// for 1.5 seconds.
-					var entityLockDict = new ERPLockDictionary(Addon);
-
 					foreach (var entity in entities)
 					{
-						if (entityLockDict.Locked(entity))
+						if (Addon.IsEntityLocked(SourceId, entity.__Id))
 						{
-							WaitWindow.Show(tr._("Datensatz gesperrt, Vorgang wird abgebrochen"), () =>
+							WaitWindow.Show(tr._("Datensatz gesperrt, Vorgang wird abgebrochen"), Task.Run(() =>
 							{
 								Thread.Sleep(1500);
-							}, HelperService);
+							}), HelperService);
 							return;
 						}
 					}
 
-					WaitWindow.Show(tr._("Vorgang wird ausgeführt"), () =>
+					WaitWindow.Show(tr._("Vorgang wird ausgeführt"), Task.Run(() =>
 					{
 						try
 						{
-							var action = GetActiveViewAction(ERPActionType.Delete);
+							var action = GetActiveViewAction(ViewActions?.GetDeleteAction());
 							if (action == null) throw new Exception(tr._("Es ist keine Löschung möglich"));
 							// The entities are fetched again by id, so the delete acts on current
 							// server data rather than on the rows cached in the grid.
-							var viewEntities = Addon.ERPConnection.GetViewEntities(View.Info, ViewActions.ViewRef,
-								entities.Select(it => it.__Id).ToArray()).ToArray();
+							var viewEntities = Addon.ERPConnection.GetEntities(action.DialogRef,
+								entities.Select(it => it.__Id).ToArray());
+							foreach (var e in viewEntities)
+								e.State = EntityState.Delete;
 
-							var task = Addon.ERPConnection.DeleteViewEntitiesAsync(action, viewEntities);
+							var task = Addon.ERPConnection.SaveEntities(action.DialogRef, viewEntities);
 							task.Wait();
 
 							// This flag is set only when the delete finished without an exception.
@@ -620,7 +668,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 							LogAndPrintException(ex);
 						}
 
-					}, HelperService);
+					}), HelperService);
 				});
 				// The outer wait window blocks until the background task ends, so the flag is
 				// final when it is read below.
@@ -655,7 +703,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			// Rows with a null parent id cannot be deleted. UseWholeView was already handled
 			// above, so line 599 is reached only when it is false.
 			if (deleteAction == null || entities == null || entities.Length == 0 ||
-				entities.Any(it => it.__IsParentIdNull == true)) return false;
+				entities.Any(it => it.GetValue("__IsParentIdNull") as bool? == true)) return false;
 			if (deleteAction.UseWholeView)
 			{
 				// Aktion für die gesamte Ansicht
@@ -694,32 +742,32 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 				var task = Task.Run(() =>
 				{
-					var entityLockDict = new ERPLockDictionary(Addon);
-
 					foreach (var entity in entities)
 					{
-						if (entityLockDict.Locked(entity))
+						if (Addon.IsEntityLocked(SourceId, entity.__Id))
 						{
-							WaitWindow.Show(tr._("Datensatz gesperrt, Vorgang wird abgebrochen"), () =>
+							WaitWindow.Show(tr._("Datensatz gesperrt, Vorgang wird abgebrochen"), Task.Run(() =>
 							{
 								Thread.Sleep(1500);
-							}, HelperService);
+							}), HelperService);
 							return;
 						}
 					}
 
-					WaitWindow.Show(tr._("Vorgang wird ausgeführt"), () =>
+					WaitWindow.Show(tr._("Vorgang wird ausgeführt"), Task.Run(() =>
 					{
 						try
 						{
 							// FlaggedDelete is required here; without it, the deletion is refused
 							// with an error message.
-							var action = GetActiveViewAction(ERPActionType.FlaggedDelete);
+							var action = GetActiveViewAction(ViewActionHelper.GetDestroyAction(ViewActions));
 							if (action == null) throw new Exception(tr._("Es ist keine Löschung möglich"));
-							var viewEntities = Addon.ERPConnection.GetViewEntities(View.Info, ViewActions.ViewRef,
-								entities.Select(it => it.__Id).ToArray()).ToArray();
+							var viewEntities = Addon.ERPConnection.GetEntities(action.DialogRef,
+								entities.Select(it => it.__Id).ToArray());
+							foreach (var e in viewEntities)
+								e.State = EntityState.Delete;
 
-							var task = Addon.ERPConnection.DeleteViewEntitiesAsync(action, viewEntities);
+							var task = Addon.ERPConnection.SaveEntities(action.DialogRef, viewEntities);
 							task.Wait();
 
 							hasErrors = true;
@@ -728,7 +776,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 						{
 							LogAndPrintException(ex);
 						}
-					}, HelperService);
+					}), HelperService);
 				});
 				WaitWindow.Show(tr._("Vorgang wird ausgeführt"), task, HelperService);
 

@@ -61,7 +61,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
       return true;
     }
 
-    public Models.IEntityContainer GetEntityContainer(ERPViewAction action) => new Models.TableViewActionEntityContainer(this, ViewActionHelper.GetDefaultCreateAction(ViewActions, Addon), action);
+    public EntityEdit.Models.IEntityContainer GetEntityContainer(ERPViewAction action) => new Models.TableViewActionEntityContainer(this, ViewActionHelper.GetDefaultCreateAction(ViewActions, Addon), action);
 
     #region private
 
@@ -141,7 +141,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
           // Groups are only taken into account when the caller passes ids; otherwise the current
           // selection is restored by id after the reload.
           bool useGroups = toSelect != null;
-          object[] ids = toSelect ?? SelectedEntities.Select(e => e.Id).Cast<object>().ToArray();
+          object[] ids = toSelect ?? SelectedEntities.Select(e => e.__Id).Cast<object>().ToArray();
           // Auto expansion is turned off before the reload so that restoring the selection is not
           // overridden by expanding every group.
           AutoExpandAllGroups = false;
@@ -158,8 +158,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
       {
         // Errors are logged and shown to the user instead of being rethrown, so a failed reload
         // leaves the old rows in place.
-        ex.WriteException();
-        HelperService.Show(ex.Unwrap().Message, tr._("Fehler"), MessageBoxButton.OK, MessageBoxImage.Error);
+        Logging.WriteException(ex);
+        HelperService.ShowMessage(ex.Unwrap().Message, tr._("Fehler"), MessageBoxButton.OK, MessageBoxImage.Error);
       }
     }
 
@@ -189,7 +189,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         if (m_documentPreviewColumns == null)
         {
           List<IColumnInfo> displayedFiles = new List<IColumnInfo>();
-          foreach (IColumnInfo col in GridColumns.OrderBy(c => c.Index))
+          foreach (IColumnInfo col in GridColumns.OrderBy(c => c.ColumnState.VisibleIndex))
           {
             // File, image and scan columns come first, in grid column order.
             if (col.DataType == ERPDataType.FILE || col.DataType == ERPDataType.IMAGE || col.DataType == ERPDataType.SCAN)
@@ -207,9 +207,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
               string fieldName = s.SelectToken("FieldName")?.ToString();
               string file_type = s.SelectToken("Type")?.ToString();
-              if (!string.IsNullOrWhiteSpace(fieldName) && GridColumns.Any(g => g.Caption == fieldName))
+              if (!string.IsNullOrWhiteSpace(fieldName) && GridColumns.Any(g => g.FieldName == fieldName))
               {
-                IColumnInfo c = GridColumns.First(g => g.Caption == fieldName);
+                IColumnInfo c = GridColumns.First(g => g.FieldName == fieldName);
                 // Without a Type the column's display name is used as the preview label.
                 if (string.IsNullOrEmpty(file_type))
                   file_type = c.DisplayName;
@@ -343,11 +343,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 // The same configuration is also offered in the main window toolbar as a default
                 // context entry.
                 m_toolbarActionsMainWindow.Add(
-                    new DelegateToolbarAction(config.Name, () => HandleImportMailsClick(new[] { config }), null, null) { Type = ToolbarEntryType.ContextMenu, IsDefault = true });
+                    new DelegateToolbarAction(config.Name, () => DoImapImport(config), null, null) { Type = ToolbarEntryType.ContextMenu, IsDefault = true });
                 AddContextMenuItem(
                     actions,
                     viewAction,
-                    new SimpleContextMenuAction(viewAction, false, new DelegateCommand(() => HandleImportMailsClick(new[] { config, }))));
+                    new SimpleContextMenuAction(viewAction, false, new DelegateCommand(() => DoImapImport(config))));
               }
             }
             else if (viewAction.ActionParameter == "MailImport" || viewAction.ActionParameter == null)
@@ -356,7 +356,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
             else
             {
-              bool discoverable = (View.ImportConfig?.Any(ic => ic.ID == viewAction.ActionParameter) ?? false);
+              bool discoverable = (View.ImportConfig?.Any(ic => ic.Type == viewAction.ActionParameter) ?? false);
               if (discoverable)
               {
                 AddContextMenuItem(actions, viewAction, new SimpleContextMenuAction(viewAction, false, new DelegateCommand(() => ImportMails(viewAction.ActionParameter))));
@@ -447,12 +447,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
       m_contextMenuItems = list;
 
       list = new ObservableBindingList<ContextMenuAction>();
-      // The second list keeps only items whose IsGroupVisible is true, so the same grouping rules
+      // The second list keeps only items that need no entry (as the grid model's NewContextMenuItems), so the same grouping rules
       // are applied to the filtered set and a group can collapse differently than in
       // ContextMenuItems.
       foreach (Tuple<string, List<ContextMenuAction>> group in actions)
       {
-        List<ContextMenuAction> visible = group.Item2.Where(g => g.IsGroupVisible).ToList();
+        List<ContextMenuAction> visible = group.Item2.Where(g => !g.NeedsEntry).ToList();
         if (visible.Count == 0)
           continue;
         if (visible.Count == 1)
@@ -567,6 +567,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     public DelegateCommand DeleteCommand { get; private set; }
 
     #endregion
+
+    /// <summary>
+    /// The mail import of the IMAP configuration that lists this view (or the given key) among its views, as
+    /// ExecuteAction runs it.
+    /// </summary>
+    private void ImportMails(string key)
+    {
+      var config = ImapHelper.ImportConfiguration.FirstOrDefault(c => c.Views.Contains((key ?? m_path).ToLower()));
+      if (config != null)
+        DoImapImport(config);
+    }
+
+    private void ImportMails() => ImportMails(null);
 
     #region Public methods
 

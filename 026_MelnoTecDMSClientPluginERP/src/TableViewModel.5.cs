@@ -55,7 +55,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			// A null or empty prefilter array both end up as Prefilters = null.
 			if (View.Info.Prefilters?.Length > 0)
 			{
-				Prefilters = View.Info.Prefilters.Select(e => new PrefilterModel(e, this, PreFilterDates.VIEW)).ToArray();
+				Prefilters = View.Info.Prefilters.Select(e => GetPrefilterModel(e)).ToArray();
 			}
 			else
 			{

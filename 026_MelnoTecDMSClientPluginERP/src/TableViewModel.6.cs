@@ -12,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MODELVIEW = MelnoTec.ERP.Connection.ModelViewConfig;
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {
     internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContainer, IExportModel, IPrefilterModelParent
@@ -76,11 +75,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             // a change to one should be mirrored in the other.
                             m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                             {
-                                // The execute path passes only ERPEntity instances, while the
-                                // can-execute check receives every selected entity. A selection
-                                // holding other kinds of object can therefore be allowed yet run
-                                // with fewer items.
-                                DoFreeCommand(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                DoFreeCommand(viewAction, SelectedEntities.ToArray());
                             }, () => CanDoFreeCommand(viewAction, SelectedEntities.ToArray()))
                             {
                                 IsDefault = false,
@@ -89,7 +84,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel { Name = viewAction.DisplayName, IconName = viewAction.IconName,
                                 Command = new DelegateCommand(() =>
                                 {
-                                    DoFreeCommand(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                    DoFreeCommand(viewAction, SelectedEntities.ToArray());
                                 },
                                 () => CanDoFreeCommand(viewAction, SelectedEntities.ToArray())) });
                             break;
@@ -98,7 +93,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
                             m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                             {
-                                DoFreeDialog(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                DoFreeDialog(viewAction, SelectedEntities.ToArray());
                             }, () => CanDoFreeDialog(viewAction, SelectedEntities.ToArray()))
                             {
                                 IsDefault = false,
@@ -107,7 +102,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel { Name = viewAction.DisplayName, IconName = viewAction.IconName,
                                 Command = new DelegateCommand(() =>
                                 {
-                                    DoFreeDialog(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                    DoFreeDialog(viewAction, SelectedEntities.ToArray());
                                 },
                                 () => CanDoFreeDialog(viewAction, SelectedEntities.ToArray()))});
                             break;
@@ -117,7 +112,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
                             m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                             {
-                                DoFreeRequest(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                DoFreeRequest(viewAction, SelectedEntities.ToArray());
                             }, () => CanDoFreeRequest(viewAction, SelectedEntities.ToArray())) { IsDefault = false, Type = ToolbarEntryType.Actions });
                             AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
                             {
@@ -126,7 +121,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 Command = new DelegateCommand(
                                 () =>
                                 {
-                                    DoFreeRequest(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                    DoFreeRequest(viewAction, SelectedEntities.ToArray());
                                 }, () => CanDoFreeRequest(viewAction, SelectedEntities.ToArray()))
                             });
                             break;
@@ -169,7 +164,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         case ERPActionType.VIEW:
                             m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                             {
-                                DoFreeView(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                DoFreeView(viewAction, SelectedEntities.ToArray());
                             }, () => CanDoFreeView(viewAction, SelectedEntities.ToArray())) { IsDefault = false, Type = ToolbarEntryType.ViewActions });
                             AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
                             {
@@ -178,7 +173,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 Command = new DelegateCommand(
                                 () =>
                                 {
-                                    DoFreeView(viewAction, SelectedEntities.OfType<ERPEntity>().ToArray());
+                                    DoFreeView(viewAction, SelectedEntities.ToArray());
 
                                 }, () => CanDoFreeView(viewAction, SelectedEntities.ToArray()))
                             });
@@ -187,7 +182,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         case ERPActionType.DELETE:
                             m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, delegate
                             {
-                                DoDelete(SelectedEntities.OfType<ERPEntity>().ToArray());
+                                DoDelete(SelectedEntities.ToArray());
                             },
                             () => CanDelete(SelectedEntities.ToArray())) { IsDefault = false, Type = ToolbarEntryType.DeleteActions });
                             AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
@@ -196,7 +191,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 IconName = viewAction.IconName,
                                 Command = new DelegateCommand(() =>
                                 {
-                                    DoDelete(SelectedEntities.OfType<ERPEntity>().ToArray());
+                                    DoDelete(SelectedEntities.ToArray());
                                 }, () => CanDelete(SelectedEntities.ToArray()))
                             });
                             break;
@@ -204,7 +199,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         case ERPActionType.DESTROY:
                             m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, delegate
                             {
-                                DoDestroy(SelectedEntities.OfType<ERPEntity>().ToArray());
+                                DoDestroy(SelectedEntities.ToArray());
                             },
                             () => CanDestroy(SelectedEntities.ToArray())) { IsDefault = false, Type = ToolbarEntryType.DeleteActions });
                             AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
@@ -213,7 +208,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 IconName = viewAction.IconName,
                                 Command = new DelegateCommand(() =>
                                 {
-                                    DoDestroy(SelectedEntities.OfType<ERPEntity>().ToArray());
+                                    DoDestroy(SelectedEntities.ToArray());
                                 }, () => CanDestroy(SelectedEntities.ToArray()))
                             });
                             break;
@@ -254,7 +249,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     {
                                         m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(config.Name, () =>
                                         {
-                                            DoRead(config);
+                                            DoImapImport(config);
                                         })
                                         { IsDefault = true, Type = ToolbarEntryType.Import });
 
@@ -265,7 +260,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                             Command = new DelegateCommand(
                                             () =>
                                             {
-                                                DoRead(config);
+                                                DoImapImport(config);
                                             })
                                         });
                                     }
@@ -275,7 +270,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             {
                                 m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                                 {
-                                    DoImportFile();
+                                    DoImport(viewAction);
                                 })
                                 { IsDefault = true, Type = ToolbarEntryType.Import });
                                 AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
@@ -285,7 +280,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     Command = new DelegateCommand(
                                     () =>
                                     {
-                                        DoImportFile();
+                                        DoImport(viewAction);
                                     })
                                 });
                             }
@@ -293,7 +288,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             {
                                 m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                                 {
-                                    DoImportFile(viewAction.ActionParameter);
+                                    DoImport(viewAction);
                                 })
                                 { IsDefault = false, Type = ToolbarEntryType.Import });
                                 AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
@@ -303,7 +298,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     Command = new DelegateCommand(
                                     () =>
                                     {
-                                        DoImportFile(viewAction.ActionParameter);
+                                        DoImport(viewAction);
                                     })
                                 });
                             }
@@ -315,7 +310,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             {
                                 m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                                     {
-                                        DoImportScan(viewAction.ActionParameter);
+                                        ScanImport(viewAction);
                                     })
                                 { IsDefault = false, Type = ToolbarEntryType.Import });
                                 AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
@@ -324,7 +319,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     IconName = viewAction.IconName,
                                     Command = new DelegateCommand(() =>
                                     {
-                                        DoImportScan(viewAction.ActionParameter);
+                                        ScanImport(viewAction);
                                     })
                                 });
                             }
@@ -336,7 +331,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             {
                                 m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () =>
                                 {
-                                    DoPrint();
+                                    PrintBarcodes(viewAction);
                                 })
                                 { IsDefault = true, Type = ToolbarEntryType.Import, });
                                 AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
@@ -346,7 +341,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     Command = new DelegateCommand(
                                     () =>
                                     {
-                                        DoPrint();
+                                        PrintBarcodes(viewAction);
                                     })
                                 });
                             }
@@ -354,7 +349,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         case ERPActionType.BARCODE_PRINT:
                             if (hasScanProfiles)
                             {
-                                m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => PrintBarcodes(), CanPrintBarcodes) { IsDefault = true, Type = ToolbarEntryType.Import });
+                                m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => PrintBarcodes(viewAction), CanPrintBarcodes) { IsDefault = true, Type = ToolbarEntryType.Import });
                                 AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
                                 {
                                     Name = viewAction.DisplayName,
@@ -362,7 +357,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     Command = new DelegateCommand(
                                     () =>
                                     {
-                                        PrintBarcodes();
+                                        PrintBarcodes(viewAction);
                                     }, CanPrintBarcodes)
                                 });
                             }
@@ -382,7 +377,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                         Command = new DelegateCommand(
                                         () =>
                                         {
-                                            ExportViewData(ViewExportType.CSV);
+                                            ExportViewData(ViewExportType.CSV, true, false);
                                         })
                                     });
                                 }
@@ -398,7 +393,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                         Command = new DelegateCommand(
                                         () =>
                                         {
-                                            ExportViewData(ViewExportType.XLSX);
+                                            ExportViewData(ViewExportType.XLSX, true, false);
                                         })
                                     });
                                 }
@@ -454,7 +449,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         case ERPActionType.BARCODE_ADD:
                             if (hasScanProfiles2)
                             {
-                                m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => AddEntryByBarcode(), CanAddEntryByBarCode) { IsDefault = true, Type = ToolbarEntryType.Import });
+                                m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => ExecuteAction(viewAction.ActionName, true, null, null), null) { IsDefault = true, Type = ToolbarEntryType.Import });
                                 AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
                                 {
                                     Name = viewAction.DisplayName,
@@ -462,15 +457,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     Command = new DelegateCommand(
                                     () =>
                                     {
-                                        AddEntryByBarcode();
-                                    }, CanAddEntryByBarCode)
+                                        ExecuteAction(viewAction.ActionName, true, null, null);
+                                    })
                                 });
                             }
                             break;
                         case ERPActionType.BARCODE_DELETE:
                             if (hasScanProfiles2)
                             {
-                                m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => DeleteEntryByBarcode(), CanDeleteEntryByBarCode) { IsDefault = true, Type = ToolbarEntryType.EditActions });
+                                m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => ExecuteAction(viewAction.ActionName, true, null, null), null) { IsDefault = true, Type = ToolbarEntryType.EditActions });
                                 AddToolbarItem(exclusiveTypes, viewAction, new ToolbarItemModel
                                 {
                                     Name = viewAction.DisplayName,
@@ -478,8 +473,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                     Command = new DelegateCommand(
                                     () =>
                                     {
-                                        DeleteEntryByBarcode();
-                                    }, CanDeleteEntryByBarCode)
+                                        ExecuteAction(viewAction.ActionName, true, null, null);
+                                    })
                                 });
                             }
                             break;
@@ -488,7 +483,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     // Analyse actions are handled after both switches.
                     if (viewAction.ActionType == ERPActionType.ANALYSE)
                     {
-                        m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => AnalyseData(viewAction), CanAnalyseData) { IsDefault = true, Type = ToolbarEntryType.DefaultActions });
+                        m_toolbarActionsMainWindow.Add(new DelegateToolbarAction(viewAction.DisplayName, () => ShowAnalyzeWindow(viewAction.ActionParameter), () => CanShowAnalyzeWindow(viewAction.ActionParameter)) { IsDefault = true, Type = ToolbarEntryType.DefaultActions });
                         var menuItem = new ToolbarItemModel
                         {
                             Name = viewAction.DisplayName,
@@ -496,8 +491,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             Command = new DelegateCommand(
                             () =>
                             {
-                                AnalyseData(viewAction);
-                            }, CanAnalyseData)
+                                ShowAnalyzeWindow(viewAction.ActionParameter);
+                            }, () => CanShowAnalyzeWindow(viewAction.ActionParameter))
                         };
                         AddToolbarItem(exclusiveTypes, viewAction, menuItem);
                         // Only analyse actions without a parameter are added to
@@ -609,6 +604,23 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             // refreshed against the final set of analyse actions.
             UpdateAnalyseViewList();
         }
+
+        // The configured actions of the toolbar run as the context menu runs its dialog actions: through the record
+        // dialog of the action (its dialog action first, then the dialog where the action shows one).
+        private void DoFreeCommand(ERPViewAction action, params ERPViewEntity[] entities) => DoEditDialogAsync(GetActiveViewAction(action), entities);
+        private bool CanDoFreeCommand(ERPViewAction action, params ERPViewEntity[] entities) => CanEditDialog(action, entities);
+        private void DoFreeDialog(ERPViewAction action, params ERPViewEntity[] entities) => DoFreeCommand(action, entities);
+        private bool CanDoFreeDialog(ERPViewAction action, params ERPViewEntity[] entities) => CanEditDialog(action, entities);
+        private void DoFreeRequest(ERPViewAction action, params ERPViewEntity[] entities) => DoFreeCommand(action, entities);
+        private bool CanDoFreeRequest(ERPViewAction action, params ERPViewEntity[] entities) => CanEditDialog(action, entities);
+        private void DoFreeView(ERPViewAction action, params ERPViewEntity[] entities) => DoFreeCommand(action, entities);
+        private bool CanDoFreeView(ERPViewAction action, params ERPViewEntity[] entities) => CanEditDialog(action, entities);
+        private void CreateAndEdit(ERPViewAction action) => DoFreeCommand(action);
+        private bool CanCreateAndEdit(ERPViewAction action) => CanEditDialog(action);
+
+        // A module export of the toolbar runs as the context menu's export entry.
+        private void ExecuteExportModule(ERPViewAction action) => new ExportContextMenuAction(action, this, null).Command.Execute(null);
+        private bool CanExecuteExportModule(ERPViewAction action) => new ExportContextMenuAction(action, this, null).Command.CanExecute(null);
 
 
         #endregion

@@ -102,19 +102,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		}
 
 		/// <summary>
-		/// The import window is built and shown through the dispatcher, so this method returns
-		/// before the dialog opens.
-		/// </summary>
-		public void DoXmlImport(ERPViewAction _action)
-		{
-			_action = GetActiveViewAction(_action);
-			HelperService.ThreadDispatcher.BeginInvoke(() => {
-				ImportWindow _win = new ImportWindow(this.View.Id, ViewActionHelper.GetImportAction(this.ViewActions), ViewActionHelper.GetEntityDTClassName(View), this.Addon, this.HelperService as DialogService);
-				HelperService.HostDialog(_win);
-			});
-		}
-
-		/// <summary>
 		/// With exactly one selected row it is passed to the dialog as the target; otherwise the
 		/// dialog gets no entity. Only barcode profiles are offered.
 		/// </summary>
@@ -161,7 +148,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				return false;
 			}
 
-			if(scanProfiles.Any(a => a.IsPrintUnlocked))
+			if(scanProfiles.Any(a => !a.AddToExistingEntry))
 			{
 				return true;
 			}
@@ -256,13 +243,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			}
 
 			if (_action.ActionType == ERPActionType.DIRECT_SCAN_IMPORT &&
-				scanProfiles.Any(a => a.IsDirectInsertUnlocked))
+				scanProfiles.Any(a => a.IsDirectProfile && !a.AddToExistingEntry))
 			{
 				return true;
 			}
 
 			if (_action.ActionType == ERPActionType.DIRECT_SCAN_IMPORT_EDIT &&
-				scanProfiles.Any(a => a.IsDirectEditUnlocked))
+				scanProfiles.Any(a => a.IsDirectProfile && a.AddToExistingEntry))
 			{
 				if (null != SelectedEntities && 1 == SelectedEntities.Count)
 				{
@@ -441,14 +428,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			}
 			else if (entities.Length > 0)
 			{
-				SelectByKey(ERPRow.EntityRefKey, true, entities.Select(a => (object)a).ToArray());
+				SelectByKey(ERPRow.EntityRefKey, true, entities.Select(a => (object)a.__Id).ToArray());
 			}
 			// The row default action is a placeholder that is replaced by the configured default
 			// for the first entity; if none is configured the placeholder name is kept and checked
 			// as is.
 			if(action == ERPMenuController.ROW_AS_DEFAULT_ACTION)
 			{
-				ERPViewAction _defAction = ViewActionHelper.GetDefaultEntityAction(ViewActions, this.Addon, entities.FirstOrDefault());
+				ERPViewAction _defAction = ViewActionHelper.GetDefaultEntityAction(ViewActions, this.Addon, entities.FirstOrDefault(), IsDashboardView);
 				if(null != _defAction)
 				{
 					action = _defAction.ActionName;

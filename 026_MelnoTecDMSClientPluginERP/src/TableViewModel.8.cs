@@ -35,7 +35,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using RestoreConfiguration = MelnoTec.SME.SharedTypes.RestoreConfiguration;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {
@@ -265,32 +264,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 		public void ChildValueChanged(PrefilterModel child, Dictionary<string, string> values)
 		{
-			// Only prefilters marked Use contribute values; the dictionary is filled in place and
+			// The other prefilters add their values to the child's; the dictionary is filled in place and
 			// then read on the worker thread.
-			PrefilterModel.GetFilterValues(this.Prefilters.Where((PrefilterModel p) => p.Use), string.Empty, values);
+			PrefilterModel.GetFilterValues(this.Prefilters.Where((PrefilterModel p) => p != child), string.Empty, values);
 			// The loading indicator is set here and cleared through the dispatcher, because the
 			// worker thread cannot touch UI state.
 			base.ShowLoading = true;
 			Task.Run(delegate()
 			{
-				ERPViewAction originalAction = child.GetOrigFilterAction(this.UnfilteredViewActions);
-				ERPViewAction erpviewAction;
-				// With no values, the child falls back to its unfiltered action; otherwise the
-				// other prefilters' current actions are merged with this child's own action.
-				if (!values.Any<KeyValuePair<string, string>>())
-				{
-					erpviewAction = originalAction;
-				}
-				else
-				{
-					erpviewAction = new ERPViewAction(from p in this.Prefilters
-					where p != child
-					select p.GetCurrentFilterAction(), from p in this.Prefilters
-					where p == child
-					select p.GetFilterAction(), originalAction, values.Count > 0);
-				}
-				ERPViewAction filterAction = erpviewAction;
-				child.UpdateData(filterAction);
+				// The server filters the view's actions by all prefilter values; each prefilter and
+				// the data source take the result.
+				ApplyPrefilters(values);
 				Application.Current.Dispatcher.BeginInvoke(new Action(delegate
 				{
 					this.ShowLoading = false;
@@ -313,7 +297,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				PrefilterModel prefilter = prefilters[i];
 				// Each prefilter receives the filtered action with its own Id, or null when no
 				// filter applies or the server has no match.
-				prefilter.ApplyFilterAction((this.FilteredViewActions != null) ? this.FilteredViewActions.PrefilterActions.FirstOrDefault((ERPViewPrefilterAction a) => a.Id == prefilter.ViewPrefilter.Id) : null);
+				prefilter.ApplyFilterAction((this.FilteredViewActions != null) ? this.FilteredViewActions.PrefilterActions.FirstOrDefault((ERPViewPrefilterAction a) => a.Name == prefilter.Name) : null);
 			}
 			// The data source reloads only after every prefilter has its new action.
 			this.UpdateDataSource(null);
@@ -323,7 +307,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		{
 			// Each model receives both its unfiltered action and, if present, its filtered action,
 			// matched by prefilter Id.
-			return new PrefilterModel(this, p, this.UnfilteredViewActions.PrefilterActions.FirstOrDefault((ERPViewPrefilterAction a) => a.Id == p.Id), (this.FilteredViewActions != null) ? this.FilteredViewActions.PrefilterActions.FirstOrDefault((ERPViewPrefilterAction a) => a.Id == p.Id) : null);
+			return new PrefilterModel(this, p, this.UnfilteredViewActions.PrefilterActions.FirstOrDefault((ERPViewPrefilterAction a) => a.Name == p.Name), (this.FilteredViewActions != null) ? this.FilteredViewActions.PrefilterActions.FirstOrDefault((ERPViewPrefilterAction a) => a.Name == p.Name) : null);
 		}
 	}
 }

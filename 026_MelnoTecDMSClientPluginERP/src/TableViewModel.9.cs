@@ -44,6 +44,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Documents;
+using static MelnoTec.Common.tr;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {
@@ -165,7 +166,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		/// </summary>
 		private async Task ExecuteActionAsync(ERPViewAction action, ERPViewEntity[] selectedEntities, string fileName, Func<EntityEditModel, Task, MelnoTec.Common.WPF.Models.WaitWindowStatus, bool> modelCreated, bool autoOpenEditCtrl)
 		{
-			Helper.ResetTimers(start: true);
+			Helper.ResetTimers(queueMessages: true);
 			Helper.Checkpoint($"{DisplayName}:{View.Name}:ExecuteActionAsync:{action?.DisplayName}:{action?.ActionName}:Action:TASK", "TableViewModel.cs", 1360);
 			action = GetActiveViewAction(action);
 			if (!CanEditDialog(action, selectedEntities))
@@ -244,7 +245,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 						list.Add(Convert.ToBase64String(array, 0, num));
 					}
 					// With a named document field, every file is uploaded into that field of a
-					// single model. Without one, a model is built that holds all the files.
+					// single model. Without one, only the action's model is built (no file goes into it).
 					if (!string.IsNullOrEmpty(selectedFilePath))
 					{
 						if (action.ActionType == ERPActionType.NewFile)
@@ -262,13 +263,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 							{
 								byte[] buffer = Convert.FromBase64String(list[i]);
 								using MemoryStream stream = new MemoryStream(buffer);
-								firstEntityPropertyByID.UploadFileInternal(paths[i], stream, uploadOnCreate: true);
+								firstEntityPropertyByID.UploadFileInternal(paths[i], stream, true);
 							}
 						}
 					}
 					else
 					{
-						model = GetModelForMultipleUploadWithoutDocumentName(selectedEntities, list, locks, action);
+						model = GetModel(action, selectedEntities, locks);
 					}
 				});
 				DevExpress.Xpf.Core.LoadingDecorator loadingDecorator = ((IHelperService)base.HelperService)?.GetLoadingDecorator();
@@ -304,7 +305,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 							timer.Start();
 							// The callback completes tcs when the dialog is first shown;
 							// TrySetResult makes any later completion in finally a no-op.
-							await ShowEditDialog(model, delegate
+							await OpenEntityEditDialogAsync(model, delegate
 							{
 								if (!tcs.Task.IsCompleted)
 								{
@@ -336,7 +337,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					}
 					if (showDialog && canEditDialog)
 					{
-						await ShowEditDialog(model, null);
+						await OpenEntityEditDialogAsync(model, null);
 					}
 				}
 			}

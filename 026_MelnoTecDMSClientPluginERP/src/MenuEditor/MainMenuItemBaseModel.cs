@@ -14,6 +14,23 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
     {
         private bool m_loaded;
 
+        /// <summary>
+        /// Takes the entry's name, tile, main item and icon from its configuration; the configuration is kept (cloned)
+        /// as the baseline for HasChanges and GetConfig.
+        /// </summary>
+        protected MainMenuItemBaseModel(IMenuRootModel parent, MgmtCache cache, IERPMenu config)
+            : base(cache, () => parent?.HelperService, config)
+        {
+            Parent = parent;
+            OriginalConfig = config.Clone(cache.Addon.ERPConnection);
+            Name = config.Name;
+            TileName = config.TileName;
+            MainItemName = config.ActionName;
+            IconName = config.Icon;
+            ChangeIconCommand = new DelegateCommand(PerformChangeIcon);
+            m_loaded = true;
+        }
+
         protected abstract void WriteConfig(IERPMenu config);
 
         /// <summary>

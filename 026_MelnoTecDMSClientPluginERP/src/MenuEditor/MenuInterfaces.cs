@@ -20,8 +20,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
         bool HasChanges { get; }
         bool IsRootModel { get; }
         int? ApplicationId { get; }
+        IMenuItem SelectedMenuItem { get; set; }
+        bool AllowOtherApplications { get; }
         void OnExpandAll();
         void UpdatePreview();
+        void Update(MgmtApplication app);
+        void Update(MgmtRootProperties props);
+        void SaveChanges(MgmtApplication app);
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 
             foreach (var subItem in subItems)
             {
-                var itemModel = Models.MenuItemFactory.CreateMainItem(parent, cache, subItem);
+                var itemModel = MenuItemFactory.CreateMainItem(parent, cache, subItem);
                 if (itemModel != null)
                 {
                     m_subItems.Add(itemModel);

@@ -18,6 +18,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
     internal abstract class SubMenuItemBaseModel : MenuIndicatorBaseModel
     {
         /// <summary>
+        /// Takes the entry's name and icon from its configuration; the configuration is kept (cloned) as the baseline
+        /// for HasChanges and GetConfig.
+        /// </summary>
+        protected SubMenuItemBaseModel(IMenuItemParentModel parent, MgmtCache cache, MelnoTec.ERP.Connection.IMenuItem config)
+            : base(cache, () => parent?.ParentModel?.HelperService, config)
+        {
+            Parent = parent;
+            OriginalConfig = config.Clone(cache.Addon.ERPConnection);
+            Name = config.Name;
+            IconName = config.Icon;
+            ChangeIconCommand = new DelegateCommand(PerformChangeIcon);
+        }
+
+        /// <summary>
         /// Gets the application identifier.
         /// </summary>
         /// <value>

@@ -113,7 +113,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         void MetafieldSelectionModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Every property change except UseAttributes re-raises CanAutoCreateDirectory.
-            if(e.PropertyName != nameof(UseAttributes))
+            if(e.PropertyName != "UseAttributes")
                 RaisePropertyChanged(nameof(CanAutoCreateDirectory));
                 
         }

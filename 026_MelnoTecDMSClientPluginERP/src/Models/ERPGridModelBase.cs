@@ -371,7 +371,7 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
     /// <summary>
     /// Selects an element with a given key and optionally sets focus.
     /// </summary>
-    public void SelectByKey(string key, bool focus, object[] values) {
+    public void SelectByKey(string key, bool focus, params object[] values) {
         PerformSelectByKey?.Invoke(this, new SelectByKeyEventArgs(key, focus, values));
     }
 

@@ -13,7 +13,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
-using CommonBase = MelnoTec.ERP.Connection.CommonBase;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

@@ -12,6 +12,33 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
     class MgmtEditDMSPermissionConfigModel : ViewModelBase {
         private string m_initial;
 
+        /// <summary>
+        /// Edits a DMS permission rule: the kind of entity it applies to, the entity or the expression, and per DMS
+        /// permission whether it is allowed, denied and inherited. The entities offered are the given ones (the
+        /// application's virtual groups); the rule lines start from the rule's Allow, Deny and Inheritable.
+        /// </summary>
+        public MgmtEditDMSPermissionConfigModel(DMSPermissionConfigModel parent, CredentialObject[] entities) {
+            Parent = parent;
+            Types = Enum.GetValues(typeof(Connection.MgmtDMSConfigEntityType)).Cast<Connection.MgmtDMSConfigEntityType>().Distinct().ToArray();
+            Entities = new ObservableCollection<CredentialObject>(entities);
+            SelectedType = parent.EntityType;
+            if (IsEntity) {
+                EntityValue = parent.Entity;
+            } else if (IsExpression) {
+                Expression = parent.Entity;
+            }
+            Rules = Enum.GetValues(typeof(Connection.DMSCredential)).Cast<Connection.DMSCredential>().Distinct()
+                .Where(a => a != Connection.DMSCredential.All)
+                .Select(a => new RuleLine {
+                    Credential = a,
+                    Name = a.ToString(),
+                    Allow = parent.Allow?.Contains(a) == true,
+                    Deny = parent.Deny?.Contains(a) == true,
+                    Inheritable = parent.Inheritable?.Contains(a) == true
+                }).ToArray();
+            m_initial = String.Join(w.tr + 19, Rules.Select(a => String.Format(w.tr + 65, a.Allow, a.Deny, a.Inheritable)));
+        }
+
         public MelnoTec.SME.GUI.ISMEHelperService HelperService { get => GetService<MelnoTec.SME.GUI.ISMEHelperService>(); }
 
         public DMSPermissionConfigModel Parent { get; }

@@ -20,6 +20,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {
   internal class MgmtPermissionGroupModel : ViewModelBase
   {
+    /// <summary>
+    /// The entry of the OR category that the permission group's entity list shows first.
+    /// </summary>
+    public const string OR_STRING_DETAIL = "*OR*";
+
     private ERPDataInfo m_dataInfo;
 
     public MgmtPermissionGroupModel(MgmtPermissionGroupsModel parent, MgmtPermissionGroup group)

@@ -53,15 +53,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views {
                                 // before any name ordering.
                                 if (rowModel1.Type == CredObjectType.CategoryOR) {
                                     // *OR* to first!
-                                    if (string.Equals(rowModel1.Name, MgmtEditPermissionGroupModel.OR_STRING_DETAIL, StringComparison.OrdinalIgnoreCase) ||
-                                        string.Equals(rowModel2.Name, MgmtEditPermissionGroupModel.OR_STRING_DETAIL, StringComparison.OrdinalIgnoreCase)) {
+                                    if (string.Equals(rowModel1.Name, MgmtPermissionGroupModel.OR_STRING_DETAIL, StringComparison.OrdinalIgnoreCase) ||
+                                        string.Equals(rowModel2.Name, MgmtPermissionGroupModel.OR_STRING_DETAIL, StringComparison.OrdinalIgnoreCase)) {
                                         // Case-sensitive check, so two names differing only in
                                         // case both skip the pin and go to the alphabetical
                                         // comparison.
                                         if(!string.Equals(rowModel1.Name, rowModel2.Name)) {
                                             // Returning at once keeps the alphabetical comparison
                                             // below from overriding the pin.
-                                            e.Result = string.Equals(rowModel1.Name, MgmtEditPermissionGroupModel.OR_STRING_DETAIL, StringComparison.OrdinalIgnoreCase) ? -1 : 1;
+                                            e.Result = string.Equals(rowModel1.Name, MgmtPermissionGroupModel.OR_STRING_DETAIL, StringComparison.OrdinalIgnoreCase) ? -1 : 1;
                                             e.Handled = true;
                                             return;
                                         }

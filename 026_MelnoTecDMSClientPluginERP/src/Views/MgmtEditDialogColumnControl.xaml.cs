@@ -47,9 +47,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
         {
             if (Model != null)
             {
-                WeakEventManager<MgmtDialogColumnViewModel, ViewConfigurationEventArgs>.AddHandler(Model, nameof(MgmtDialogColumnViewModel.ViewConfigurationEvent), Model_ViewConfigurationEvent);
+                WeakEventManager<MgmtDialogColumnViewModel, ViewConfigurationEventArgs>.AddHandler(Model, nameof(MgmtDialogColumnViewModel.GetGridConfiguration), Model_ViewConfigurationEvent);
 
-                WeakEventManager<ERPGrid, EventArgs>.AddHandler(erpgrid, nameof(ERPGrid.ViewConfigurationChanged), Erpgrid_ViewConfigurationChanged);
+                WeakEventManager<ERPGrid, EventArgs>.AddHandler(erpgrid, nameof(ERPGrid.ViewConfigChanged), Erpgrid_ViewConfigurationChanged);
 
                 this.DataContext = Model;
             }

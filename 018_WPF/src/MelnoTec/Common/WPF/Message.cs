@@ -85,7 +85,7 @@ namespace MelnoTec.Common.WPF
 		/// <summary>
 		/// Error box; OK
 		/// </summary>
-		public static void ErrorBox(FrameworkElement owner, string message, string caption)
+		public static void ErrorBox(this FrameworkElement owner, string message, string caption)
 			=> ShowMessageBox(owner, message, caption, MessageBoxButton.OK,
 				MessageBoxImage.Hand);
 
