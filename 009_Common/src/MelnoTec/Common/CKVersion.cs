@@ -212,6 +212,25 @@ namespace MelnoTec.Common
         #endregion
 
         /// <summary>
+        /// Adds increment to this version in place, part by part within the first "fields" parts
+        /// (Major first). Returns true, changing nothing, when a part would pass its maximum.
+        /// </summary>
+        public bool Increment(CKVersion increment, int fields)
+        {
+            ulong[] sum = { (ulong)Major + increment.Major, (ulong)Minor + increment.Minor, (ulong)Patch + increment.Patch, (ulong)Build + increment.Build };
+            for (int i = 0; i < fields && i < sum.Length; i++)
+            {
+                if (sum[i] > uint.MaxValue)
+                    return true;
+            }
+            if (fields > 0) Major = (uint)sum[0];
+            if (fields > 1) Minor = (uint)sum[1];
+            if (fields > 2) Patch = (uint)sum[2];
+            if (fields > 3) Build = (uint)sum[3];
+            return false;
+        }
+
+        /// <summary>
         /// Fragt ab, ob das Versionsobjekt eine höhere Versionsnummer hat als das als Parameter angegebene Objekt.
         /// </summary>
         /// <param name="ver">das Versionsobjekt, zu dem verglichen werden soll</param>

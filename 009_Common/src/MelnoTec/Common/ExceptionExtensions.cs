@@ -39,5 +39,23 @@ namespace MelnoTec.Common
             T found = null;
             return ex.TryGetSelfOrInner(ref found);
         }
+
+        /// <summary>
+        /// The name 017 uses for Is.
+        /// </summary>
+        public static bool IsSelfOrInnter<T>(this Exception ex) where T : Exception
+        {
+            return ex.Is<T>();
+        }
+
+        /// <summary>
+        /// The first exception of type T in ex and its inner exceptions, else null.
+        /// </summary>
+        public static T SelfOrInner<T>(this Exception ex) where T : Exception
+        {
+            T found = null;
+            ex.TryGetSelfOrInner(ref found);
+            return found;
+        }
     }
 }

@@ -53,6 +53,31 @@ namespace MelnoTec.Common
             get { lock (m_queue) return m_running; }
         }
 
+        /// <summary>
+        /// True when called from another thread than the dispatcher's.
+        /// </summary>
+        public bool InvokeRequired
+        {
+            get { return Thread.CurrentThread != m_thread; }
+        }
+
+        /// <summary>
+        /// Waits until the queued jobs and the running one have ended, at most the given time.
+        /// </summary>
+        public void WaitForFinish(int milliseconds)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            lock (m_queue)
+            {
+                while ((m_queue.Count > 0 || m_running) && InvokeRequired)
+                {
+                    TimeSpan left = end - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || !Monitor.Wait(m_queue, left))
+                        break;
+                }
+            }
+        }
+
         public Task BeginInvoke(Action action)
         {
             return Enqueue(() => { action(); return null; });

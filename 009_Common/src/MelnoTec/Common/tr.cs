@@ -42,6 +42,18 @@ namespace MelnoTec.Common
     }
 
     /// <summary>
+    /// tr._ called on the text: "Version"._(). It stands apart from tr and Translator, whose _ is
+    /// also called through "using static", which sees no extension method.
+    /// </summary>
+    public static class TranslationExtensions
+    {
+        public static string _(this string text, params object[] args)
+        {
+            return Translations.Translate(text, args);
+        }
+    }
+
+    /// <summary>
     /// The same translation calls as <see cref="tr"/>, under the name some parts use.
     /// </summary>
     public static class Translator
