@@ -6,6 +6,26 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart {
     /// Near means left or top, and Far means right or bottom.
     /// </summary>
     internal static class ChartTypeConversions {
+        /// <summary>
+        /// The chart type's name in the type selection.
+        /// </summary>
+        public static string ToFriendlyName(this ChartType src) {
+            switch (src) {
+                case ChartType.XYDiagram2D_BarSideBySideSeries2D:
+                    return MelnoTec.Common.tr._("Balken");
+                case ChartType.XYDiagram2D_BarFullStackedSeries2D:
+                    return MelnoTec.Common.tr._("Balken gestapelt (100%)");
+                case ChartType.XYDiagram2D_LineSeries2D:
+                    return MelnoTec.Common.tr._("Linie");
+                case ChartType.XYDiagram2D_AreaSeries2D:
+                    return MelnoTec.Common.tr._("Fläche");
+                case ChartType.XYDiagram2D_AreaStackedSeries2D:
+                    return MelnoTec.Common.tr._("Fläche gestapelt");
+                default:
+                    return MelnoTec.Common.tr._("Punkte");
+            }
+        }
+
         public static ChartPosition FromDX(this HorizontalPosition src) {
             switch (src) {
                 case HorizontalPosition.LeftOutside:

@@ -471,12 +471,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
             created = DMSUploadHelper.UploadFromStreamDirect(
                                        _parentWindow,
                                        myStream,
-                                       rootDir: ERPItemHelper.GetRootDirId(addon, dialog, fieldConfig),
+                                       parentId: ERPItemHelper.GetRootDirId(addon, dialog, fieldConfig),
                                        ref fileName,
-                                       overwriteOptions: null, 
+                                       initialLink: null, 
                                        this._connection, 
-                                       overwriteFile:false, 
-                                       showOverwriteDialog:true, 
+                                       alwaysAsk: false, 
+                                       alwaysOverride: false, 
                                        out getOrCreate);
           }
 
@@ -529,7 +529,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
 
           // The attachment field links to the target folder, using the name of its first entry,
           // not to a single file.
-          string name = _connection.GetEntries(rootFolder)?.FirstOrDefault()?.Name;
+          string name = _connection.GetEntries(new[] { rootFolder })?.FirstOrDefault()?.Name;
           string val = DMSHelper.CreateDMSLink(_connection, rootFolder, name, false);
           SetValue(entity, 
                    fileFieldRef,  
@@ -590,10 +590,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
                                       myStream,
                                       rootFolder,
                                       ref fileName,
-                                      overwriteOptions: null,
+                                      initialLink: null,
                                       this._connection,
-                                      overwriteFile: false,
-                                      showOverwriteDialog: true,
+                                      alwaysAsk: false,
+                                      alwaysOverride: false,
                                       out tempFile);
             }
           } 

@@ -6,7 +6,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart.Models
     public interface IChartDiagramModel
     {
         ChartType Type { get; }
-        DateTimeMeasureUnit DateTimeMeasureUnit { get; }
+        DateTimeMeasureUnit DateTimeMeasureUnit { get; set; }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 
@@ -93,11 +94,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
           if (prevValue != null) {
             prevValue.UnbindProperty(nameof(ChartDataSource), this);
             prevValue.OnDateTimeMeasureUnitChanged -= OnDateTimeMeasureUnitChanged;
+            prevValue.CellSelectionChanged -= OnCellSelectionChanged;
           }
 
           if (value != null) {
             value.BindProperty(nameof(ChartDataSource), this, nameof(ChartDataSource));
             value.OnDateTimeMeasureUnitChanged += OnDateTimeMeasureUnitChanged;
+            value.CellSelectionChanged += OnCellSelectionChanged;
 
             // Queued on the dispatcher so the state is applied after the control has finished
             // attaching, not from inside the property change.
@@ -114,6 +117,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
       // Falls back to Month when no grid is attached.
       DateTimeMeasureUnit = PivotGridControl?.DateTimeMeasureUnit ?? DateTimeMeasureUnit.Month;
     }
+
+    private void OnCellSelectionChanged(object sender, RoutedEventArgs e)
+    {
+      HasSelectionEffective = PivotGridControl != null && !PivotGridControl.Selection.IsEmpty;
+    }
+
+    /// <summary>
+    /// Whether cells of the grid are selected (a chart of the pivot can then show the selection).
+    /// </summary>
+    public bool HasSelectionEffective { get => GetValue<bool>(); set => SetValue(value); }
 
     public object ChartDataSource { get => GetValue<object>(); set => SetValue(value); }
     public DateTimeMeasureUnit DateTimeMeasureUnit { get => GetValue<DateTimeMeasureUnit>(); set => SetValue(value); }

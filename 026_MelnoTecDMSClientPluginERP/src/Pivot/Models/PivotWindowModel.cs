@@ -923,7 +923,7 @@ internal class PivotWindowModel : ViewModelBase
             // actions stays null.
             if (m_params.PrefilterState?.Any() == true)
             {
-                Tuple<ERPViewActions, ActionTargetParameter> result = m_addon.ERPConnection.GetFilteredViewActions(m_view.Actions.ViewRef, m_params.PrefilterState);
+                Tuple<ERPViewActions, ERPEntity> result = m_addon.ERPConnection.GetFilteredViewActions(m_view.Actions.ViewRef, m_params.PrefilterState);
                 actions = result?.Item1;
             }
 

@@ -1,4 +1,5 @@
 using MelnoTec.Common;
+using DevExpress.Mvvm;
 using MelnoTec.DMS.ClientPlugin.ERP.Dialogs;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
@@ -16,7 +17,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
             : base(addon, dispatcher)
         {
             this.ServerFilter = filter;
-            MelnoTec.DMS.App.Connect.Helper.MelveVo.ResetConfig += MelveVo_ResetConfig;
+            Helper.MelveVo.ResetConfig += MelveVo_ResetConfig;
             m_view = view;
             m_stateId = stateId;
             m_loadState = loadViewConfig;
@@ -153,7 +154,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
                 if (disposing)
                 {
                     this.DataSource = null;
-                    MelnoTec.DMS.App.Connect.Helper.MelveVo.ResetConfig -= MelveVo_ResetConfig;
+                    Helper.MelveVo.ResetConfig -= MelveVo_ResetConfig;
                     WeakEventManager<ERPConnection, NotificationEventArgs>.RemoveHandler(this.Addon.ERPConnection, nameof(this.Addon.ERPConnection.Notifications), ERPConnectionNotifications);
                     m_viewChangeLock?.Dispose();
                     m_viewChangeLock = null;
@@ -214,7 +215,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
                 }
                 else
                 {
-                    MelnoTec.DMS.App.Connect.Helper.MelveVo.ShowAppWindow(this.HelperService?.Id, (a) =>
+                    Helper.MelveVo.ShowAppWindow(this.HelperService?.Id, (a) =>
                     {
                         var def = this.Addon.ERPConnection.GetViewGroupPath(this.View.Id, out var application);
                         var groupName = def?.FirstOrDefault()?.DisplayName ?? this.View.Name;

@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace MelnoTec.Common
+{
+    /// <summary>
+    /// List.FindIndex for any sequence (arrays, observable collections): the index of the first
+    /// element the predicate accepts, -1 when none does.
+    /// </summary>
+    internal static class EnumerableExtensions
+    {
+        public static int FindIndex<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+        {
+            int index = 0;
+            foreach (T item in source)
+            {
+                if (predicate(item))
+                    return index;
+                index++;
+            }
+            return -1;
+        }
+    }
+}
