@@ -937,7 +937,7 @@ namespace MelnoTec.ERP.Connection
 		/// <param name="filter">Filter to apply, usually source = ''</param>
 		/// <returns>Viewgroups matching to the filter</returns>
 		/// <exception cref="Exception">If retrieval fails</exception>
-		public ERPViewGroup[] GetChildViewGroups(int parentId, string filter)
+		public ERPViewGroup[] GetChildViewGroups(int parentId, string filter = null)
 		{
 			try
 			{

@@ -6,6 +6,11 @@ namespace MelnoTec.ERP.Connection {
     /// prefilters.
     /// </summary>
     public class ERPViewInfo : BindableClass {
+        /// <summary>
+        /// The keys under which a view row (ERPViewEntity) carries its record id and its denied flag.
+        /// </summary>
+        public const string cBasisTableFullColumnName = nameof(ERPViewEntity.__Id), cPermissionDenied = nameof(ERPViewEntity.__PermissionDenied);
+
         public ERPViewConfiguration Configuration {
             get {
                 return GetProperty<ERPViewConfiguration>(nameof(Configuration));

@@ -46,7 +46,7 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 		/// <summary>
 		/// Show file in document pool
 		/// </summary>
-		public void OpenFile(IParentWindow pwin, string fileId, string version) => Call(pwin, nameof(OpenFile), fileId, version);
+		public void OpenFile(IParentWindow pwin, string fileId, string version = null) => Call(pwin, nameof(OpenFile), fileId, version);
 
 
 		/// <summary>

@@ -25,6 +25,8 @@ namespace MelnoTec.DMS.ClientPlugin.API
         Default,
 
         /// <summary>Names the desktop client uses: show only, open to read, and the deferred choice.</summary>
-        Normal = Goto, Read = Open, OpenAndSelect = Default, LinkOpenInNew = Default
+        Normal = Goto, Read = Open, OpenAndSelect = Default, LinkOpenInNew = Default,
+        /// <summary>Names the ERP plug-in uses: open a file, show an entry or a directory in the tree.</summary>
+        OpenFile = Open, OpenTree = Goto, DMSLinkDirectory = Goto
     }
 }

@@ -192,7 +192,7 @@ namespace MelnoTec.DMS.App.Connect
 
         public abstract EntriesResult GetChildEntries(string parent, FileSystemEntryType types);
 
-        public abstract FileSystemEntry[] GetEntries(string[] ids);
+        public abstract FileSystemEntry[] GetEntries(params string[] ids);
 
         #endregion
 
@@ -210,11 +210,11 @@ namespace MelnoTec.DMS.App.Connect
 
         public abstract string CreateFolder(string parent, FolderInfo info);
 
-        public abstract FolderInfo[] GetFolders(string[] ids);
+        public abstract FolderInfo[] GetFolders(params string[] ids);
 
         public abstract void ModifyFolder(FolderInfo info);
 
-        public abstract FileDataInfo[] GetFiles(string[] ids);
+        public abstract FileDataInfo[] GetFiles(params string[] ids);
 
         public abstract void ModifyFile(FileDataInfo info);
 

@@ -222,5 +222,7 @@ namespace MelnoTec.DMS.App.Connect
         Certificate = 6,
         SpecialGroup = VirtualGroup,
         Task = Custom,
+        // Names the ERP plug-in (026) uses
+        Undefined = Unknown, UserGroup = Group, File = 7, Definition = 8, Authority = 9,
     }
 }

@@ -37,5 +37,10 @@ namespace MelnoTec.DMS.App.Connect
         /// A value by name; null when the notification has none.
         /// </summary>
         public string this[string name] => m_values.TryGetValue(name, out var value) ? value : null;
+
+        /// <summary>
+        /// The id of the entry the notification is about (the value "item").
+        /// </summary>
+        public string ItemId => this["item"];
     }
 }

@@ -53,7 +53,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
             catch(Exception ex)
             {
-                ex.WriteException();
+                Logging.WriteException(ex);
             }
         }
 

@@ -36,7 +36,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     if (ConfigHelper._config == null)
                     {
                         string path = MelnoTec.Common.UtilityFunctions.PathFileCombine(Helper.MelveVo.GetConfigPath(), w.bcm(-643501873));
-                        ConfigHelper._config = new MelnoTec.Common.XmlConfig(path, MelnoTec.Common.ConfigFlags.None);
+                        ConfigHelper._config = new MelnoTec.Common.XmlConfig(path, 30);
                         try
                         {
                             // The value is discarded. The call only detects a settings file that
@@ -247,7 +247,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// Lookup order is per-view value, then per-server value, then the raw key read directly
         /// from the XML settings file. An empty or rejected result falls through to the next level.
         /// </summary>
-        public static string GetConfigurationFallback(string uri, int? view, string key, bool checkDir)
+        public static string GetConfigurationFallback(string uri, int? view, string key, bool checkDir = false)
         {
             string result = null;
             if (!string.IsNullOrEmpty(uri) && view.HasValue)

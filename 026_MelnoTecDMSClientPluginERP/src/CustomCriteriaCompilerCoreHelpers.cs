@@ -8,6 +8,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     /// Extension helpers that resolve the nullable compiler switches in CriteriaCompilerAuxSettings
     /// to the library defaults when they are unset.
     /// </summary>
+    /// <summary>
+    /// Compiles a criteria into a lambda over the described object (an entity type or an expando),
+    /// with the plug-in's custom functions from the settings' AdditionalFunctions.
+    /// </summary>
+    static class CustomCriteriaCompilerCore
+    {
+        public static System.Linq.Expressions.LambdaExpression Compile(CriteriaCompilerDescriptor descriptor, CriteriaCompilerAuxSettings aux, CriteriaOperator criteria)
+        {
+            return descriptor.ToLambda(criteria, aux);
+        }
+    }
+
     static class CustomCriteriaCompilerCoreHelpers
     {
         public static bool GetActiveCheckedMath(this CriteriaCompilerAuxSettings aux)

@@ -16,7 +16,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             return IsValidDBName(s, new string[0]);
         }
 
-        public static string ConvertName(string s, string[] invalidNames)
+        public static string ConvertName(string s, string[] invalidNames = null)
         {
             if (s == null)
                 return null;

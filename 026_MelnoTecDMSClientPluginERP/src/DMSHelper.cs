@@ -34,7 +34,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <param name="conn"></param>
         /// <param name="link"></param>
         /// <returns></returns>
-        public static string GetLinkLink(MelveVoConnection conn, string link)
+        public static string GetLinkLink(this MelveVoConnection conn, string link)
         {
             // Returns null for plain network-path entries and for strings without '|', because
             // GetLinkParts only fills the link for the "name|link" form.

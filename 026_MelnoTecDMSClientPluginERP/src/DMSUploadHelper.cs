@@ -84,6 +84,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
         }
 
+        /// <summary>
+        /// The start of a document field's value while its file is still to be created: the link
+        /// of a new entry, "\\parentId|filename" (DMSHelper.CreateDMSLink with isNew).
+        /// </summary>
+        public const string DMSLinkToUploadTemporaryFile = @"\\";
+
         public static bool IsTempUploadSupported(MelveVoConnection connection)
         {
             // Tempfiles only supported for MelveVo >= 11.0 Services!

@@ -101,6 +101,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             return null;
         }
 
+        /// <summary>
+        /// A value of a record kept as an expando object (a grid row, a script entity), converted to
+        /// T; a missing or null value gives default(T).
+        /// </summary>
+        public static T GetValue<T>(this IDictionary<string, object> dict, string key)
+        {
+            if (dict == null || key == null || !dict.TryGetValue(key, out var val) || val == null)
+                return default(T);
+            if (val is T t)
+                return t;
+            return (T)Convert.ChangeType(val, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
+        }
+
         public static DateTime? GetDateTimeOptValue(this Dictionary<string, string> dict, string key)
         {
             if (dict.ContainsKey(key) && DateTime.TryParse(dict[key], CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime val))

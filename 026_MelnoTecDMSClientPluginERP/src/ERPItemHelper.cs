@@ -312,8 +312,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
                         nv.Columns = columns.ToArray();
 
-                        // The view is placed in the table's group, not directly in cvg.Group.
-                        nv.Group = cvg.Table.Group;
+                        // The view is placed in the group the dialog created.
+                        nv.Group = cvg.Group;
                         WaitWindowStatus status = new WaitWindowStatus()
                         {
                             WaitMessage = tr._("Die Ansicht in der Datenbank wird gespeichert. [[Nach Abschluss des Vorgangs wird das Fenster automatisch geschlossen. Dies kann einige Zeit dauern.]]", System.Array.Empty<object>()),

@@ -8,7 +8,6 @@ using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using DevExpress.Mvvm;
 using ApplicationParameterContainer = MelnoTec.DMS.ClientPlugin.ERP.Configuration.ApplicationParameterContainer;
-using ApplicationParameterElements = MelnoTec.DMS.ClientPlugin.ERP.Configuration.ApplicationParameterElements;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

@@ -28,6 +28,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         private QueryableResult m_view;
         private string m_filter;
 
+        /// <summary>
+        /// The records the selection action of a reference field offers, filtered by the action's
+        /// filter.
+        /// </summary>
+        public EntitySelectionModel(EntityExtReferencePropertyModel parent, ERPViewAction action, string filter)
+            : base(parent.Parent.Addon, parent.Parent.Model.Dispatcher)
+        {
+            m_parent = parent;
+            m_viewRef = action.DialogRef;
+            m_filter = filter;
+            m_viewLockObj = new object();
+            CancelCommand = new DelegateCommand(DoCancel);
+            CommitCommand = new DelegateCommand(DoCommit, CanCommit);
+        }
+
         public bool UpdateView(MelnoTec.SME.GUI.ISMEHelperService helperService)
         {
             // The grid is detached on the UI thread before its underlying view is disposed below.

@@ -27,6 +27,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     internal static partial class FileImportHelper
     {
         /// <summary>
+        /// Prefix of the settings keys under which the folder last used for an import action is kept.
+        /// </summary>
+        private const string CONF_PREFIX = "FileImport_";
+
+        /// <summary>
         /// Generate the correct template for import of the specified import configuration.
         /// </summary>
         /// <param name="addon">The connection addon.</param>

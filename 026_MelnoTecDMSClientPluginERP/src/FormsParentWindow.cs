@@ -159,6 +159,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			return Task.Factory.FromAsync(_Form.BeginInvoke(action), a => _Form.EndInvoke(a));
 		}
 
+		public Task<T> InvokeAsync<T>(Func<T> action)
+		{
+			return Task.Factory.FromAsync(_Form.BeginInvoke(action), a => (T)_Form.EndInvoke(a));
+		}
+
 		public bool CanFocus => _Form?.CanFocus ?? false;
 		public bool Visible => _Form?.Visible ?? false;
 

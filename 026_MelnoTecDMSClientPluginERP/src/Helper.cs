@@ -125,8 +125,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
           {
             string filenameUser = UtilityFunctions.PathFileCombine(MelveVo.GetConfigPath(), "ERPClientPlugin.config");
             string filenameInstall = UtilityFunctions.PathFileCombine(MelveVo.GetExecutablePath(), "ERPClientPlugin.config");
-            IConfig confInstall = new XmlConfig(filenameInstall);
-            IConfig confUser = new XmlConfig(filenameUser);
+            IConfig confInstall = new XmlConfig(filenameInstall, 30);
+            IConfig confUser = new XmlConfig(filenameUser, 30);
             // The user file is passed first, so its values are merged ahead of the install-wide
             // file.
             config = new MergedConfig(confUser, confInstall);
@@ -429,7 +429,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
     #region Filename Templates
 
-    public static string PostprocessFilenameTemplate(string filename, string originalName, string extension)
+    public static string PostprocessFilenameTemplate(this string filename, string originalName, string extension)
     {
       return filename?.Replace(ERPDataHelperBase.ATTACHMENT_NAME_PLACEHOLDER, originalName ?? string.Empty)?.Replace(ERPDataHelperBase.ATTACHMENT_EXT_PLACEHOLDER, extension ?? string.Empty);
     }

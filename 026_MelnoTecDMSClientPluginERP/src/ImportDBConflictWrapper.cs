@@ -1,7 +1,6 @@
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.SharedTypes;
-using MelnoTec.SME.SharedTypes.Context;
 using DevExpress.Data;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Grid;

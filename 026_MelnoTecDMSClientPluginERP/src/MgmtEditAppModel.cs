@@ -338,7 +338,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                       ElementCache.Addon.ResetCredObjects();
                   });
 
-                WaitWindowResult task_result = WaitWindow.Show(windowStatus, waitTask, m_appModel.HelperService);
+                WaitWindow.Show(windowStatus, waitTask, m_appModel.HelperService);
 
                 // The editor and the tree item both take the returned application so they show the
                 // same saved state.
@@ -400,7 +400,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 
                 try
                 {
-                    WaitWindowResult task_result = WaitWindow.Show(windowStatus, waitTask, HelperService);
+                    WaitWindow.Show(windowStatus, waitTask, HelperService);
 
                     // A null result leaves the editor unchanged, but the tree is reloaded either
                     // way.
@@ -520,7 +520,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			// closed dialog opens no editor.
 			if (HasChanges)
 			{
-				MessageResult result = HelperService?.ShowMessage(tr._("Es sind ungesicherte Änderungen vorhanden.\nSollen diese Änderungen nachgedacht werden oder soll der Speicherstand zurückgesetzt werden?"), tr._("ERP Anwendung"), MessageButton.YesNoCancel, MessageIcon.Warning, MessageResult.Cancel).GetValueOrDefault();
+				MessageResult result = (HelperService?.ShowMessage(tr._("Es sind ungesicherte Änderungen vorhanden.\nSollen diese Änderungen nachgedacht werden oder soll der Speicherstand zurückgesetzt werden?"), tr._("ERP Anwendung"), MessageButton.YesNoCancel, MessageIcon.Warning, MessageResult.Cancel)).GetValueOrDefault();
 				if (result == MessageResult.Yes)
 				{
 					if (!PerformConfirmedSave())
@@ -965,7 +965,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 			try
 			{
-				WaitWindowResult task_result = WaitWindow.Show(windowStatus, waitTask, HelperService);
+				WaitWindow.Show(windowStatus, waitTask, HelperService);
 
 				if(app != null)
                 {
@@ -1050,7 +1050,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 
                 try
                 {
-                    WaitWindowResult task_result = WaitWindow.Show(windowStatus, waitTask, HelperService);
+                    WaitWindow.Show(windowStatus, waitTask, HelperService);
 
                     if (app != null)
                     {
@@ -1086,7 +1086,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 			try
 			{
-				WaitWindowResult task_result = WaitWindow.Show(windowStatus, waitTask, HelperService);
+				WaitWindow.Show(windowStatus, waitTask, HelperService);
 			}
 			catch (Exception ex)
 			{
@@ -1142,7 +1142,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 				try
 				{
-					WaitWindowResult task_result = WaitWindow.Show(windowStatus, waitTask, HelperService);
+					WaitWindow.Show(windowStatus, waitTask, HelperService);
 
 					if (res != null)
 					{

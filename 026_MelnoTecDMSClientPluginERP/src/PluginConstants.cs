@@ -72,10 +72,127 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     }
 
     /// <summary>
+    /// A row of a reference grid that its changes mark as deleted carries true under this key.
+    /// </summary>
+    internal static class ERPField
+    {
+        public const string Name_IsDeleted = "__IsDeleted";
+    }
+
+    /// <summary>
+    /// The Tag of the adorner decorator around a detail editor (an embedded dialog is placed over
+    /// the outermost one).
+    /// </summary>
+    internal static class ERPControlExtension
+    {
+        public const string DetailEditorControlTag = "DetailEditor";
+    }
+
+    /// <summary>
+    /// The handle name of the plug-in's own links (ERPLinkHandler takes "erp").
+    /// </summary>
+    internal static class PluginAddon
+    {
+        public const string LinkNameInternal = "erp";
+    }
+
+    /// <summary>
+    /// Parameters of root actions: a button action with TriggerImport runs for each record an XML
+    /// import creates.
+    /// </summary>
+    internal static class ActionParameter
+    {
+        public const string TriggerImport = "TriggerImport";
+    }
+
+    /// <summary>
     /// The record id column of a list screen's rows.
     /// </summary>
     internal static class IdColumn
     {
         public const string ColName = "Id";
+    }
+
+    /// <summary>
+    /// Keys of a dialog field's configuration (as the server resolves it) that the record dialog
+    /// copies into the field's FieldConfig under the same names.
+    /// </summary>
+    internal static class PropertyConstants
+    {
+        public const string cMin = "MinValue";
+        public const string cMax = "MaxValue";
+        public const string cMaskType = "MaskType";
+        public const string cInputValidation = "RegEx";
+        public const string cMaskShowPlaceHolders = "MaskShowPlaceHolders";
+        public const string cNumLines = "NumLines";
+        public const string cMultiEnumItemList = "MultiEnumItemList";
+    }
+
+    /// <summary>
+    /// Keys of a view column's configuration (as the server resolves it).
+    /// </summary>
+    internal static class ERPConfigKeys
+    {
+        public const string DateType = "ExpressionDateType";
+        public const string DecimalFormat = "DecimalFormat";
+    }
+
+    /// <summary>
+    /// Placeholders in a document field's file name template (resolved by the server) that stand
+    /// for the name and the extension of the file being stored.
+    /// </summary>
+    internal static class ERPDataHelperBase
+    {
+        public const string ATTACHMENT_NAME_PLACEHOLDER = "{FILENAME}";
+        public const string ATTACHMENT_EXT_PLACEHOLDER = "{EXTENSION}";
+    }
+
+    /// <summary>
+    /// Keys a record's script wrapper reads: the row id of a referenced record and the reference
+    /// field's configuration keys that map view columns to entity fields.
+    /// </summary>
+    internal static class CKJSModelContext
+    {
+        public const string pEntityId = Constants.Id;
+        public const string pEntityField = "EntityField";
+        public const string pPropertyCanBeExtendable = "PropertyCanBeExtendable";
+    }
+
+    /// <summary>
+    /// Names of the plug-in's icons (looked up in the icon registry; the images themselves are not
+    /// part of the plug-in's sources).
+    /// </summary>
+    internal static class ApplicationImageNames
+    {
+        public const string Folder_16x16 = "Folder_16x16";
+        public const string ChooseFolder_16x16 = "ChooseFolder_16x16";
+        public const string Check_16x16 = "Check_16x16";
+        public const string IntValue_16x16 = "IntValue_16x16";
+        public const string FloatValue_16x16 = "FloatValue_16x16";
+        public const string CalendarNoborders_16x16 = "CalendarNoborders_16x16";
+        public const string Timespan_16x16 = "Timespan_16x16";
+        public const string Calendar_16x16 = "Calendar_16x16";
+        public const string POP3_16x16 = "POP3_16x16";
+    }
+
+    internal static class MelnoTecIcons
+    {
+        public const string TableView_16x16 = "TableView_16x16";
+        public const string TableGroup_16x16 = "TableGroup_16x16";
+    }
+
+    internal static class IconNames
+    {
+        public const string Suffix_ReadOnly = "_readonly";
+        public const string TablePackage = "TablePackage";
+        public const string TablePackageReadOnly = TablePackage + Suffix_ReadOnly;
+        public const string TablePackages = "TablePackages";
+        public const string AddPackage = "AddPackage";
+        public const string CopyPackage = "CopyPackage";
+    }
+
+    internal static class KnownIconNames
+    {
+        public const string Folder = "Folder";
     }
 }

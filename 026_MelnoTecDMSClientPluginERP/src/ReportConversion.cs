@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Art = MelnoTec.DMS.ClientPlugin.ERP.ReportArgs;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP
 {

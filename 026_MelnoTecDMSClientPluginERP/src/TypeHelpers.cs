@@ -5,6 +5,7 @@ using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP;
 using MelnoTec.ERP.Connection;
 using Newtonsoft.Json.Linq;
+using DataImportType = MelnoTec.ERP.DataImportType;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP;
 
@@ -49,7 +50,6 @@ internal static class TypeHelpers
 			ERPDataType.Expression => "MgmtFieldDataType.ExpressionType".tr(), 
 			ERPDataType.Int => "MgmtFieldDataType.IntegerType".tr(), 
 			ERPDataType.String => "MgmtFieldDataType.TextType".tr(), 
-			ERPDataType.TextLine => "ERPFieldColumn.TextLine".tr(), 
 			ERPDataType.RefCol => "MgmtFieldDataType.ReferenceType".tr(), 
 			ERPDataType.ExtensionManaged => "MgmtFieldDataType.ExternalReferenceType".tr(), 
 			ERPDataType.MailDocument => "MgmtFieldDataType.MailDocumentType".tr(), 

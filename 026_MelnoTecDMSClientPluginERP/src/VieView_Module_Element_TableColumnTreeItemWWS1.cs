@@ -182,7 +182,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 if (this.IsSystemGroup)
                 {
-                    return ERPPlugin.Properties.Resources.SystemFields;
+                    return Properties.Resources.SystemFields;
                 }
 
                 return this.Column.DisplayName;

@@ -25,14 +25,14 @@ internal class ViewActionConfig
 	/// <summary>
 	/// exportType may be omitted and then stays null.
 	/// </summary>
-	public ViewActionConfig(string actionName, string displayName, string permissionName, ERPActionType actionType, string contextMenuDiaplayName, string iconName, string exportType = null)
+	public ViewActionConfig(string actionName, string displayName, string permissionName, ERPActionType actionType, string contextMenuDisplayName, string iconName, string exportType = null)
 	{
 		ActionName = actionName;
 		DisplayName = displayName;
 		PermissionName = permissionName;
 		ExportType = exportType;
 		ActionType = actionType;
-		ContextMenuDisplayName = contextMenuDiaplayName;
+		ContextMenuDisplayName = contextMenuDisplayName;
 		IconName = iconName;
 	}
 }

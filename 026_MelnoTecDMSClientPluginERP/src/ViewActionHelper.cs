@@ -301,7 +301,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		{
 			return actions.GetDefaultWithType(addon, VIEW_ACTION);
 		}
-		public static ERPViewAction GetDefaultEntityAction(this ERPViewActions actions, ConnectionAddon addon, object entity, bool isDashboard)
+		public static ERPViewAction GetDefaultEntityAction(this ERPViewActions actions, ConnectionAddon addon, object entity, bool isDashboard = false)
 		{
 			if (isDashboard)
 				return GetEditDashboardAction();

@@ -125,7 +125,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         ExpressionDataType = ExprDataType, ExpressionDateType = DateType, ExpressionDisplayType = DisplayType,
         Option = 17, Category = 18, MASK = 19, JSON = 20, DMS_DIRECTORY = 21, LargeText = 22, DMSRootPath = 23,
         Script = 24, Enum = 25, Array = 26, Overview = 27, EntityFieldReadFormula = 28, ExpressionMask = 29,
-        ExpressionValue = 30, ENUM = 31, Group = 32, Code = 33, Time = 34, Options = 35,
+        ExpressionValue = 30, ENUM = 31, Group = 32, Code = 33, Time = 34, Options = 35, Struct = Group,
     }
 
     /// <summary>

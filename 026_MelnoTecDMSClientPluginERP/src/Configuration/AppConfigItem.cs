@@ -114,7 +114,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             {
                 // Editing locks on the configuration id through the supplied acquire and release
                 // actions.
-                var ctrl = new ERP.Configuration.EditApplicationConfigControlWrapper(_cache, cfg) { LockId = cfg.ConfigurationId, AcquireLockCommand = _acquireLock, ReleaseLockCommand = _releaseLock };
+                var ctrl = new ERP.EditApplicationConfigControlWrapper(_cache, cfg) { LockId = cfg.ConfigurationId, AcquireLockCommand = _acquireLock, ReleaseLockCommand = _releaseLock };
                 ctrl.AdditionalContextMenuItems = _additionalContextMenuItems;
                 this.ControlWrapper = ctrl;
             }

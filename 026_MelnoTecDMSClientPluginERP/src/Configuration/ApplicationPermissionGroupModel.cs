@@ -479,7 +479,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             var wnd = new EntityPickerWindow();
             // The picker is limited to the scope named "Group_" plus the application id and allows
             // several objects at once.
-            var m = new Models.EntityPickerModelEx(Parent.Cache.Addon, new[] { "Group_" + Parent.Application.Id.ToString() })
+            var m = new ERP.EntityPickerModelEx(Parent.Cache.Addon, new[] { "Group_" + Parent.Application.Id.ToString() })
             {
                 MultiSelection = true
             };

@@ -22,6 +22,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
         /// </summary>
         private readonly ApplicationPermissionsModel m_parentItem;
 
+        public LinkedPermissionGroupList(ApplicationPermissionsModel parentItem)
+            : base(group => new ApplicationPermissionGroupModel(parentItem, group))
+        {
+            m_parentItem = parentItem;
+        }
+
         /// <summary>
         /// Gets the collection to dispaly in the user interface
         /// </summary>

@@ -1064,12 +1064,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
 
             public void RegisterReloadReceiver(DialogLayoutControl reloadReceiver) {
                 if(reloadReceiver != null)
-                    WeakEventManager<DialogLayoutControl, DialogReloadedEventArgs>.AddHandler(reloadReceiver, nameof(DialogLayoutControl.Reloaded), ReloadFinished);
+                    WeakEventManager<DialogLayoutControl, DialogReloadedEventArgs>.AddHandler(reloadReceiver, nameof(DialogLayoutControl.DialogReloaded), ReloadFinished);
             }
 
             public void UnregisterReloadReceiver(DialogLayoutControl reloadReceiver) {
                 if(reloadReceiver != null)
-                    WeakEventManager<DialogLayoutControl, DialogReloadedEventArgs>.RemoveHandler(reloadReceiver, nameof(DialogLayoutControl.Reloaded), ReloadFinished);
+                    WeakEventManager<DialogLayoutControl, DialogReloadedEventArgs>.RemoveHandler(reloadReceiver, nameof(DialogLayoutControl.DialogReloaded), ReloadFinished);
             }
 
             private void ReloadFinished(object sender, DialogReloadedEventArgs e) {

@@ -398,6 +398,28 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             return this.EvaluateAction<bool>(action, direct);
         }
 
+        /// <summary>
+        /// Queues a script action on the script thread: the function the text names (with direct,
+        /// the text is the body of the function), called with the arguments. Without a script, or
+        /// when the function gives nothing or a value of another type, the result is default(T).
+        /// </summary>
+        public Task<T> EvaluateAction<T>(string action, bool direct = false, params object[] args)
+        {
+            return this.EvaluateAction<T>(action, null, direct, args);
+        }
+
+        /// <summary>
+        /// The same with the script function to call given; the text then only names the action.
+        /// </summary>
+        public Task<T> EvaluateAction<T>(string action, object function, bool direct, params object[] args)
+        {
+            var context = this.m_scriptContext;
+            if (context == null || (function == null && string.IsNullOrEmpty(action)))
+                return Task.FromResult(default(T));
+            return this.QueueActionTask<T>(() => function ?? (direct ? context.Evaluate("(function() {\n" + action + "\n})") : context.GetActionByName(action)),
+                default(T), args ?? new object[0]);
+        }
+
         private StackTrace GetStackTrace(Thread thread)
         {
             StackTrace stackTrace = null;

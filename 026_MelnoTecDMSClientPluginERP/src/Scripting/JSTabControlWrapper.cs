@@ -10,6 +10,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 	[NoDefaultScriptAccess]
 	public class JSTabControlWrapper : JSSimpleControlWrapper
 	{
+		internal JSTabControlWrapper(IDialogModel model, LayoutTabControl tabControl)
+			: base(model, "tabcontrol")
+		{
+			Tabs = new PropertyBag();
+			foreach (var tab in tabControl.Tabs)
+				AddTab(model, tab);
+		}
+
 		[ScriptMember("tabs")]
 		public PropertyBag Tabs { get; }
 

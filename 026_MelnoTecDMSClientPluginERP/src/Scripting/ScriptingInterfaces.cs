@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 {
@@ -9,9 +11,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
     internal interface IDocumentValueModel
     {
         string Value { get; }
-        bool CreateFile { get; }
-        bool UpdateFile { get; }
-        bool CreateVersion { get; }
+        bool CreateFile { get; set; }
+        bool UpdateFile { get; set; }
+        bool CreateVersion { get; set; }
         bool HasCheckout { get; }
         ICommand ResetCommand { get; }
         ICommand ScriptOpenFileCommand { get; }
@@ -47,13 +49,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
     /// </summary>
     internal interface IJSControlWrapper
     {
+        Func<Dispatcher> GetDispatcher { get; set; }
+        void Reload();
+        void Reset();
     }
 
     /// <summary>
     /// An object whose value scripts read and write as a whole.
     /// </summary>
-    internal interface IPropertyBagObject
+    public interface IPropertyBagObject
     {
-        object Value { get; }
+        object Value { get; set; }
     }
 }

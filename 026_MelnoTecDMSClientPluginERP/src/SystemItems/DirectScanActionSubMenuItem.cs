@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.ERP.Scan_Import;
 using MelnoTec.ERP.Connection;
@@ -30,7 +31,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 				IParentWindow parentWindow = Helper.MelveVo.GetAppWindow();
 				if (parentWindow != null)
 				{
-					parentWindow.ShowMessage(ex.Message, "_(Error)".tr());
+					parentWindow.ShowMessage(ex.Message, "_(Error)".tr(), MessageBoxButton.OK, MessageBoxImage.Error);
 				}
 				else
 				{

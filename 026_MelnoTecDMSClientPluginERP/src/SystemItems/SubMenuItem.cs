@@ -9,7 +9,6 @@ using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models;
 using MelnoTec.DMS.ClientPlugin.ERP.Pivot.Views;
 using MelnoTec.ERP.Connection;
-using MelnoTec.SME.SharedTypes.Connect;
 using MelnoTec.SME.SharedTypes.Menu;
 using DevExpress.Mvvm;
 using System;
@@ -186,7 +185,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       if (!string.IsNullOrEmpty(str2))
       {
         str1 = str2;
-        str1 = str1 + "_" + Tk.Name;
+        str1 = str1 + "_" + this.Name;
         if (this.AppId.HasValue)
         {
           str1 = str1 + "_App_" + this.AppId.ToString();

@@ -11,6 +11,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 
     internal class ViewGroupItem : TableViewItem
     {
+        /// <summary>
+        /// Prefix of the keys the child groups are kept under.
+        /// </summary>
+        private const string IDPrefix = "ViewGroup:";
+
         private ERPViewGroup viewGroup;
         private ObservableCollection<ISystemItem> childItems;
         private LinkedCollectionSystemItem<ERPViewGroup, ViewGroupItem> viewGroupItems;

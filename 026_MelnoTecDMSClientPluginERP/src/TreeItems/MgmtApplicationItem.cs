@@ -30,7 +30,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 		MgmtEditAppModel _editModel;
 
 		public MgmtApplicationItem(MgmtApplication application, AppManagementModel model, MgmtRoot parent)
-			: base(parent: parent, id: application.Id.ToString(), name: application.DisplayName, internalName: application.Id.ToString())
+			: base(parent: parent, id: application.Id.ToString(), name: application.DisplayName, itemId: application.Id.ToString())
 		{
 			this._parent = parent;
 			this._application = application;

@@ -285,7 +285,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                         // used for selection afterwards.
                         Task task = Task.Run(async () =>
                         {
-                            ERPItemHelper.Clone<MgmtDialog>(this.Dialog, newClone, this.model.ElementCache.Addon.ERPConnection);
+                            ERPItemHelper.Clone(this.Dialog, newClone, this.model.ElementCache.Addon.ERPConnection);
                             newClone = await this.model.ElementCache.SaveDialog(newClone, new WaitWindowProgressModel(status, this.model.HelperService));
                         });
                         // Returns once the task is done; failures surface into the catch below.

@@ -413,8 +413,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                             // Handlers are attached weakly, so the view model does not keep a
                             // discarded control alive; DisposeEditControl removes them in reverse
                             // order.
-                            WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.AddHandler(_EditViewModel, nameof(_EditViewModel.ViewConfigurationChanged), control.GetGridConfiguration);
-                            WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.AddHandler(_EditViewModel, nameof(_EditViewModel.ViewConfigurationReset), control.RestoreViewConfiguration);
+                            WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.AddHandler(_EditViewModel, nameof(_EditViewModel.GetGridConfiguration), control.GetGridConfiguration);
+                            WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.AddHandler(_EditViewModel, nameof(_EditViewModel.RestoreViewConfiguration), control.RestoreViewConfiguration);
                             WeakEventManager<MgmtEditViewModel, EventArgs>.AddHandler(_EditViewModel, nameof(_EditViewModel.ResetColumnList), control.ResetColumnList);
                             control.DataContext = _EditViewModel;
                             _EditViewModel.PushViewConfiguration();
@@ -441,8 +441,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                 if (_EditViewModel != null)
                 {
                     WeakEventManager<MgmtEditViewModel, EventArgs>.RemoveHandler(_EditViewModel, nameof(_EditViewModel.ResetColumnList), control.ResetColumnList);
-                    WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.RemoveHandler(_EditViewModel, nameof(_EditViewModel.ViewConfigurationReset), control.RestoreViewConfiguration);
-                    WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.RemoveHandler(_EditViewModel, nameof(_EditViewModel.ViewConfigurationChanged), control.GetGridConfiguration);
+                    WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.RemoveHandler(_EditViewModel, nameof(_EditViewModel.RestoreViewConfiguration), control.RestoreViewConfiguration);
+                    WeakEventManager<MgmtEditViewModel, ViewConfigurationEventArgs>.RemoveHandler(_EditViewModel, nameof(_EditViewModel.GetGridConfiguration), control.GetGridConfiguration);
                 }
                 // Clear the grid source and data contexts so the preview grid lets go of the view
                 // data before the view model is disposed.

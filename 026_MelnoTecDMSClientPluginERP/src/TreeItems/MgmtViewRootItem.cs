@@ -168,9 +168,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 
                 SubItems =
                 [
-                    new() { Name = tr._("Create new"), IconName = Icons.View, Command = new DelegateCommand(DoCreateView) },
-                    new() { Name = tr._("Black box"), IconName = Icons.BlackBox, Command = new DelegateCommand(() => DoCreateEditViewGroup(true)), },
-                    new() { Name = tr._("Group"), IconName = Icons.Group, Command = new DelegateCommand(DoCreateLogicGroup), },
+                    new ToolbarItemModel() { Name = tr._("Create new"), IconName = Icons.View, Command = new DelegateCommand(DoCreateView) },
+                    new ToolbarItemModel() { Name = tr._("Black box"), IconName = Icons.BlackBox, Command = new DelegateCommand(() => DoCreateEditViewGroup(true)), },
+                    new ToolbarItemModel() { Name = tr._("Group"), IconName = Icons.Group, Command = new DelegateCommand(DoCreateLogicGroup), },
                 ],
             };
 

@@ -507,7 +507,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                                     // Each file gets its own model and is disposed in the finally
                                     // below. Only the entities it produced are kept in
                                     // createNewEntities.
-                                    usedModel = this.Parent.GetModel(selectFileAndCreateAction);
+                                    usedModel = this.Parent.GetModel(selectFileAndCreateAction, true, true);
                                     var docProperty = usedModel.FieldList.FirstOrDefault(a => a.FieldName == actionParams.ColumnName) as EntityDocumentPropertymodel;
                                     if (docProperty != null)
                                     {

@@ -189,7 +189,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         /// <param name="fieldConfig"></param>
         public static void AssignFieldConfig(IEntityPropertyFieldInfo fi, Dictionary<string, string>? fieldConfig)
         {
-            var fc = fi.FieldConfig;
+            IDictionary<string, object> fc = fi.FieldConfig;
             // With a null config nothing is written, and fi.FieldConfig stays as it was.
             if (fieldConfig != null)
             {

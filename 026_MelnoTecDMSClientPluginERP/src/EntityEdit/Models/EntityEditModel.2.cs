@@ -99,22 +99,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 {
                     try
                     {
-                        // This needs at least one entity; only the first entity's key is sent.
-                        erpEntities = await ERPConnection.ERPHelper.PerformOCR(fieldName, Entities[0].Key, canUpdate, false);
+                        // This needs at least one entity; only the first entity is sent.
+                        erpEntities = await Addon.ERPConnection.ProcessOCR(m_refPath, new[] { Entities[0] }, fieldName);
                     }
-                    catch (ERPConnectionException ex)
+                    catch (ERPException)
                     {
-                        switch (ex.ErrorType)
-                        {
-                            case ERPConnectionException.ERPErrorType.OCRError_NoResult:
-                                break;
-                            case ERPConnectionException.ERPErrorType.OCRError_TooManyResults:
-                                break;
-                            case ERPConnectionException.ERPErrorType.OCRError_OcrNotPossible:
-                                break;
-                            default:
-                                break;
-                        }
+                        // An OCR the server could not perform (no result, several results, not
+                        // possible) leaves the dialog as it is.
                     }
                 });
 
@@ -148,7 +139,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         /// because it needs exactly one entity. m_entitesChanged is set only when SetValue reports
         /// a real change.
         /// </summary>
-        public ERPEntity[] Entities { get => GetValue<ERPEntity[]>(); private set { if (SetValue(value)) { EntityArchived = Entities.Any(e => e.LockInfo.Any((l) => l.Type == LockType.Archival)); IsReadOnlyEntity = !Entities.Any(); m_entitesChanged = true; } } }
+        public ERPEntity[] Entities { get => GetValue<ERPEntity[]>(); private set { if (SetValue(value)) { EntityArchived = Entities.Any(e => e.State == EntityState.Archived); IsReadOnlyEntity = !Entities.Any(); m_entitesChanged = true; } } }
         public string CreatedText { get => GetValue<string>(); private set => SetValue(value); }
         public string CreatedByText { get => GetValue<string>(); private set => SetValue(value); }
         public string ModifiedText { get => GetValue<string>(); private set => SetValue(value); }
@@ -489,6 +480,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
         public IPreviewController PreviewController { get => GetValue<IPreviewController>(); private set => SetValue(value); }
 
+        /// <summary>
+        /// The preview of the dialog this one is nested in (its own for the outermost dialog).
+        /// </summary>
+        private IPreviewController MainPreviewController => ParentModel?.MainPreviewController ?? PreviewController;
+
         public void OnPropertyChanged(EntityPropertyModelBase property, bool noSwitch, int milliseconds = 1000)
         {
             // Updates are skipped while m_noUpdatePreview is set. A property with no preview model
@@ -503,7 +499,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         // The non-short-circuit OR gives the same result as || for these two
                         // bools.
                         bool shouldNotSwitch = m_noSwitchPreview | noSwitch;
-                        PreviewItemCollection mpr_c = MainPreviewController.SelectedItem;
+                        IPreviewItemCollection mpr_c = MainPreviewController.SelectedItem;
                         bool found = false;
                         foreach (var model in PreviewModels)
                         {
@@ -579,9 +575,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
             foreach (var prevModel in PreviewModels)
             {
-                // The actions are picked by matching their PropertyModel to child.Parent, and
+                // The actions are picked by matching their model to the child, and
                 // copied with ToList so the collection can be changed while iterating.
-                foreach (var action in prevModel.PreviewActions.OfType<PreviewAction>().Where(a => a.PropertyModel == child.Parent).ToList())
+                foreach (var action in prevModel.PreviewActions.OfType<PreviewAction>().Where(a => a.Model == child).ToList())
                 {
                     prevModel.PreviewActions.Remove(action);
                 }

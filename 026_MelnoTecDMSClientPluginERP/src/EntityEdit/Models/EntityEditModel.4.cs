@@ -39,11 +39,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         return tr._("The Archived Entity is currently locked by yourself.");
                     }
-                    else if (this.Entities.Any(a => a.IsEntityLocked))
+                    else if (this.Entities.Any(a => !string.IsNullOrEmpty(a.LockedBy)))
                     {
                         // Only the entities that carry a lock are listed, so with three entities
                         // of which two are locked the message names just those two lock holders.
-                        var users = this.Entities.Where(a => a.IsEntityLocked).Select(a => a.EntityLockedBy);
+                        var users = this.Entities.Where(a => !string.IsNullOrEmpty(a.LockedBy)).Select(a => a.LockedBy);
                         return "The Archived Entity is currently locked by user(s) " + String.Join(", ", users);
                     }
                     else if (this.Entities.Any(a=> a.ExpirationDate.HasValue))
@@ -184,7 +184,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             // The fallback layout is used only when no layout is configured or parsing returned
             // null. It lists the server-visible fields and accounts for folder fields.
             if (layout == null)
-                layout = DialogLayoutManagement.CreateFallbackLayout(this.FieldList.Where(a => a.IsVisibleServer).Select(a => a.FieldName), this.FieldList.Any(a => a.IsFolder));
+                layout = DialogLayoutManagement.CreateFallbackLayout(this.FieldList.Where(a => a.IsVisibleServer).Select(a => a.FieldName), this.FieldList.Any(a => a is EntityExtReferencePropertyModel));
 
             try
             {
@@ -330,10 +330,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 Helper.Checkpoint(null, "ERP", 2147, "UpdateFields()");
                 // The action container cache is reset so that values are read again for the
                 // current entities.
-                if (this.EntityContainer is Models.ActionEntityContainer)
-                    (this.EntityContainer as Models.ActionEntityContainer).ResetCache();
+                if (this.EntityContainer is ERP.Models.ActionEntityContainer)
+                    (this.EntityContainer as ERP.Models.ActionEntityContainer).ResetCache();
 
-                foreach (Models.PreviewModelBase doc in this.PreviewModels)
+                foreach (ERP.Models.PreviewModelBase doc in this.PreviewModels)
                 {
                     doc.DropSelections();
                 }
@@ -430,7 +430,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     InitPreview(true);
 
                 // The document lock state is set after the script context is initialized.
-                this.NoDocumentLock = this.FieldList.OfType<EntityDocumentPropertymodel>().Any(a => a.IsLockedByOther);
+                this.NoDocumentLock = this.FieldList.OfType<EntityDocumentPropertymodel>().Any(a => a.IsLocked);
                 this.CreatedByText = this.GetCommonString(this.Entities, a => a.CreatedByDisplay, tr._("Unknown"));
                 this.CreatedOnBehalfText = this.GetCommonString(this.Entities, a => a.CreatedOnBehalfOfDisplay, tr._("Unknown"));
                 this.CreatedText = GetCommonDate(this.Entities.Where(a => a.Created.HasValue), a => a.Created.Value);

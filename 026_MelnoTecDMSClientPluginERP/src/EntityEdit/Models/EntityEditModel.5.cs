@@ -221,18 +221,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models {
             try {
                 // Reading the container's profiles may throw. A failure leaves profiles null, and
                 // every later flag then falls back to false.
-                profiles = this.EntityContainer?.ScanProfiles?.Where(p => p.IsActive)?.ToArray();
+                profiles = this.EntityContainer?.ScanProfiles?.Where(p => p.IsDirectProfile)?.ToArray();
             } catch (Exception ex) {
                 Logging.WriteException(ex);
             }
-            // A profile counts only if at least one active config path resolves against some field
-            // value of this dialog.
+            // A profile counts only if at least one active config goes into a field of this
+            // dialog.
             ERPScanProfile[] serverProfiles = checkServerPermits
-                ? profiles?.Where(p => p.Configs.Any(c => c.IsActive && this.FieldList.Any(f => c.Path.Lookup(this.Connection, f.Value, true) != null)))
+                ? profiles?.Where(p => p.Configs.Any(c => c.IsActive && this.Fields.ContainsKey(c.Field.FieldName)))
                           ?.ToArray()
                 : null;
             ERPScanProfile[] editFilteredProfiles = profiles
-                ?.Where(p => p.Configs.Any(c => c.IsActive && this.FieldList.Any(f => c.Path.Lookup(this.Connection, f.Value, true) != null))).ToArray();
+                ?.Where(p => p.Configs.Any(c => c.IsActive && this.Fields.ContainsKey(c.Field.FieldName))).ToArray();
 
             try {
                 // Create profiles are those with AddToExistingEntry false. Add profiles, below,
@@ -464,7 +464,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models {
                     // storedEntities is written by that task and read only after WaitWindow.Show
                     // returns.
                     var task = Task.Run(() => {
-                        storedEntities = this.EntityContainer.SaveEntities(this.m_refPath, entities, false);
+                        storedEntities = this.EntityContainer.SaveEntities(this.m_refPath, entities, null);
                     });
                     WaitWindow.Show(status, task, this.HelperService);
 

@@ -25,6 +25,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
     using Connection = MelnoTec.DMS.App.Connect.Connection;
     internal partial class EntityEditModel : ViewModelBase, IDialogModel, IDisposable
     {
+        private const string ComponentName = "ERP";
+
         public bool? DialogResult
         {
             get
@@ -105,17 +107,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
         private async Task<ERPEntity?> GetEntity(int? id)
         {
-            Connection ddmsConnection = (Connection)Addon.Connection;
-
-            ERPDataRequest request = new ERPDataRequest(m_refPath);
-
-            request.OrderList.AddOrdering(m_keyField);
             // Exactly one record is requested by key; if the key matches nothing, FirstOrDefault
             // yields null.
-            request.FilterList.Add(new ERPDataFilter(m_keyField, ERPDataFilterComparer.EqualValue, id.ToString()));
-            await ddmsConnection.GetObjectStream(out Stream stream, request);
-            using XMLReader xmlReader = new XMLReader(stream);
-            return ERPXMLReader.ParseList(xmlReader).FirstOrDefault();
+            return (await Task.Run(() => Addon.ERPConnection.GetEntities(m_refPath, id.Value))).FirstOrDefault();
         }
 
         private async void Move(bool foreward)
@@ -241,7 +235,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
             else if (afterSave || !IsCreate)
             {
-                int[] lockIds = (from p in entities select p.Reference).ToArray();
+                int[] lockIds = (from p in entities select p.Id).ToArray();
                 // An existing lock is reused and m_createdLock stays null, so ReleaseEntityLock
                 // never frees a lock this model did not take.
                 if (!EntityLockDict.HasLock(refPath, lockIds))

@@ -17,8 +17,6 @@ using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using MelnoTec.SME.SharedTypes;
-using MelnoTec.SME.SharedTypes.DMS;
-using MelnoTec.SME.SharedTypes.DMS.Info;
 using DevExpress.Mvvm;
 using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
 
@@ -171,7 +169,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             {
                 // New entities get negative ids below the smallest existing id. Example: ids 5 and
                 // -3 give Math.Min(-1, -4) = -4, so the next new id is -4.
-                m_nextNewId = Math.Min(m_nextNewId, entities.Min(e => e.EntityId) - 1);
+                m_nextNewId = Math.Min(m_nextNewId, entities.Min(e => e.Id) - 1);
             }
 
             this.Addon = addon;
@@ -265,7 +263,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 // read-only state see the lock result.
                 this.AcquireEntityLock(false);
 
-                this.FolderPreviewAction = new MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models.FolderPreviewAction(
+                this.FolderPreviewAction = new MelnoTec.DMS.ClientPlugin.ERP.FolderPreviewAction(
                        MelnoTec.Common.tr._("Datei öffnen"),
                        null,
                        param =>
@@ -404,7 +402,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                             "far|arrow-left", this.m_prevAction, this.MoveBackward, this.CanMoveBackward));
                         this.m_buttons.Add(this.GetFAButton(this.m_nextAction.DisplayName ?? MelnoTec.Common.tr._("Vor"),
                             "far|arrow-right", this.m_nextAction, this.MoveForeward, this.CanMoveForeward));
-                        this.m_buttons.Add(new MelnoTec.Common.WPF.Toolbar.BarButtonSeparator());
+                        this.m_buttons.Add(new BarButtonSeparator());
                         this.m_buttons.Add(this.GetFAButton(this.m_newAction.DisplayName ?? MelnoTec.Common.tr._("Neu"),
                             "far|plus-circle", this.m_newAction, this.DoCreate, this.CanCreate));
                         this.m_buttons.Add(this.GetFAButton(this.m_saveAction.DisplayName ?? MelnoTec.Common.tr._("Speichern"),
@@ -424,7 +422,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
                         // Custom actions come from the dialog configuration and run through the
                         // same canExecute check as the built-in buttons.
-                        foreach (var action in MelnoTec.ERP.Connection.Helper.DialogActionHelper.GetAdditionalActions(DialogConfig.Actions))
+                        foreach (var action in DialogActionHelper.GetAdditionalActions(DialogConfig.Actions))
                         {
                             this.m_buttons.Add(this.GetActionButton(action, this.DoExecuteAction, this.CanExecuteAction));
                         }
@@ -495,7 +493,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         {
             // A model matches when the source id is the same and any of its entities has one of
             // the given ids. Otherwise the check walks up the parent chain, and false at the root.
-            if (sourceId == m_sourceId && this.Entities.Any(e => ids.Contains(e.EntityId)))
+            if (sourceId == m_sourceId && this.Entities.Any(e => ids.Contains(e.Id)))
             {
                 return true;
             }
@@ -692,13 +690,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
         }
 
+        /// <summary>
+        /// true when the dialog was opened to show the records only (read-only).
+        /// </summary>
+        public bool DisplayOnly => this.m_readonly;
+
         public MelnoTec.ERP.Connection.ERPScanProfile[] ScanProfiles
         {
             get
             {
                 // Only profiles flagged for the dialog are listed. A missing container or missing
                 // profiles give an empty array, not null.
-                return this.EntityContainer?.ScanProfiles?.Where(e => e.DialogShow)?.ToArray() ?? new ERPScanProfile[0];
+                return this.EntityContainer?.ScanProfiles?.Where(e => e.IsDirectProfile)?.ToArray() ?? new ERPScanProfile[0];
             }
         }
        

@@ -53,7 +53,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             // Subscribed here and removed in Dispose. Without that removal the connection would
             // keep this model alive and keep calling into it.
-            EntityPropertyList.AddHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.Notification), ERPConnectionNotification);
+            EntityPropertyList.AddHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.Notifications), ERPConnectionNotification);
 
             TagTable = field.Config.GetStringValue("TagTable");
             // Tag mode needs both the flag and a tag table. Inline mode is ruled out when direct
@@ -185,7 +185,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             if (disposing)
             {
-                EntityPropertyList.RemoveHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.Notification), ERPConnectionNotification);
+                EntityPropertyList.RemoveHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.Notifications), ERPConnectionNotification);
 
                 // A failing tag model must not stop the lock release that follows, so its errors
                 // are swallowed.
@@ -811,7 +811,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
                         if (Parent.Model.EmbeddedDialog != null
                         ? ((IParentWindow)Parent.Model.HelperService).HostDialog(entityDlg).GetValueOrDefault()
-                            : entityDlg.ShowDialogExt(Parent.Model.HelperService?.CurrentWindow).GetValueOrDefault())
+                            : WPFExtensions.ShowDialog(entityDlg, Parent.Model.HelperService?.CurrentWindow).GetValueOrDefault())
                         {
                             var selectedIds = sm.SelectedIds;
                             List<int> new_ent_lst = new List<int>();

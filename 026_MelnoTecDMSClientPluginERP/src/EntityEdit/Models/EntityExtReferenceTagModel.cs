@@ -301,7 +301,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             if (IsDisposed)
                 return;
 
-            if (e.PropertyName == nameof(this.m_parent.Value))
+            if (e.PropertyName == nameof(this.m_parent.IsEditable))
             {
                 PerformExclusive(() => UpdatePermissions());
             }
@@ -329,7 +329,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
                 // Both models are disposed at the end of the try block, on success and on failure
                 // alike.
-                using var tagCreationModel = this.m_parent.GetModel(this.m_parent.ViewActions.GetDefaultCreateAction(this.m_parent.Parent.Addon), isNew: true, trackChanges: false);
+                using var tagCreationModel = this.m_parent.GetModel(this.m_parent.ViewActions.GetDefaultCreateAction(this.m_parent.Parent.Addon), isCreate: true, noAsyncLoad: true);
                 using var tagModel = tagCreationModel?.FieldList?.Where(f => f.DataType == ERPDataType.Reference && f.FieldName.Equals(this.TagTableName)).FirstOrDefault() as EntityReferencePropertyModel;
 
                 int tagViewId = tagModel.ViewActions.ViewRef;
@@ -417,14 +417,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
             }
 
-            EntityPropertyList.AddHandler(this.m_parent.Parent.Addon.ERPConnection, nameof(this.m_parent.Parent.Addon.ERPConnection.Notification), new EventHandler<NotificationEventArgs>(ERPConnectionNotification));
+            EntityPropertyList.AddHandler(this.m_parent.Parent.Addon.ERPConnection, nameof(this.m_parent.Parent.Addon.ERPConnection.Notifications), new EventHandler<NotificationEventArgs>(ERPConnectionNotification));
             this.m_tagViewId = viewId;
             this.m_notificationFlag = this.m_parent.Parent.Addon.ERPConnection.RequestViewNotifications(new int[] { viewId });
         }
 
         private void StopTagTableListen()
         {
-            EntityPropertyList.RemoveHandler(this.m_parent.Parent.Addon.ERPConnection, nameof(this.m_parent.Parent.Addon.ERPConnection.Notification), new EventHandler<NotificationEventArgs>(ERPConnectionNotification));
+            EntityPropertyList.RemoveHandler(this.m_parent.Parent.Addon.ERPConnection, nameof(this.m_parent.Parent.Addon.ERPConnection.Notifications), new EventHandler<NotificationEventArgs>(ERPConnectionNotification));
             this.m_tagViewId = null;
             this.m_notificationFlag?.Dispose();
             this.m_notificationFlag = null;
@@ -899,7 +899,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 return false;
             }
 
-            using (var addModel = this.m_parent.GetModel(addAction, isNew: true, trackChanges: false))
+            using (var addModel = this.m_parent.GetModel(addAction, isCreate: true, noAsyncLoad: true))
             {
                 var refModel = addModel.FieldList?
                                         .Where(f => f.DataType == ERPDataType.Reference && this.TagTableName.Equals(f.FieldName))
@@ -1028,7 +1028,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             try
             {
-                using (var model = m_parent?.GetModel(this.m_parent.ViewActions.GetDefaultCreateAction(this.m_parent.Parent.Addon), isNew: true, trackChanges: true))
+                using (var model = m_parent?.GetModel(this.m_parent.ViewActions.GetDefaultCreateAction(this.m_parent.Parent.Addon), isCreate: true, noAsyncLoad: true))
                 using (var refModel = model?.FieldList?.Where(f => f.DataType == ERPDataType.Reference && TagTableName.Equals(f.FieldName))
                                 .FirstOrDefault() as EntityReferencePropertyModel)
                 {
@@ -1048,7 +1048,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         return false;
                     }
 
-                    using (var refModelAdd = refModel.GetModel(addAction, isNew: true, trackChanges: !(refModel.IsLocalMode)))
+                    using (var refModelAdd = refModel.GetModel(addAction, isCreate: true, noAsyncLoad: true))
                     using (var nameRef = refModelAdd.FieldList.Where(f => TagFieldName.Equals(f.FieldName)).FirstOrDefault())
                     {
                         if (nameRef is PrimitiveProperty<ERPEntityStringProperty, string> stringRef)

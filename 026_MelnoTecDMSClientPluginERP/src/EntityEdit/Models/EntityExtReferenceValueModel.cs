@@ -180,9 +180,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         action = () => Parent.Model.EntityLockDict.ReleaseLock(entityRef, refList.ToArray());
                     }
 
-                    // Legacy mode is used here so the entities are loaded through the
-                    // remove-reference action before their reference is changed.
-                    var container = new EntityReferencePropertyEntityContainer(this, null, null, legacyMOde: true);
+                    // Only the reference state of cached entries changes here; the entities are
+                    // loaded through the remove-reference action before their reference is changed.
+                    var container = new EntityReferencePropertyEntityContainer(this, null, null, changeRefStateOnly: true);
                     var entities = container.GetEntites(ViewActionHelper.GetRemoveReferenceAction(ViewActions), refList.ToArray());
                     foreach (var entity in entities)
                     {
@@ -302,8 +302,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         action = () => Parent.Model.EntityLockDict.ReleaseLock(entityRef, refList.ToArray());
                     }
-                    // Unlike the unlink path, legacy mode is off because no entities are fetched.
-                    var container = new EntityReferencePropertyEntityContainer(this, null, null, legacyMOde: false);
+                    // Unlike the unlink path, the whole entries are cached because no entities are fetched.
+                    var container = new EntityReferencePropertyEntityContainer(this, null, null, changeRefStateOnly: false);
                     // Deleting needs only the Id, a Deleted state and the action ref, so no entity
                     // is loaded from the server first.
                     var entities = refList.Select(a => new ERPEntity()

@@ -8,6 +8,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 internal interface IEntityPropertyFieldInfo
 {
     public string OnChangeAction { get; set; }
+    string FieldName { get; }
+    ERPDataType DataType { get; }
+    ExpandoObject FieldConfig { get; }
 }
 /// <summary>
 /// Base class of entity edit dialog properties

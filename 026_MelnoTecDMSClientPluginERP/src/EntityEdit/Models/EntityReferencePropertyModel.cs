@@ -66,7 +66,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         {
             m_dummyChangesContainer = new EntityChangesContainer(null);
 
-            EntityPropertyList.AddHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.NotificationsReceived), ERPConnectionNotification);
+            EntityPropertyList.AddHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.Notifications), ERPConnectionNotification);
             UseInlineMode = false;
             Update();
         }
@@ -107,7 +107,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 {
                     LookUpService?.Destroy();
                 }
-                EntityPropertyList.RemoveHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.NotificationsReceived), ERPConnectionNotification);
+                EntityPropertyList.RemoveHandler<ERPConnection, NotificationEventArgs>(Parent.Addon.ERPConnection, nameof(ERPConnection.Notifications), ERPConnectionNotification);
                 m_viewChangeLock?.Dispose();
                 m_viewChangeLock = null;
                 m_dataSource = null;

@@ -40,7 +40,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				DoEditDialog(ViewActionHelper.GetDefaultCreateAction(ViewActions, parent.Addon), true, param);
 			}, (param) => CanEditDialog(ViewActionHelper.GetDefaultCreateAction(ViewActions, parent.Addon)));
 			m_gridModel = new EditReferenceModel(this);
-			EntityPropertyList.AddHandler(m_gridModel, nameof(ERPGridModelBase.GridSelectionChanged), gridModel_GridSelectionChanged);
+			EntityPropertyList.AddHandler<EditReferenceModel, EventArgs>(m_gridModel, nameof(ERPGridModelBase.GridSelectionChanged), gridModel_GridSelectionChanged);
 			m_gridModel.GridColumns = new ObservableCollection<IColumnInfo>(Field.ViewInfo.ViewColumns.Select((val, idx) => new ColumnInfoServerWrapper(parent.Addon, Field.ViewInfo.Configuration, val, idx)));
 			EditCommand = new DelegateCommand<object>((param) =>
 			{
@@ -711,7 +711,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 			{
 				EntityEditDialog dialog = new EntityEditDialog(m.HelperService, model);
 				model.InitPreviewController(new WpfParentWindow(dialog, false));
-				dialog.ShowDialogExt((Parent.Model.HelperService)?.CurrentWindow);
+				WPFExtensions.ShowDialog(dialog, (Parent.Model.HelperService)?.CurrentWindow);
 			}
 		}
 		internal EntityEditModel GetModelForCreatedEntities(ERPViewAction action, ERPEntity[] newEntities, object actionParam = null)
@@ -728,7 +728,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 					entityContainer = new EntityReferencePropertyEntityContainer(this, action, (ids) => this.GetAction(ViewActionHelper.GetDefaultEditAction(ViewActions, chgcont.Addon), ids));
 			}
 
-			return new EntityEditModel(chgcont.Addon, chgcont.Dispatcher, lockDictionary,  true, newEntities, entityContainer, chgcont.Model,didCancel:null,false, false, false, actionParam);
+			return new EntityEditModel(chgcont.Addon, chgcont.Dispatcher, lockDictionary,  true, newEntities, entityContainer, chgcont.Model,dialog:null,false, false, false, actionParam);
 		}
 
 		private void ShowError(string message)
@@ -746,7 +746,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				// The handler is removed before disposing so the grid no longer holds a reference
 				// to this model.
 				if (m_gridModel != null)
-					EntityPropertyList.RemoveHandler(m_gridModel, nameof(ERPGridModelBase.GridSelectionChanged), gridModel_GridSelectionChanged);
+					EntityPropertyList.RemoveHandler<EditReferenceModel, EventArgs>(m_gridModel, nameof(ERPGridModelBase.GridSelectionChanged), gridModel_GridSelectionChanged);
 				m_gridModel?.Dispose();
 				m_gridModel = null;
 			}

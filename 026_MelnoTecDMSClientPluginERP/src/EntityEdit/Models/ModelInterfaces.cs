@@ -31,7 +31,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
     internal interface IEntityContainer
     {
         bool IsChildContainer { get; }
-        ERPScanProfile ScanProfiles { get; }
+        ERPScanProfile[] ScanProfiles { get; }
         ERPTranslationInfo TranslationInfo { get; }
         bool CanCreateEntities { get; }
         bool HasPrevEntity { get; }
@@ -42,8 +42,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         string PathElement { get; }
         int? GetActionRef(ERPEntity entity);
         bool HasValidValues(EntityPropertyList fields);
-        ERPEntity SaveEntities(int refId, ERPEntity entities, MelnoTec.Common.IProgressStatus progState);
-        bool CanEditEntities(ERPEntity entities);
+        ERPEntity[] SaveEntities(int refId, ERPEntity[] entities, MelnoTec.Common.IProgressStatus progState);
+        bool CanEditEntities(ERPEntity[] entities);
         ERPEntity CreateNewEntity();
         int? GetPrevEntityId();
         int? GetNextEntityId();
@@ -79,7 +79,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         Dispatcher Dispatcher { get; }
         ConnectionAddon Addon { get; }
         ERPViewActions ViewActions { get; }
-        bool UpdatingItems { get; }
+        bool UpdatingItems { get; set; }
     }
 
     /// <summary>
@@ -92,24 +92,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         ERPViewActions ViewActions { get; }
         EditReferenceModel GridModel { get; }
         ERPTranslationInfo TranslationInfo { get; }
-        int SelectedItemIds { get; }
+        int[] SelectedItemIds { get; }
         JSModelContext ScriptContext { get; }
-        Task<bool> RefreshLocalData(int toSelect);
-        void ReloadDataSource(object toSelect);
+        Task<bool> RefreshLocalData(int[] toSelect = null);
+        void ReloadDataSource(object[] toSelect);
     }
 
-    internal interface IReferenceValueModel
+    internal interface IReferenceValueModel : IReferenceValueModelBase
     {
         ExpandoObject ValueObject { get; }
         bool SetFieldValue(string field, object value);
         void Clear();
     }
 
-    internal interface IExtReferenceValueModel
+    internal interface IExtReferenceValueModel : IReferenceValueModelBase
     {
-        ERPDialogField Field { get; }
-        ERPViewActions ViewActions { get; }
-        EntityChangesContainer ChangesContainer { get; }
         void DoDelete(ERPViewAction action, params ExpandoObject[] items);
         IEnumerable<JSEntityExpandoWrapper> GetReferencedObjects(bool legacyMode);
     }

@@ -74,4 +74,13 @@ namespace MelnoTec.SME.SharedTypes.Menu
 
         public SubMenuConfig Clone() => (SubMenuConfig)MemberwiseClone();
     }
+
+    /// <summary>
+    /// A user's own settings of the menu (stored as the user configuration of the root or of an
+    /// application): the ids of the entries marked as favourites.
+    /// </summary>
+    public class RootUserConfiguration
+    {
+        public System.Collections.Generic.List<string> Favourites { get; set; }
+    }
 }

@@ -53,7 +53,7 @@ public static class HelperServiceExt
     /// Finds all children of a given type, searching the logical tree first and the visual tree only if there are no logical children.
     /// </summary>
     /// <param name="depObj">The root of the search.</param>
-    public static IEnumerable<T> GetChildrenOfType<T>(DependencyObject depObj) where T : class
+    public static IEnumerable<T> GetChildrenOfType<T>(this DependencyObject depObj) where T : class
     {
         if (depObj != null)
         {

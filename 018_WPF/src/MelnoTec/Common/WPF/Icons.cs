@@ -110,5 +110,10 @@ namespace MelnoTec.Common.WPF
 		/// Gets customized IconInfos with alternative name.
 		/// </summary>
 		public static ReadOnlyDictionary<string, IconInfo> CustomIconsAlternativeName { get; private set; }
+
+		/// <summary>
+		/// Names of icons the ERP plug-in (026) shows by name.
+		/// </summary>
+		public const string Add = "Add", View = "View", Group = "Group", BlackBox = "BlackBox";
 	}
 }

@@ -40,7 +40,7 @@ namespace MelnoTec.Common.WPF
         /// Shows the window modally through an invisible owner form over the native handle, so a
         /// hosting form or a window of another thread is blocked while the dialog is open.
         /// </summary>
-        public static bool? HostDialog(Window wnd, IntPtr owner)
+        public static bool? HostDialog(this Window wnd, IntPtr owner)
         {
             return DialogOwnerForm.ShowModalDialog(wnd, owner);
         }
