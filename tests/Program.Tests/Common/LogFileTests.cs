@@ -21,7 +21,7 @@ namespace Program.Tests.Common
             try
             {
                 Logging.WriteInfo("first {0}; second", marker);
-                Logging.WriteError("failed " + marker);
+                Logging.WriteError("failed " + marker, new InvalidOperationException("cause " + marker));
             }
             finally
             {
@@ -39,10 +39,11 @@ namespace Program.Tests.Common
             Assert.Equal(new[] { "Date", "Time", "Machine", "User", "ProcessId", "ThreadId", "Type", "Message" }, csv.Headers);
             int message = Array.IndexOf(csv.Headers, "Message"), type = Array.IndexOf(csv.Headers, "Type");
             string[][] rows = csv.Data.Where(r => r.Length == csv.Headers.Length && r[message].Contains(marker)).ToArray();
-            Assert.Equal(2, rows.Length);
+            Assert.Equal(3, rows.Length);
             Assert.Equal("Info", rows[0][type]);
             Assert.EndsWith(";first " + marker + "; second", rows[0][message]);
             Assert.Equal("Error", rows[1][type]);
+            Assert.Contains("InvalidOperationException", rows[2][message]);
         }
 
         [Fact]

@@ -78,6 +78,15 @@ namespace MelnoTec.Common
             Write(TraceEventType.Critical, null, Format(message, args));
         }
 
+        /// <summary>
+        /// The message, then the exception as WriteException writes it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WriteError(string message, Exception ex)
+        {
+            Write(TraceEventType.Critical, null, message + Environment.NewLine + FormatException(ex) + new CallSiteInfo(new StackFrame(1, true)));
+        }
+
         public static void WriteErrorWithSource(string source, string message, params object[] args)
         {
             Write(TraceEventType.Critical, source, Format(message, args));
