@@ -550,6 +550,8 @@ namespace DevExpress.XtraRichEdit.Services
 {
     public interface ISyntaxHighlightService
     {
+        void Execute();
+        void ForceExecute();
     }
 }
 
@@ -688,6 +690,7 @@ namespace DevExpress.Xpf.RichEdit
         public event EventHandler UpdateUI;
         public DevExpress.XtraRichEdit.API.Native.DocumentPosition GetPositionFromPoint(System.Drawing.PointF point) => null;
         public event PopupMenuShowingEventHandler PopupMenuShowing;
+        public void LoadDocument(Stream stream, DevExpress.XtraRichEdit.DocumentFormat format, bool leaveOpen) { using (var reader = new StreamReader(stream, System.Text.Encoding.UTF8, true, 4096, leaveOpen)) Document.Text = reader.ReadToEnd(); }
     }
 
     public class RichEditUICommand

@@ -262,5 +262,10 @@ namespace DevExpress.XtraRichEdit.API.Native
         public CharacterProperties BeginUpdateCharacters(DocumentRange range) => DefaultCharacterProperties;
 
         public void EndUpdateCharacters(CharacterProperties properties) { }
+
+        // The plain-text model is changed in place; an update of the document needs no bracketing.
+        public void BeginUpdate() { }
+
+        public void EndUpdate() { }
     }
 }

@@ -91,6 +91,12 @@ namespace DevExpress.Mvvm.UI.Native
     {
         void Close();
         event CancelEventHandler Closing;
+        Window RealWindow { get; }
+        void Show();
+        bool Activate();
+        event EventHandler Activated;
+        event EventHandler Deactivated;
+        event EventHandler Closed;
     }
 }
 

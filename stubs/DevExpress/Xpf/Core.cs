@@ -31,7 +31,7 @@ namespace DevExpress.Xpf.Core
     {
         protected virtual void BeforeShow() { }
         protected virtual void CloseCore(UICommand command) { Close(); }
-        public ObservableCollection<UICommand> CommandsSource { get; } = new ObservableCollection<UICommand>();
+        public IEnumerable<UICommand> CommandsSource { get; set; } = new ObservableCollection<UICommand>();
         protected const string AdornerElementName = "PART_Adorner";
         protected static IEnumerable<UICommand> GenerateUICommands(MessageBoxButton dialogButtons, MessageBoxResult? defaultButton = null, MessageBoxResult? cancelButton = null) { var results = dialogButtons == MessageBoxButton.OK ? new[] { MessageBoxResult.OK } : dialogButtons == MessageBoxButton.OKCancel ? new[] { MessageBoxResult.OK, MessageBoxResult.Cancel } : dialogButtons == MessageBoxButton.YesNo ? new[] { MessageBoxResult.Yes, MessageBoxResult.No } : new[] { MessageBoxResult.Yes, MessageBoxResult.No, MessageBoxResult.Cancel }; return results.Select(r => new UICommand(r, r.ToString(), null, r == (defaultButton ?? results[0]), r == (cancelButton ?? results[results.Length - 1]))).ToList(); }
         public bool IsDialogMode { get; set; }
@@ -70,6 +70,8 @@ namespace DevExpress.Xpf.Core
     {
         public static readonly DependencyProperty HeaderLocationProperty = DependencyProperty.Register("HeaderLocation", typeof(HeaderLocation), typeof(TabControlViewBase));
         public HeaderLocation HeaderLocation { get => (HeaderLocation)GetValue(HeaderLocationProperty); set => SetValue(HeaderLocationProperty, value); }
+        public static readonly DependencyProperty ShowHiddenTabItemsInHeaderMenuProperty = DependencyProperty.Register("ShowHiddenTabItemsInHeaderMenu", typeof(bool), typeof(TabControlViewBase));
+        public bool ShowHiddenTabItemsInHeaderMenu { get => (bool)GetValue(ShowHiddenTabItemsInHeaderMenuProperty); set => SetValue(ShowHiddenTabItemsInHeaderMenuProperty, value); }
     }
 
     public class TabControlMultiLineView : TabControlViewBase

@@ -120,10 +120,11 @@ namespace DevExpress.Xpf.Editors
         public event OpenPopupEventHandler PopupOpening;
         public event RoutedEventHandler PopupOpened;
         public event RoutedEventHandler PopupClosed;
-        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(DataTemplate), typeof(PopupBaseEdit));
-        public DataTemplate PopupContentTemplate { get => (DataTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
+        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(ControlTemplate), typeof(PopupBaseEdit));
+        public ControlTemplate PopupContentTemplate { get => (ControlTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
         public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register("IsPopupOpen", typeof(bool), typeof(PopupBaseEdit));
         public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
+        protected System.Windows.Controls.Primitives.Popup Popup { get; } = new System.Windows.Controls.Primitives.Popup();
     }
 
     public abstract class LookUpEditBase : PopupBaseEdit
@@ -352,8 +353,8 @@ namespace DevExpress.Xpf.Editors.Settings
     public abstract class PopupBaseEditSettings : ButtonEditSettings
     {
         public virtual IBaseEdit CreateEditor(bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo, DevExpress.Xpf.Editors.Helpers.EditorOptimizationMode optimizationMode) => null;
-        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(DataTemplate), typeof(PopupBaseEditSettings));
-        public DataTemplate PopupContentTemplate { get => (DataTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
+        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(ControlTemplate), typeof(PopupBaseEditSettings));
+        public ControlTemplate PopupContentTemplate { get => (ControlTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
     }
 
     public abstract class LookUpEditSettingsBase : PopupBaseEditSettings

@@ -78,7 +78,7 @@ namespace DevExpress.Xpf.Grid
         public void RefreshData() { }
         public void BeginDataUpdate() { }
         public void EndDataUpdate() { }
-        public void SelectItem(int rowHandle) { }
+        public void SelectItem(int rowHandle) { var row = GetRow(rowHandle); if (row == null) return; if (SelectedItems == null) SelectedItems = new ObservableCollection<object>(); if (!SelectedItems.Contains(row)) SelectedItems.Add(row); if (SelectedItem == null) SelectedItem = row; }
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register("SelectedItems", typeof(IList), typeof(DataControlBase));
         public IList SelectedItems { get => (IList)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
         public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(DataControlBase));
@@ -90,7 +90,7 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    public class GridControl : GridDataControlBase
+    public class GridControl : GridDataControlBase, IDataControllerVisualClient
     {
         protected virtual ColumnFilterInfoBase CreateDateColumnFilterInfo(ColumnBase column) => new DateAltColumnFilterInfo(column);
         protected virtual void DoUpdateRow(int rowHandle) { }
@@ -103,9 +103,9 @@ namespace DevExpress.Xpf.Grid
         public TableView View { get => (TableView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public int[] GetSelectedRowHandles() => new int[0];
         public object GetRow(int rowHandle) => (ItemsSource as IList) != null && rowHandle >= 0 && rowHandle < ((IList)ItemsSource).Count ? ((IList)ItemsSource)[rowHandle] : null;
-        public void SelectItem(object item) { SelectedItem = item; }
         public object GetRowByListIndex(int listIndex) => ItemsSource is IList list && listIndex >= 0 && listIndex < list.Count ? list[listIndex] : null;
-        public DevExpress.Data.GridDataController DataController { get; } = new DevExpress.Data.GridDataController();
+        readonly DevExpress.Data.GridDataController dataController = new DevExpress.Data.GridDataController();
+        public DevExpress.Data.GridDataController DataController { get { dataController.ListSource = ItemsSource; return dataController; } }
         public int FindRow(object row) => ItemsSource is IList list ? list.IndexOf(row) : -1;
         public int GetChildRowCount(int groupRowHandle) => 0;
         public int GetChildRowHandle(int groupRowHandle, int childIndex) => InvalidRowHandle;
@@ -122,6 +122,18 @@ namespace DevExpress.Xpf.Grid
         public bool ShowLoadingPanel { get => (bool)GetValue(ShowLoadingPanelProperty); set => SetValue(ShowLoadingPanelProperty, value); }
         public IList VisibleItems => ItemsSource as IList;
         public int VisibleRowCount => (ItemsSource as ICollection)?.Count ?? 0;
+        // Rows are not grouped here, so there are no group rows to expand or parents to find.
+        public void BeginSelection() { }
+        public void EndSelection() { }
+        public void UnselectAll() { SelectedItems?.Clear(); SelectedItem = null; }
+        public System.Threading.Tasks.Task<int> FindRowByValueAsync(string fieldName, object value) { int row = DataController.FindRowByValue(fieldName, value); return System.Threading.Tasks.Task.FromResult(row < 0 ? InvalidRowHandle : row); }
+        public static readonly DependencyProperty ColumnsSourceProperty = DependencyProperty.Register("ColumnsSource", typeof(IEnumerable), typeof(GridControl));
+        public IEnumerable ColumnsSource { get => (IEnumerable)GetValue(ColumnsSourceProperty); set => SetValue(ColumnsSourceProperty, value); }
+        public bool IsAsyncOperationInProgress { get; }
+        public bool IsGrouped => false;
+        public int GetParentRowHandle(int rowHandle) => InvalidRowHandle;
+        public void ExpandGroupRow(int rowHandle) { }
+        public object GetCellValue(int rowHandle, string fieldName) => DevExpress.Data.Filtering.CriteriaEvaluator.GetProperty(GetRow(rowHandle), fieldName);
     }
 
     public class TreeListControl : GridDataControlBase
@@ -130,6 +142,7 @@ namespace DevExpress.Xpf.Grid
         public TreeListView View { get => (TreeListView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public void ClearSorting() { }
         public System.Collections.ObjectModel.ObservableCollection<TreeListColumn> Columns { get; } = new System.Collections.ObjectModel.ObservableCollection<TreeListColumn>();
+        public ColumnBase CurrentColumn { get; set; }
     }
 
     public abstract class DataViewBase : Control
@@ -189,6 +202,8 @@ namespace DevExpress.Xpf.Grid
         public int TopRowIndex { get; set; }
         public static readonly DependencyProperty SearchStringProperty = DependencyProperty.Register("SearchString", typeof(string), typeof(TableView));
         public string SearchString { get => (string)GetValue(SearchStringProperty); set => SetValue(SearchStringProperty, value); }
+        public TableViewHitInfo CalcHitInfo(Point point) => new TableViewHitInfo();
+        public System.Threading.Tasks.Task RefreshDataSourceAsync() => System.Threading.Tasks.Task.CompletedTask;
     }
 
     public class CardView : GridViewBase
@@ -219,6 +234,10 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<TreeListCustomColumnSortEventArgs> CustomColumnSort;
         public void ExpandAllNodes() { foreach (var node in Nodes) node.ExpandAll(); }
         public bool EnableImmediatePosting { get; set; }
+        public TreeListNode GetNodeByCellValue(string fieldName, object value) => FindNodeByCellValue(Nodes, fieldName, value);
+        static TreeListNode FindNodeByCellValue(IEnumerable<TreeListNode> nodes, string fieldName, object value) { foreach (var node in nodes) { if (Equals(DevExpress.Data.Filtering.CriteriaEvaluator.GetProperty(node.Content, fieldName), value)) return node; var found = FindNodeByCellValue(node.Nodes, fieldName, value); if (found != null) return found; } return null; }
+        public TreeListNode FocusedNode { get; set; }
+        public void ShowEditor(bool selectAll) { }
     }
 
     public abstract class BaseColumn : FrameworkContentElement
@@ -458,6 +477,7 @@ namespace DevExpress.Xpf.Grid
 
     public class LightweightCellEditor : ContentControl
     {
+        public ColumnBase Column { get; set; }
     }
 
     public class RowControl : ContentControl
@@ -689,28 +709,18 @@ namespace DevExpress.Xpf.Grid
 
     public delegate void GridColumnDataEventHandler(object sender, GridColumnDataEventArgs e);
 
-    public class CustomCellAppearanceEventArgs : RoutedEventArgs
+    public class CustomCellAppearanceEventArgs : DevExpress.Xpf.Core.ConditionalFormatting.CustomAppearanceEventArgs
     {
         public SelectionState CellSelectionState { get; set; }
         public SelectionState RowSelectionState { get; set; }
         public ColumnBase Column { get; set; }
-        public DependencyProperty Property { get; set; }
-        public object Result { get; set; }
         public int RowHandle { get; set; }
-        public object OriginalValue { get; set; }
-        public object ConditionalValue { get; set; }
-        public bool Handled { get; set; }
     }
 
-    public class CustomRowAppearanceEventArgs : RoutedEventArgs
+    public class CustomRowAppearanceEventArgs : DevExpress.Xpf.Core.ConditionalFormatting.CustomAppearanceEventArgs
     {
         public SelectionState RowSelectionState { get; set; }
-        public DependencyProperty Property { get; set; }
-        public object Result { get; set; }
         public int RowHandle { get; set; }
-        public object OriginalValue { get; set; }
-        public object ConditionalValue { get; set; }
-        public bool Handled { get; set; }
     }
 
     public class FilterPopupEventArgs : RoutedEventArgs
@@ -726,7 +736,7 @@ namespace DevExpress.Xpf.Grid
         public DataControlBase Source { get; }
         public string SearchString { get; }
         public CriteriaOperator Filter { get; set; }
-        public List<DevExpress.Xpf.Editors.Native.FieldAndHighlightingString> Highlighting { get; }
+        public List<DevExpress.Xpf.Editors.Native.FieldAndHighlightingString> Highlighting { get; set; }
     }
 
     public class SubstituteFilterEventArgs : EventArgs

@@ -382,6 +382,20 @@ namespace DevExpress.Xpf.Scheduling
         public IList<DevExpress.Mvvm.DateTimeRange> VisibleIntervals { get; } = new List<DevExpress.Mvvm.DateTimeRange>();
         public event VisibleIntervalsChangedEventHandler VisibleIntervalsChanged;
         public TimeSpanRange WorkTime { get; set; }
+        SchedulerCommands commands;
+        public SchedulerCommands Commands => commands ?? (commands = new SchedulerCommands(this));
+        // The go-to-date window's content is not rebuilt: the window holds the view model, and a handler may host it.
+        public void ShowGotoDateWindow(DateTime date) { var model = new GotoDateViewModel { Date = date }; GotoDateWindowShowing?.Invoke(this, new GotoDateWindowShowingEventArgs { ViewModel = model, Window = new Window { DataContext = model } }); }
+    }
+
+    public class SchedulerCommands
+    {
+        // Navigation moves the start by the span of the visible intervals (a day when none is known).
+        public SchedulerCommands(SchedulerControl scheduler) { NavigateViewBackwardCommand = new DevExpress.Mvvm.DelegateCommand(() => scheduler.Start -= VisibleSpan(scheduler)); NavigateViewForwardCommand = new DevExpress.Mvvm.DelegateCommand(() => scheduler.Start += VisibleSpan(scheduler)); GoToTodayCommand = new DevExpress.Mvvm.DelegateCommand(() => scheduler.Start = DateTime.Today); }
+        static TimeSpan VisibleSpan(SchedulerControl scheduler) => scheduler.VisibleIntervals.Count > 0 ? scheduler.VisibleIntervals[scheduler.VisibleIntervals.Count - 1].End - scheduler.VisibleIntervals[0].Start : TimeSpan.FromDays(1);
+        public ICommand NavigateViewBackwardCommand { get; }
+        public ICommand NavigateViewForwardCommand { get; }
+        public ICommand GoToTodayCommand { get; }
     }
 
     public class GotoDateViewModel
@@ -419,7 +433,7 @@ namespace DevExpress.Xpf.Scheduling
 
     public class AppointmentWindowShowingEventArgs : DevExpress.Xpf.Core.CancelRoutedEventArgs
     {
-        public object Appointment { get; set; }
+        public AppointmentItem Appointment { get; set; }
         public Window Window { get; set; }
     }
 
