@@ -491,7 +491,7 @@ namespace DevExpress.Xpf.Grid
 
     public class InlineCollectionInfo
     {
-        public object TextSource { get; set; }
+        public string TextSource { get; set; }
     }
 
     public interface ITableView

@@ -38,7 +38,7 @@ namespace DevExpress.Xpf.PivotGrid
         public SortByCondition(PivotGridField field, object value) { Field = field; Value = value; }
     }
 
-    public class PivotGridControl : Control
+    public class PivotGridControl : Control, INotifyPropertyChanged
     {
         protected virtual PivotGridWpfData CreateData() => new PivotGridWpfData();
         protected virtual void RaiseAsyncOperationCompleted() { }
@@ -57,6 +57,18 @@ namespace DevExpress.Xpf.PivotGrid
         public bool BestFit { get => (bool)GetValue(BestFitProperty); set => SetValue(BestFitProperty, value); }
         public event PropertyChangedEventHandler PropertyChanged;
         protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        // No pivot engine here: no cells are calculated, so the chart source stays the same and nothing is exported.
+        public object ChartDataSource { get; } = new DevExpress.XtraPivotGrid.PivotChartDataSource();
+        System.Drawing.Rectangle selection;
+        public System.Drawing.Rectangle Selection { get => selection; set { if (selection == value) return; selection = value; CellSelectionChanged?.Invoke(this, new RoutedEventArgs()); } }
+        public event RoutedEventHandler CellSelectionChanged;
+        public void ExportToCsv(string filePath, PivotGridCsvExportOptions options) { }
+        public void ExportToXlsx(string filePath, PivotGridXlsxExportOptions options) { }
+        public System.Threading.Tasks.Task ReloadDataAsync() => System.Threading.Tasks.Task.CompletedTask;
+        protected void RaisePropertyChanged(DependencyPropertyChangedEventArgs e, object sender) => PropertyChanged?.Invoke(sender, new PropertyChangedEventArgs(e.Property.Name));
+        public event EventHandler<PivotCellEventArgs> CellDoubleClick;
+        public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register("DataSource", typeof(object), typeof(PivotGridControl));
+        public object DataSource { get => (object)GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
     }
 
     public class PivotGridField : FrameworkContentElement
