@@ -708,8 +708,8 @@ namespace TorroNix
             return field;
         }
 
-        /// <summary>The field once its definition has been loaded.</summary>
-        public Task<MetadataField> GetFieldAsync(string id) => GetField(id).Load();
+        /// <summary>The field's server definition once loaded (null when the field does not exist).</summary>
+        public Task<MetaField> GetFieldAsync(string id) => GetField(id).Load().ContinueWith(t => t.Result.ServerField);
 
         public IEnumerable<MetaField> GetFields(string[] ids) => ContentConnection.GetFieldData(ids);
 
@@ -751,22 +751,26 @@ namespace TorroNix
 
         public FileDataInfo GetFile(string id) => ContentConnection.GetFile(id);
 
-        public Task<FileDataInfo> GetFileAsync(string id) => ContentConnection.GetFileAsync(id);
+        /// <summary>A file's info with that of its newest version (when it has one).</summary>
+        public async Task<FileVersionData> GetFileAsync(string id)
+        {
+            var info = await ContentConnection.GetFileAsync(id);
+            if (info == null)
+                return null;
+            var version = string.IsNullOrEmpty(info.MaxVersion) ? null : await ContentConnection.GetVersionAsync(id, info.MaxVersion, true);
+            return new FileVersionData(info, version);
+        }
 
         public FileDataInfo[] GetFiles(string[] ids) => ContentConnection.GetFiles(ids);
 
         public VersionInfo GetVersion(string id, string version, bool withMetadata = false) => ContentConnection.GetVersion(id, version, withMetadata);
 
-        public VersionInfo[] GetVersions(string[] ids, bool withMetadata = false) => ContentConnection.GetVersions(ids, withMetadata);
+        /// <summary>Versions by id ("fileId@version"; a plain file id gives all its versions); session: with their metadata.</summary>
+        public VersionInfo[] GetVersions(string[] ids, bool session = false) => ContentConnection.GetVersions(ids, session);
 
-        /// <summary>All versions of a file ("id.version" for each version up to the newest).</summary>
+        /// <summary>All versions of a file.</summary>
         public IEnumerable<VersionInfo> GetVersions(BaseItem file)
-        {
-            var info = ContentConnection.GetFile(file.Id);
-            if (info?.Versions == null)
-                return Enumerable.Empty<VersionInfo>();
-            return ContentConnection.GetVersions(info.Versions.Select(a => file.Id + "." + a).ToArray(), true);
-        }
+            => ContentConnection.GetVersions(new[] { (file as IActionItem)?.FileId ?? file.Id }, true) ?? new VersionInfo[0];
 
         public Task<IEnumerable<VersionInfo>> GetVersionsAsync(BaseItem file) => Task.Run(() => GetVersions(file));
 

@@ -139,6 +139,15 @@ namespace TorroNix.SystemItems
 		/// <summary>
 		/// Icon name shown for the item: the set icon name, else the item kind's base icon.
 		/// </summary>
+		/// <summary>The item was cut to the clipboard (shown pale until pasted).</summary>
+		public bool IsCopyAndPasteCut
+		{
+			get => m_isCut;
+			set { m_isCut = value; OnPropertyChanged(); }
+		}
+
+		private bool m_isCut;
+
 		public virtual string DisplayIconName => string.IsNullOrEmpty(IconName) ? GetBaseIcon() : IconName;
 
 		protected virtual string GetBaseIcon() => null;

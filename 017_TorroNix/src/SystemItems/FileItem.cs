@@ -349,7 +349,7 @@ namespace TorroNix.SystemItems
         /// Indicates whether item contains data from the server
         /// </summary>
         /// <seealso cref="Info"/>
-        public bool HasInfo { get { return m_info != null; } }
+        public override bool HasInfo { get { return m_info != null; } }
 
         public bool FetchFailed { get {
                 if (m_fetchFailed != null)
@@ -382,6 +382,8 @@ namespace TorroNix.SystemItems
 
             return base.GetPreviewTabHeader(tabType);
         }
+
+        protected override void LoadInfo(bool async, bool allowRetry) => UpdateInfo(async);
 
         /// <summary>
         /// Initiates retrieval of information about the item
@@ -1590,7 +1592,7 @@ File Information
             return MaxVersionInfo?.FieldData?.FirstOrDefault(a => a.FieldId == field)?.Data;
         }
 
-        public HashSet<Credential> Credentials
+        public override HashSet<Credential> Credentials
         {
             get
             {

@@ -9,7 +9,7 @@ namespace TorroNix.SystemItems
     internal interface ILinkItem
     {
         string SourceId { get; }
-        BaseItem Source { get; }
+        FileSystemEntryItem Source { get; }
     }
 
     /// <summary>
@@ -17,7 +17,7 @@ namespace TorroNix.SystemItems
     /// </summary>
     internal class FileLinkItem : FileSystemEntryItem, ILinkItem
     {
-        private BaseItem m_Source;
+        private FileSystemEntryItem m_Source;
 
         public FileLinkItem(SystemConnection conn, FileSystemEntry fi)
             : base(conn, fi)
@@ -31,7 +31,7 @@ namespace TorroNix.SystemItems
         public string SourceId => LinkTo;
 
         /// <summary>The linked file (null when it is gone).</summary>
-        public BaseItem Source => m_Source ??= Connection.GetItem(SourceId);
+        public FileSystemEntryItem Source => m_Source ??= Connection.GetItem(SourceId) as FileSystemEntryItem;
 
         public long Size => (Source as FileItem)?.Size ?? 0;
 

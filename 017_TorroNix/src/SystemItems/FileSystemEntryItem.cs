@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MelnoTec.DMS.Connection.Types;
 
 namespace TorroNix.SystemItems
@@ -58,5 +59,21 @@ namespace TorroNix.SystemItems
 		/// The lock is this session's own (the server marks it so).
 		/// </summary>
 		public bool OwnLock => LockInfo?.Flags.HasFlag(LockFlags.OwnLock) == true;
+
+		/// <summary>The item's full info has been loaded from the server.</summary>
+		public virtual bool HasInfo => true;
+
+		/// <summary>The user's rights on the item (null when the kind of item has none).</summary>
+		public virtual HashSet<Credential> Credentials => null;
+
+		/// <summary>
+		/// Loads the item's full info: wait = before returning; allowRetry = false keeps the retry pause
+		/// after a failed load.
+		/// </summary>
+		public void UpdateInfo(bool wait = true, bool allowRetry = true) => LoadInfo(!wait, allowRetry);
+
+		protected virtual void LoadInfo(bool async, bool allowRetry)
+		{
+		}
 	}
 }

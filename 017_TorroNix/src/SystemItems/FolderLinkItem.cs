@@ -10,7 +10,7 @@ namespace TorroNix.SystemItems
     /// </summary>
     internal class FolderLinkItem : FileSystemEntryItem, ILinkItem
     {
-        private BaseItem m_Source;
+        private FileSystemEntryItem m_Source;
 
         public FolderLinkItem(SystemConnection conn, FileSystemEntry fi)
             : base(conn, fi)
@@ -22,7 +22,7 @@ namespace TorroNix.SystemItems
         public string SourceId => LinkTo;
 
         /// <summary>The linked folder (null when it is gone).</summary>
-        public BaseItem Source => m_Source ??= Connection.GetItem(SourceId);
+        public FileSystemEntryItem Source => m_Source ??= Connection.GetItem(SourceId) as FileSystemEntryItem;
 
         public override Task<IBaseItemCollection> GetChildItems(ViewMode mode)
             => Source?.GetChildItems(mode) ?? Task.FromResult(BaseItem.EmptyList);

@@ -20,6 +20,18 @@ namespace TorroNix.SystemItems
         private string _pluginName;
         private bool _disposedValue;
 
+        /// <summary>An item a plug-in's add-on shows in the tree; it follows the add-on item's changes.</summary>
+        public PluginItem(SystemConnection conn, string pluginName, ISystemItem instance)
+            : base(conn, instance.Id)
+        {
+            _instance = instance;
+            PluginName = pluginName;
+            IconName = instance.IconName;
+            if (instance.Icon != null)
+                LoadImageFromIconData();
+            instance.PropertyChanged += Instance_PropertyChanged;
+        }
+
         #region Properties
 
         public string PluginName { get => _pluginName; private set => _pluginName = value; }

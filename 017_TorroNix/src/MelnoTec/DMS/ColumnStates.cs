@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace MelnoTec.DMS
@@ -29,5 +30,14 @@ namespace MelnoTec.DMS
 	public class ColumnStates
 	{
 		public List<ColumnState> Columns { get; set; } = new List<ColumnState>();
+
+		/// <summary>Layout version: 1 without, 2 with the subfile columns.</summary>
+		public int Version { get; set; }
+
+		/// <summary>When the folder's configured layout last changed (a major change replaces the user's own layout).</summary>
+		public DateTime LastMajorChange { get; set; }
+
+		/// <summary>The user changed the layout since (widths, order, sorting).</summary>
+		public bool? MinorChanges { get; set; }
 	}
 }
