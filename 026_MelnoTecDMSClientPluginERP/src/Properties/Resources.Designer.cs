@@ -171,6 +171,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Properties
 			get { return ResourceManager.GetString("datetime_uncloneable", resourceCulture); }
 		}
 
+		internal static string SystemFields
+		{
+			get { return ResourceManager.GetString("SystemFields", resourceCulture); }
+		}
+
 		/// <summary>
 		/// Texts the dialog script host writes into the script and into its error message.
 		/// </summary>
