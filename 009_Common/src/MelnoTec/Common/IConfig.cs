@@ -33,7 +33,8 @@ namespace MelnoTec.Common
     {
         None = 0,
         Encrypted = 1,
-        Secret = Encrypted
+        Secret = Encrypted,
+        RemoveExisting = 2 // a stored value of the setting gives way to the default
     }
 
     public interface IConfigComments

@@ -43,6 +43,12 @@ namespace MelnoTec.Common
 
                     stNode = rootNode.SelectSingleNode("st[@name=\"" + setting.Name + "\"]");
 
+                    if (stNode != null && (setting.Flags & ConfigValueFlag.RemoveExisting) == ConfigValueFlag.RemoveExisting)
+                    {
+                        rootNode.RemoveChild(stNode);
+                        stNode = null;
+                    }
+
                     if (stNode == null)
                     {
                         stNode = updateDocument.CreateElement("st");
