@@ -725,6 +725,30 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
         }
     }
 
+    /// <summary>
+    /// Puts the file at path into the document field the action names (its SelectFileAndCreateParameters.ColumnName)
+    /// of the given record and saves the record, through the view's default edit action.
+    /// </summary>
+    private void AttachFileToEntity(ERPViewAction action, object entity, string path)
+    {
+        var column = JsonConvert.DeserializeObject<MelnoTec.ERP.SelectFileAndCreateParameters>(action.ActionParameter)?.ColumnName;
+        var record = entity as ERPViewEntity ?? (entity is ERPEntity e ? new ERPViewEntity { __Id = e.Id } : null);
+        if (string.IsNullOrEmpty(column) || record == null || path == null)
+        {
+            return;
+        }
+
+        var editAction = ViewActionHelper.GetDefaultEditAction(ViewActions, Addon);
+        using var locks = new ERPLockDictionary(Addon);
+        locks.AcquireLock(editAction.DialogRef, SourceId, record.__Id);
+        using var model = GetModel(editAction, new[] { record }, locks);
+        using (var stream = File.OpenRead(path))
+        {
+            (model.FieldList.FirstOrDefault(a => a.FieldName == column) as EntityDocumentPropertymodel)?.UploadFileInternal(Path.GetFileName(path), stream, true);
+        }
+        model.PerformSave(false);
+    }
+
     #endregion
 
     private void EditDialogShown(object sender, EventArgs e)

@@ -220,7 +220,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
                     foreach (var mappingProposal in MappingProposals)
                     {
                         ignore.Add(mappingProposal.Table.Id);
-                        items.Add(new ERPTableTreeItem(new MgmtTableWrapper(mappingProposal.Table, ElementCache), readonlyMode: true));
+                        items.Add(new ERPTableTreeItem(new MgmtTableWrapper(mappingProposal.Table, ElementCache)));
                     }
                 }
 

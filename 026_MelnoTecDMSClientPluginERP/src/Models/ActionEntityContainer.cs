@@ -59,7 +59,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             }
         }
 
-        public abstract void SelectByKey(string key, bool focus, object[] values);
+        public abstract void SelectByKey(string key, bool focus, params object[] values);
 
         public abstract Task<object[]> SelectByKeyAsync(string key, bool moveFocus, params object[] values);
 

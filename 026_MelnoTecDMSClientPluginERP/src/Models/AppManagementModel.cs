@@ -41,7 +41,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			SaveCommand = new DelegateCommand(() => DoSave(), () => CanSave());
 			RevertCommand = new DelegateCommand(() => DoRevert(), () => CanRevert());
 			DeleteCommand = new DelegateCommand(() => DoDelete(), () => CanDelete());
-			TreeMainRoot = new MgmtItemContainer(TreeRootItem);
+			TreeMainRoot = new MgmtItemContainer(new[] { TreeRootItem });
 
 			InitToolbar();
 			WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(addon.ERPConnection, "Notifications", ERPConnectionNotifications);
@@ -430,7 +430,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 		private void DoImportInternal()
 		{
 			var wnd = new ImportDialog();
-			var model = new ImportDialogModel(ElementCache, this);
+			var model = new ImportDialogModel(ElementCache, this, false);
 			wnd.DataContext = model;
 			HelperService.HostDialog(wnd);
 			// Reload ElementCache

@@ -15,6 +15,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     /// </summary>
     class BarcodeConfigModel : ViewModelBase
     {
+        /// <summary>
+        /// The property of a scan profile's extended configuration that holds its barcode settings (the name the
+        /// server gives an action's barcode configuration).
+        /// </summary>
+        public const string STR_PROPERTY_NAME = "barcodeConfig";
+
         public BarcodeConfigModel()
         {
             SelectedDirections = new List<object>();

@@ -36,7 +36,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
                 // FindIndex yields -1 when the field is not in the group list, which leaves the
                 // column ungrouped; otherwise its position in the list becomes the group index.
-                ColumnState.GroupIndex = vConf.Groups.FindIndex(g => g == column.FieldName);
+                ColumnState.GroupIndex = Array.FindIndex(vConf.Groups, g => g == column.FieldName);
             }
             // Table column settings are copied first so that the column's own configuration,
             // applied next, overrides any entry with the same key.

@@ -28,7 +28,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             this.ColumnState.ShowMemo = column.ShowMemo;
             if (vConf.Groups != null)
             {
-                this.groupIndex = vConf.Groups.FindIndex(g => g == column.FieldName);
+                this.groupIndex = Array.FindIndex(vConf.Groups, g => g == column.FieldName);
             }
             // Applies the stored group index only if the column is currently visible.
             UpdateGroupIndex();

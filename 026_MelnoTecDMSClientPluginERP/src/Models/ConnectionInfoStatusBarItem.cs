@@ -8,7 +8,6 @@ using MelnoTec.DMS.ClientPlugin.Base;
 using System.Windows;
 using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
-using LicenseInfo = MelnoTec.ERP.Util.LicenseInfo;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

@@ -179,7 +179,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     m_parent.ReloadDataSource();
                     // Selects the new record by its id so the user lands on the result after
                     // saving.
-                    m_parent.SelectByKey(OtherReserved.ID, true, m_entId);
+                    m_parent.SelectByKey(IdColumn.ColName, true, m_entId);
                 });
             }
             return retVal;

@@ -909,7 +909,7 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 			}
 			// The file stays locked in the DMS while the designer is open, so that others cannot
 			// change it at the same time.
-			using (((Connection)Parent.ElementCache.DMSConnection).AcquireLock(fileFromDMSLink.Id))
+			using (((Connection)Parent.ElementCache.DMSConnection).AcquireLock(fileFromDMSLink.Id, false))
 			{
 				byte[] array;
 				// The download is copied into a byte array first, and the report is then loaded
@@ -954,6 +954,28 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 				DXSplashScreen.Close();
 			}
 		}
+	}
+
+	/// <summary>
+	/// Opens the report designer on a new report named after GetTemplateName, with the metadata of the fields; the
+	/// designer stores it in the DMS (Save As). Returns the link of the stored file, or null when nothing was stored or
+	/// the report metadata could not be created.
+	/// </summary>
+	private string CreateTemplateInternal()
+	{
+		ReportObject reportObject = new ReportObject();
+		reportObject.DisplayName = GetTemplateName();
+		if ((Parent as MgmtEditTableColumnModel)?.CreateReportMetadata(reportObject) != true)
+		{
+			return null;
+		}
+		reportObject.Parameters.Clear();
+		ReportDesigner reportDesigner = new ReportDesigner();
+		reportDesigner.ReportStorage = new MelveVoReportStorage(Parent.HelperService, Parent.ElementCache.DMSConnection);
+		reportDesigner.ShowSaveAs = true;
+		reportDesigner.OpenReport(reportObject);
+		Parent.ParentWindow.HostDialog(reportDesigner);
+		return string.IsNullOrEmpty(reportObject.SourceUrl) ? null : DMSHelper.LinkToId(Parent.ElementCache.DMSConnection, reportObject.SourceUrl, Parent.ElementCache.Addon.ERPConnection);
 	}
 
 	private void EditTemplateDirect()

@@ -11,7 +11,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 		// translation; it is never read.
 		private static readonly string[] _attributeTranslationMarking = new string[] { tr._("Vorschau anzeigen") };
 		// Defaults to true, so the preview shows until the setting is turned off.
-		[MelnoTec.ERP.Connection.ConfigValue("show_preview", MelnoTec.ERP.Connection.ERPConfigType.Overview, true)]
+		[ConfigValue("show_preview", MelnoTec.ERP.Connection.ERPConfigType.Overview, true)]
 		public bool ShowPreview
 		{
 			get

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using MelnoTec.SME.GUI;
 using System.IO;
 using System.Windows;
-using MelnoTec.SME.SharedTypes.Mgmt.Data;
 using System.Security.Principal;
 using MelnoTec.Common.Dynamic;
 using MelnoTec.DMS.ClientPlugin.ERP.Properties;
@@ -126,7 +125,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             // The last folder is remembered per server URI and per application id, so each schema
             // opens where it was last exported.
-            var path = ConfigHelper.GetConfigurationFallback<string>(this.m_appModel.ElementCache.Addon?.Connection?.URI?.ToString(), null, "erp_export_path_" + this.AppModel.ApplicationId);
+            var path = ConfigHelper.GetConfigurationFallback(this.m_appModel.ElementCache.Addon?.Connection?.URI?.ToString(), null, "erp_export_path_" + this.AppModel.ApplicationId);
 
             if (!string.IsNullOrEmpty(path))
             {
@@ -142,7 +141,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 {
                     Logging.WriteInfo(tr._("ERP Schema {0} Version {1} wird unter {2} exportiert"), this.AppModel.DisplayName, this.AppModel.Version.ToString(), filename);
                     var rootdir = Path.GetDirectoryName(filename);
-                    ConfigHelper.SetConfigurationFallback<string>(this.m_appModel.ElementCache.Addon?.Connection?.URI?.ToString(), null, "erp_export_path_" + this.AppModel.ApplicationId, rootdir);
+                    ConfigHelper.SetConfigurationFallback(this.m_appModel.ElementCache.Addon?.Connection?.URI?.ToString(), null, "erp_export_path_" + this.AppModel.ApplicationId, rootdir);
                 }
 
 
@@ -175,7 +174,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                         }
                         catch (Exception ex)
                         {
-                            ex.Unwrap().ShowMessage(HelperService, tr._("Export nicht möglich"));
+                            HelperService.ShowMessage(ex.Unwrap().Message, tr._("Export nicht möglich"));
 
                             HelperService.Invoke(() => pwin.Status(0, tr._("Fehler beim Export")));
                         }

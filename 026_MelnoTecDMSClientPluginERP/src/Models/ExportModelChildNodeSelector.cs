@@ -1,4 +1,3 @@
-using MelnoTec.SME.SharedTypes.Mgmt.Data;
 using DevExpress.Xpf.Grid;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.ERP.Connection;
 using MelnoTec.ERP.Util;
-using MelnoTec.SME.SharedTypes.Mgmt.Data;
 using DevExpress.Xpf.ExpressionEditor;
 using System;
 using System.Xml.Serialization;

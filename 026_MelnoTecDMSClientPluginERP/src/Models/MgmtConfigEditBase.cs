@@ -39,9 +39,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
       ExtConfigCommand = new DelegateCommand(EditExtConfig);
 
-      // A weak handler, so the parent's RegisteredColumnsChanged event does not keep this editor
+      // A weak handler, so the parent's ColumnsChanged event does not keep this editor
       // alive.
-      WeakEventManager<IConfigEditParent, EventArgs>.AddHandler(Parent, nameof(IConfigEditParent.RegisteredColumnsChanged), ParentColumnsChanged);
+      WeakEventManager<IConfigEditParent, EventArgs>.AddHandler(Parent, nameof(IConfigEditParent.ColumnsChanged), ParentColumnsChanged);
     }
 
     /// <summary>

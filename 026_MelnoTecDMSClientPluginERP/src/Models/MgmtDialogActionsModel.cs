@@ -28,7 +28,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             Parent = parent;
             UpdateData(dlg);
 
-            AddActionCommand = new DelegateCommand(PerformNew, canExecute: () => !Parent.IsReadOnly);
+            AddActionCommand = new DelegateCommand(PerformNew, () => !Parent.IsReadOnly);
             EditActionCommand = new DelegateCommand(PerformEdit, CanEdit);
             RemoveActionCommand = new DelegateCommand(PerformRemove, CanRemove);
         }

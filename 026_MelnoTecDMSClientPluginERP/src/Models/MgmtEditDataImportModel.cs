@@ -21,7 +21,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     using System.Windows.Controls;
 
     using static MelnoTec.Common.tr;
-    using Files = MelnoTec.Common.Files;
 
     /// <summary>
     /// The data model for editing a data import configuration
@@ -56,7 +55,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         /// <summary>
         /// Gets the ERP Data Info
         /// </summary>
-        public ERPDataInfo DataInfo => m_parentModel.Parent.GetDataInfo();
+        public ERPDataInfo DataInfo => m_parentModel.Parent.GetDataInfo(true);
 
         /// <summary>
         /// Initialize a new instance of the <see cref="MgmtEditDataImportModel"/> class.
@@ -69,7 +68,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             ImportConfig = config;
             // TableDataInfo is built once here from the table, with filename columns included. It
             // is not rebuilt when the table changes later.
-            TableDataInfo = ERPDataInfo.CreateFromTable(Table, true, withFilenameColumns: true);
+            TableDataInfo = ERPDataInfo.CreateFromTable(Table, true);
             SaveCommand = new DelegateCommand(DoSave, CanSave);
             CancelCommand = new DelegateCommand(DoCancel);
             ResetFileKeyCommand = new DelegateCommand(DoResetFileKey, CanResetFileKey);
@@ -572,7 +571,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         private void PerformChangeIcon()
         {
             var view = new IconNameSelection();
-            var model = new IconNameSelectionModel(IconName, view, fallbackToDefault: true);
+            var model = new IconNameSelectionModel(IconName, view, true);
             view.DataContext = model;
             if (HelperService.HostDialog(view) == true)
             {
@@ -718,7 +717,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             catch (Exception ex)
             {
                 Logging.WriteException(ex);
-                ((IMessageBoxService)HelperService).ShowMessage(ex.Message, _("Error"), icon: MessageIcon.Error);
+                ((IMessageBoxService)HelperService).ShowMessage(ex.Message, _("Error"), MessageButton.OK, MessageIcon.Error);
             }
         }
 
@@ -795,7 +794,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                             DataSource = null;
                             Headers?.Clear();
                             Logging.WriteException(ex);
-                            ((IMessageBoxService)HelperService).ShowMessage(ex.Message, _("Error"), icon: MessageIcon.Error);
+                            ((IMessageBoxService)HelperService).ShowMessage(ex.Message, _("Error"), MessageButton.OK, MessageIcon.Error);
                         }
                     }
                 }
@@ -803,7 +802,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             catch (Exception ex)
             {
                 Logging.WriteException(ex);
-                HelperService.ShowMessage(ex.Message, _("Error"), icon: MessageIcon.Error);
+                HelperService.ShowMessage(ex.Message, _("Error"), MessageButton.OK, MessageIcon.Error);
             }
         }
 
@@ -868,7 +867,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     }
                     else
                     {
-                        HelperService.ShowMessage(message, _("Error"), icon: MessageIcon.Error);
+                        HelperService.ShowMessage(message, _("Error"), MessageButton.OK, MessageIcon.Error);
                         return false;
                     }
                 }

@@ -114,7 +114,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             }
             catch (Exception ex)
             {
-                ex.WriteException();
+                MelnoTec.Common.Logging.WriteException(ex);
             }
         }
 

@@ -102,11 +102,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             if (IsReadOnly)
             {
-                IconName = BitmapIconCache.DEFAULT_DIALOG_LOCKED_ICON;
+                IconName = IconNames.TablePackageReadOnly;
                 return;
             }
 
-            IconName = BitmapIconCache.DEFAULT_DIALOG_ICON;
+            IconName = IconNames.TablePackage;
         }
 
         /// <summary>
@@ -1063,6 +1063,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             public DialogLayoutConfig DialogLayoutConfig { get; set; }
 
             public double MinDialogWidth { get; set; }
+
+            // A layout preview shows the fields without their values to edit.
+            public bool DisplayOnly => true;
         }
 
         /// <summary>
@@ -1090,6 +1093,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             }
 
             public ERPDataType DataType { get { return m_assignedField.Type; } }
+
+            // The preview runs no field actions.
+            public string OnChangeAction { get; set; }
 
             public System.Dynamic.ExpandoObject FieldConfig { get; set; }
 
@@ -1157,7 +1163,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
             if (allowFieldsInExpression)
             {
-                return ERPDataInfo.CreateFromTable(Dialog.GetTable(ElementCache), false, allowFieldsInExpression: true);
+                return ERPDataInfo.CreateFromTable(Dialog.GetTable(ElementCache), false);
             }
 
             return Parent.GetDataInfo(Dialog.ApplicationId);
@@ -1165,7 +1171,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         public ERPDataInfo GetDataInfoExt()
         {
-            return ERPDataInfo.CreateFromTable(Dialog.GetTable(ElementCache), true, allowFieldsInExpression: true);
+            return ERPDataInfo.CreateFromTable(Dialog.GetTable(ElementCache), true);
         }
 
         #region IDisposable Support

@@ -193,7 +193,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         public MgmtCache ElementCache => Parent.ElementCache;
 
-        public MgmtTableWrapperBase Table => Parent.GetTableWrapper();
+        public MgmtTableWrapperBase Table => Parent.GetTableWrapper(true);
 
         public ObservableCollection<MgmtImportConfiguration> Configs
         {

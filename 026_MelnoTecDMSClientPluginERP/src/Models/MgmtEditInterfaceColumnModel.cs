@@ -304,9 +304,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 		protected override ConfigModelBase GetConfigModel()
 		{
 			InterfaceConfigModel m = new InterfaceConfigModel() { Parent = this };
-			// The stored extended configuration is handed over under the key
-			// c_ExtendedConfiguration.
-			m.InitFrom(new Dictionary<string, string>() { { c_ExtendedConfiguration, m_field.ExtendedConfiguration } });
+			// The stored extended configuration is handed over under the key ExtConfig, which
+			// InitFrom reads.
+			m.InitFrom(new Dictionary<string, string>() { { nameof(ConfigModelBase.ExtConfig), m_field.ExtendedConfiguration } });
 			m.PropertyChanged += Model_PropertyChanged;
 			return m;
 		}

@@ -424,7 +424,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             try
             {
                 DMSHelper.ToValidLink(ElementCache.Addon.Connection, SelectedConfig.TemplateFile);
-                DevExpress.Xpf.Core.DXSplashScreen.Show(typeof(SplashScreenLoad), WindowStartupLocation.CenterOwner, new DevExpress.Xpf.Core.SplashScreenOwner(this.HelperService.CurrentWindow), DevExpress.Xpf.Core.SplashScreenClosingMode.Default);
+                DevExpress.Xpf.Core.DXSplashScreen.Show(typeof(SplashScreenLoad), WindowStartupLocation.CenterOwner, new DevExpress.Xpf.Core.SplashScreenOwner(this.HelperService.CurrentWindow));
                 DevExpress.Xpf.Core.DXSplashScreen.SetState(tr._("Lade Erweiterung..."));
                 var a = new ReportObject() { DisplayName = DBNameHelper.ConvertName(SelectedConfig.FieldDisplayName, null) };
 
@@ -479,7 +479,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     return;
                 }
 
-                DevExpress.Xpf.Core.DXSplashScreen.Show(typeof(SplashScreenLoad), WindowStartupLocation.CenterOwner, new DevExpress.Xpf.Core.SplashScreenOwner(this.HelperService.CurrentWindow), DevExpress.Xpf.Core.SplashScreenClosingMode.Default);
+                DevExpress.Xpf.Core.DXSplashScreen.Show(typeof(SplashScreenLoad), WindowStartupLocation.CenterOwner, new DevExpress.Xpf.Core.SplashScreenOwner(this.HelperService.CurrentWindow));
                 DevExpress.Xpf.Core.DXSplashScreen.SetState(tr._("Lade Formular"));
                 var f = DMSHelper.GetFileFromDMSLink(ElementCache.DMSConnection, link);
 

@@ -200,7 +200,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             var profile = SelectedProfile;
             if (profile != null)
             {
-                if (Parent.HelperService.ShowMessage("Wollen Sie das Scanprofil '{0}' wirklich löschen?".L(args: profile.DisplayName), "Scanprofil löschen".L(), MessageButton.YesNo, MessageIcon.Question, MessageResult.No) == MessageResult.Yes)
+                if (Parent.HelperService.ShowMessage("Wollen Sie das Scanprofil '{0}' wirklich löschen?".LFormat(profile.DisplayName), "Scanprofil löschen".L(), MessageButton.YesNo, MessageIcon.Question, MessageResult.No) == MessageResult.Yes)
                 {
                     try
                     {

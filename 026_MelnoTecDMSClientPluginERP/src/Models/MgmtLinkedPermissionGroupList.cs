@@ -14,6 +14,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     internal class MgmtLinkedPermissionGroupList : LinkedCollectionBase<MgmtPermissionGroup, MgmtPermissionGroupModel>
     {
         /// <summary>
+        ///     Starts empty; ChangeCollection fills it with a model per permission group of the application.
+        /// </summary>
+        /// <param name="model">Das <see cref="MgmtPermissionGroupsModel"/>, dem die Gruppen gehören.</param>
+        public MgmtLinkedPermissionGroupList(MgmtPermissionGroupsModel model)
+            : base(group => new MgmtPermissionGroupModel(model, group))
+        {
+            m_Model = model;
+            m_Collection = new ObservableCollection<MgmtPermissionGroupModel>();
+        }
+
+        /// <summary>
         ///     Ermittelt eine <see cref="ObservableCollection{MgmtPermissionGroupModel}"/> der <see cref="MgmtPermissionGroupModel"/>.
         /// </summary>
         public ObservableCollection<MgmtPermissionGroupModel> Collection

@@ -53,9 +53,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			set {
 				if (SetValue(value))
 				{
-					// The display texts depend on the field name, so they are refreshed whenever
-					// it really changes.
-					RaisePropertiesChanged(nameof(DisplayName), nameof(SubText), nameof(Description));
+					// The display text depends on the field name, so it is refreshed whenever it
+					// really changes.
+					RaisePropertiesChanged(nameof(DisplayName));
 				}
 			}
 		}

@@ -52,12 +52,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     }
 
     /// <summary>
-    /// The script functions a view's base script may provide.
+    /// The script functions a view's base script may provide, by the number of parameters the script editor looks
+    /// for (EditMgmtAppModel.GetScriptFunctions counts them).
     /// </summary>
-    public enum BaseScriptFunctionType
+    public static class BaseScriptFunctionType
     {
-        NewData,
-        SaveData,
-        SearchData,
+        public const int NewData = 0;
+        public const int SaveData = 1;
+        public const int SearchData = 2;
     }
 }

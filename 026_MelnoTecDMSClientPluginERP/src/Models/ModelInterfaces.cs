@@ -24,9 +24,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     internal interface IConfigEditParent
     {
         MgmtCache ElementCache { get; }
+        ISMEHelperService HelperService { get; }
         IParentWindow ParentWindow { get; }
         ERPDataInfo GetDataInfo(bool allowFieldsInExpression);
-        event EventHandler RegisteredColumnsChanged;
+        event EventHandler ColumnsChanged;
     }
 
     /// <summary>
@@ -46,10 +47,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         bool HasTabs { get; }
     }
 
-    internal interface IStatusBarItem
+    public interface IStatusBarItem
     {
         bool IsVisible { get; }
-        bool ShowSeparator { get; }
+        bool ShowSeparator { get; set; }
     }
 
     /// <summary>
@@ -62,6 +63,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         bool IsReadOnly { get; }
         MgmtCache ElementCache { get; }
         ERPDataInfo DataInfo { get; }
+        MgmtTableWrapperBase GetTable(int id);
     }
 
     /// <summary>

@@ -20,9 +20,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 		// Lists the translated attribute names, presumably so they are kept with the translations.
 		static readonly string[] _attributeTranslationMarking =
 		{
-			strings.ConfigAttrName_DefaultValue,
-			strings.ConfigAttrName_Mandatory,
-			strings.ConfigAttrName_Uncloneable
+			MelnoTec.Common.tr._("Standardwert"),
+			MelnoTec.Common.tr._("Pflichtfeld"),
+			MelnoTec.Common.tr._("Nicht duplizieren")
 		};
 
 		// The key and type under which the value is stored in the configuration.

@@ -10,6 +10,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 	{
 		private PrefilterModel m_parent;
 
+		public PrefilterGridModel(PrefilterModel parent)
+			: base(parent.Addon, parent.Dispatcher)
+		{
+			m_parent = parent;
+		}
+
 		public object DataSource => m_parent?.DataSource;
 
 		/// <summary>

@@ -51,8 +51,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         /// </summary>
         public static PreviewConfig FromConfig(Dictionary<string, string> config)
         {
-            var showIfEmpty = config.GetBoolValue(MetaProperty.dmsShowIfEmpty, false);
-            var previewType = config.GetIntValue(MetaProperty.dmsPreviewType, 2);
+            var showIfEmpty = config.GetBoolValue("show_preview_if_empty", false);
+            var previewType = config.GetIntValue("preview_type", 2);
             // The stored integer is cast without range checking; out-of-range numbers take the
             // unlisted-type path.
             return new PreviewConfig((PreviewType)previewType, showIfEmpty);

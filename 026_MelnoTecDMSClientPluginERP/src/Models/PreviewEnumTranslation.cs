@@ -22,6 +22,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     internal abstract partial class PreviewModelBase : ViewModelBase
     {
         /// <summary>
+        /// The callbacks a script can register on a preview, keyed as the record dialog looks them up: by the type
+        /// of its preview actions ("Set" puts the preview's selection into the field, "Search" searches with it).
+        /// </summary>
+        public const string SaveCallback = "Set";
+        public const string ItemSelectedCallback = "Search";
+
+        /// <summary>
         /// Save and item-selected callbacks always exist, so callers can index them without
         /// checking.
         /// </summary>

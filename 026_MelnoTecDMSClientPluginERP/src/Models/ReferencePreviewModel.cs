@@ -697,9 +697,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         private async Task<IDMSSystemItem> GetFileItem(string erpLink)
         {
-            ConnectHelper.GetLinkParts(PropertyModel.Parent.Addon.Connection, erpLink, out _, out string link);
+            DMSHelper.GetLinkParts(PropertyModel.Parent.Addon.Connection, erpLink, out _, out string link);
 
-            var ret = await SystemHelper.GetItemAsync(link);
+            var ret = await Helper.MelveVo.GetItemAsync(link);
 
             // The item is fully loaded here, before its attachment links and Name are read by the
             // caller.

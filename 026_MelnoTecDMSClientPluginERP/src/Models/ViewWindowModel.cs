@@ -859,7 +859,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
           CriteriaOperator criteriaOperator = CriteriaOperator.Parse(this.m_filter);
           this.m_model.UseInitialClientFilter = true;
-          this.m_model.FilterCriteria = (object) criteriaOperator;
+          this.m_model.FilterCriteria = criteriaOperator;
         }
         this.m_filterWarning.Model = this.m_model;
         // The warning is shown permanently when the filter is applied on the server side and is
@@ -909,7 +909,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       ToolbarItemModel mod = model;
       // The item is inserted before the first item with a higher OrderIndex. An index of 0 appends
       // instead of inserting at the front, so the item ends up at the end of the list.
-      int index = this.ToolbarItems.FindIndex<ToolbarItemModel>((Predicate<ToolbarItemModel>) (a => a.OrderIndex > mod.OrderIndex));
+      int index = this.ToolbarItems.ToList().FindIndex((Predicate<ToolbarItemModel>) (a => a.OrderIndex > mod.OrderIndex));
       if (index > 0)
         this.ToolbarItems.Insert(index, mod);
       else

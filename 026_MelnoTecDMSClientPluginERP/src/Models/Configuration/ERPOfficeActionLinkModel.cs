@@ -269,14 +269,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 
 		internal byte[] GenerateLinkData(ConnectionAddon addon, int viewId)
 		{
-			var actionConfig = new CreateEntryWithFileActionConfig
+			var actionConfig = new ExternalActions.CreateEntryWithFileAction.CreateEntryWithFileActionConfig
 			{
 				ViewId = viewId,
 				FileFieldName = FileFieldName,
 				ShowEditDialog = ShowEditDialog,
 				ActionName = ActionName,
 			};
-			return addon.ActionManager.GenerateLinkData(ERPPluginModule.EXTERNALACTION_TYPE_CREATE_ENTRY_WITH_FILE, JsonConvert.SerializeObject(actionConfig));
+			return addon.ActionManager.GenerateLinkData(ExternalActions.CreateEntryWithFileAction.ACTION_NAME, JsonConvert.SerializeObject(actionConfig));
 		}
 
 		public string ErrorString

@@ -326,7 +326,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 
     internal byte[] GenerateLinkData(ConnectionAddon addon, int viewId)
     {
-      var config = new CreateEntryWithFileActionConfig()
+      var config = new CreateEntryWithFileAction.CreateEntryWithFileActionConfig()
       {
         ViewId = viewId, 
         FileFieldName = FileFieldName, 
@@ -335,7 +335,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
         ActionName = ActionName
       };
 
-      return addon.ActionManager.GenerateLinkData(CreateEntryWithFileActionHandler.HandlerName, JsonConvert.SerializeObject(config));
+      return addon.ActionManager.GenerateLinkData(CreateEntryWithFileAction.ACTION_NAME, JsonConvert.SerializeObject(config));
     }
 
     public string ErrorString

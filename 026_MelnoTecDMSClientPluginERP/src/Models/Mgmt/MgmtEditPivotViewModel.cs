@@ -7,7 +7,6 @@ using MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models;
 using DevExpress.Data.Filtering;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core.FilteringUI;
-using ConnectionAddon = MelnoTec.DMS.App.Connect.Addon;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 {
@@ -31,11 +30,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             // the Added state are left out because they cannot be queried yet.
             ViewConfiguration.Configuration = State = ViewConfiguration.Configuration.InitializeFrom(parentModel.GridColumns.OfType<ColumnInfoMgmtWrapper>().Where(a => !(a.Column.State == MelnoTec.ERP.Connection.MgmtChangeState.Added)));
 
-            ChartModel = new PivotChartViewModel(State);
-            // Keeps the chart's state and filter in step with the pivot. These bindings are
-            // removed in Dispose.
-            this.BindProperty(nameof(State), ChartModel, nameof(PivotChartViewModel.PivotState));
-            this.BindProperty(nameof(CurrentFilter), ChartModel, nameof(PivotChartViewModel.CurrentFilter));
+            ChartModel = new PivotChartViewModel(State, null);
+            // Keeps the chart's state in step with the pivot (neither has a filter of its own). The
+            // binding is removed in Dispose.
+            this.BindProperty(nameof(State), ChartModel, nameof(PivotChartViewModel.State));
 
             m_parentModel = parentModel;
             // GetQueryable may return null, which leaves the pivot with no data source. The result
@@ -51,7 +49,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 m_ds?.Dispose();
 
                 this.UnbindProperty(nameof(State), ChartModel);
-                this.UnbindProperty(nameof(CurrentFilter), ChartModel);
             }
             base.Dispose(disposing);
         }

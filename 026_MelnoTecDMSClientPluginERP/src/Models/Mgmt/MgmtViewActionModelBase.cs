@@ -185,7 +185,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
         {
             if (action == null)
             {/* create/new */
-                Dialog = new DialogSelectionHelper(generateEmpty: true, generateNone: true);
+                Dialog = new DialogSelectionHelper(true, true);
                 ShowInToolbar = true;
                 ShowInContextMenu = true;
                 UseWholeView = false;
@@ -220,7 +220,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 }
                 else
                 {
-                    Dialog = new DialogSelectionHelper(generateEmpty: true, generateNone: true);
+                    Dialog = new DialogSelectionHelper(true, true);
                 }
                 // The value is written without going through the virtual setter; if no dialog
                 // action matches the stored name, it becomes null.

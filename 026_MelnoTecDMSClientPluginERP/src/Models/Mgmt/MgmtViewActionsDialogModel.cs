@@ -67,7 +67,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                     Command = new DelegateCommand(() =>
                         {
                             PerformAddAction(new MgmtDialogActionModel(this,
-                                ViewActionHelper.CreateAction(ViewActionHelper.DIRECT_SCAN_ACTION, ref_action: true)));
+                                ViewActionHelper.CreateAction(ViewActionHelper.DIRECT_SCAN_ACTION, true)));
                         },
                         () => !Actions.Any(a => a.ActionType == ERPActionType.ScanImportMail))
                 });
@@ -77,7 +77,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                     Command = new DelegateCommand(() =>
                         {
                             PerformAddAction(new MgmtDialogActionModel(this,
-                                ViewActionHelper.CreateAction(ViewActionHelper.SELECT_ACTION, ref_action: true)));
+                                ViewActionHelper.CreateAction(ViewActionHelper.SELECT_ACTION, true)));
                         },
                         () => !Actions.Any(a => a.ActionType == ERPActionType.Select))
                 });
@@ -87,7 +87,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                     Command = new DelegateCommand(() =>
                         {
                             PerformAddAction(new MgmtDialogActionModel(this,
-                                ViewActionHelper.CreateAction(ViewActionHelper.DELETE_ACTION, ref_action: true)));
+                                ViewActionHelper.CreateAction(ViewActionHelper.DELETE_ACTION, true)));
                         },
                         () => !Actions.Any(a => a.ActionType == ERPActionType.Delete))
                 });
@@ -97,7 +97,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                     Command = new DelegateCommand(() =>
                         {
                             PerformAddAction(new MgmtDialogActionModel(this,
-                                ViewActionHelper.CreateAction(ViewActionHelper.REMOVE_REF_ACTION, ref_action: true)));
+                                ViewActionHelper.CreateAction(ViewActionHelper.REMOVE_REF_ACTION, true)));
                         },
                         () => !Actions.Any(a => a.ActionType == ERPActionType.RemoveRef))
                 });
@@ -183,7 +183,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                         Content = field.DisplayName,
                         Command = new DelegateCommand(() =>
                         {
-                            PerformAddAction(new MgmtEditRefActionModel(this, ViewActionHelper.CreateRefAction(field)));
+                            PerformAddAction(new MgmtEditRefActionModel(this, ViewActionHelper.CreateRefAction(field, false), false));
                         })
                     });
                 }
@@ -201,7 +201,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                         Content = field.DisplayName,
                         Command = new DelegateCommand(() =>
                         {
-                            PerformAddAction(new MgmtEditRefActionModel(this, ViewActionHelper.CreateRefAction(field, true)));
+                            PerformAddAction(new MgmtEditRefActionModel(this, ViewActionHelper.CreateRefAction(field, true), true));
                         })
                     });
                 }
@@ -280,7 +280,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                             Actions.Add(new MgmtCreateExtRefActionModel(this, action));
                             break;
                         case ERPActionType.EditRef:
-                            Actions.Add(new MgmtEditRefActionModel(this, action));
+                            Actions.Add(new MgmtEditRefActionModel(this, action, true));
                             break;
                         case ERPActionType.OpenRef:
                             // OpenRef uses the same model as EditRef; the false argument marks it
@@ -313,7 +313,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 
                     if (action.ActionType == ERPActionType.EditRef)
                     {
-                        Actions.Add(new MgmtEditRefActionModel(this, action));
+                        Actions.Add(new MgmtEditRefActionModel(this, action, true));
                     }
 
                     if (action.ActionType == ERPActionType.Create)

@@ -62,10 +62,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 // Create and edit dialogs get the matching scan profile subset, and view and
                 // duplicate get none. FillActions uses the same pairing, so saved actions and
                 // newly added ones behave the same way.
-                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz neu anlegen"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.CREATE_ACTION), m_createScanProfiles)); }) });
-                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz bearbeiten"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.EDIT_ACTION), m_editScanProfiles)); }) });
-                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz anzeigen"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.VIEW_ACTION))); }) });
-                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz duplizieren"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.CLONE_ACTION))); }) });
+                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz neu anlegen"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.CREATE_ACTION, true), m_createScanProfiles)); }) });
+                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz bearbeiten"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.EDIT_ACTION, true), m_editScanProfiles)); }) });
+                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz anzeigen"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.VIEW_ACTION, true))); }) });
+                AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorhandenen Datensatz duplizieren"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.CLONE_ACTION, true))); }) });
             }
 
             // A single variable is reused for several submenus. Each one is added to
@@ -122,7 +122,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                                 // ActionParameter. Entries for existing pivot views are unique by
                                 // ActionParameter == view Id, so each pivot view can be added once
                                 // alongside the generic one.
-                                PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.ANALYZE_DATA_ACTION), null, tr._("Neue Auswertungs-Ansicht"))); 
+                                PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.ANALYZE_DATA_ACTION, true), null, tr._("Neue Auswertungs-Ansicht"))); 
                             },
                             () => { return !Actions.Any(a => a.ActionType == ERPActionType.AT_AnalyzeData && string.IsNullOrEmpty(a.ActionParameter)); }
                             )
@@ -146,7 +146,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                         AddActionItems.Add(new BarButtonItem()
                         {
                             Content = ViewActionHelper.ANALYZE_DATA_ACTION.DisplayName,
-                            Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.ANALYZE_DATA_ACTION), null, tr._("Neue Auswertungs-Ansicht"))); }, () => { return !Actions.Any(a => a.ActionType == ERPActionType.AT_AnalyzeData && string.IsNullOrEmpty(a.ActionParameter)); })
+                            Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.ANALYZE_DATA_ACTION, true), null, tr._("Neue Auswertungs-Ansicht"))); }, () => { return !Actions.Any(a => a.ActionType == ERPActionType.AT_AnalyzeData && string.IsNullOrEmpty(a.ActionParameter)); })
                         });
                     }
 
@@ -157,7 +157,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                     // XML import is unique by action name. Configured imports below are unique per
                     // configuration InternalName, which is stored in ActionParameter. FillActions
                     // uses that value to match saved actions again.
-                    importItem.Items.Add(new BarButtonItem() { Content = ViewActionHelper.XML_IMPORT_ACTION.DisplayName, Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.XML_IMPORT_ACTION, true, MgmtResources.Resources.TypesManagement.XmlImportInitialFileNameFilter))); }, () => { return !Actions.Any(a => a.Name == ViewActionHelper.XML_IMPORT_ACTION.ActionName); }) });
+                    importItem.Items.Add(new BarButtonItem() { Content = ViewActionHelper.XML_IMPORT_ACTION.DisplayName, Command = new DelegateCommand(() => { PerformAddAction(new MgmtDialogActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.XML_IMPORT_ACTION, true, "*.xml"))); }, () => { return !Actions.Any(a => a.Name == ViewActionHelper.XML_IMPORT_ACTION.ActionName); }) });
 
                     if (Table.ImportConfigurations != null)
                     {
@@ -173,7 +173,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                             // A template entry is offered only when the import type is known and
                             // can create a template. An unknown type (null) gets the plain import
                             // entry only.
-                            IImportType iType = ImportModelFactory.GetImportType(importConfig.ImportType);
+                            var iType = ImportModelFactory.GetImportType(importConfig.ImportType);
                             if( iType != null && iType.CanCreateTemplate )
                             {
                                 importItem.Items.Add(new BarButtonItem()
@@ -334,9 +334,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 
             // The group action goes through PerformAddAction like the others. The exclusive and
             // default actions use PerformDirectAddAction.
-            AddActionItems.Add(new BarButtonItem() { Content = tr._("Gruppenaktion"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtSpecialActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.GROUP_ACTION))); }) });
-            AddActionItems.Add(new BarButtonItem() { Content = tr._("Exklusivaktion"), Command = new DelegateCommand(() => { PerformDirectAddAction(new MgmtSpecialActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.EXCLUSIVE_ACTION_ACTION))); }) });
-            AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorgabenaktion"), Command = new DelegateCommand(() => { PerformDirectAddAction(new MgmtSpecialActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.SEPARATOR_ACTION))); }) });
+            AddActionItems.Add(new BarButtonItem() { Content = tr._("Gruppenaktion"), Command = new DelegateCommand(() => { PerformAddAction(new MgmtSpecialActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.GROUP_ACTION, true))); }) });
+            AddActionItems.Add(new BarButtonItem() { Content = tr._("Exklusivaktion"), Command = new DelegateCommand(() => { PerformDirectAddAction(new MgmtSpecialActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.EXCLUSIVE_ACTION_ACTION, true))); }) });
+            AddActionItems.Add(new BarButtonItem() { Content = tr._("Vorgabenaktion"), Command = new DelegateCommand(() => { PerformDirectAddAction(new MgmtSpecialActionModel(this, ViewActionHelper.CreateAction(ViewActionHelper.SEPARATOR_ACTION, true))); }) });
         }
 
         /// <summary>

@@ -32,6 +32,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             MgmtViewPrefilter prefilter, MgmtFieldWrapperBase column, bool isReadOnly) : base(configParent)
         {
             m_parent = parent;
+            // Its data info is the parent's, so its columns change with the parent's.
+            configParent.ColumnsChanged += (s, e) => ColumnsChanged?.Invoke(this, e);
             // Works on a clone so that edits are kept apart from the caller's prefilter. The clone
             // is also the baseline that HasChanges compares against.
             m_prefilter = prefilter.Clone(configParent.ElementCache.Addon.ERPConnection);
@@ -226,9 +228,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 
             if (ConfigModel != null)
             {
-                // With alwaysCreate false, SaveTo may return null. The result is then an empty
-                // array rather than null.
-                result.Configuration = ConfigModel?.SaveTo(alwaysCreate: false).Select(a => new MgmtViewPrefilterConfiguration()
+                // Saved as a configuration of its own, not of a table column.
+                result.Configuration = ConfigModel?.SaveTo(false).Select(a => new MgmtViewPrefilterConfiguration()
                 {
                     Key = a.Key,
                     Value = a.Value,
