@@ -6,7 +6,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.CustomFunctions
     /// A function about the current user that a grid filter may name; it is replaced by its value
     /// before the filter is applied (GridDateFilterSubstitutor).
     /// </summary>
-    internal interface IERPCustomFunction : ICustomFunctionOperator
+    public interface IERPCustomFunction : ICustomFunctionOperator
     {
     }
 
