@@ -87,6 +87,8 @@ namespace DevExpress.Pdf
         public PdfPrintScaleMode ScaleMode { get; set; }
         public float Scale { get; set; } = 100;
         public bool PrintInGrayscale { get; set; }
+        public PdfPrinterSettings() { }
+        public PdfPrinterSettings(System.Drawing.Printing.PrinterSettings settings) { Settings = settings; }
     }
 
     public enum PdfPrintPageOrientation { Auto, Portrait, Landscape }

@@ -156,6 +156,17 @@ namespace DevExpress.Mvvm
         public bool IsEmpty => Start == End;
 
         public bool Contains(DateTime date) => date >= Start && date < End;
+
+        /// <summary>The part both ranges cover; Empty when they do not meet (or only touch, unless the bounds count).</summary>
+        public DateTimeRange Intersect(DateTimeRange range, bool includeBounds)
+        {
+            var start = Start > range.Start ? Start : range.Start;
+            var end = End < range.End ? End : range.End;
+            if (start > end || (start == end && !includeBounds))
+                return Empty;
+            return new DateTimeRange(start, end);
+        }
+
         public bool Equals(DateTimeRange other) => Start == other.Start && End == other.End;
         public override bool Equals(object obj) => obj is DateTimeRange other && Equals(other);
         public override int GetHashCode() => Start.GetHashCode() ^ End.GetHashCode();

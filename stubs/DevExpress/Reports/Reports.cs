@@ -74,9 +74,13 @@ namespace DevExpress.XtraReports.Configuration
 
 namespace DevExpress.XtraReports.Import
 {
-    // Imported by callers; none of its types is used.
-    internal static class NamespaceMarker
+    public class BindingsConverter
     {
+        public BindingsConverter(DevExpress.XtraReports.UI.XtraReport report) { Report = report; }
+        public DevExpress.XtraReports.UI.XtraReport Report { get; }
+        // The stand-in's report controls hold no data bindings (their texts carry the field references), so there is nothing to convert.
+        public bool CanConvert() => false;
+        public void Convert() { }
     }
 }
 

@@ -17,6 +17,15 @@ using DevExpress.Mvvm.UI;
 
 namespace DevExpress.Xpf.Core
 {
+    public class IconSetExtension : MarkupExtension
+    {
+        // The icons of the conditional-format icon sets are not drawn here: the image is an empty drawing that keeps the icon's name.
+        public string Name { get; set; }
+        static readonly DependencyProperty IconNameProperty = DependencyProperty.RegisterAttached("IconName", typeof(string), typeof(IconSetExtension));
+        public override object ProvideValue(IServiceProvider serviceProvider) { var image = new DrawingImage(); image.SetValue(IconNameProperty, Name); return image; }
+        public static string GetIconName(DependencyObject obj) => (string)obj?.GetValue(IconNameProperty);
+    }
+
     public class ThemedWindow : Window
     {
         public static bool RoundCorners { get; set; }
@@ -58,6 +67,8 @@ namespace DevExpress.Xpf.Core
         public TabControlViewBase View { get => (TabControlViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public DXTabItem GetTabItem(object item) => item as DXTabItem ?? ItemContainerGenerator.ContainerFromItem(item) as DXTabItem;
         public void SelectItem(object item) { SelectedItem = item; }
+        public static readonly DependencyProperty TabContentCacheModeProperty = DependencyProperty.Register("TabContentCacheMode", typeof(TabContentCacheMode), typeof(DXTabControl));
+        public TabContentCacheMode TabContentCacheMode { get => (TabContentCacheMode)GetValue(TabContentCacheModeProperty); set => SetValue(TabContentCacheModeProperty, value); }
     }
 
     public class DXTabItem : HeaderedContentControl

@@ -26,6 +26,7 @@ namespace DevExpress.Xpf.Editors
         protected EditStrategyBase(BaseEdit editor) { Editor = editor; }
         public BaseEdit Editor { get; }
         public virtual bool DoValidate() => true;
+        protected bool DoValidate(DevExpress.Xpf.Editors.Validation.Native.UpdateEditorSource source) => DoValidate();
     }
 
     public class DateEditStrategy : EditStrategyBase
@@ -209,6 +210,12 @@ namespace DevExpress.Xpf.Editors
 
     public class SearchControl : ButtonEdit
     {
+        public static readonly DependencyProperty ColumnProviderProperty = DependencyProperty.Register("ColumnProvider", typeof(object), typeof(SearchControl));
+        public object ColumnProvider { get => (object)GetValue(ColumnProviderProperty); set => SetValue(ColumnProviderProperty, value); }
+        public static readonly DependencyProperty FilterConditionProperty = DependencyProperty.Register("FilterCondition", typeof(DevExpress.Data.FilterCondition), typeof(SearchControl));
+        public DevExpress.Data.FilterCondition FilterCondition { get => (DevExpress.Data.FilterCondition)GetValue(FilterConditionProperty); set => SetValue(FilterConditionProperty, value); }
+        public static readonly DependencyProperty ParseModeProperty = DependencyProperty.Register("ParseMode", typeof(DevExpress.Data.SearchPanelParseMode), typeof(SearchControl));
+        public DevExpress.Data.SearchPanelParseMode ParseMode { get => (DevExpress.Data.SearchPanelParseMode)GetValue(ParseModeProperty); set => SetValue(ParseModeProperty, value); }
     }
 
     public class FilterControl : Control

@@ -134,6 +134,8 @@ namespace DevExpress.Xpf.Grid
         public int GetParentRowHandle(int rowHandle) => InvalidRowHandle;
         public void ExpandGroupRow(int rowHandle) { }
         public object GetCellValue(int rowHandle, string fieldName) => DevExpress.Data.Filtering.CriteriaEvaluator.GetProperty(GetRow(rowHandle), fieldName);
+        public System.Threading.Tasks.Task<object> GetRowAsync(int rowHandle) => System.Threading.Tasks.Task.FromResult(GetRow(rowHandle));
+        public void ExpandGroupRow(int rowHandle, bool recursive) { }
     }
 
     public class TreeListControl : GridDataControlBase
@@ -153,8 +155,8 @@ namespace DevExpress.Xpf.Grid
         public bool AllowEditing { get => (bool)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
         public static readonly DependencyProperty ShowGroupPanelProperty = DependencyProperty.Register("ShowGroupPanel", typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
         public bool ShowGroupPanel { get => (bool)GetValue(ShowGroupPanelProperty); set => SetValue(ShowGroupPanelProperty, value); }
-        public static readonly DependencyProperty SearchControlProperty = DependencyProperty.Register("SearchControl", typeof(object), typeof(DataViewBase));
-        public object SearchControl { get => (object)GetValue(SearchControlProperty); set => SetValue(SearchControlProperty, value); }
+        public static readonly DependencyProperty SearchControlProperty = DependencyProperty.Register("SearchControl", typeof(SearchControl), typeof(DataViewBase));
+        public SearchControl SearchControl { get => (SearchControl)GetValue(SearchControlProperty); set => SetValue(SearchControlProperty, value); }
         public static readonly DependencyProperty WaitIndicatorTypeProperty = DependencyProperty.Register("WaitIndicatorType", typeof(WaitIndicatorType), typeof(DataViewBase));
         public WaitIndicatorType WaitIndicatorType { get => (WaitIndicatorType)GetValue(WaitIndicatorTypeProperty); set => SetValue(WaitIndicatorTypeProperty, value); }
         public event GridMenuEventHandler ShowGridMenu;
@@ -186,8 +188,8 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<CustomRowAppearanceEventArgs> CustomRowAppearance;
         public static readonly DependencyProperty AutoWidthProperty = DependencyProperty.Register("AutoWidth", typeof(bool), typeof(TableView));
         public bool AutoWidth { get => (bool)GetValue(AutoWidthProperty); set => SetValue(AutoWidthProperty, value); }
-        public static readonly DependencyProperty ShowSearchPanelModeProperty = DependencyProperty.Register("ShowSearchPanelMode", typeof(bool), typeof(TableView));
-        public bool ShowSearchPanelMode { get => (bool)GetValue(ShowSearchPanelModeProperty); set => SetValue(ShowSearchPanelModeProperty, value); }
+        public static readonly DependencyProperty ShowSearchPanelModeProperty = DependencyProperty.Register("ShowSearchPanelMode", typeof(ShowSearchPanelMode), typeof(TableView));
+        public ShowSearchPanelMode ShowSearchPanelMode { get => (ShowSearchPanelMode)GetValue(ShowSearchPanelModeProperty); set => SetValue(ShowSearchPanelModeProperty, value); }
         public TableViewHitInfo CalcHitInfo(DependencyObject d) => new TableViewHitInfo();
         protected virtual DataViewBehavior CreateViewBehavior() => new GridTableViewBehavior(this);
         protected virtual IEditFormOwner CreateEditFormOwner() => new EditFormOwner(this);
@@ -204,6 +206,7 @@ namespace DevExpress.Xpf.Grid
         public string SearchString { get => (string)GetValue(SearchStringProperty); set => SetValue(SearchStringProperty, value); }
         public TableViewHitInfo CalcHitInfo(Point point) => new TableViewHitInfo();
         public System.Threading.Tasks.Task RefreshDataSourceAsync() => System.Threading.Tasks.Task.CompletedTask;
+        public FrameworkElement ScrollContentPresenter { get; }
     }
 
     public class CardView : GridViewBase
@@ -354,6 +357,7 @@ namespace DevExpress.Xpf.Grid
         public DataViewBase View { get; set; }
         public object Value { get; set; }
         public RowData RowData { get; set; }
+        public object Row => RowData?.Row;
     }
 
     public class EditGridCellData : GridCellData
@@ -507,6 +511,7 @@ namespace DevExpress.Xpf.Grid
         protected virtual void OnEditFormClosed(bool? saved) { }
         public EditFormOwner(ITableView view) { View = view; }
         public ITableView View { get; }
+        public object Source { get; set; }
     }
 
     public class EditFormColumnSource
@@ -659,6 +664,7 @@ namespace DevExpress.Xpf.Grid
 
     public class ItemsSourceChangedEventArgs : RoutedEventArgs
     {
+        public object NewItemsSource { get; set; }
     }
 
     public delegate void ItemsSourceChangedEventHandler(object sender, ItemsSourceChangedEventArgs e);
@@ -776,6 +782,8 @@ namespace DevExpress.Xpf.Grid
 
     public class EditFormRowData
     {
+        // The edit form's values are not kept apart from the row here, so cancelling has nothing to undo.
+        public void Cancel() { }
     }
 }
 

@@ -303,7 +303,7 @@ namespace DevExpress.PivotGrid.ServerMode.Queryable
         CriteriaOperator Expand(CriteriaOperatorCollection operands, bool isServerMode);
     }
 
-    public class QueryableQueryExecutor
+    public class QueryableQueryExecutor : DevExpress.PivotGrid.QueryMode.IPivotQueryExecutor
     {
         public QueryableQueryExecutor(IQueryable queryable) { Queryable = queryable; }
         public IQueryable Queryable { get; }
@@ -759,8 +759,8 @@ namespace DevExpress.Xpf.Core.DataSources
 {
     public abstract class ListSourceDataSourceBase : Control
     {
-        public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(object), typeof(ListSourceDataSourceBase));
-        public object Data { get => (object)GetValue(DataProperty); set => SetValue(DataProperty, value); }
+        public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(IListSource), typeof(ListSourceDataSourceBase));
+        public IListSource Data { get => (IListSource)GetValue(DataProperty); set => SetValue(DataProperty, value); }
         public static readonly DependencyProperty AreSourceRowsThreadSafeProperty = DependencyProperty.Register("AreSourceRowsThreadSafe", typeof(bool), typeof(ListSourceDataSourceBase));
         public bool AreSourceRowsThreadSafe { get => (bool)GetValue(AreSourceRowsThreadSafeProperty); set => SetValue(AreSourceRowsThreadSafeProperty, value); }
         public static readonly DependencyProperty KeyExpressionProperty = DependencyProperty.Register("KeyExpression", typeof(string), typeof(ListSourceDataSourceBase));

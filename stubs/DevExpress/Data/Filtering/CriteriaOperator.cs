@@ -104,6 +104,11 @@ namespace DevExpress.Data.Filtering
         public static CriteriaOperator operator &(CriteriaOperator left, CriteriaOperator right) => And(left, right);
         public static CriteriaOperator operator |(CriteriaOperator left, CriteriaOperator right) => Or(left, right);
         public static CriteriaOperator operator !(CriteriaOperator operand) => ReferenceEquals(operand, null) ? null : new UnaryOperator(UnaryOperatorType.Not, operand);
+        public static BinaryOperator operator >(CriteriaOperator left, CriteriaOperator right) => new BinaryOperator(left, right, BinaryOperatorType.Greater);
+        public static BinaryOperator operator <(CriteriaOperator left, CriteriaOperator right) => new BinaryOperator(left, right, BinaryOperatorType.Less);
+        public static BinaryOperator operator >=(CriteriaOperator left, CriteriaOperator right) => new BinaryOperator(left, right, BinaryOperatorType.GreaterOrEqual);
+        public static BinaryOperator operator <=(CriteriaOperator left, CriteriaOperator right) => new BinaryOperator(left, right, BinaryOperatorType.LessOrEqual);
+        public static implicit operator CriteriaOperator(DateTime value) => new OperandValue(value);
 
         public override string ToString() => CriteriaToStringVisitor.Format(this);
 
