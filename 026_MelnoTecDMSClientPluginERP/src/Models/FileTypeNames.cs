@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace MelnoTec.DMS.ClientPlugin.ERP.Models
+namespace MelnoTec.DMS.ClientPlugin.ERP
 {
     /// <summary>
     /// The names the system gives file types (".docx" -> its document type name), for the output types a report
