@@ -447,7 +447,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				// the UI stays responsive while records are locked.
 				await ExecuteAsync(async () =>
 				{
-					if (entities is not { Length: > 0 })
+					if (!CanEditDialog(action, entities))
 						throw new Exception(tr._("Zum Bearbeiten muss ein Datensatz ausgewählt werden"));
 
 					return await Task.Run(() =>

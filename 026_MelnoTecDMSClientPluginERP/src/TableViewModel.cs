@@ -648,20 +648,17 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
     private async void CreateEntitesForFiles(ERPViewAction action, OutlookDataObjectWpf odo, OutlookDataFile[] files)
     {
         ERPViewEntity entity = null;
-        // With several files the user picks one record and all files are attached to it. A single
-        // file goes to a newly created record.
+        // With several files the user picks one record (the one selected in the list) and all files
+        // are attached to it. A single file goes to a newly created record.
         if (files.Length > 1)
         {
-            var selectResult = ViewActionHelper.QuerySelectEntity(View, Addon, action, tr._("Select entity"), tr._("Select the entity that you want to attach the files to:"));
-            if (!selectResult.IsOk)
+            if (SelectedEntities.Count != 1)
             {
-                HelperService.ShowMessage(selectResult.Message, tr._("Attachment cancelled"));
+                HelperService.ShowMessage(tr._("Select the entity that you want to attach the files to:"), tr._("Attachment cancelled"));
                 return;
             }
-            entity = selectResult.NewEntities?.FirstOrDefault()?.GetERPViewEntity();
+            entity = SelectedEntities[0];
         }
-        // If the selection is confirmed but returns no record, this stays false and each file gets
-        // its own new record.
         bool attachEntity = entity != null;
 
         for (int i = 0; i < files.Length; i++)
@@ -703,22 +700,15 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
 
             if (!attachEntity)
             {
-                // The callback attaches the file once the new record is saved. A cancelled or
-                // failed save attaches nothing.
-                entity = ViewActionHelper.CreateEntityParent(View, Addon, action, tr._("New entity"), tr._("Add a new entity:"),
-                    saveResult =>
-                    {
-                        if (saveResult.IsOk)
-                        {
-                            var entity = saveResult.AffectedEntities.FirstOrDefault();
-
-                            AttachFileToEntity(action, entity, fullPath);
-                        }
-                    });
+                // The new record gets the file in the action's document field before its dialog
+                // shows; a cancelled dialog saves nothing.
+                await DoEditDialog(action, false, null, (model, done, status) =>
+                {
+                    UploadToActionField(model, action, fullPath);
+                    return true;
+                });
             }
-            // This branch covers the chosen record and any record returned directly by the create
-            // call.
-            if (attachEntity || entity != null)
+            else
             {
                 AttachFileToEntity(action, entity, fullPath);
             }
@@ -729,24 +719,24 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
     /// Puts the file at path into the document field the action names (its SelectFileAndCreateParameters.ColumnName)
     /// of the given record and saves the record, through the view's default edit action.
     /// </summary>
-    private void AttachFileToEntity(ERPViewAction action, object entity, string path)
+    private void AttachFileToEntity(ERPViewAction action, ERPViewEntity entity, string path)
     {
-        var column = JsonConvert.DeserializeObject<MelnoTec.ERP.SelectFileAndCreateParameters>(action.ActionParameter)?.ColumnName;
-        var record = entity as ERPViewEntity ?? (entity is ERPEntity e ? new ERPViewEntity { __Id = e.Id } : null);
-        if (string.IsNullOrEmpty(column) || record == null || path == null)
-        {
-            return;
-        }
-
         var editAction = ViewActionHelper.GetDefaultEditAction(ViewActions, Addon);
         using var locks = new ERPLockDictionary(Addon);
-        locks.AcquireLock(editAction.DialogRef, SourceId, record.__Id);
-        using var model = GetModel(editAction, new[] { record }, locks);
-        using (var stream = File.OpenRead(path))
-        {
-            (model.FieldList.FirstOrDefault(a => a.FieldName == column) as EntityDocumentPropertymodel)?.UploadFileInternal(Path.GetFileName(path), stream, true);
-        }
+        locks.AcquireLock(editAction.DialogRef, SourceId, entity.__Id);
+        using var model = GetModel(editAction, new[] { entity }, locks);
+        UploadToActionField(model, action, path);
         model.PerformSave(false);
+    }
+
+    /// <summary>
+    /// Uploads the file at path into the model's document field that the select-file-and-create action names.
+    /// </summary>
+    private static void UploadToActionField(EntityEditModel model, ERPViewAction action, string path)
+    {
+        var column = JsonConvert.DeserializeObject<MelnoTec.ERP.SelectFileAndCreateParameters>(action.ActionParameter)?.ColumnName;
+        using var stream = File.OpenRead(path);
+        (model.FieldList.FirstOrDefault(a => a.FieldName == column) as EntityDocumentPropertymodel)?.UploadFileInternal(Path.GetFileName(path), stream, true);
     }
 
     #endregion

@@ -27,6 +27,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
         void Update(MgmtApplication app);
         void Update(MgmtRootProperties props);
         void SaveChanges(MgmtApplication app);
+        void SaveChanges(MgmtRootProperties props);
     }
 
     /// <summary>
