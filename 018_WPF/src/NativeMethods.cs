@@ -85,4 +85,11 @@ internal static class NativeMethods
     [UnmanagedFunctionPointer(CallingConvention.Winapi, SetLastError = true, CharSet = CharSet.Unicode)]
     [SuppressUnmanagedCodeSecurity]
     internal delegate bool EnumResourceNameProc(IntPtr hModule, IntPtr lpszType, IntPtr lpszName, IntPtr lParam);
+
+    /// <summary>
+    /// The active top-level window of this thread (the owner of a dialog that has no WPF owner).
+    /// </summary>
+    [DllImport("user32.dll", EntryPoint = "GetActiveWindow")]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern IntPtr GetActiveWindow();
 }

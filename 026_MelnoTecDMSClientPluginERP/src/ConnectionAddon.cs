@@ -155,6 +155,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             return m_lockHelper.AcquireEntityLock(refId, sourceId, lockGroupId, noExceptions, ids);
         }
 
+        public bool IsEntityLocked(int sourceId, int id)
+        {
+            return m_lockHelper.IsEntityLocked(sourceId, id);
+        }
+
         /// <summary>
         /// The users and groups of the DMS connection, read once and kept until ResetCredObjects,
         /// followed by the members of the given virtual groups (read on each call).

@@ -70,5 +70,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         public const string MG_DOT = ".";
         public const string MG_DEFAULT_TEMPLATE = ".eml";
         public const string MR_DEFAULT_ROOT = MelnoTec.DMS.App.Connect.Internal.CRED_CONSTANTS.RootFolderId;
+
+        /// <summary>
+        /// The id of the one chart diagram a pivot state keeps.
+        /// </summary>
+        public static class Limits
+        {
+            public static class Essentials
+            {
+                public const string TableName = "PivotChart";
+            }
+        }
     }
 }

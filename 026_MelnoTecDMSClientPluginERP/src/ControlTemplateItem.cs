@@ -15,6 +15,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     /// </summary>
     internal class ControlTemplateItem : ERPTreeItem
     {
+        private const string ComplexPropertyIcon = "MelnoTec.DMS.ClientPlugin.ERP.Resources.ComplexProperty16.png";
+        private const string LayoutPropertyIcon = "MelnoTec.DMS.ClientPlugin.ERP.Resources.LayoutProperty16.png";
+
         private ControlData m_template;
 
         public ControlTemplateItem(ControlData template, MgmtCache ec) : base(ec)

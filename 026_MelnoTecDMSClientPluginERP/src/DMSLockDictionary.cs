@@ -74,7 +74,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
             // The lock is stored only after it is acquired, so a failed acquire leaves the
             // dictionary unchanged.
-            var lck = dmsConnection.AcquireLock(item);
+            var lck = dmsConnection.AcquireLock(item, false);
             GetLocks(link).Add(lck);
         }
 
@@ -91,7 +91,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     try
                     {
-                        l.Release();
+                        l.Dispose();
                     }
                     catch (Exception exc)
                     {
@@ -121,7 +121,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 // Locks are released oldest-first; the entry is dropped once its last lock is
                 // gone.
-                firstEntry.Release();
+                firstEntry.Dispose();
                 locks.Remove(firstEntry);
 
                 if (locks.Count == 0)

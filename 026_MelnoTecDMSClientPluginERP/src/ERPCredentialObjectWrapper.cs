@@ -176,6 +176,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     {
         public abstract ERPCredObject GetObject();
 
+        /// <summary>
+        /// The wrapped objects are shown, not renamed: the wrappers give the name only.
+        /// </summary>
+        public override string Name { set => throw new NotSupportedException(); }
+
 		protected CredentialObjectWrapperBase()
 		{
 		}

@@ -48,7 +48,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         bool IsExpanded { get; set; }
     }
 
-    internal interface IPropertyChangeProxyParent : INotifyPropertyChanged
+    public interface IPropertyChangeProxyParent : INotifyPropertyChanged
     {
         bool SurpressChangeNotifications { get; }
     }

@@ -55,7 +55,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             m_ViewProperties = ViewProperties.None;
             m_Data = view;
             m_Addon = addon;
-            ViewProperties = m_NeedsPreview ? ViewProperties.CanPreview : ViewProperties.None;
+            ViewProperties = m_NeedsPreview ? ViewProperties.FilePreview : ViewProperties.None;
             WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(m_Addon.ERPConnection, nameof(ERPConnection.Notifications), (a, b) =>
             {
                 
@@ -392,7 +392,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             // Otherwise all flags are reset to None, not just CanPreview.
             if (m_Model?.View?.Info?.Configuration?.ShowPreview == true && m_Model?.DocumentPreviewColumns.Any() == true)
             {
-                ViewProperties |= ViewProperties.CanPreview;
+                ViewProperties |= ViewProperties.FilePreview;
             }
             else
             {
@@ -537,7 +537,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 Name = a.__Id.ToString()
             };
             var list = new System.Collections.Generic.List<ISelectionInfo>();
-            foreach (Models.IColumnInfo i in m_Model.DocumentPreviewColumns)
+            foreach (IColumnInfo i in m_Model.DocumentPreviewColumns)
             {
                 // The field value is read by reflection using the column's field name. Missing
                 // properties and non-string values give null.

@@ -11,6 +11,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     {
         public readonly string DefaultIcon = "MelnoTec.DMS.ClientPlugin.ERP.Resources.Bars16.png";
         /// <summary>
+        /// Appended to an icon name taken from a data type (those name icons of the registry, which
+        /// carry no file extension).
+        /// </summary>
+        public const string IconExtension = "";
+        /// <summary>
         /// Localized text taken once per instance, at construction.
         /// </summary>
         public readonly string UndefinedName = tr._("Ausblenden");

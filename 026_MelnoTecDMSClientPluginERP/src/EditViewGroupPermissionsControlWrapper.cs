@@ -66,8 +66,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             return new CredPermissionInfo[]
             {
-                new CredPermissionInfo { DisplayName = tr._("ERP.Configuration.Permissions.Read"), Name = C.PERMISSION_READ },
-                new CredPermissionInfo { DisplayName = tr._("ERP.Configuration.Permissions.Change"), Name = C.PERMISSION_WRITE },
+                new CredPermissionInfo { DisplayName = tr._("ERP.Configuration.Permissions.Read"), Name = MelnoTec.ERP.ERPGlobals.ViewViewPermission },
+                new CredPermissionInfo { DisplayName = tr._("ERP.Configuration.Permissions.Change"), Name = MelnoTec.ERP.ERPGlobals.ViewEditPermission },
             };
         }
 

@@ -51,7 +51,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 if (m_encodings == null)
                 {
                     // Built lazily once and sorted by display name so the list order stays stable.
-                    m_encodings = new System.Collections.ObjectModel.ObservableCollection<EncodingInfo>(Encoding.GetEncodings().OrderBy(a => a.DisplayName));
+                    m_encodings = new System.Collections.ObjectModel.ObservableCollection<EncodingInfo>(System.Text.Encoding.GetEncodings().OrderBy(a => a.DisplayName));
                 }
 
                 return m_encodings;
@@ -155,7 +155,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 // Writes the file in the selected encoding; nothing is written when the dialog is
                 // cancelled.
-                File.WriteAllText(dialog.FileName, line, Encoding.GetEncoding(this.Encoding));
+                File.WriteAllText(dialog.FileName, line, System.Text.Encoding.GetEncoding(this.Encoding));
             }
 
 

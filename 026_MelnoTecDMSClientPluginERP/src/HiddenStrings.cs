@@ -7,6 +7,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     {
         internal static string bcm(int id) => StringResolver.Lookup(id);
     }
+
+    /// <summary>
+    /// The parameter that marks a tag-mode reference field in a dialog layout's field info; it stood
+    /// as the hidden string -643556317 (read as tr._(id) where the layout adds it).
+    /// </summary>
+    internal static class E5
+    {
+        internal static string PARAM_NAME_PICKER_TAGMODE => w.bcm(-643556317);
+    }
 }
 
 namespace rg

@@ -138,7 +138,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     if (GridColumns != null)
                     {
-                        if (GridColumns.Any(a => a.ColumnState.SortOrder != SortOrder.Unspecified))
+                        if (GridColumns.Any(a => a.ColumnState.SortOrder != DevExpress.Data.ColumnSortOrder.None))
                         {
                             RaisePropertyChanged();
                         }

@@ -325,7 +325,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             // Only counts as a change after loading, and TempState updates are ignored so that
             // transient column state does not mark the view dirty.
-            if (IsLoaded && e.PropertyName != nameof(MgmtViewColumn.TempState))
+            if (IsLoaded && e.PropertyName != "TempState")
             {
                 RaisePropertyChanged();
             }

@@ -54,7 +54,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		/// <summary>
 		/// Changes made before Loaded do not start a preview; Loaded builds the first one.
 		/// </summary>
-		public string ExtFilter { get => GetValue<string>(); set { if(SetValue(value) && IsLoaded) { UpdatePreview(); RaisePropertyChanged(nameof(CompiledFilter)); } } }
+		public string ExtFilter { get => GetValue<string>(); set { if(SetValue(value) && IsLoaded) { UpdatePreview(); RaisePropertyChanged("CompiledFilter"); } } }
 		public bool UserShowSumRow { get => GetValue<bool>(); set => SetValue(value); }
 		public bool UserAllowGrouping { get => GetValue<bool>(); set => SetValue(value); }
 		public bool UserAllowFilter { get => GetValue<bool>(); set => SetValue(value); }

@@ -89,6 +89,23 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     }
 
     /// <summary>
+    /// Keys of an entity property's options (as the server sends them with a record): whether a
+    /// read-only reference may still be edited (the field's "allow_read_only_ref_edit"), and whether
+    /// a tag field offers tags beyond the record's.
+    /// </summary>
+    internal static class ERPConstants
+    {
+        internal static class Common
+        {
+            internal static class AttributeValues
+            {
+                public const string AllowEditOnReadOnly = "AllowReadOnlyRefEdit";
+                public const string AdditionalTags = "AdditionalTags";
+            }
+        }
+    }
+
+    /// <summary>
     /// The handle name of the plug-in's own links (ERPLinkHandler takes "erp").
     /// </summary>
     internal static class PluginAddon
@@ -189,6 +206,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         public const string TablePackages = "TablePackages";
         public const string AddPackage = "AddPackage";
         public const string CopyPackage = "CopyPackage";
+    }
+
+    internal static class FileImageName
+    {
+        public const string Images_ImportFile_16x16_png = "Images/ImportFile_16x16.png";
+        public const string Images_Chart_16x16_png = "Images/Chart_16x16.png";
+        public const string Images_AlignTextLeftJustified_16x16_png = "Images/AlignTextLeftJustified_16x16.png";
     }
 
     internal static class KnownIconNames

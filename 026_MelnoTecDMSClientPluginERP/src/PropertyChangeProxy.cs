@@ -28,7 +28,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			// is sent as one null notification.
 			this.Parent.PropertyChanged += (s, e) =>
 			{
-				if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(PropertyChangeProxyParentDummy.SurpressChangeNotifications))
+				if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(IPropertyChangeProxyParent.SurpressChangeNotifications))
 				{
 					if (!this.Parent.SurpressChangeNotifications && this.propertiesChanged.Any())
 					{

@@ -123,6 +123,31 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		}
 
 		/// <summary>
+		/// The cached rows of a cache table: read from the server on first use and again when the
+		/// table changed since (LastDataChange), then kept as an in-memory copy until a
+		/// notification drops it.
+		/// </summary>
+		private CacheData GetCacheData(ERPDataCacheInfo cacheInfo)
+		{
+			lock (m_cache)
+			{
+				if (m_cache.TryGetValue(cacheInfo.CacheRefId, out var cache) && cache.Timestamp >= cacheInfo.LastDataChange)
+					return cache;
+
+				IQueryable query = m_addon.ERPConnection.GetViewQuerable(GenerateInfo(cacheInfo), cacheInfo.CacheRefId).Queryable;
+				var toList = typeof(TableDataCache).GetMethod(nameof(ToList), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(query.ElementType);
+				cache = new CacheData
+				{
+					Timestamp = cacheInfo.LastDataChange,
+					Data = (IQueryable)toList.Invoke(null, new object[] { query }),
+					SourceType = query.ElementType,
+				};
+				m_cache[cacheInfo.CacheRefId] = cache;
+				return cache;
+			}
+		}
+
+		/// <summary>
 		/// Convert filter string to lambda expression for filtering an IQueryable.
 		/// </summary>
 		/// <param name="filter">Filter string</param>

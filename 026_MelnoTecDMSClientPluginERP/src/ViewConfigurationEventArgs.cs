@@ -16,7 +16,6 @@ using DevExpress.Printing;
 using DevExpress.Printing.Core;
 
 using MelnoTec.ERP.Connection;
-using ERPType = MelnoTec.ERP.Connection.Type;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.DMS.ClientPlugin;
 using MelnoTec.DMS.ClientPlugin.ERP.Forms;

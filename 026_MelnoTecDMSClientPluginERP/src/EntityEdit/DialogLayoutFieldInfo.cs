@@ -27,7 +27,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit
             {
                 // Tag-mode external reference fields get an extra parameter, so they never compare
                 // equal to the same field without tag mode.
-                parameters.Add(tr._(-643556317));
+                parameters.Add(E5.PARAM_NAME_PICKER_TAGMODE);
             }
         }
 

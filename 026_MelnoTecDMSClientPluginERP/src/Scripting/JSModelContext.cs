@@ -620,6 +620,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         }
 
         /// <summary>
+        /// The script function that gives a script Date as milliseconds since 1970 (UTC).
+        /// </summary>
+        public const string kDateTimeFromUTCTicks = "_scripting_utcTicksFromDate";
+
+        /// <summary>
         /// Numbers are milliseconds since the Unix epoch in UTC and are returned as local time;
         /// e.g. 86400000 gives 1970-01-02 00:00 UTC. Other types return null.
         /// </summary>

@@ -29,7 +29,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         {
             ScriptContext.WarnDeprecated("DMS.createDirectory");
             // Paths are resolved from the archive's top folder, one segment at a time.
-            string currentId = Folder.CONST_TOP_STR;
+            string currentId = MelnoTec.DMS.App.Connect.Internal.CRED_CONSTANTS.RootFolderId;
             bool create = false;
             if (!string.IsNullOrEmpty(path))
             {
@@ -157,7 +157,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         public string GetLinkFromPath(string path)
         {
             ScriptContext.WarnDeprecated("DMS.getLinkFromPath");
-            string currentId = Folder.CONST_TOP_STR;
+            string currentId = MelnoTec.DMS.App.Connect.Internal.CRED_CONSTANTS.RootFolderId;
             // A null path throws here, before the try block, so it is not turned into the path
             // error message.
             var parts = path.Split(new string[] { "/", "\\" }, StringSplitOptions.RemoveEmptyEntries);
@@ -182,7 +182,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         public bool PathExists(string path)
         {
             ScriptContext.WarnDeprecated("DMS.pathExists");
-            string currentId = Folder.CONST_TOP_STR;
+            string currentId = MelnoTec.DMS.App.Connect.Internal.CRED_CONSTANTS.RootFolderId;
             var parts = path.Split(new string[] { "/", "\\" }, StringSplitOptions.RemoveEmptyEntries);
             try
             {
@@ -240,7 +240,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         [ScriptMember("getSystemRootDir")]
         public DirectoryObject GetSystemRootDir()
         {
-            var root = ScriptContext.Addon.Connection.GetEntries(new[] { Folder.CONST_TOP_STR })
+            var root = ScriptContext.Addon.Connection.GetEntries(new[] { MelnoTec.DMS.App.Connect.Internal.CRED_CONSTANTS.RootFolderId })
                 .FirstOrDefault();
             // If the top folder is not returned, the DirectoryObject is built with null.
             return new DirectoryObject(ScriptContext, root);

@@ -255,6 +255,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             // The date is always written as two-digit day, two-digit month and four-digit year in
             // de-DE order, whatever the current culture.
             sb.AppendLine("Date.prototype.toAppFormatString = function() { return this.toLocaleDateString('de-DE', { day: '2-digit', month: '2-digit', year: 'numeric' }); };");
+            // Dates cross between script and host as milliseconds since 1970 (UTC): a script Date
+            // from those (JSModelContext.ConvertToJSDate) and back (JSModelContext.kDateTimeFromUTCTicks).
+            sb.AppendLine("function createNewDate(ticks) { return new Date(ticks); }");
+            sb.AppendLine("function " + JSModelContext.kDateTimeFromUTCTicks + "(date) { return date.getTime(); }");
             sb.AppendLine();
             // This copies only properties that are own properties of both objects, so it never
             // adds new keys to `this`.

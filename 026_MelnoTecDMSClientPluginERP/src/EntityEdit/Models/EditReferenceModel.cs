@@ -229,7 +229,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             if (rowItem != null && this.m_parent.CanEditDialog(action))
             {
-                this.m_parent.DoEditDialog(action);
+                this.m_parent.DoEditDialog(action, false, null);
             }
         }
 

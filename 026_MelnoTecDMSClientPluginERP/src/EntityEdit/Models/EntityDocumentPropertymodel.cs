@@ -16,7 +16,6 @@ using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.ERP.Connection;
 using MelnoTec.SME.GUI;
 using DevExpress.Mvvm;
-using Helper = MelnoTec.Common.Helper;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 {

@@ -668,7 +668,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         var result = Parent.Addon.ERPConnection.GetViewQuerable(Field.ViewInfo, ViewActions.ViewRef);
 
-                        m_dataSource = MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models.DataSourceHelpers.GetDataSource(result);
+                        m_dataSource = DataSourceHelpers.GetDataSource(result);
                     }
 
                     return m_dataSource.Data;

@@ -350,7 +350,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     win.LoadDocument(o);
                     // Modal; DoSend is called back through SendModel while this dialog is open, so
                     // the temporary attachments must still exist until it returns.
-                    win.ShowDialog(HelperService.CurrentWindow);
+                    WPFExtensions.ShowDialog(win, HelperService.CurrentWindow);
                 }
                 finally
                 {

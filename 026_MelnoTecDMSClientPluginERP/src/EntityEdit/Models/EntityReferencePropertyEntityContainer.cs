@@ -121,7 +121,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
                     // Keeps a pending reference-state change on a re-saved entity; without copying
                     // it, removing the old cached action would lose it.
-                    var org = this.model.ChangesContainer.EntityActions.FirstOrDefault(e => e.Id == entity.Id && e.ReferenceState != ReferenceDataState.Normal);
+                    var org = this.model.ChangesContainer.EntityActions.FirstOrDefault(e => e.Id == entity.Id && e.ReferenceState != EntityRefenceState.Unchanged);
 
                     if (org != null)
                     {

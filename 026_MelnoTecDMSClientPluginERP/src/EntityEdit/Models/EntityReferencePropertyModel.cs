@@ -521,7 +521,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
                 ExcludeSelectionFromClientFilter();
 
-                ChangesContainer.InitialRestoreActions();
+                ChangesContainer.InitialRestoreActions(m_values.Where(v => v.Property != null && v.Property.Entities != null).SelectMany(i => i.Property.Entities));
 
                 // MultiSet is true when the records were changed to one common value, null when
                 // they were changed to differing values, and false when nothing changed.

@@ -345,6 +345,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 			/// Zero means no flag set; HasFlag with any other member is false for it.
 			/// </summary>
 			IsReadOnly = 0,
+			/// <summary>
+			/// The name the field's change check uses for the server state that allows nothing.
+			/// </summary>
+			Hidden = IsReadOnly,
 			AllowRefEdit = 1,
 			AllowRefSelection = 2,
 			AllowAll = 3

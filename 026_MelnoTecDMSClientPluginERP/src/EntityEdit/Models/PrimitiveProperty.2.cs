@@ -7,6 +7,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
     using System.Linq;
 
     /// <summary>
+    /// Checks the value of a primitive property; false with a message when it is not valid.
+    /// </summary>
+    internal delegate bool ValidateDelegate<T, U>(PrimitiveProperty<T, U> model, out string message) where T : ERPEntityProperty<U>;
+
+    /// <summary>
     /// Model for a single primitive ERP entity property.
     /// </summary>
     /// <typeparam name="T">ERP entity property implementation.</typeparam>

@@ -198,7 +198,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				ERPEntity[] entities = loadEntities();
 				// Locks are tracked only when direct edit is off.
 				ERPLockDictionary lockDict = parent.ChangesContainer.Parent.Field.ViewInfo.DirectEdit ? null : parent.ChangesContainer.Parent.Model.EntityLockDict;
-				return new EntityEditModel(parent.ChangesContainer.Parent.Addon, parent.ChangesContainer.Parent.Dispatcher, lockDict, isCreate, entities, container, parent.ChangesContainer.Parent.Model, null, isReadonly, noAsyncLoad, isNestedModel: false, actionParam);
+				return new EntityEditModel(parent.ChangesContainer.Parent.Addon, parent.ChangesContainer.Parent.Dispatcher, lockDict, isCreate, entities, container, parent.ChangesContainer.Parent.Model, null, isReadonly, noAsyncLoad, enforceCreateScriptContext: false, actionParam);
 			});
 		}
 

@@ -50,5 +50,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
         {
             this.ApplyInlineEditMode();
         }
+
+        /// <summary>
+        /// In inline edit mode a record is edited in the grid's own edit form (saveEditTemplate),
+        /// otherwise in a dialog.
+        /// </summary>
+        private void ApplyInlineEditMode()
+        {
+            this.erpGrid.EditFormShowMode = this.InlineEditMode ? DevExpress.Xpf.Grid.EditFormShowMode.Inline : DevExpress.Xpf.Grid.EditFormShowMode.Dialog;
+        }
     }
 }

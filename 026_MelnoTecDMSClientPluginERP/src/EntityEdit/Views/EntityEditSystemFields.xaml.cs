@@ -52,7 +52,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Color = System.Drawing.Color;
 using Size = System.Windows.Size;
-using ScheduleRecords = MelnoTec.DMS.ClientPlugin.API.ScheduleRecords;
 using ContentAlignment = System.Drawing.ContentAlignment;
 using DevExpress.Xpf.Layout.Core.Platform;
 using DevExpress.Xpf.Layout.Core;

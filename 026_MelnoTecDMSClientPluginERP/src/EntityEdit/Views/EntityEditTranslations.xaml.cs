@@ -40,7 +40,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
                             {
                                 if (rowEnum.Current is DataRowView row)
                                 {
-                                    var cultureWrapper = row[Records.CultureRecord.TAB] as EntityEditTranslationsModel.CultureWrapper;
+                                    var cultureWrapper = row[EntityEditTranslationsModel.LanguageFieldName] as EntityEditTranslationsModel.CultureWrapper;
                                     if (cultureWrapper != null)
                                     {
                                         if (cultureWrapper.CultureInfo == null)
@@ -71,7 +71,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
         {
             if (e.NewItem is DataRowView row)
             {
-                var cultureWrapper = row[Records.CultureRecord.TAB] as EntityEditTranslationsModel.CultureWrapper;
+                var cultureWrapper = row[EntityEditTranslationsModel.LanguageFieldName] as EntityEditTranslationsModel.CultureWrapper;
                 if (cultureWrapper != null)
                 {
                     // Editing is switched on the whole view, so it is recalculated each time the
@@ -90,7 +90,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
                 {
                     // Selects the first column other than the culture column so the caret lands on
                     // an editable translation cell.
-                    var col = engGrid.Columns.FirstOrDefault(c => c.FieldName != Records.CultureRecord.TAB);
+                    var col = engGrid.Columns.FirstOrDefault(c => c.FieldName != EntityEditTranslationsModel.LanguageFieldName);
                     if (col != null)
                     {
                         if (engGrid.SelectedItem != null)
