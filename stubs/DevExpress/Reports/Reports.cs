@@ -152,6 +152,7 @@ namespace DevExpress.XtraPrinting
     public class CsvExportOptionsEx : CsvExportOptions
     {
         public event DevExpress.Export.CustomizeCellEventHandler CustomizeCell;
+        internal void RaiseCustomizeCell(DevExpress.Export.CustomizeCellEventArgs e) => CustomizeCell?.Invoke(e);
     }
 
     public abstract class XlExportOptionsBase : ExportOptionsBase

@@ -302,6 +302,8 @@ namespace DevExpress.Xpf.Editors
         public bool Handled { get; set; }
     }
 
+    public delegate void HyperlinkEditRequestNavigationEventHandler(object sender, HyperlinkEditRequestNavigationEventArgs e);
+
     public class ColorCollection : List<Color>
     {
         public ColorCollection() { }
@@ -341,9 +343,8 @@ namespace DevExpress.Xpf.Editors
 
 namespace DevExpress.Xpf.Editors.Settings
 {
-    public abstract class BaseEditSettings : DependencyObject
+    public abstract class BaseEditSettings : FrameworkContentElement
     {
-        public System.Windows.Data.BindingExpressionBase SetBinding(DependencyProperty dp, System.Windows.Data.BindingBase binding) => System.Windows.Data.BindingOperations.SetBinding(this, dp, binding);
     }
 
     public class TextEditSettings : BaseEditSettings
@@ -391,6 +392,7 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public class HyperlinkEditSettings : BaseEditSettings
     {
+        public event DevExpress.Xpf.Editors.HyperlinkEditRequestNavigationEventHandler RequestNavigation;
     }
 
     public interface IDefaultEditorViewInfo

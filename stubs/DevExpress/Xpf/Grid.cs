@@ -99,7 +99,7 @@ namespace DevExpress.Xpf.Grid
         public ObservableCollection<GridColumn> Columns { get; } = new ObservableCollection<GridColumn>();
         public GridSummaryItemCollection TotalSummary { get; } = new GridSummaryItemCollection();
         public GridSummaryItemCollection GroupSummary { get; } = new GridSummaryItemCollection();
-        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TableView), typeof(GridControl));
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TableView), typeof(GridControl), new PropertyMetadata(null, (d, e) => DataViewBase.OnViewChanged(d, e)));
         public TableView View { get => (TableView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public int[] GetSelectedRowHandles() => new int[0];
         public object GetRow(int rowHandle) => (ItemsSource as IList) != null && rowHandle >= 0 && rowHandle < ((IList)ItemsSource).Count ? ((IList)ItemsSource)[rowHandle] : null;
@@ -140,7 +140,7 @@ namespace DevExpress.Xpf.Grid
 
     public class TreeListControl : GridDataControlBase
     {
-        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TreeListView), typeof(TreeListControl));
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TreeListView), typeof(TreeListControl), new PropertyMetadata(null, (d, e) => DataViewBase.OnViewChanged(d, e)));
         public TreeListView View { get => (TreeListView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public void ClearSorting() { }
         public System.Collections.ObjectModel.ObservableCollection<TreeListColumn> Columns { get; } = new System.Collections.ObjectModel.ObservableCollection<TreeListColumn>();
@@ -166,7 +166,9 @@ namespace DevExpress.Xpf.Grid
         public void ShowEditor() { }
         public virtual void MoveNextRow() { }
         public virtual void MovePrevRow() { }
-        public DataControlBase DataControl { get; }
+        public DataControlBase DataControl { get; private set; }
+        // A view belongs to the grid whose View it is set as.
+        internal static void OnViewChanged(DependencyObject grid, DependencyPropertyChangedEventArgs e) { if (e.OldValue is DataViewBase oldView && oldView.DataControl == grid) oldView.DataControl = null; if (e.NewValue is DataViewBase newView) newView.DataControl = (DataControlBase)grid; }
         public bool IsRowCellMenuEnabled { get; set; } = true;
         public bool IsEditFormVisible { get; }
         public int TopRowIndex { get; set; }
@@ -200,13 +202,25 @@ namespace DevExpress.Xpf.Grid
         public System.Collections.ObjectModel.ObservableCollection<FormatConditionBase> FormatConditions { get; } = new System.Collections.ObjectModel.ObservableCollection<FormatConditionBase>();
         public bool IsEditing { get; }
         public void SelectCell(int rowHandle, ColumnBase column) { }
-        public GridRuntimeStringCollection RuntimeLocalizationStrings { get; } = new GridRuntimeStringCollection();
+        public GridRuntimeStringCollection RuntimeLocalizationStrings { get; set; } = new GridRuntimeStringCollection();
         public int TopRowIndex { get; set; }
         public static readonly DependencyProperty SearchStringProperty = DependencyProperty.Register("SearchString", typeof(string), typeof(TableView));
         public string SearchString { get => (string)GetValue(SearchStringProperty); set => SetValue(SearchStringProperty, value); }
         public TableViewHitInfo CalcHitInfo(Point point) => new TableViewHitInfo();
         public System.Threading.Tasks.Task RefreshDataSourceAsync() => System.Threading.Tasks.Task.CompletedTask;
         public FrameworkElement ScrollContentPresenter { get; }
+        // The edit form and the column chooser are not shown here (nothing is drawn); XLSX export needs a spreadsheet writer and is not rebuilt.
+        public void ShowEditForm() { }
+        public void ShowColumnChooser() { }
+        public static readonly DependencyProperty ShowGroupedColumnsProperty = DependencyProperty.Register("ShowGroupedColumns", typeof(bool), typeof(TableView));
+        public bool ShowGroupedColumns { get => (bool)GetValue(ShowGroupedColumnsProperty); set => SetValue(ShowGroupedColumnsProperty, value); }
+        public void ExportToCsv(string file) => ExportToCsv(file, new DevExpress.XtraPrinting.CsvExportOptionsEx());
+        // Writes the visible columns' captions and the rows' values, each data cell offered to CustomizeCell first.
+        public void ExportToCsv(string file, DevExpress.XtraPrinting.CsvExportOptionsEx options) { var grid = DataControl as GridControl; var columns = grid?.Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex).ToList() ?? new List<GridColumn>(); var lines = new List<string> { string.Join(",", columns.Select(c => CsvField(c.HeaderCaption ?? c.Header?.ToString() ?? c.FieldName))) }; var rows = (grid?.ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>(); for (int rowHandle = 0; rowHandle < rows.Count; rowHandle++) { var values = columns.Select(c => { var cell = new DevExpress.Export.CustomizeCellEventArgs { AreaType = DevExpress.Export.SheetAreaType.DataArea, ColumnFieldName = c.FieldName, RowHandle = rowHandle, Value = DevExpress.Data.Filtering.CriteriaEvaluator.GetProperty(rows[rowHandle], c.FieldName) }; options?.RaiseCustomizeCell(cell); return Convert.ToString(cell.Value, System.Globalization.CultureInfo.CurrentCulture); }).ToList(); if ((options?.SkipEmptyRows ?? true) && values.All(string.IsNullOrEmpty)) continue; lines.Add(string.Join(",", values.Select(CsvField))); } System.IO.File.WriteAllLines(file, lines, options?.Encoding ?? System.Text.Encoding.UTF8); }
+        static string CsvField(string value) => value == null ? string.Empty : value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
+        public void ExportToXlsx(string file, DevExpress.XtraPrinting.XlsxExportOptions options) { }
+        public static readonly DependencyProperty EditFormTemplateProperty = DependencyProperty.Register("EditFormTemplate", typeof(DataTemplate), typeof(TableView));
+        public DataTemplate EditFormTemplate { get => (DataTemplate)GetValue(EditFormTemplateProperty); set => SetValue(EditFormTemplateProperty, value); }
     }
 
     public class CardView : GridViewBase
@@ -348,7 +362,7 @@ namespace DevExpress.Xpf.Grid
     {
         public object Row { get; set; }
         public DataViewBase View { get; set; }
-        public int RowHandle { get; set; }
+        public RowHandle RowHandle { get; set; }
     }
 
     public class GridCellData : DependencyObject
@@ -443,6 +457,12 @@ namespace DevExpress.Xpf.Grid
         public bool InRow { get; set; }
         public bool InRowCell { get; set; }
         public int RowHandle { get; set; } = GridControl.InvalidRowHandle;
+    }
+
+    public class RowHandle
+    {
+        public RowHandle(int value) { Value = value; }
+        public int Value { get; }
     }
 
     public class GridCellMenuInfo : GridMenuInfo
