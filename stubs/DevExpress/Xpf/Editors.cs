@@ -229,6 +229,7 @@ namespace DevExpress.Xpf.Editors
 
     public class HyperlinkEdit : BaseEdit
     {
+        public event HyperlinkEditRequestNavigationEventHandler RequestNavigation;
     }
 
     public abstract class ButtonInfoBase : ContentControl
