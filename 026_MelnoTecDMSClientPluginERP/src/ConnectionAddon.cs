@@ -277,9 +277,47 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             return ActionManager.ResolveExtAction(data);
         }
 
+        /// <summary>
+        /// The records of the views set up for phone look-up (RootItem.PhoneLookupViews) whose phone
+        /// number columns hold the number, each offered with a link that opens it and described by
+        /// the view's info expression.
+        /// </summary>
         public IEnumerable<IPhoneLookupResult> LookupPhoneNumber(string phoneNumber)
         {
-            return Enumerable.Empty<IPhoneLookupResult>();
+            m_initialized.Wait();
+            var results = new List<IPhoneLookupResult>();
+            if (string.IsNullOrWhiteSpace(phoneNumber))
+                return results;
+
+            Tuple<string, ERPView>[] views;
+            lock (RootItem.PhoneLookupViews)
+                views = RootItem.PhoneLookupViews.ToArray();
+            foreach (var (name, view) in views)
+            {
+                try
+                {
+                    var config = view.Info.Configuration.ExtendedConfiguration.ToJObject().SelectToken(ConfigurationKeys.CONFIG_PHONE_INFOS).ToObject<PhoneConfig>();
+                    var phoneColumns = view.Info.ViewColumns.Where(c => c.DataType == ERPDataType.PhoneNo).Select(c => (CriteriaOperator)new FunctionOperator(FunctionOperatorType.Contains, new OperandProperty(c.FieldName), new OperandValue(phoneNumber)));
+                    var info = string.IsNullOrEmpty(config.InfoExpression) ? null : CriteriaOperator.Parse(config.InfoExpression);
+                    foreach (var row in ERPConnection.GetViewQuerable(view.Info, view.Actions.ViewRef).Queryable.Where(CriteriaOperator.Or(phoneColumns)).ToArray())
+                    {
+                        var text = ReferenceEquals(info, null) ? null
+                            : CustomCriteriaCompilerCore.Compile(CriteriaCompilerDescriptor.Get(row.GetType(), null), new CriteriaCompilerAuxSettings { AdditionalFunctions = CustomFunctions }, info).Compile().DynamicInvoke(row);
+                        results.Add(new PhoneLookupResult
+                        {
+                            ResultGroup = name,
+                            DisplayText = text?.ToString() ?? name,
+                            Actions = new IActionLink[] { new ActionLink { DisplayName = tr._("Open"), Link = LinkHelper.CreateItemLink(this, view.Id, row.__Id, null), IsDefault = true } },
+                        });
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A view that cannot be searched is left out; the others still answer.
+                    Logging.WriteException(ex);
+                }
+            }
+            return results;
         }
 
         public IEnumerable<ILinkHandler> LinkHandler { get; }

@@ -443,7 +443,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     {
                         PoEntry poeDialogLayoutField = new PoEntry();
                         poeDialogLayoutField.MsgId = tab.Header;
-                        string dialogLayoutFieldComment = "Layout-Field: " + tab.Name + " of TabControl \"" + ((LayoutTabControl)content).Name + "\" in Dialog \"" + dialog.Name + ".";
+                        string dialogLayoutFieldComment = "Layout-Field: " + tab.Name + " of TabControl \"" + ((LayoutTabControl)content).LayoutElementName + "\" in Dialog \"" + dialog.Name + ".";
                         GenerateEntry(groupDialogScripts, poeDialogLayoutField, dialogLayoutFieldComment);
                     }
                     CreateEntriesForDialogLayout(groupDialogScripts, tab.Content, dialog);
@@ -455,7 +455,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     PoEntry poeDialogLayoutField = new PoEntry();
                     poeDialogLayoutField.MsgId = (content as LayoutButton).Text;
-                    string dialogLayoutFieldComment = "Layout-Field: " + (content as LayoutButton).Name + " of Dialog \"" + dialog.Name + ".";
+                    string dialogLayoutFieldComment = "Layout-Field: " + (content as LayoutButton).LayoutElementName + " of Dialog \"" + dialog.Name + ".";
                     GenerateEntry(groupDialogScripts, poeDialogLayoutField, dialogLayoutFieldComment);
                 }
             }
