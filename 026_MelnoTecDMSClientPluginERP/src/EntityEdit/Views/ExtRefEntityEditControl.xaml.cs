@@ -270,7 +270,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
                 bool isCreate = true;
                 int editID = 0;
                 GridControl grid = GetParentOfType<GridControl>(this);
-                int? rowHandle = (GetFormOwner(CurrentItem)?.Source as RowData)?.RowHandle;
+                int? rowHandle = (GetFormOwner(CurrentItem)?.Source as RowData)?.RowHandle?.Value;
                 IDictionary<string, object> gridrow = null;
                 if (rowHandle != null && grid != null)
                 {
