@@ -1,7 +1,0 @@
-namespace TorroNix.HomeView.Views
-{
-    internal class TabWindow
-    {
-
-    }
-}
