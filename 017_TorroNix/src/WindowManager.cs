@@ -22,6 +22,7 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.Common.WPF;
+using TorroNix.Properties;
 
 namespace TorroNix
 {
@@ -60,6 +61,11 @@ namespace TorroNix
         private sealed partial class InitialTabParentWindow : WpfParentWindowEx
         {
             private string tabId;
+
+            public InitialTabParentWindow(TabWindow window, ITabModel tab) : base(window, tab?.Type)
+            {
+                tabId = tab?.Id;
+            }
 
             public override string Id
             {

@@ -30,6 +30,14 @@ namespace MelnoTec.DMS.Connection
         /// Nutzer kann neu angelegt werden
         /// </summary>
         CreateNewUser =8,
+
+        /// <summary>
+        /// Anmeldung nur zur Prüfung der lokalen Berechtigung (PAC)
+        /// </summary>
+        CheckLocalPermission = 16,
+
+        // names 017 uses
+        SAVE_CREDENTIALS = CanSaveAccountCredentials, OBTAIN_FROM_STORE = DenyPasswordSave, RENEW_LOGINTICKET = CreateNewUser,
     }
     
     /// <summary>

@@ -14,6 +14,7 @@ namespace MelnoTec.DMS.ClientPlugin.API
 		Date,
 		// Names the ERP plug-in (026) uses (the same as the members above, then new ones)
 		String = TextLine, Number = 3, CheckBox = 4, Blob = 5, Lookup = 6,
+		Integer = 7, Double = 8, // the desktop client's (017) whole and decimal numbers
 	}
 
 	public interface IExtActionFieldInfo

@@ -15,6 +15,7 @@ namespace MelnoTec.DMS.ClientPlugin.API
         /// <summary>
         /// Warning is the only real bit; test it with HasFlag(Warning) or a bitwise AND.
         /// </summary>
-        Warning = 1
+        Warning = 1,
+        Normal = Integer, red_star = Warning, // names the desktop client (017) uses
     }
 }

@@ -17,6 +17,8 @@ namespace MelnoTec.DMS.ClientPlugin.API
         OpenInline = Inline,
         // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
         DoActionInline = Inline, Asgn = 8,
+        // Names the desktop client (017) uses: no window is opened; only a file attachment is a valid target; the search stays as it is
+        LinkFlagNoOpen = Silent, AcceptFileAttachments = 16, LeaveSearch = 32,
     }
 
 

@@ -35,8 +35,10 @@ namespace TorroNix.Collections
 
 		private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			Rebuild();
+			OnSourceChanged();
 		}
+
+		protected virtual void OnSourceChanged() => Rebuild();
 
 		/// <summary>
 		/// Builds the view again from the source and tells the listeners that it was reset.
@@ -89,6 +91,27 @@ namespace TorroNix.Collections
 	}
 
 	/// <summary>
+	/// A ProxyCollection that takes the source's changes on the UI thread (the source may change on any thread).
+	/// </summary>
+	internal class DispatcherProxyCollection<T, TSource> : ProxyCollection<T, TSource>
+	{
+		private readonly System.Windows.Threading.Dispatcher m_dispatcher = System.Windows.Application.Current?.Dispatcher ?? System.Windows.Threading.Dispatcher.CurrentDispatcher;
+
+		public DispatcherProxyCollection(IEnumerable<TSource> wrappedCollection, Func<TSource, T> transform)
+			: base(wrappedCollection, transform)
+		{
+		}
+
+		protected override void OnSourceChanged()
+		{
+			if (m_dispatcher.CheckAccess())
+				Rebuild();
+			else
+				m_dispatcher.BeginInvoke((Action)Rebuild);
+		}
+	}
+
+	/// <summary>
 	/// One observable collection made of the elements of several observable collections, in the order
 	/// they were added; it follows the changes of each of them.
 	/// </summary>
@@ -126,6 +149,31 @@ namespace TorroNix.Collections
 
 		private void Part_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			Rebuild();
+		}
+
+		/// <summary>An element added on its own is a part of one element, after the parts added so far.</summary>
+		protected override void InsertItem(int index, T item) => AddCollection(new[] { item });
+
+		/// <summary>Removes an element added on its own.</summary>
+		protected override void RemoveItem(int index)
+		{
+			var item = this[index];
+			IEnumerable part;
+			lock (m_collections)
+				part = m_collections.OfType<T[]>().FirstOrDefault(a => a.Length == 1 && Equals(a[0], item));
+			if (part != null)
+				RemoveCollection(part);
+		}
+
+		/// <summary>Drops all parts.</summary>
+		protected override void ClearItems()
+		{
+			foreach (var c in Collections)
+				if (c is INotifyCollectionChanged notify)
+					notify.CollectionChanged -= Part_CollectionChanged;
+			lock (m_collections)
+				m_collections.Clear();
 			Rebuild();
 		}
 

@@ -528,8 +528,8 @@ namespace TorroNix.Config
 			using var GotoFolderDialog = new OpenFileDialogModel(
 				fileDialog.Window,
 				Connection,
-				showDocuments: true,
-				showUsers: false)
+				selectFolder: true,
+				hideFileVersions: false)
 			{
 				MultiSelection = false,
 			};

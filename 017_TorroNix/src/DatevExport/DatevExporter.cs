@@ -26,6 +26,8 @@ using ZipFile = Ionic.Zip.ZipFile;
 
 namespace TorroNix.DatevExport
 {
+    using CsvReader = MelnoTec.Common.Base.CSV.CsvReader;
+
     /// <summary>
     /// Collects ledgers and version records across AddLedger calls, then SaveZip writes them all
     /// into one zip. Each exporter instance is meant for a single export run, because the collected

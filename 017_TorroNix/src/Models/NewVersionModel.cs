@@ -957,12 +957,12 @@ namespace TorroNix.Models
                         FolderField folderField = file.Parent.Fields.Where(a => a.FieldId.Equals(field.Id)).FirstOrDefault();
                         if (folderField != null)
                         {
-                            // The flag naming here is crossed: IsOptional takes the Mandatory flag
-                            // and Continue is true when the Optional flag is not set. The
-                            // assignments below follow these values as they are.
-                            bool read_only = (folderField.Flags & FolderField.FolderFieldFlags.ReadOnly) > 0;
-                            bool mandatory = (folderField.Flags & FolderField.FolderFieldFlags.Mandatory) > 0;
-                            bool optional = (folderField.Flags & FolderField.FolderFieldFlags.Optional) == 0;
+                            // The variable names are crossed: "mandatory" holds the Optional flag
+                            // (it becomes IsOptional) and "optional" is Continue (NoContinue not
+                            // set). The assignments below follow these values as they are.
+                            bool read_only = (folderField.Flags & FieldFlags.SystemReadOnly) > 0;
+                            bool mandatory = (folderField.Flags & FieldFlags.Optional) > 0;
+                            bool optional = (folderField.Flags & FieldFlags.NoContinue) == 0;
                             FieldData fData = null;
                             var kvp = additionalMetadata?.Where(a => a.Key.Equals(field.Id))?.FirstOrDefault();
                             // A non-empty value given by the caller overrides the stored field

@@ -287,10 +287,10 @@ namespace TorroNix.Models
                 var sb = new System.Text.StringBuilder();
                 sb.Append("body {");
                 sb.Append("font-size: ");
-                sb.Append(MelnoTec.Common.WPF.Helper.HtmlFontSize.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                sb.Append(Helper.HtmlFontSize.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 sb.Append("pt;");
                 sb.Append("font-family: '");
-                sb.Append(MelnoTec.Common.WPF.Helper.HtmlFont);
+                sb.Append(Helper.HtmlFont);
                 sb.Append("';");
                 sb.Append("margin: 0;");
                 sb.Append("}");
@@ -301,7 +301,7 @@ namespace TorroNix.Models
                 sb.AppendLine("p {margin: 0px; padding: 0px; border:0px;}");
                 sb.Append("em {");
                 sb.Append("font-size: ");
-                sb.Append((MelnoTec.Common.WPF.Helper.HtmlFontSize + 2F).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                sb.Append((Helper.HtmlFontSize + 2F).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 sb.Append("pt;");
                 sb.Append("font-style: normal;");
                 sb.Append("color: rgb(0,82,163);");

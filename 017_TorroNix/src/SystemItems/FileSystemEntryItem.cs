@@ -8,7 +8,7 @@ namespace TorroNix.SystemItems
 	/// An item that stands for an entry of the DMS file system (folder, file, link, field, field group):
 	/// name, parent, time stamp, lock and child counts as the server reported them.
 	/// </summary>
-	internal abstract class FileSystemEntryItem : BaseItem
+	internal abstract class FileSystemEntryItem : BaseItem, ILockableItem
 	{
 		protected string m_name;
 		private FileSystemEntry m_entry;
@@ -59,6 +59,14 @@ namespace TorroNix.SystemItems
 		/// The lock is this session's own (the server marks it so).
 		/// </summary>
 		public bool OwnLock => LockInfo?.Flags.HasFlag(LockFlags.OwnLock) == true;
+
+		/// <summary>A permanent lock taken by this machine (a checkout: its lock id is the machine id).</summary>
+		public bool IsLocalLock => LockInfo?.Flags.HasFlag(LockFlags.PermanentLock) == true && string.Equals(LockInfo.LockId, TorroNix.Properties.Settings.Default.MachineId, StringComparison.InvariantCultureIgnoreCase);
+
+		public DateTime? LockTimestamp => LockInfo?.LockTimestamp;
+
+		/// <summary>The lock may be dropped: the user's own lock, or the right to drop others' locks.</summary>
+		public bool CanDropLock => Locked && (OwnLock || Credentials?.Contains(Credential.DropLocks) == true);
 
 		/// <summary>The item's full info has been loaded from the server.</summary>
 		public virtual bool HasInfo => true;

@@ -116,9 +116,6 @@ namespace TorroNix.SystemItems
 		/// <summary>The folder has the fields of the DATEV export.</summary>
 		public bool HasDatevFields => DataInfo?.Fields?.Any(a => a.FieldId?.StartsWith("Datev.") == true) == true;
 
-		/// <summary>The lock may be dropped: the user's own lock, or the right to drop others' locks.</summary>
-		public bool CanDropLock => Locked && (OwnLock || Credentials.Contains(Credential.DropLocks));
-
 		#endregion
 
 		#region ICredentialItem

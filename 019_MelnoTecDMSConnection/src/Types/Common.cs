@@ -116,8 +116,9 @@ namespace MelnoTec.DMS.Connection.Types
         /// because values are explicit, but a duplicate number would make two names decode to the
         /// same code.
         /// </summary>
-        NotClosedWrongVersion = 44 // Return if the login failed because the previous session was not closed and can be recovered using the recovery login parameter;
+        NotClosedWrongVersion = 44, // Return if the login failed because the previous session was not closed and can be recovered using the recovery login parameter;
                                    // but the client is of a different version and may not be able to recover because of that
+        InvalidUser = WrongUsernameOrPassword, PackageIsClosed = PermissionDenied, // names 017 uses for a PAC login
     };
 
     /// <summary>
@@ -259,7 +260,8 @@ namespace MelnoTec.DMS.Connection.Types
         Group = 2,
         VirtualGroup = 3,
         Custom = 4,
-        CloudUser = Custom
+        CloudUser = Custom,
+        Entity = User, Role = Group, // names 017 uses
     };
     #endregion
 
@@ -371,6 +373,7 @@ namespace MelnoTec.DMS.Connection.Types
         FilesystemMask = Folder | File | FileLink | FolderLink,
 
         SavedSearch = Field, // Name callers use when listing the metadata fields
+        eFtFile = File, eLinkFile = FileLink, eLinkFolder = FolderLink, // names 017 uses
     };
     #endregion
 
@@ -382,6 +385,7 @@ namespace MelnoTec.DMS.Connection.Types
     {
         None = 0,
         AddToRecentEdits = 1 << 0, // Add to recent edits
+        DocSetData = AddToRecentEdits, Overwrite = AddToRecentEdits, Operation = None, // 017: a user's edit of a document / a copy or move
     };
     #endregion
 
@@ -402,7 +406,9 @@ namespace MelnoTec.DMS.Connection.Types
         /// RefField and RefFilename start at bit 8, keeping bits 2 to 7 apart from them.
         /// </summary>
         RefField = (1 << 8), // Field is a reference to another field's content
-        RefFilename = (1 << 9) // Field is a reference to a files name
+        RefFilename = (1 << 9), // Field is a reference to a files name
+        // 017: a field's value is not carried over to the next document; a field only the system writes (the server has no such bits)
+        Default = None, NoContinue = 1 << 3, DontContinue = NoContinue, SystemReadOnly = 1 << 16,
     };
     #endregion
 
@@ -502,6 +508,7 @@ namespace MelnoTec.DMS.Connection.Types
         Known = 0,
         AutoLogin = 1 << 0, // Connect automatically during client startup
         TrustDevice = 1 << 1,
+        None = Known, AllowAutoLogin = AutoLogin, IsTrustedDevice = TrustDevice, // names 017 uses
     };
     #endregion
 

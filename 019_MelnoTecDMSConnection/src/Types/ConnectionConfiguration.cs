@@ -13,6 +13,13 @@ namespace MelnoTec.DMS.Connection.Types
         /// </summary>
         public int DisplayedVersionFields { get; set; } = 4;
 
+        /// <summary>Permissions (in Permissions) 017 checks; the names follow the server's snake case.</summary>
+        public const string PERM_BASE_FILE_SAVE = "base_file_save", PERM_BASE_FILE_DOWNLOADGUEST = "base_file_downloadguest",
+            PERM_BASE_FILE_DOWNLOADHOST = "base_file_downloadhost", PERM_BASE_SYSTEM_ENCRYPTPASSWRD = "base_system_encryptpasswrd";
+
+        /// <summary>The date the user's password expires (yyyy-MM-dd, in Configuration under this name), or null.</summary>
+        public string PasswordExpirationDate => Configuration != null && Configuration.TryGetValue(nameof(PasswordExpirationDate), out var date) ? date : null;
+
         /// <summary>
         /// The version increment (publicted as string) which will be suggested by version suggestion
         /// </summary>

@@ -7,6 +7,9 @@ namespace MelnoTec.DMS.Connection.Types
     /// </summary>
     public class LockInfo
     {
+        /// <summary>Lock ids of the server's own lock holders: a local (file system) user and the import.</summary>
+        public const string LocalUser = "local_user", ImportUser = "import_user";
+
         /// <summary>
         /// The user name of the user, which holds the lock
         /// </summary>

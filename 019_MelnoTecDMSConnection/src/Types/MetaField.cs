@@ -13,6 +13,11 @@ namespace MelnoTec.DMS.Connection.Types
         public const string Lookup = "line";
 
         /// <summary>
+        /// Names 017 and 026 use for the types (yes/no, selection, date, date and time) and the stored yes/no values
+        /// </summary>
+        public const string TYPE_BOOLEAN = "decision", TYPE_ENUM = "select", TYPE_DATE_DMY = "date", TYPE_DATE_MDY = "datetime", VALUE_BOOLEAN_TRUE = "1", VALUE_BOOLEAN_FALSE = "0";
+
+        /// <summary>
         /// The guid of the metadata field
         /// </summary>
         public string Id { get; set; }

@@ -19,6 +19,8 @@ namespace MelnoTec.DMS.ClientPlugin.API.Credentials
         // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
         Undefined = Unknown, UserGroup = Group, MgmtVirtualGroup = VirtualGroup, File = 7, LogonDefinition = 8,
         OperatingRole = 9, ERPDefinition = 10, Authority = 11, Role = 12,
+        // Names the desktop client (017) uses
+        Account = User, Organization = Group, Bundle = VirtualGroup, Domain = 13, Token = 14,
     }
 
     /// <summary>

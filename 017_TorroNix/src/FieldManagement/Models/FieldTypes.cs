@@ -10,20 +10,26 @@ namespace TorroNix.FieldManagement.Models
             public string Type;
             public string TypeName;
         }
+        /// <summary>The server's date-and-time type, left out when the server has none.</summary>
+        public const string DATETIME = "datetime";
+
+        /// <summary>The yes/no type (stored 1/0), left out when the server has none.</summary>
+        public const string INTEGER = ServerData.TYPE_YESNO;
+
         /// <summary>
-        /// Maps stored type codes to translated display names; the names are translated once, when
+        /// Maps the server's field types to translated display names; the names are translated once, when
         /// the class is first used.
         /// </summary>
         public static TypeElement[] Types = new TypeElement[]
         {
-            new TypeElement() { Type = "BLOB", TypeName = _("Binary data") },
-            new TypeElement() { Type = "CHAR", TypeName = _("Char") },
-            new TypeElement() { Type = "DATE", TypeName = _("Date") },
-            new TypeElement() { Type = "FLOAT", TypeName = _("Float") },
-            new TypeElement() { Type = "INT", TypeName = _("Int") },
-            new TypeElement() { Type = "LOB", TypeName = _("Text") },
-            new TypeElement() { Type = "TIME", TypeName = _("Time") },
-            new TypeElement() { Type = "VARCHAR", TypeName = _("Varchar") },
+            new TypeElement() { Type = ServerData.TYPE_LINE, TypeName = _("Line") },
+            new TypeElement() { Type = "text", TypeName = _("Text") },
+            new TypeElement() { Type = "date", TypeName = _("Date") },
+            new TypeElement() { Type = DATETIME, TypeName = _("Date and time") },
+            new TypeElement() { Type = ServerData.TYPE_SELECTION, TypeName = _("Selection") },
+            new TypeElement() { Type = ServerData.TYPE_MULTISELECTION, TypeName = _("Multiple selection") },
+            new TypeElement() { Type = ServerData.TYPE_TABLE, TypeName = _("Table") },
+            new TypeElement() { Type = INTEGER, TypeName = _("Yes/No") },
         };
 
         /// <summary>

@@ -1,4 +1,4 @@
-namespace TorroNix.FileView.Models
+namespace TorroNix.FileView
 {
     public enum PreviewMode
     {

@@ -21,6 +21,9 @@ namespace TorroNix.HomeView.Models
 
         public string Id { get; } = Guid.NewGuid().ToString();
 
+        /// <summary>The connection id that favourite windows of the client itself (no connection) are kept under.</summary>
+        public const string RealLocalSystemId = "LocalSystem";
+
         public ObservableCollection<HomeViewConnectionModel> Servers { get; } = new ObservableCollection<HomeViewConnectionModel>();
 
         public HomeViewModel()
@@ -252,7 +255,7 @@ namespace TorroNix.HomeView.Models
 
         #region Helper Methods
 
-        public static ObservableCollection<object> GetDefaultMenuItems(IParentWindow parentWindow, SystemConnection conn)
+        public static ObservableCollection<object> GetDefaultMenuItems(IParentWindow parentWindow, SystemConnection conn = null)
         {
             var parentWindow1 = parentWindow;
             var items = new ObservableCollection<object>();

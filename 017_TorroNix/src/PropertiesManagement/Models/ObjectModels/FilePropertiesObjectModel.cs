@@ -171,11 +171,11 @@ internal class FilePropertiesObjectModel : PropertiesObjectModelBase, IFileSyste
                 var data = FileInfo.FieldData?.Where(a => a.FieldId == temp2.FieldId).FirstOrDefault();
                 // A field is read-only when the file is archived, when the model cannot save, or
                 // when the folder marks the field read-only.
-                var mw = MetadataWrapper.Create(FileInfo.Id, field, data?.Data, isArchivedOrReadOnly || temp2.Flags.HasFlag(FolderFieldFlags.ReadOnly));
-                mw.IsOptional = temp2.Flags.HasFlag(FolderFieldFlags.IsOptional);
+                var mw = MetadataWrapper.Create(FileInfo.Id, field, data?.Data, isArchivedOrReadOnly || temp2.Flags.HasFlag(FieldFlags.SystemReadOnly));
+                mw.IsOptional = temp2.Flags.HasFlag(FieldFlags.Optional);
                 mw.IsDeleted = false;
                 // The folder's DoNotAdoptValue flag turns off Continue for this field.
-                mw.Continue = !temp2.Flags.HasFlag(FolderFieldFlags.DoNotAdoptValue);
+                mw.Continue = !temp2.Flags.HasFlag(FieldFlags.NoContinue);
                 if (!done.ContainsKey(mw.Field.Id))
                 {
                     done.Add(mw.Field.Id, null);

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MelnoTec.Common;
+using MelnoTec.DMS;
+using Newtonsoft.Json;
+
+namespace TorroNix.Config
+{
+    /// <summary>
+    /// Keeps the Office add-in's settings file (office_addin.conf, next to the add-in's old MelveVo.ini):
+    /// the add-in reads from it the language, "save as .msg", the actions configured on this machine and
+    /// the actions each server pushes (its Outlook/Office action settings).
+    /// </summary>
+    internal class OutlookAddinSettingsCollector
+    {
+        private const string OwnPlugIn = "MelveVo";
+
+        private OfficeAddinConfiguration m_config = new OfficeAddinConfiguration();
+
+        /// <summary>%AppData%\&lt;company&gt;\MelveVo - the add-in's settings folder.</summary>
+        internal static string GetSettingsPath() => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), UtilityFunctions.ApplicationCompany ?? "", "MelveVo");
+
+        internal static string GetConfFileName() => Path.Combine(GetSettingsPath(), "office_addin.conf");
+
+        public bool SaveAsMsg => m_config.SaveAsMsg;
+
+        /// <summary>Reads the file; a missing or broken file leaves empty settings.</summary>
+        public void LoadConfig()
+        {
+            OfficeAddinConfiguration cfg = null;
+            try
+            {
+                var file = GetConfFileName();
+                if (File.Exists(file))
+                    cfg = JsonConvert.DeserializeObject<OfficeAddinConfiguration>(File.ReadAllText(file));
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteException(ex);
+            }
+            m_config = cfg ?? new OfficeAddinConfiguration();
+        }
+
+        public string GetLocalOutlookActionsConfigString() => JsonConvert.SerializeObject(m_config.LocallyConfiguredOutlookActions ?? new OutlookActionLinkModel[0]);
+
+        public string GetLocalOfficeActionsConfigString() => JsonConvert.SerializeObject(m_config.LocallyConfiguredOfficeActions ?? new OfficeActionLinkModel[0]);
+
+        /// <summary>
+        /// Takes this machine's actions as edited (this client's own actions; those of other plug-ins
+        /// stay as they are) and writes the file.
+        /// </summary>
+        public void UpdateLocalActions(OfficeConfiguration actions, bool saveAsMsg)
+        {
+            m_config.SaveAsMsg = saveAsMsg;
+            m_config.LocallyConfiguredOutlookActions = Merge(m_config.LocallyConfiguredOutlookActions, actions?.Outlook, a => a.PlugInName);
+            m_config.LocallyConfiguredOfficeActions = Merge(m_config.LocallyConfiguredOfficeActions, actions?.Office, a => a.PlugInName);
+            SaveConfig(false);
+        }
+
+        private static T[] Merge<T>(T[] stored, string edited, Func<T, string> plugIn)
+        {
+            var others = (stored ?? new T[0]).Where(a => plugIn(a) != null && plugIn(a) != OwnPlugIn);
+            var own = string.IsNullOrEmpty(edited) ? new T[0] : JsonConvert.DeserializeObject<T[]>(edited) ?? new T[0];
+            return others.Concat(own).ToArray();
+        }
+
+        /// <summary>
+        /// Writes the file: the language always; unless languageOnly also the actions each connected
+        /// server pushes (a server not connected keeps what it pushed last).
+        /// </summary>
+        public void SaveConfig(bool languageOnly)
+        {
+            try
+            {
+                if (tr.Instance != null)
+                    m_config.Language = TranslationManager.CurrentLanguage;
+                if (!languageOnly)
+                    m_config.PushedActions = CollectPushedActions();
+                Directory.CreateDirectory(GetSettingsPath());
+                File.WriteAllText(GetConfFileName(), JsonConvert.SerializeObject(m_config, Formatting.Indented));
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteException(ex);
+            }
+        }
+
+        private OfficeAddinServerActionsCollection[] CollectPushedActions()
+        {
+            var result = (m_config.PushedActions ?? new OfficeAddinServerActionsCollection[0]).Where(a => a != null).ToDictionary(a => a.Uri ?? "", a => a);
+            foreach (var conn in SystemConnection.Connections.Where(a => a.Connected))
+            {
+                try
+                {
+                    var values = conn.GetConfigurationStrings();
+                    values.TryGetValue(UsrSettingsKeys.c_Setting_OutlookActions, out string outlook);
+                    values.TryGetValue(UsrSettingsKeys.c_Setting_OfficeActions, out string office);
+                    var uri = conn.ConnectionUri.ToString();
+                    if (string.IsNullOrEmpty(outlook) && string.IsNullOrEmpty(office))
+                    {
+                        result.Remove(uri);
+                        continue;
+                    }
+                    result[uri] = new OfficeAddinServerActionsCollection
+                    {
+                        Uri = uri,
+                        Name = conn.Name,
+                        OutlookActions = string.IsNullOrEmpty(outlook) ? new OutlookActionLinkModel[0] : JsonConvert.DeserializeObject<OutlookActionLinkModel[]>(outlook),
+                        OfficeActions = string.IsNullOrEmpty(office) ? new OfficeActionLinkModel[0] : JsonConvert.DeserializeObject<OfficeActionLinkModel[]>(office),
+                    };
+                }
+                catch (Exception ex)
+                {
+                    Logging.WriteException(ex);
+                }
+            }
+            return result.Values.ToArray();
+        }
+    }
+}
