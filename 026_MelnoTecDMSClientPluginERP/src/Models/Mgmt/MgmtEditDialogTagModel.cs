@@ -99,7 +99,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             }
         }
 
-        public string ColumnName { get => GetValue<string>(); set => SetValue(value); }
+        /// <summary>
+        /// Raised (property name "TagColumn") when the tag column changes; the reference dialog's configuration
+        /// subscribes to it by this name and rebuilds its tag columns.
+        /// </summary>
+        public event EventHandler<System.ComponentModel.PropertyChangedEventArgs> TagColumn;
+
+        public string ColumnName { get => GetValue<string>(); set => SetValue(value, () => TagColumn?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(TagColumn)))); }
 
         public MgmtTableWrapperBase Table { get => GetValue<MgmtTableWrapperBase>(); set => SetValue(value); }
 
