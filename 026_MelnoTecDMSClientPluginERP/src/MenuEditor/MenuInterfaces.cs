@@ -22,6 +22,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
         int? ApplicationId { get; }
         IMenuItem SelectedMenuItem { get; set; }
         bool AllowOtherApplications { get; }
+        /// <summary>
+        /// Raised when every menu node should show expanded (the editor subscribes by this name).
+        /// </summary>
+        event System.EventHandler ExpandAll;
         void OnExpandAll();
         void UpdatePreview();
         void Update(MgmtApplication app);
