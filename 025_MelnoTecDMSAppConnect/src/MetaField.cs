@@ -11,6 +11,12 @@ namespace MelnoTec.DMS.App.Connect
     public class MetaField
     {
         /// <summary>
+        /// The type of a field whose configuration lists columns (the server's "table" type; 026 assigns ERP table
+        /// columns to them)
+        /// </summary>
+        public const string TYPE_ENUM = "table";
+
+        /// <summary>
         /// ID des Metafeldes.
         /// </summary>
         [DataMember]
