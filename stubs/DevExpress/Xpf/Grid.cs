@@ -84,6 +84,8 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(DataControlBase));
         public MultiSelectMode SelectionMode { get => (MultiSelectMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public object GetRow(int rowHandle) => ItemsSource is IList list && rowHandle >= 0 && rowHandle < list.Count ? list[rowHandle] : null;
+        // The stand-in filters no rows and has no search panel, so it raises neither SubstituteFilter nor SearchStringToFilterCriteria.
+        public event EventHandler<SubstituteFilterEventArgs> SubstituteFilter;
     }
 
     public abstract class GridDataControlBase : DataControlBase
@@ -172,6 +174,7 @@ namespace DevExpress.Xpf.Grid
         public bool IsRowCellMenuEnabled { get; set; } = true;
         public bool IsEditFormVisible { get; }
         public int TopRowIndex { get; set; }
+        public event EventHandler<SearchStringToFilterCriteriaEventArgs> SearchStringToFilterCriteria;
     }
 
     public abstract class GridDataViewBase : DataViewBase
