@@ -64,6 +64,12 @@ namespace DevExpress.Data.ODataLinq.Helpers
 
         public WrapperDataServiceQuery<T> MakeOrderBy(ServerModeOrderDescriptor[] orders)
             => new WrapperDataServiceQuery<T>(null, (IQueryable<T>)DevExpress.Data.Linq.Helpers.CriteriaToQueryableExtender.MakeOrderBy(WrappedSource, null, orders), null, 0, 0, 0, null);
+
+        /// <summary>The wrapped query filtered by the criteria.</summary>
+        public IQueryable<T> Where(CriteriaOperator criteria) => AppendWhere(criteria).WrappedSource;
+
+        /// <summary>The wrapped query sorted by the descriptors.</summary>
+        public IQueryable<T> OrderBy(ServerModeOrderDescriptor[] orders) => MakeOrderBy(orders).WrappedSource;
     }
 }
 
