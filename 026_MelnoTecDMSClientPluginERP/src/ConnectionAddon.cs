@@ -299,7 +299,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     var config = view.Info.Configuration.ExtendedConfiguration.ToJObject().SelectToken(ConfigurationKeys.CONFIG_PHONE_INFOS).ToObject<PhoneConfig>();
                     var phoneColumns = view.Info.ViewColumns.Where(c => c.DataType == ERPDataType.PhoneNo).Select(c => (CriteriaOperator)new FunctionOperator(FunctionOperatorType.Contains, new OperandProperty(c.FieldName), new OperandValue(phoneNumber)));
                     var info = string.IsNullOrEmpty(config.InfoExpression) ? null : CriteriaOperator.Parse(config.InfoExpression);
-                    foreach (var row in ERPConnection.GetViewQuerable(view.Info, view.Actions.ViewRef).Queryable.Where(CriteriaOperator.Or(phoneColumns)).ToArray())
+                    foreach (var row in ERPConnection.GetViewQuerable(view.Info, view.Actions.ViewRef).GetFilteredDataService(CriteriaOperator.Or(phoneColumns)).ToArray())
                     {
                         var text = ReferenceEquals(info, null) ? null
                             : CustomCriteriaCompilerCore.Compile(CriteriaCompilerDescriptor.Get(row.GetType(), null), new CriteriaCompilerAuxSettings { AdditionalFunctions = CustomFunctions }, info).Compile().DynamicInvoke(row);
