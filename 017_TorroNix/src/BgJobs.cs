@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using TorroNix.FileView.Models;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -32,6 +33,16 @@ namespace TorroNix
     /// </summary>
     internal static class BgJobs
     {
+        /// <summary>
+        /// The answer to a halt of a job that opens or extracts files (overwrite, rename, show, unpack):
+        /// the chosen result under RESULTCODE and, when the user asked not to be asked again, DONTASK.
+        /// </summary>
+        internal static class Opener
+        {
+            public const string RESULTCODE = "resultcode", RESULTCODE_NORMAL = "normal", RESULTCODE_RETRY = "retry",
+                RESULTCODE_FINISH = "finish", RESULTCODE_CUSTOMFILE = "customfile", DONTASK = "dontask", DONTASK_TRUE = "true";
+        }
+
         /// <summary>
         /// Flags that can be combined, so OCR | Version asks a folder configuration job to change
         /// both settings in one pass.

@@ -21,7 +21,7 @@ namespace TorroNix
         {
         }
 
-        public string DownloadFile(IProgressStatus progress, BaseItem item, Func<bool> cancel, bool reloadHash = false)
+        public string DownloadFile(IProgressStatus progress, BaseItem item, Func<bool> cancel, bool reloadHash = false, bool checkExists = false)
         {
             // Serialises downloads so two requests for the same hash cannot write the same temp
             // file at once.
@@ -51,9 +51,13 @@ namespace TorroNix
                     // The cache key includes the extension, so identical content under two
                     // extensions is stored twice.
                     string localHashExt = hex + ext;
-                    // Returns a path cached earlier in this process without checking it still
-                    // exists on disk.
-                    if (localStorePathByHash.ContainsKey(localHashExt)) return localStorePathByHash[localHashExt];
+                    // Returns a path cached earlier in this process; with checkExists only while
+                    // the file is still on disk (else it is downloaded again).
+                    if (localStorePathByHash.ContainsKey(localHashExt))
+                    {
+                        if (!checkExists || File.Exists(localStorePathByHash[localHashExt])) return localStorePathByHash[localHashExt];
+                        localStorePathByHash.Remove(localHashExt);
+                    }
                     string temppath = UtilityFunctions.PathCombine(Path.GetTempPath(), "cdms.download");
                     // The process id in the name keeps concurrent client instances from sharing a
                     // file, e.g. "<hex>.dl.1234.pdf".

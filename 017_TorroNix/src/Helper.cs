@@ -72,6 +72,9 @@ internal static class Helper
 
 	private static AppTraceListener _AppTraceListener;
 
+	/// <summary>The folder the log files are written to (null before logging starts).</summary>
+	internal static string LogDirectory => _AppTraceListener?.LogPath;
+
 	private static CKTraceFilter _AppTraceFilter;
 
 	private static CredEditAction[] _FolderCredentials;
@@ -945,7 +948,7 @@ internal static class Helper
 	/// Link items are resolved to their targets, but the link's own name is kept as the caption. An
 	/// item that is not a file, version or folder returns null.
 	/// </summary>
-	public static SimpleTaskButtonInfos GenButtonInfos(BaseItem item, string newName)
+	public static SimpleTaskButtonInfos GenButtonInfos(BaseItem item, string newName = null)
 	{
 		SimpleTaskButtonInfos simpleTaskButtonInfos = new SimpleTaskButtonInfos();
 		bool isLink = item is ILinkItem;

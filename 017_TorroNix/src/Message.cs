@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
+using IWin32Window = System.Windows.Forms.IWin32Window;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 
@@ -47,6 +48,10 @@ namespace TorroNix
                 Logging.WriteException(ex);
             Show(owner, message, tr._("Fehler {0}", code), MessageBoxButton.OK, MessageBoxImage.Hand);
         }
+
+        /// <summary>The box of the WPF library, with the owner as this class takes it.</summary>
+        public static MessageBoxResult ShowMessageBox(object owner, string message, string caption, MessageBoxButton buttons, MessageBoxImage image, MessageBoxResult defaultResult = MessageBoxResult.None, System.Windows.MessageBoxOptions options = System.Windows.MessageBoxOptions.None)
+            => MelnoTec.Common.WPF.Message.ShowMessageBox(Owner(owner), message, caption ?? MelnoTec.Common.WPF.Message.defaultCaption, buttons, image, defaultResult, options);
 
         public static void ErrorBox(object owner, string message, string caption = null)
             => Show(owner, message, caption, MessageBoxButton.OK, MessageBoxImage.Hand);

@@ -14,6 +14,7 @@ using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.App.Connect;
+using Credential = MelnoTec.DMS.Connection.Types.Credential;
 using MelnoTec.SME.GUI.Progress;
 using System;
 using System.Collections.Generic;

@@ -35,7 +35,7 @@ namespace TorroNix
     /// add-ons loaded for it, and the settings the client keeps for it. The connections registered
     /// for the tree are held in a static list.
     /// </summary>
-    internal class SystemConnection : INotifyPropertyChanged, IDisposable
+    internal class SystemConnection : INotifyPropertyChanged, IDisposable, IBgProgressCommunication
     {
         #region Registered connections
 
@@ -295,6 +295,9 @@ namespace TorroNix
             SessionLost?.Invoke(this, e);
             OnStatusChanged();
         }
+
+        /// <summary>Forgets the cached items and fields (they are loaded again when asked for).</summary>
+        public void ClearCaches() => DropCaches();
 
         private void DropCaches()
         {
@@ -769,10 +772,11 @@ namespace TorroNix
         public VersionInfo[] GetVersions(string[] ids, bool session = false) => ContentConnection.GetVersions(ids, session);
 
         /// <summary>All versions of a file.</summary>
-        public IEnumerable<VersionInfo> GetVersions(BaseItem file)
-            => ContentConnection.GetVersions(new[] { (file as IActionItem)?.FileId ?? file.Id }, true) ?? new VersionInfo[0];
+        /// <summary>The file's versions as items (children of the file).</summary>
+        public IEnumerable<VersionItem> GetVersions(BaseItem file)
+            => (ContentConnection.GetVersions(new[] { (file as IActionItem)?.FileId ?? file.Id }, true) ?? new VersionInfo[0]).Select(a => new VersionItem(this, a, file)).ToArray();
 
-        public Task<IEnumerable<VersionInfo>> GetVersionsAsync(BaseItem file) => Task.Run(() => GetVersions(file));
+        public Task<IEnumerable<VersionItem>> GetVersionsAsync(BaseItem file) => Task.Run(() => GetVersions(file));
 
         public string CreateFolder(string parent, FolderInfo info, FileSystemEditOptions opt = FileSystemEditOptions.None)
         {

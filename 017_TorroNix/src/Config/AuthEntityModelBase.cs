@@ -15,7 +15,6 @@ using System.ComponentModel;
 using TorroNix;
 using System.Windows.Controls;
 using TorroNix.Config.Views;
-using MelnoTec.DMS.App.Connect;
 using static MelnoTec.Common.tr;
 using UserManagementEntity = MelnoTec.DMS.Connection.Types.UserManagementEntity;
 namespace TorroNix.Config {

@@ -1,3 +1,4 @@
+using static MelnoTec.Common.tr;
 using TorroNix.Config.Views;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection;

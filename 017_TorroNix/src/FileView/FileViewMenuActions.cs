@@ -1,3 +1,4 @@
+using TorroNix.Mail;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

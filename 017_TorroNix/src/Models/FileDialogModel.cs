@@ -14,6 +14,7 @@ using MelnoTec.Common.WPF;
 using MelnoTec.Common;
 using TorroNix.Models;
 using TorroNix.SystemItems;
+using MainWindow = TorroNix.FileView.Views.MainWindow;
 using MelnoTec.SME.GUI.Progress;
 
 namespace TorroNix.Models;

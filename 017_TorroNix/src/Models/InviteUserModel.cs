@@ -7,7 +7,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using CredObjectType = MelnoTec.DMS.Connection.Types.CredObjectType;
-using MelnoTec.DMS.App.Connect;
 using System.Text.RegularExpressions;
 using TorroNix.SystemItems;
 using System.Net.Mail;

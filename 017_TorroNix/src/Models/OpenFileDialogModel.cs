@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MelnoTec.Common;
 using System.Linq;
 using TorroNix.SystemItems;
 

@@ -3,6 +3,7 @@ namespace TorroNix.FieldManagement.Models
     using TorroNix.SystemItems;
     using MelnoTec.Common;
     using MelnoTec.Common.WPF;
+    using Message = TorroNix.Message;
     using MelnoTec.DMS.ClientPlugin.API;
     using MelnoTec.DMS.Connection;
     using MelnoTec.SME.GUI.Progress;

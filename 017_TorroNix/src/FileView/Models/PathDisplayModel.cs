@@ -39,11 +39,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<string>(ap.atn(56716456));
+				return GetValue<string>(nameof(DisplayPath));
 			}
 			set
 			{
-				SetValue(value, ap.atn(56716456));
+				SetValue(value, nameof(DisplayPath));
 			}
 		}
 
@@ -51,23 +51,26 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<BaseItem>(ap.atn(56716378));
+				return GetValue<BaseItem>(nameof(Item));
 			}
 			set
 			{
-				SetValue(value, ap.atn(56716378));
+				SetValue(value, nameof(Item));
 			}
 		}
+
+		/// <summary>Between the names of the path shown (and before the first).</summary>
+		public string Pathseparator => "\\";
 
 		public bool AllowContextMenu
 		{
 			get
 			{
-				return GetValue<bool>(ap.atn(56716367));
+				return GetValue<bool>(nameof(AllowContextMenu));
 			}
 			set
 			{
-				SetValue(value, ap.atn(56716367));
+				SetValue(value, nameof(AllowContextMenu));
 			}
 		}
 
@@ -91,7 +94,7 @@ namespace TorroNix.FileView.Models
 		[Command]
 		public void CopyPath()
 		{
-			this.MainActions.CopyLinks(new BaseItem[] { this.Item }.ToList());
+			TorroNix.MainActions.CopyLinks(new BaseItem[] { this.Item }.ToList());
 		}
 
 		public bool CanCopyPath()
@@ -107,7 +110,7 @@ namespace TorroNix.FileView.Models
 			{
 				// Clipboard text is resolved against the parent view. Resolution errors are
 				// logged, not shown.
-				var resolved = Singleton<LinkHelper>.Instance.ResolveLink(this.FileSystemView.Window, SafeClipboard.GetText(), this.FileSystemView, colorHighlighting: true);
+				var resolved = Singleton<LinkHelper>.Instance.ResolveLink(this.FileSystemView.Window, SafeClipboard.GetText(), this.FileSystemView);
 				resolved?.Process(this.FileSystemView.Window, MelnoTec.DMS.ClientPlugin.API.LinkOpenType.Open);
 			}
 			catch (Exception ex)

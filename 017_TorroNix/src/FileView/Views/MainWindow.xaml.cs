@@ -29,6 +29,9 @@ namespace TorroNix.FileView.Views
         /// The base title and both ids below share one string. Changing one alone makes the ids
         /// disagree with the window's title.
         /// </summary>
+        /// <summary>Keys of the file dialogs' size and tree split in their UI state.</summary>
+        internal const string DialogWidthKey = "DialogWidth", DialogHeightKey = "DialogHeight", TreeContentFactorKey = "TreeContentFactor";
+
         public MainWindow() : base("Master Data")
         {
             InitializeComponent();

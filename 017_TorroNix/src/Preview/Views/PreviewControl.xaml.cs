@@ -16,14 +16,14 @@ namespace TorroNix.Preview.Views
         /// <summary>
         /// Builds a new font family from the configured HTML font on every read.
         /// </summary>
-        public FontFamily TextFont => new FontFamily(DMS.App.Helper.HtmlFont);
+        public FontFamily TextFont => new FontFamily(TorroNix.Helper.HtmlFont);
 
         public double TextFontSize 
         { 
             get 
             {
                 // 1pt = 1*4/3 px 
-                return (DMS.App.Helper.HtmlFontSize + 1) * 4.0 / 3.0; // zuzüglich 1pt, tz. wird für Outlook in der Grid verwendet
+                return (TorroNix.Helper.HtmlFontSize + 1) * 4.0 / 3.0; // zuzüglich 1pt, tz. wird für Outlook in der Grid verwendet
             }
         }
     }
