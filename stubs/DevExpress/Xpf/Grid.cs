@@ -258,6 +258,8 @@ namespace DevExpress.Xpf.Grid
         static TreeListNode FindNodeByCellValue(IEnumerable<TreeListNode> nodes, string fieldName, object value) { foreach (var node in nodes) { if (Equals(DevExpress.Data.Filtering.CriteriaEvaluator.GetProperty(node.Content, fieldName), value)) return node; var found = FindNodeByCellValue(node.Nodes, fieldName, value); if (found != null) return found; } return null; }
         public TreeListNode FocusedNode { get; set; }
         public void ShowEditor(bool selectAll) { }
+        // No in-place editor is shown here, so ShowingEditor is not raised.
+        public event TreeListShowingEditorEventHandler ShowingEditor;
     }
 
     public abstract class BaseColumn : FrameworkContentElement
@@ -802,6 +804,8 @@ namespace DevExpress.Xpf.Grid
         public ColumnBase Column { get; set; }
         public int RowHandle { get; set; }
     }
+
+    public delegate void TreeListShowingEditorEventHandler(object sender, TreeListShowingEditorEventArgs e);
 
     public class EditFormRowData
     {
