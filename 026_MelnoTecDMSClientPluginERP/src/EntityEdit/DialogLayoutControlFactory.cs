@@ -131,13 +131,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
                 tabControl.Items.Add(tab2);
 
                 var translations = new EntityEditTranslations();
-                translations.SetBinding(FrameworkElement.DataContextProperty, new Binding("Parent") { });
+                // The record dialog's translation grid works on its field list's translation model.
+                translations.SetBinding(FrameworkElement.DataContextProperty, new Binding("FieldList.TranslationModel") { });
                 var scroll2 = new ScrollViewer();
                 tab2.Content = scroll2;
                 scroll2.Content = translations;
 
                 Binding b = new Binding();
-                b.Path = new PropertyPath("FyTranslationsVisible");
+                b.Path = new PropertyPath("HasTranslations");
                 b.Converter = new BooleanToVisibilityConverter();
                 tab2.SetBinding(FrameworkElement.VisibilityProperty, b);
 
@@ -153,7 +154,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
                 scroll3.Content = systemFieldsUC;
 
                 Binding b2 = new Binding();
-                b2.Path = new PropertyPath("SystemVisibility");
+                // Shown as the dialog is configured in the designer (its "show system fields" setting).
+                b2.Path = new PropertyPath("DialogConfig.ShowSystemFields");
                 b2.Converter = new BooleanToVisibilityConverter();
                 tab3.SetBinding(FrameworkElement.VisibilityProperty, b2);
 
