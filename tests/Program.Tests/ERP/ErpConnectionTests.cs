@@ -18,8 +18,11 @@ namespace Program.Tests.ERP
     /// <summary>
     /// The ERP client's jobs through ERPConnection as 021 and 026 create it (InitializeAPI,
     /// ERPServerRESTConnection, InitializeSession), against the ERP server stand-in
-    /// (stubs/ErpServer) started in-process on a free port of 127.0.0.1.
+    /// (stubs/ErpServer) started in-process on a free port of 127.0.0.1. The API key is one for the
+    /// whole process and a test here sets a wrong one, so these tests do not run beside the import
+    /// robot's, whose ERP jobs connect with it.
     /// </summary>
+    [Collection("DmsSession")]
     public class ErpConnectionTests : IDisposable
     {
         private const int ContactsRef = 100;
