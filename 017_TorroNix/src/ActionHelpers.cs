@@ -1,3 +1,4 @@
+using TorroNix.SystemItems;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -144,7 +145,7 @@ namespace TorroNix
             
             foreach (var p in parent.Connection.Plugins)
             {
-                p.Addon.GetActions( context, ref contextActions, ref toolbarActions);
+                p.Addon.GetActions(context, out contextActions, out toolbarActions);
                 if (contextActions != null)
                 {
                     actions.AdditionalActions.AddRange(contextActions);

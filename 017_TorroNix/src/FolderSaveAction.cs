@@ -22,6 +22,9 @@ namespace TorroNix
     /// </summary>
     class FolderSaveAction : ViewModelBase, IExtAction
     {
+        /// <summary>The action's name in its action link (DMSActionLink.Action).</summary>
+        public const string Action = "save_to_folder";
+
         /// <summary>
         /// Item that receives the uploaded files unless the destination dialog picks another one.
         /// </summary>

@@ -27,6 +27,9 @@ namespace TorroNix
 
         void ClearSelection();
 
+        /// <summary>The folder and the selected items the action is for (false when there is no usable selection).</summary>
+        bool GetSelectedItem(object sender, bool ignoreNoFocus, out BaseItem folder, out List<BaseItem> files);
+
         void MainWindowActivate();
 
         void RenameSelectedElement(BaseItem item);

@@ -141,7 +141,7 @@ namespace TorroNix
                             _("Set the AppSettings setting \"legacyCasPolicy\" to \"true\" or remove it from your app.config, or use the generated app.manifest file to restore full-trust mode."));
                     return;
                 }
-                else if (!FrameworkCheck.HasFrameworkVersion(FrameworkVersion.v4_8))
+                else if (!FrameworkCheck.HasFrameworkVersion(FrameworkVersion.Net48))
                 {
                     MessageBox.Show((string)tr._("The ‎.NET Framework 4.8 is required for running DMS."));
                     return;
@@ -688,7 +688,7 @@ namespace TorroNix
 
                     // Create the IPC server to accept commands from other DMSs
                     // Step 1: Register a new channel type
-                    IpcChannel ipcChannel = CreateIpcServerChannel(AppMetaData.IpcChannelName, sessId);
+                    IpcServerChannel ipcChannel = CreateIpcServerChannel(AppMetaData.IpcChannelName, sessId);
                     ChannelServices.RegisterChannel(ipcChannel, false);
 
                     var m_RemoteObjectMutex = new Mutex(true, sessId);
@@ -866,7 +866,7 @@ namespace TorroNix
                 var di = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
 
                 IPCGlobals.SetupBindingLimits(di, false);
-                m_baseServiceHost.AddServiceEndpoint(typeof(IIPCAppAccess), di, baseServiceAddress + AppMetaData.IpcChannelName);
+                m_baseServiceHost.AddServiceEndpoint(typeof(MelnoTec.DMS.App.Connect.AppAccess.IIPCAppAccess), di, baseServiceAddress + AppMetaData.IpcChannelName);
                 m_baseServiceHost.Open();
                 #endregion
             }
@@ -986,7 +986,7 @@ namespace TorroNix
                         new EndpointAddress(baseServiceAddress));
                     var modernDispatch = modernDMS.CreateChannel();
                     var ppResult = modernDispatch.Initialize(new InitializeRequest() { MinAPIVersion = 2, MaxAPIVersion = 2 });
-                    if (ppResult.Type == InitializeResponseType.OpenImmediately)
+                    if (ppResult.Type == RequestResultType.Ok)
                     {
                         if (CommandLineHelper.IsDefined(LaunchOptions.UrlOption))
                         {

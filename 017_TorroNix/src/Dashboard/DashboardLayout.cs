@@ -15,6 +15,9 @@ namespace TorroNix.Dashboard
     /// </summary>
     public partial class DashboardLayout
     {
+        /// <summary>The UI state's key of the remembered layout (JSON).</summary>
+        internal const string RESTORE_LAYOUT_PARAM = "DashboardLayout";
+
         /// <summary>
         /// Im Konstruktor werden alle benötigten Listen initialisiert
         /// </summary>

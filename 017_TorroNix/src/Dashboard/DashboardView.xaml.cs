@@ -65,7 +65,7 @@ namespace TorroNix.Dashboard
 
         private void SetItemSource()
         {
-            grid.SetBinding(DataControlBase.ItemsSourceProperty, new Binding(""));
+            grid.SetBinding(DataControlBase.ItemsSourceProperty, new Binding(nameof(DashboardViewModel.Items)));
             (DataContext as DashboardViewModel)?.UpdateDataSource();
         }
 

@@ -1,4 +1,5 @@
 using MelnoTec.DATEVconnect;
+using TypeWrapper = MelnoTec.DATEVconnect.TypeWrapper;
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -71,10 +71,10 @@ namespace TorroNix.FileView
                     }
                 }), "SelectedItem"), () => helper));
             items.Add(FSContextMenuActionExt.BuildButton(FSContextMenuActionExt.VisibleAnd(FSContextMenuActionExt.CommandItem(new FSContextMenuAction(tr._("Open"),null),
-                (a, b) => b.Connection.Connect(false,true)),
+                (IFileSystemView a, BaseItem b) => b.Connection.Connect(false,true)),
                 "SelectedItem"), () => helper));
             items.Add(FSContextMenuActionExt.BuildButton(FSContextMenuActionExt.VisibleAnd(FSContextMenuActionExt.CommandItem(new FSContextMenuAction(tr._("Reconnect to server/cloud {0}"), null),
-                (a, b) => b.Connection.Connect(false,true)),
+                (IFileSystemView a, BaseItem b) => b.Connection.Connect(false,true)),
                 "SelectedItem"), () => helper));
             items.Add(FSContextMenuActionExt.BuildButton(FSContextMenuActionExt.VisibleAnd(FSContextMenuActionExt.CommandParent(new FSContextMenuAction(tr._("Export change history as CSV journal")), FileSystemActions.ActionSavePacJournal),
                 "SelectedParent"), () => helper));
@@ -284,7 +284,7 @@ namespace TorroNix.FileView
                 () => helper));
             fileMenu.Items.Add(FSContextMenuActionExt.BuildButton(FSContextMenuActionExt.EnabledAnd(FSContextMenuActionExt.VisibleOr(FSContextMenuActionExt.CommandItems(
                         new FSContextMenuAction(tr._("Copy Link")),
-                    (a, b) => MainActions.CopyLinks(b)),
+                    (IFileSystemView a, List<BaseItem> b) => MainActions.CopyLinks(b)),
                     "LinkItems", "LinkAllowed"), "LinkAllowed"),
                 () => helper));
 

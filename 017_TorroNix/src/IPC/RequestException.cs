@@ -17,7 +17,7 @@ namespace TorroNix.IPC
         /// <param name="code">The error code.</param>
         /// <param name="message">The error message.</param>
         /// <param name="innerException">Inner exception.</param>
-        public RequestException(RequestResultType type, int code, string message, Exception innerException = null) : base(message, innerException)
+        public RequestException(RequestResultType type, int code, string message = null, Exception innerException = null) : base(message, innerException)
         {
             this.Type = type;
             this.Code = code;

@@ -27,12 +27,6 @@ namespace TorroNix.Notifications
         bool m_bStop;
 
         /// <summary>
-        /// Per-session marker so each Windows session reaches its own messenger endpoint rather
-        /// than another user's.
-        /// </summary>
-        static string m_IpcResponsiveMarker = "TorroNix.Responsive." + Process.GetCurrentProcess().SessionId.ToString();
-
-        /// <summary>
         /// Opaque per-plug-in state keyed by connection Uri, then plug-in name; handed back to each
         /// plug-in on the next poll so it can report only what changed.
         /// </summary>
@@ -134,9 +128,9 @@ namespace TorroNix.Notifications
             }
             try
             {
-                // The address embeds the session marker and must match the endpoint the messenger
-                // listens on.
-                string httpPath = "net.pipe://localhost/TorroNix/NotificationService/" + m_IpcResponsiveMarker + "/Command";
+                // The notification center's endpoint in this Windows session (Program.RunAsNotificationCenter
+                // opens it), so each session reaches its own center rather than another user's.
+                string httpPath = IPCGlobals.PipeName_NotificationInterface1 + "_NotifyGui_Session" + Process.GetCurrentProcess().SessionId + AppMetaData.IpcMutexID;
                 var netNamedPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
                 IPCGlobals.SetupBindingLimits(netNamedPipeBinding, false);
                 return ChannelFactory<IIPCNotificationService>.CreateChannel(netNamedPipeBinding, new EndpointAddress(httpPath));
@@ -226,7 +220,7 @@ namespace TorroNix.Notifications
                             // Handshake pins the API version to exactly 1; nothing is pushed
                             // unless the messenger reports Success.
                             var result = service.Initialize(new InitializeRequest() { MinAPIVersion = 1, MaxAPIVersion = 1 });
-                            if (result != null && result.Type == InitializeResultType.Success)
+                            if (result != null && result.Type == RequestResultType.Ok)
                             {
                                 foreach (var conn in ConnectionManager.GetServers().Union(ConnectionManager.GetCloudConnections()))
                                 {
@@ -288,7 +282,7 @@ namespace TorroNix.Notifications
                                                     }
 
                                                     // A plug-in seen for the first time gets null state.
-                                                    var notifications = plugin.Addon.GetNotifications(ref state, ref pluginHasChanges);
+                                                    var notifications = plugin.Addon.GetNotifications(ref state, out pluginHasChanges);
 
                                                     requestPlugins.Add(new IPCNotificationsWithPlugin()
                                                     {
@@ -308,7 +302,7 @@ namespace TorroNix.Notifications
                                                 // connections still get polled.
                                                 service.PushNotifications(request);
 
-                                                if (result.Type != InitializeResultType.Success)
+                                                if (result.Type != RequestResultType.Ok)
                                                 {
                                                     m_PluginState.Remove(conn.Uri);
                                                 }

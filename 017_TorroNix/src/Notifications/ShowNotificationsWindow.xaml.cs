@@ -1,5 +1,6 @@
 using MelnoTec.Common.WPF;
 using System;
+using System.Linq;
 using System.Windows;
 
 namespace TorroNix.Notifications
@@ -43,16 +44,27 @@ namespace TorroNix.Notifications
         /// Hides close, restore and maximise; the window is meant to be left only through postpone
         /// or discard. The casts throw if the theme lacks one of these parts.
         /// </summary>
+        /// <summary>Postpones the notifications of the row's title by the time chosen beside the button.</summary>
+        private void Postpone_Click(object sender, RoutedEventArgs e)
+        {
+            var button = (System.Windows.Controls.Button)sender;
+            var time = ((button.Parent as System.Windows.Controls.Panel)?.Children.OfType<System.Windows.Controls.ComboBox>().FirstOrDefault()?.SelectedItem as TimespanDisplayHelper)?.Time;
+            (DataContext as ShowNotificationsModel)?.PostponeCommand.Execute(new object[] { button.Tag as string, time });
+        }
+
         private void notificationWindow_Loaded(object sender, RoutedEventArgs e)
         {
             var closeButton = (System.Windows.Controls.Button)DevExpress.Xpf.Core.Native.LayoutHelper.FindElementByName(this, DevExpress.Xpf.Core.DXWindow.ButtonParts.PART_CloseButton.ToString());
-            closeButton.Visibility = System.Windows.Visibility.Collapsed;
+            if (closeButton != null)
+                closeButton.Visibility = System.Windows.Visibility.Collapsed;
 
             var restoreButton = (System.Windows.Controls.Button)DevExpress.Xpf.Core.Native.LayoutHelper.FindElementByName(this, DevExpress.Xpf.Core.DXWindow.ButtonParts.PART_Restore.ToString());
-            restoreButton.Visibility = System.Windows.Visibility.Collapsed;
+            if (restoreButton != null)
+                restoreButton.Visibility = System.Windows.Visibility.Collapsed;
 
             var maximizButton = (System.Windows.Controls.Button)DevExpress.Xpf.Core.Native.LayoutHelper.FindElementByName(this, DevExpress.Xpf.Core.DXWindow.ButtonParts.PART_Maximize.ToString());
-            maximizButton.Visibility = System.Windows.Visibility.Collapsed;
+            if (maximizButton != null)
+                maximizButton.Visibility = System.Windows.Visibility.Collapsed;
         }
     }
 }

@@ -100,6 +100,14 @@ namespace TorroNix.FileView.Models
             UpdateActions?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>The selected results (their folder is the folder the file tab shows).</summary>
+        public bool GetSelectedItem(object sender, bool ignoreNoFocus, out BaseItem folder, out List<BaseItem> files)
+        {
+            folder = SelectedFolder;
+            files = SelectedItems.ToList();
+            return files.Count > 0 || ignoreNoFocus;
+        }
+
         public void MainWindowActivate() => m_parent.MainWindowActivate();
 
         public void RenameSelectedElement(BaseItem item) => m_parent.RenameSelectedElement(item);

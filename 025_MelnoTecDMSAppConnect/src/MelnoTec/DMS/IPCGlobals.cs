@@ -14,6 +14,15 @@ namespace MelnoTec.DMS
         public const string PipeName_Interface2 = "net.pipe://localhost/MelnoTec.DMS/Interface2/";
 
         /// <summary>
+        /// Start of the pipe address of the client's notification center (a second client process
+        /// showing the notifications in the tray); the center adds its session name.
+        /// </summary>
+        public const string PipeName_NotificationInterface1 = "net.pipe://localhost/MelnoTec.DMS/NotificationInterface1/";
+
+        /// <summary>The mutex the notification center holds while it runs (pushed notifications go to it then).</summary>
+        public const string MutexNameMessenger = "CPKDMS-Notify_NotifyGui";
+
+        /// <summary>
         /// Lifts the binding's size limits, since files and listings travel whole; streamed
         /// transfers only where asked.
         /// </summary>

@@ -29,6 +29,9 @@ namespace TorroNix.IPC
 
         [OperationContract]
         PerformFileActionResult PerformFileAction(PerformFileActionRequest req);
+
+        [OperationContract]
+        LookupPhoneNumberResult LookupPhoneNumber(LookupPhoneNumberRequest req);
     }
 
     public enum RequestResultType

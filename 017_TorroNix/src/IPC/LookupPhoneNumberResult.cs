@@ -1,7 +1,0 @@
-namespace TorroNix.IPC
-{
-    internal class LookupPhoneNumberResult
-    {
-
-    }
-}
