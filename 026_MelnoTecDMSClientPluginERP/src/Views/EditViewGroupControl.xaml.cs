@@ -13,5 +13,13 @@ internal partial class EditViewGroupControl : UserControl
     {
         InitializeComponent();
     }
+
+    /// <summary>
+    /// A click on the name or icon opens the icon and name dialog (the command reads the mouse event).
+    /// </summary>
+    private void NameAndIcon_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    {
+        (DataContext as Models.MgmtEditViewGroupModel)?.SelectIconCommand?.Execute(e);
+    }
 }
 }
