@@ -13,7 +13,7 @@ using MelnoTec.SME.GUI.Progress;
 using ItemNotificationEventArgs = MelnoTec.DMS.App.Connect.ItemNotificationEventArgs;
 using SessionLostEventArgs = MelnoTec.DMS.App.Connect.SessionLostEventArgs;
 using CustomNotificationEventArgs = MelnoTec.DMS.App.Connect.CustomNotificationEventArgs;
-using EntryLock = MelnoTec.DMS.Connection.EntryLock;
+using EntryLock = MelnoTec.DMS.App.Connect.EntryLock;
 
 namespace TorroNix
 {
@@ -119,7 +119,7 @@ namespace TorroNix
 
         private void OnSessionLost(object sender, SessionLostEventArgs e)
         {
-            RaiseCallback("SESSION_LOST", new SerializedSessionLostEventArgs()
+            RaiseCallback("EventSessionLost", new SerializedSessionLostEventArgs()
             {
                 ByDisconnect = e.ByDisconnect,
                 Message = e.Message
@@ -195,7 +195,7 @@ namespace TorroNix
 
         private void OnConnectionStatusChanged(object sender, EventArgs e)
         {
-            RaiseCallback("SESSION_CONNECTIVITY_CHANGED", null);
+            RaiseCallback("EventConnectionStatusChanged", null);
         }
 
         public bool KeepConnected { get => keepConnected; set => keepConnected = value; }
@@ -207,32 +207,32 @@ namespace TorroNix
 
         private void OnItemRemoved(object sender, ItemNotificationEventArgs e)
         {
-            RaiseCallback("SESSION_ITEM_REMOVED", ToNotification(e));
+            RaiseCallback("EventItemRemoved", ToNotification(e));
         }
 
         private void OnItemLockChanged(object sender, ItemNotificationEventArgs e)
         {
-            RaiseCallback("SESSION_ITEM_LOCK_CHANGED", ToNotification(e));
+            RaiseCallback("EventItemLockChanged", ToNotification(e));
         }
 
         private void OnItemCredentialsChanged(object sender, ItemNotificationEventArgs e)
         {
-            RaiseCallback("SESSION_ITEM_CHANGED_CREDENTIALS", ToNotification(e));
+            RaiseCallback("EventItemCredentialsChanged", ToNotification(e));
         }
 
         private void OnItemChanged(object sender, ItemNotificationEventArgs e)
         {
-            RaiseCallback("SESSION_ITEM_CHANGED", ToNotification(e));
+            RaiseCallback("EventItemChanged", ToNotification(e));
         }
 
         private void OnItemAdded(object sender, ItemNotificationEventArgs e)
         {
-            RaiseCallback("SESSION_ITEM_ADDED", ToNotification(e));
+            RaiseCallback("EventItemAdded", ToNotification(e));
         }
 
         private void OnCustomNotification(object sender, CustomNotificationEventArgs e)
         {
-            RaiseCallback("SESSION_CUSTOM_NOTIFICATION", new SerializedCustomNotificationEventArgs
+            RaiseCallback("EventCustomNotification", new SerializedCustomNotificationEventArgs
             {
                 Source = e.Source,
                 Name = e.Name,
@@ -429,7 +429,7 @@ namespace TorroNix
 
         private static Connection CreateConnection(DMSConnection dmsConnection)
         {
-            Type type = typeof(Connection).Assembly.GetType("MelnoTec.DMS.App.Connect.Internal.Connection");
+            Type type = typeof(Connection).Assembly.GetType("MelnoTec.DMS.App.Connect.DirectConnection");
             if (type == null)
             {
                 throw new Exception(tr.@_("Type descriptor missing"));

@@ -1,3 +1,4 @@
+using TorroNix.Models;
 using TorroNix.FileView;
 using TorroNix.FileView.Models;
 using TorroNix.PropertiesManagement.Models;
@@ -2176,7 +2177,7 @@ namespace TorroNix
                             uf.IsTempPath = true;
                             uf.Created = outlookFiles[i].CreationTime;
                             uf.Modified = outlookFiles[i].LastWriteTime;
-                            uf.Size = outlookFiles[i].Size;
+                            uf.Size = (long)outlookFiles[i].Size;
                             uf.Options = FileSystemEditOptions.Operation;  // No Metadata dialog for *.InsertFile calls.
                             fileList.Add(uf);
                         }

@@ -7,6 +7,7 @@ using MelnoTec.Common;
 using MelnoTec.Common.WPF;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DATEVconnect;
+using TorroNix.DatevExport;
 using MelnoTec.DMS;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
@@ -212,7 +213,7 @@ internal static class Helper
 			}
 			if (configSection.HasValue("EulaAccepted"))
 			{
-				_EulaAccepted = configSection["EulaAccepted"].GetValue(0);
+				_EulaAccepted = int.TryParse(configSection["EulaAccepted"].Value, out int eula) ? eula : 0; // unreadable: not accepted
 			}
 			if (configSection.HasValue("MenuBackground"))
 			{
@@ -907,7 +908,7 @@ internal static class Helper
 	public static SimpleTaskButtonInfos GenUploadHtml(UploadFile file, string newName)
 	{
 		SimpleTaskButtonInfos simpleTaskButtonInfos = new SimpleTaskButtonInfos();
-		if (file.UploadType == FileUploadType.Regular)
+		if (file.UploadType == BgJobs.UploadType.File)
 		{
 			simpleTaskButtonInfos.Image = MainActions.IconWrapper.getSystemIconForExtension(GetFileExtension(file.FileName));
 		}

@@ -259,7 +259,7 @@ namespace TorroNix
                     }
                     else
                     {
-                        connection = MainActions.AddServer(pwin, serverUri);
+                        connection = MainActions.AddServer(pwin, uri);
                         if (connection != null)
                         {
                             GotoPath gp = new GotoPath();

@@ -1,3 +1,4 @@
+using TorroNix.FileView.Models;
 using TorroNix.Mail;
 using System;
 using System.Collections.Generic;

@@ -283,7 +283,7 @@ namespace TorroNix.DatevExport
             info.Id = item.Id;
             MelnoTec.Common.CKVersion v = new CKVersion(item.MaxVersion);
             MelnoTec.Common.CKVersion inc = new CKVersion(item.Connection.Configuration.DefaultVersionIncrement);
-            CKVersionHelper.Increment(v, inc, item.Connection.Configuration.DisplayedVersionFields);
+            v.Increment(inc, item.Connection.Configuration.DisplayedVersionFields);
             info.Version = v.ToString();
             // Works on a copy of the list, but an existing entry's Data is changed on the shared
             // FieldData object itself.

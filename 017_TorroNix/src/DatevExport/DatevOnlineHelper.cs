@@ -25,7 +25,7 @@ namespace TorroNix.DatevExport
             var separator = Path.DirectorySeparatorChar;
             // Path is executable folder + separator + executable name without extension + plugin
             // config subpath, e.g. "C:\App\TorroNix" followed by that subpath.
-            _configFilePath = exePath + separator + Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath) + PathHelper.PLUGIN_CONFIG_SUBPATH;
+            _configFilePath = exePath + separator + Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath) + ".ini"; // the host's ini, where plug-ins read their settings too (026 Helper.MelveVo)
         }
 
         /// <summary>
