@@ -53,8 +53,8 @@ namespace DevExpress.Xpf.Core
     {
         public static readonly DependencyProperty SplashScreenDataContextProperty = DependencyProperty.Register("SplashScreenDataContext", typeof(object), typeof(LoadingDecorator));
         public object SplashScreenDataContext { get => (object)GetValue(SplashScreenDataContextProperty); set => SetValue(SplashScreenDataContextProperty, value); }
-        public static readonly DependencyProperty IsSplashScreenShownProperty = DependencyProperty.Register("IsSplashScreenShown", typeof(bool), typeof(LoadingDecorator));
-        public bool IsSplashScreenShown { get => (bool)GetValue(IsSplashScreenShownProperty); set => SetValue(IsSplashScreenShownProperty, value); }
+        public static readonly DependencyProperty IsSplashScreenShownProperty = DependencyProperty.Register("IsSplashScreenShown", typeof(bool?), typeof(LoadingDecorator));
+        public bool? IsSplashScreenShown { get => (bool?)GetValue(IsSplashScreenShownProperty); set => SetValue(IsSplashScreenShownProperty, value); }
     }
 
     public class DXTabControl : Selector
@@ -188,6 +188,12 @@ namespace DevExpress.Xpf.Core
 
 namespace DevExpress.Xpf.Core.Native
 {
+    public static class WpfSvgRenderer
+    {
+        // SVG is not rendered here: the image is a blank drawing.
+        public static ImageSource CreateImageSource(System.IO.Stream stream) => new DrawingImage();
+    }
+
     public static class ImageHelper
     {
         public static ImageSource CreateImageFromCoreEmbeddedResource(string resourceName) => null;
