@@ -37,6 +37,9 @@ namespace TorroNix
 
 		public IProgressParentWindow ParentWindow { get; }
 
+		/// <summary>The progress display of the parent window, which the job's work reports to.</summary>
+		protected IProgressStatus ProgressStatus => ParentWindow.Progress;
+
 		/// <summary>
 		/// Starts the job; returns its id (-1 when it could not be started) and the channel to follow it through.
 		/// </summary>

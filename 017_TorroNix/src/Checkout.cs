@@ -79,7 +79,8 @@ namespace TorroNix
         /// <summary>The group (lock group) the checkout belongs to, null for a single file.</summary>
         public string GroupId { get; }
 
-        public string LocalFile { get; }
+        /// <summary>The local copy (cleared while it is extracted again over the same path).</summary>
+        public string LocalFile { get; set; }
 
         /// <summary>The settings file remembers this checkout.</summary>
         public bool IsInConfig { get; private set; }
@@ -116,6 +117,11 @@ namespace TorroNix
                 {
                     return LastUpdate;
                 }
+            }
+            // the local file's write time (after extracting it again)
+            set
+            {
+                if (File.Exists(LocalFile)) File.SetLastWriteTime(LocalFile, value);
             }
         }
 

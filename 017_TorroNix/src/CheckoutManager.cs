@@ -34,7 +34,7 @@ namespace TorroNix
         private static readonly Dictionary<Checkout, FileStream> m_fileUpdates = new Dictionary<Checkout, FileStream>();
         private static System.Timers.Timer m_tmrFileUpdate;
         private static readonly Dictionary<SystemConnection, CheckoutConnection> m_conns = new Dictionary<SystemConnection, CheckoutConnection>();
-        private static ThreadDispatcher m_dispatcher = new ThreadDispatcher(EntryPoint.GuiThread);
+        private static ThreadDispatcher m_dispatcher = new ThreadDispatcher("CheckoutManager");
         private static List<string> m_tmp_files = new List<string>();
         private static string m_checkoutPath = null;
 

@@ -2,6 +2,7 @@ using static TorroNix.BgJobs;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF.Models;
 using MelnoTec.DMS.Connection;
+using MelnoTec.DMS.Connection.Types;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.SME.GUI.Progress;
 using System;

@@ -312,7 +312,7 @@ namespace TorroNix
     /// back to the "filename" argument as the display name. With no item it describes the local
     /// file from the arguments, so "localfile" must then be present.
     /// </summary>
-    protected SimpleTaskButtonInfos GenHTML(BaseItem srcItem, Dictionary<String, String> args, String name)
+    protected SimpleTaskButtonInfos GenHTML(BaseItem srcItem, Dictionary<String, String> args, String name = null)
     {
       if (srcItem != null)
       {

@@ -1186,7 +1186,7 @@ namespace TorroNix
                 // only as a link.
                 NumFiles--; // revert increment by CopyFile function
                              // CopyFile is already calling CanCreateEntry and all necessary stuff
-                CopyFile(parent, src.Source, src.Source.Name, CKVersion.Zero);
+                CopyFile(parent, (FileItem)src.Source, src.Source.Name, CKVersion.Zero);
             }
             catch (DMSException e)
             {
@@ -1406,7 +1406,7 @@ namespace TorroNix
 
             // refresh forces a fresh listing, so entries created earlier in the same run are seen
             // as conflicts.
-            var entries = parent.Connection.GetItemsNonCached(parent, new Type[] { typeof(FileItem), typeof(FolderItem) }, refresh: true);
+            var entries = parent.Connection.GetItemsNonCached(parent, new Type[] { typeof(FileItem), typeof(FolderItem) }, true);
             // A null listing is treated as having no conflict.
             if (entries is null)
             {
@@ -1468,6 +1468,9 @@ namespace TorroNix
         /// Example: "Report (3).pdf" becomes "Report (4).pdf" if that name is free. For files the
         /// extension stays after the number.
         /// </summary>
+        /// <summary>A name with a copy counter: "name (n)".</summary>
+        private static Regex CopyRegExp() => new Regex(@"^(?<name>.+) \((?<num>[0-9]+)\)$");
+
         public static string GenNewName(string name, bool isFile, IEnumerable<BaseItem> existingItems)
         {
             Regex expression = CopyRegExp();

@@ -258,7 +258,7 @@ namespace TorroNix
 					// Every failure, including the missing id, item or right, is logged and shown
 					// to the user instead of being thrown to the caller.
 					Logging.WriteException(ex);
-					pwin.ShowMessage(ex.Message, tr._("DMS: Fehler bei Link-Verarbeitung"));
+					pwin.ShowMessage(ex.Message, tr._("DMS: Fehler bei Link-Verarbeitung"), MessageBoxButton.OK, MessageBoxImage.Error);
 				}
 		}
 

@@ -52,7 +52,7 @@ namespace TorroNix
 
 
 
-    public bool ExtractTo(IParentWindow pwin, IProgressStatus progress, string dstDir, bool renameDir, bool readOnly)
+    public bool ExtractTo(IParentWindow pwin, IProgressStatus progress, string dstDir, bool renameDir, bool readOnly = false)
     {
       // Keyed by the local file name, so two items that would write the same file are rejected
       // before anything touches the disk.
@@ -406,5 +406,11 @@ namespace TorroNix
         }
       }
     }
+  }
+
+  /// <summary>How the server writes version numbers: each part with this many digits (parts go up to 999), as CKVersion.ToString(Max).</summary>
+  internal static class Versions
+  {
+    public const int Max = 3;
   }
 }

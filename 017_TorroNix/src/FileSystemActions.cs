@@ -2503,7 +2503,7 @@ namespace TorroNix
                         ILoginHandler loginHandler = LoginHandling.GetLoginHandler(view.Window, pacConn);
 
                         string server = string.Empty;
-                        if (!loginHandler.GetCredentials(GetCredentialsParams.CheckLocalPermission, ref server, ref username, ref save))
+                        if (!loginHandler.GetCredentials(GetCredentialsParams.CheckLocalPermission, ref server, out username, out save))
                             return;
                         continue;
                     }

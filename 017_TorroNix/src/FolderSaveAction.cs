@@ -203,7 +203,7 @@ namespace TorroNix
                 throw new Exception(tr._("Der Ordner '{0}' ist kein gültiges Zielverzeichnis."));
             }
 
-            IScanUpdateItem updateItem = null;
+            BaseItem updateItem = null;
 
             ExtParentWindow prog = new ExtParentWindow(pwin);
             // Brings the host to the front and shows a short progress window before any options

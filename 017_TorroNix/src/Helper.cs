@@ -1934,7 +1934,7 @@ internal static class Helper
 		});
 	}
 
-	public static IExtProgressStatus GetProgress(IParentWindow pwin)
+	public static IExtProgressStatus GetProgress(this IParentWindow pwin)
 	{
 		MainWindowModel mainWindowModel = null;
 		if (pwin != null)

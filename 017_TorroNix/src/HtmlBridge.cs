@@ -31,11 +31,11 @@ namespace TorroNix
 			}
 		}
 
-		public static Image TypeImageBig(string type)
+		public static System.Windows.Media.ImageSource TypeImageBig(string type)
 		{
 			if (m_sysIconsBig == null)
 			{
-				m_sysIconsBig = new SystemIconWrapper(IconSize.Big);
+				m_sysIconsBig = new SystemIconWrapper(IconSize.Large);
 			}
 
 			if (type == null)

@@ -1,4 +1,5 @@
 using DevExpress.Xpf.Bars;
+using MelnoTec.Common.WPF.Toolbar;
 
 namespace TorroNix
 {

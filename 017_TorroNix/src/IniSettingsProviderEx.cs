@@ -16,8 +16,15 @@ namespace TorroNix
 		/// Builds the base folder (roaming user, local user or machine-wide) plus company and
 		/// application subfolders, and creates it before a file name is added.
 		/// </summary>
-		public override string GetSettingsPath(bool user, bool roaming)
+		public override string GetSettingsPath(bool user, bool roaming) => GetSettingsPath(roaming, false, user);
+
+		/// <summary>
+		/// With rootPath the folder's own MelveVo.ini, also when the user's ini is another file
+		/// (Helper.UserIniName): settings kept once for all of them.
+		/// </summary>
+		public string GetSettingsPath(bool loadFromRoaming, bool rootPath, bool user = true)
 		{
+			bool roaming = loadFromRoaming;
 			string path = string.Empty;
 
 			if (user)
@@ -42,7 +49,7 @@ namespace TorroNix
 			}
 			catch (System.Exception) { }
 
-			if (!string.IsNullOrWhiteSpace(Helper.UserIniName))
+			if (!rootPath && !string.IsNullOrWhiteSpace(Helper.UserIniName))
 			{
 				// A rooted UserIniName replaces the whole path; a relative one is placed inside
 				// the application folder.

@@ -1167,7 +1167,7 @@ namespace TorroNix
                 apm.TrustDevice = false;
                 // The trust-device option can be ticked only when the server sent
                 // CAN_TRUST_DEVICE. It always starts unticked.
-                apm.CanTrustDevice = para.HasFlag(GetSecondFactorParams.CAN_TRUST_DEVICE);
+                apm.CanTrustDevice = para.HasFlag(GetSecondFactorParams.CanTrustDevice);
                 apm.Code = string.Empty;
 
                 AskTwoFactor ap = new AskTwoFactor() { DataContext = apm };

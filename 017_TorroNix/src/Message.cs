@@ -71,6 +71,9 @@ namespace TorroNix
         public static MessageBoxResult QuestionCancel(object owner, string message, string caption = null)
             => Show(owner, message, caption, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
 
+        public static MessageBoxResult QuestionCancel(object owner, MessageBoxImage image, string message)
+            => Show(owner, message, null, MessageBoxButton.YesNoCancel, image);
+
         public static MessageBoxResult OkCancel(object owner, string message, string caption = null)
             => Show(owner, message, caption, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
     }

@@ -69,6 +69,8 @@ namespace TorroNix
             call.SetState(result == 0 ? CallState.Dialing : CallState.Disconnected);
             if (result != 0)
                 Logging.WriteError($"tapiRequestMakeCall failed: {result}");
+            else if (ShowsNotifications)
+                PhoneNotifications.Instance.Dialing(call, number);
             return call;
         }
 

@@ -746,6 +746,9 @@ namespace TorroNix
 
         public FileSystemEntry[] GetEntries(string[] ids) => ContentConnection.GetEntries(ids);
 
+        /// <summary>The children of parent of these types, uncached (with the server's permission-denied mark).</summary>
+        public EntriesResult GetEntries(string parent, FileSystemEntryType types) => ContentConnection.GetChildEntries(parent, types);
+
         public FolderInfo GetFolder(string id) => ContentConnection.GetFolder(id);
 
         public Task<FolderInfo> GetFolderAsync(string id) => ContentConnection.GetFolderAsync(id);
@@ -769,7 +772,7 @@ namespace TorroNix
         public VersionInfo GetVersion(string id, string version, bool withMetadata = false) => ContentConnection.GetVersion(id, version, withMetadata);
 
         /// <summary>Versions by id ("fileId@version"; a plain file id gives all its versions); session: with their metadata.</summary>
-        public VersionInfo[] GetVersions(string[] ids, bool session = false) => ContentConnection.GetVersions(ids, session);
+        public VersionInfo[] GetVersions(string[] ids, bool withMetadata = false) => ContentConnection.GetVersions(ids, withMetadata);
 
         /// <summary>All versions of a file.</summary>
         /// <summary>The file's versions as items (children of the file).</summary>
@@ -820,15 +823,16 @@ namespace TorroNix
 
         public int DestroyEntries(string[] ids, bool ignoreDependencies, string comment) => ContentConnection.DestroyEntries(ids, ignoreDependencies, comment);
 
-        public BaseItem CreateLink(string parent, string source, string name)
+        /// <summary>Links source into parent under name; the new link's id.</summary>
+        public string CreateLink(string parent, string source, string name)
         {
             var id = ContentConnection.CreateLink(parent, source, name);
             UpdateCache(parent);
-            return GetItem(id);
+            return id;
         }
 
         /// <summary>Writes the file (the version the item stands for) into the stream.</summary>
-        public void ExtractToStream(IProgressStatus progress, BaseItem item, Stream stream, bool reloadHash)
+        public void ExtractToStream(IProgressStatus progress, BaseItem item, Stream stream, bool reloadHash = false)
         {
             var action = item as IActionItem;
             ContentConnection.DownloadToStream(progress, action?.FileId ?? item.Id, action == null || action.Version.IsZero ? null : action.Version.ToString(), stream, null, reloadHash);
@@ -839,6 +843,11 @@ namespace TorroNix
 
         public string UploadNewFile(IProgressStatus progress, string parentId, string fileName, FieldData[] metadata = null, FileSystemEditOptions opt = FileSystemEditOptions.None)
             => UploadNewFile(progress, parentId, fileName, Path.GetFileName(fileName), metadata, opt);
+
+        /// <summary>A subfile (preview PDF etc.) of a file: uploaded under the file, which the caller then links in its
+        /// attachment data with the subfile's flags (subfileType, when given, is what the caller will mark it as).</summary>
+        public string UploadNewFile(IProgressStatus progress, string fileId, string fileName, SubfileFlags? subfileType)
+            => UploadNewFile(progress, fileId, fileName);
 
         /// <summary>Uploads the local file under another name.</summary>
         public string UploadNewFile(IProgressStatus progress, string parentId, string fileName, string newName, FieldData[] metadata, FileSystemEditOptions opt)

@@ -115,7 +115,7 @@ namespace TorroNix
 				}
 				else
 				{
-					Logging.WriteError("Could not set language " + cultureInfo.EnglishName, null);
+					Logging.WriteError("Could not set language " + cultureInfo.EnglishName);
 				}
 			}
 		}

@@ -49,6 +49,17 @@ internal sealed class SystemIconWrapper
         }
     }
 
+    /// <summary>
+    /// The icon of this extension was asked before (so getSystemIconForExtension answers at once).
+    /// </summary>
+    public bool HasCachedSystemIconForExtension(string extension)
+    {
+        lock (m_icons)
+        {
+            return m_icons.ContainsKey(extension ?? string.Empty);
+        }
+    }
+
     private ImageSource LoadIcon(string fileName)
     {
         IntPtr hIcon = IntPtr.Zero;

@@ -2,9 +2,9 @@ namespace TorroNix.Config
 {
     public enum ConfigPreviewType
     {
-        Both,
-        MainFileOnly,
-        None,
-        PreferAttached
+        [Order(1)] Both,
+        [Order(2)] MainFileOnly,
+        [Order(3)] None,
+        [Order(0)] PreferAttached
     }
 }

@@ -230,7 +230,7 @@ namespace TorroNix.Models
 
                         try
                         {
-                            IProgressParentWindow progressParent = m_parentWindow;
+                            IParentWindow progressParent = m_parentWindow;
                             ProgressWrapper.RunJob(progressParent, tr._("Loading PDF conversion status"), (a) =>
                             {
                                 prevFiles = m_connection.GetFiles(syncedFiles.Select((KeyValuePair<VersionData, GroupData> b) => {
@@ -524,7 +524,7 @@ namespace TorroNix.Models
 
                     BaseItem bitem = m_connection.GetItem(item.Item1.File.Id);
 
-                    string filename = Singleton<DownloadManager, DownloadManager>.Instance.DownloadFile(fileRange, bitem, () => a.Progress.Cancel, insertWatchDog: false);
+                    string filename = Singleton<DownloadManager, DownloadManager>.Instance.DownloadFile(fileRange, bitem, () => a.Progress.Cancel);
                     ProgressStatusExt.Status(fileRange, 30.0, tr._("{0} wird in PDF umgewandelt", bitem.Name));
                     string pdfFile = OfficeHelper.ConvertToPdf(a, filename);
                     IProgressStatusRange prevFileProgress = fileRange.GetProgressRange(90.0, 100.0, tr._("PDF-Datei wird hochgeladen..."));
@@ -621,7 +621,7 @@ namespace TorroNix.Models
             bool flag = true;
             try
             {
-                IProgressParentWindow progressParent = m_parentWindow;
+                IParentWindow progressParent = m_parentWindow;
                 ProgressWrapper.RunJob(progressParent, tr._("Version wird erstellt"), action, ProgressWindow.Options.PopUp);
             }
             catch (Exception ex)
@@ -825,7 +825,7 @@ namespace TorroNix.Models
                         // A missing edit lock means the document can no longer be versioned, so
                         // the dialog reports it and closes; the handler is removed first so a
                         // second notification does not show the message again.
-                        if (entry.Lock == null || (entry.Lock.Flags & Lock.LockFlags.Edit) == 0)
+                        if (entry.Lock == null || (entry.Lock.Flags & LockFlags.LockTypeMask) == 0)
                         {
                             shouldClose = true;
                             m_connection.ItemNotifications -= ConnectionItemNotifications;

@@ -68,6 +68,9 @@ namespace TorroNix.Models
 
         public event EventHandler ImportStarted;
         public event EventHandler ImportFinished;
+        /// <summary>The scan window's names: an upload was asked for (import started), the import is over.</summary>
+        public event EventHandler UploadRequired { add => ImportStarted += value; remove => ImportStarted -= value; }
+        public event EventHandler Canceled { add => ImportFinished += value; remove => ImportFinished -= value; }
 
         /// <summary>
         /// uploadDelegate is required; a null value throws before any state is kept. parentItem may

@@ -525,6 +525,21 @@ namespace TorroNix.Properties
 			}
 		}
 
+		/// <summary>
+		/// The client's API key for the DMS server (DMSConnection.InitializeAPI). The product's key is not part of this
+		/// source: empty, so a server that asks for a registered client key refuses it.
+		/// </summary>
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
+		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+		[global::System.Configuration.DefaultSettingValueAttribute("")]
+		public string ManagerApp
+		{
+			get
+			{
+				return ((string)(this["ManagerApp"]));
+			}
+		}
+
 		private void SettingChanging(object sender, global::System.Configuration.SettingChangingEventArgs e)
         {
         }

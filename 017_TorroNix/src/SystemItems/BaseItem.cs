@@ -154,7 +154,10 @@ namespace TorroNix.SystemItems
 
 		public ObservableCollection<IconOverlay> IconOverlays { get; } = new ObservableCollection<IconOverlay>();
 
-		public virtual DateTime? Date => null;
+		public virtual DateTime? Date => Timestamp;
+
+		/// <summary>When the item was made (versions: their creation; group items: when listed).</summary>
+		public DateTime? Timestamp { get; protected set; }
 
 		public virtual string DateString => Date?.ToString() ?? string.Empty;
 

@@ -88,7 +88,7 @@ namespace TorroNix.SystemItems
                     // checked-out files instead of failing the view.
                     try
                     {
-                        vi = Connection.GetVersions(ids, ignorePermissionDenied: false).ToArray();
+                        vi = Connection.GetVersions(ids).ToArray();
                     }
                     catch { }
                 }

@@ -60,6 +60,9 @@ namespace TorroNix.SystemItems
 		/// </summary>
 		public bool OwnLock => LockInfo?.Flags.HasFlag(LockFlags.OwnLock) == true;
 
+		/// <summary>The lock is a permanent one (a checkout's).</summary>
+		public bool PermanentLock => LockInfo?.Flags.HasFlag(LockFlags.PermanentLock) == true;
+
 		/// <summary>A permanent lock taken by this machine (a checkout: its lock id is the machine id).</summary>
 		public bool IsLocalLock => LockInfo?.Flags.HasFlag(LockFlags.PermanentLock) == true && string.Equals(LockInfo.LockId, TorroNix.Properties.Settings.Default.MachineId, StringComparison.InvariantCultureIgnoreCase);
 

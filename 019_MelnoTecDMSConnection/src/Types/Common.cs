@@ -45,6 +45,7 @@ namespace MelnoTec.DMS.Connection.Types
         PerformUpgrade = 7, // Requested if login with higher dms version then server dms version
         CreateUser = 8, // Requested when user should be created during login
         TrustDevice = 9, // Can be send when device is known and should be the only active device for a user
+        CheckForDatasources = 10, // the desktop client's package login before a datasource import (017 FileSystemActions.DataImport)
     };
 
     /// <summary>

@@ -21,4 +21,16 @@ namespace MelnoTec.Common
         public const string FLAG_DONTRETRY = "DontRetry";
         public const string JOB_PAR_CONT_CONTINUE = "Continue";
     }
+
+    /// <summary>
+    /// Actions of the server's import jobs in their progress notifications (the DMSX import's steps). The values are the
+    /// names themselves: the server's spelling is not known here, an action not matched just shows no progress text.
+    /// </summary>
+    internal static class BackgroundRequestType
+    {
+        public const string DMS_INDEXIMPORT = nameof(DMS_INDEXIMPORT), DMS_IDXPAPER = nameof(DMS_IDXPAPER),
+            DMS_IMPORT_SCAN_FILE = nameof(DMS_IMPORT_SCAN_FILE), DMS_IMPORT_SCAN_EXTRACT = nameof(DMS_IMPORT_SCAN_EXTRACT),
+            DMS_IMPORT_SCAN_ANALYZE = nameof(DMS_IMPORT_SCAN_ANALYZE), DMS_IMPORT_SCAN_ADAPT = nameof(DMS_IMPORT_SCAN_ADAPT),
+            DMS_IMPORT_SCAN_ADAPT_REJECTED = nameof(DMS_IMPORT_SCAN_ADAPT_REJECTED);
+    }
 }

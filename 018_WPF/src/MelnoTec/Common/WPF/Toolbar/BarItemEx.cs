@@ -1,10 +1,10 @@
 using DevExpress.Xpf.Bars;
 using System;
 using System.Windows;
-using MelnoTec.Common.WPF.Toolbar;
 
-namespace MelnoTec.DMS.ClientPlugin.ERP
+namespace MelnoTec.Common.WPF.Toolbar
 {
+    /// <summary>The icon of DevExpress bar items (026's and 017's icon bar items): an attached icon name shown through the toolbar's image template.</summary>
     public static class BarItemEx
     {
         /// <summary>
