@@ -159,7 +159,7 @@ namespace TorroNix
         private static bool m_inProperties = false;
         private static object m_lockObj = new object();
 
-        public static void ActionOpenFiles(IParentWindow pwin, List<BaseItem> items, bool openAs)
+        public static void ActionOpenFiles(IParentWindow pwin, List<BaseItem> items, bool openAs = false)
         {
             Progress.ProgressWrapper.RunJob(pwin, tr._("Dateien werden geöffnet..."), 
                 (o) => BgJobs.OpenFiles(o, items, openAs), 

@@ -113,6 +113,16 @@ namespace TorroNix
         public const string DefaultDateTimeFormat = "g";
     }
 
+    /// <summary>
+    /// The frame around a search result's detail page; the page itself (head, styles and body) is
+    /// written whole by SearchGridItemsSource.GenStylesheet, so the frame adds nothing to it.
+    /// </summary>
+    internal static class Contents
+    {
+        public const string SearchItemFramehtml = "";
+        public const string SearchItemBoddyhtml = "";
+    }
+
     /// <summary>Separator of document paths.</summary>
     internal static class DokuConstants
     {

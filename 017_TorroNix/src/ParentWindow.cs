@@ -11,7 +11,7 @@ namespace TorroNix
 	/// Base of the client's window wrappers (WPF window, Forms form or control, tab, plug-in host window):
 	/// one way to show dialogs and message boxes over a window and to run code on its UI thread.
 	/// </summary>
-	internal abstract class ParentWindow : IParentWindow
+	internal abstract class ParentWindow : IParentWindow, MelnoTec.Common.IWindow
 	{
 		public abstract string Id { get; }
 

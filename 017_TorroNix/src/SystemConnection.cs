@@ -106,7 +106,7 @@ namespace TorroNix
             ContentConnection = connection;
             Id = Guid.NewGuid().ToString();
             GlobalSettingsState = GlobalSettingsState.UserCandidateForGlobalSettings;
-            PluginLoadingTask = Task.CompletedTask;
+            PluginLoadingTask = Task.FromResult(false);
 
             connection.SessionLost += OnSessionLost;
             connection.NewSession += OnNewSession;
@@ -384,7 +384,8 @@ namespace TorroNix
 
         #region Plug-ins
 
-        public Task PluginLoadingTask { get; private set; }
+        /// <summary>The loading of the session's plug-ins (true once they are loaded).</summary>
+        public Task<bool> PluginLoadingTask { get; private set; }
 
         public IEnumerable<AddonInfo> Plugins
         {
@@ -431,6 +432,7 @@ namespace TorroNix
                 });
                 m_Reinitializing = false;
                 OnStatusChanged();
+                return true;
             });
         }
 
@@ -720,6 +722,21 @@ namespace TorroNix
 
         public string CreateFieldGroup(string parentId, string name) => ContentConnection.CreateFieldGroup(parentId, name);
 
+        /// <summary>Creates the field in the group item; the group's children are read again.</summary>
+        public string CreateField(BaseItem parent, MetaField field)
+        {
+            var id = CreateField(parent.Id, field);
+            UpdateCache(parent);
+            return id;
+        }
+
+        public string CreateFieldGroup(BaseItem parent, string name)
+        {
+            var id = CreateFieldGroup(parent.Id, name);
+            UpdateCache(parent);
+            return id;
+        }
+
         public void RemoveField(BaseItem item)
         {
             ContentConnection.RemoveField(item.Id);
@@ -767,12 +784,12 @@ namespace TorroNix
             return new FileVersionData(info, version);
         }
 
-        public FileDataInfo[] GetFiles(string[] ids) => ContentConnection.GetFiles(ids);
+        public FileDataInfo[] GetFiles(params string[] ids) => ContentConnection.GetFiles(ids);
 
         public VersionInfo GetVersion(string id, string version, bool withMetadata = false) => ContentConnection.GetVersion(id, version, withMetadata);
 
         /// <summary>Versions by id ("fileId@version"; a plain file id gives all its versions); session: with their metadata.</summary>
-        public VersionInfo[] GetVersions(string[] ids, bool withMetadata = false) => ContentConnection.GetVersions(ids, withMetadata);
+        public VersionInfo[] GetVersions(string[] ids, bool session = false) => ContentConnection.GetVersions(ids, session);
 
         /// <summary>All versions of a file.</summary>
         /// <summary>The file's versions as items (children of the file).</summary>

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using TorroNix.FileView.Models;
+using IFSModel = TorroNix.FieldManagement.Models.IFSModel;
 using MelnoTec.Common.WPF.Toolbar;
 
 namespace TorroNix.FileView

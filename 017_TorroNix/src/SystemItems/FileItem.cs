@@ -1509,7 +1509,7 @@ File Information
         {
             // Notifications can arrive on a background thread and are re-posted to the dispatcher
             // before the item state is read.
-            if (Dispatcher?.InvokeRequired == true)
+            if (Dispatcher?.CheckAccess() == false)
             {
                 Dispatcher.BeginInvoke((EventHandler<DMSItemNotificationEventArgs>)ProcessItemNotifications, sender, args);
                 return;

@@ -34,7 +34,7 @@ namespace TorroNix.SystemItems
             : base(conn, vi.Id + "_" + vi.Version)
         {
             m_info = vi;
-            m_name = vi.Version.ToString(1, Connection.Configuration.DisplayedVersionFields);
+            m_name = CKVersion.ToString(vi.Version, 1, Connection.Configuration.DisplayedVersionFields);
             // Parent must be non-null here; its display name is read without a null check.
             m_displayName = parent.DisplayName + " [" + m_name + "]";
             Parent = parent;

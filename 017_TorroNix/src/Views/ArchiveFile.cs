@@ -554,7 +554,7 @@ namespace TorroNix.Views {
             };
 
             try {
-                var result = ProgressWrapper.RunJob(IParentWindow(), tr._("Dateien archivieren..."),
+                ProgressWrapper.RunJob(IParentWindow(), tr._("Dateien archivieren..."),
                         parameter, ProgressWindow.Options.ProgressBarOnly);
             } catch (Exception ex) {
                 // A lost session ends without a message. lostConnection already closes the dialog

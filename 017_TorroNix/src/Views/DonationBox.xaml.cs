@@ -53,7 +53,7 @@ public partial class DonationBox : ThemedWindow
     {
         try
         {
-            control.Source = MelnoTec.Common.Helper.Helper.GetResourceFileAsImageSource(file, null);
+            control.Source = Helper.GetResourceFileAsImageSource(file, null);
         }
         catch (Exception exc)
         {

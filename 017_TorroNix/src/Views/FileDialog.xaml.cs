@@ -3,6 +3,7 @@ using TorroNix.Models;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
 using DevExpress.Xpf.Core;
+using MelnoTec.Common.WPF;
 
 namespace TorroNix.Views
 {

@@ -26,7 +26,7 @@ namespace TorroNix.Views
             // Other sources are left to the renderer.
             if (e.Data?.Src?.Equals("win") ?? false)
             {
-                e.Data.SetStyleSheet = MainApplication.Stylesheet;
+                e.Data.SetStyleSheet = HtmlBridge.StyleSheet;
                 e.Handled = true;
             }
         }

@@ -5,6 +5,7 @@ using MelnoTec.Common;
 using MelnoTec.Common.WPF.Toolbar;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
+using TorroNix.SystemItems;
 
 namespace TorroNix.FileView.Models
 {

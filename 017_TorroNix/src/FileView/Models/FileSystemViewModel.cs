@@ -562,7 +562,7 @@ namespace TorroNix.FileView.Models
                         {
                             // The preview is hidden for views that do not declare SupportsPreview.
                             // Clearing the view below shows it again.
-                            HidePreview = !value.ViewProperties.HasFlag(ViewProperties.SupportsPreview);
+                            HidePreview = !value.ViewProperties.HasFlag(ViewProperties.FilePreview);
                             value.SelectionChanged += ViewControlSelectionChanged;
                             value.PropertyChanged += ViewControlWrapper_PropertyChanged;
 
@@ -668,7 +668,7 @@ namespace TorroNix.FileView.Models
             {
                 if (e.PropertyName == nameof(IViewControlWrapper.ViewProperties))
                 {
-                    HidePreview = !ContentView.ViewProperties.HasFlag(ViewProperties.SupportsPreview);
+                    HidePreview = !ContentView.ViewProperties.HasFlag(ViewProperties.FilePreview);
                 }
             }
         }

@@ -69,6 +69,8 @@ namespace TorroNix.FileView.Models
 			ArchiveSpan,
 			ArchiveRemaining,
 			Expires,
+			/// <summary>The column of the files' subfiles (the PDF attachments): the PDF column.</summary>
+			Subfiles = Pdf,
 		}
 
 		public ColumnType Type { get; }

@@ -631,24 +631,24 @@ namespace TorroNix.FileView.Models
             res_sb.Append("<h4 >&nbsp;</h4>");
             res_sb.Append("</div>");
 
-            if (res.Highlighting.ContainsKey(Configuration.Meta.DMS_FILENAME_FIELD_ID) && !string.IsNullOrWhiteSpace(res.Highlighting[Configuration.Meta.DMS_FILENAME_FIELD_ID]))
+            if (res.Highlighting.ContainsKey(Globals.FieldFilenameId) && !string.IsNullOrWhiteSpace(res.Highlighting[Globals.FieldFilenameId]))
             {
                 res_sb.Append("<div class=\"searchResItemsHighNameFirst\">");
                 res_sb.Append("<h4>" + tr._("Dateiname") + "</h4>");
                 res_sb.Append("</div>");
                 res_sb.Append("<div class=\"searchResItemsMeta\">");
-                res_sb.Append("<h4>" + res.Highlighting[Configuration.Meta.DMS_FILENAME_FIELD_ID] + "</h4>");
+                res_sb.Append("<h4>" + res.Highlighting[Globals.FieldFilenameId] + "</h4>");
                 res_sb.Append("</div>");
                 res_sb.Append("<h4>&nbsp;</h4>");
             }
 
-            if (res.Highlighting.ContainsKey(Configuration.Meta.DMS_CONTENT_FIELD_ID) && !string.IsNullOrWhiteSpace(res.Highlighting[Configuration.Meta.DMS_CONTENT_FIELD_ID]))
+            if (res.Highlighting.ContainsKey(Globals.FieldDocumentContentId) && !string.IsNullOrWhiteSpace(res.Highlighting[Globals.FieldDocumentContentId]))
             {
                 res_sb.Append("<div class=\"searchResItemsHighNameFirst\">");
                 res_sb.Append("<h4>" + tr._("Inhalt") + "</h4>");
                 res_sb.Append("</div>");
                 res_sb.Append("<div class=\"searchResItemsMeta\">");
-                res_sb.Append("<h4>" + res.Highlighting[Configuration.Meta.DMS_CONTENT_FIELD_ID] + "</h4>");
+                res_sb.Append("<h4>" + res.Highlighting[Globals.FieldDocumentContentId] + "</h4>");
                 res_sb.Append("</div>");
                 res_sb.Append("<h4>&nbsp;</h4>");
             }

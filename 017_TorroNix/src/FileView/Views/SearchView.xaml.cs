@@ -87,7 +87,7 @@ namespace TorroNix.FileView.Views
                     if (item is BaseItem)
                     {
                         var list = new List<BaseItem> { item as BaseItem };
-                        FileSystemActions.ProcessAction(Window, ActionType.Enter, list);
+                        FileSystemActions.ProcessAction(Window, FileSystemActions.ActionType.None, list);
                     }
                     e.Handled = true;
                 }
@@ -254,7 +254,7 @@ namespace TorroNix.FileView.Views
             {
                 // Handled is set even when Delete is not allowed, so the grid never runs its own
                 // delete for this key.
-                if ((FSViewHelper.AllowedActions(this, AllowedActionFlags.None).DefaultActions.Contains(Core.StrID.eActionTypes.Delete)) && FileSystemActions.GetSelectedItems(fileSystemView, sender, out selectedItems))
+                if ((FSViewHelper.AllowedActions(this, AllowedActionFlags.None).DefaultActions.Contains(Constants.ToolbarDelete)) && FileSystemActions.GetSelectedItems(fileSystemView, sender, out selectedItems))
                     FileSystemActions.ActionDelete(Window, selectedItems);
                 e.Handled = true;
             }

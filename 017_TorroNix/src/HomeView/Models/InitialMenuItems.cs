@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using DevExpress.Mvvm;
+using MelnoTec.Common;
+using MelnoTec.DMS.ClientPlugin.Base;
+
+namespace TorroNix.HomeView.Models
+{
+    /// <summary>
+    /// The start page's entry shown while no cloud connection exists: adds a cloud and shows its
+    /// page (HomeViewStartModel.UpdateVisibility sets IsVisible).
+    /// </summary>
+    internal class InitialCloudItem : MenuItemBase
+    {
+        public InitialCloudItem(HomeViewStartModel parent)
+            : base("InitialCloud", tr._("Add cloud"))
+        {
+            IconName = Images.icon_cloud_connection_16;
+            Command = new DelegateCommand<IHomeViewContent>(a =>
+            {
+                try
+                {
+                    InitialItems.ShowConnection(a, MainActions.AddCloud(a.Parent.ParentWindow));
+                }
+                catch (Exception ex)
+                {
+                    Logging.WriteException(ex);
+                    Message.ErrorBox(a.Parent.ParentWindow, tr._("Error while adding cloud.\nError message:\n{0}", ex.Unwrap().Message));
+                }
+            });
+        }
+    }
+
+    /// <summary>
+    /// The start page's entry shown while no server connection exists: adds a server and shows its
+    /// page.
+    /// </summary>
+    internal class InitialServerItem : MenuItemBase
+    {
+        public InitialServerItem(HomeViewStartModel parent)
+            : base("InitialServer", tr._("Add server"))
+        {
+            IconName = Images.icon_server_connection_16;
+            Command = new DelegateCommand<IHomeViewContent>(a =>
+            {
+                try
+                {
+                    InitialItems.ShowConnection(a, MainActions.AddServer(a.Parent.ParentWindow));
+                }
+                catch (Exception ex)
+                {
+                    Logging.WriteException(ex);
+                    Message.ErrorBox(a.Parent.ParentWindow, tr._("Error while adding server.\nError message:\n{0}", ex.Unwrap().Message));
+                }
+            });
+        }
+    }
+
+    /// <summary>
+    /// The start page's first entry (and a connection's, with the start page permission). What it
+    /// asks or offers is not part of this source: it stays hidden.
+    /// </summary>
+    internal class InitialRequestItem : MenuItemBase
+    {
+        public InitialRequestItem(IHomeViewContent parent)
+            : base("InitialRequest", null)
+        {
+            IsVisible = false;
+        }
+    }
+
+    internal static class InitialItems
+    {
+        /// <summary>Shows the page of a connection just added (as the start page's add buttons do); null: nothing added.</summary>
+        public static void ShowConnection(IHomeViewContent content, SystemConnection conn)
+        {
+            if (conn == null)
+                return;
+            HomeViewConnectionModel connModel = content.Parent.Servers.FirstOrDefault(a => a.Connection == conn);
+            if (connModel != null)
+            {
+                content.Parent.SelectedConnection = connModel;
+                content.SelectedMenuItem = null;
+            }
+        }
+    }
+}
