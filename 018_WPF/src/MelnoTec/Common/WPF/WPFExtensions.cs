@@ -18,7 +18,7 @@ namespace MelnoTec.Common.WPF
         /// <summary>
         /// Shows the window modally over the given owner window (or on its own without one).
         /// </summary>
-        public static bool? ShowDialog(Window wnd, Window owner)
+        public static bool? ShowDialog(this Window wnd, Window owner)
         {
             if (owner != null && owner != wnd)
                 wnd.Owner = owner;
@@ -90,6 +90,24 @@ namespace MelnoTec.Common.WPF
         {
             return NativeGetWindowRect(hwnd, out rect);
         }
+
+        /// <summary>
+        /// Gives the window this size (device-independent units); an empty or zero size leaves it as it is.
+        /// </summary>
+        public static void SetSize(this Window wnd, Size size)
+        {
+            if (!size.IsEmpty && size.Width > 0 && size.Height > 0)
+            {
+                wnd.Width = size.Width;
+                wnd.Height = size.Height;
+            }
+        }
+
+        /// <summary>
+        /// The window's size (its normal size when it is maximized or minimized), to give it again with SetSize.
+        /// </summary>
+        public static Size GetSize(this Window wnd)
+            => wnd.WindowState == WindowState.Normal || wnd.RestoreBounds.IsEmpty ? new Size(wnd.ActualWidth, wnd.ActualHeight) : wnd.RestoreBounds.Size;
 
         /// <summary>
         /// Position of the window's top left corner on the screen, in pixels.
