@@ -16,6 +16,7 @@ using MelnoTec.SME.GUI.Progress;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Message = TorroNix.Message;
+using DMSLockType = MelnoTec.DMS.Connection.Types.LockFlags;
 
 namespace TorroNix.PropertiesManagement.Models
 {

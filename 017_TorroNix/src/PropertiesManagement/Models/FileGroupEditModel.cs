@@ -299,7 +299,7 @@ namespace TorroNix.PropertiesManagement.Models
         /// selected version when there is some, otherwise the file's current data. The entries are
         /// cloned so that item edits never touch the source objects.
         /// </summary>
-        internal void InitGroupData(IFileSystemPropertyObjectModel fsPOM, bool useVersionData = false)
+        internal void InitGroupData(IFileSystemPropertyObjectModel fsPOM = null, bool useVersionData = false)
         {
             m_InitialIFileSystemPropertyObjectModel = fsPOM;
             if (fsPOM == null)

@@ -15,6 +15,10 @@ namespace TorroNix.PropertiesManagement.Views
 
         }
 
+        /// <summary>The list's selection is the model's (remove and go to work on it).</summary>
+        private void fileList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+            => SelectionSync.Apply(e, (DataContext as Models.FileGroupEditModel)?.SelectedItems);
+
         private void fileList_GotFocus(object sender, RoutedEventArgs e)
         {
             // Only acts when nothing is selected yet, so focusing the grid never moves a selection

@@ -11,6 +11,9 @@ namespace TorroNix.PropertiesManagement.Views
 			this.InitializeComponent();
 		}
 
+        private void fieldList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+            => SelectionSync.Apply(e, (DataContext as Models.TabModels.MetaFieldsTabModel)?.SelectedFields);
+
         private void fieldList_Loaded(object sender, RoutedEventArgs e)
         {
             // Selects and focuses the first field once the grid loads, so the editor beside it

@@ -58,7 +58,15 @@ namespace TorroNix.PropertiesManagement.Views
                     // editor.
                     return s_resourceDictionary["keyValueMetadata"] as DataTemplate;
 				case "select":
+				// the DMS field types (MetadataWrapper.Create): a yes/no field is a choice of two, a date with time the date editor
+				case "decision":
 					return s_resourceDictionary["multiValueMetadata"] as DataTemplate;
+				case "datetime":
+					return s_resourceDictionary["dateMetadata"] as DataTemplate;
+				case "mselect":
+					return s_resourceDictionary["multiSelectMetadata"] as DataTemplate;
+				case "table":
+					return s_resourceDictionary["tableMetadata"] as DataTemplate;
 				// Unknown field types fall back to the default template instead of returning null.
 				default:
 					return s_resourceDictionary["defaultMetadata"] as DataTemplate;

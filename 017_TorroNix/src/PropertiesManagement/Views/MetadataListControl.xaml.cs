@@ -5,7 +5,7 @@ namespace TorroNix.PropertiesManagement.Views
 	/// <summary>
 	/// Interaction logic for MetadataListControl.xaml.
 	/// </summary>
-	public partial class MetadataListControl
+	public partial class MetadataListControl : System.Windows.Controls.UserControl
 	{
         /// <summary>
         /// Default spacing is 12 units below each item and nothing on the other sides.

@@ -10,5 +10,8 @@ namespace TorroNix.PropertiesManagement.Views
             // Builds the configuration view from XAML.
             InitializeComponent();
         }
+
+        private void TimeSpans_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+            => SelectionSync.Apply(e, (DataContext as Models.TabModels.PacConfigurationTabModel)?.SelectedArchiveTimeSpans);
     }
 }

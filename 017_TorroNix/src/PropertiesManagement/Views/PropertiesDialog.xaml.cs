@@ -6,10 +6,11 @@ using MelnoTec.DMS.ClientPlugin.API;
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Docking;
+using MelnoTec.Common.WPF;
 
 namespace TorroNix.PropertiesManagement.Views
 {
-	public partial class PropertiesDialog
+	public partial class PropertiesDialog : ThemedWindow
 	{
         /// <summary>
         /// Initializes the <see cref="PropertiesDialog"/> instance.

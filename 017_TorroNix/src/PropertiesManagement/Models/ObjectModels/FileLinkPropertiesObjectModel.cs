@@ -3,6 +3,7 @@ using System.Windows.Media;
 using TorroNix.SystemItems;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.Types;
+using AccKind = MelnoTec.DMS.Connection.Types.LockFlags;
 using MelnoTec.SME.GUI.Progress;
 
 namespace TorroNix.PropertiesManagement.Models.ObjectModels

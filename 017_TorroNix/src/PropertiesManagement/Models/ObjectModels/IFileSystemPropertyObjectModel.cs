@@ -15,7 +15,7 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
         FilePropertiesObjectModel File { get; }
         VersionPropertiesObjectModel Version { get; }
         IFolderPropertyObjectModel ParentFolder { get; }
-        string FileName { get; }
+        string FileName { get; set; }
         ImageSource FileIcon { get; }
         string FileType { get; }
         bool CanSaveInfo { get; }

@@ -1,4 +1,5 @@
 using MelnoTec.DMS.Connection.Types;
+using MelnoTec.SME.GUI.Progress;
 
 namespace TorroNix.PropertiesManagement.Models.ObjectModels
 {
@@ -12,12 +13,13 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
         FolderInfo FolderInfo { get; }
         FolderInfo ParentFolderInfo { get; }
         PropertiesObjectModelBase PropertiesObjectModel { get; }
-        string FolderName { get; }
+        string FolderName { get; set; }
         string FolderType { get; }
-        bool CreateVersionCreate { get; }
-        bool CreateVersionCheckin { get; }
-        bool AutomaticOCR { get; }
+        bool CreateVersionCreate { get; set; }
+        bool CreateVersionCheckin { get; set; }
+        bool AutomaticOCR { get; set; }
         bool CanSaveChanges { get; }
         void Reload();
+        void SaveChanges(IProgressParentWindow pgWin);
     }
 }

@@ -14,7 +14,7 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
     /// known so far, the one selected (browsed with next/previous; version zero is the working
     /// version) and its metadata, shown read-only.
     /// </summary>
-    internal class VersionPropertiesObjectModel : PropertiesObjectModelBase
+    internal class VersionPropertiesObjectModel : PropertiesObjectModelBase, IFileSystemPropertyObjectModel
     {
         /// <summary>A version of the file and its info (null until loaded).</summary>
         internal sealed class VersionEntry
@@ -28,7 +28,8 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
         public VersionPropertiesObjectModel(string id, SystemConnection connection)
             : base(id, connection)
         {
-            int pos = id.IndexOf('?');
+            // "fileId?version" (search results, the dialog's list) or "fileId\version" (a file's linked version)
+            int pos = id.IndexOfAny(new[] { '?', '\\' });
             MainId = pos < 0 ? id : id.Substring(0, pos);
             var version = pos < 0 ? CKVersion.Zero.ToString(3) : id.Substring(pos + 1);
             SelectedVersion = Add(version);
@@ -51,6 +52,29 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
 
         public IFolderPropertyObjectModel ParentFolder => ReferencedFileModel?.ParentFolder;
 
+        // The file the version belongs to, as the file tabs see it; a stored version itself is not changed.
+        public FileDataInfo FileInfo => ReferencedFileModel?.FileInfo;
+
+        public FilePropertiesObjectModel File => ReferencedFileModel;
+
+        public string FileName
+        {
+            get => ReferencedFileModel?.FileName;
+            set => ReferencedFileModel.FileName = value;
+        }
+
+        public System.Windows.Media.ImageSource FileIcon => ReferencedFileModel?.FileIcon;
+
+        public string FileType => ReferencedFileModel?.FileType;
+
+        public bool CanSaveInfo => false;
+
+        public bool CanSaveChanges => false;
+
+        public List<FilePropertiesObjectModel> AttachedFiles => ReferencedFileModel?.AttachedFiles;
+
+        public void UpdateAttachedFileData(bool syncToGroupData) => ReferencedFileModel?.UpdateAttachedFileData(syncToGroupData);
+
         public VersionPropertiesObjectModel Version => this;
 
         public IList<VersionEntry> AvailableVersions => m_Versions;
@@ -71,6 +95,9 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
 
         /// <summary>Version zero: the file as it is now, not a stored version.</summary>
         public bool IsWorkingVersionSelected => SelectedVersion == null || new CKVersion(SelectedVersion.Version).IsZero;
+
+        /// <summary>The version shown is the working version (the file as it is now).</summary>
+        public bool HasWorkingVersion => IsWorkingVersionSelected;
 
         public override string Name => ReferencedFileModel?.Name ?? MainId;
 
@@ -132,10 +159,12 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
             UpdateVersionInfo();
         }
 
-        /// <summary>Loads the selected version's info when it has none yet.</summary>
-        public void UpdateVersionInfo()
+        /// <summary>Loads the selected version's info when it has none yet (again with reload).</summary>
+        public void UpdateVersionInfo(bool reload = false)
         {
             var entry = SelectedVersion;
+            if (reload && entry != null)
+                entry.Info = null;
             if (entry == null || entry.Info != null || new CKVersion(entry.Version).IsZero)
                 return;
             entry.Info = Connection.GetVersion(MainId, entry.Version, true);

@@ -2,6 +2,7 @@ using TorroNix.PropertiesManagement.Models.ObjectModels;
 using System;
 using System.Linq;
 using MelnoTec.Common;
+using DMS_Connection = MelnoTec.DMS.Connection.Types;
 
 namespace TorroNix.PropertiesManagement.Models.TabModels
 {

@@ -260,6 +260,9 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
             }
         }
 
+        /// <summary>The password is masked (and asked twice) unless plain display is on.</summary>
+        public bool HidePassword => !PasswordShowPlain;
+
         /// <summary>
         /// '\0' turns masking off when plain display is on.
         /// </summary>

@@ -5,6 +5,7 @@ using System.Globalization;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
+using Common = TorroNix.ServerData;
 
 using TorroNix.PropertiesManagement.Models.ObjectModels;
 
