@@ -683,6 +683,8 @@ namespace DevExpress.Xpf.Grid
     {
         public object NewItem { get; set; }
         public object OldItem { get; set; }
+        /// <summary>The grid whose selected item changed.</summary>
+        public new DataControlBase Source { get => (DataControlBase)base.Source; set => base.Source = value; }
     }
 
     public delegate void SelectedItemChangedEventHandler(object sender, SelectedItemChangedEventArgs e);
