@@ -66,8 +66,8 @@ namespace MelnoTec.DMS.Connection
         public static readonly string UPLOAD = "upload";
         public static readonly string PERMISSION_SET = "permission_set";
         public static readonly string PERMISSION_SECRET_SERVICES = "permission_secret_services";
-        public static readonly string CRED_FOLDER_WRITE = "cred_folder_write";
-        public static readonly string CRED_FOLDER_READ = "cred_folder_read";
+        // Rights the desktop client checks on folders (writing into / reading a folder)
+        public const Types.Credential CRED_FOLDER_WRITE = Types.Credential.ModifyFolder, CRED_FOLDER_READ = Types.Credential.ReadFolder;
         public static readonly string BACKUPS = "backups";
         public static readonly string SEARCH_CATALOG = "search_catalog";
         public static readonly string DMS_PLUGIN_AUTHORING = "dms_plugin_authoring";

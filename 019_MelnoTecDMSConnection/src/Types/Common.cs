@@ -449,6 +449,7 @@ namespace MelnoTec.DMS.Connection.Types
 
         // The desktop client's names
         OWNER = OwnLock, Other = SameUser, AccessModeExclusive = PermanentLock, TypeLatestVersion = PermanentLock, HasLock = LockTypeMask,
+        CanRelease = OwnLock, write = OwnLock, LCK_CheckedOutFile = PermanentLock,
     };
     #endregion
 
