@@ -1,5 +1,6 @@
 using MelnoTec.Common;
 using MelnoTec.ERP.Connection;
+using MelnoTec.Common.WPF.TreeView;
 using DevExpress.Mvvm.Native;
 using System;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ using System.Linq;
 
 using MelnoTec.ERP.Connection;
 using MelnoTec.ERP.Util;
+using MelnoTec.Common.WPF.TreeView;
 
 namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 {

@@ -1,7 +1,0 @@
-namespace TorroNix.Config
-{
-    internal class LinkedCollectionsTreeItem<T,TSource>
-    {
-
-    }
-}
