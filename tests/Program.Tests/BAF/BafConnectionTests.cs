@@ -235,8 +235,14 @@ namespace Program.Tests.BAF
             Assert.Equal("/apps/crm", (await c.SaveApplication(app)).RootDir);
 
             var progress = new ConcurrentQueue<double>();
-            var delete = c.DeleteApplication(CrmId);
-            delete.Progress += (s, e) => progress.Enqueue(e.Progress);
+            BackgroundTask delete;
+            // The stand-in answers and runs a job under its store's lock: held here, the handlers are
+            // attached before the job's first message.
+            lock (Store.SyncRoot)
+            {
+                delete = c.DeleteApplication(CrmId);
+                delete.Progress += (s, e) => progress.Enqueue(e.Progress);
+            }
             await delete;
             Assert.Empty(await c.GetApplications());
             Assert.Equal(100, progress.Last());
@@ -278,14 +284,18 @@ namespace Program.Tests.BAF
             var progress = new ConcurrentQueue<string>();
             var output = new ConcurrentQueue<string>();
             var halts = new ConcurrentQueue<Dictionary<string, string>>();
-            var install = c.InstallPackage("file-1", null);
-            install.Progress += (s, e) => progress.Enqueue(e.Progress + " " + e.Status);
-            install.Output += (s, e) => output.Enqueue(e.Message);
-            install.HaltHandler = question =>
+            BackgroundTask install;
+            lock (Store.SyncRoot)
             {
-                halts.Enqueue(question);
-                return Task.FromResult(new Dictionary<string, string> { ["rootDir"] = "/data/invoices" });
-            };
+                install = c.InstallPackage("file-1", null);
+                install.Progress += (s, e) => progress.Enqueue(e.Progress + " " + e.Status);
+                install.Output += (s, e) => output.Enqueue(e.Message);
+                install.HaltHandler = question =>
+                {
+                    halts.Enqueue(question);
+                    return Task.FromResult(new Dictionary<string, string> { ["rootDir"] = "/data/invoices" });
+                };
+            }
             await install;
 
             Assert.Equal("/apps/invoices", Assert.Single(halts)["suggestion"]);
