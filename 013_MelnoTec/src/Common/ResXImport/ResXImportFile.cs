@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace MelnoTec.Common.ResXImport
 {
@@ -156,7 +157,7 @@ namespace MelnoTec.Common.ResXImport
             var fileStream = new CircularBufferStream(524288);
             try
             {
-                ThreadPool.QueueUserWorkItem((state) =>
+                var extraction = Task.Run(() =>
                 {
                     try
                     {
@@ -176,6 +177,7 @@ namespace MelnoTec.Common.ResXImport
 
                 fileStream.Seek(0, SeekOrigin.Begin);
                 fileStream.CopyTo(memStream);
+                extraction.Wait();
             }
             finally
             {
