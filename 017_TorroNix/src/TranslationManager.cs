@@ -99,6 +99,9 @@ namespace TorroNix
 		}
 
 
+		/// <summary>The text in the current language (a setting's display name).</summary>
+		public static string _(string text) => tr._(text);
+
 		public static bool IsDefaultCulture(CultureInfo ci)
 		{
 			return ci.TwoLetterISOLanguageName.Equals(DefaultLanguage);

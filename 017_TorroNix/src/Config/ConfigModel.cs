@@ -368,7 +368,7 @@ namespace TorroNix.Config
         /// Returns false when the user cancels or saving fails; the caller then has to keep the
         /// current node or stay open.
         /// </summary>
-        public bool AskForSave(ConfigTreeItemBase item, bool inShutdown)
+        public bool AskForSave(ConfigTreeItemBase item, bool inShutdown = false)
         {
             bool ret = true;
             
@@ -436,9 +436,13 @@ namespace TorroNix.Config
                 if (SetProperty(() => CurrentLock, value))
                 {
                     UpdateLockInfo();
+                    RaisePropertyChanged(nameof(IsEditable));
                 }
             }
         }
+
+        /// <summary>A configuration lock is held (pages may be edited while they hold it).</summary>
+        public bool IsEditable => !string.IsNullOrEmpty(CurrentLock);
 
         /// <summary>
         /// Update string for lock button property

@@ -12,6 +12,7 @@ namespace TorroNix.Config
     using MelnoTec.DMS.Connection;
     using DevExpress.Mvvm;
     using DevExpress.Mvvm.UI;
+    using Message = TorroNix.Message;
 
     /// <summary>
     /// Base class for all config tree items
@@ -20,6 +21,9 @@ namespace TorroNix.Config
     {
         private bool disposedValue;
         private readonly string DefaultCaption = tr._("Client Administration");
+
+        /// <summary>Joins a parent's id and a child's part in the ids of the tree's items.</summary>
+        protected const string TreeIdSeperator = ".";
 
         /// <summary>
         /// Constructor

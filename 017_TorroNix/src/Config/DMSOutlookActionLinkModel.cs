@@ -485,9 +485,9 @@ namespace TorroNix.Config
 
         private void PerformSelectFolderCommand()
         {
-            Views.FileDialog dlg = new Views.FileDialog("Select destination folder");
+            TorroNix.Views.FileDialog dlg = new TorroNix.Views.FileDialog("Select destination folder");
             using (OpenFileDialogModel fde = new OpenFileDialogModel(dlg.Window, Connection, true, false) { MultiSelection = false }) {
-                if (Views.FileDialog.Show(new WpfParentWindow(HelperService?.Invoke()?.CurrentWindow), dlg, fde) == true) {
+                if (TorroNix.Views.FileDialog.Show(new WpfParentWindow(HelperService?.Invoke()?.CurrentWindow), dlg, fde) == true) {
                     try {
                         BaseItem[] items = fde.SelItems?.ToArray();
                         // Only a single selected item is accepted. Any error while loading the

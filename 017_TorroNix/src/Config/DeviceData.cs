@@ -136,8 +136,8 @@ namespace TorroNix.Config
         DeviceName = !string.IsNullOrEmpty(sl.DeviceDisplay) ? sl.DeviceDisplay : DefaultDeviceName,
         FirstLogin = sl.FirstLogin,
         LastLogin = sl.LastLogin,
-        AutoLogin = sl.State.HasFlag(SavedLoginState.AllowAutoLogin),
-        TrustDevice = sl.State.HasFlag(SavedLoginState.IsTrustedDevice),
+        AutoLogin = (sl.State ?? SavedLoginState.None).HasFlag(SavedLoginState.AllowAutoLogin),
+        TrustDevice = (sl.State ?? SavedLoginState.None).HasFlag(SavedLoginState.IsTrustedDevice),
       };
 
       // The snapshot is taken after all fields are set so HasChanges starts out false.

@@ -93,6 +93,6 @@ namespace TorroNix.Config
         }
 
         /// <summary>A new local action starts on the first connected server; its folder is picked from there.</summary>
-        protected override SystemConnection Connection => ConnectionManager.Connections.FirstOrDefault(a => a.Connected);
+        protected override SystemConnection Connection => SystemConnection.Connections.FirstOrDefault(a => a.Connected);
     }
 }

@@ -463,11 +463,11 @@ namespace TorroNix.Config
         private void PerformSelectFolderCommand()
         {
             
-            var fb = new Views.FileDialog("Ziel Ablage auswählen");
+            var fb = new TorroNix.Views.FileDialog("Ziel Ablage auswählen");
             using (var mod = new OpenFileDialogModel(fb.Window, Connection, true))
             {
                 mod.MultiSelection = false;
-                if (Views.FileDialog.Show(new WpfParentWindow(HelperService?.Invoke()?.CurrentWindow), fb, mod) == true)
+                if (TorroNix.Views.FileDialog.Show(new WpfParentWindow(HelperService?.Invoke()?.CurrentWindow), fb, mod) == true)
                 {
                     try
                     {

@@ -41,4 +41,11 @@ namespace TorroNix.Config
             return string.Equals(policyName, Text.PWD_HERR_FRAU_NAME) ? "hupw" : policyName;
         }
     }
+
+    /// <summary>Display names of stored values the configuration pages show.</summary>
+    internal static class Text
+    {
+        /// <summary>The policy stored as "hupw", named as the translation catalog names that key.</summary>
+        public static string PWD_HERR_FRAU_NAME => MelnoTec.Common.tr._("hupw");
+    }
 }

@@ -16,6 +16,7 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.Connection;
 using MelnoTec.DMS.Connection.Types;
 using DevExpress.Mvvm;
+using DefaultSettingsState = TorroNix.GlobalSettingsState;
 
 namespace TorroNix.Config
 {
@@ -198,6 +199,45 @@ namespace TorroNix.Config
                 Logging.WriteException(ex);
                 UpdateIcon();
             }
+        }
+
+        /// <summary>
+        /// Connects first when asked, then builds the server's pages once the connection stands (each where the
+        /// server grants it), the plug-ins' pages after them; the icon follows the connection state.
+        /// </summary>
+        private void UpdateInternal(bool reconnect)
+        {
+            if (reconnect && !m_Connection.Connected)
+                m_Connection.Connect(false, true, false);
+            UpdateIcon();
+            if (!m_Connection.Connected || m_ChildItems.Count != 0)
+                return;
+
+            var serverInfo = m_Connection.GetServerInformations();
+            InitEditControlModel(serverInfo?.InformationValues);
+
+            var config = m_Connection.Configuration;
+            var pages = new ObservableCollection<IDynTreeItem>();
+            if (config != null && Helper.HasPermission(config, DMSPermissions.USER_MANAGEMENT))
+            {
+                pages.Add(new UserManagementItem(this));
+                pages.Add(new ServerCredentialSettingsItem(this));
+            }
+            if (config != null && Helper.HasPermission(config, DMSConnection.DMS_PARAMETERS))
+                pages.Add(new ServerDmsParameterSettingsItem(this));
+            if (config != null && Helper.HasPermission(config, DMSConnection.MAIL_SERVER_CONFIG))
+                pages.Add(new ServerMailSettingsItem(this));
+            if (config != null && !Helper.HasPermission(config, DMSConnection.NO_PUSH_SETTINGS))
+                pages.Add(new PushedGlobalSettingsParentItem(this));
+            if (config != null && !Helper.HasPermission(config, DMSConnection.NO_MENU_BACKGROUND))
+                pages.Add(new MenuBackgroundItem(this));
+            if (DMSOutlookSettingsIsAvailable(m_Connection))
+                pages.Add(new ServerDMSOutlookSettingsItem(this));
+            if (serverInfo?.ImpersonalisationTokens?.Any() == true)
+                pages.Add(new ServerImpersonalisationItem(this, Model, serverInfo.ImpersonalisationTokens));
+            m_ChildItems.AddCollection(pages);
+            m_ChildItems.AddCollection(m_proxyCollection);
+            PluginLoadingTask = UpdatePlugInItems();
         }
 
         #endregion

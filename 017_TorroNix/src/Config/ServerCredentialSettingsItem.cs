@@ -45,7 +45,7 @@ namespace TorroNix.Config
             IconName = "Key";
             // Shares its lock id with the users item, so holding one of the two locks covers both
             // areas.
-            LockId = ServerUsersItem.LockId;
+            LockId = UserManagementItem.LockName;
 
             PropertyChangedEventManager.AddHandler(Model, Model_PropertyChanged, string.Empty);
             InitModelValues();

@@ -17,6 +17,8 @@ namespace TorroNix.Config
     internal class ServerDMSOutlookSettingsItem : ConfigTreeItemBase
     {
         private const string c_LockId = "{0EA1DBF3-55BC-4E51-BE7D-1AA3494F1E5F}";
+        /// <summary>Group id of the server's configuration part that holds the pushed add-in settings and actions.</summary>
+        private const string c_ConfigurationPartOutlookAddInHeader = "OutlookAddIn";
 
         private SystemConnection m_Connection;
         private ServerActionsOutlookAddinSettingsModel m_Model;

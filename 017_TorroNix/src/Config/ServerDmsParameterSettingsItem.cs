@@ -44,7 +44,7 @@ namespace TorroNix.Config
 
             IconName = "Calendar_16x16";
             // Shares its lock id with the user groups item.
-            LockId = UserGroupsItem.LockId;
+            LockId = UserManagementItem.LockName;
 
             LoadConfigValues();
             InitModelValues();

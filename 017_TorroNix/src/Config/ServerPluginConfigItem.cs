@@ -60,7 +60,7 @@ namespace TorroNix.Config
             // Weak handlers keep the plugin item and model from holding this node alive; Dispose
             // removes them explicitly.
             WeakEventManager<ObservableCollection<IDynTreeItem>, NotifyCollectionChangedEventArgs>.AddHandler(_child.Collection, nameof(_child.Collection.CollectionChanged), CollectionChanged);
-            WeakEventManager<IConfigItem, EventArgs>.AddHandler(_configItem, nameof(_configItem.Modified), ModifiedHandler);
+            WeakEventManager<IConfigItem, EventArgs>.AddHandler(_configItem, nameof(_configItem.UpdateItem), ModifiedHandler);
             PropertyChangedEventManager.AddHandler(_configItem, ConfigItemPropertyChanged, string.Empty);
             PropertyChangedEventManager.AddHandler(base.Model, BaseModelPropertyChanged, string.Empty);
         }
@@ -153,7 +153,7 @@ namespace TorroNix.Config
             if (disposing)
             {
                 WeakEventManager<ObservableCollection<IDynTreeItem>, NotifyCollectionChangedEventArgs>.RemoveHandler(_child.Collection, nameof(_child.Collection.CollectionChanged), CollectionChanged);
-                WeakEventManager<IConfigItem, EventArgs>.RemoveHandler(_configItem, nameof(_configItem.Modified), ModifiedHandler);
+                WeakEventManager<IConfigItem, EventArgs>.RemoveHandler(_configItem, nameof(_configItem.UpdateItem), ModifiedHandler);
                 PropertyChangedEventManager.RemoveHandler(_configItem, ConfigItemPropertyChanged, string.Empty);
                 PropertyChangedEventManager.RemoveHandler(base.Model, BaseModelPropertyChanged, string.Empty);
 

@@ -643,6 +643,16 @@ namespace TorroNix.Config
         /// still set.
         /// </summary>
         public string NullTextSMime => (SMimePrivateKeyPemChanged || SMimeCertPemChanged) && (SMimePrivateKeyPemSet || SMimeCertPemSet) ? tr._("Pending Changes") : string.Empty;
+        /// <summary>
+        /// The chosen sign-in lacks what it needs (Microsoft 365: tenant and client id, the secret or the certificate),
+        /// or only one half of a changed S/MIME pair (certificate, private key) is there.
+        /// </summary>
+        public bool AreCredentialsInvalid =>
+            (AuthType != AuthType.Basic && (string.IsNullOrEmpty(OAuthTenantId) || string.IsNullOrEmpty(OAuthClientId)))
+            || (AuthType == AuthType.Office365ClientSecret && string.IsNullOrEmpty(OAuthClientSecret))
+            || (UseClientCert && string.IsNullOrEmpty(OAuthClientCertificatePem))
+            || ((SMimeCertPemChanged || SMimePrivateKeyPemChanged) && string.IsNullOrEmpty(SMimeCertPem) != string.IsNullOrEmpty(SMimePrivateKeyPem));
+
         public bool ManageCertificateVisible => !string.IsNullOrEmpty(OAuthClientCertificatePem) && UseClientCert;
 
         [Command(CanExecuteMethodName = nameof(CanGenerateCertificate))]

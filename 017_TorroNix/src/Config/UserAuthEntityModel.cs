@@ -26,6 +26,12 @@ namespace TorroNix.Config
 	/// </summary>
 	internal class UserAuthEntityModel : AuthEntityModelBase
 	{
+		/// <summary>
+		/// The entity attribute of the two-factor state (users and groups): "True" switched on, "False" switched off
+		/// (users), absent inherited.
+		/// </summary>
+		internal const string EntityAttrSecondFactorEnabled = EntityAttributeNames.GroupUserTwoFactorDisabled;
+
 		private string m_name;
 		private bool m_nameSet;
 		private string m_displayName;

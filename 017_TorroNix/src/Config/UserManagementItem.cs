@@ -28,6 +28,9 @@ namespace TorroNix.Config
         ObservableCollection<IDynTreeItem> m_childItems;
         EntryLock m_Lock;
 
+        /// <summary>The configuration lock of the users and groups; the rights and DMS parameter pages share it.</summary>
+        internal const string LockName = "UserManagement";
+
         /// <summary>
         /// Construct UserManagement item
         /// </summary>
@@ -39,7 +42,7 @@ namespace TorroNix.Config
             // Set icon
             IconName = "User_16";
             // LockID is required to be able to acquire a lock
-            LockId = "UserManagement";
+            LockId = LockName;
             // init props
             Init();
         }

@@ -555,10 +555,10 @@ namespace TorroNix.Config
                                          .Select(x => string.Equals(x, DMSConnection.AUTH_PROVIDER_DMS) ? "internal auth" : x).ToArray();
         }
 
-        public void ReloadData(bool fromServer)
+        public void ReloadData(bool allNew)
         {
             // The flag is copied into a local before the lambda; only the local is used inside it.
-            bool reset = fromServer;
+            bool reset = allNew;
             WithGuiUpdatesPaused(() =>
             {
                 if (reset) LoadFromServer();

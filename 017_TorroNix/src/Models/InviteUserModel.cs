@@ -287,6 +287,14 @@ namespace TorroNix.Models
         }
 
         /// <summary>
+        /// The invited user's rights on the home folder: reading it (folder and files), and with AllowWriteAccess also
+        /// adding, changing, versioning and deleting there.
+        /// </summary>
+        private Credential[] GetAllowedCredentials() => AllowWriteAccess
+            ? new[] { Credential.ReadFolder, Credential.Read, Credential.Create, Credential.Write, Credential.Version, Credential.ModifyFolder, Credential.Delete }
+            : new[] { Credential.ReadFolder, Credential.Read };
+
+        /// <summary>
         /// Adds an inheritable allow rule for the new user to the home folder's existing rules,
         /// then saves the whole list with the folder's current inheritance flag left as it was.
         /// </summary>
