@@ -76,5 +76,8 @@ namespace TorroNix
 
         public static MessageBoxResult OkCancel(object owner, string message, string caption = null)
             => Show(owner, message, caption, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
+
+        public static MessageBoxResult OkCancel(object owner, MessageBoxImage image, string message)
+            => Show(owner, message, null, MessageBoxButton.OKCancel, image);
     }
 }

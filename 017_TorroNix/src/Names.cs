@@ -185,6 +185,8 @@ namespace TorroNix
         public const string TYPE_MULTISELECTION = "mselect";
         public const string TYPE_TABLE = "table";
         public const string TYPE_YESNO = "decision";
+        /// <summary>The server's date-time form (as FolderSaveAction writes it).</summary>
+        public const string ISODateTimeFormat = @"yyyy-MM-dd\THH\:mm\:ss";
     }
 
     /// <summary>Sections and keys of the client's ini file.</summary>

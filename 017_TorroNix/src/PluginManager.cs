@@ -46,24 +46,24 @@ namespace TorroNix
             PreviewPlugins = Load<IPreviewPlugin>();
         }
 
-        private Lazy<T, IDMSPluginMetadata>[] Load<T>()
+        private PluginEntry<T>[] Load<T>()
         {
             try
             {
-                return m_Container.GetExports<T, IDMSPluginMetadata>().ToArray();
+                return m_Container.GetExports<T, IDMSPluginMetadata>().Select(a => new PluginEntry<T>(a)).ToArray();
             }
             catch (Exception ex)
             {
                 Logging.WriteException(ex);
-                return new Lazy<T, IDMSPluginMetadata>[0];
+                return new PluginEntry<T>[0];
             }
         }
 
-        public IEnumerable<Lazy<IDMSPlugin, IDMSPluginMetadata>> AllPlugins { get; }
+        public IEnumerable<PluginEntry<IDMSPlugin>> AllPlugins { get; }
 
-        public IEnumerable<Lazy<IConnectionPlugin, IDMSPluginMetadata>> ConnectionPlugins { get; }
+        public IEnumerable<PluginEntry<IConnectionPlugin>> ConnectionPlugins { get; }
 
-        public IEnumerable<Lazy<IPreviewPlugin, IDMSPluginMetadata>> PreviewPlugins { get; }
+        public IEnumerable<PluginEntry<IPreviewPlugin>> PreviewPlugins { get; }
 
         /// <summary>Creates the preview plug-ins (once); one that fails is logged and skipped.</summary>
         public void InitPreviewPlugins()
@@ -104,5 +104,32 @@ namespace TorroNix
             }
             m_Container.Dispose();
         }
+    }
+
+    [Flags]
+    internal enum PluginCompatibilityStatus
+    {
+        None = 0,
+        /// <summary>The plug-in was built against another major version of the plug-in API than the client's.</summary>
+        WrongAPIVersion = 1,
+    }
+
+    /// <summary>A plug-in export with its metadata and how it fits the client's plug-in API.</summary>
+    internal class PluginEntry<T> : Lazy<T, IDMSPluginMetadata>
+    {
+        /// <summary>The plug-in API version of the client (the file version of the API assembly).</summary>
+        private static readonly Version s_apiVersion = ReadVersion(typeof(IDMSPlugin).Assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version)
+            ?? typeof(IDMSPlugin).Assembly.GetName().Version;
+
+        public PluginEntry(Lazy<T, IDMSPluginMetadata> export)
+            : base(() => export.Value, export.Metadata)
+        {
+            var version = ReadVersion(export.Metadata?.PluginAPIVersion);
+            Status = version == null || version.Major != s_apiVersion.Major ? PluginCompatibilityStatus.WrongAPIVersion : PluginCompatibilityStatus.None;
+        }
+
+        public PluginCompatibilityStatus Status { get; }
+
+        private static Version ReadVersion(string text) => Version.TryParse(text, out var version) ? version : null;
     }
 }

@@ -1003,7 +1003,7 @@ namespace TorroNix
 
         public void GenerateNewMailCertificate(string profileName) => ContentConnection.GenerateNewMailCertificate(profileName);
 
-        public void SendSystemMail(string to, string[] cc, string[] bcc, string subject, string profile, string language) => ContentConnection.SendSystemMail(to, cc, bcc, subject, profile, language);
+        public void SendSystemMail(string to, string subject, string profile, string[] cc, string[] bcc, string language) => ContentConnection.SendSystemMail(to, cc, bcc, subject, profile, language);
 
         public void ModifyDmsParameters(DmsParameters parameters) => ContentConnection.ModifyDmsParameters(parameters);
 

@@ -22,6 +22,7 @@ using System.ComponentModel;
 
 using tr = MelnoTec.Common.tr;
 using MelnoTec.DMS.Connection;
+using Permissions = MelnoTec.DMS.Connection.DMSPermissions;
 
 namespace TorroNix.Views {
     /// <summary>
