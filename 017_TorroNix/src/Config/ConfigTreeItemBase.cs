@@ -22,8 +22,11 @@ namespace TorroNix.Config
         private bool disposedValue;
         private readonly string DefaultCaption = tr._("Client Administration");
 
-        /// <summary>Joins a parent's id and a child's part in the ids of the tree's items.</summary>
-        protected const string TreeIdSeperator = ".";
+        /// <summary>
+        /// Joins a parent's id and a child's part in the ids of the tree's items (ConfigWindow.Show finds a node by such a
+        /// path, e.g. "&lt;server id&gt;/user").
+        /// </summary>
+        protected const string TreeIdSeperator = "/";
 
         /// <summary>
         /// Constructor

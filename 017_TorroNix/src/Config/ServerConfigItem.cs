@@ -218,6 +218,8 @@ namespace TorroNix.Config
 
             var config = m_Connection.Configuration;
             var pages = new ObservableCollection<IDynTreeItem>();
+            if (config != null && (Helper.HasPermission(config, DMSPermissions.USER_MANAGEMENT) || Helper.HasPermission(config, DMSConnection.DEVICE_MANAGEMENT)))
+                pages.Add(new AccountManagementItem(this));
             if (config != null && Helper.HasPermission(config, DMSPermissions.USER_MANAGEMENT))
             {
                 pages.Add(new UserManagementItem(this));
