@@ -28,6 +28,10 @@ namespace TorroNix.FieldManagement.Views
 
         private async void Window_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // The management closes itself when the session is lost.
+            (e.OldValue as FieldManagementModel)?.RemoveListeners();
+            if (Model?.IsManagement == true)
+                Model.AddListeners();
             Unwatch();
             tree.Items.Clear();
             if (Model?.RootItem != null)
@@ -88,6 +92,7 @@ namespace TorroNix.FieldManagement.Views
 
         protected override void OnClosed(EventArgs e)
         {
+            Model?.RemoveListeners();
             Unwatch();
             base.OnClosed(e);
         }
