@@ -5,6 +5,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using DevExpress.Mvvm.DataAnnotations;
 using MelnoTec.Common;
 using MelnoTec.DMS.Connection.Types;
 using MelnoTec.Common.Base.CSV;
@@ -59,6 +60,9 @@ namespace TorroNix.PropertiesManagement.Models.Editors
         public bool AllowCustomItem { get; }
         public Dictionary<string, string> AssignedIcons { get; }
         public List<string> AvailableItems { get; }
+
+        [Command]
+        public void Clear() => DisplayData = null;
 
         protected override void CheckCurrentData()
             => HasInvalidFieldData = !AllowCustomItem && !string.IsNullOrEmpty(DisplayData) && AvailableItems?.Contains(DisplayData) == false;
