@@ -11,6 +11,21 @@ namespace Program.Tests.Common
 {
     public class LogFileTests
     {
+        /// <summary>
+        /// Another test's thread may have taken the listener list just before the listener was removed and still
+        /// write its line (and so the folder) while the folder goes: that leftover is not this test's concern.
+        /// </summary>
+        private static void DeleteLogFolder(string dir)
+        {
+            try
+            {
+                Directory.Delete(dir, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
         [Fact]
         public void AppTraceListenerWritesCsvLogReadableWithHeader()
         {
@@ -34,7 +49,7 @@ namespace Program.Tests.Common
             {
                 new CsvReader { Header = true }.Read(stream, ref csv);
             }
-            Directory.Delete(dir, true);
+            DeleteLogFolder(dir);
 
             Assert.Equal(new[] { "Date", "Time", "Machine", "User", "ProcessId", "ThreadId", "Type", "Message" }, csv.Headers);
             int message = Array.IndexOf(csv.Headers, "Message"), type = Array.IndexOf(csv.Headers, "Type");
@@ -75,7 +90,7 @@ namespace Program.Tests.Common
 
             string[] mainLines = File.ReadAllLines(Path.Combine(dir, "main.log")).Where(l => l.Contains(marker)).ToArray();
             string[] datevLines = File.ReadAllLines(Path.Combine(dir, "datev.log"));
-            Directory.Delete(dir, true);
+            DeleteLogFolder(dir);
 
             Assert.Equal(2, mainLines.Length);
             Func<string, string> tag = l => l.Split(new[] { ";\"R" }, StringSplitOptions.None)[1].Split(';')[0];
