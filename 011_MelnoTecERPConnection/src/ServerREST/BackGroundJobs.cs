@@ -66,12 +66,13 @@ namespace MelnoTec.ERP.Connection.ServerREST
 
 		public void ProcessJobMessage(JobNotificationMessage message)
 		{
+			// The job is looked up here, in the order the messages come, so that a finish handled
+			// first on its task cannot remove the job before an earlier progress or error finds it.
+			var job = FindJob(message.JobId);
 			// Runs off the caller's thread so that job completion and progress callbacks never
 			// block the message receiver.
 			Task.Run(() =>
 			{
-				var job = m_jobs.FirstOrDefault(j => j.JobId == message.JobId);
-
 				bool isReady = false;
 				if (job != null)
 				{
@@ -104,9 +105,9 @@ namespace MelnoTec.ERP.Connection.ServerREST
 
 		public void ProcessJobResult(JobResultMessage message)
 		{
+			var job = FindJob(message.JobId);
 			Task.Run(() =>
 			{
-				var job = m_jobs.FirstOrDefault(j => j.JobId == message.JobId);
 				if (job != null)
 				{
 					job.Finish(message);
@@ -116,6 +117,14 @@ namespace MelnoTec.ERP.Connection.ServerREST
 					}
 				}
 			});
+		}
+
+		private BgJob FindJob(int jobId)
+		{
+			lock (m_jobs)
+			{
+				return m_jobs.FirstOrDefault(j => j.JobId == jobId);
+			}
 		}
 
 		private void ProcessTimeouts()
