@@ -11,9 +11,10 @@ namespace TorroNix.DatevExport
 {
     /// <summary>
     /// The DATEV online tokens of this Windows user: kept in datev_token.xml in the client's
-    /// configuration folder, the tokens encrypted for the current user (DPAPI).
+    /// configuration folder, the tokens encrypted for the current user (DPAPI). Public: XmlSerializer
+    /// writes only public types (its Data).
     /// </summary>
-    internal class TokenSafe : ITokenSafe, IDisposable
+    public class TokenSafe : ITokenSafe, IDisposable
     {
         public class Data
         {
