@@ -1,8 +1,10 @@
 using System.Linq;
+using DevExpress.Mvvm.DataAnnotations;
 using MelnoTec.Common;
 using MelnoTec.DMS.ClientPlugin.API;
 using TorroNix.Config;
 using TorroNix.PropertiesManagement.Models.ObjectModels;
+using TorroNix.PropertiesManagement.Views;
 
 namespace TorroNix.PropertiesManagement.Models.TabModels
 {
@@ -15,6 +17,7 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
         /// <summary>Which rights the tab offers: a folder's (folder and file rights) or a file's.</summary>
         public enum RightsToShow { Folder, File }
 
+        private readonly IParentWindow m_parentWindow;
         private readonly ICredentialPropertiesObjectModel[] m_items;
         private readonly ItemsCredentialProvider m_provider;
         private readonly bool m_initialStop;
@@ -22,6 +25,7 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 
         public CredEditTabModel(IParentWindow parentWindow, ICredentialPropertiesObjectModel[] items, RightsToShow rights, bool folderCredentials, bool showInheritance)
         {
+            m_parentWindow = parentWindow;
             m_items = items;
             Name = tr._("Berechtigungen");
             ImageName = "Key";
@@ -46,6 +50,22 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
         public bool StopInheritance { get => GetValue<bool>(); set => SetValue(value); }
 
         public bool? HideInaccessible { get => GetValue<bool?>(); set => SetValue(value); }
+
+        /// <summary>
+        /// The folders' further options (ExtendedCredOptions): hide inaccessible entries - undecided while the
+        /// chosen folders differ, until a value is chosen.
+        /// </summary>
+        [Command]
+        public void ShowExtendedOptions()
+        {
+            var dialog = new ExtendedCredOptions();
+            dialog.CheckHideInaccessible.IsThreeState = HideInaccessible == null;
+            dialog.CheckHideInaccessible.IsChecked = HideInaccessible;
+            if (m_parentWindow.HostDialog(dialog) == true)
+                HideInaccessible = dialog.CheckHideInaccessible.IsChecked;
+        }
+
+        public bool CanShowExtendedOptions() => FolderCredentials && !IsReadOnly;
 
         public override bool NeedsLock => false;
 
