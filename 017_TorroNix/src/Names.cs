@@ -192,7 +192,8 @@ namespace TorroNix
     /// <summary>Sections and keys of the client's ini file.</summary>
     internal static class IniSections
     {
-        public const string CONFIGURATION = "Configuration";
+        /// <summary>The section the settings provider (IniSettingsProvider) keeps Properties.Settings in.</summary>
+        public const string CONFIGURATION = "Settings";
     }
 
     internal static class IniValues

@@ -577,6 +577,7 @@ namespace TorroNix
             if (globalSettingsConnection != null)
             {
                 Singleton<TranslationManager, TranslationManager>.Instance.RefreshLanguage(globalSettingsConnection.ClientConfiguration);
+                Singleton<ConfigManager, ConfigManager>.Instance.LoadConfigurationString(globalSettingsConnection.ClientConfiguration);
             }
             else
             {

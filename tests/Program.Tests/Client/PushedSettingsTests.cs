@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using MelnoTec.Common;
 using Newtonsoft.Json.Linq;
 using TorroNix.Config;
 using Xunit;
@@ -6,8 +9,12 @@ using Xunit;
 namespace Program.Tests.Client
 {
     /// <summary>
-    /// The client settings an administrator pushes from the server's configuration page: the
-    /// configuration part's JSON read into the page's values and written back as the server keeps it.
+    /// The client settings an administrator pushes: the server configuration page's part (its JSON
+    /// read into the page's values and written back as the server keeps it), and the client applying
+    /// the defaults the server sends at login. The server makes the client's document from the parts
+    /// (each value with its part's type); that is not in this source, so the two halves are tested
+    /// apart. The client's ConfigManager loads WPF types (Helper) under Mono, so its general group is
+    /// built and loaded here as ConfigManager does it.
     /// </summary>
     public class PushedSettingsTests
     {
@@ -36,6 +43,32 @@ namespace Program.Tests.Client
             Assert.False(next.General.ShowNotifications.Value);
             Assert.Equal(ConfigPreviewType.MainFileOnly, next.General.PreviewType.Value);
             Assert.Equal("de", next.General.Languages.Value.ApplicationLanguage);
+        }
+
+        private class ClientConfig : IGroupParent
+        {
+            public List<ConfigGroup> Groups { get; } = new List<ConfigGroup>();
+            public GlobalConfigType GlobalConfigType => GlobalConfigType.Client;
+        }
+
+        [Fact]
+        public void TheClientTakesTheServersDefaultsAsTheTypeSays()
+        {
+            var ini = new IniConfig(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini"));
+            var general = new GeneralConfigGroup(new ClientConfig(), TorroNix.Strings.GENERAL, ini);
+            var logging = general.ExtendedLogging;
+            JObject Received(GlobalConfigType type, bool value) => new JObject { ["General.Type"] = (int)type, [logging.Name] = new JObject { [logging.Name] = value } };
+
+            general.LoadConfig(Received(GlobalConfigType.Server, true));
+            Assert.True(logging.Value);
+            Assert.False(logging.CanModify);
+            Assert.Equal("True", ini.Sections["General"]["ExtendedLogging"].Value);
+
+            general.LoadConfig(Received(GlobalConfigType.ClientOverwrite, false));
+            Assert.False(logging.DefaultValue);
+            Assert.True(logging.Value); // the user's own value stays
+            logging.Value = false;
+            Assert.Equal("False", ini.Sections["General"]["ExtendedLogging"].Value);
         }
     }
 }
