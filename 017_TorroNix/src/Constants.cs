@@ -11,7 +11,7 @@ namespace TorroNix
         public const string ToolbarAddVisible = "uploadFilesFlat";
         public const string ToolbarCreateFolder = "createFolder";
         public const string ToolbarDelete = "delete";
-        public const string ToolbarCheckIn = "stopCheckout";
+        public const string ToolbarCheckIn = "destroy";
         public const string ToolbarDataCheckInCancel = "stopCheckoutAny";
         public const string ToolbarOpen = "open";
         public const string ToolbarDataOpen = "openAny";
