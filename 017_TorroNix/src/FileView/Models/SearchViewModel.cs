@@ -36,6 +36,7 @@ namespace TorroNix.FileView.Models
             m_parent = parent;
             Connection = connection;
             SearchCommand = new DelegateCommand(Search, () => !string.IsNullOrWhiteSpace(SearchText) && Connection?.Connected == true);
+            SelectedItems.CollectionChanged += (s, e) => UpdateActions?.Invoke(this, EventArgs.Empty);
             RestoreState();
         }
 
@@ -59,7 +60,8 @@ namespace TorroNix.FileView.Models
         /// <summary>The results of the last search.</summary>
         public SearchGridItemsSource Results { get => GetValue<SearchGridItemsSource>(); private set => SetValue(value); }
 
-        public List<BaseItem> SelectedItems { get; } = new List<BaseItem>();
+        /// <summary>The results selected in the grid (bound to its SelectedItems).</summary>
+        public System.Collections.ObjectModel.ObservableCollection<BaseItem> SelectedItems { get; } = new System.Collections.ObjectModel.ObservableCollection<BaseItem>();
 
         /// <summary>The query box is to take the focus.</summary>
         public bool QueryBoxFocussed { get => GetValue<bool>(); set => SetValue(value); }
@@ -97,7 +99,6 @@ namespace TorroNix.FileView.Models
         public void ClearSelection()
         {
             SelectedItems.Clear();
-            UpdateActions?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>The selected results (their folder is the folder the file tab shows).</summary>
