@@ -36,6 +36,21 @@ namespace TorroNix.FileView.Models
             SystemColumns = FileViewSystemColumn.SystemColumns.Values.Where(a => a.Type != FileViewSystemColumn.ColumnType.Tree).Select(a => a.Clone(this)).ToArray();
             LoadingTask = LoadAsync();
             RestoreColumns(false);
+            RootItem.StructureChanged += RootItem_StructureChanged;
+        }
+
+        /// <summary>The folder's content changed (UpdateCache): the items are read again.</summary>
+        private void RootItem_StructureChanged(object sender, EventArgs e)
+        {
+            BaseItem.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                if (m_disposed)
+                    return;
+                if (m_source != null)
+                    m_source.CollectionChanged -= Source_CollectionChanged;
+                m_source = null;
+                _ = LoadAsync();
+            }));
         }
 
         public BaseItem RootItem { get; }
@@ -243,6 +258,7 @@ namespace TorroNix.FileView.Models
             if (m_disposed)
                 return;
             m_disposed = true;
+            RootItem.StructureChanged -= RootItem_StructureChanged;
             if (m_source != null)
                 m_source.CollectionChanged -= Source_CollectionChanged;
             m_source = null;

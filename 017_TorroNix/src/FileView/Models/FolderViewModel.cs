@@ -155,6 +155,22 @@ namespace TorroNix.FileView.Models
             Item = item;
             if (item.HasChildren(FolderViewModel.TreeMode))
                 Children.Add(Placeholder);
+            item.StructureChanged += Item_StructureChanged;
+        }
+
+        /// <summary>The item's children changed (UpdateCache): loaded sub folders are read again.</summary>
+        private void Item_StructureChanged(object sender, EventArgs e)
+        {
+            BaseItem.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                if (!m_loaded)
+                    return;
+                if (m_source != null)
+                    m_source.CollectionChanged -= Source_CollectionChanged;
+                m_source = null;
+                m_loaded = false;
+                _ = LoadAsync();
+            }));
         }
 
         private static readonly FolderNode Placeholder = new FolderNode();
@@ -289,6 +305,8 @@ namespace TorroNix.FileView.Models
 
         public void Dispose()
         {
+            if (Item != null)
+                Item.StructureChanged -= Item_StructureChanged;
             if (m_source != null)
                 m_source.CollectionChanged -= Source_CollectionChanged;
             m_source = null;
