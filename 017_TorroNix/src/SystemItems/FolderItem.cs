@@ -41,6 +41,25 @@ namespace TorroNix.SystemItems
 			return mode == ViewMode.ContentView ? NumChildren + NumContainers != 0 : NumContainers != 0;
 		}
 
+		/// <summary>Renames the folder on the server (as a file is renamed); the shown name follows.</summary>
+		public override void SetName(MelnoTec.DMS.ClientPlugin.API.IParentWindow pwin, string value)
+		{
+			if (value.Trim() == m_name)
+				return;
+			if (!IgnorePropertyChanges)
+			{
+				if (!UtilityFunctions.ValidFileSystemName(value))
+				{
+					Message.ErrorBox(pwin, tr._("The name '$name' is not a valid file system name. Please use another name."));
+					return;
+				}
+				if (!BgJobs.RenameItem(pwin, this, value, Locked && OwnLock))
+					return;
+			}
+			m_name = value;
+			OnPropertiesChanged(nameof(Name), nameof(DisplayName));
+		}
+
 		public override bool VisibleChild(ViewMode mode, BaseItem item)
 		{
 			return mode == ViewMode.ContentView || item is FolderItem || item is FolderLinkItem;
