@@ -9,12 +9,12 @@ namespace TorroNix
         public const string UrlOption = "/url";
         /// <summary>Open a document (a PAC archive file).</summary>
         public const string OpenDocument = "/open";
-        /// <summary>Connect to this server address at start.</summary>
-        public const string ConnectOption = "/connect";
+        /// <summary>Connect to this server address at start (the server's desktop shortcut starts the client with it).</summary>
+        public const string ConnectOption = "-server";
         /// <summary>Start without loading data (empty home view).</summary>
         public const string NoDataOption = "/nodata";
-        /// <summary>Run as the notification center.</summary>
-        public const string NotifyOption = "/notify";
+        /// <summary>Run as the notification center (the option the autostart entry of the registry set-up gives).</summary>
+        public const string NotifyOption = "-notifyqxaq";
         /// <summary>Verify the journal of a PAC archive (file).</summary>
         public const string PacVerifyProo = "/pacverifyproof";
         /// <summary>Verify the hash of an export report (file).</summary>
@@ -34,5 +34,7 @@ namespace TorroNix
     {
         public const string IpcChannelName = "CPKDMS-";
         public const string IpcMutexID = "CPKDMS-Notify";
+        /// <summary>The Office add-in's (010) names: mutex OfficeIpcName + pid, pipe net.pipe://localhost/OfficeIpcName + pid/MainService.</summary>
+        public const string OfficeIpcName = "com.melnotec.melvevo-ipc-";
     }
 }

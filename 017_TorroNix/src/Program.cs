@@ -331,7 +331,7 @@ namespace TorroNix
             Singleton<WindowManager, WindowManager>.Instance.Start();
 
             IpcServerChannel remotingChannel = null;
-            Mutex remoteObjectMutex = null;
+            Mutex remoteObjectMutex = null, officeMutex = null;
             ServiceHost baseServiceHost = null;
             var otherInstanceResult = 0;
 
@@ -374,7 +374,9 @@ namespace TorroNix
                 var di = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
                 IPCGlobals.SetupBindingLimits(di, false);
                 baseServiceHost.AddServiceEndpoint(typeof(IIPCMainService), di, baseServiceAddress + AppMetaData.IpcChannelName);
+                baseServiceHost.AddServiceEndpoint(typeof(IIPCMainService), di, "net.pipe://localhost/" + AppMetaData.OfficeIpcName + Process.GetCurrentProcess().Id + "/MainService");
                 baseServiceHost.Open();
+                officeMutex = new Mutex(true, AppMetaData.OfficeIpcName + Process.GetCurrentProcess().Id);
                 #endregion
             }
             catch (AbandonedMutexException)
@@ -478,6 +480,7 @@ namespace TorroNix
             Logging.WriteInfo("- DMS.exe has finished -");
 
             GC.KeepAlive(remoteObjectMutex);
+            GC.KeepAlive(officeMutex);
             GC.KeepAlive(remotingChannel);
             GC.KeepAlive(baseServiceHost);
         }

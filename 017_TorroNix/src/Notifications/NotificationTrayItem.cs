@@ -9,7 +9,7 @@ namespace TorroNix
 {
     /// <summary>
     /// The notification center's tray icon and message loop: it shows the notifications pushed to the
-    /// center (the client runs it with /notify) and ends on the icon's Exit or when the client closes it.
+    /// center (the client runs it with LaunchOptions.NotifyOption) and ends on the icon's Exit or when the client closes it.
     /// </summary>
     internal class NotificationTrayItem : ApplicationContext
     {
