@@ -226,6 +226,8 @@ namespace TorroNix
                 dispatcher = Dispatcher.CurrentDispatcher;
 
                 var initTab = CreateTabWindow(true, HomeViewModel.CreateHomeViewTab(initialModel));
+                // The first window's start checks (licence agreement, registry, update check, Office add-in version).
+                await InitialMainWindowShown(initTab.InitialWindow);
 
                 dispatcher.UnhandledException += OnUnhandledException;
 
@@ -1451,6 +1453,7 @@ namespace TorroNix
             {
                 DevExpress.Xpf.Core.DXSplashScreen.Close();
             }
+            SplashScreen.Hide();
 
             return win.InvokeAsync(delegate ()
             {
