@@ -12,8 +12,8 @@ namespace TorroNix.HomeView.Models
 {
     /// <summary>
     /// A menu entry (IMenuItem of the client or a plug-in) on a home view page. The entry's commands are
-    /// called with what they ask for: the page (IHomeViewContent), its window (IParentWindow) or the page
-    /// with the clicked element. An entry with sub entries opens them instead.
+    /// called with what they ask for: the page (IHomeViewContent), its window (IParentWindow), the window's id
+    /// (string) or the page with the clicked element. An entry with sub entries opens them instead.
     /// </summary>
     internal class MenuItemModel : ViewModelBase, IMenuItemModel
     {
@@ -84,6 +84,8 @@ namespace TorroNix.HomeView.Models
                 return m_content;
             if (typeof(IParentWindow).IsAssignableFrom(wanted))
                 return m_content.Parent?.ParentWindow;
+            if (wanted == typeof(string))
+                return m_content.Parent?.ParentWindow?.Id;
             if (wanted == typeof(ValueTuple<IHomeViewContent, FrameworkElement>))
                 return (m_content, element);
             if (element != null && wanted.IsInstanceOfType(element))
