@@ -15,6 +15,8 @@ namespace TorroNix.Views
             this.InitializeComponent();
         }
 
+        private void Close_Click(object sender, System.Windows.RoutedEventArgs e) => Close();
+
         /// <summary>
         /// Called when [stylesheet load].
         /// </summary>
