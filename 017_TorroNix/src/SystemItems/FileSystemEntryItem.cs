@@ -78,10 +78,10 @@ namespace TorroNix.SystemItems
 		public virtual HashSet<Credential> Credentials => null;
 
 		/// <summary>
-		/// Loads the item's full info: wait = before returning; allowRetry = false keeps the retry pause
-		/// after a failed load.
+		/// Loads the item's full info before returning (its callers, wait: false included, read the info
+		/// right after); allowRetry = false keeps the retry pause after a failed load.
 		/// </summary>
-		public void UpdateInfo(bool wait = true, bool allowRetry = true) => LoadInfo(!wait, allowRetry);
+		public void UpdateInfo(bool wait = true, bool allowRetry = true) => LoadInfo(false, allowRetry);
 
 		protected virtual void LoadInfo(bool async, bool allowRetry)
 		{
