@@ -164,7 +164,11 @@ namespace TorroNix.FileView.Models
             BaseItem.Dispatcher.BeginInvoke((Action)(() =>
             {
                 if (!m_loaded)
+                {
+                    if (Children.Count == 0 && Item.HasChildren(FolderViewModel.TreeMode))
+                        Children.Add(Placeholder);
                     return;
+                }
                 if (m_source != null)
                     m_source.CollectionChanged -= Source_CollectionChanged;
                 m_source = null;
@@ -234,7 +238,9 @@ namespace TorroNix.FileView.Models
             m_loaded = true;
             try
             {
-                m_source = await Item.GetChildItems(FolderViewModel.TreeMode);
+                // A connection's root lists nothing for the structure mode itself (its content list is
+                // read instead, VisibleChild keeps its folders).
+                m_source = await Item.GetChildItems(Item is ServerItem ? ViewMode.ContentView : FolderViewModel.TreeMode);
                 if (m_source != null)
                     m_source.CollectionChanged += Source_CollectionChanged;
                 Refill();
