@@ -226,8 +226,6 @@ namespace TorroNix
                 dispatcher = Dispatcher.CurrentDispatcher;
 
                 var initTab = CreateTabWindow(true, HomeViewModel.CreateHomeViewTab(initialModel));
-                // The first window's start checks (licence agreement, registry, update check, Office add-in version).
-                await InitialMainWindowShown(initTab.InitialWindow);
 
                 dispatcher.UnhandledException += OnUnhandledException;
 
@@ -235,6 +233,8 @@ namespace TorroNix
                 // tab window exists.
                 activateWindowTask.SetResult(null);
                 SubscribeSystemEventsThread();
+                // The first window's start checks (licence agreement, registry, update check, Office add-in version).
+                await InitialMainWindowShown(initTab.InitialWindow);
 
                 // Favourite windows are restored into the initial tab window. The command-line and
                 // start-path continuations below run only after all of them are shown.
