@@ -29,11 +29,12 @@ namespace TorroNix
         public const string ToolbarServerLogoff = "logout";
         public const string ToolbarServerClose = "logoutPAC";
         public const string ToolbarConnectionDisconnect = "modifyConnection";
+        /// <summary>Scanning into the folder and the shell's new files add files to it: shown where files may be added.</summary>
+        public const string ToolbarShellNew = ToolbarAdd;
+        public const string ToolbarScan = ToolbarAdd;
         /// <summary>Allowed-action names the file view's list does not produce yet (their toolbar entries stay hidden).</summary>
         public const string ToolbarDirCreate = "dirCreate";
         public const string ToolbarNewFile = "newFile";
-        public const string ToolbarShellNew = "shellNew";
-        public const string ToolbarScan = "scan";
         public const string ToolbarScanFiles = "scanFiles";
         public const string ToolbarScanVisible = "scanVisible";
         public const string ToolbarMail = "mail";
