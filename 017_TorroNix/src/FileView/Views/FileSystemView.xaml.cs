@@ -179,7 +179,8 @@ namespace TorroNix.FileView.Views
         private void FileView_RenameRequested(object sender, DataEventArgs<BaseItem> e)
         {
             var item = e.Data;
-            if (item == null || !item.CanRename || m_model == null)
+            // The item's own right (FileItem's CanRename hides BaseItem's, which answers false).
+            if (item == null || !((item as IActionItem)?.CanRename ?? item.CanRename) || m_model == null)
                 return;
             var value = new QueryStringValuesProperties
             {
