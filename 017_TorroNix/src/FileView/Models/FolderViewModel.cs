@@ -99,7 +99,13 @@ namespace TorroNix.FileView.Models
             if (conn != null && !conn.Connected && !conn.Connect(Window, false, false, false))
                 return null;
 
-            FolderNode node = conn == null ? RootNode : await RootNode.FindChildAsync(conn.RootItem.Id);
+            FolderNode node = RootNode;
+            if (conn != null)
+            {
+                // Every connection's root has the DMS root's id (""): the node is matched by its item.
+                await RootNode.LoadAsync();
+                node = RootNode.Children.FirstOrDefault(c => c.Item == conn.RootItem);
+            }
             if (node == null && conn != null && RootItem == conn.RootItem)
                 node = RootNode;
             if (node == null)
@@ -230,12 +236,21 @@ namespace TorroNix.FileView.Models
                 m_tree.SelectedNode = this;
         }
 
-        /// <summary>Loads the sub folders (once; Reload loads them again).</summary>
-        public async Task LoadAsync()
+        /// <summary>Loads the sub folders (once; Reload loads them again); a load under way is waited for.</summary>
+        public Task LoadAsync()
         {
-            if (m_loaded || Item == null)
-                return;
+            if (Item == null)
+                return Task.FromResult(0);
+            if (m_loaded)
+                return m_loading ?? Task.FromResult(0);
             m_loaded = true;
+            return m_loading = LoadChildrenAsync();
+        }
+
+        private Task m_loading;
+
+        private async Task LoadChildrenAsync()
+        {
             try
             {
                 // A connection's root lists nothing for the structure mode itself (its content list is
