@@ -22,7 +22,7 @@ namespace TorroNix
                 this._handle = this.GetFormHandle();
                 if (this._handle != System.IntPtr.Zero)
                 {
-                    this._id = "Fenster:" + this._handle.ToString();
+                    this._id = ap.atn(56708672) + this._handle.ToString();
                 }
             }
             else
@@ -49,7 +49,7 @@ namespace TorroNix
             this._handle = this.GetFormHandle();
             if (this._handle != System.IntPtr.Zero)
             {
-                this._id = "Fenster:" + this._handle.ToString();
+                this._id = ap.atn(56708672) + this._handle.ToString();
                 this._control.VisibleChanged -= this.OnVisibleChanged;
                 this._control.HandleCreated -= this.OnHandleCreated;
             }
@@ -61,7 +61,7 @@ namespace TorroNix
             this._handle = this.GetFormHandle();
             if (this._handle != System.IntPtr.Zero)
             {
-                this._id = "Fenster:" + this._handle.ToString();
+                this._id = ap.atn(56708672) + this._handle.ToString();
                 this._control.VisibleChanged -= this.OnVisibleChanged;
             }
         }
@@ -73,7 +73,7 @@ namespace TorroNix
         {
             get
             {
-                return _id ?? "Fenster:0";
+                return _id ?? ap.atn(56708725);
             }
         }
 

@@ -25,7 +25,7 @@ namespace TorroNix
             if (form != null)
             {
                 this._handle = this._form.Handle;
-                this._id = "Fenster:" + this._handle.ToString();
+                this._id = ap.atn(56708672) + this._handle.ToString();
                 this._form.Closed += this.OnFormClosed;
             }
         }

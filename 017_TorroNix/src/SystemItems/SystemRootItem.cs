@@ -17,7 +17,7 @@ namespace TorroNix.SystemItems
     class SystemRootItem : BaseItem, IDisposable
     {
         public SystemRootItem(SystemConnection rootConnection):
-            base(null, "SystemRoot")
+            base(null, ap.atn(56715605))
         {
             // A non-null connection fixes this item to that single connection; the early return
             // below skips all global subscriptions.

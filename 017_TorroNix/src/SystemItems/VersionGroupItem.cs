@@ -22,22 +22,22 @@ namespace TorroNix.SystemItems
         /// shown in the label.
         /// </summary>
         public VersionGroupItem(SystemConnection conn, BaseItem parent, List<VersionItem> childVersions) :
-            base(conn, parent.Id + "#versions#" + Guid.NewGuid().ToString())
+            base(conn, parent.Id + ap.atn(56649194) + Guid.NewGuid().ToString())
         {
             childVersions.Sort((VersionItem a, VersionItem b) => (new CKVersion.AscendingComparer()).Compare(a.Version, b.Version));
             // With no versions the name is a translated fallback. With one version the label shows
             // that single version; with more it shows lowest to highest.
             if (childVersions.Count == 0)
             {
-                this.name = tr._("Versions");
+                this.name = tr._(ap.atn(56729596));
             }
             else if (childVersions.Count == 1)
             {
-                this.name = "Versions (" + childVersions[0].Version.ToString(1, Connection.Configuration.DisplayedVersionFields) + ")";
+                this.name = ap.atn(56705630) + childVersions[0].Version.ToString(1, Connection.Configuration.DisplayedVersionFields) + ap.atn(56717297);
             }
             else
             {
-                this.name = "Versions (" + childVersions[0].Version.ToString(1, Connection.Configuration.DisplayedVersionFields) + " - " + childVersions[childVersions.Count - 1].Version.ToString(1, Connection.Configuration.DisplayedVersionFields) + ")";
+                this.name = ap.atn(56705630) + childVersions[0].Version.ToString(1, Connection.Configuration.DisplayedVersionFields) + ap.atn(56716404) + childVersions[childVersions.Count - 1].Version.ToString(1, Connection.Configuration.DisplayedVersionFields) + ap.atn(56717297);
             }
             // The list is copied, so later changes to childVersions do not reach this group.
             // NumChildren is taken once here.
@@ -49,7 +49,7 @@ namespace TorroNix.SystemItems
             this.NumChildren = (uint)this.children.Count;
             this.Parent = parent;
             this.Timestamp = DateTime.Now;
-            this.Type = tr._("Versions");
+            this.Type = tr._(ap.atn(56729587));
         }
 
         public override string Name

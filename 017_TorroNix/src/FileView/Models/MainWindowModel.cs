@@ -58,13 +58,13 @@ namespace TorroNix.FileView.Models
 			m_actionToolbar = new FSActionToolbarModel(false, false);
 			m_actionToolbar.FileSystemView = this;
 			m_searchModels = new Dictionary<SystemConnection, SearchViewModel>();
-			Title = "MelveVo";
+			Title = ap.atn(56716926);
 			SearchTitle = null;
 			ShowStatusbar = true;
 			m_progress = new MainWindowProgressModel(pwin);
 
-			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler((IParentWindowEx)pwin, nameof(IParentWindowEx.Activated), UpdateToolbarActions);
-			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler((IParentWindowEx)pwin, nameof(IParentWindowEx.Deactivated), UpdateToolbarActions);
+			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler((IParentWindowEx)pwin, ap.atn(56715554), UpdateToolbarActions);
+			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler((IParentWindowEx)pwin, ap.atn(56717010), UpdateToolbarActions);
 
 			try
 			{
@@ -85,7 +85,7 @@ namespace TorroNix.FileView.Models
 			// Define default proportion between the file list panel and the preview panel.
 			this.ContentPreviewFactor = 0.67;
 
-			WeakEventManager<PluginBridge, EventArgs>.AddHandler(Singleton<PluginBridge>.Instance, nameof(PluginBridge.ResetConfig), ResetState);
+			WeakEventManager<PluginBridge, EventArgs>.AddHandler(Singleton<PluginBridge>.Instance, ap.atn(56716912), ResetState);
 
 			// The default state is captured before any saved state is restored, so a reset returns
 			// to the constructor's layout and not the user's.
@@ -135,11 +135,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<SearchViewModel>(nameof(SearchModel));
+				return GetValue<SearchViewModel>(ap.atn(56716809));
 			}
 			set
 			{
-				SetValue(value, nameof(SearchModel));
+				SetValue(value, ap.atn(56716809));
 			}
 		}
 
@@ -147,11 +147,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<int>(nameof(SelectedTab));
+				return GetValue<int>(ap.atn(56716859));
 			}
 			set
 			{
-				if (SetValue(value, nameof(SelectedTab)))
+				if (SetValue(value, ap.atn(56716859)))
 				{
 					// Tab 1 is the search tab. Toolbar actions then act on the search model, and
 					// on this model for every other tab.
@@ -168,11 +168,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<string>(nameof(Title));
+				return GetValue<string>(ap.atn(56716837));
 			}
 			set
 			{
-				SetValue(value, nameof(Title));
+				SetValue(value, ap.atn(56716837));
 			}
 		}
 
@@ -180,11 +180,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<string>(nameof(SearchTitle));
+				return GetValue<string>(ap.atn(56717273));
 			}
 			set
 			{
-				SetValue(value, nameof(SearchTitle));
+				SetValue(value, ap.atn(56717273));
 			}
 		}
 
@@ -245,10 +245,10 @@ namespace TorroNix.FileView.Models
 				currentItem.Connection.SessionLost -= Connection_ConnectionStatusChanged;
 			}
 
-			WeakEventManager<PluginBridge, EventArgs>.RemoveHandler(Singleton<PluginBridge>.Instance, nameof(PluginBridge.ResetConfig), ResetState);
+			WeakEventManager<PluginBridge, EventArgs>.RemoveHandler(Singleton<PluginBridge>.Instance, ap.atn(56716912), ResetState);
 
-			WeakEventManager<IParentWindowEx, EventArgs>.RemoveHandler(Window, nameof(IParentWindowEx.Activated), UpdateToolbarActions);
-			WeakEventManager<IParentWindowEx, EventArgs>.RemoveHandler(Window, nameof(IParentWindowEx.Deactivated), UpdateToolbarActions);
+			WeakEventManager<IParentWindowEx, EventArgs>.RemoveHandler(Window, ap.atn(56715554), UpdateToolbarActions);
+			WeakEventManager<IParentWindowEx, EventArgs>.RemoveHandler(Window, ap.atn(56717010), UpdateToolbarActions);
 
 			base.Dispose(disposing);
 		}
@@ -287,7 +287,7 @@ namespace TorroNix.FileView.Models
 				{
 					// The handler is registered only when a connection is first added, so it is
 					// never registered twice.
-					WeakEventManager<SystemConnection, DataEventArgs<BaseItem>>.AddHandler(conn, nameof(SystemConnection.RootItemRemoved), Connection_RootItemRemoved);
+					WeakEventManager<SystemConnection, DataEventArgs<BaseItem>>.AddHandler(conn, ap.atn(56719008), Connection_RootItemRemoved);
 					searchModel = new SearchViewModel(this, conn);
 					m_searchModels.Add(conn, searchModel);
 				}
@@ -311,7 +311,7 @@ namespace TorroNix.FileView.Models
 				// unregister connection from event manager
 				if (!m_searchModels.ContainsKey(conn)) return;
 
-				WeakEventManager<SystemConnection, DataEventArgs<BaseItem>>.RemoveHandler(conn, nameof(SystemConnection.RootItemRemoved), Connection_RootItemRemoved);
+				WeakEventManager<SystemConnection, DataEventArgs<BaseItem>>.RemoveHandler(conn, ap.atn(56719008), Connection_RootItemRemoved);
 
 				SearchViewModel searchModel = m_searchModels[conn];
 				try
@@ -347,7 +347,7 @@ namespace TorroNix.FileView.Models
 					this.SearchModel.SelectedFolder = null;
 				}
 				SearchModel = null;
-				Title = "MelveVo";
+				Title = ap.atn(56716926);
 				SearchTitle = null;
 				// With no usable connection the search tab can't stay selected, so the view falls
 				// back to tab 0.
@@ -362,14 +362,14 @@ namespace TorroNix.FileView.Models
 
 				if (currentItem.Connection.IsServerConnection)
 				{
-					Title = "MelveVo - " + currentItem.Connection.Name + " (" + currentItem.Connection.UserName + ")";
+					Title = ap.atn(56717259) + currentItem.Connection.Name + ap.atn(56717310) + currentItem.Connection.UserName + ap.atn(56717297);
 				}
 				else
 				{
-					Title = "MelveVo - " + currentItem.Connection.Name;
+					Title = ap.atn(56717259) + currentItem.Connection.Name;
 				}
 
-				SearchTitle = tr._("Search") + " - " + currentItem.Connection.Name;
+				SearchTitle = tr._(ap.atn(56717289)) + ap.atn(56652784) + currentItem.Connection.Name;
 
 				// show warning, if language changed by server
 				if (ConnectionManager.IsGlobalSettingsConnection(currentItem.Connection) &&
@@ -378,7 +378,7 @@ namespace TorroNix.FileView.Models
 				{
 					// disable warning flag
 					Singleton<TranslationManager>.Instance.DisableLanguageChangedWarning();
-					Message.Warning(Window, tr._("The server has changed the language. It applies after the next start."));
+					Message.Warning(Window, tr._(ap.atn(56717214)));
 				}
 			}
 			else
@@ -388,7 +388,7 @@ namespace TorroNix.FileView.Models
 					this.SearchModel.SelectedFolder = null;
 				}
 				SearchModel = null;
-				Title = "MelveVo - " + currentItem.Connection.Name;
+				Title = ap.atn(56717259) + currentItem.Connection.Name;
 				SearchTitle = null;
 				SelectedTab = 0;
 			}
@@ -471,13 +471,13 @@ namespace TorroNix.FileView.Models
 					resolved.Process(progressWin, openAct);
 				};
 
-				ProgressWrapper.RunJob(Window, tr._("Opening link ..."), task, ProgressWindow.Options.ShowImmediately);
+				ProgressWrapper.RunJob(Window, tr._(ap.atn(56717158)), task, ProgressWindow.Options.ShowImmediately);
 			}
 			catch (Exception ex)
 			{
 				if (!ignoreError)
 				{
-					Message.Error(this.Window, Message.ErrorType.Internal, ex, null, tr._("The link could not be opened: {0}", ex.Unwrap().Message));
+					Message.Error(this.Window, Message.ErrorType.Internal, ex, null, tr._(ap.atn(56717065), ex.Unwrap().Message));
 				}
 			}
 		}
@@ -571,9 +571,9 @@ namespace TorroNix.FileView.Models
 			}
 			if (cnt == 0)
 			{
-				return tr._("No elements");
+				return tr._(ap.atn(56716501));
 			}
-			return tr.P_("{0} element", "{0} elements", cnt, cnt);
+			return tr.P_(ap.atn(56716484), ap.atn(56716532), cnt, cnt);
 		}
 
 
@@ -584,7 +584,7 @@ namespace TorroNix.FileView.Models
 			{
 				return string.Empty;
 			}
-			return tr.P_("{0} selected", "{0} selected", cnt, cnt);
+			return tr.P_(ap.atn(56716513), ap.atn(56716426), cnt, cnt);
 		}
 
 		protected override void UpdateStatusbar()
@@ -600,9 +600,9 @@ namespace TorroNix.FileView.Models
 
 			if (this.FileViewModel == null || this.FocussedElement == ItemVisibility.None)
 			{
-				statusBarContainer[StatusbarTemplates.ShowCounts] = false;
-				statusBarContainer[StatusbarTemplates.TotalElements] = GetTotalElementsDisplay(0);
-				statusBarContainer[StatusbarTemplates.SelectedElements] = GetSelectedElementsDisplay(0);
+				statusBarContainer[ap.atn(56716942)] = false;
+				statusBarContainer[ap.atn(56716983)] = GetTotalElementsDisplay(0);
+				statusBarContainer[ap.atn(56716888)] = GetSelectedElementsDisplay(0);
 			}
 			else
 			{
@@ -611,8 +611,8 @@ namespace TorroNix.FileView.Models
 				// continuation.
 				this.FileViewModel.GetChildren(this.SelectedFolder).ContinueWith((task) =>
 				{
-					statusBarContainer[StatusbarTemplates.ShowCounts] = true;
-					statusBarContainer[StatusbarTemplates.TotalElements] = GetTotalElementsDisplay(task.Result?.Count() ?? 0);
+					statusBarContainer[ap.atn(56716942)] = true;
+					statusBarContainer[ap.atn(56716983)] = GetTotalElementsDisplay(task.Result?.Count() ?? 0);
 					// The selected folder itself is excluded so that only children are counted.
 					var selChildren = this.SelectedFiles?.Where(x => x != this.SelectedFolder);
 					int selChildrenCount = selChildren?.Count() ?? 0;
@@ -631,10 +631,10 @@ namespace TorroNix.FileView.Models
 							var sum = files.Sum(x => x.SizeValue.Value < 0 ? 0 : x.SizeValue.Value);
 							sum += versions.Sum(x => x.SizeValue.Value < 0 ? 0 : x.SizeValue.Value);
 							// add the size information only if there are files or versions and no other types
-							selChildrenCount_s += " (" + UtilityFunctions.FormatSize((ulong)sum) + ")";
+							selChildrenCount_s += ap.atn(56648003) + UtilityFunctions.FormatSize((ulong)sum) + ap.atn(56648058);
 						}
 					}
-					statusBarContainer[StatusbarTemplates.SelectedElements] = selChildrenCount_s;
+					statusBarContainer[ap.atn(56716888)] = selChildrenCount_s;
 				});
 			}
 

@@ -39,11 +39,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<string>(nameof(DisplayPath));
+				return GetValue<string>(ap.atn(56716456));
 			}
 			set
 			{
-				SetValue(value, nameof(DisplayPath));
+				SetValue(value, ap.atn(56716456));
 			}
 		}
 
@@ -51,11 +51,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<BaseItem>(nameof(Item));
+				return GetValue<BaseItem>(ap.atn(56716378));
 			}
 			set
 			{
-				SetValue(value, nameof(Item));
+				SetValue(value, ap.atn(56716378));
 			}
 		}
 
@@ -66,11 +66,11 @@ namespace TorroNix.FileView.Models
 		{
 			get
 			{
-				return GetValue<bool>(nameof(AllowContextMenu));
+				return GetValue<bool>(ap.atn(56716367));
 			}
 			set
 			{
-				SetValue(value, nameof(AllowContextMenu));
+				SetValue(value, ap.atn(56716367));
 			}
 		}
 

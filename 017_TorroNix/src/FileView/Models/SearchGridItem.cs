@@ -46,7 +46,7 @@ namespace TorroNix.FileView.Models
             {
                 if (!string.IsNullOrEmpty(this.Extension))
                 {
-                    return this.Extension + " - " + MelnoTec.Common.FileTypeNames.GetNameForExtension(this.Extension);
+                    return this.Extension + ap.atn(56716404) + MelnoTec.Common.FileTypeNames.GetNameForExtension(this.Extension);
                 }
                 return string.Empty;
             }
@@ -71,11 +71,11 @@ namespace TorroNix.FileView.Models
                 // lock.
                 if (this.IsVersion)
                 {
-                    return MelnoTec.Common.tr._("Version");
+                    return MelnoTec.Common.tr._(ap.atn(56715353));
                 }
                 else if (this.Locked && !this.OwnLock && this.LockInfo != null)
                 {
-                    return MelnoTec.Common.tr._("Locked by {0}", this.LockInfo.LockedBy);
+                    return MelnoTec.Common.tr._(ap.atn(56716398), this.LockInfo.LockedBy);
                 }
                 else
                 {
@@ -120,21 +120,21 @@ namespace TorroNix.FileView.Models
                     {
                         if (((int)this.LockInfo.Flags & 257) == 1)
                         {
-                            return "Lock";
+                            return ap.atn(56716303);
                         }
                         else if (this.PermanentLock)
                         {
                             // A permanent lock gets a different icon only when this client holds a
                             // checkout for the item.
                             if (CheckoutManager.FindCheckout(this) != null)
-                                return "LockCheckout";
+                                return ap.atn(56716334);
                             else
-                                return "Lock";
+                                return ap.atn(56716303);
                         }
                     }
                     else
                     {
-                        return "LockOther";
+                        return ap.atn(56638521);
                     }
                 }
                 return null;
@@ -195,9 +195,9 @@ namespace TorroNix.FileView.Models
             if (this.IsZUGFeRD)
             {
                 if (tabType == PreviewType.FilePreview)
-                    return MelnoTec.Common.tr._("ZUGFeRD document");
+                    return MelnoTec.Common.tr._(ap.atn(56717543));
                 if (tabType == PreviewType.EInvoicePreview)
-                    return MelnoTec.Common.tr._("ZUGFeRD invoice");
+                    return MelnoTec.Common.tr._(ap.atn(56716750));
             }
             return base.GetPreviewTabHeader(tabType);
         }
@@ -205,7 +205,7 @@ namespace TorroNix.FileView.Models
 
 
         #region Mail Info Properties
-        public string MailSubject => this.GetField("Mail.Subject", string.Empty);
+        public string MailSubject => this.GetField(ap.atn(56636627), string.Empty);
         public DateTime? MailReceived
         {
             get
@@ -214,7 +214,7 @@ namespace TorroNix.FileView.Models
                 {
                     // Only the exact invariant format is accepted; any other text gives null
                     // instead of a guessed date.
-                    if (DateTime.TryParseExact(this.GetField("Mail.Received", string.Empty), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value))
+                    if (DateTime.TryParseExact(this.GetField(ap.atn(56636644), string.Empty), ap.atn(56674919), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value))
                     {
                         return value;
                     }
@@ -223,18 +223,18 @@ namespace TorroNix.FileView.Models
                 return null;
             }
         }
-        public string MailSender => this.GetField("Mail.From", string.Empty);
-        public string MailTo => this.GetField("Mail.To", "; ");
-        public string MailCC => this.GetField("Mail.CC", "; ");
+        public string MailSender => this.GetField(ap.atn(56636498), string.Empty);
+        public string MailTo => this.GetField(ap.atn(56636519), ap.atn(56716782));
+        public string MailCC => this.GetField(ap.atn(56636472), ap.atn(56716782));
         public string MailHasAttachments
         {
             get
             {
-                string hasAttachments = this.GetField("Mail.HasAttachments", string.Empty);
-                if (hasAttachments == "1")
-                    return MelnoTec.Common.tr._("Yes");
-                if (hasAttachments == "0")
-                    return MelnoTec.Common.tr._("No");
+                string hasAttachments = this.GetField(ap.atn(56636902), string.Empty);
+                if (hasAttachments == ap.atn(56633509))
+                    return MelnoTec.Common.tr._(ap.atn(56718283));
+                if (hasAttachments == ap.atn(56633517))
+                    return MelnoTec.Common.tr._(ap.atn(56716769));
                 return null;
             }
         }
@@ -250,7 +250,7 @@ namespace TorroNix.FileView.Models
             }
             // One marker is removed and the other is replaced with the caller's separator, so
             // multi-line fields like To and CC can be shown on one line.
-            return field?.Data?.Replace("\r", string.Empty).Replace("\n", newLineSpeparator);
+            return field?.Data?.Replace(ap.atn(56716698), string.Empty).Replace(ap.atn(56647356), newLineSpeparator);
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace TorroNix.FileView.Models
                     score++;
                 if (!string.IsNullOrEmpty(this.MailCC))
                     score++;
-                if (string.Compare(this.Extension, ".msg", true) == 0)
+                if (string.Compare(this.Extension, ap.atn(56716690), true) == 0)
                     score++;
             }
             catch { }
