@@ -41,8 +41,6 @@ internal sealed class CsvLineParser
 		_delimiters.Add(new KeyValuePair<string, string>("€QUOTE€", "\""));
 		_delimiters.Add(new KeyValuePair<string, string>("€BACKSLASH€", "\\"));
 		_delimiters.Add(new KeyValuePair<string, string>("€NEWLINE€", "\n"));
-		_delimiters.Add(new KeyValuePair<string, string>("\"", "€QUOTE€"));
-		_delimiters.Add(new KeyValuePair<string, string>("\\", "€BACKSLASH€"));
 	}
 
 	private int StartOfNextDelimiterPart(string p_data, int p_startPos) {
@@ -100,11 +98,7 @@ internal sealed class CsvLineParser
 			if (curPos == -1) {
 				break;
 			}
-			if (!p_data.Substring(curPos).StartsWith("\"\"", StringComparison.InvariantCulture)) {
-				p_data = p_data.Remove(curPos, 1);
-			} else {
-				++curPos;
-			}
+			p_data = p_data.Remove(curPos++, 1);
 		}
 		return p_data;
 	}

@@ -58,5 +58,12 @@ namespace Program.Tests.Common
             CsvData csv = Read("'Meier, Karl',Hauptstr. 1,'O''Brien'\n", new CsvReader { Separator = ',', Bracket = '\'' });
             Assert.Equal(new[] { "Meier, Karl", "Hauptstr. 1", "O'Brien" }, csv.Data[0]);
         }
+
+        [Fact]
+        public void QuotedFieldsReadAsWrittenWithDoubledQuoteAsOne()
+        {
+            CsvData csv = Read("\"Er sagte \"\"Hallo\"\"\";\"C:\\Temp\"\n", new CsvReader());
+            Assert.Equal(new[] { "Er sagte \"Hallo\"", "C:\\Temp" }, csv.Data[0]);
+        }
     }
 }
