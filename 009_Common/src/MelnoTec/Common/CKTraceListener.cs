@@ -509,7 +509,7 @@ namespace MelnoTec.Common
                 }
                 catch (Exception ex)
                 {
-                    if (ReportWriteError("FilePath"))
+                    if (ReportWriteError("ReportWriteErrors"))
                         Console.WriteLine("Could not create Folder '" + filepath + "': " + ex.Message);
                     filepath = UtilityFunctions.PathFileCombine(System.IO.Path.GetTempPath(), System.IO.Path.GetFileName(filepath));
                 }
@@ -527,7 +527,7 @@ namespace MelnoTec.Common
                     }
                     catch (Exception ex)
                     {
-                        if (ReportWriteError("FilePath"))
+                        if (ReportWriteError("ReportWriteErrors"))
                             Console.WriteLine("Could not write LogData: " + ex.Message);
 
                         if (retry == retryCount)
