@@ -5,8 +5,8 @@ namespace TorroNix
     /// </summary>
     internal static class LaunchOptions
     {
-        /// <summary>Open a link (melvevo:/dms: link) in the running or a new instance.</summary>
-        public const string UrlOption = "/url";
+        /// <summary>Open a dms: link in the running or a new instance: the dms: protocol hands it bare ("dms://..."), the notification centre as "dms &lt;link&gt;".</summary>
+        public const string UrlOption = "dms";
         /// <summary>Open a document (a PAC archive file).</summary>
         public const string OpenDocument = "/open";
         /// <summary>Connect to this server address at start (the server's desktop shortcut starts the client with it).</summary>
