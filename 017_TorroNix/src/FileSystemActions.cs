@@ -1973,12 +1973,13 @@ namespace TorroNix
                 shortcut.IconLocation = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
                 shortcut.TargetPath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
                 shortcut.WorkingDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-                // Cloud connections are started by client id and servers by URI. The shortcut
+                // Cloud connections are started by client id (as cloud://<client id>, the form the
+                // -server reader takes) and servers by URI. The shortcut
                 // relaunches this same executable with one of these arguments so that it
                 // reconnects to the connection the item belongs to.
                 if (item.Connection.IsCloudConnection)
                 {
-                    shortcut.Arguments = "-cloud " + item.Connection.ClientId;
+                    shortcut.Arguments = "-server cloud://" + item.Connection.ClientId;
                 }
                 else
                 {
