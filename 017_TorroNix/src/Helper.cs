@@ -1110,9 +1110,9 @@ internal static class Helper
 		string text = Path.GetDirectoryName(new IniSettingsProviderEx().GetSettingsPath(true, true));
 		if (Directory.Exists(text))
 		{
-			// The first pattern also matches the "datev" logs. Those files are therefore counted
-			// in both lists.
-			List<string> logs = new List<string>(Directory.GetFiles(text, "*." + Assembly.GetExecutingAssembly().GetName().Name + ".*.log"));
+			// The main logs are named yyyy-MM-dd_<assembly>.log (CKTraceListener's default name),
+			// the DATEV logs yyyy-MM-dd.<assembly>.datev.HH-mm-ss.log.
+			List<string> logs = new List<string>(Directory.GetFiles(text, "*_" + Assembly.GetExecutingAssembly().GetName().Name + ".log"));
 			List<string> logs2 = new List<string>(Directory.GetFiles(text, "*." + Assembly.GetExecutingAssembly().GetName().Name + ".datev.*.log"));
 			LimitLogs(logs);
 			LimitLogs(logs2);

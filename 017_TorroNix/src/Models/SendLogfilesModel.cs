@@ -207,7 +207,7 @@ namespace TorroNix.Models
 
         /// <summary>
         /// Lists the *.log files, newest first. Files whose names start with today's date as
-        /// "dd.MM.yyyy_" are marked in advance. If the folder cannot be read, the error is logged
+        /// "yyyy-MM-dd_" (the logger's name) are marked in advance. If the folder cannot be read, the error is logged
         /// and an empty list is returned.
         /// </summary>
         List<LogFileSelectionItem> GetLogFileList()
@@ -226,7 +226,7 @@ namespace TorroNix.Models
 
             if (fileInfos == null || !fileInfos.Any()) return retVal;
 
-            var initFound = DateTime.Now.ToString("dd.MM.yyyy") + "_";
+            var initFound = DateTime.Now.ToString("yyyy-MM-dd") + "_";
 
             foreach (var info in fileInfos)
             {
