@@ -43,9 +43,9 @@ namespace TorroNix.DatevExport
             var webViewEnvironment = await CoreWebView2Environment.CreateAsync(null, cfgpath, null);
             await webView.EnsureCoreWebView2Async(webViewEnvironment);
 
-            // Only requests matching this redirect prefix raise WebResourceRequested; every other
-            // page load passes through untouched.
-            string filter = "https://datev-check.dvo-intern.de/login_sso_redirect_uri/*";
+            // Only requests matching the model's redirect prefix (the login's redirect URI) raise
+            // WebResourceRequested; every other page load passes through untouched.
+            string filter = (DataContext as DatevLoginWindowModel)?.RedirectUrl + "*";
             webView.CoreWebView2.AddWebResourceRequestedFilter(filter, CoreWebView2WebResourceContext.All);
             webView.CoreWebView2.WebResourceRequested += CoreWebView2_WebResourceRequested;
 
