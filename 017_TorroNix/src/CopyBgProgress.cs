@@ -138,6 +138,43 @@ namespace TorroNix
       // it the same way.
       foreach (var kvp in args) args1.Add(kvp.Key + " = " + kvp.Value + "\n");
       ret = null;
+      // The client's own copies ask in their own names: the copy inside a PAC archive (019
+      // CopyRecursive: "type" entry_exists or not_..., answered by "action" and "make_default"),
+      // the copy between connections (CopyRecursive: "_jobtype_", answered by "_result_" and
+      // "_always_") and the upload from the file system (CopyFSRecursive: "type" copyfile-...,
+      // copyfolder-failed, pdf-ocr or no-permissions, answered by "resumeType" and
+      // "opt_This_Action"). A name conflict goes to the overwrite dialog, anything else to the
+      // error dialog; skip stays skip, overwrite or retry becomes the asker's way to go on.
+      var asker = args.ContainsKey("_jobtype_") ? "_result_" : !args.ContainsKey("type") ? null
+        : args["type"] == "entry_exists" || args["type"].StartsWith("not_") ? "action"
+        : args["type"].StartsWith("copyf") || args["type"] == "pdf-ocr" || args["type"] == "no-permissions" ? "resumeType" : null;
+      if (asker != null)
+      {
+        var kind = asker == "_result_" ? args["_jobtype_"] : args["type"];
+        bool conflict = kind == "entry_exists" || kind == "Conflict" || kind == "copyfile-conflict";
+        bool update = args.ContainsKey("can_update") || args.ContainsKey("_upd_") || args.ContainsKey("updateable");
+        var q = new Dictionary<String, String> { ["type"] = conflict ? "overwrite" : "custom", ["errorfile"] = String.Empty };
+        foreach (var alias in new[] { "existing_entry:destfolder", "_oitemid_:destfolder", "existingid:destfolder",
+          "src_entry:baseelement", "src_id:baseelement", "_item_:baseelement", "_itemid_:baseelement", "destination_id:baseelement",
+          "srcpath:localfile", "destinationpath:localfile", "srcsize:localsize", "srcmodified:localmodified",
+          "src_name:filename", "new_name:filename", "_name_:filename", "_itemName_:filename", "_newname_:filename", "srcname:filename",
+          "dstname:filename", "destination_path:filename", "destinationpath:filename", "_path_:filename", "error:errormessage", "_error_:errormessage" })
+        {
+          var k = alias.Split(':');
+          if (args.ContainsKey(k[0]) && args[k[0]] != null && !q.ContainsKey(k[1])) q[k[1]] = args[k[0]];
+        }
+        if (!JobHalt(q, rex, out var answer))
+          return false;
+        String on;
+        if (asker == "action") on = conflict ? (update ? "update" : "rename") : "retry";
+        else if (asker == "_result_") on = conflict ? (update ? "Update" : "Rename") : kind == "ConvertLink" ? "Convert" : kind == "ReconnectLink" ? "Skip" : "Retry";
+        else on = kind == "copyfile-conflict" || kind == "copyfile-invalid" ? (update ? "create" : "update") : kind == "pdf-ocr" ? "create" : "retry";
+        ret = new Dictionary<String, String>();
+        ret[asker] = answer[BgJobs.Opener.RESULTCODE] != BgJobs.Opener.RESULTCODE_NORMAL ? on : asker == "_result_" ? "Skip" : "skip";
+        if (answer.ContainsKey(BgJobs.Opener.DONTASK))
+          ret[asker == "action" ? "make_default" : asker == "_result_" ? "_always_" : "opt_This_Action"] = true.ToString();
+        return true;
+      }
       if (!args.ContainsKey("type"))
       {
         Message.Error(ParentWindow, 45, null, args1, MelnoTec.Common.tr._("Fehler beim Kopieren"));

@@ -309,7 +309,8 @@ namespace TorroNix
                             parms["type"] = "copyfile-invalid";
                         else
                             parms["type"] = "copyfile-conflict";
-                        parms["id"] = existing?.Id;
+                        // Not "id": the halt notification carries the job's id under that name.
+                        parms["existingid"] = existing?.Id;
                         parms["parentid"] = parent.Id;
                         parms["srcname"] = src.FileName;
                         parms["srcpath"] = src.FullPath;
@@ -476,7 +477,8 @@ namespace TorroNix
                             parms["type"] = "copyfile-invalid";
                         else
                             parms["type"] = "copyfile-conflict";
-                        parms["id"] = existing?.Id;
+                        // Not "id": the halt notification carries the job's id under that name.
+                        parms["existingid"] = existing?.Id;
                         parms["srcpath"] = src?.FullPath;
                         parms["srcname"] = src?.FileName;
                         parms["itemType"] = "FILE";

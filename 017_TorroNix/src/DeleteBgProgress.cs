@@ -87,6 +87,15 @@ namespace TorroNix
             }
 
             ret = null;
+            // A PAC archive's delete (019 DeleteRecursive) asks with "type" not_delete, "entry" and
+            // "error", and reads a lowercase "action" (skip or retry) and "make_default".
+            bool pacAsk = args.ContainsKey("type") && args["type"] == "not_delete";
+            if (pacAsk)
+            {
+                args["status"] = "SKIP";
+                args["filemanID"] = args["entry"];
+                args["message"] = args["error"];
+            }
             // Only the RETRY and SKIP states can be answered, and the entry id is needed to load
             // the item; anything else is reported with every argument listed as context.
             if (!args.ContainsKey("status")
@@ -256,6 +265,14 @@ namespace TorroNix
             if (applyToAll)
             {
                 ret["confirmall"] = "true";
+            }
+
+            if (pacAsk)
+            {
+                ret = new Dictionary<string, string>();
+                ret["action"] = result == SimpleTaskResult.Retry ? "retry" : "skip";
+                if (applyToAll)
+                    ret["make_default"] = "true";
             }
 
             return true;
