@@ -167,10 +167,10 @@ namespace TorroNix.Preview.Models
 
         public IPreviewPlugin GetPlugin()
         {
-            // Plug-ins are matched by a "file:" URI built from the lower-cased extension of the
+            // Plug-ins are matched by a "file:///" URI built from the lower-cased extension of the
             // item's file name; the first plug-in that accepts it is used. The cast assumes an
             // IActionItem, so callers should check IsValid first.
-            return TorroNix.PluginManager.Instance.PreviewPlugins.FirstOrDefault(p => p.Value.SupportsPreview(new Uri("file:" + Uri.EscapeUriString(System.IO.Path.GetExtension((Item as SystemItems.IActionItem).FileName).ToLowerInvariant()))))?.Value;
+            return TorroNix.PluginManager.Instance.PreviewPlugins.FirstOrDefault(p => p.Value.SupportsPreview(new Uri("file:///" + Uri.EscapeUriString(System.IO.Path.GetExtension((Item as SystemItems.IActionItem).FileName).ToLowerInvariant()))))?.Value;
         }
         public bool DownloadFile(CancelEventArgs e)
         {
