@@ -96,8 +96,8 @@ namespace TorroNix.Preview
 
         public IPreviewItem CreateUriPreview(string itemName) => new UriPreviewItem(this, itemName);
 
-        /// <summary>A file given by its link: its content as the link's preview shows it.</summary>
-        public IPreviewItem CreateFilePreview(string itemName) => new UriPreviewItem(this, itemName);
+        /// <summary>A file given by its DMS link: the item is resolved and shown (downloaded) as the file preview.</summary>
+        public IPreviewItem CreateFilePreview(string itemName) => new FilePreviewItem(this, itemName);
 
         public IFolderPreviewItem CreateFolderPreview(string itemName) => new FolderPreviewItem(this, itemName);
 
@@ -131,12 +131,27 @@ namespace TorroNix.Preview
         public void SaveState(UIState state)
         {
             state.StringParameters[LastTypesKey] = string.Join(",", m_lastTypes);
+            PreviewControlModel.SaveState(state);
         }
 
         public void RestoreState(UIState state)
         {
             if (state.StringParameters.TryGetValue(LastTypesKey, out var value) && !string.IsNullOrEmpty(value))
                 m_lastTypes = value.Split(',').Select(a => Enum.TryParse(a, out PreviewType t) ? (PreviewType?)t : null).Where(a => a.HasValue).Select(a => a.Value).ToList();
+            PreviewControlModel.RestoreState(state);
+        }
+
+        /// <summary>The DMS item a link names (null when it names none).</summary>
+        internal async Task<BaseItem> GetItemAsync(Uri uri)
+        {
+            var link = LinkHelper.Instance.ResolveLink(m_pwin, uri.OriginalString, null, false, true);
+            if (link?.Handler is DMSLinkHandler dms)
+            {
+                var id = dms.GetItemId(link.Query);
+                if (id != null)
+                    return await dms.Connection.GetItemAsync(id);
+            }
+            return null;
         }
 
         /// <summary>Runs the function on the control's thread (at once when already there).</summary>
@@ -201,15 +216,7 @@ namespace TorroNix.Preview
             try
             {
                 if (info?.Uri != null)
-                {
-                    var link = LinkHelper.Instance.ResolveLink(Controller.Window, info.Uri.OriginalString, null, false, true);
-                    if (link?.Handler is DMSLinkHandler dms)
-                    {
-                        var id = dms.GetItemId(link.Query);
-                        if (id != null)
-                            folder = await dms.Connection.GetItemAsync(id);
-                    }
-                }
+                    folder = await Controller.GetItemAsync(info.Uri);
             }
             catch (Exception ex)
             {

@@ -23,12 +23,33 @@ namespace TorroNix.SystemItems
 
         public override string ItemInfoText { get => m_model.InfoText; set => m_model.InfoText = value; }
 
-        public override Task<bool> ShowPreview(IPreviewInfo info) => PreviewController.InvokeAsyncIfNeeded(m_model.Control, () =>
+        public override async Task<bool> ShowPreview(IPreviewInfo info)
         {
-            m_info = info as BaseItemPreviewInfo;
-            m_model.SelectionChanged(m_info);
-            return m_info != null;
-        });
+            // A plug-in hands the file's DMS link: the item it names is shown, with the plug-in's
+            // file name, commands, selection and highlighting over it.
+            var itemInfo = info as BaseItemPreviewInfo;
+            if (itemInfo == null && info?.Uri != null)
+            {
+                try
+                {
+                    var item = await Controller.GetItemAsync(info.Uri);
+                    if (item != null)
+                        itemInfo = new BaseItemPreviewInfo(item, info);
+                }
+                catch (Exception ex)
+                {
+                    MelnoTec.Common.Logging.WriteException(ex);
+                }
+            }
+            return await PreviewController.InvokeAsyncIfNeeded(m_model.Control, () =>
+            {
+                m_info = itemInfo;
+                m_model.SelectionChanged(m_info);
+                if (m_info == null && info != null)
+                    ItemInfoText = MelnoTec.Common.tr._("Preview_No_preview_available_for");
+                return m_info != null;
+            });
+        }
 
         public void SetCommands(IEnumerable<IPreviewAction> commands) => m_info?.UpdateCommands(commands);
 

@@ -303,12 +303,12 @@ namespace TorroNix.Preview.Models
             }));
         }
 
-        private void InitPlugins()
+        private static void InitPlugins()
         {
             PluginManager.Instance.InitPreviewPlugins();
         }
 
-        public void SaveState(UIState state)
+        public static void SaveState(UIState state)
         {
             try
             {
@@ -339,7 +339,7 @@ namespace TorroNix.Preview.Models
             }
         }
 
-        public void RestoreState(UIState state)
+        public static void RestoreState(UIState state)
         {
             try
             {
