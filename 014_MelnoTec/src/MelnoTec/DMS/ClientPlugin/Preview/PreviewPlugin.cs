@@ -114,12 +114,12 @@ namespace MelnoTec.DMS.ClientPlugin.Preview {
             m_supported.Add(".tiff", imagePreview); //Tagged Image File Format (TIFF)
             m_supported.Add(".emf", imagePreview); //Extended Metafile
 
-            m_supported.Add(".msg", mailPreview);
-            // ".eml" is registered only when that COM ProgID resolves on this machine; otherwise
-            // such files are reported as unsupported.
-            if (Type.GetTypeFromProgID("OutlookApi.OutlookMail") != null)
+            m_supported.Add(".eml", mailPreview);
+            // ".msg" is registered only where Outlook's automation class is registered (the mail
+            // model opens it through Outlook); otherwise such files are reported as unsupported.
+            if (Type.GetTypeFromProgID("Outlook.Application") != null)
             {
-                m_supported.Add(".eml", mailPreview);
+                m_supported.Add(".msg", mailPreview);
             }
         }
 

@@ -45,12 +45,12 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
             // dereference ZoomSettings without a null check.
             ZoomSettings = zs ?? new ZoomSettings();
 
-            // These bindings use relative paths with no source, so they bind to the same-named
-            // properties of the inherited DataContext; CurrentPage and NumPages, being two-way by
-            // default, also write back to it.
+            // These bindings use relative paths with no source, so they bind to the inherited
+            // DataContext's CurrentPage, NumPages and Info; CurrentPage and NumPages, being two-way
+            // by default, also write back to it.
             SetBinding(CurrentPageProperty, new Binding(nameof(CurrentPage)));
             SetBinding(NumPagesProperty, new Binding(nameof(NumPages)));
-            SetBinding(PreviewInfoProperty, new Binding(nameof(PreviewInfo)));
+            SetBinding(PreviewInfoProperty, new Binding(nameof(PreviewModelBase.Info)));
         }
 
         /// <summary>
