@@ -26,7 +26,10 @@ namespace MelnoTec.DMS.ClientPlugin.MapPreview
 		{
 		}
 
-		private static HttpClient httpClient = new HttpClient { BaseAddress = new Uri("https://nominatim.openstreetmap.org") };
+		// Nominatim answers only requests that name their application: the User-Agent is this
+		// plug-in's assembly name and version.
+		private static HttpClient httpClient = new HttpClient { BaseAddress = new Uri("https://nominatim.openstreetmap.org"),
+			DefaultRequestHeaders = { UserAgent = { new System.Net.Http.Headers.ProductInfoHeaderValue(typeof(PreviewPlugin).Assembly.GetName().Name, typeof(PreviewPlugin).Assembly.GetName().Version.ToString()) } } };
 
 		public Task Preload()
 		{
