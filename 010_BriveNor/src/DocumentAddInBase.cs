@@ -405,8 +405,8 @@ namespace BriveNor
                     {
                         IniConfig cfg = new IniConfig(file);
                         foreach (var sect in cfg.Sections)
-                            if (guidRegEx.IsMatch(sect.Name) && sect.HasValue("local_file"))
-                                checkoutFiles.Add(sect["local_file"].Value);
+                            if (guidRegEx.IsMatch(sect.Name) && sect.HasValue(Globals.CheckoutLocalFileEntry))
+                                checkoutFiles.Add(sect[Globals.CheckoutLocalFileEntry].Value);
                     }
                 }
             }

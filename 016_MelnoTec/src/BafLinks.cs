@@ -73,7 +73,7 @@ static class BafLinks
         string json = JsonSerializer.Serialize(linkData);
         // Converted to URL-safe Base64 so the payload can travel inside a link.
         string data = UtilityFunctions.Base64ToUrlBase64(Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
-        return connectionAddon.DMSConnection.CreatePluginLink(connectionAddon.AddonId, "Link", data, LinkFlags.None, false, false);
+        return connectionAddon.DMSConnection.CreatePluginLink(connectionAddon.AddonId, "dms", data, LinkFlags.None, false, false);
     }
 
     public static void OpenLinkWindow(ConnectionAddon connectionAddon, LinkData linkData, string parentID)

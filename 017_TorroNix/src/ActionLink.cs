@@ -61,9 +61,9 @@ namespace TorroNix
             }
 
 
-            // Base64ToUrlBase64 makes the payload fit into the URL. SplitLink reverses this with
-            // UrlBase64ToBase64.
-            uurl += "/" + owner +"/"+ UtilityFunctions.Base64ToUrlBase64(Convert.ToBase64String(data));
+            // Base64ToUrlBase64 makes the payload fit into the URL's query, where SplitLink reads it
+            // back with UrlBase64ToBase64.
+            uurl += "/" + owner +"?"+ UtilityFunctions.Base64ToUrlBase64(Convert.ToBase64String(data));
             // The result is the form normalized by Uri.AbsoluteUri.
             return new Uri(uurl).AbsoluteUri;
         }

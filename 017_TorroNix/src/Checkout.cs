@@ -3,6 +3,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Threading;
 using MelnoTec.Common;
+using MelnoTec.DMS;
 using MelnoTec.DMS.ClientPlugin.API;
 using TorroNix.SystemItems;
 
@@ -10,7 +11,7 @@ namespace TorroNix
 {
     /// <summary>
     /// A file checked out to a local path under this machine's permanent lock: remembered in the
-    /// connection's checkout settings file (section = item id, "localpath"), watched for saves (each
+    /// connection's checkout settings file (section = item id, Globals.CheckoutLocalFileEntry), watched for saves (each
     /// save of the released file is handed to the checkout manager for upload; a file the editor still
     /// holds is retried until it is released) and ended by Stop (lock released, section removed).
     /// </summary>
@@ -38,12 +39,12 @@ namespace TorroNix
             IsInConfig = config.Sections.HasSection(id);
             if (localFile == null)
             {
-                if (IsInConfig && config.Sections[id].HasValue("localpath"))
-                    localFile = config.Sections[id]["localpath"].Value;
+                if (IsInConfig && config.Sections[id].HasValue(Globals.CheckoutLocalFileEntry))
+                    localFile = config.Sections[id][Globals.CheckoutLocalFileEntry].Value;
             }
             else
             {
-                config.Sections[id]["localpath"].Value = localFile;
+                config.Sections[id][Globals.CheckoutLocalFileEntry].Value = localFile;
                 config.Save();
                 IsInConfig = true;
             }

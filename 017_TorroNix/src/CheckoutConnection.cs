@@ -112,9 +112,9 @@ namespace TorroNix
             {
               var sec = config.Sections[id.Key];
               config.Sections.Remove (id.Key);
-              if (sec.HasValue ("localpath") && !string.IsNullOrEmpty (sec["localpath"].Value) && File.Exists (sec["localpath"].Value))
+              if (sec.HasValue (Globals.CheckoutLocalFileEntry) && !string.IsNullOrEmpty (sec[Globals.CheckoutLocalFileEntry].Value) && File.Exists (sec[Globals.CheckoutLocalFileEntry].Value))
               {
-                alreadyClosed.Add (sec["localpath"].Value);
+                alreadyClosed.Add (sec[Globals.CheckoutLocalFileEntry].Value);
               }
             }
           }
@@ -381,7 +381,7 @@ namespace TorroNix
         sec = new IniConfig.ConfigSection (Id);
         config.Sections.Add (Id, sec);
       }
-      sec["localpath"].Value = path;
+      sec[Globals.CheckoutLocalFileEntry].Value = path;
       // The idlist entries take the form "id:version:name" and are joined with '|'. The
       // constructor that takes only an id parses this and skips any entry that does not split into
       // exactly three parts, so a file name containing ':' is lost on reload.
@@ -405,9 +405,9 @@ namespace TorroNix
       if (config.Sections.HasSection (Id))
       {
         var sec = config.Sections[Id];
-        if (sec.HasValue ("localpath"))
+        if (sec.HasValue (Globals.CheckoutLocalFileEntry))
         {
-          LocalPath = sec["localpath"].Value;
+          LocalPath = sec[Globals.CheckoutLocalFileEntry].Value;
         }
         if(sec.HasValue ("idlist"))
         {

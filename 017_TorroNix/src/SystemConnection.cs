@@ -278,6 +278,7 @@ namespace TorroNix
         public void ConfigurationChanged()
         {
             ConfigChanged?.Invoke(this, EventArgs.Empty);
+            Singleton<Config.OutlookAddinSettingsCollector, Config.OutlookAddinSettingsCollector>.Instance.SaveConfig(false);
         }
 
         private void OnNewSession(object sender, EventArgs e)
@@ -432,6 +433,8 @@ namespace TorroNix
                 });
                 m_Reinitializing = false;
                 OnStatusChanged();
+                // The add-ons' Office/Outlook links are read once each has initialised.
+                Task.WhenAll(plugins.Select(a => a.Addon.GetConfiguration())).ContinueWith(t => Singleton<Config.OutlookAddinSettingsCollector, Config.OutlookAddinSettingsCollector>.Instance.SaveConfig(false));
                 return true;
             });
         }

@@ -98,7 +98,9 @@ namespace TorroNix.Config
                     values.TryGetValue(UsrSettingsKeys.c_Setting_OutlookActions, out string outlook);
                     values.TryGetValue(UsrSettingsKeys.c_Setting_OfficeActions, out string office);
                     var uri = conn.ConnectionUri.ToString();
-                    if (string.IsNullOrEmpty(outlook) && string.IsNullOrEmpty(office))
+                    var outlookActions = WithAddonLinks(conn, string.IsNullOrEmpty(outlook) ? new OutlookActionLinkModel[0] : JsonConvert.DeserializeObject<OutlookActionLinkModel[]>(outlook), "officeLink");
+                    var officeActions = WithAddonLinks(conn, string.IsNullOrEmpty(office) ? new OfficeActionLinkModel[0] : JsonConvert.DeserializeObject<OfficeActionLinkModel[]>(office), "officeLinks");
+                    if (outlookActions.Length == 0 && officeActions.Length == 0)
                     {
                         result.Remove(uri);
                         continue;
@@ -107,8 +109,8 @@ namespace TorroNix.Config
                     {
                         Uri = uri,
                         Name = conn.Name,
-                        OutlookActions = string.IsNullOrEmpty(outlook) ? new OutlookActionLinkModel[0] : JsonConvert.DeserializeObject<OutlookActionLinkModel[]>(outlook),
-                        OfficeActions = string.IsNullOrEmpty(office) ? new OfficeActionLinkModel[0] : JsonConvert.DeserializeObject<OfficeActionLinkModel[]>(office),
+                        OutlookActions = outlookActions,
+                        OfficeActions = officeActions,
                     };
                 }
                 catch (Exception ex)
@@ -117,6 +119,22 @@ namespace TorroNix.Config
                 }
             }
             return result.Values.ToArray();
+        }
+
+        /// <summary>
+        /// Adds the links each add-on of the connection offers in its configuration (key + the plug-in's
+        /// name, which its GetName() answers); an add-on still initialising is left out (the connection
+        /// saves again once all are done).
+        /// </summary>
+        private static T[] WithAddonLinks<T>(SystemConnection conn, T[] links, string key)
+        {
+            foreach (var plugin in conn.Plugins)
+            {
+                var configuration = plugin.Addon.GetConfiguration();
+                if (configuration.Wait(1000) && configuration.Result != null && configuration.Result.TryGetValue(key + plugin.Name, out string json) && !string.IsNullOrEmpty(json))
+                    links = links.Concat(JsonConvert.DeserializeObject<T[]>(json) ?? new T[0]).ToArray();
+            }
+            return links;
         }
     }
 }

@@ -38,8 +38,7 @@ namespace Program.Tests.OfficeAddin
             public override void WriteLine(string message) { Write(message); }
         }
 
-        readonly string m_conf = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-            UtilityFunctions.ApplicationCompany, "MelveVo", "office_addin.conf");
+        readonly string m_conf = TorroNix.Config.OutlookAddinSettingsCollector.GetConfFileName(); // where the client writes it
         readonly List<string> m_remove = new List<string>();
         readonly string m_doc = Path.Combine(Path.GetTempPath(), "Offer_" + Guid.NewGuid().ToString("N") + ".docx");
 
@@ -115,6 +114,9 @@ namespace Program.Tests.OfficeAddin
         [Fact]
         public void RibbonShowsTheActionsConfiguredForTheHostAndFollowsChangedSettings()
         {
+            // The client takes its own company for the folder; inside Office (no entry assembly) the add-in takes MelnoTec.Common's.
+            Assert.Equal(typeof(TorroNix.Config.OutlookAddinSettingsCollector).Assembly.GetCustomAttribute<AssemblyCompanyAttribute>().Company,
+                typeof(UtilityFunctions).Assembly.GetCustomAttribute<AssemblyCompanyAttribute>().Company);
             WriteSettings();
             var excel = new NetOffice.ExcelApi.Application();
             excel.Workbooks.Open(m_doc);
@@ -139,14 +141,14 @@ namespace Program.Tests.OfficeAddin
             Assert.False(addin.GetEnabled(new IRibbonControl("actionMenu")));
         }
 
-        /// <summary>A checkout record of the desktop client: an ini file named by a GUID in its config folder.</summary>
+        /// <summary>A checkout record as the desktop client writes it (CheckoutConnection): an ini file in its
+        /// config folder, a section per checked-out item holding the local file.</summary>
         string WriteCheckoutRecord(string localFile)
         {
-            var company = typeof(MelnoTec.BAF.Connection.BAFConnection).Assembly.GetCustomAttribute<AssemblyCompanyAttribute>().Company;
-            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), company, "MelveVo");
-            Directory.CreateDirectory(dir);
-            var record = Path.Combine(dir, Guid.NewGuid() + ".ini");
-            File.WriteAllText(record, "[" + Guid.NewGuid() + "]\nlocal_file=" + localFile + "\n");
+            var record = Path.Combine(MelnoTec.DMS.Globals.ConfigFilePath, Guid.NewGuid() + ".ini");
+            var config = new IniConfig(record);
+            config.Sections[Guid.NewGuid().ToString()][MelnoTec.DMS.Globals.CheckoutLocalFileEntry].Value = localFile;
+            config.Save();
             m_remove.Add(record);
             return record;
         }

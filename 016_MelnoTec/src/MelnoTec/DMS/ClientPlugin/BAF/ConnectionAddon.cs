@@ -261,7 +261,8 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
 
         public string GetName()
         {
-            return "Addon";
+            // The plug-in's metadata name: the host finds an action link's owner by it.
+            return "MelnoTec.DMS.ClientPlugin.BAF";
         }
 
         public event EventHandler SessionLost;
