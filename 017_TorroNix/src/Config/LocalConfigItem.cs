@@ -49,7 +49,7 @@ namespace TorroNix.Config
 
 		public ModelValue<ConfigPreviewType> PreviewType { get; } = new ModelValue<ConfigPreviewType>(Singleton<ConfigManager, ConfigManager>.Instance.General.PreviewType);
 
-		public LocalConfigItem(ConfigModel model) : base(model, "LocalConfig", tr._("Client [COMPUDESK]", new object[0]))
+		public LocalConfigItem(ConfigModel model) : base(model, "General", tr._("Client [COMPUDESK]", new object[0]))
 		{
 			base.IconName = "LocalData";
 			this.m_pluginConfigItems = new CompositeCollection<IConfigItem>();

@@ -32,7 +32,7 @@ namespace TorroNix.Config
         private bool m_resetFile;
         private ColorPalette m_imgColors;
         private System.Windows.Media.Color? m_srvColor;
-        public MenuBackgroundItem(ServerConfigItem parent) : base(parent, parent.Id + ".menu.bg", tr._("Menüleiste"))
+        public MenuBackgroundItem(ServerConfigItem parent) : base(parent, parent.Id + TreeIdSeperator + "menu.bg", tr._("Menüleiste"))
         {
             m_parent = parent;
             IconName = "backgroundimages";

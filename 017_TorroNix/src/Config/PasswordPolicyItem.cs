@@ -18,7 +18,7 @@ namespace TorroNix.Config
         private PasswordPolicyList m_editControl;
 
         public PasswordPolicyItem(UserManagementItem parent)
-            : base(parent, parent.Id + " - PasswordPolicies", tr._("Password Policies"))
+            : base(parent, parent.Id + TreeIdSeperator + "PasswordPolicies", tr._("Password Policies"))
         {
             m_parent = parent;
             IconName = "Key";

@@ -34,7 +34,7 @@ namespace TorroNix.Config
         private Control m_EditControl;
 
         public ServerCredentialSettingsItem(ServerConfigItem parent)
-            : base(parent, parent.Id + "_CredentialConfig",
+            : base(parent, parent.Id + TreeIdSeperator + "CredentialConfig",
                 _("Credentials"))
         {
             m_Connection = parent.Connection;

@@ -26,7 +26,7 @@ namespace TorroNix.Config
         private EntryLock m_Lock;
 
         public ServerDMSOutlookSettingsItem(ServerConfigItem parent) :
-            base(parent, parent.Id + "_DMSOutlookSettings", _("Outlook (Word, PowerPoint, Excel) Add-in"))
+            base(parent, parent.Id + TreeIdSeperator + "DMSOutlookSettings", _("Outlook (Word, PowerPoint, Excel) Add-in"))
         {
             m_Connection = parent.Connection;
 

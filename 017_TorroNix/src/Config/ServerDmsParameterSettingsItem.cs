@@ -36,7 +36,7 @@ namespace TorroNix.Config
         /// Constructs a new instance.
         /// </summary>
         /// <param name="parent">parent configuration item</param>
-        public ServerDmsParameterSettingsItem(ServerConfigItem parent) : base(parent, parent.Id + "_DmsParameter", _("DMS parameter"))
+        public ServerDmsParameterSettingsItem(ServerConfigItem parent) : base(parent, parent.Id + TreeIdSeperator + "DmsParameter", _("DMS parameter"))
         {
             m_connection = parent.Connection;
             // A weak handler, so the connection does not keep this item alive through its event.

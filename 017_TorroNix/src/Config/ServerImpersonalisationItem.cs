@@ -54,7 +54,7 @@ namespace TorroNix.Config
 
         public DelegateCommand EndImpersonalisationCommand { get; private set; }
 
-        public ServerImpersonalisationItem(ServerConfigItem parent, ConfigModel configModel, IEnumerable<ImpersonalisationToken> impersonalisationTokens) : base(parent, parent.Id + ".Tokens", tr._("Active Impersonalisations"))
+        public ServerImpersonalisationItem(ServerConfigItem parent, ConfigModel configModel, IEnumerable<ImpersonalisationToken> impersonalisationTokens) : base(parent, parent.Id + TreeIdSeperator + "Tokens", tr._("Active Impersonalisations"))
         {
             m_Connection = parent.Connection;
             m_ConfigModel = configModel;

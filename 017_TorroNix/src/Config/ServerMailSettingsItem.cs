@@ -25,7 +25,7 @@ namespace TorroNix.Config
 
         private EntryLock m_Lock;
 
-        public ServerMailSettingsItem(ServerConfigItem parent) : base(parent, parent.Id + ".MailSettings", tr._("E-Mail-Einstellungen"))
+        public ServerMailSettingsItem(ServerConfigItem parent) : base(parent, parent.Id + TreeIdSeperator + "MailSettings", tr._("E-Mail-Einstellungen"))
         {
             m_connection = parent.Connection;
             IconName = "Content/media/mail_32.ico";

@@ -32,15 +32,15 @@ namespace TorroNix.Config
             ConfigTreeItemBase parent
             , string serverId
             , IConfigItem item)
-            : base(parent, serverId + "|" + item.Id, item.Name)
+            : base(parent, parent.Id + TreeIdSeperator + item.Id, item.Name)
         {
             _serverId = serverId;
             // Children start empty and are filled by Update(item). They match on
-            // "serverId|childId", the same id form passed to the base constructor, so an existing
+            // "<this id>/childId", the same id form passed to the base constructor, so an existing
             // child is updated in place rather than recreated.
             _child = new LinkedCollectionsTreeItem<IConfigItem, ServerPluginConfigItem>(
                 new List<IConfigItem>()   // empty start      
-                , (a, b) => _serverId + "|" + a.Id == b.Id
+                , (a, b) => Id + TreeIdSeperator + a.Id == b.Id
                 , a => new ServerPluginConfigItem(this, _serverId, a)
                 , (a, b) => b.Update(a));
             _configItem = item;

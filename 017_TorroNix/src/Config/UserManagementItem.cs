@@ -36,7 +36,7 @@ namespace TorroNix.Config
         /// </summary>
         /// <param name="parent">Parent item</param>
         public UserManagementItem(ServerConfigItem parent) :
-            base(parent, parent.Id + " - UserManagement", tr._("User Management"))
+            base(parent, parent.Id + TreeIdSeperator + "Users", tr._("User Management"))
         {
             m_parent = parent;
             // Set icon
