@@ -32,12 +32,13 @@ namespace TorroNix
         /// <summary>Scanning into the folder and the shell's new files add files to it: shown where files may be added.</summary>
         public const string ToolbarShellNew = ToolbarAdd;
         public const string ToolbarScan = ToolbarAdd;
-        /// <summary>Allowed-action names the file view's list does not produce yet (their toolbar entries stay hidden).</summary>
+        /// <summary>Sending files as attachments needs every one openable (BgJobs.MailTo): shown where they may be opened.</summary>
+        public const string ToolbarMail = ToolbarOpen;
+        /// <summary>Allowed-action names nothing produces (their toolbar entries stay hidden; no web presences are listed).</summary>
         public const string ToolbarDirCreate = "dirCreate";
         public const string ToolbarNewFile = "newFile";
         public const string ToolbarScanFiles = "scanFiles";
         public const string ToolbarScanVisible = "scanVisible";
-        public const string ToolbarMail = "mail";
         public const string ToolbarWebPresence = "webPresence";
         /// <summary>Ids of the client's own toolbar entries (ToolbarCreate: prefix of the shell "new" entries, + extension).</summary>
         public const string ToolbarNew = "tb.new";

@@ -145,7 +145,11 @@ namespace TorroNix.FileView.Models
 
 				foreach (var action in actions.AdditionalToolbarActions)
 				{
-					ToolbarActionHelper.AddOrInsert(toolbarEntries, action);
+					// A plug-in action whose type has no slot of its own here goes into the default slot.
+					var type = m_actions.Any(a => a.Item1 == action.Type) ? action.Type : ToolbarEntryType.DefaultAction;
+					if (!toolbarEntries.ContainsKey(type))
+						toolbarEntries[type] = new List<IToolbarAction>();
+					toolbarEntries[type].Add(action);
 				}
 			}
 
@@ -191,7 +195,8 @@ namespace TorroNix.FileView.Models
 		/// </summary>
 		public static void InitToolbarItems(FSToolbarAction tba, Dictionary<ToolbarEntryType, List<IToolbarAction>> dict, ToolbarEntryType type, bool hideIfNoAction = false)
 		{
-			ToolbarActionDefaulValues defscheid = ToolbarActionHelper.ToolbarDefaults[type];
+			// Slots without default values (Upwards, ViewType, New, Versions, ...) start with no text and icon.
+			ToolbarActionDefaulValues defscheid = ToolbarActionHelper.ToolbarDefaults.TryGetValue(type, out var values) ? values : new ToolbarActionDefaulValues();
 			List<IToolbarAction> items = dict.ContainsKey(type) ? dict[type] : new List<IToolbarAction>();
 
 			var actions = items.Where(a => !a.IsSeparator).ToList();
