@@ -1,8 +1,8 @@
 namespace TorroNix.FileView
 {
     /// <summary>
-    /// Conditions of the file view's context menu entries, as names in the allowed-actions list (the
-    /// list's producer does not add them yet, so the entries that need them stay hidden).
+    /// Conditions of the file view's context menu entries, as names in the allowed-actions list
+    /// (FileSystemViewModel.AddMenuStates adds those it can join; the entries needing the others stay hidden).
     /// </summary>
     internal static class FSContextMenuActions
     {

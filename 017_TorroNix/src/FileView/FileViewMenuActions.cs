@@ -420,7 +420,7 @@ namespace TorroNix.FileView
 
             items.Add(FSContextMenuActionExt.BuildButton(FSContextMenuActionExt.EnabledAnd(FSContextMenuActionExt.VisibleOr(
                     FSContextMenuActionExt.Key(FSContextMenuActionExt.CommandItems(new FSContextMenuAction(tr._("Properties")), 
-                        (a, b) => FileSystemActions.ActionShowProperties(a, b.ToArray(), helper.FileSystemView)), "I"), 
+                        (a, b) => FileSystemActions.ActionShowProperties(a, b.ToArray(), helper.FileSystemView)), "F9"), 
                     FSContextMenuActions.FolderItems,FSContextMenuActions.FileItems), FSContextMenuActions.FileItems), 
                 () => helper));
 

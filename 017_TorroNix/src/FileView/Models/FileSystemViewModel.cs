@@ -2322,6 +2322,65 @@ namespace TorroNix.FileView.Models
         /// </summary>
         public virtual void UpdateAllowedActions(ViewActions actions, AllowedActionFlags flags)
         {
+            AddMenuStates(this, actions);
+        }
+
+        /// <summary>
+        /// The context menu's state names (FileViewMenuActions) and the allowed action of the same right or
+        /// command that stands for each; names with no such action have no producer (README).
+        /// </summary>
+        private static readonly string[,] s_menuStates =
+        {
+            { "DeleteAllowed", "delete" }, { "DeleteItems", "deleteAny" }, { "DestroyAllowed", "destroy" }, { "DestroyItems", "destroyAny" },
+            { "FavoriteAllowed", "makeFavorite" }, { "FavoriteItems", "makeFavoriteAny" }, { "IsFavorite", "removeFavorite" }, { "IsFavoritePartial", "idAllFavoritesToBeRemoved" },
+            { "NotificationAllowed", "alertUserOnChange" }, { "NotificationItems", "alertUserOnChangeAny" }, { "IsNotified", "doNotAlertUserOnChange" }, { "IsNotifiedPartial", "idAllAlertsToBeRemoved" },
+            { "RenameAllowed", "rename" }, { "CopyAllowed", "copy" }, { "CutAllowed", "cut" }, { "PasteAllowed", "pasteSpecial" }, { "ClipboardItems", "paste" },
+            { "LinkTargetAllowed", "multipleUpload" }, { "LinkTargetItems", "linkToAny" }, { "LinkAllowed", "linkToAny" }, { "LinkItems", "linkToAny" },
+            { "MailAllowed", "open" }, { "MailItems", "openAny" }, { "SaveAsFile", "fileDownload" }, { "CheckedOutItem", "importImage" },
+            { "OwnerIsUser", "archive" }, { "SelectedParentIconName", "uploadFilesToFolder" },
+            { FSContextMenuActions.FileItemsOpenAllowed, "open" }, { FSContextMenuActions.FileItemsCheckoutPossible, "stopCheckout" },
+            { FSContextMenuActions.FileItemsVersioningSupport, "createVersionAny" }, { FSContextMenuActions.FileItemsDATEV, "datevProperties" },
+            { FSContextMenuActions.FileItemsCompareAllowed, "openOfficeCompare" }, { FSContextMenuActions.FileItemsCompareAllowed, "openOfficeVersionCompare" },
+            { FSContextMenuActions.FileTaggedItems, "openPDF" }, { FSContextMenuActions.FileTaggedItems, "openMergedPDF" },
+        };
+
+        /// <summary>
+        /// Adds the context menu's state names to the allowed actions of a view: those joined to an allowed
+        /// action, and the selection's kinds (files, folders, a connection, the folder itself).
+        /// </summary>
+        internal static void AddMenuStates(IFileSystemView view, ViewActions actions)
+        {
+            var a = actions.DefaultActions;
+            for (int i = 0; i < s_menuStates.GetLength(0); i++)
+                if (a.Contains(s_menuStates[i, 1]))
+                    a.Add(s_menuStates[i, 0]);
+
+            if (!view.GetSelectedItem(null, true, out var folder, out var items))
+                return;
+            items = items ?? new List<BaseItem>();
+            bool anyFolder = items.Any(i => i is FolderItem || i is FolderLinkItem);
+            if (anyFolder)
+                a.Add(FSContextMenuActions.FolderItems);
+            else if (items.Count > 0)
+            {
+                a.Add(FSContextMenuActions.NotFolderItems);
+                if (items.All(i => i is IActionItem))
+                    a.Add(FSContextMenuActions.FileItems);
+            }
+            // One connection (server, cloud, archive): its open, reconnect and disconnect entries.
+            if (items.Count == 1 && items[0] is ServerItem)
+            {
+                a.Add("SelectedItem");
+                a.Add("SelectedConnection");
+            }
+            // The folder shown (no root of all connections): its journal, new entries; with nothing selected
+            // in it also adding files, scans and connections.
+            if (folder?.Connection != null)
+            {
+                a.Add("SelectedParent");
+                if (items.Count == 0)
+                    a.Add("SelectedParentCurrent");
+            }
         }
         #endregion // AllowedActionFlags
 

@@ -113,8 +113,8 @@ namespace TorroNix.FileView.Models
 
         public void RenameSelectedElement(BaseItem item) => m_parent.RenameSelectedElement(item);
 
-        /// <summary>Search results are not folders: actions on folder contents are not offered.</summary>
-        public void UpdateAllowedActions(ViewActions actions, AllowedActionFlags flags) => m_parent.UpdateAllowedActions(actions, flags);
+        /// <summary>The context menu's states from the selected results (not from the file tab's selection).</summary>
+        public void UpdateAllowedActions(ViewActions actions, AllowedActionFlags flags) => FileSystemViewModel.AddMenuStates(this, actions);
 
         private UIStateHelper StateHelper => Connection?.ServerUserId == null ? null : UIStateHelper.GetState(Connection.ServerUserId);
 
