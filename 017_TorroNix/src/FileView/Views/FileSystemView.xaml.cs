@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using MelnoTec.Common;
+using MelnoTec.DMS.ClientPlugin.API;
 using TorroNix.FileView.Models;
 using TorroNix.Models;
 using TorroNix.SystemItems;
@@ -16,13 +19,21 @@ namespace TorroNix.FileView.Views
     /// <summary>
     /// The folder tree, the content list of the selected folder (or the folder's own view) and the
     /// preview (DataContext: a FileSystemViewModel). The list's selection is the model's SelectedFiles;
-    /// its columns follow the content list model's columns.
+    /// its columns follow the content list model's columns. The list has the file view's context menu,
+    /// keys, dragging out and dropping in, as the search tab has.
     /// </summary>
-    internal partial class FileSystemView : UserControl
+    internal partial class FileSystemView : UserControl, IFileSystemDragDropView
     {
         private FileSystemViewModel m_model;
         private FileViewModel m_fileView;
         private bool m_syncingSelection;
+        private readonly FileViewMenuActions m_menuActions = new FileViewMenuActions();
+        private FileSystemViewHelper m_helper;
+        private Point m_startPoint;
+        private List<BaseItem> m_dragItems;
+        private bool m_dragOut;
+        private DndState? m_dropState;
+        private DnDStatus m_dndStatus;
 
         public FileSystemView()
         {
@@ -40,6 +51,8 @@ namespace TorroNix.FileView.Views
                 m_model.SelectedFiles.CollectionChanged -= SelectedFiles_CollectionChanged;
             }
             m_model = model;
+            m_menuActions.FileSystemView = m_model;
+            m_helper = m_model != null ? new FileSystemViewHelper(m_model) : null;
             if (m_model != null)
             {
                 PropertyChangedEventManager.AddHandler(m_model, Model_PropertyChanged, string.Empty);
@@ -194,6 +207,172 @@ namespace TorroNix.FileView.Views
             if (m_model.Window.HostDialog(dlg) == true && value.NewValue != item.Name)
                 item.SetName(m_model.Window, value.NewValue);
         }
+
+        /// <summary>The context menu of the selection (or of the folder, on the free area).</summary>
+        private void FileList_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (m_helper == null)
+                return;
+            try
+            {
+                if (m_menuActions.UpdateMenuActions(m_helper.AllowedActions(fileList, AllowedActionFlags.None)))
+                    m_menuActions.PopupMenu.ShowPopup(fileList);
+                e.Handled = true;
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteException(ex);
+            }
+        }
+
+        /// <summary>F9 properties, Ctrl+C copy, Ctrl+X cut, Del delete (as the search tab's keys).</summary>
+        private void FileList_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (m_helper == null || e.OriginalSource is TextBox)
+                return;
+            List<BaseItem> selectedItems;
+            if (e.Key == Key.F9 && FileSystemActions.GetSelectedItems(m_model, sender, out selectedItems))
+            {
+                if (selectedItems.Count == 0)
+                    return;
+                FileSystemActions.ActionShowProperties(m_model.Window, selectedItems.ToArray(), m_model);
+                e.Handled = true;
+            }
+            if ((e.Key == Key.C || e.Key == Key.X) && Keyboard.Modifiers == ModifierKeys.Control)
+            {
+                bool cut = e.Key == Key.X;
+                Dispatcher.InvokeAsync(() => m_helper?.ActionCopyData(sender, cut, null, null));
+                e.Handled = true;
+            }
+            if (e.Key == Key.Delete && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                if (m_helper.AllowedActions(this, AllowedActionFlags.None).DefaultActions.Contains(Constants.ToolbarDelete) && FileSystemActions.GetSelectedItems(m_model, sender, out selectedItems))
+                    FileSystemActions.ActionDelete(m_model.Window, selectedItems);
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>A press on a selected row takes the selection for dragging.</summary>
+        private void FileList_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            m_startPoint = e.GetPosition(null);
+            var row = ItemsControl.ContainerFromElement(fileList, e.OriginalSource as DependencyObject) as ListViewItem;
+            m_dragItems = row != null && row.IsSelected ? fileList.SelectedItems.OfType<BaseItem>().ToList() : null;
+        }
+
+        /// <summary>Drags the taken items out as files (FileSystemDragDrop, as the search tab and the plug-ins do).</summary>
+        private void FileList_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton != MouseButtonState.Pressed || !(m_dragItems?.Any() ?? false) || m_model == null)
+                return;
+            var position = e.GetPosition(null);
+            if (Math.Abs(position.X - m_startPoint.X) <= SystemParameters.MinimumHorizontalDragDistance &&
+                Math.Abs(position.Y - m_startPoint.Y) <= SystemParameters.MinimumVerticalDragDistance)
+                return;
+            var items = m_dragItems;
+            m_dragItems = null;
+            e.Handled = true;
+            // The drag runs until it is dropped; meanwhile the list takes no drop of its own items.
+            m_dragOut = true;
+            try
+            {
+                FileSystemDragDrop.StartDrag(this, m_model.SelectedFolder, items,
+                    () => { Helper.DnDActive = true; m_model?.Progress?.SetJobRunning(true); },
+                    () => { Helper.DnDActive = false; m_model?.Progress?.SetJobRunning(false); }, false, null);
+            }
+            finally
+            {
+                m_dragOut = false;
+            }
+        }
+
+        /// <summary>A drop goes into the folder shown, if it may be pasted there (FileSystemViewHelper.CanPasteData).</summary>
+        private void FileList_DragEnter(object sender, DragEventArgs e)
+        {
+            Helper.DnDActive = true;
+            m_dropState = !m_dragOut && m_helper?.CanPasteData(fileList, e.Data, false) == true ? GetDropState(e.Data) : (DndState?)null;
+            FileList_DragOver(sender, e);
+        }
+
+        private void FileList_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effects = m_dropState != null ? DragDropEffects.Copy : DragDropEffects.None;
+            ShowDndStatus(m_dropState, e.GetPosition(this));
+            e.Handled = true;
+        }
+
+        /// <summary>Leaving one of the list's rows for another is no leaving of the list.</summary>
+        private void FileList_DragLeave(object sender, DragEventArgs e)
+        {
+            var p = e.GetPosition(fileList);
+            if (p.X >= 0 && p.Y >= 0 && p.X < fileList.ActualWidth && p.Y < fileList.ActualHeight)
+                return;
+            Helper.DnDActive = false;
+            ShowDndStatus(null, default);
+        }
+
+        private void FileList_Drop(object sender, DragEventArgs e)
+        {
+            Helper.DnDActive = false;
+            ShowDndStatus(null, default);
+            e.Handled = true;
+            try
+            {
+                if (!m_dragOut && m_helper?.CanPasteData(fileList, e.Data, true) == true)
+                    m_helper.PasteData(fileList, e.Data);
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteException(ex);
+                Message.ErrorBox(m_model?.Window, ex.Unwrap().Message);
+            }
+        }
+
+        /// <summary>Files and folders dropped from the disk are added (one or more of each); other data counts as files.</summary>
+        private static DndState GetDropState(IDataObject data)
+        {
+            var paths = data.GetDataPresent(DataFormats.FileDrop) ? data.GetData(DataFormats.FileDrop) as string[] : null;
+            if (paths == null)
+                return DndState.Add | DndState.Files;
+            int folders = paths.Count(Directory.Exists);
+            int files = paths.Length - folders;
+            return DndState.Add
+                | (files == 1 ? DndState.File : files > 1 ? DndState.Files : 0)
+                | (folders == 1 ? DndState.Folder : folders > 1 ? DndState.Folders : 0);
+        }
+
+        /// <summary>The drop's status window beside the mouse; null closes it.</summary>
+        private void ShowDndStatus(DndState? state, Point position)
+        {
+            if (state == null)
+            {
+                m_dndStatus?.Close();
+                m_dndStatus = null;
+                return;
+            }
+            if (m_dndStatus == null)
+            {
+                m_dndStatus = new DnDStatus
+                {
+                    WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize, ShowInTaskbar = false, ShowActivated = false,
+                    Topmost = true, SizeToContent = SizeToContent.WidthAndHeight, IsHitTestVisible = false,
+                };
+                m_dndStatus.Show();
+            }
+            m_dndStatus.State = state.Value;
+            var screen = PointToScreen(position);
+            screen = PresentationSource.FromVisual(this)?.CompositionTarget?.TransformFromDevice.Transform(screen) ?? screen;
+            m_dndStatus.Left = screen.X + 16;
+            m_dndStatus.Top = screen.Y + 16;
+        }
+
+        IParentWindow IFileSystemDragDropView.Window => m_model?.Window;
+
+        void IFileSystemDragDropView.ClearSelection() => fileList.SelectedItems.Clear();
+
+        void IFileSystemDragDropView.Focus() => fileList.Focus();
+
+        void IFileSystemDragDropView.SelectItem(BaseItem item) => fileList.SelectedItems.Add(item);
 
         private void View_Loaded(object sender, RoutedEventArgs e)
         {
