@@ -201,7 +201,7 @@ namespace TorroNix.SystemItems
 
         protected virtual string GetBaseIcon()
         {
-            return "/TorroNix;component/images/logo_app_melvevo.svg";
+            return "/MelnoTecMDV;component/images/logo_app_melvevo.svg";
         }
 
         /// <summary>

@@ -78,12 +78,12 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
             if (m_server.Connection.IsCloudConnection)
             {
                 SetCloudInformation();
-                ImageName = "/DMSManager;component/Resources/16x16/Cloud16.png";
+                ImageName = "/MelnoTecMDV;component/Resources/16x16/Cloud16.png";
             }
             else
             {
                 SetServerInformation();
-                ImageName = "/DMSManager;component/Images/Images16/DOS72.png";
+                ImageName = "/MelnoTecMDV;component/Images/Images16/DOS72.png";
             }
             FillServerInformation();
         }
