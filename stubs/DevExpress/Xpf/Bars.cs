@@ -271,6 +271,8 @@ namespace DevExpress.Xpf.Controls
 {
     public class Wizard : ItemsControl
     {
+        public static readonly DependencyProperty CurrentPageProperty = DependencyProperty.Register("CurrentPage", typeof(WizardPage), typeof(Wizard));
+        public WizardPage CurrentPage { get => (WizardPage)GetValue(CurrentPageProperty); set => SetValue(CurrentPageProperty, value); }
         public event CancelEventHandler Next;
         public event CancelEventHandler Finish;
         public event CancelEventHandler Back;

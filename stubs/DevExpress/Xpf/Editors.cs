@@ -505,6 +505,8 @@ namespace DevExpress.Xpf.Editors.DateNavigator
 {
     public class DateNavigator : Control
     {
+        public static readonly DependencyProperty FocusedDateProperty = DependencyProperty.Register("FocusedDate", typeof(DateTime), typeof(DateNavigator));
+        public DateTime FocusedDate { get => (DateTime)GetValue(FocusedDateProperty); set => SetValue(FocusedDateProperty, value); }
     }
 }
 

@@ -339,7 +339,7 @@ namespace DevExpress.Xpf.Charts
 {
     public enum DateTimeMeasureUnit { Millisecond, Second, Minute, Hour, Day, Week, Month, Quarter, Year, Unknwon }
 
-    public class ChartControl : Control
+    public partial class ChartControl : Control
     {
         public void ExportToImage(string filePath, DevExpress.XtraPrinting.ImageExportOptions options) { }
         public void ExportToPdf(string filePath) { }
