@@ -27,6 +27,9 @@ internal sealed class CommandLine
             if (match.Success)
             {
                 current = match.Groups[1].Value;
+                // /C is the short form of /CONFIG.
+                if (string.Equals(current, CkPar.CONFIG_SHORT, StringComparison.OrdinalIgnoreCase))
+                    current = CkPar.CONFIG;
                 parameters[current] = null;
             }
             else if (current != null && parameters[current] == null)

@@ -1,7 +1,6 @@
 /// <summary>
 /// Setting names of a job's DMS section (user name and password as 019's ConsoleLoginHandler reads
-/// them), of the plug-in settings handed to the DMS login, and the
-/// variable that holds an imported file's path.
+/// them) and of the plug-in settings handed to the DMS login.
 /// </summary>
 internal static class ConfigProps
 {
@@ -16,10 +15,10 @@ internal static class ConfigProps
     public const string PluginConfigKey = "Key";
     public const string PluginConfigKey_C4A_ERP = "C4A.ERP";
     public const string PluginConfigDefaultValue_ERP = "1";
-    public const string PluginConfigKey_C4A_BAF = "C4A.BAF";
-    public const string PluginConfigKey_C4A_RestApiToken = "C4A.RestApiToken";
-
-    public const string File_FileName = "File.FileName";
+    // The session id and token as the server hands them to the ERP and BAF plug-ins (026's and
+    // 016's ConnectionAddon read the same names).
+    public const string PluginConfigKey_SessionId = "session_id";
+    public const string PluginConfigKey_BearerToken = "bearer_token";
 
     public static class PAC
     {

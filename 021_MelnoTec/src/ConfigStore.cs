@@ -1,17 +1,17 @@
 /// <summary>
-/// The workflow caption: the name, an expression over a mail's variables, under which a received
-/// mail is stored.
+/// The workflow caption of a mail job's processor: the name, an expression over a mail's
+/// variables, under which a received mail is stored (the job's setting WorkflowCaption).
 /// </summary>
-internal static class ConfigStore
+internal sealed class ConfigStore
 {
-    private static string workflowCaption;
+    private string workflowCaption;
 
-    public static string GetWorkflowCaption()
+    public string GetWorkflowCaption()
     {
         return workflowCaption;
     }
 
-    public static void SetWorkflowCaption(string value)
+    public void SetWorkflowCaption(string value)
     {
         workflowCaption = value;
     }

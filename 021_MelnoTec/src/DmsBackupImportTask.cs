@@ -32,7 +32,7 @@ internal sealed class DmsBackupImportTask : DmsFileListingSource
         var results = new List<IImportResult>();
         foreach (ImportContext item in entries.OfType<ImportContext>())
         {
-            string file = item.GetVariables()[ConfigProps.File_FileName].ToString();
+            string file = item.FileName();
             var record = new ExecutionRecord();
             record.SetOwner(item.GetFile());
             try
@@ -44,7 +44,7 @@ internal sealed class DmsBackupImportTask : DmsFileListingSource
                 else
                 {
                     record.SetRetryCount(3);
-                    record.SetSubject(String.Format(Resources.fileImportError, file, string.Empty));
+                    record.SetSubject(String.Format(Resources.fileImportError, file, Resources.fileImportErrorLogged));
                     record.SetMailbox(ResultStatus.Critical);
                 }
             }

@@ -69,8 +69,10 @@ internal sealed class DmsFileUploader
             if (this.settings.IsReadOnly())
             {
                 // Subfolders are appended in array order, one level per element, and only for
-                // read-only settings.
-                string[] subFolders = vars["ImportedSubfolders"] as string[];
+                // read-only settings. PacImporter reads the list under the same name; the file
+                // source writes its own under a hidden name, so without it there are none.
+                vars.TryGetValue("ImportedSubfolders", out object subFolderList);
+                string[] subFolders = subFolderList as string[];
                 if (subFolders != null)
                 {
                     foreach (string subFolder in subFolders)
@@ -496,8 +498,8 @@ internal sealed class DmsFileUploader
 
         try
         {
-            // The next version is built from the file's MaxVersion, and it is rejected if the
-            // configured increment would produce an invalid displayed version.
+            // The next version is the file's MaxVersion stepped by the configured increment
+            // (IsInvalid steps it); it is rejected if the step gives no new displayed version.
             if (version == CKVersion.Zero)
             {
                 // Get next version

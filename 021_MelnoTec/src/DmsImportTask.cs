@@ -129,6 +129,11 @@ abstract class DmsImportTask : DmsFileListingSource
             jobId = Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetDmsConnection().DMSXImport(StringTable.Get(-1086262872), stream, StringTable.Get(-1086262955));
         }
 
+        // No background job (-1): there are no notifications and no results to wait for; the
+        // files get the caller's record for entries without a server result.
+        if (jobId == -1)
+            return;
+
         bool running = true;
         while (running)
         {

@@ -144,8 +144,8 @@ internal sealed class DmsSessionManager : Singleton<DmsSessionManager>
     }
 
     /// <summary>
-    /// Returns the cached ERP connection once created; null when the login fails or the BAF GUID or
-    /// REST token is missing from the DMS plugin settings.
+    /// Returns the cached ERP connection once created; null when the login fails or the session id or
+    /// token is missing from the DMS plugin settings.
     /// </summary>
     internal ERPConnection GetErpConnection(IConfig config, string Server, string Database)
     {
@@ -157,8 +157,8 @@ internal sealed class DmsSessionManager : Singleton<DmsSessionManager>
             return this.erpConnection;
         }
 
-        // The session id is taken from the BAF plugin key, the same value GetBafConnection uses.
-        var erpGUID = GetDmsConnection().PluginConfig?.FirstOrDefault(on => on.Key == ConfigProps.PluginConfigKey_C4A_BAF)?.Value;
+        // The session id is the same value GetBafConnection uses.
+        var erpGUID = GetDmsConnection().PluginConfig?.FirstOrDefault(on => on.Key == ConfigProps.PluginConfigKey_SessionId)?.Value;
         if (string.IsNullOrEmpty(erpGUID))
             return null;
 
@@ -167,7 +167,7 @@ internal sealed class DmsSessionManager : Singleton<DmsSessionManager>
 
         ERPConnection.InitializeAPI("WeldaVik");
 
-        var erpRestToken = GetDmsConnection().PluginConfig?.FirstOrDefault(on => on.Key == ConfigProps.PluginConfigKey_C4A_RestApiToken)?.Value;
+        var erpRestToken = GetDmsConnection().PluginConfig?.FirstOrDefault(on => on.Key == ConfigProps.PluginConfigKey_BearerToken)?.Value;
         if (string.IsNullOrEmpty(erpRestToken))
             return null;
 
@@ -206,13 +206,13 @@ internal sealed class DmsSessionManager : Singleton<DmsSessionManager>
             return this.bafConnection;
         }
 
-        var bafGUID = GetDmsConnection().PluginConfig?.FirstOrDefault(it => it.Key == ConfigProps.PluginConfigKey_C4A_BAF)?.Value;
+        var bafGUID = GetDmsConnection().PluginConfig?.FirstOrDefault(it => it.Key == ConfigProps.PluginConfigKey_SessionId)?.Value;
         if (string.IsNullOrEmpty(bafGUID))
             return null;
 
         // Die DMS-Adresse verwenden
         string DmsURL = ((ServerConnection)GetDmsConnection()).ConnectionUri;
-        string bafUser = GetDmsConnection().PluginConfig?.FirstOrDefault(it => it.Key == ConfigProps.PluginConfigKey_C4A_RestApiToken)?.Value;
+        string bafUser = GetDmsConnection().PluginConfig?.FirstOrDefault(it => it.Key == ConfigProps.PluginConfigKey_BearerToken)?.Value;
         if (string.IsNullOrEmpty(bafUser))
             return null;
 

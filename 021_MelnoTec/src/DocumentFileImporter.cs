@@ -88,6 +88,7 @@ sealed class DocumentFileImporter : MappedImportBase
 
                 var tmp = new ImportContext();
                 tmp.SetSource(fsInfo.GetFile());
+                tmp.SetFileName(fsInfo.FileName());
                 tmp.SetParts(new List<TextSanitizer>());
                 tmp.SetVariables(new EvaluationVars());
 

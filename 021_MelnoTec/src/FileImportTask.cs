@@ -29,7 +29,7 @@ internal sealed class FileImportTask : DmsImportTask
         foreach (ImportContext cji in pjis.OfType<ImportContext>())
         {
             // Dateidaten auslesen
-            string strFile = ((Dictionary<string, object>)cji.GetVariables())[ConfigProps.File_FileName].ToString();
+            string strFile = cji.FileName();
             try
             {
                 var fileInfo = new FileInfo(strFile);

@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using MelnoTec.Common.Expression;
 
 /// <summary>
-/// One file to import into the DMS: its handle, its variables (the line data) and the metadata
-/// fields to set on it.
+/// One file to import into the DMS: its handle, its path (set by the job's Classify), its
+/// variables (the line data) and the metadata fields to set on it.
 /// </summary>
 internal sealed class ImportContext : IEvaluableRow, EntryBase, IFileEntry
 {
     private FileHandle file;
+    private string fileName;
     private EvaluationVars variables;
     private IList<TextSanitizer> fields;
 
@@ -19,6 +20,16 @@ internal sealed class ImportContext : IEvaluableRow, EntryBase, IFileEntry
     public void SetSource(FileHandle value)
     {
         file = value;
+    }
+
+    public string FileName()
+    {
+        return fileName;
+    }
+
+    public void SetFileName(string value)
+    {
+        fileName = value;
     }
 
     public EvaluationVars GetVariables()

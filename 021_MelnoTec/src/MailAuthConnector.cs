@@ -91,8 +91,9 @@ internal sealed class MailAuthConnector : MailProtocolBase
         this.config = config;
         this.flags = flags;
 
-        // If the host setting is not set, the Office 365 SMTP host is the default.
-        this.host = config.GetStringSettingNonEmpty(SmtpSettings.KnownServer, "smtp.office365.com");
+        // If the host setting is not set, the Office 365 host of the account's protocol is the
+        // default.
+        this.host = config.GetStringSettingNonEmpty(SmtpSettings.KnownServer, SmtpSettings.DefaultServer(flags));
         if (string.IsNullOrEmpty(this.host))
         {
             throw new Exception(tr._("Es wurde kein Name oder IP-Adresse des Servers für den E-Mailversand in den Einstellungen hinterlegt!"));
@@ -240,9 +241,9 @@ internal sealed class MailAuthConnector : MailProtocolBase
         }
         else
         {
-            // The mail-send scope is always first for the public-client flows. Configured scopes
-            // are added to it rather than replacing it.
-            scopes.Add(SmtpSettings.DefaultScopes.mail_send);
+            // The protocol's scope (mailbox access for IMAP/POP3) is always first for the
+            // public-client flows. Configured scopes are added to it rather than replacing it.
+            scopes.Add(SmtpSettings.DefaultScopes.For(flags));
             var appScope = config.GetStringSetting(SmtpSettings.KnownDefaultScope);
             if (!string.IsNullOrEmpty(appScope))
             {

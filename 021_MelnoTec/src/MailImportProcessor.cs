@@ -10,6 +10,8 @@ using System.Linq;
 internal sealed class MailImportProcessor : DmsImportTask
 {
     ThreadDispatcher tdReceiver = new ThreadDispatcher();
+    // This processor's settings (each job has its own caption).
+    readonly ConfigStore ConfigStore = new ConfigStore();
     internal MailImportProcessor(ConnectionTokens tokens)
         : base(tokens)
     {
@@ -25,8 +27,9 @@ internal sealed class MailImportProcessor : DmsImportTask
         if (!base.Configure(config, vars))
             return false;
 
-        // A default caption is set so that the expression evaluated per mail always has a
-        // template.
+        // The job's caption; a default is set so that the expression evaluated per mail always
+        // has a template.
+        ConfigStore.SetWorkflowCaption(config.GetStringSetting(CkCfg.WORKFLOWCAPTION, string.Empty));
         if (string.IsNullOrEmpty(ConfigStore.GetWorkflowCaption()))
             ConfigStore.SetWorkflowCaption(Strings.Receiver_DefaultWorkflowName);
 

@@ -115,6 +115,7 @@ internal sealed class MimeImportHandler : CredentialImportBase
                         mailVars = MailMessageVars.BuildEvaluationVars(message);
                         var context = new ImportContext();
                         context.SetSource(attachment.GetFile());
+                        context.SetFileName(attachment.FileName());
                         context.SetParts(new List<TextSanitizer>());
                         context.SetVariables(new EvaluationVars());
                         entry = BuildRequest(attachment, context, mailVars);

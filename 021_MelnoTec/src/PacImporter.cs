@@ -161,8 +161,9 @@ internal sealed class PacImporter : IDisposable
                 erpFolderPath = ExpressionProcessing.Process(_config.Database(), evaluationVars);
                 if (_config.SkipErrors())
                 {
-                    // Add subfolder path entries
-                    var folderArguments = evaluationVars["_arguments"] as string[];
+                    // Add subfolder path entries (the name DmsFileUploader reads too)
+                    evaluationVars.TryGetValue("ImportedSubfolders", out object subFolderList);
+                    var folderArguments = subFolderList as string[];
                     if (folderArguments != null)
                     {
                         foreach (var subDir in folderArguments)
@@ -485,7 +486,7 @@ internal sealed class PacImporter : IDisposable
         if (entries.Any(fsentry => fsentry.Name.ToLower() == filename.ToLower()))
         {
             string conflictType = _config.Culture();
-            if (conflictType == "renameIcon")
+            if (conflictType == "renameicon")
             {
                 newFilename = FileNaming.NextFreeName(filename, entries.Select(fse => fse.Name).ToArray());
             }

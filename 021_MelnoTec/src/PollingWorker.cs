@@ -128,12 +128,13 @@ abstract class PollingWorker : WorkerBase
     }
 
     /// <summary>
-    /// Only sets the abort flag; the thread ends after its current wait and cycle check.
+    /// Sets the abort flag and ends the current wait; the thread ends after its cycle check.
     /// </summary>
     public override void Commit()
     {
         // trigger abort
         DoAbort = true;
+        manualResetEvent.Set();
     }
 
     /// <summary>

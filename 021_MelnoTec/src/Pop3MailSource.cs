@@ -107,10 +107,12 @@ sealed class Pop3MailSource : MailJob
     }
 
     /// <summary>
-    /// Only Delete mode touches the server. Every path returns 0, whatever the entry results are.
+    /// Only Delete mode touches the server. Returns the highest non-zero Result among failed
+    /// entries in Delete mode (as ImapMailSource does), otherwise 0.
     /// </summary>
     internal override int CountMatching(IEnumerable<IImportResult> entries)
     {
+        int maxResult = 0;
         // Was im letzten Lauf als erledigt gesetzt wurde, wird nun auch serverseitig gelöscht
 
         if (step.GetMode() == ProcessingMode.Delete)
@@ -125,6 +127,7 @@ sealed class Pop3MailSource : MailJob
             {
                 foreach (var item in errs)
                 {
+                    maxResult = Math.Max(maxResult, item.StatusCode());
                     if (!string.IsNullOrEmpty(item.Text()))
                     {
                         if (item.Error() != null)
@@ -214,7 +217,7 @@ sealed class Pop3MailSource : MailJob
             }
         }
 
-        return 0;
+        return maxResult;
     }
 
     internal override void Prepare()

@@ -121,8 +121,7 @@ internal sealed class Program
     private static int DefaultProgramStart()
     {
         string configpath = string.Empty;
-        // The short form is accepted here, but ValidateConfigPath only reads CONFIG, so a
-        // short-only call yields an empty path and nothing is written to the registry.
+        // The short form is the same switch (CommandLine files /C under CONFIG).
         if (Singleton<CommandLine, CommandLine>.Instance.ParamSpecified(CkPar.CONFIG) || Singleton<CommandLine, CommandLine>.Instance.ParamSpecified(CkPar.CONFIG_SHORT))
         {
             try
@@ -173,10 +172,10 @@ internal sealed class Program
         }
         try
         {
-            // SetValue with a key name that lacks a root hive prefix throws; the catch below logs
-            // it and the program still returns 0.
+            // The service's own key, where the service control manager reads its command line; a
+            // failure is logged and the program still returns 0.
             Microsoft.Win32.Registry.SetValue(
-                "Software\\Microsoft\\Windows NT\\CurrentVersion\\Services\\" + serviceName,
+                "HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Services\\" + serviceName,
                 "ImagePath",
                 runString
             );

@@ -102,7 +102,7 @@ internal class XmlImportTask : ResXImportHandlerBase
 
         var xmlImportEntityCollection = this.GetXmlExtractor()
            .GetXmlImportEntities(f.FileName(), false, ERPViewAction,
-            out IEnumerable<ReferencedFileData> referencedFiles, disableMultiProcessCheck)
+            out IEnumerable<ReferencedFileData> referencedFiles)
            .Values.ToArray();
 
         // References are merged into the group map before the read-error check, so files that

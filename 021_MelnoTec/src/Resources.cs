@@ -31,5 +31,7 @@ internal static class Resources
 
     internal static string fileImportError { get { return manager.GetString("fileImportError"); } }
 
+    internal static string fileImportErrorLogged { get { return manager.GetString("fileImportErrorLogged"); } }
+
     internal static string fileImportError2 { get { return manager.GetString("fileImportError2"); } }
 }

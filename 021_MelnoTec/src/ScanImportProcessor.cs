@@ -53,6 +53,20 @@ sealed class ScanImportProcessor : IImportProcessor
                     task.Task.Wait();
                 }
 
+                // Parts of the scan that the server reports failed or invalid make the file a
+                // failed import (retry count 3), as DmsImportTask records a refused file.
+                var refused = (task.Task.Result?.Failed ?? new List<ScanImportElementResult>()).Concat(task.Task.Result?.Invalid ?? new List<ScanImportElementResult>()).ToArray();
+                if (refused.Length > 0)
+                {
+                    var failed = new ExecutionRecord();
+                    failed.SetOwner(item.GetFile());
+                    failed.SetRetryCount(3);
+                    failed.SetSubject(string.Join("; ", refused.Select(r => string.IsNullOrEmpty(r.Detail) ? r.Name : r.Name + ": " + r.Detail)));
+                    failed.SetMailbox(ResultStatus.Error);
+                    items.Add(failed);
+                    continue;
+                }
+
                 var success = new ExecutionRecord();
                 success.SetOwner(item.GetFile());
                 success.SetRetryCount(0);

@@ -1,13 +1,15 @@
 using MelnoTec.Common;
 
 /// <summary>
-/// Tells whether stepping a version by the DMS's version increment leaves the version as it is
-/// shown unchanged (the increment lies only in fields that are not displayed).
+/// Steps a version by the DMS's version increment, in place, as the client does for a new version
+/// (CKVersion.Increment over the displayed fields). Invalid when a field would pass its maximum or
+/// the version as it is shown stays unchanged (the increment lies only in fields not displayed).
 /// </summary>
 internal static class VersionIncrementCheck
 {
     public static bool IsInvalid(CKVersion version, CKVersion increment, int displayedFields)
     {
-        return (version + increment).ToString(1, displayedFields) == version.ToString(1, displayedFields);
+        string shown = version.ToString(1, displayedFields);
+        return version.Increment(increment, displayedFields) || version.ToString(1, displayedFields) == shown;
     }
 }

@@ -36,8 +36,8 @@ namespace DmsServer
         public List<string> Permissions { get; } = new List<string> { "change_password", "field_mgr", "drop_locks" };
 
         /// <summary>
-        /// Settings of the server's plug-ins, handed to every session at login - e.g. "C4A.BAF" and
-        /// "C4A.RestApiToken", the session id and token under which the ERP and BAF services at this
+        /// Settings of the server's plug-ins, handed to every session at login - e.g. "session_id" and
+        /// "bearer_token", the session id and token under which the ERP and BAF services at this
         /// address (Server.HandOn) know the client.
         /// </summary>
         public List<PluginSetting> PluginConfiguration { get; } = new List<PluginSetting>();

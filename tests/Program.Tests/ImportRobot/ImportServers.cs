@@ -20,8 +20,8 @@ namespace Program.Tests.ImportRobot
         {
             var store = new DmsServer.Store();
             store.AddUser("importer", "importer-pw");
-            store.PluginConfiguration.Add(new DmsServer.PluginSetting { PlugIn = "C4A", Key = "C4A.BAF", Value = Erp.SessionId });
-            store.PluginConfiguration.Add(new DmsServer.PluginSetting { PlugIn = "C4A", Key = "C4A.RestApiToken", Value = Erp.Token });
+            store.PluginConfiguration.Add(new DmsServer.PluginSetting { PlugIn = "C4A", Key = "session_id", Value = Erp.SessionId });
+            store.PluginConfiguration.Add(new DmsServer.PluginSetting { PlugIn = "C4A", Key = "bearer_token", Value = Erp.Token });
             Baf.AddSession(Erp.SessionId, Erp.Token, "importer");
             Dms = new DmsServer.Server(store);
             Dms.HandOn["sme"] = new ErpServer.Server(Erp).Serve;

@@ -15,7 +15,8 @@ namespace Program.Tests.ImportRobot
     /// <summary>
     /// An .eml file as the mail jobs take it past their hidden-string settings: read as a MIME
     /// message, its variables built, and the message stored as a document of an import package by
-    /// MailImportProcessor (which DmsImportTask.ProcessEntries hands its package builder).
+    /// MailImportProcessor (which DmsImportTask.ProcessEntries hands its package builder) - two
+    /// mails of one run into one folder, each under its own evaluated caption.
     /// </summary>
     [Collection("DmsSession")]
     public class MailDocumentTests : IDisposable
@@ -37,7 +38,7 @@ namespace Program.Tests.ImportRobot
         const string Eml = "From: Anna Berg <anna@example.org>\r\nTo: Import <import@example.org>\r\nSubject: Rechnung 4711\r\nDate: Tue, 5 Mar 2024 10:00:00 +0100\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b\"\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nAnbei die Rechnung.\r\n--b\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=\"r4711.pdf\"\r\nContent-Transfer-Encoding: base64\r\n\r\nJVBERi0xLjQK\r\n--b--\r\n";
 
         [Fact]
-        public void EmlFileBecomesMailDocument()
+        public void EmlFilesBecomeMailDocumentsOfOneFolder()
         {
             string eml = Path.Combine(dir, "in.eml");
             File.WriteAllText(eml, Eml);
@@ -51,21 +52,28 @@ namespace Program.Tests.ImportRobot
 
             Jobs.LoginToNewArchive(dir);
 
-            var item = new MailMessageItem();
-            item.SetSource(new Jobs.TestFile());
-            item.SetParts(new List<TextSanitizer>());
-            item.SetVariables(vars);
-            item.SetMessage(message);
+            MimeMessage second = MimeMessage.Load(new MemoryStream(Encoding.ASCII.GetBytes(Eml.Replace("Rechnung 4711", "Mahnung 4711"))));
+            var items = new[] { message, second }.Select(m =>
+            {
+                var item = new MailMessageItem();
+                item.SetSource(new Jobs.TestFile());
+                item.SetParts(new List<TextSanitizer>());
+                item.SetVariables(MailMessageVars.BuildEvaluationVars(m));
+                item.SetMessage(m);
+                return item;
+            }).ToArray();
 
             var settings = new ImportSettings();
             settings.SetDatabase("Post");
             var runner = new PacImporter(settings);
             runner.CreatePac();
-            ConfigStore.SetWorkflowCaption(Strings.Receiver_DefaultWorkflowName);
             var processor = new MailImportProcessor(null);
+            // As Configure sets it for a job without a WorkflowCaption setting (Configure's base reads hidden strings).
+            var captions = (ConfigStore)typeof(MailImportProcessor).GetField("ConfigStore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(processor);
+            captions.SetWorkflowCaption(Strings.Receiver_DefaultWorkflowName);
             typeof(DmsImportTask).GetField("runner", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(processor, runner);
             var results = new List<IImportResult>();
-            typeof(MailImportProcessor).GetMethod("CollectEntries", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(processor, new object[] { results, new EntryBase[] { item } });
+            typeof(MailImportProcessor).GetMethod("CollectEntries", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(processor, new object[] { results, items });
             Assert.Empty(results.Select(r => r.Text()));
 
             string package = Path.Combine(dir, "import.pac");
@@ -74,10 +82,16 @@ namespace Program.Tests.ImportRobot
             {
                 var data = pac.GetEntries(Resources.DMSRootFolderId, PacFSEntryType.Folder).Single(e => e.Name == "data");
                 var folder = pac.GetEntries(data.Id, PacFSEntryType.Folder).Single(e => e.Name == "Post");
-                var stored = pac.GetEntries(folder.Id, PacFSEntryType.File).Single();
-                var stream = new MemoryStream();
-                pac.ExtractToStream(progress, stored.Id, null, stream, out byte[] hash);
-                Assert.Equal("Rechnung 4711", MimeMessage.Load(new MemoryStream(stream.ToArray())).Subject);
+                var stored = pac.GetEntries(folder.Id, PacFSEntryType.File).ToArray();
+                Assert.Equal(2, stored.Length);
+                Assert.All(stored, e => Assert.StartsWith("Mail 2024-03-05 ", e.Name));
+                var subjects = stored.Select(e =>
+                {
+                    var stream = new MemoryStream();
+                    pac.ExtractToStream(progress, e.Id, null, stream, out byte[] hash);
+                    return MimeMessage.Load(new MemoryStream(stream.ToArray())).Subject;
+                });
+                Assert.Equal(new[] { "Mahnung 4711", "Rechnung 4711" }, subjects.OrderBy(s => s));
             }
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -29,7 +30,7 @@ namespace Program.Tests.ImportRobot
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 Assert.Equal(4, process.ExitCode);
-                Assert.Contains(Strings.Logging_Initialization_Failed.Replace("{0}", string.Empty), output);
+                Assert.Contains(Strings.Logging_Initialization_Failed + Environment.NewLine, output);
                 Assert.Contains("XmlConfig.LoadXml", output);
             }
         }

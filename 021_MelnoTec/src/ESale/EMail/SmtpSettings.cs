@@ -25,6 +25,14 @@ namespace ESale.EMail
         /// </summary>
         public const string RedirectUri = "https://login.microsoftonline.com/common/oauth2/nativeclient";
 
+        /// <summary>
+        /// The default host: the mailbox host for IMAP and POP3, the sending host otherwise.
+        /// </summary>
+        public static string DefaultServer(AccountSourceFlags flags)
+        {
+            return (flags & (AccountSourceFlags.IMAP | AccountSourceFlags.POP3)) != 0 ? "outlook.office365.com" : "smtp.office365.com";
+        }
+
         public static class AuthFlow
         {
             public const string ClientCredentials = "ClientCredentials";
@@ -41,6 +49,21 @@ namespace ESale.EMail
             public const string user_impersonation = "https://outlook.office.com/user_impersonation";
             public const string smtp_send = "https://outlook.office.com/SMTP.Send";
             public const string offline_access = "offline_access";
+            public const string imap = "https://outlook.office.com/IMAP.AccessAsUser.All";
+            public const string pop = "https://outlook.office.com/POP.AccessAsUser.All";
+
+            /// <summary>
+            /// The scope a sign-in always asks for: reading the mailbox for IMAP and POP3,
+            /// sending otherwise.
+            /// </summary>
+            public static string For(AccountSourceFlags flags)
+            {
+                if (flags.HasFlag(AccountSourceFlags.IMAP))
+                    return imap;
+                if (flags.HasFlag(AccountSourceFlags.POP3))
+                    return pop;
+                return mail_send;
+            }
         }
     }
 }
