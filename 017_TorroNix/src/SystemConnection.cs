@@ -413,7 +413,8 @@ namespace TorroNix
                         var config = (ContentConnection.PluginConfig ?? new PluginConfiguration[0])
                             .Where(a => string.Equals(a.PlugIn, plugin.Metadata.Name, StringComparison.OrdinalIgnoreCase))
                             .GroupBy(a => a.Key).ToDictionary(a => a.Key, a => a.Last().Value);
-                        var addon = plugin.Value.Createinstance(ConnectionUri.ToString(), ConnectionId, config);
+                        // The add-on's id is this connection's Id: the host finds the connection by it (IMelveVo's connectionId).
+                        var addon = plugin.Value.Createinstance(ConnectionUri.ToString(), Id, config);
                         if (addon != null)
                             plugins.Add(new AddonInfo(plugin.Metadata.Name, plugin.Metadata, addon));
                     }
