@@ -37,8 +37,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         }
 
         /// <summary>
-        /// Maps a field's ERPDataType to a named template; unknown item types and unmapped data
-        /// types return null, leaving the default template.
+        /// Maps a field's ERPDataType to a named template; unknown item types return null, data
+        /// types no template fits get the plain text editor.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
@@ -129,7 +129,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     break;
             }
 
-            return null;
+            return Resources["DefaultEditItemTemplate"] as DataTemplate;
         }
     }
 }

@@ -154,7 +154,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot
 					if (string.IsNullOrEmpty(field.Format))
 						field.Format = "N";
 					break;
-				case ERPDataType.Decimal:
 				case ERPDataType.String:
 				case ERPDataType.Blob:
 				case ERPDataType.Image:

@@ -179,6 +179,29 @@ namespace Program.Tests.ERP
         }
 
         [Fact]
+        public void DialogFieldTypes_ReachTheNamesTheRecordDialogsEditorsAreChosenBy()
+        {
+            var c = Connect();
+            // The server's decimal number field arrives as the type the field editor selector (026) names Double.
+            Assert.Equal(ERPDataType.Double, c.GetDialog(ContactsRef).Fields.Single(f => f.FieldName == "Revenue").DataType);
+
+            // Each of the selector's names is one of the server's types, on the wire and back (007 maps enums by name).
+            var serverTypes = new Dictionary<ERPDataType, si::ERPDataType>
+            {
+                [ERPDataType.XML_Export] = si::ERPDataType.Text, [ERPDataType.Object] = si::ERPDataType.Reference,
+                [ERPDataType.Picture] = si::ERPDataType.Document, [ERPDataType.Double] = si::ERPDataType.DecimalNumber,
+                [ERPDataType.Long] = si::ERPDataType.Money, [ERPDataType.LongTime] = si::ERPDataType.Percent,
+                [ERPDataType.UInt] = si::ERPDataType.Color, [ERPDataType.ULong] = si::ERPDataType.Counter,
+                [ERPDataType.Char] = si::ERPDataType.PhoneNo,
+            };
+            foreach (var type in serverTypes)
+            {
+                Assert.Equal(type.Value, c.MapTo<ERPDataType, si::ERPDataType>(type.Key));
+                Assert.Equal(type.Key, c.MapTo<si::ERPDataType, ERPDataType>(type.Value));
+            }
+        }
+
+        [Fact]
         public void NamedLock_ExcludesOthers_UntilItIsReleased()
         {
             var c = Connect();
