@@ -290,7 +290,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
                 // items source is attached only once the editor is in the visual tree.
                 BindingOperations.SetBinding(lookupEditor, LookUpEditBase.ItemsSourceProperty, new Binding
                 {
-                    Path = new PropertyPath("Model.Entries"),
+                    Path = new PropertyPath("DataSource"),
                     UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
                 });
             }), DispatcherPriority.Input);
