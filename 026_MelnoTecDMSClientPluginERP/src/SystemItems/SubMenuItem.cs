@@ -178,18 +178,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
     private void OpenSettings(string parentId)
     {
       string str1 = string.Empty;
-      // The settings key is built from the first segment of the addon id. With "Erp/Client", Name
-      // "X" and AppId 5 it is "Erp_X_App_5_Rights". With an empty first segment the key stays
-      // empty.
+      // The page's path in the host's configuration window, from the first segment of the addon id
+      // (the connection): the plug-in's root and, with an AppId, the application's rights, e.g.
+      // "<connection>/root/root.app_5/root.app_5.perm". With an empty first segment it stays empty.
       string str2 = ((IEnumerable<string>) this.m_addon.AddonId.Split('/')).FirstOrDefault<string>();
       if (!string.IsNullOrEmpty(str2))
       {
-        str1 = str2;
-        str1 = str1 + "_" + this.Name;
+        str1 = str2 + "/root";
         if (this.AppId.HasValue)
         {
-          str1 = str1 + "_App_" + this.AppId.ToString();
-          str1 += "_Rights";
+          str1 = str1 + "/root.app_" + this.AppId.ToString();
+          str1 = str1 + "/root.app_" + this.AppId.ToString() + ".perm";
         }
       }
       Helper.MelveVo.OpenConfiguration(parentId, str1);
