@@ -153,7 +153,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration
             {
                 if (SetValue(value))
                 {
-                    this.SelectedApplication?.EditableChanged();
+                    foreach (var app in this.Applications) app.EditableChanged();
                 }
             }
         }

@@ -117,7 +117,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
 
         public void EditableChanged() {
             CredEditModel.IsEditable = Parent.IsEditable;
-            RaisePropertyChanged();
+            RaisePropertiesChanged();
         }
 
         public string ErrorTooltip {
@@ -178,7 +178,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
             else {
                 RootDirName = string.Empty;
             }
-            RaisePropertyChanged();
+            RaisePropertiesChanged();
         }
 
 
