@@ -278,6 +278,7 @@ namespace TorroNix
         public void ConfigurationChanged()
         {
             ConfigChanged?.Invoke(this, EventArgs.Empty);
+            Singleton<Config.OutlookAddinSettingsCollector, Config.OutlookAddinSettingsCollector>.Instance.SaveConfig(false);
         }
 
         private void OnNewSession(object sender, EventArgs e)
@@ -412,7 +413,8 @@ namespace TorroNix
                         var config = (ContentConnection.PluginConfig ?? new PluginConfiguration[0])
                             .Where(a => string.Equals(a.PlugIn, plugin.Metadata.Name, StringComparison.OrdinalIgnoreCase))
                             .GroupBy(a => a.Key).ToDictionary(a => a.Key, a => a.Last().Value);
-                        var addon = plugin.Value.Createinstance(ConnectionUri.ToString(), ConnectionId, config);
+                        // The add-on's id is this connection's Id: the host finds the connection by it (IMelveVo's connectionId).
+                        var addon = plugin.Value.Createinstance(ConnectionUri.ToString(), Id, config);
                         if (addon != null)
                             plugins.Add(new AddonInfo(plugin.Metadata.Name, plugin.Metadata, addon));
                     }
@@ -432,6 +434,8 @@ namespace TorroNix
                 });
                 m_Reinitializing = false;
                 OnStatusChanged();
+                // The add-ons' Office/Outlook links are read once each has initialised.
+                Task.WhenAll(plugins.Select(a => a.Addon.GetConfiguration())).ContinueWith(t => Singleton<Config.OutlookAddinSettingsCollector, Config.OutlookAddinSettingsCollector>.Instance.SaveConfig(false));
                 return true;
             });
         }
