@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 using Clipboard = System.Windows.Forms.Clipboard;
 using DataFormats = System.Windows.Forms.DataFormats;
 
@@ -1731,6 +1732,57 @@ namespace TorroNix
             {
                 Logging.WriteException(e);
             }
+        }
+
+        /// <summary>
+        /// The keys of a list of the view's items (the search tab's grid, the file view's list): F9
+        /// properties, Ctrl+C copy, Ctrl+X cut, Del delete.
+        /// </summary>
+        /// <param name="list">The list's control (asked for the allowed actions; its dispatcher runs the copy).</param>
+        public void ListKeyDown(FrameworkElement list, object sender, KeyEventArgs e)
+        {
+            #region Properties - F9
+            List<BaseItem> selectedItems;
+            if (e.Key == Key.F9 && FileSystemActions.GetSelectedItems(_fileSystemView, sender, out selectedItems))
+            {
+                if (selectedItems.Count == 0)
+                    return;
+
+                FileSystemActions.ActionShowProperties(_fileSystemView.Window, selectedItems.ToArray(), _fileSystemView);
+                e.Handled = true;
+            }
+            #endregion
+            #region Copy - Ctrl+C
+            if (e.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control)
+            {
+                // Deferred so the key handler returns before the clipboard work runs.
+                list.Dispatcher.InvokeAsync(() =>
+                {
+                    ActionCopyData(sender, false, null, null);
+                });
+                e.Handled = true;
+            }
+            #endregion
+            #region Cut - Ctrl+X
+            if (e.Key == Key.X && Keyboard.Modifiers == ModifierKeys.Control)
+            {
+                list.Dispatcher.InvokeAsync(() =>
+                {
+                    ActionCopyData(sender, true, null, null);
+                });
+                e.Handled = true;
+            }
+            #endregion
+            #region Delete - Del
+            if (e.Key == Key.Delete && Keyboard.Modifiers == ModifierKeys.None)
+            {
+                // Handled is set even when Delete is not allowed, so the list never runs its own
+                // delete for this key.
+                if ((AllowedActions(list, AllowedActionFlags.None).DefaultActions.Contains(Constants.ToolbarDelete)) && FileSystemActions.GetSelectedItems(_fileSystemView, sender, out selectedItems))
+                    FileSystemActions.ActionDelete(_fileSystemView.Window, selectedItems);
+                e.Handled = true;
+            }
+            #endregion
         }
 
         /// <summary>

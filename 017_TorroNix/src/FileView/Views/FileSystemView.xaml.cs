@@ -230,26 +230,7 @@ namespace TorroNix.FileView.Views
         {
             if (m_helper == null || e.OriginalSource is TextBox)
                 return;
-            List<BaseItem> selectedItems;
-            if (e.Key == Key.F9 && FileSystemActions.GetSelectedItems(m_model, sender, out selectedItems))
-            {
-                if (selectedItems.Count == 0)
-                    return;
-                FileSystemActions.ActionShowProperties(m_model.Window, selectedItems.ToArray(), m_model);
-                e.Handled = true;
-            }
-            if ((e.Key == Key.C || e.Key == Key.X) && Keyboard.Modifiers == ModifierKeys.Control)
-            {
-                bool cut = e.Key == Key.X;
-                Dispatcher.InvokeAsync(() => m_helper?.ActionCopyData(sender, cut, null, null));
-                e.Handled = true;
-            }
-            if (e.Key == Key.Delete && Keyboard.Modifiers == ModifierKeys.None)
-            {
-                if (m_helper.AllowedActions(this, AllowedActionFlags.None).DefaultActions.Contains(Constants.ToolbarDelete) && FileSystemActions.GetSelectedItems(m_model, sender, out selectedItems))
-                    FileSystemActions.ActionDelete(m_model.Window, selectedItems);
-                e.Handled = true;
-            }
+            m_helper.ListKeyDown(this, sender, e);
         }
 
         /// <summary>A press on a selected row takes the selection for dragging.</summary>

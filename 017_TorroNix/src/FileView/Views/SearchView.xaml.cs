@@ -217,48 +217,7 @@ namespace TorroNix.FileView.Views
                 (tableView.DataControlMenu?.IsOpen ?? false))
                 return;
 
-            #region Properties - F9
-            List<BaseItem> selectedItems;
-            if (e.Key == Key.F9 && FileSystemActions.GetSelectedItems(fileSystemView, sender, out selectedItems))
-            {
-                if (selectedItems.Count == 0)
-                    return;
-
-                FileSystemActions.ActionShowProperties(Window, selectedItems.ToArray(), fileSystemView);
-                e.Handled = true;
-            }
-            #endregion
-            #region Copy - Ctrl+C
-            if (e.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control)
-            {
-                // Deferred so the key handler returns before the clipboard work runs.
-                Dispatcher.InvokeAsync(() =>
-                {
-                    FSViewHelper.ActionCopyData(sender, false, null, null);
-                });
-                e.Handled = true;
-            }
-            #endregion
-            #region Cut - Ctrl+X
-            if (e.Key == Key.X && Keyboard.Modifiers == ModifierKeys.Control)
-            {
-                Dispatcher.InvokeAsync(() =>
-                {
-                    FSViewHelper.ActionCopyData(sender, true, null, null);
-                });
-                e.Handled = true;
-            }
-            #endregion
-            #region Delete - Del
-            if (e.Key == Key.Delete && Keyboard.Modifiers == ModifierKeys.None)
-            {
-                // Handled is set even when Delete is not allowed, so the grid never runs its own
-                // delete for this key.
-                if ((FSViewHelper.AllowedActions(this, AllowedActionFlags.None).DefaultActions.Contains(Constants.ToolbarDelete)) && FileSystemActions.GetSelectedItems(fileSystemView, sender, out selectedItems))
-                    FileSystemActions.ActionDelete(Window, selectedItems);
-                e.Handled = true;
-            }
-            #endregion
+            FSViewHelper?.ListKeyDown(this, sender, e);
         }
 
         #region Dispose
