@@ -869,16 +869,17 @@ namespace TorroNix
 
 
         /// <summary>
-        /// Groups actions by their Type, creating the list on first use. Adding the same action
-        /// twice stores it twice.
+        /// Groups actions by their Type (or the slot given), creating the list on first use. Adding
+        /// the same action twice stores it twice.
         /// </summary>
-        public static void AddOrInsert(this Dictionary<ToolbarEntryType, List<IToolbarAction>> dict, IToolbarAction action)
+        public static void AddOrInsert(this Dictionary<ToolbarEntryType, List<IToolbarAction>> dict, IToolbarAction action, ToolbarEntryType? slot = null)
         {
-            if (!dict.ContainsKey(action.Type))
+            var type = slot ?? action.Type;
+            if (!dict.ContainsKey(type))
             {
-                dict[action.Type] = new List<IToolbarAction>();
+                dict[type] = new List<IToolbarAction>();
             }
-            dict[action.Type].Add(action);
+            dict[type].Add(action);
         }
         #endregion
 

@@ -146,10 +146,7 @@ namespace TorroNix.FileView.Models
 				foreach (var action in actions.AdditionalToolbarActions)
 				{
 					// A plug-in action whose type has no slot of its own here goes into the default slot.
-					var type = m_actions.Any(a => a.Item1 == action.Type) ? action.Type : ToolbarEntryType.DefaultAction;
-					if (!toolbarEntries.ContainsKey(type))
-						toolbarEntries[type] = new List<IToolbarAction>();
-					toolbarEntries[type].Add(action);
+					ToolbarActionHelper.AddOrInsert(toolbarEntries, action, m_actions.Any(a => a.Item1 == action.Type) ? action.Type : ToolbarEntryType.DefaultAction);
 				}
 			}
 
