@@ -98,8 +98,9 @@ namespace TorroNix.Config
                     values.TryGetValue(UsrSettingsKeys.c_Setting_OutlookActions, out string outlook);
                     values.TryGetValue(UsrSettingsKeys.c_Setting_OfficeActions, out string office);
                     var uri = conn.ConnectionUri.ToString();
-                    var outlookActions = WithAddonLinks(conn, string.IsNullOrEmpty(outlook) ? new OutlookActionLinkModel[0] : JsonConvert.DeserializeObject<OutlookActionLinkModel[]>(outlook), "officeLink");
-                    var officeActions = WithAddonLinks(conn, string.IsNullOrEmpty(office) ? new OfficeActionLinkModel[0] : JsonConvert.DeserializeObject<OfficeActionLinkModel[]>(office), "officeLinks");
+                    var addons = AddonConfigurations(conn);
+                    var outlookActions = WithAddonLinks(addons, string.IsNullOrEmpty(outlook) ? new OutlookActionLinkModel[0] : JsonConvert.DeserializeObject<OutlookActionLinkModel[]>(outlook), "officeLink");
+                    var officeActions = WithAddonLinks(addons, string.IsNullOrEmpty(office) ? new OfficeActionLinkModel[0] : JsonConvert.DeserializeObject<OfficeActionLinkModel[]>(office), "officeLinks");
                     if (outlookActions.Length == 0 && officeActions.Length == 0)
                     {
                         result.Remove(uri);
@@ -122,16 +123,22 @@ namespace TorroNix.Config
         }
 
         /// <summary>
-        /// Adds the links each add-on of the connection offers in its configuration (key + the plug-in's
-        /// name, which its GetName() answers); an add-on still initialising is left out (the connection
-        /// saves again once all are done).
+        /// The configuration of each add-on of the connection, by the plug-in's name (which its GetName()
+        /// answers); an add-on still initialising is left out (the connection saves again once all are done).
         /// </summary>
-        private static T[] WithAddonLinks<T>(SystemConnection conn, T[] links, string key)
+        private static KeyValuePair<string, IDictionary<string, string>>[] AddonConfigurations(SystemConnection conn)
         {
-            foreach (var plugin in conn.Plugins)
+            return conn.Plugins.Select(a => new { a.Name, Configuration = a.Addon.GetConfiguration() })
+                .Where(a => a.Configuration.Wait(1000) && a.Configuration.Result != null)
+                .Select(a => new KeyValuePair<string, IDictionary<string, string>>(a.Name, a.Configuration.Result)).ToArray();
+        }
+
+        /// <summary>Adds the links the add-ons offer in their configuration under the key + the plug-in's name.</summary>
+        private static T[] WithAddonLinks<T>(KeyValuePair<string, IDictionary<string, string>>[] addons, T[] links, string key)
+        {
+            foreach (var addon in addons)
             {
-                var configuration = plugin.Addon.GetConfiguration();
-                if (configuration.Wait(1000) && configuration.Result != null && configuration.Result.TryGetValue(key + plugin.Name, out string json) && !string.IsNullOrEmpty(json))
+                if (addon.Value.TryGetValue(key + addon.Key, out string json) && !string.IsNullOrEmpty(json))
                     links = links.Concat(JsonConvert.DeserializeObject<T[]>(json) ?? new T[0]).ToArray();
             }
             return links;
