@@ -262,7 +262,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
         public string GetName()
         {
             // The plug-in's metadata name: the host finds an action link's owner by it.
-            return "MelnoTec.DMS.ClientPlugin.BAF";
+            return ConnectionPlugin.PluginName;
         }
 
         public event EventHandler SessionLost;

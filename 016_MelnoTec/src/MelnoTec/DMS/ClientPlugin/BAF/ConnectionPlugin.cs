@@ -13,9 +13,11 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
     /// </summary>
     [Export(typeof(IConnectionPlugin))]
     [Export(typeof(IDMSPlugin))]
-    [DMSPluginMetadataAttribute(typeof(ConnectionPlugin), Name = "MelnoTec.DMS.ClientPlugin.BAF")]
+    [DMSPluginMetadataAttribute(typeof(ConnectionPlugin), Name = PluginName)]
     class ConnectionPlugin : IConnectionPlugin
     {
+        internal const string PluginName = "MelnoTec.DMS.ClientPlugin.BAF";
+
         /// <summary>
         /// Import-only setter: the injected instance is handed to MelveVoHolder and never kept on
         /// this object.
