@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using DevExpress.Mvvm;
 using MelnoTec.Common;
+using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
 
 namespace TorroNix.HomeView.Models
@@ -16,18 +17,7 @@ namespace TorroNix.HomeView.Models
             : base("InitialCloud", tr._("Add cloud"))
         {
             IconName = Images.icon_cloud_connection_16;
-            Command = new DelegateCommand<IHomeViewContent>(a =>
-            {
-                try
-                {
-                    InitialItems.ShowConnection(a, MainActions.AddCloud(a.Parent.ParentWindow));
-                }
-                catch (Exception ex)
-                {
-                    Logging.WriteException(ex);
-                    Message.ErrorBox(a.Parent.ParentWindow, tr._("Error while adding cloud.\nError message:\n{0}", ex.Unwrap().Message));
-                }
-            });
+            Command = InitialItems.AddCommand(w => MainActions.AddCloud(w), m => tr._("Error while adding cloud.\nError message:\n{0}", m));
         }
     }
 
@@ -41,18 +31,7 @@ namespace TorroNix.HomeView.Models
             : base("InitialServer", tr._("Add server"))
         {
             IconName = Images.icon_server_connection_16;
-            Command = new DelegateCommand<IHomeViewContent>(a =>
-            {
-                try
-                {
-                    InitialItems.ShowConnection(a, MainActions.AddServer(a.Parent.ParentWindow));
-                }
-                catch (Exception ex)
-                {
-                    Logging.WriteException(ex);
-                    Message.ErrorBox(a.Parent.ParentWindow, tr._("Error while adding server.\nError message:\n{0}", ex.Unwrap().Message));
-                }
-            });
+            Command = InitialItems.AddCommand(w => MainActions.AddServer(w), m => tr._("Error while adding server.\nError message:\n{0}", m));
         }
     }
 
@@ -71,6 +50,23 @@ namespace TorroNix.HomeView.Models
 
     internal static class InitialItems
     {
+        /// <summary>An add button's command: adds a connection and shows its page; an error is logged and shown (error: its text from the message).</summary>
+        public static DelegateCommand<IHomeViewContent> AddCommand(Func<IParentWindow, SystemConnection> add, Func<string, string> error)
+        {
+            return new DelegateCommand<IHomeViewContent>(a =>
+            {
+                try
+                {
+                    ShowConnection(a, add(a.Parent.ParentWindow));
+                }
+                catch (Exception ex)
+                {
+                    Logging.WriteException(ex);
+                    Message.ErrorBox(a.Parent.ParentWindow, error(ex.Unwrap().Message));
+                }
+            });
+        }
+
         /// <summary>Shows the page of a connection just added (as the start page's add buttons do); null: nothing added.</summary>
         public static void ShowConnection(IHomeViewContent content, SystemConnection conn)
         {
