@@ -11,7 +11,7 @@ namespace TorroNix.SystemItems
 	/// comes with the search's short info; UpdateToFullInfo loads the document's (or version's) full
 	/// info with its fields and the user's rights.
 	/// </summary>
-	internal abstract class SearchResultItem : BaseItem
+	internal abstract class SearchResultItem : BaseItem, IActionItem
 	{
 		private HashSet<Credential> m_credentials;
 
@@ -60,6 +60,49 @@ namespace TorroNix.SystemItems
 		public HashSet<Credential> Credentials => m_credentials ??= new HashSet<Credential>(FileInfo?.Credentials ?? new Credential[0]);
 
 		public bool CanOpen => Credentials.Contains(Credential.Read);
+
+		public string FileId => Id;
+
+		/// <summary>The version of a version hit, else zero (the document).</summary>
+		public CKVersion Version => IsVersion ? new CKVersion(VersionInfo.Version) : CKVersion.Zero;
+
+		public byte[] Hash => UtilityFunctions.FromHexString((IsVersion ? VersionInfo.Hash : FileInfo?.Hash) ?? string.Empty);
+
+		/// <summary>Only the document itself is edited (checked out), never a version hit.</summary>
+		public bool CanEdit => !IsVersion && Credentials.Contains(Credential.EDIT);
+
+		public GotoPath GotoPath => FileInfo?.GuidPath == null ? null : new GotoPath
+		{
+			Server = Connection,
+			StructurePath = FileInfo.GuidPath.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries),
+			ContentPath = IsVersion ? new[] { Id, Version.ToString(3) } : new[] { Id }
+		};
+
+		private GroupData[] GroupData => IsVersion ? VersionInfo.GroupData : FileInfo?.GroupData;
+
+		public bool HasFileDeps(bool forEdit) => GroupData?.Length > 0;
+
+		public FileGroupList GetDeps(bool forEdit) => HasFileDeps(forEdit) ? new FileGroupList(Connection, Id, VersionInfo?.Version, Helper.CloneGroupDataArr(GroupData)) : null;
+
+		public bool IsFavorite => false;
+		public bool AlertUserOnChange => false;
+		public bool CreateVersionCreate => false;
+		public bool CreateVersionCheckin => false;
+		public bool AutomaticOCR => false;
+		public bool CanDatevExport => false;
+		public bool CanCreateVersion => false;
+		public bool CanArchive => false;
+		public bool CanRevertTo => false;
+		public bool CanDelete => false;
+		public bool CanDestroy => false;
+		public bool CanCheckout => CanEdit && CheckoutManager.FindCheckout(this) == null;
+		public bool CanStopCheckout => false;
+		public bool CanUpdateCheckout => false;
+		public bool CanBeFavorite => false;
+		public bool CanAlertUserOnChange => false;
+		public bool CanAddFiles => false;
+		public bool CanReadInfo => CanOpen;
+		public bool CanLinkTo => false;
 
 		/// <summary>Asks the server for the user's rights on the document again.</summary>
 		public void UpdateCredentials()
