@@ -1766,8 +1766,8 @@ namespace TorroNix
                         info = parent.Connection.GetFolder(parent.Id);
                         fileInfos = parent.Connection.GetFiles(files);
                         // Only files that already have a version need their version data. Ids are
-                        // sent as "id:version".
-                        var ids = fileInfos.Where(x => !new CKVersion(x.MaxVersion).IsZero).Select(x => $@"{x.Id}:{x.MaxVersion}").ToArray();
+                        // sent as "id@version".
+                        var ids = fileInfos.Where(x => !new CKVersion(x.MaxVersion).IsZero).Select(x => $@"{x.Id}@{x.MaxVersion}").ToArray();
 
                         if (ids.Length > 0)
                         {

@@ -861,7 +861,7 @@ namespace TorroNix
                 multiInfo = items[0].Connection.GetFiles(fileIds.ToArray());
                 var matchingVersions = multiInfo
                     .Where((i) => !new CKVersion(i.MaxVersion).IsZero)
-                    .Select((i) => i.Id + "," + i.MaxVersion)
+                    .Select((i) => i.Id + "@" + i.MaxVersion)
                     .ToArray();
 
                 if (matchingVersions.Length > 0)
@@ -1444,7 +1444,7 @@ namespace TorroNix
                 multiInfo = directConn.GetFiles(fileIds.ToArray()).ToArray();
                 var matchingVersions = multiInfo
                     .Where((i) => i.OnLastVersion)
-                    .Select((i) => i.Id + "," + i.MaxVersion)
+                    .Select((i) => i.Id + "@" + i.MaxVersion)
                     .ToArray();
 
                 // Version records are only needed to decide whether dates are read-only, and that

@@ -86,10 +86,10 @@ namespace TorroNix.Views {
                 checkKeepDate.Visibility = Visibility.Collapsed;
                 checkKeepDateLabel.Visibility = Visibility.Collapsed;
             } else {
-                // One version key "Id.MaxVersion" is requested per sorted file, and the result is
+                // One version key "Id@MaxVersion" is requested per sorted file, and the result is
                 // read by position, so lastModified[i] belongs to files[i]. Without keepDate,
                 // lastModified stays at today.
-                lastModified = connection.GetVersions(files.Select(c => c.Id + "." + c.MaxVersion).ToArray(), session: false).Select(c => c.Created).ToArray();
+                lastModified = connection.GetVersions(files.Select(c => c.Id + "@" + c.MaxVersion).ToArray(), session: false).Select(c => c.Created).ToArray();
             }
 
             var conf = this.connection.Configuration;
