@@ -14,7 +14,7 @@ namespace TorroNix
         public const string ToolbarCheckIn = "destroy";
         public const string ToolbarDataCheckInCancel = "stopCheckoutAny";
         public const string ToolbarOpen = "open";
-        public const string ToolbarDataOpen = "openAny";
+        public const string ToolbarDataOpen = "externalConnect";
         public const string ToolbarOpenDocument = "shellOpen";
         public const string ToolbarEdit = "edit";
         public const string ToolbarEditDocument = "editmain";

@@ -153,7 +153,7 @@ namespace TorroNix.FileView.Views
             m_model.OnSelectionChanged();
         }
 
-        /// <summary>A folder opens in the tree; anything else runs its default action (open).</summary>
+        /// <summary>A folder opens in the tree; anything else runs its default action as in the search tab (edit or open).</summary>
         private void FileList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if (m_model == null || !((e.OriginalSource as FrameworkElement)?.DataContext is BaseItem item))
@@ -167,7 +167,7 @@ namespace TorroNix.FileView.Views
             }
             try
             {
-                FileSystemActions.ActionOpenFiles(m_model.Window, new System.Collections.Generic.List<BaseItem> { item }, false);
+                FileSystemActions.ProcessAction(m_model.Window, FileSystemActions.ActionType.None, new System.Collections.Generic.List<BaseItem> { item });
             }
             catch (Exception ex)
             {
