@@ -2340,6 +2340,7 @@ namespace TorroNix.FileView.Models
             { "OwnerIsUser", "archive" }, { "SelectedParentIconName", "uploadFilesToFolder" },
             { FSContextMenuActions.FileItemsOpenAllowed, "open" }, { FSContextMenuActions.FileItemsCheckoutPossible, "stopCheckout" },
             { FSContextMenuActions.FileItemsVersioningSupport, "createVersionAny" }, { FSContextMenuActions.FileItemsDATEV, "datevProperties" },
+            { FSContextMenuActions.FileItemsDamsSupport, "revertChangesImage" },
             { FSContextMenuActions.FileItemsCompareAllowed, "openOfficeCompare" }, { FSContextMenuActions.FileItemsCompareAllowed, "openOfficeVersionCompare" },
             { FSContextMenuActions.FileTaggedItems, "openPDF" }, { FSContextMenuActions.FileTaggedItems, "openMergedPDF" },
         };

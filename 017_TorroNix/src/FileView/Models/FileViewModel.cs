@@ -124,18 +124,42 @@ namespace TorroNix.FileView.Models
         private IEnumerable<BaseItem> Visible(IEnumerable<BaseItem> items, BaseItem folder) =>
             items?.Where(a => a != null && folder.VisibleChild(ViewMode.ContentView, a) && (m_filter == null || m_filter(a))) ?? Enumerable.Empty<BaseItem>();
 
-        private void Refill()
+        /// <summary>An item's children in the tree column's structure (a file's versions and version groups), each followed by its own.</summary>
+        private static async Task<IEnumerable<BaseItem>> Structure(BaseItem item)
+        {
+            try
+            {
+                if (!item.HasChildren(ViewMode.ContentViewStructure))
+                    return Enumerable.Empty<BaseItem>();
+                var children = ((await item.GetChildItems(ViewMode.ContentViewStructure))?.ToArray() ?? new BaseItem[0]).Where(a => item.VisibleChild(ViewMode.ContentViewStructure, a)).ToArray();
+                var below = await Task.WhenAll(children.Select(Structure));
+                return children.SelectMany((a, i) => new[] { a }.Concat(below[i])).ToArray();
+            }
+            catch (Exception ex)
+            {
+                Logging.WriteException(ex);
+                return Enumerable.Empty<BaseItem>();
+            }
+        }
+
+        /// <summary>The folder's items, each file followed by its versions.</summary>
+        private async void Refill()
         {
             if (m_disposed)
                 return;
-            var items = Visible(m_source?.ToArray(), RootItem).ToArray();
+            var top = Visible(m_source?.ToArray(), RootItem).ToArray();
+            var below = await Task.WhenAll(top.Select(Structure));
+            if (m_disposed)
+                return;
+            var items = top.SelectMany((a, i) => new[] { a }.Concat(below[i])).ToArray();
             foreach (var gone in Items.Where(a => !items.Contains(a)).ToArray())
             {
                 Items.Remove(gone);
                 SelectedItems.Remove(gone);
             }
-            foreach (var item in items.Where(a => !Items.Contains(a)))
-                Items.Add(item);
+            for (int i = 0; i < items.Length; i++)
+                if (!Items.Contains(items[i]))
+                    Items.Insert(Math.Min(i, Items.Count), items[i]);
             var select = Items.Where(a => AutoselectNodes.Contains(a.Id)).ToArray();
             if (select.Length > 0)
             {
@@ -153,7 +177,7 @@ namespace TorroNix.FileView.Models
             if (folder == RootItem)
             {
                 await LoadingTask;
-                return Items.ToArray();
+                return Visible(m_source?.ToArray(), RootItem).ToArray();
             }
             return Visible((await folder.GetChildItems(ViewMode.ContentView))?.ToArray(), folder).ToArray();
         }
