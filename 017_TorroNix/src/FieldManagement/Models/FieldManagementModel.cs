@@ -245,8 +245,8 @@ namespace TorroNix.FieldManagement.Models
             m_ViewMode = viewMode;
             m_connection = connection;
             Window = parentWindow;
-            // Since "Archiv" is hidden in TreeView, it must be retrieved manually.
-            RootItem = connection.GetItem(@"CP_Arch");
+            // The fields' root group is hidden in the tree, so it is retrieved by its id.
+            RootItem = connection.GetItem(MelnoTec.DMS.Globals.FieldRootId);
             // Without the change right the whole window is read-only: every add, delete and edit
             // command is disabled. The selection commands still work.
             ReadOnly = !Helper.HasPermission(connection.Configuration, @"RIGHT_METAFIELDS_CHANGE");
