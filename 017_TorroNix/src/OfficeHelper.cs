@@ -90,13 +90,14 @@ namespace TorroNix
 
         /// <summary>
         /// Opens Word's comparison of the two documents (the first the original, the second the
-        /// revision); with isCheckout the revision is the user's working copy.
+        /// revision, which the compare job checks out where it may be edited); with isCheckout the
+        /// original is a checked-out working copy as well and opens writable.
         /// </summary>
         public static void CompareDocs(IParentWindow pwin, string original, string revised, bool isCheckout)
         {
             dynamic word = Activator.CreateInstance(Type.GetTypeFromProgID("Word.Application") ?? throw new NotSupportedException("Word.Application"));
-            dynamic originalDoc = word.Documents.Open(original, false, true);
-            dynamic revisedDoc = word.Documents.Open(revised, false, !isCheckout);
+            dynamic originalDoc = word.Documents.Open(original, false, !isCheckout);
+            dynamic revisedDoc = word.Documents.Open(revised, false, false);
             word.CompareDocuments(originalDoc, revisedDoc);
             word.Visible = true;
             word.Activate();
