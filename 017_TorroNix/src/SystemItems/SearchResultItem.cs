@@ -66,7 +66,7 @@ namespace TorroNix.SystemItems
 		/// <summary>The version of a version hit, else zero (the document).</summary>
 		public CKVersion Version => IsVersion ? new CKVersion(VersionInfo.Version) : CKVersion.Zero;
 
-		public byte[] Hash => UtilityFunctions.FromHexString((IsVersion ? VersionInfo.Hash : FileInfo?.Hash) ?? string.Empty);
+		public byte[] Hash => UtilityFunctions.FromHexString(IsVersion ? VersionInfo.Hash : FileInfo?.Hash);
 
 		/// <summary>Only the document itself is edited (checked out), never a version hit.</summary>
 		public bool CanEdit => !IsVersion && Credentials.Contains(Credential.EDIT);
