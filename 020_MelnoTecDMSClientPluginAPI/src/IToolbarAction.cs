@@ -40,7 +40,9 @@ namespace MelnoTec.DMS.ClientPlugin.API
         ContextMenu = 30, Actions = 31, EditActions = 32, ViewActions = 33, DeleteActions = 34, Import = 35,
         DefaultActions = 36,
         // Names the desktop client (017) uses
-        ConfigEntry, Server, Versions, Mail, Directory, Version, DefaultAction, History, ConfigInfo, CheckInCancelDelete, AnyDownload, ViewType, Upwards, Print, Lock,
+        ConfigEntry, Server, DefaultAction, History, ConfigInfo, AnyDownload, ViewType, Upwards, Print,
+        // and its other names for New, Send, CreateVersion and StopCheckout, as the default texts tell (New..., Send Link, Save Version, Cancel Checkout / Freigeben)
+        Directory = New, Mail = Send, Version = CreateVersion, Versions = CreateVersion, CheckInCancelDelete = StopCheckout, Lock = StopCheckout,
     }
 
     public interface IToolbarAction : IMenuAction

@@ -141,12 +141,14 @@ namespace TorroNix.FileView.Models
 				var actions = m_helper.AllowedActions(this, flags);
 
 				var defaultActions = actions.DefaultActions;
-				toolbarEntries = ToolbarActionHelper.GetToolbarActions(defaultActions, m_helper, this, FileSystemView?.Window?.Handle);
+				var helperActions = ToolbarActionHelper.GetToolbarActions(defaultActions, m_helper, this, FileSystemView?.Window?.Handle).Values.SelectMany(a => a);
 
-				foreach (var action in actions.AdditionalToolbarActions)
+				foreach (var action in helperActions.Concat(actions.AdditionalToolbarActions))
 				{
-					// A plug-in action whose type has no slot of its own here goes into the default slot.
-					ToolbarActionHelper.AddOrInsert(toolbarEntries, action, m_actions.Any(a => a.Item1 == action.Type) ? action.Type : ToolbarEntryType.DefaultAction);
+					// An action (the helper's or a plug-in's) whose type has no slot of its own here goes into
+					// the default slot; AnyDownload and History are the Versions slot's (below).
+					var hasSlot = action.Type == ToolbarEntryType.AnyDownload || action.Type == ToolbarEntryType.History || m_actions.Any(a => a.Item1 == action.Type);
+					ToolbarActionHelper.AddOrInsert(toolbarEntries, action, hasSlot ? action.Type : ToolbarEntryType.DefaultAction);
 				}
 			}
 
@@ -192,7 +194,7 @@ namespace TorroNix.FileView.Models
 		/// </summary>
 		public static void InitToolbarItems(FSToolbarAction tba, Dictionary<ToolbarEntryType, List<IToolbarAction>> dict, ToolbarEntryType type, bool hideIfNoAction = false)
 		{
-			// Slots without default values (Upwards, ViewType, New, Versions, ...) start with no text and icon.
+			// Slots without default values (Upwards, ViewType, Print, DefaultAction) start with no text and icon.
 			ToolbarActionDefaulValues defscheid = ToolbarActionHelper.ToolbarDefaults.TryGetValue(type, out var values) ? values : new ToolbarActionDefaulValues();
 			List<IToolbarAction> items = dict.ContainsKey(type) ? dict[type] : new List<IToolbarAction>();
 

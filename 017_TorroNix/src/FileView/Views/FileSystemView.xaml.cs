@@ -216,7 +216,14 @@ namespace TorroNix.FileView.Views
             try
             {
                 if (m_menuActions.UpdateMenuActions(m_helper.AllowedActions(fileList, AllowedActionFlags.None)))
-                    m_menuActions.PopupMenu.ShowPopup(fileList);
+                {
+                    // The popup is built with the base entries; Items also holds the plug-ins' entries.
+                    var menu = m_menuActions.PopupMenu;
+                    menu.Items.Clear();
+                    foreach (var item in m_menuActions.Items)
+                        menu.Items.Add(item);
+                    menu.ShowPopup(fileList);
+                }
                 e.Handled = true;
             }
             catch (Exception ex)
