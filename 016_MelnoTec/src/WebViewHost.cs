@@ -206,7 +206,7 @@ internal sealed class WebViewHost
 
         // SourceURI is bound only after the core is ready, so no navigation starts on a default
         // environment.
-        var binding = new System.Windows.Data.Binding("SourceURI") { Source = _parentControl };
+        var binding = new System.Windows.Data.Binding("DataContext.SourceURI") { Source = _parentControl };
         _webView.SetBinding(WebView2.SourceProperty, binding);
 
     }

@@ -208,7 +208,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
 
                     var path = Addon.DMSConnection.SaveFiles(
                         window,
-                        request.Files.Select(a => a.Id + "=" + a.Path)
+                        request.Files.Select(a => a.Id + "|" + a.Path)
                         .ToArray(),
                         request.InitPath);
 
