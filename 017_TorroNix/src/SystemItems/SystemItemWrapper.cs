@@ -83,7 +83,7 @@ namespace TorroNix.SystemItems
 
         public Task<IEnumerable<IExtAction>> GetExternalActions() => Item.GetExternalActions();
 
-        public string DisplayPath => (Item as FolderItem)?.DataInfo?.Path ?? (Item as FileItem)?.DataInfo?.Path ?? Item.Name;
+        public string DisplayPath => (Item as FolderItem)?.DisplayPath ?? (Item as FileItem)?.DataInfo?.Path ?? Item.Name;
 
         public SystemItemType ItemType
         {

@@ -49,7 +49,7 @@ namespace MelnoTec.Reporting
             if (window is DXDialogWindow && window.Owner is ReportDesigner)
             {
                 var resource = new ResourceDictionary();
-                resource.Source = new Uri("/MelnoTec.Reporting;component/Themes/DXStyle.xaml", UriKind.Absolute);
+                resource.Source = new Uri("/MelnoTec.Reporting;component/Themes/DXStyle.xaml", UriKind.Relative);
                 window.Resources.MergedDictionaries.Add(resource);
             }
         }
