@@ -105,8 +105,8 @@ namespace MelnoTec.DMS.ClientPlugin.MapPreview
 				throw new ArgumentException("Param musst map model");
 			}
 
-			// A reused MapControl only gets the new DataContext; its Loaded handler and zoom from
-			// the first model are not applied again.
+			// A reused MapControl only gets the new DataContext; the zoom follows it through the
+			// binding of ZoomLevel.
 			var mapCtrl = currentCtrl as MapControl;
 
 			if (mapCtrl == null)
@@ -119,7 +119,6 @@ namespace MelnoTec.DMS.ClientPlugin.MapPreview
 
 				mapCtrl.Map.Loaded += (sender, e) =>
 				{
-					mapCtrl.Map.Zoom(model.ZoomLevel);
 					mapCtrl.Map.UseSprings = true;
 				};
 			}
