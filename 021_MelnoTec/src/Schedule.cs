@@ -166,7 +166,7 @@ internal abstract class Schedule
                                 // In leap years positive day numbers after 28 February move
                                 // forward a day, and negative ones in January or February move
                                 // back, so day numbers keep matching non-leap dates.
-                                if (day > 0 && (candidate.Month >= 3 || candidate.Month == 2 && candidate.Day == 2))
+                                if (day > 0 && (candidate.Month >= 3 || candidate.Month == 2 && candidate.Day == 29))
                                 {
                                     candidate = candidate.AddDays(1);
                                 }
