@@ -410,7 +410,7 @@ internal sealed class PacImporter : IDisposable
     }
 
     /// <summary>
-    /// Returns an empty string when no ancestor resolves. For example, "/a/b/c" tries "/a/b/c",
+    /// Returns the DMS root folder's id when no ancestor resolves. For example, "/a/b/c" tries "/a/b/c",
     /// then "/a/b", then "/a"; a single-segment path has no parent, so resolution stops there.
     /// </summary>
     private static string GetPACRootFolderId(string folderMetadataDefaultPath)
@@ -424,7 +424,7 @@ internal sealed class PacImporter : IDisposable
             {
                 folderMetadataDefaultPath = GetParentFolder(folderMetadataDefaultPath);
                 if (string.IsNullOrEmpty(folderMetadataDefaultPath))
-                    return string.Empty;
+                    return Resources.DMSRootFolderId;
             }
         }
 

@@ -74,6 +74,31 @@ namespace Program.Tests.ImportRobot
             }
         }
 
+        [Fact]
+        public void FileIntoANewTopLevelFolderOfTheDmsServer()
+        {
+            using (var servers = new ImportServers())
+            {
+                servers.Dms.Store.Grant(DmsServer.Store.RootFolderId, servers.Dms.Store.FindUser("importer").Id, DmsServer.Credential.ReadFolder | DmsServer.Credential.Read);
+                Assert.True(Singleton<DmsSessionManager, DmsSessionManager>.Instance.Login(servers.DmsSection, Constants.SYSTEM_VISIBLE_NAME, "test", false));
+                var settings = new ImportSettings();
+                settings.SetDatabase("Projekte/2024");
+                var runner = new PacImporter(settings);
+                runner.CreatePac();
+                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes("plan")))
+                    Assert.True(runner.ImportFile(false, "plan.txt", stream, new EvaluationVars(), new List<TextSanitizer>(), null, out string id, out string error), error);
+                string package = Path.Combine(dir, "import.pac");
+                runner.SaveTo(package);
+
+                using (PACFile pac = PACFile.Open(progress, package, "", PACFile.OpenType.ReadOnly))
+                {
+                    var data = pac.GetEntries(Resources.DMSRootFolderId, PacFSEntryType.Folder).Single(e => e.Name == PacImportDescription.DataDirectory);
+                    var year = pac.GetEntries(pac.GetEntries(data.Id, PacFSEntryType.Folder).Single(e => e.Name == "Projekte").Id, PacFSEntryType.Folder).Single(e => e.Name == "2024");
+                    Assert.Equal("plan", Read(pac, pac.GetEntries(year.Id, PacFSEntryType.File).Single(e => e.Name == "plan.txt").Id));
+                }
+            }
+        }
+
         string Read(PACFile pac, string id)
         {
             var stream = new MemoryStream();
