@@ -105,11 +105,11 @@ namespace TorroNix
                 case "CreateFolder": return InvokeFunction<string, FolderInfo>(p, c.CreateFolder);
                 case "CreateVersion": return InvokeAction<VersionInfo>(p, c.CreateVersion);
                 case "GetChildEntries": return InvokeFunction<string, FileSystemEntryType>(p, c.GetChildEntries);
-                case "GetEntries": return InvokeFunction<string[]>(p, ids => c.GetEntries(ids));
-                case "GetFieldData": return InvokeFunction<string[]>(p, c.GetFieldData);
-                case "GetFiles": return InvokeFunction<string[]>(p, ids => c.GetFiles(ids));
-                case "GetFolders": return InvokeFunction<string[]>(p, ids => c.GetFolders(ids));
-                case "GetVersions": return InvokeFunction<string[]>(p, c.GetVersions);
+                case "GetEntries": return InvokeFunction(p, () => c.GetEntries(p));
+                case "GetFieldData": return InvokeFunction(p, () => c.GetFieldData(p));
+                case "GetFiles": return InvokeFunction(p, () => c.GetFiles(p));
+                case "GetFolders": return InvokeFunction(p, () => c.GetFolders(p));
+                case "GetVersions": return InvokeFunction(p, () => c.GetVersions(p));
                 case "OcrFile": return InvokeAction<string>(p, c.OcrFile);
                 case "ModifyFile": return InvokeAction<FileDataInfo>(p, c.ModifyFile);
                 case "ModifyFolder": return InvokeAction<FolderInfo>(p, c.ModifyFolder);
@@ -134,7 +134,7 @@ namespace TorroNix
                 case "GetCredRules": return InvokeFunction<string>(p, c.GetCredRules);
                 case "SaveCredRules": return InvokeAction<string, CredRule[], bool>(p, c.SaveCredRules);
                 case "GetConnectionRules": return InvokeFunction(p, () => c.GetConnectionRules());
-                case "SaveConnectionRules": return InvokeAction<CredRule[]>(p, c.SaveConnectionRules);
+                case "SaveConnectionRules": return InvokeFunction(p, () => { c.SaveConnectionRules(p.Select(ConnectAPI.Deserialize<CredRule>).ToArray()); return null; });
                 case "PerformSearch": return InvokeFunction<string, Dictionary<string, string>>(p, (q, o) => c.PerformSearch(q, o)?.ToArray());
                 // user management
                 case "CreateGroup": return InvokeFunction<UserManagementGroup>(p, c.CreateGroup);
