@@ -31,7 +31,7 @@ namespace MelnoTec.DMS.Connection
         internal Dictionary<string, string> FieldMap { get { return m_fieldMap; } }
         internal Dictionary<string, string> FileMap { get { return m_fileMap; } }
         internal void IncrementFolderCount() { m_FolderCount += 1; }
-        internal Dictionary<string, string> FolderMap { get { return m_fileMap; } }
+        internal Dictionary<string, string> FolderMap { get { return m_folderMap; } }
         internal List<ExportFile> FileList { get { return m_fileList; } }
         internal List<Tuple<string, FileSystemEntry>> LinkList { get { return m_linkList; } }
 

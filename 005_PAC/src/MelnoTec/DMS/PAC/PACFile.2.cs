@@ -528,7 +528,7 @@ namespace MelnoTec.DMS.PAC
             // Both search paths drop version 0; this loop also collapses consecutive repeats, so
             // duplicates that are not adjacent in the result order survive. The MetaFields indexer
             // throws if fieldID is unknown, before any search runs.
-            IEnumerable<ComparablePair<PacObjectAddr, string>> results = this.ChooseSearch(keys, fieldID, op, this.MetaFields[fieldID].Type);
+            IEnumerable<ComparablePair<PacObjectAddr, string>> results = this.ChooseSearch(keys, fieldID, op, fieldID == null ? Constants.PACOBJECTSGROUP : this.MetaFields[fieldID].Type);
 
             // Remove version 0 and avoid duplicates
             if (results != null)
