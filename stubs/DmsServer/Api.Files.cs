@@ -1,14 +1,18 @@
 // Stand-in for the DMS server (not the real server): the file system calls of the DMS client
-// (entries, folders, files and their contents and versions, move, rename, copy, delete, locks),
-// the metadata fields, the permissions and the search, each checked against the user's
-// permissions and announced on the notification sockets.
+// (entries, folders, files and their contents and versions, move, rename, copy, delete, destroy,
+// archive, links, locks, several files in one download, import of an archive), the metadata
+// fields, the permissions and the search, each checked against the user's permissions and
+// announced on the notification sockets.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using MelnoTec.Common;
+using MelnoTec.DMS.PAC;
 using StandInServer;
 
 namespace DmsServer
@@ -37,6 +41,26 @@ namespace DmsServer
                 return UpdateFile(s, req);
             if (req.Match("GET", "dms/File") != null)
                 return Download(s, req);
+            if (req.Match("POST", "dms/File/Download") != null)
+                return DownloadMulti(s, body.Strs("ids"));
+            if (req.Match("POST", "dms/File/Import") != null)
+                return Import(s, req);
+            if (req.Match("GET", "dms/File/Ocr") != null)
+                return Reply.Error(RequestResultType.NotSupported, 0, "No text recognition on this server");
+            if (req.Match("POST", "dms/FileBrowser/ModifyFolder") != null)
+                return ModifyFolder(s, body);
+            if (req.Match("POST", "dms/FileBrowser/RevertToVersion") != null)
+                return RevertToVersion(s, body);
+            if (req.Match("POST", "dms/FileBrowser/ArchiveFile") != null)
+                return ArchiveFile(s, body);
+            if (req.Match("POST", "dms/FileBrowser/DestroyEntries") != null)
+                return Delete(s, body.Strs("ids"), EntryType.File | EntryType.Folder | EntryType.Link, false, Credential.Destroy);
+            if (req.Match("POST", "dms/FileBrowser/CreateLink") != null)
+                return CreateLink(s, body);
+            if (req.Match("POST", "dms/FileBrowser/RemoveLink") != null)
+                return Delete(s, new[] { body.Str("id") }, EntryType.Link, false);
+            if (req.Match("POST", "dms/FileBrowser/GetLockedEntries") != null)
+                return Reply.Ok(new { entries = m_store.Entries.Values.Where(e => (e.Type & (EntryType)body.Num("types")) != 0 && ActiveLock(e)?.LockedBy == s.User.Name).Select(ToEntry).ToArray() });
             if (req.Match("POST", "dms/FileBrowser/GetVersions") != null)
                 return GetVersions(s, body);
             if (req.Match("POST", "dms/FileBrowser/GetVersion") != null)
@@ -67,6 +91,12 @@ namespace DmsServer
                 return Entries(body.Strs("ids"), e => e.Type != EntryType.Field ? Reply.Error(RequestResultType.FieldNotExists) : null, ToField, "entries", RequestResultType.FieldNotExists);
             if (req.Match("POST", "dms/Metadata/UpdateFieldData") != null)
                 return UpdateField(s, Json.Deserialize<MetaField>(body.Get("data")));
+            if (req.Match("POST", "dms/Metadata/RemoveField") != null)
+                return RemoveField(s, body.Str("id"), EntryType.Field);
+            if (req.Match("POST", "dms/Metadata/RemoveFieldGroup") != null)
+                return RemoveField(s, body.Str("id"), EntryType.FieldGroup);
+            if (req.Match("POST", "dms/Metadata/GetFoldersWithField") != null)
+                return Reply.Ok(new { info = m_store.Entries.Values.Where(e => e.Type == EntryType.Folder && e.Fields.Any(f => f.FieldId == body.Str("field")) && Deny(s, e, Credential.ReadFolder) == null).Select(e => ToFolder(s, e)).ToArray() });
             if (req.Match("POST", "dms/Credentials/GetCredentials") != null)
                 return Entries(new[] { body.Str("id") }, e => null, e => Store.Split(m_store.Effective(s.User, e)), "credentials", single: true);
             if (req.Match("POST", "dms/Credentials/GetRules") != null)
@@ -81,11 +111,15 @@ namespace DmsServer
         private Reply Deny(Session s, Entry e, Credential needed) =>
             (m_store.Effective(s.User, e) & needed) == needed ? null : Reply.Error(RequestResultType.PermissionDenied);
 
-        private static Credential ReadRight(Entry e) => e.Type == EntryType.Folder ? Credential.ReadFolder : e.Type == EntryType.File ? Credential.Read : 0;
+        /// <summary>Links are read and changed as folders are.</summary>
+        private static Credential ReadRight(Entry e) => (e.Type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ReadFolder : e.Type == EntryType.File ? Credential.Read : 0;
 
         /// <summary>What changing, moving away or deleting an entry needs.</summary>
         private static Credential ChangeRight(Entry e, bool delete = false) =>
-            e.Type == EntryType.Folder ? Credential.ModifyFolder : e.Type == EntryType.File ? (delete ? Credential.Delete : Credential.Write) : Credential.ModifyFields;
+            (e.Type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ModifyFolder : e.Type == EntryType.File ? (delete ? Credential.Delete : Credential.Write) : Credential.ModifyFields;
+
+        /// <summary>An archived file is kept as it is.</summary>
+        private static Reply Archived(Entry e) => e.Archived != null ? Reply.Error(RequestResultType.FileIsArchived) : null;
 
         /// <summary>What adding an entry of a type into a container needs.</summary>
         private static Credential CreateRight(EntryType type) =>
@@ -100,7 +134,8 @@ namespace DmsServer
             return l != null && (l.Flags.HasFlag(LockFlags.SessionLock) ? l.SessionId != s.Id : l.LockedBy != s.User.Name);
         }
 
-        private static Reply Locked(Session s, Entry e) => HeldByOther(s, e) ? Reply.Error(RequestResultType.AlreadyLocked, 0, "Locked by " + e.Lock.LockedBy) : null;
+        /// <summary>A lock conflict names the holder in its message (the client shows it as who holds the lock).</summary>
+        private static Reply Locked(Session s, Entry e) => HeldByOther(s, e) ? Reply.Error(RequestResultType.AlreadyLocked, 0, e.Lock.LockedBy) : null;
 
         /// <summary>A valid name that no other entry beside it carries (names compare without case).</summary>
         private Reply CheckName(string parentId, string name, Entry self, EntryType type)
@@ -109,6 +144,7 @@ namespace DmsServer
                 return Reply.Error(RequestResultType.InvalidName);
             if (m_store.Children(parentId).Any(c => c != self && string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)))
                 return Reply.Error(type == EntryType.Folder ? RequestResultType.FolderExists : type == EntryType.File ? RequestResultType.FileExists
+                    : (type & EntryType.Link) != 0 ? RequestResultType.LinkExists
                     : type == EntryType.FieldGroup ? RequestResultType.FieldGroupExists : RequestResultType.FieldExists);
             return null;
         }
@@ -198,6 +234,7 @@ namespace DmsServer
                 Id = e.Id,
                 Name = e.Name,
                 Parent = e.Parent,
+                LinkTo = e.LinkTo,
                 Type = e.Type,
                 Timestamp = e.Timestamp,
                 Lock = ActiveLock(e),
@@ -215,7 +252,7 @@ namespace DmsServer
                 Name = e.Name, Id = e.Id, Created = e.Created, CreatedBy = e.CreatedBy, Modified = e.Modified, ModifiedBy = e.ModifiedBy,
                 StopInheritance = e.StopInheritance, Path = path, GuidPath = guidPath,
                 NumFiles = children.Count(c => c.Type == EntryType.File), NumFolders = children.Count(c => c.Type == EntryType.Folder),
-                Lock = ActiveLock(e), Configuration = new Dictionary<string, string>(), Credentials = Store.Split(m_store.Effective(s.User, e)),
+                Lock = ActiveLock(e), Fields = e.Fields, Configuration = e.Configuration, Credentials = Store.Split(m_store.Effective(s.User, e)),
             };
         }
 
@@ -230,7 +267,7 @@ namespace DmsServer
                 Name = e.Name, Id = e.Id, Created = e.Created, CreatedBy = e.CreatedBy, Modified = e.Modified, ModifiedBy = e.ModifiedBy,
                 Size = e.Content.LongLength, MaxVersion = e.MaxVersion, Hash = e.Hash, Path = path, GuidPath = guidPath,
                 FieldData = ToFieldData(e, Versions.Zero, e.FieldValues), Lock = ActiveLock(e), OnLastVersion = e.OnLastVersion,
-                BinaryVersion = "", Credentials = Store.Split(m_store.Effective(s.User, e)),
+                BinaryVersion = "", Credentials = Store.Split(m_store.Effective(s.User, e)), Archived = e.Archived, ExpirationDate = e.ExpirationDate,
             };
         }
 
@@ -250,15 +287,22 @@ namespace DmsServer
 
         #region Folders and entries
 
+        /// <summary>The entries of the types in a container; without a parent, those anywhere (e.g. all metadata fields) the user may read.</summary>
         private Reply GetChildEntries(Session s, JsonElement body)
         {
-            var parent = m_store.Find(body.Str("parent") ?? Store.RootFolderId);
+            var types = (EntryType)body.Num("types");
+            if (body.Str("parent") == null)
+                return Reply.Ok(new
+                {
+                    credentials = Store.Split(m_store.Effective(s.User, m_store.Find(Store.RootFolderId))),
+                    entries = m_store.Entries.Values.Where(c => c.Parent != null && (c.Type & types) != 0 && Deny(s, c, ReadRight(c)) == null).OrderBy(c => c.Name).Select(ToEntry).ToArray(),
+                });
+            var parent = m_store.Find(body.Str("parent"));
             if (parent == null || (parent.Type & EntryType.Container) == 0)
                 return Reply.Error(RequestResultType.InvalidParent);
             var refused = Deny(s, parent, ReadRight(parent));
             if (refused != null)
                 return refused;
-            var types = (EntryType)body.Num("types");
             return Reply.Ok(new
             {
                 credentials = Store.Split(m_store.Effective(s.User, parent)),
@@ -353,8 +397,11 @@ namespace DmsServer
             return c;
         }
 
-        /// <summary>Deletes entries with all they hold; an empty folder only, where asked.</summary>
-        private Reply Delete(Session s, string[] ids, EntryType types, bool onlyEmpty)
+        /// <summary>
+        /// Deletes entries with all they hold (and the links to them); an empty folder only, where
+        /// asked. Destroying needs its own right instead of the one to delete.
+        /// </summary>
+        private Reply Delete(Session s, string[] ids, EntryType types, bool onlyEmpty, Credential? right = null)
         {
             var entries = ids.Select(m_store.Find).ToList();
             foreach (var e in entries)
@@ -365,17 +412,64 @@ namespace DmsServer
                     return Reply.Error(RequestResultType.InvalidId);
                 if (onlyEmpty && m_store.Children(e.Id).Any())
                     return Reply.Error(RequestResultType.NotEmpty);
-                var refused = Deny(s, e, ChangeRight(e, true)) ?? m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).Select(x => Locked(s, x)).FirstOrDefault(r => r != null);
+                var refused = Deny(s, e, right ?? ChangeRight(e, true)) ?? m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).Select(x => Locked(s, x)).FirstOrDefault(r => r != null);
                 if (refused != null)
                     return refused;
             }
             foreach (var e in entries)
             {
-                foreach (var x in m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).ToList())
-                    m_store.Entries.Remove(x.Id);
+                var removed = m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).Select(x => x.Id).ToList();
+                removed.ForEach(x => m_store.Entries.Remove(x));
                 Notify(NotificationType.FSEntryRemoved, e);
+                foreach (var link in m_store.Entries.Values.Where(x => removed.Contains(x.LinkTo)).ToList())
+                {
+                    m_store.Entries.Remove(link.Id);
+                    Notify(NotificationType.FSEntryRemoved, link);
+                }
             }
             return Reply.Ok();
+        }
+
+        /// <summary>A folder's fields, settings and inheritance; a new name must be free.</summary>
+        private Reply ModifyFolder(Session s, JsonElement body)
+        {
+            var info = Json.Deserialize<FolderInfo>(body.Get("info"));
+            var e = m_store.Find(info?.Id);
+            if (e?.Type != EntryType.Folder)
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = Deny(s, e, Credential.ModifyFolder) ?? Locked(s, e) ?? CheckFields((info.Fields ?? new FolderField[0]).Select(f => new FieldData { FieldId = f.FieldId }))
+                ?? (info.Name != null && e.Parent != null ? CheckName(e.Parent, info.Name, e, e.Type) : null);
+            if (refused != null)
+                return refused;
+            if (info.StopInheritance != e.StopInheritance && Deny(s, e, Credential.ChangePermissions) != null)
+                return Reply.Error(RequestResultType.PermissionDenied);
+            e.Name = e.Parent != null ? info.Name ?? e.Name : e.Name;
+            e.Fields = info.Fields ?? new FolderField[0];
+            e.Configuration = info.Configuration ?? new Dictionary<string, string>();
+            e.StopInheritance = info.StopInheritance;
+            Touch(s, e);
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        /// <summary>A link in a folder to a file or folder; its type follows the target's.</summary>
+        private Reply CreateLink(Session s, JsonElement body)
+        {
+            var parent = m_store.Find(body.Str("parent"));
+            var target = m_store.Find(body.Str("source"));
+            if (parent?.Type != EntryType.Folder)
+                return Reply.Error(RequestResultType.InvalidParent);
+            if (target == null || (target.Type != EntryType.File && target.Type != EntryType.Folder))
+                return Reply.Error(RequestResultType.NotExists);
+            var type = target.Type == EntryType.File ? EntryType.FileLink : EntryType.FolderLink;
+            var name = body.Str("name") ?? target.Name;
+            var refused = Deny(s, parent, Credential.ModifyFolder) ?? Deny(s, target, ReadRight(target)) ?? CheckName(parent.Id, name, null, type);
+            if (refused != null)
+                return refused;
+            var e = NewEntry(s, parent, name, type);
+            e.LinkTo = target.Id;
+            Notify(NotificationType.FSEntryAdded, e);
+            return Reply.Ok(new { id = e.Id });
         }
 
         #endregion
@@ -390,7 +484,7 @@ namespace DmsServer
             var e = FindFile(info?.Id);
             if (e == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? CheckFields(info.FieldData)
+            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? Archived(e) ?? CheckFields(info.FieldData)
                 ?? (info.Name != null ? CheckName(e.Parent, info.Name, e, e.Type) : null);
             if (refused != null)
                 return refused;
@@ -452,7 +546,7 @@ namespace DmsServer
             var e = FindFile(id);
             if (e == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e);
+            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? Archived(e);
             if (refused != null)
                 return refused;
             var data = Upload(req);
@@ -531,7 +625,7 @@ namespace DmsServer
             var e = FindFile(info?.Id);
             if (e == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Version) ?? Locked(s, e) ?? CheckFields(info.FieldData);
+            var refused = Deny(s, e, Credential.Version) ?? Locked(s, e) ?? Archived(e) ?? CheckFields(info.FieldData);
             if (refused != null)
                 return refused;
             if (Versions.IsZero(info.Version) || Versions.Compare(info.Version, e.MaxVersion) <= 0)
@@ -551,6 +645,253 @@ namespace DmsServer
             return Reply.Ok();
         }
 
+        /// <summary>The file's content and field values become those of one of its versions.</summary>
+        private Reply RevertToVersion(Session s, JsonElement body)
+        {
+            var e = FindFile(body.Str("id"));
+            var v = e?.Versions.FirstOrDefault(x => Versions.Compare(x.Version, body.Str("version")) == 0);
+            if (v == null)
+                return Reply.Error(e == null ? RequestResultType.NotExists : RequestResultType.InvalidVersion);
+            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? Archived(e);
+            if (refused != null)
+                return refused;
+            e.Content = v.Content;
+            e.Hash = v.Hash;
+            e.FieldValues.Clear();
+            foreach (var kv in v.FieldValues)
+                e.FieldValues[kv.Key] = kv.Value;
+            e.OnLastVersion = Versions.Compare(v.Version, e.MaxVersion) == 0;
+            Touch(s, e);
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        /// <summary>Archives a file until its expiration date; from then on it is not changed.</summary>
+        private Reply ArchiveFile(Session s, JsonElement body)
+        {
+            var e = FindFile(body.Str("id"));
+            if (e == null)
+                return Reply.Error(RequestResultType.NotExists);
+            var refused = Deny(s, e, Credential.Archive) ?? Locked(s, e) ?? Archived(e);
+            if (refused != null)
+                return refused;
+            var expires = body.Get("expirationDate");
+            e.Archived = DateTime.Now;
+            e.ExpirationDate = expires.ValueKind == JsonValueKind.String ? expires.GetDateTime() : (DateTime?)null;
+            if (!body.Bool("keepDate"))
+                Touch(s, e);
+            Notify(NotificationType.FSEntryChanged, e);
+            return Reply.Ok();
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 272)]
+        private struct MultiFileHeader
+        {
+            [MarshalAs(UnmanagedType.I4)]
+            public uint Id;
+            [MarshalAs(UnmanagedType.I8)]
+            public long Size;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            public string Name;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 4)]
+        private struct MultiFileFooter
+        {
+            [MarshalAs(UnmanagedType.I4)]
+            public uint Id;
+        }
+
+        private static byte[] Bytes<T>(T value)
+        {
+            var data = new byte[Marshal.SizeOf(typeof(T))];
+            var mem = Marshal.AllocHGlobal(data.Length);
+            try
+            {
+                Marshal.StructureToPtr(value, mem, false);
+                Marshal.Copy(mem, data, 0, data.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(mem);
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// Several contents in one answer ("id" the working content, "id@version" a version), each
+        /// as a header (its magic, length and that name), the content and a footer; rawSize is the
+        /// contents' length together.
+        /// </summary>
+        private Reply DownloadMulti(Session s, string[] ids)
+        {
+            var body = new MemoryStream();
+            long raw = 0;
+            foreach (var id in ids)
+            {
+                int at = id.IndexOf('@');
+                var e = FindFile(at < 0 ? id : id.Substring(0, at));
+                if (e == null)
+                    return Reply.Error(RequestResultType.NotExists);
+                var refused = Deny(s, e, Credential.Read);
+                if (refused != null)
+                    return refused;
+                var data = at < 0 ? e.Content : e.Versions.FirstOrDefault(v => Versions.Compare(v.Version, id.Substring(at + 1)) == 0)?.Content;
+                if (data == null)
+                    return Reply.Error(RequestResultType.InvalidVersion);
+                var header = Bytes(new MultiFileHeader { Id = 0x44414548, Size = data.Length, Name = id });
+                body.Write(header, 0, header.Length);
+                body.Write(data, 0, data.Length);
+                var footer = Bytes(new MultiFileFooter { Id = 0x544F4F46 });
+                body.Write(footer, 0, footer.Length);
+                raw += data.Length;
+            }
+            var reply = new Reply { RawBody = body.ToArray(), ContentType = "application/octet-stream" };
+            reply.Headers["rawSize"] = raw.ToString();
+            return reply;
+        }
+
+        #endregion
+
+        #region Metadata fields and archive import
+
+        /// <summary>Removes a field (its values go from the files and folders) or an empty field group.</summary>
+        private Reply RemoveField(Session s, string id, EntryType type)
+        {
+            var e = m_store.Find(id);
+            if (e?.Type != type || e.Parent == null)
+                return Reply.Error(type == EntryType.Field ? RequestResultType.FieldNotExists : RequestResultType.NotExists);
+            var refused = Deny(s, e, Credential.ModifyFields) ?? (m_store.Children(e.Id).Any() ? Reply.Error(RequestResultType.NotEmpty) : null);
+            if (refused != null)
+                return refused;
+            m_store.Entries.Remove(e.Id);
+            foreach (var x in m_store.Entries.Values)
+            {
+                x.FieldValues.Remove(e.Id);
+                x.Fields = x.Fields.Where(f => f.FieldId != e.Id).ToArray();
+            }
+            Notify(NotificationType.FSEntryRemoved, e);
+            return Reply.Ok();
+        }
+
+        /// <summary>
+        /// Imports an archive (a PAC file, opened with its password) into a folder: its fields join
+        /// those of the same name in groups of the same name (or are made), its folders those of the
+        /// same name, its files come with their versions and field values, its links to what it
+        /// holds. A file whose name is taken refuses the whole import.
+        /// </summary>
+        private Reply Import(Session s, Request req)
+        {
+            var parent = m_store.Find(Uri.UnescapeDataString(req.Header("parentId") ?? Store.RootFolderId));
+            if (parent?.Type != EntryType.Folder)
+                return Reply.Error(RequestResultType.InvalidParent);
+            var refused = Deny(s, parent, Credential.ModifyFolder | Credential.Create) ?? Deny(s, m_store.Find(Store.RootFieldGroupId), Credential.ModifyFields);
+            if (refused != null)
+                return refused;
+            PACFile pac;
+            try
+            {
+                pac = new PACFile(DummyProgressStatus.Instance, new MemoryStream(req.Body, false), Uri.UnescapeDataString(req.Header("password") ?? ""), PACFile.OpenType.ReadOnly);
+            }
+            catch (PacException ex)
+            {
+                return Reply.Error(RequestResultType.OpenPACError, 0, ex.Message);
+            }
+            using (pac)
+            {
+                var ids = new Dictionary<string, string> { { PacRoot, parent.Id }, { Store.RootFieldGroupId, Store.RootFieldGroupId } };
+                var conflict = ImportFolder(s, pac, PacRoot, parent, ids, false);
+                if (conflict != null)
+                    return conflict;
+                ImportFields(s, pac, Store.RootFieldGroupId, ids);
+                ImportFolder(s, pac, PacRoot, parent, ids, true);
+                foreach (var link in pac.GetEntries(null, PacFSEntryType.FileLink | PacFSEntryType.FolderLink).Where(l => ids.ContainsKey(l.Parent) && ids.ContainsKey(l.LinkTo ?? "")))
+                {
+                    var e = NewEntry(s, m_store.Find(ids[link.Parent]), link.Name, (link.Type & PacFSEntryType.FileLink) != 0 ? EntryType.FileLink : EntryType.FolderLink);
+                    e.LinkTo = ids[link.LinkTo];
+                    Notify(NotificationType.FSEntryAdded, e);
+                }
+            }
+            return Reply.Ok();
+        }
+
+        private const string PacRoot = "00000000-0000-4000-a000-000000000000";
+
+        private void ImportFields(Session s, PACFile pac, string group, Dictionary<string, string> ids)
+        {
+            foreach (var f in pac.GetEntries(null, PacFSEntryType.FieldGroup | PacFSEntryType.Field).Where(f => f.Parent == group))
+            {
+                var type = (f.Type & PacFSEntryType.FieldGroup) != 0 ? EntryType.FieldGroup : EntryType.Field;
+                var field = pac.GetField(f.Id);
+                var e = m_store.Children(ids[group]).FirstOrDefault(c => c.Type == type && string.Equals(c.Name, f.Name, StringComparison.OrdinalIgnoreCase));
+                if (e == null)
+                {
+                    e = NewEntry(s, m_store.Find(ids[group]), f.Name, type);
+                    e.FieldType = field?.Type;
+                    e.Config = field?.Config;
+                    Notify(NotificationType.FSEntryAdded, e);
+                }
+                ids[f.Id] = e.Id;
+                if (type == EntryType.FieldGroup)
+                    ImportFields(s, pac, f.Id, ids);
+            }
+        }
+
+        private Dictionary<string, string> FieldValues(PacFieldData[] data, Dictionary<string, string> ids) =>
+            (data ?? new PacFieldData[0]).Where(d => ids.ContainsKey(d.FieldId)).GroupBy(d => ids[d.FieldId]).ToDictionary(g => g.Key, g => g.Last().Data);
+
+        /// <summary>Checks (apply false: a file name taken, null if none) or copies a folder's content.</summary>
+        private Reply ImportFolder(Session s, PACFile pac, string pacFolder, Entry target, Dictionary<string, string> ids, bool apply)
+        {
+            foreach (var child in pac.GetEntries(pacFolder, PacFSEntryType.Folder | PacFSEntryType.File))
+            {
+                var existing = target == null ? null : m_store.Children(target.Id).FirstOrDefault(c => string.Equals(c.Name, child.Name, StringComparison.OrdinalIgnoreCase));
+                if ((child.Type & PacFSEntryType.Folder) != 0)
+                {
+                    if (existing != null && existing.Type != EntryType.Folder)
+                        return Reply.Error(RequestResultType.FileExists, 0, child.Name);
+                    if (apply && existing == null)
+                    {
+                        existing = NewEntry(s, target, child.Name, EntryType.Folder);
+                        Notify(NotificationType.FSEntryAdded, existing);
+                    }
+                    if (apply)
+                        ids[child.Id] = existing.Id;
+                    var refused = ImportFolder(s, pac, child.Id, existing, ids, apply);
+                    if (refused != null)
+                        return refused;
+                    continue;
+                }
+                if (existing != null)
+                    return Reply.Error(RequestResultType.FileExists, 0, child.Name);
+                if (!apply)
+                    continue;
+                var info = pac.GetFile(child.Id);
+                var e = NewEntry(s, target, child.Name, EntryType.File);
+                foreach (var v in info.Versions ?? new PacVersionInfo[0])
+                {
+                    var data = Extract(pac, child.Id, v.Version);
+                    e.Versions.Add(new FileVersion { Version = Versions.Format(v.Version), Content = data, Hash = Store.Md5Hex(data), Created = v.Created, CreatedBy = v.CreatedBy, FieldValues = FieldValues(v.FieldData, ids) });
+                }
+                e.Content = Extract(pac, child.Id, null);
+                e.Hash = Store.Md5Hex(e.Content);
+                foreach (var kv in FieldValues(info.FieldData, ids))
+                    e.FieldValues[kv.Key] = kv.Value;
+                e.MaxVersion = e.Versions.LastOrDefault()?.Version ?? "";
+                e.OnLastVersion = e.Versions.Count > 0 && e.Versions.Last().Hash == e.Hash;
+                ids[child.Id] = e.Id;
+                Notify(NotificationType.FSEntryAdded, e);
+            }
+            return null;
+        }
+
+        private static byte[] Extract(PACFile pac, string id, string version)
+        {
+            var ms = new MemoryStream();
+            pac.ExtractToStream(DummyProgressStatus.Instance, id, version, ms, out _);
+            return ms.ToArray();
+        }
+
         #endregion
 
         #region Locks
@@ -558,6 +899,8 @@ namespace DmsServer
         private Reply AcquireLock(Session s, JsonElement body)
         {
             var flags = (LockFlags)body.Num("flags");
+            if (body.Bool("customEntry"))
+                return AcquireNames(s, body.Strs("ids"), flags);
             var entries = body.Strs("ids").Select(m_store.Find).ToList();
             if (entries.Any(e => e == null))
                 return Reply.Error(RequestResultType.NotExists);
@@ -567,7 +910,7 @@ namespace DmsServer
             var failed = entries.Where(e => HeldByOther(s, e)).ToList();
             var failedEntries = failed.Select(ToEntry).ToArray();
             if (failed.Count > 0 && !flags.HasFlag(LockFlags.AllowPartial))
-                return Reply.Error(RequestResultType.AlreadyLocked, 0, "Locked by " + failed[0].Lock.LockedBy, new { successed = new object[0], failed = failedEntries });
+                return Reply.Error(RequestResultType.AlreadyLocked, 0, failed[0].Lock.LockedBy, new { successed = new object[0], failed = failedEntries });
             var expires = body.Get("expires");
             foreach (var e in entries.Except(failed))
             {
@@ -582,6 +925,17 @@ namespace DmsServer
             return Reply.Ok(new { successed = entries.Except(failed).Select(ToEntry).ToArray(), failed = failedEntries });
         }
 
+        /// <summary>Locks on names that are no entries (e.g. "UserManagement"): all of them, or with AllowPartial those free.</summary>
+        private Reply AcquireNames(Session s, string[] names, LockFlags flags)
+        {
+            var held = names.Where(n => m_store.CustomLocks.TryGetValue(n, out var l) && l.SessionId != s.Id).ToList();
+            if (held.Count > 0 && !flags.HasFlag(LockFlags.AllowPartial))
+                return Reply.Error(RequestResultType.AlreadyLocked, 0, m_store.CustomLocks[held[0]].LockedBy);
+            foreach (var n in names.Except(held))
+                AcquireName(s, m_store.CustomLocks, n);
+            return Reply.Ok();
+        }
+
         /// <summary>
         /// Releases this session's session locks, this user's permanent locks of the lock group,
         /// or - with DropLock and the right to - anyone's lock.
@@ -589,6 +943,9 @@ namespace DmsServer
         private Reply ReleaseLock(Session s, JsonElement body)
         {
             var flags = (LockFlags)body.Num("flags");
+            if (body.Bool("customEntry"))
+                return body.Strs("ids").Select(n => ReleaseName(s, m_store.CustomLocks, n, flags.HasFlag(LockFlags.DropLock) && m_store.ServerRight(s.User, Credential.DropLocks)))
+                    .FirstOrDefault(r => r.Type != RequestResultType.Ok) ?? Reply.Ok();
             var group = body.Str("lockGroup");
             var entries = body.Strs("ids").Select(m_store.Find).ToList();
             if (entries.Any(e => e == null))
@@ -611,7 +968,7 @@ namespace DmsServer
             var result = new { successed = released.Select(ToEntry).ToArray(), failed = failed.Select(ToEntry).ToArray() };
             if (failed.Count == 0)
                 return Reply.Ok(result);
-            return Reply.Error(ActiveLock(failed[0]) == null ? RequestResultType.NotLocked : RequestResultType.NotOwnLock, 0, null, result);
+            return Reply.Error(ActiveLock(failed[0]) == null ? RequestResultType.NotLocked : RequestResultType.NotOwnLock, 0, ActiveLock(failed[0])?.LockedBy, result);
         }
 
         #endregion

@@ -1,6 +1,7 @@
 // Stand-in for the DMS server (not the real server): the calls the DMS client makes for logging in
 // and out, and the session's notification socket, answered from and applied to the Store. The
-// file system, metadata, permission and search calls are in Api.Files.cs.
+// file system, metadata, permission and search calls are in Api.Files.cs, the server's
+// configuration, user management and named locks in Api.Config.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,7 +95,7 @@ namespace DmsServer
                         impersonalisationTokens = new object[0],
                         configuration = Configuration(),
                     });
-                return HandleFiles(req, body, session) ?? new Reply { Status = 404, Type = RequestResultType.InvalidRequest };
+                return HandleConfig(req, body, session) ?? HandleFiles(req, body, session) ?? new Reply { Status = 404, Type = RequestResultType.InvalidRequest };
             }
         }
 
@@ -151,6 +152,8 @@ namespace DmsServer
                 return LoginError(LoginResultType.WrongUsernameOrPassword);
             if (user.Disabled)
                 return LoginError(LoginResultType.AccountDisabled);
+            if (user.Locked)
+                return LoginError(LoginResultType.LockedTemporarily);
             var saveCR = Json.Deserialize<ChallengeResponseData>(body.Get("saveCR"));
             var refused = CheckSecondFactor(user, req.Header("SecondFactor"), saveCR?.DeviceId, body.Bool("trustDevice"));
             if (refused != null)
@@ -204,8 +207,9 @@ namespace DmsServer
             if (refused != null)
                 return refused;
             var newPassword = body.Str("newPassword") ?? "";
-            if (newPassword.Length < user.MinPasswordLength)
-                return LoginError(LoginResultType.PasswordTooShort, policy: new PasswordPolicy { Name = "default", MinLength = user.MinPasswordLength, MaxLength = 256 });
+            var policy = m_store.Policy(user);
+            if (newPassword.Length < policy.MinLength)
+                return LoginError(LoginResultType.PasswordTooShort, policy: policy);
             if (newPassword == user.Password)
                 return LoginError(LoginResultType.RecentlyUsed);
             user.Password = newPassword;
@@ -285,7 +289,7 @@ namespace DmsServer
             SessionUserName = session.User.Name,
             SessionUserDisplayName = session.User.DisplayName,
             ClientConfiguration = "",
-            MailConfiguration = new MailConfiguration(),
+            MailConfiguration = m_store.MailConfiguration,
             Token = session.Token,
         };
 
@@ -295,13 +299,16 @@ namespace DmsServer
             DefaultVersionIncrement = m_store.DefaultVersionIncrement,
             ArchiveTimespans = m_store.ArchiveTimespans.ToArray(),
             Permissions = m_store.Permissions.ToArray(),
-            Configuration = new Dictionary<string, string>(),
+            Configuration = new Dictionary<string, string>(m_store.Settings),
         };
 
         /// <summary>Ends the session: its session locks go, and so does its notification socket.</summary>
         private Reply Disconnect(Session session)
         {
             m_store.Sessions.Remove(session);
+            foreach (var locks in new[] { m_store.NamedLocks, m_store.CustomLocks })
+                foreach (var name in locks.Where(l => l.Value.SessionId == session.Id).Select(l => l.Key).ToList())
+                    locks.Remove(name);
             foreach (var e in m_store.Entries.Values.Where(e => e.Lock?.SessionId == session.Id && e.Lock.Flags.HasFlag(LockFlags.SessionLock)).ToList())
             {
                 e.Lock = null;

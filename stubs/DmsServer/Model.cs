@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 
 namespace DmsServer
@@ -13,12 +14,12 @@ namespace DmsServer
         Ok = 0, Failed = 1, FileExists = 6, FolderExists = 7, FieldExists = 8, FieldGroupExists = 9, NotExists = 11,
         InvalidParent = 12, InvalidId = 13, InvalidVersion = 14, InvalidName = 15, NotEmpty = 17, NotAuthenticated = 19,
         InvalidQuery = 20, LoginError = 21, AlreadyLocked = 22, NotLocked = 23, NotOwnLock = 24, DataCorrupted = 30,
-        PermissionDenied = 31, FieldNotExists = 32, InvalidRequest = 47,
+        PermissionDenied = 31, FieldNotExists = 32, LinkExists = 44, NotSupported = 46, InvalidRequest = 47, InvalidData = 51, FileIsArchived = 16, OpenPACError = 41,
     }
 
     public enum LoginResultType
     {
-        Ok = 0, InvalidClientVersion = 1, WrongUsernameOrPassword = 3, AccountDisabled = 5, PasswordTooShort = 9,
+        Ok = 0, InvalidClientVersion = 1, WrongUsernameOrPassword = 3, AccountDisabled = 5, LockedTemporarily = 6, PasswordTooShort = 9,
         RecentlyUsed = 14, AuthentificationRequired = 22, InvalidCredentials = 23, InvalidChallenge = 25, SecondFactorRequired = 30,
         InitSecondFactor = 31, InvalidSecondFactor = 32,
     }
@@ -29,8 +30,8 @@ namespace DmsServer
     [Flags]
     public enum EntryType
     {
-        Unknown = 0, Folder = 1 << 0, File = 1 << 1, FieldGroup = 1 << 2, Field = 1 << 3,
-        Container = Folder | FieldGroup,
+        Unknown = 0, Folder = 1 << 0, File = 1 << 1, FieldGroup = 1 << 2, Field = 1 << 3, FileLink = 1 << 6, FolderLink = 1 << 7,
+        Container = Folder | FieldGroup, Link = FileLink | FolderLink,
     }
 
     [Flags]
@@ -40,11 +41,11 @@ namespace DmsServer
     public enum Credential : long
     {
         All = -1, UserManagement = 1, ChangeServerCredentials = 2, ModifyFields = 8, DropLocks = 16, Read = 64,
-        Write = 128, Create = 256, Delete = 512, ChangePermissions = 1024, Version = 2048, Login = 8192,
-        ReadFolder = 128 * 1024, ModifyFolder = 256 * 1024,
+        Write = 128, Create = 256, Delete = 512, ChangePermissions = 1024, Version = 2048, Archive = 4096, Login = 8192,
+        ReadFolder = 128 * 1024, ModifyFolder = 256 * 1024, Destroy = 1024 * 1024, ChangeDMSParameters = 2 * 1024 * 1024,
     }
 
-    public enum CredObjectType { Unknown = 0, User = 1, Group = 2 }
+    public enum CredObjectType { Unknown = 0, User = 1, Group = 2, VirtualGroup = 3 }
 
     public enum NotificationType { FSEntryAdded = 3, FSEntryRemoved = 4, FSEntryChanged = 5, FSEntryLockChanged = 6 }
 
@@ -88,9 +89,10 @@ namespace DmsServer
         public Dictionary<string, string> Configuration { get; set; }
     }
 
+    /// <summary>The SMTP profiles as the client sends them (see Api.SetMailConfiguration for their secrets).</summary>
     public class MailConfiguration
     {
-        public object[] SmtpConfigurations { get; set; } = new object[0];
+        public JsonObject[] SmtpConfigurations { get; set; } = new JsonObject[0];
         public Dictionary<string, string> AdditionalData { get; set; } = new Dictionary<string, string>();
     }
 
@@ -102,12 +104,79 @@ namespace DmsServer
         public string UserDisplayName { get; set; }
     }
 
+    /// <summary>A password policy as the login errors and the user management send it (the wire's key names).</summary>
     public class PasswordPolicy
     {
         public string Name { get; set; }
         public string Description { get; set; }
         public uint MinLength { get; set; }
         public uint MaxLength { get; set; }
+        public uint MaxLifetime { get; set; }
+        public uint MinLifetime { get; set; }
+        [JsonPropertyName("comareLastPasswords")]
+        public uint CompareLastPasswords { get; set; }
+        public uint CompareUserDataLength { get; set; }
+        public uint LockoutDuration { get; set; }
+        public uint LockoutObservationWindow { get; set; }
+        public uint MaxFailedAttemps { get; set; }
+        [JsonPropertyName("minCHarTypes")]
+        public uint MinCharTypes { get; set; }
+        public uint CompareDictionaryLength { get; set; }
+
+        public PasswordPolicy Clone() => (PasswordPolicy)MemberwiseClone();
+    }
+
+    public class UserManagementCustomId
+    {
+        public string Id { get; set; }
+        public string SourceName { get; set; }
+        public string SourceDisplayName { get; set; }
+    }
+
+    /// <summary>A user or group as the user management reads and writes it.</summary>
+    public class UserManagementEntity
+    {
+        public string Name { get; set; }
+        public string Id { get; set; }
+        public string[] ParentGroups { get; set; }
+        public string Description { get; set; }
+        public Dictionary<string, string> EntityAttributes { get; set; }
+        public UserManagementCustomId[] CustomIds { get; set; }
+    }
+
+    public class UserManagementUser : UserManagementEntity
+    {
+        public string Forename { get; set; }
+        public string Surname { get; set; }
+        public string DisplayName { get; set; }
+        public string PasswordPolicyName { get; set; }
+        public bool Enabled { get; set; }
+        public bool PasswordChangeForced { get; set; }
+        public bool PasswordChangeDenied { get; set; }
+        public DateTime Expires { get; set; }
+        public string Password { get; set; }
+        public bool? Locked { get; set; }
+    }
+
+    public class UserManagementGroup : UserManagementEntity
+    {
+        public string[] ChildUsers { get; set; }
+        public string[] ChildGroups { get; set; }
+    }
+
+    /// <summary>One part of the server's configuration: the entries of a group (e.g. the pushed client settings).</summary>
+    public class ConfigurationPart
+    {
+        public string GroupId { get; set; }
+        public ConfigurationPartConfig[] Configs { get; set; }
+    }
+
+    public class ConfigurationPartConfig
+    {
+        public int Position { get; set; }
+        public string DisplayName { get; set; }
+        public string[] CredentialIds { get; set; }
+        public string JsonString { get; set; }
     }
 
     /// <summary>The answer to a login or password change; the client reads it on LoginError too.</summary>
@@ -179,10 +248,19 @@ namespace DmsServer
         public string GuidPath { get; set; }
         public int NumFiles { get; set; }
         public int NumFolders { get; set; }
-        public object[] Fields { get; set; } = new object[0];
+        public FolderField[] Fields { get; set; } = new FolderField[0];
         public LockInfo Lock { get; set; }
         public Dictionary<string, string> Configuration { get; set; }
         public Credential[] Credentials { get; set; }
+    }
+
+    /// <summary>A field a folder's files carry.</summary>
+    public class FolderField
+    {
+        public int Position { get; set; }
+        public string FieldId { get; set; }
+        public int Flags { get; set; }
+        public string DefaultValue { get; set; }
     }
 
     public class FileDataInfo

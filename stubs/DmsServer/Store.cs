@@ -1,6 +1,7 @@
-// Stand-in for the DMS server (not the real server): its in-memory state - users, groups, sessions,
-// the entry tree of folders, files (with versions, field values and locks), field groups and
-// fields, and permission rules - which the requests read and change. Tests and Program fill it the
+// Stand-in for the DMS server (not the real server): its in-memory state - users, groups, password
+// policies, sessions, the entry tree of folders, files (with versions, field values and locks),
+// links, field groups and fields, permission rules on entries and on the server, named locks, the
+// server's settings, configuration parts and mail configuration - which the requests read and change. Tests and Program fill it the
 // way an administrator sets up a server.
 using System;
 using System.Collections.Generic;
@@ -41,6 +42,24 @@ namespace DmsServer
         /// address (Server.HandOn) know the client.
         /// </summary>
         public List<PluginSetting> PluginConfiguration { get; } = new List<PluginSetting>();
+
+        /// <summary>The server's own settings by key (sessions get them in their server configuration).</summary>
+        public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
+
+        /// <summary>Stored configuration parts (e.g. the pushed client settings) by group id.</summary>
+        public Dictionary<string, ConfigurationPart> ConfigurationParts { get; } = new Dictionary<string, ConfigurationPart>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Rules on the server itself (user management, changing server rights, ...).</summary>
+        public List<Rule> ServerRules { get; } = new List<Rule>();
+
+        public MailConfiguration MailConfiguration { get; set; } = new MailConfiguration();
+
+        /// <summary>Password policies; users name theirs, the first is the one of users who name none.</summary>
+        public List<PasswordPolicy> PasswordPolicies { get; } = new List<PasswordPolicy> { new PasswordPolicy { Name = "DEFAULT", MinLength = 4, MaxLength = 256 } };
+
+        /// <summary>Named locks (dms/Core/AcquireNamedLock) and locks on names that are no entries (customEntry), by name.</summary>
+        internal Dictionary<string, LockInfo> NamedLocks { get; } = new Dictionary<string, LockInfo>();
+        internal Dictionary<string, LockInfo> CustomLocks { get; } = new Dictionary<string, LockInfo>();
 
         public List<User> Users { get; } = new List<User>();
         public List<Group> Groups { get; } = new List<Group>();
@@ -86,6 +105,28 @@ namespace DmsServer
 
         public User FindUser(string name) => Users.FirstOrDefault(u => string.Equals(u.Name, name, StringComparison.OrdinalIgnoreCase));
 
+        internal PasswordPolicy Policy(User user) => PasswordPolicies.FirstOrDefault(p => p.Name == user.PasswordPolicyName) ?? PasswordPolicies[0];
+
+        /// <summary>The user's id and those of the groups it is in, also through groups in groups.</summary>
+        internal HashSet<string> Ids(User user)
+        {
+            var ids = new HashSet<string> { user.Id };
+            List<Group> more;
+            while ((more = Groups.Where(g => !ids.Contains(g.Id) && g.Members.Any(ids.Contains)).ToList()).Count > 0)
+                ids.UnionWith(more.Select(g => g.Id));
+            return ids;
+        }
+
+        /// <summary>Whether the server's rules give the user a right (administrators have all).</summary>
+        internal bool ServerRight(User user, Credential right)
+        {
+            if (user.Admin)
+                return true;
+            var ids = Ids(user);
+            var rules = ServerRules.Where(r => ids.Contains(r.ObjectId)).ToList();
+            return rules.Any(r => (r.Allowed & right) == right) && !rules.Any(r => (r.Denied & right) != 0);
+        }
+
         internal Entry Find(string id) => id != null && Entries.TryGetValue(id, out var e) ? e : null;
 
         internal IEnumerable<Entry> Children(string id) => Entries.Values.Where(e => e.Parent == id);
@@ -107,7 +148,7 @@ namespace DmsServer
         {
             if (user.Admin)
                 return Credential.All;
-            var ids = new HashSet<string>(Groups.Where(g => g.Members.Contains(user.Id)).Select(g => g.Id)) { user.Id };
+            var ids = Ids(user);
             Credential allowed = 0, denied = 0;
             for (var e = entry; e != null; e = e.StopInheritance ? null : Find(e.Parent))
             {
@@ -153,8 +194,18 @@ namespace DmsServer
         public string DisplayName { get; set; }
         public bool Admin { get; set; }
         public bool Disabled { get; set; }
-        /// <summary>Shortest password a change may set.</summary>
-        public uint MinPasswordLength { get; set; } = 4;
+        /// <summary>Locked users may not log in until an administrator unlocks them.</summary>
+        public bool Locked { get; set; }
+        /// <summary>The password policy by name (its minimal length holds for password changes).</summary>
+        public string PasswordPolicyName { get; set; } = "DEFAULT";
+        public string Forename { get; set; }
+        public string Surname { get; set; }
+        public string Description { get; set; }
+        public bool PasswordChangeForced { get; set; }
+        public bool PasswordChangeDenied { get; set; }
+        public DateTime Expires { get; set; }
+        public Dictionary<string, string> EntityAttributes { get; set; }
+        public UserManagementCustomId[] CustomIds { get; set; }
         /// <summary>When set, a login also needs a time-based code (RFC 6238) for this Base32 key.</summary>
         public bool SecondFactorRequired { get; set; }
         public string SecondFactorKey { get; set; }
@@ -175,7 +226,11 @@ namespace DmsServer
     {
         public string Id { get; set; }
         public string Name { get; set; }
+        public string Description { get; set; }
+        /// <summary>Ids of the users and groups in the group.</summary>
         public List<string> Members { get; } = new List<string>();
+        public Dictionary<string, string> EntityAttributes { get; set; }
+        public UserManagementCustomId[] CustomIds { get; set; }
     }
 
     public class Session
@@ -218,6 +273,12 @@ namespace DmsServer
         public LockInfo Lock { get; set; }
         public bool StopInheritance { get; set; }
         public List<Rule> Rules { get; } = new List<Rule>();
+        /// <summary>A link's target.</summary>
+        public string LinkTo { get; set; }
+
+        // Folders
+        public FolderField[] Fields { get; set; } = new FolderField[0];
+        public Dictionary<string, string> Configuration { get; set; } = new Dictionary<string, string>();
 
         // Files
         public byte[] Content { get; set; }
@@ -226,6 +287,8 @@ namespace DmsServer
         public bool OnLastVersion { get; set; }
         public Dictionary<string, string> FieldValues { get; } = new Dictionary<string, string>();
         public List<FileVersion> Versions { get; } = new List<FileVersion>();
+        public DateTime? Archived { get; set; }
+        public DateTime? ExpirationDate { get; set; }
 
         // Fields
         public string FieldType { get; set; }

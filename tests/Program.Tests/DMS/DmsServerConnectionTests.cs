@@ -240,7 +240,9 @@ namespace Program.Tests.DMS
             var held = alice.AcquireLock(new[] { id }, false);
 
             Assert.Equal("alice", carol.GetEntries(new[] { id }).Single().Lock.LockedBy);
-            Assert.Equal(RequestResultType.AlreadyLocked, Fails<DMSException>(() => carol.AcquireLock(new[] { id }, false)).Type);
+            var conflict = Fails<DMSException>(() => carol.AcquireLock(new[] { id }, false));
+            Assert.Equal(RequestResultType.AlreadyLocked, conflict.Type);
+            Assert.Contains("'alice'", conflict.Message);
             Assert.Null(carol.AcquireLock(new[] { id }, true));
             Assert.Equal(RequestResultType.AlreadyLocked, Fails<DMSException>(() => carol.UpdateFile(Progress, id, new MemoryStream(new byte[] { 1 }))).Type);
 
@@ -310,6 +312,89 @@ namespace Program.Tests.DMS
             Assert.Equal(new[] { Credential.Write, Credential.Create }.OrderBy(x => x), own.Denied.OrderBy(x => x));
             Assert.Equal(m_staff.Id, rules.Single(r => r.Inherited).Object.Id);
             Assert.Equal(RequestResultType.PermissionDenied, Fails<DMSException>(() => Upload(carol, folder, "x.txt", "x")).Type);
+        }
+
+        [Fact]
+        public void RevertToVersion_BringsBackTheVersionsContentAndFields()
+        {
+            var c = LoggedIn();
+            var number = c.CreateField("00000000-0000-4000-a000-000000000001", new MetaField { Name = "Number", Type = "line", Config = "" });
+            var folder = c.CreateFolder(null, new FolderInfo { Name = "Offers" });
+            var id = Upload(c, folder, "offer.txt", "first", new[] { new FieldData { FieldId = number, Data = "A-1" } });
+            c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = c.GetFile(id).FieldData });
+            c.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second")));
+            var file = c.GetFile(id);
+            file.FieldData = new[] { new FieldData { FieldId = number, Data = "A-2" } };
+            c.ModifyFile(file);
+
+            c.RevertToVersion(id, "000.000.001.000");
+
+            Assert.Equal("first", Download(c, id));
+            Assert.Equal("A-1", c.GetFile(id).FieldData.Single().Data);
+            Assert.True(c.GetFile(id).OnLastVersion);
+        }
+
+        [Fact]
+        public void UserManagement_ACreatedUserLogsIn_InItsGroupUnderItsPolicy()
+        {
+            Store.ServerRules.Add(new Server.Rule { ObjectId = Store.FindUser("alice").Id, Allowed = Server.Credential.UserManagement });
+            var alice = LoggedIn();
+            alice.CreatePasswordPolicy(new UserManagementPasswordPolicy { Name = "STRICT", MinLength = 8, MaxLength = 64 });
+            var sales = alice.CreateGroup(new UserManagementGroup { Name = "Sales" });
+            var dora = new UserManagementUser { Name = "dora", DisplayName = "Dora", Password = "short", PasswordPolicyName = "STRICT", Enabled = true, ParentGroups = new[] { sales } };
+
+            Assert.Equal(RequestResultType.InvalidData, Fails<DMSException>(() => alice.CreateUser(dora)).Type);
+            dora.Password = "long-enough";
+            var id = alice.CreateUser(dora);
+
+            Connect().Login(Progress, "dora", "long-enough", null);
+            var listed = alice.GetAllUser().Single(u => u.Id == id);
+            Assert.Equal(("STRICT", sales), (listed.PasswordPolicyName, listed.ParentGroups.Single()));
+            Assert.Contains(alice.GetCredObjects(null, new[] { CredObjectType.Group }), o => o.Id == sales);
+            Assert.Equal(RequestResultType.PermissionDenied, Fails<DMSException>(() => LoggedIn("carol").GetAllUser()).Type);
+            Assert.Equal(RequestResultType.InvalidData, Fails<DMSException>(() => alice.DeletePasswordPolicy("STRICT")).Type);
+        }
+
+        [Fact]
+        public void ConfigurationParts_AreSavedUnderANamedLock_AndReadByOthers()
+        {
+            var alice = LoggedIn();
+            var carol = LoggedIn("carol");
+            var held = alice.AcquireNamedLock("systemconfig");
+
+            Assert.Contains("'alice'", Fails<DMSException>(() => carol.AcquireNamedLock("systemconfig")).Message);
+            alice.SetConfigurationParts(new[] { new ConfigurationPart { GroupId = "group-1", Configs = new[] { new ConfigurationPartConfig { Position = 1, DisplayName = "All", CredentialIds = new string[0], JsonString = "{}" } } } });
+            alice.SetConfigurationStrings(new Dictionary<string, string> { { "DMSCLIENTCOLOR", "#336699" } });
+            held.Dispose();
+
+            carol.AcquireNamedLock("systemconfig").Dispose();
+            Assert.Equal("All", carol.GetConfigurationParts(new[] { "group-1", "group-2" }).Single().Configs.Single().DisplayName);
+            Assert.Equal("#336699", carol.GetConfigurationStrings()["DMSCLIENTCOLOR"]);
+        }
+
+        [Fact]
+        public void ArchiveImport_BringsFoldersFilesVersionsFieldsAndLinks()
+        {
+            var pac = MelnoTec.DMS.PAC.PACFile.NewPac(Progress, "", true);
+            pac.ChangePassword(string.Empty, "pw");
+            var number = pac.CreateField(Server.Store.RootFieldGroupId, "Number", "line", "");
+            var letters = pac.CreateFolder(Server.Store.RootFolderId, "Letters");
+            var file = pac.CreateFile(Progress, letters, "a.txt", new MemoryStream(Encoding.UTF8.GetBytes("one")), new[] { new MelnoTec.DMS.PAC.PacFieldData { FieldId = number, Data = "N-1" } });
+            pac.CreateLink(Server.Store.RootFolderId, file, "a-link.txt");
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dmsx");
+            pac.SaveTo(Progress, path);
+            var archive = new MemoryStream(File.ReadAllBytes(path));
+            File.Delete(path);
+            var c = LoggedIn();
+            var target = c.CreateFolder(null, new FolderInfo { Name = "Imported" });
+
+            Assert.Equal(-1, c.DMSXImport(target, new MemoryStream(archive.ToArray()), "pw"));
+
+            var entries = c.GetChildEntries(target, FileSystemEntryType.Folder | FileSystemEntryType.FileLink).Entries;
+            var copy = c.GetChildEntries(entries.Single(e => e.Name == "Letters").Id, FileSystemEntryType.File).Entries.Single();
+            Assert.Equal(copy.Id, entries.Single(e => e.Name == "a-link.txt").LinkTo);
+            Assert.Equal("one", Download(c, copy.Id));
+            Assert.Equal("N-1", c.GetFile(copy.Id).FieldData.Single(f => c.GetFieldData(new[] { f.FieldId }).Single().Name == "Number").Data);
         }
     }
 }
