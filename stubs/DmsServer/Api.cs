@@ -289,7 +289,7 @@ namespace DmsServer
             SessionUserName = session.User.Name,
             SessionUserDisplayName = session.User.DisplayName,
             ClientConfiguration = "",
-            MailConfiguration = m_store.MailConfiguration,
+            MailConfiguration = OutgoingMail(),
             Token = session.Token,
         };
 
