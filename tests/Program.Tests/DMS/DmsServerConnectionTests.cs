@@ -396,5 +396,53 @@ namespace Program.Tests.DMS
             Assert.Equal("one", Download(c, copy.Id));
             Assert.Equal("N-1", c.GetFile(copy.Id).FieldData.Single(f => c.GetFieldData(new[] { f.FieldId }).Single().Name == "Number").Data);
         }
+
+        private class Report : IExportHandler
+        {
+            public readonly List<string> Errors = new List<string>();
+            public void AddMessage(string message) { }
+            public void ShowError(string message) => Errors.Add(message.Split(':')[0]);
+        }
+
+        /// <summary>
+        /// The server's archive export (RepositoryExport): all fields, the files (in one multi-file
+        /// download) with their versions and field values, the links. Its final save stops at the
+        /// hidden string of PACFile.Dispose (005), so the archive is read where the export left it.
+        /// </summary>
+        [Fact]
+        public void ServerExport_WritesFieldsFilesVersionsAndLinksIntoTheArchive()
+        {
+            Store.Permissions.Add("data_export");
+            var c = LoggedIn();
+            var group = c.CreateFieldGroup(Server.Store.RootFieldGroupId, "Invoice");
+            var number = c.CreateField(group, new MetaField { Name = "Number", Type = "line", Config = "" });
+            var top = c.CreateFolder(null, new FolderInfo { Name = "Archive" });
+            var letters = c.CreateFolder(top, new FolderInfo { Name = "Letters" });
+            var id = Upload(c, letters, "r-1.txt", "first", new[] { new FieldData { FieldId = number, Data = "R-1" } });
+            c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = c.GetFile(id).FieldData });
+            c.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second")));
+            c.CreateLink(top, letters, "Letters-Link");
+            c.CreateLink(top, id, "r-1-link.txt");
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var report = new Report();
+
+            var export = new RepositoryExport(report, c, top, dir, "pw");
+            export.Export(Progress);
+            Directory.Delete(dir, true);
+
+            Assert.Equal(new[] { "Fehler beim Speichern" }, report.Errors);
+            var pac = (MelnoTec.DMS.PAC.PACFile)typeof(RepositoryExport).GetField("m_pac", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(export);
+            var entries = pac.GetEntries(Server.Store.RootFolderId, MelnoTec.DMS.PAC.PacFSEntryType.Any).ToDictionary(e => e.Name);
+            var file = pac.GetEntries(entries["Letters"].Id, MelnoTec.DMS.PAC.PacFSEntryType.File).Single();
+            Assert.Equal(new[] { "Letters", "Letters-Link", "r-1-link.txt" }, entries.Keys.OrderBy(k => k));
+            Assert.Equal((entries["Letters"].Id, file.Id), (entries["Letters-Link"].LinkTo, entries["r-1-link.txt"].LinkTo));
+            var info = pac.GetFile(file.Id);
+            Assert.Single(info.Versions);
+            Assert.Contains(info.FieldData, f => f.Data == "R-1" && pac.GetField(f.FieldId) != null);
+            var content = new MemoryStream();
+            pac.ExtractToStream(Progress, file.Id, null, content, out _);
+            Assert.Equal("second", Encoding.UTF8.GetString(content.ToArray()));
+        }
     }
 }
