@@ -51,9 +51,9 @@ namespace Program.Tests.Client
         }
 
         [Fact]
-        public void APluginReadsEntriesFilesFoldersVersionsAndFieldsByTheirIds()
+        public void APluginReadsEntriesFilesFoldersVersionsAndFieldsByTheirIds_AndSavesServerRules()
         {
-            m_server.Store.AddUser("admin", "admin-pw", admin: true);
+            var admin = m_server.Store.AddUser("admin", "admin-pw", admin: true);
             m_server.Start();
             m_dms = DMSConnectionFactory.GetConnection(m_server.BaseUri.ToString(), "Archive", null, null);
             m_dms.Login(DummyProgressStatus.Instance, "admin", "admin-pw", null);
@@ -70,6 +70,8 @@ namespace Program.Tests.Client
             Assert.Equal("Letters", plugin.GetFolders(new[] { folder }).Single().Name);
             Assert.Equal(a, plugin.GetVersions(new[] { a }).Single().Id);
             Assert.Equal("Number", plugin.GetFieldData(new[] { field }).Single().Name);
+            plugin.SaveConnectionRules(new[] { new MelnoTec.DMS.App.Connect.CredRule { Object = new MelnoTec.DMS.App.Connect.CredObject { Id = admin.Id, Type = MelnoTec.DMS.App.Connect.CredObjectType.User }, Allowed = new[] { MelnoTec.DMS.App.Connect.Credential.UserManagement }, Denied = new MelnoTec.DMS.App.Connect.Credential[0] } });
+            Assert.Equal(admin.Id, plugin.GetConnectionRules().Single().Object.Id);
         }
     }
 }
