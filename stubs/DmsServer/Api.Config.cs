@@ -60,7 +60,7 @@ namespace DmsServer
             };
         }
 
-        /// <summary>The users and groups of the types asked for (all, when none are named).</summary>
+        /// <summary>The users and groups of the types asked for (all, when none are named); the stand-in has no other sources of them, so the parent names none.</summary>
         private Reply GetObjects(JsonElement body)
         {
             var types = Json.Deserialize<CredObjectType[]>(body.Get("types"));
@@ -222,18 +222,20 @@ namespace DmsServer
         {
             if (!m_store.ServerRight(s.User, Credential.UserManagement))
                 return Reply.Error(RequestResultType.PermissionDenied);
+            var user = Json.Deserialize<UserManagementUser>(body.Get("user"));
+            var group = Json.Deserialize<UserManagementGroup>(body.Get("group"));
             switch (method + " " + call)
             {
                 case "GET GetAllUser": return Reply.Ok(new { users = m_store.Users.Select(ToUser).ToArray() });
                 case "GET GetAllGroups": return Reply.Ok(new { groups = m_store.Groups.Select(ToGroup).ToArray() });
                 case "GET GetAllPasswordPolicies": return Reply.Ok(new { pwdPolicies = m_store.PasswordPolicies.ToArray() });
-                case "POST CreateUser": return SaveUser(null, Json.Deserialize<UserManagementUser>(body.Get("user")));
-                case "POST ModifyUser": return SaveUser(Json.Deserialize<UserManagementUser>(body.Get("user"))?.Id ?? "", Json.Deserialize<UserManagementUser>(body.Get("user")));
+                case "POST CreateUser": return SaveUser(null, user);
+                case "POST ModifyUser": return SaveUser(user?.Id ?? "", user);
                 case "POST DeleteUser": return DeleteUser(body.Str("userID"));
                 case "POST UnlockUser": return WithUser(body.Str("userID"), u => u.Locked = false);
                 case "POST ResetTwoFactor": return WithUser(body.Str("userID"), u => { u.SecondFactorKey = u.PendingSecondFactorKey = null; u.TrustedDevices.Clear(); }, new { configuration = Configuration() });
-                case "POST CreateGroup": return SaveGroup(null, Json.Deserialize<UserManagementGroup>(body.Get("group")));
-                case "POST ModifyGroup": return SaveGroup(Json.Deserialize<UserManagementGroup>(body.Get("group"))?.Id ?? "", Json.Deserialize<UserManagementGroup>(body.Get("group")));
+                case "POST CreateGroup": return SaveGroup(null, group);
+                case "POST ModifyGroup": return SaveGroup(group?.Id ?? "", group);
                 case "POST DeleteGroup": return DeleteGroup(body.Str("groupID"));
                 case "POST CreatePasswordPolicy": return SavePolicy(true, Json.Deserialize<PasswordPolicy>(body.Get("pwdPolicy")));
                 case "POST ModifyPasswordPolicy": return SavePolicy(false, Json.Deserialize<PasswordPolicy>(body.Get("pwdPolicy")));
