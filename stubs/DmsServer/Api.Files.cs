@@ -123,7 +123,7 @@ namespace DmsServer
 
         /// <summary>What adding an entry of a type into a container needs.</summary>
         private static Credential CreateRight(EntryType type) =>
-            type == EntryType.Folder ? Credential.ModifyFolder : type == EntryType.File ? Credential.Create : Credential.ModifyFields;
+            (type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ModifyFolder : type == EntryType.File ? Credential.Create : Credential.ModifyFields;
 
         private static LockInfo ActiveLock(Entry e) => e.Lock != null && (e.Lock.Expires == null || e.Lock.Expires > DateTime.Now) ? e.Lock : null;
 
@@ -149,9 +149,9 @@ namespace DmsServer
             return null;
         }
 
-        /// <summary>Which kinds of entries a container takes: folders hold folders and files, field groups groups and fields.</summary>
+        /// <summary>Which kinds of entries a container takes: folders hold folders, files and links, field groups groups and fields.</summary>
         private static bool Holds(Entry parent, EntryType type) =>
-            parent != null && (parent.Type == EntryType.Folder ? (type == EntryType.Folder || type == EntryType.File)
+            parent != null && (parent.Type == EntryType.Folder ? (type == EntryType.Folder || type == EntryType.File || (type & EntryType.Link) != 0)
                 : parent.Type == EntryType.FieldGroup && (type == EntryType.FieldGroup || type == EntryType.Field));
 
         /// <summary>Field values may only name fields that exist.</summary>
@@ -387,6 +387,7 @@ namespace DmsServer
             var c = NewEntry(s, target, e.Name, e.Type);
             c.Content = e.Content;
             c.Hash = e.Hash;
+            c.LinkTo = e.LinkTo;
             c.MaxVersion = e.MaxVersion;
             c.OnLastVersion = e.OnLastVersion;
             foreach (var kv in e.FieldValues)
@@ -463,7 +464,7 @@ namespace DmsServer
                 return Reply.Error(RequestResultType.NotExists);
             var type = target.Type == EntryType.File ? EntryType.FileLink : EntryType.FolderLink;
             var name = body.Str("name") ?? target.Name;
-            var refused = Deny(s, parent, Credential.ModifyFolder) ?? Deny(s, target, ReadRight(target)) ?? CheckName(parent.Id, name, null, type);
+            var refused = Deny(s, parent, CreateRight(type)) ?? Deny(s, target, ReadRight(target)) ?? CheckName(parent.Id, name, null, type);
             if (refused != null)
                 return refused;
             var e = NewEntry(s, parent, name, type);
