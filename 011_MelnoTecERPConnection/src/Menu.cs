@@ -266,6 +266,7 @@ namespace MelnoTec.ERP.Connection
 			case SME.SharedTypes.Menu.MenuConfigType.GroupItem:
 				return MenuConfigType.GroupItem;
 			case SME.SharedTypes.Menu.MenuConfigType.RefItem:
+			case SME.SharedTypes.Menu.MenuConfigType.Application:
 				return MenuConfigType.RefItem;
 			case SME.SharedTypes.Menu.MenuConfigType.ViewItem:
 				return MenuConfigType.ViewItem;

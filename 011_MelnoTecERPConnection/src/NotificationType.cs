@@ -158,9 +158,9 @@ namespace MelnoTec.ERP.Connection
         ViewGroupChange = ViewGroupChanged, ViewGroupUpdate = ViewGroupChanged, ViewGroupUpdated = ViewGroupChanged,
         ViewGroupDeleted = ViewGroupRemoved, ViewChange = ViewChanged, ViewUpdate = ViewChanged,
         ViewDelete = ViewRemoved, ViewData = ViewDataChanged, RootPropChange = RootPropertiesChanged,
-        UserConfigurationChanged = UserConfigChanged, DataInvalidated = 34, SaveView = 35, View = 36, ViewEntry = 37,
-        EntryUpdate = 38, Application = 39, ForegroundTaskChanged = 40, WorkflowTypeChanged = 41, Command = 42,
+        UserConfigurationChanged = UserConfigChanged, DataInvalidated = ViewDataChanged, SaveView = 35, View = ViewChanged, ViewEntry = 37,
+        EntryUpdate = ViewDataChanged, Application = ApplicationChanged, ForegroundTaskChanged = 40, WorkflowTypeChanged = 41, Command = 42,
         ViewStructure = 43, ical = 44, ViewActionChange = 45, ExportProfileChange = 46, ScanProfileChange = 47,
-        MenuChange = 48, DataInvalidation = 49, NodeChanged = 50,
+        MenuChange = 48, DataInvalidation = ViewDataChanged, NodeChanged = 50,
     }
 }

@@ -334,12 +334,39 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         }
 
         /// <summary>
-        /// Opens a list screen again that was kept as a favourite ("VIEW" followed by the view
-        /// group's id, as LinkHelper and ViewWindowModel write it).
+        /// Opens a window again that was kept as a favourite: a list screen ("VIEW" followed by the
+        /// view group's id, as LinkHelper and ViewWindowModel write it), a menu entry's window (its
+        /// item's RestoreId: "Menu-" for the main entries, "SubMenuItem_" for their entries) or a
+        /// list screen's analysis ("ERPPivot_" view id ["_" layout id], TableViewModel).
         /// </summary>
         public IFavoriteAppWindow RestoreWindow(IAppParentWindow pwin, string restoreId, string restoreParams)
         {
             m_initialized.Wait();
+            if (restoreId != null && (restoreId.StartsWith("Menu-") || restoreId.StartsWith("SubMenuItem_")))
+            {
+                var mainItems = RootItem.MenuItems.OfType<MainMenuItem>().ToArray();
+                var main = mainItems.FirstOrDefault(m => m.RestoreId == restoreId);
+                if (main != null)
+                    return main.CreateWindow(pwin, true);
+                return mainItems.SelectMany(m => m.SubItems.OfType<SubMenuItem>()).FirstOrDefault(s => s.RestoreId == restoreId)?.RestoreWindow(pwin);
+            }
+            if (restoreId != null && restoreId.StartsWith("ERPPivot_"))
+            {
+                var parts = restoreId.Substring("ERPPivot_".Length).Split(new[] { '_' }, 2);
+                var view = int.TryParse(parts[0], out int viewId) ? ERPConnection.GetViews(viewId).FirstOrDefault() : null;
+                if (view == null)
+                    return null;
+                var stateId = parts.Length > 1 ? parts[1] : null;
+                return Pivot.Views.PivotViewWindow.CreatePivotViewWindow(this, view.ApplicationId, view.Id, new Pivot.Models.PivotWindowParams
+                {
+                    DisplayName = restoreParams,
+                    RestoreId = restoreId,
+                    RestoreParam = restoreParams,
+                    LoadLastConfig = stateId == null,
+                    SaveConfig = true,
+                    StateId = stateId
+                }, pwin).AppWindow as IFavoriteAppWindow;
+            }
             if (restoreId == null || !restoreId.StartsWith("VIEW") || !int.TryParse(restoreId.Substring(4), out int groupId))
                 return null;
             var group = ERPConnection.GetViewGroups(groupId).FirstOrDefault();

@@ -39,7 +39,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <param name="action">The action.</param>
         public static void DownloadTemplate(ConnectionAddon addon, ERPView view, ERPViewAction action)
         {
-            var cfg = view.ImportConfig.FirstOrDefault(c => c.Name == action.ActionParameter);
+            var cfg = view.ImportConfig.FirstOrDefault(c => c.Type == action.ActionParameter);
             if (cfg != null && action != null)
             {
                 var expType = ImportModelFactory.SUPPORTED_TYPES.FirstOrDefault(t => t.ImportType == cfg.Type);
@@ -128,7 +128,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <param name="action">The action to perform.</param>
         public static void DoImport(ERPView view, ISMEHelperService helperService, ConnectionAddon addon, ERPViewAction action)
         {
-            var cfg = view.ImportConfig.FirstOrDefault(c => c.Name == action.ActionParameter);
+            var cfg = view.ImportConfig.FirstOrDefault(c => c.Type == action.ActionParameter);
             if (cfg != null && action != null)
             {
                 var dlg = new OpenFileDialog();

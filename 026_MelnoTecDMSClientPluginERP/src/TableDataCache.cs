@@ -43,12 +43,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		/// <param name="e">Event args</param>
 		private void ERPConnectionNotification(object sender, NotificationEventArgs e)
 		{
-			// Only DataInvalidation notifications that carry an INVALIDATEVIEW value are handled;
+			// Only DataInvalidation notifications that carry the view reference are handled;
 			// a value that is not an integer is ignored.
-			foreach (var notification in e.Notifications.Where(a => a.Values.ContainsKey("INVALIDATEVIEW") && a.Type == NotificationType.DataInvalidation))
+			foreach (var notification in e.Notifications.Where(a => a.Values.ContainsKey(GridDataSource.KEY_VIEW_REF) && a.Type == NotificationType.DataInvalidation))
 			{
 				int deletedView;
-				if (Int32.TryParse(notification.Values["INVALIDATEVIEW"], out deletedView))
+				if (Int32.TryParse(notification.Values[GridDataSource.KEY_VIEW_REF], out deletedView))
 				{
 					// Removing a view that is not cached does nothing, so repeated notifications
 					// for the same view are harmless.

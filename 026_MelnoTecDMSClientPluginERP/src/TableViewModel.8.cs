@@ -114,10 +114,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 							}
 							return false;
 						}
-						// A file import is offered only when its ActionParameter names an import
+						// A file import is offered only when its ActionParameter is the type of an import
 						// configuration that exists on the view.
 						string importName = erpviewAction.ActionParameter;
-						if (string.IsNullOrEmpty(importName) || !view.ImportConfig.Any((ERPFileImportConfig a) => a.Name == importName))
+						if (string.IsNullOrEmpty(importName) || !view.ImportConfig.Any((ERPFileImportConfig a) => a.Type == importName))
 						{
 							return false;
 						}

@@ -147,12 +147,12 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
             }
         }
 
-        // Reload grid control if view has been changed
-        if (e.Notifications.Any(n => n.Values.ContainsKey("tableview") && n.Values["tableview"] == m_view.Actions.ViewRef.ToString() && n.Type == NotificationType.ViewChanged))
+        // Reload grid control if the view's data has been changed
+        if (e.Notifications.Any(n => n.Values.ContainsKey(GridDataSource.KEY_VIEW_REF) && n.Values[GridDataSource.KEY_VIEW_REF] == m_view.Actions.ViewRef.ToString() && n.Type == NotificationType.ViewData))
         {
             DateTime? recentUpdate = null;
 
-            foreach (var n in e.Notifications.Where(n => n.Values.ContainsKey("tableview") && n.Values["tableview"] == m_view.Actions.ViewRef.ToString() && n.Type == NotificationType.ViewChanged))
+            foreach (var n in e.Notifications.Where(n => n.Values.ContainsKey(GridDataSource.KEY_VIEW_REF) && n.Values[GridDataSource.KEY_VIEW_REF] == m_view.Actions.ViewRef.ToString() && n.Type == NotificationType.ViewData))
             {
                 // A null `n.Timestamp` makes the `<` comparison false, so untimestamped notices
                 // never replace a value. `recentUpdate` stays null only when every matching notice

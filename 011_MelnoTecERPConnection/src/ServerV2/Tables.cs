@@ -81,7 +81,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         RefItem = 2,
         ActionItem = 3,
         // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
-        Item = ViewItem, Group = GroupItem, MenuGroup = GroupItem, Reference = RefItem, AppMenu = 4, Unknown = 5,
-        TableView = 6, MenuView = 7,
+        Item = ViewItem, Group = GroupItem, MenuGroup = GroupItem, Reference = RefItem, AppMenu = RefItem, Unknown = 5,
+        TableView = ViewItem, MenuView = 7,
     }
 }

@@ -264,7 +264,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                 config.Groups = MergeGroups(mergeGrp);
             }
 
-            var param = new Models.AppMenuParams() { Menu = config, RestoreId = "Menu-" + RestoreId };
+            var param = new Models.AppMenuParams() { Menu = config, RestoreId = RestoreId };
             var model = Dialogs.AppMenuWindow.CreateMenuWindow(Addon, this.m_viewStructure, param, pwin);
             this.ActiveModels.Add(model);
             // The closed handler drops the model from the tracked list under the same lock

@@ -88,10 +88,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       this.m_appIcon = ((IEnumerable<ERPApplication>) ctx.Applications)?.FirstOrDefault<ERPApplication>((Func<ERPApplication, bool>) (a => string.Equals(this.m_config.AppName, a?.Name)))?.RootViewGroup?.IconName;
       this.m_view = Helper.GetView(ctx, this.m_config.AppName, this.m_config.ViewName);
       // If the configured action is not available for this view, the view is dropped, which hides
-      // the entry and disables its command unless the action is "URL" or "Settings".
+      // the entry and disables its command unless the action is "URL" or "Setting".
       if (this.m_view != null && !string.IsNullOrWhiteSpace(this.m_config.ViewAction) && !TableViewModel.ActionAvailable(this.m_view, this.m_config.ViewAction, this.m_config.ViewActionParameter, this.m_addon))
         this.m_view = (ERPView) null;
-      this.m_isSpecialAction = this.m_config.ViewAction == "URL" || this.m_config.ViewAction == "Settings";
+      this.m_isSpecialAction = this.m_config.ViewAction == "URL" || this.m_config.ViewAction == "Setting";
       if (!string.IsNullOrEmpty(this.m_config.ViewAction))
         this.m_viewAction = this.m_view?.Actions.ViewActions.FirstOrDefault<ERPViewAction>((Func<ERPViewAction, bool>) (a => a.ActionName == this.m_config.ViewAction));
       else
@@ -128,7 +128,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       {
         if (this.m_config.ViewAction == "URL")
           this.OpenUrl(parentId);
-        else if (this.m_config.ViewAction == "Settings")
+        else if (this.m_config.ViewAction == "Setting")
           this.OpenSettings(parentId);
         return;
       }
@@ -241,6 +241,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
           this.ActiveModels.Remove(viewWindowModel);
       });
       return viewWindowModel.AppWindow;
+    }
+
+    /// <summary>
+    /// A kept window of this entry opens again as the kind the entry opens: an analysis for
+    /// analysis entries, else the list screen.
+    /// </summary>
+    internal IFavoriteAppWindow RestoreWindow(IAppParentWindow pwin)
+    {
+      return this.m_viewAction?.ActionType == ERPActionType.AnalyzeViewData ? this.CreateAnalyzeWindow(pwin, true) : this.CreateWindow(pwin, true);
     }
 
     internal IFavoriteAppWindow CreateAnalyzeWindow(IAppParentWindow pwin)

@@ -273,12 +273,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override Connection.Notification Map(Connection.ServerV2.Notification source, IMapper mapper)
         {
             // A null source throws here. A null Values collection throws in ToDictionary, as does
-            // a repeated or null key.
+            // a repeated or null key. Keys are compared without case ("viewRef" is read as "ViewRef").
             return new Connection.Notification()
             {
                 Timestamp = source.Timestamp,
                 Type = mapper.Map<Connection.ServerV2.NotificationType, Connection.NotificationType>(source.Type),
-                Values = source.Values.ToDictionary(kv => kv.Key, kv => kv.Value)
+                Values = source.Values.ToDictionary(kv => kv.Key, kv => kv.Value, System.StringComparer.OrdinalIgnoreCase)
             };
         }
     }

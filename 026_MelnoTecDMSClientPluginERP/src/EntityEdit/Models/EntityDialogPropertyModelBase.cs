@@ -45,6 +45,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 case ERPDataType.MultiEnum:
                 case ERPDataType.SQL:
                 case ERPDataType.Select:
+                case ERPDataType.TextLine:
+                case ERPDataType.Mail:
+                case ERPDataType.Url:
                     // Only string types get a validator; the other primitive types are created
                     // with none.
                     ret = new PrimitiveProperty<ERPEntityStringProperty, string?>(parent, field, null, ValidateString);

@@ -190,7 +190,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 							if (field.IsText)
 								value = field.Text;
 							else
-								value = "@" + field.Field + "@";
+								value = "%" + field.Field + "%";
 							FieldData[field.FieldInfo.FieldName] = value;
 						}
 					}
@@ -246,13 +246,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 							if (info.IsText)
 								value = info.Text;
 							else
-								value = "@" + info.Field + "@";
+								value = "%" + info.Field + "%";
 							string key = fieldItem.Key;
 							// A reference expression becomes part of the key as
-							// "FieldName~Expression", so the same field name can appear once for
-							// each expression.
+							// "FieldName:Expression" (CreateEntryWithFileAction splits it there),
+							// so the same field name can appear once for each expression.
 							if (!string.IsNullOrEmpty(info.ReferenceExpression))
-								key = key + "~" + info.ReferenceExpression;
+								key = key + ":" + info.ReferenceExpression;
 							model.FieldData[key] = value;
 						}
 						else

@@ -226,8 +226,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
         FieldData.Clear();
         if (Fields != null)
         {
-          // Version 0 stores plain strings: fixed text as is, a mail field wrapped as "=Field=",
-          // so a field "Subject" is stored as "=Subject=".
+          // Version 0 stores plain strings: fixed text as is, a mail field wrapped as "%Field%" (the add-in replaces it),
+          // so a field "Subject" is stored as "%Subject%".
           if (Version == 0)
           {
             foreach (var field in Fields.Where(a => !string.IsNullOrEmpty(a.Field)))
@@ -239,7 +239,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
               }
               else
               {
-                text = "=" + field.Field + "=";
+                text = "%" + field.Field + "%";
               }
 
               FieldData[field.FieldInfo.FieldName] = text;
@@ -297,7 +297,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
               }
               else
               {
-                text = "=" + info.Field + "=";
+                text = "%" + info.Field + "%";
               }
 
               var fieldName = fieldData.Key;
