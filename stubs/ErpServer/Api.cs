@@ -171,6 +171,7 @@ namespace ErpServer
             ["timestamp"] = DateTime.UtcNow,
             ["name"] = a.Name,
             ["displayName"] = a.DisplayName,
+            ["extendedConfiguration"] = a.ExtendedConfiguration,
             ["rootViewGroup"] = ViewGroupJson(m_store.ViewGroups.First(g => g.Id == a.RootViewGroupId))
         };
 

@@ -92,6 +92,8 @@ namespace ErpServer
         public string Name;
         public string DisplayName;
         public int RootViewGroupId;
+        /// <summary>The application's stored JSON configuration (its "menu" array among others).</summary>
+        public string ExtendedConfiguration;
     }
 
     public class ViewGroup

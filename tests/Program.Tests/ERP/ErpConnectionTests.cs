@@ -150,7 +150,10 @@ namespace Program.Tests.ERP
             var notified = new ManualResetEventSlim();
             c.Notifications += (s, e) =>
             {
-                if (e.Notifications.Any(n => n.Type == NotificationType.ViewDataChanged && n.Values["viewRef"] == "100"))
+                // The names 026's list screen and pivot (ViewData), badges (EntryUpdate) and look-up cache
+                // (DataInvalidation) wait for, under their key "ViewRef".
+                if (e.Notifications.Any(n => n.Type == NotificationType.ViewData && n.Type == NotificationType.EntryUpdate
+                    && n.Type == NotificationType.DataInvalidation && n.Values["ViewRef"] == "100"))
                     notified.Set();
             };
 
@@ -199,6 +202,15 @@ namespace Program.Tests.ERP
                 Assert.Equal(type.Value, c.MapTo<ERPDataType, si::ERPDataType>(type.Key));
                 Assert.Equal(type.Key, c.MapTo<si::ERPDataType, ERPDataType>(type.Value));
             }
+        }
+
+        [Fact]
+        public void AppMenuTypes_ReachTheNamesThePlugInsMenuTests()
+        {
+            // A legacy application entry (4) and a view entry (0) of the application's stored menu.
+            m_server.Store.Applications[0].ExtendedConfiguration = "{\"menu\":[{\"type\":4,\"appName\":\"crm\"},{\"type\":0,\"appName\":\"crm\",\"viewName\":\"Kontakte\"}]}";
+            var menu = Connect().GetApplications(null).Single().Menu;
+            Assert.Equal(new[] { MenuConfigType.AppMenu, MenuConfigType.TableView }, menu.Select(m => m.Type).ToArray());
         }
 
         [Fact]

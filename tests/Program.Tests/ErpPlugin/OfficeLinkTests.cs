@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.Reflection;
+using MelnoTec.DMS.ClientPlugin.ERP;
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
+using MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration;
+using MelnoTec.ERP.Connection;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Program.Tests.ErpPlugin
+{
+    /// <summary>
+    /// An ERP Office link as ERPOfficeActionLinkModel.GetActionLinkModel hands it to the Office add-in.
+    /// </summary>
+    public class OfficeLinkTests
+    {
+        [Fact]
+        public void OfficeLink_ReferenceFieldKeyAndPlaceholder_AreTheFormsTheirReadersTake()
+        {
+            var link = new ERPOfficeActionLinkModel { Version = 1 };
+            link.FieldData["Customer"] = JsonConvert.SerializeObject(new ERPFieldDataInfo { Field = "Company", ReferenceExpression = "Name" });
+            // CreateEntryWithFileAction splits the key at ':'; the add-in replaces "%name%".
+            var model = typeof(ERPOfficeActionLinkModel).GetMethod("GetActionLinkModel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, null);
+            var fieldData = (IDictionary<string, string>)model.GetType().GetProperty("FieldData").GetValue(model);
+            Assert.Equal("%Company%", fieldData["Customer:Name"]);
+        }
+    }
+}
