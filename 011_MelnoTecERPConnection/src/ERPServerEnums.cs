@@ -325,7 +325,7 @@ namespace MelnoTec.ERP.Connection
         ReferencedApplication = 81, StaticReferencedType = 82, ERP_INTERFACE = 83, LinkFile = 84, LinkFolder = 85,
         TABLESET = 86, IMP_AGGREGATE = 87, Binary = 88, Link = 89, Clob = 90, Unknown = 91, DMSDocumentReference = 92,
         Short = 93, Float = 94, Image = 95, CodeEditor = 96, FTSBox = 97, TreeBox = 98, ProgressBar = 99,
-        CheckEdit = 100, Attachment = 101, Fax = 102, Page = 103, Xml = 104, JsonB = 105, String2 = 106, USDate = 107,
+        CheckEdit = 100, Attachment = Document, Fax = 102, Page = 103, Xml = 104, JsonB = 105, String2 = 106, USDate = 107,
         ModuleDateTime = 108, Folder = 109, TABLE = 110, ARR_BLOB = 111, ARR_BOOL = 112, ARR_DATE = 113,
         ARR_DECIMAL = 114, ARR_INT = 115, ARR_LINK = 116, ARR_LISTBOX = 117, ARR_STRING = 118, ARR_TIME = 119,
         ARR_XML = 120, ARR_XMLDOC = 121, NUMBER = 122, DocumentReference = 123, Any = 124, CheckBox = 125,
