@@ -316,7 +316,7 @@ namespace MelnoTec.ERP.Connection
         ERPMoney = Money, ColorData = Color, UUID = Guid, Memo = 24, Object = Reference, ObjectReference = 26,
         DoubleLink = 27, EnumText = 28, Number = 29, Computed = 30, FieldTransformation = 31, BinData = 32,
         ImageData = 33, EnumKeyRef = 34, EnumReference = 35, EnumVariant = 36, EnumKeyVal = 37, EnumKey = 38,
-        GROUPED_LIST = 39, File = 40, Collection = 41, Double = DecimalNumber, DMSLink = 43, URI = 44, EntityObject = 45,
+        GROUPED_LIST = 39, File = 40, Collection = 41, Double = DecimalNumber, DMSLink = Document, URI = 44, EntityObject = 45,
         Default = 46, Entity = Reference, LookupValue = 48, DB_BINARY = 49, DB_TRANSACTION_BINARY = 50, table_link = 51,
         Picture = Document, XML_Export = Text, Long = Money, LongTime = Percent, UInt = Color, ULong = Counter, Char = PhoneNo, DMSFile = 59,
         DMSFolder = 60, MultiEnum = Enum, SQL = Expression, Select = 63, OCRData = 64, EntityList = 65, FolderPath = 66,

@@ -90,7 +90,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     var fieldName = import.SelectToken("fieldName")?.ToString();
                     if (string.IsNullOrEmpty(fieldName) || unique.Contains(fieldName))
                         continue;
-                    var field = Parent.FirstOrDefault((x) => x.FieldName == fieldName && x.DataType == ERPDataType.File);
+                    var field = Parent.FirstOrDefault((x) => x.FieldName == fieldName && x.DataType == ERPDataType.Document);
                     if (field == null || !(field is EntityDocumentPropertymodel))
                     {
                         Logging.WriteError("Property import error: Field '{0}' not found or wrong type", fieldName);
