@@ -68,6 +68,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 case ERPDataType.Phone:
                 case ERPDataType.Color:
                 case ERPDataType.Time:
+                case ERPDataType.Text:
+                case ERPDataType.Enum:
+                case ERPDataType.Expression:
+                case ERPDataType.Counter:
                     // For text types null and empty string count as equal, so clearing an unset
                     // field is no change.
                     ret = new EntityPrimitiveValue<ERPEntityStringProperty, string>(parent, field,
@@ -89,7 +93,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 case ERPDataType.Date:
                 case ERPDataType.Zip:
                 case ERPDataType.NZip:
-                    // Zip and NZip are stored as date values, like Date.
+                case ERPDataType.DateTime:
+                    // Zip, NZip and DateTime are stored as date values, like Date.
                     ret = new EntityPrimitiveValue<ERPEntityDateTimeProperty, DateTime?>(parent, field, null);
                     break;
                 case ERPDataType.Decimal:

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
+using MelnoTec.ERP.Connection;
+using Xunit;
+
+namespace Program.Tests.ErpPlugin
+{
+    /// <summary>
+    /// A record's values as the record dialog's field list holds them (EntityValueContainer, one value per dialog
+    /// field whose type has a value model; the field models read them). The document, mail document and directory
+    /// values lock and read their DMS entries through the add-on's connection, which needs the host: left out.
+    /// </summary>
+    public class RecordDialogTests
+    {
+        [Fact]
+        public void ARecordWithOneFieldOfEachServerType_GetsAValueForEach()
+        {
+            var list = (EntityPropertyList)FormatterServices.GetUninitializedObject(typeof(EntityPropertyList));
+            var fields = Enumerable.Range(1, 19).Except(new[] { 5, 15, 16 }).Select(t => new ERPDialogField { FieldName = ((ERPDataType)t).ToString(), DataType = (ERPDataType)t, Config = new Dictionary<string, string>() }).ToArray();
+            var record = new EntityValueContainer(list, fields, new ERPEntity(), new Dictionary<ERPDialogField, object>(), 0);
+            Assert.Equal(fields.Select(f => f.FieldName), fields.Select(f => f.FieldName).Where(record.Values.ContainsKey));
+        }
+    }
+}
