@@ -67,7 +67,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 case ERPDataType.URL:
                 case ERPDataType.Phone:
                 case ERPDataType.Color:
-                case ERPDataType.Time:
                 case ERPDataType.Text:
                 case ERPDataType.Enum:
                 case ERPDataType.Expression:
@@ -94,7 +93,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 case ERPDataType.Zip:
                 case ERPDataType.NZip:
                 case ERPDataType.DateTime:
-                    // Zip, NZip and DateTime are stored as date values, like Date.
+                case ERPDataType.Time:
+                    // Zip, NZip, DateTime and Time are stored as date values, like Date (their
+                    // field models and editors are the date ones).
                     ret = new EntityPrimitiveValue<ERPEntityDateTimeProperty, DateTime?>(parent, field, null);
                     break;
                 case ERPDataType.Decimal:
