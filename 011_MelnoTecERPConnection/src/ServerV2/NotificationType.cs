@@ -57,7 +57,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         ViewGroupChange = ViewGroupChanged, ViewGroupUpdate = ViewGroupChanged, ViewGroupUpdated = ViewGroupChanged,
         ViewGroupDeleted = ViewGroupRemoved, ViewChange = ViewChanged, ViewUpdate = ViewChanged,
         ViewDelete = ViewRemoved, ViewData = ViewDataChanged, RootPropChange = RootPropertiesChanged,
-        UserConfigurationChanged = UserConfigChanged, DataInvalidated = ViewDataChanged, SaveView = 35, View = ViewChanged, ViewEntry = 37,
+        UserConfigurationChanged = UserConfigChanged, DataInvalidated = ViewDataChanged, SaveView = ViewDataChanged, View = ViewChanged, ViewEntry = 37,
         EntryUpdate = ViewDataChanged, Application = ApplicationChanged, ForegroundTaskChanged = 40, WorkflowTypeChanged = 41, Command = 42,
         ViewStructure = 43, ical = 44, ViewActionChange = 45, ExportProfileChange = 46, ScanProfileChange = 47,
         MenuChange = 48, DataInvalidation = ViewDataChanged, NodeChanged = 50,

@@ -150,10 +150,10 @@ namespace Program.Tests.ERP
             var notified = new ManualResetEventSlim();
             c.Notifications += (s, e) =>
             {
-                // The names 026's list screen and pivot (ViewData), badges (EntryUpdate) and look-up cache
-                // (DataInvalidation) wait for, under their key "ViewRef".
+                // The names 026's list screen and pivot (ViewData), badges (EntryUpdate), look-up cache
+                // (DataInvalidation) and reference fields (SaveView) wait for, under their key "ViewRef".
                 if (e.Notifications.Any(n => n.Type == NotificationType.ViewData && n.Type == NotificationType.EntryUpdate
-                    && n.Type == NotificationType.DataInvalidation && n.Values["ViewRef"] == "100"))
+                    && n.Type == NotificationType.DataInvalidation && n.Type == NotificationType.SaveView && n.Values["ViewRef"] == "100"))
                     notified.Set();
             };
 
