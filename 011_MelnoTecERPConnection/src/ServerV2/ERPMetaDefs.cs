@@ -84,7 +84,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Password = 155, ReferenceComparison = 156, SerialNumber = 157, Dereferenceable = 158, Dependent = 159,
         Option = 160, MultiFile = 161, MultiEntity = 162, ValueInterval = 163, DataBinary = 164,
         DOCUMENTCATEGORY = 165, REFERENCELIST = 166, Group = 167, Related = 168, Label = 169, HTML = 170,
-        Derived = 171, SableView = 172, MgmtTable = 173, Small = 174, Medium = 175, BigInt = 176, Widetext = 177,
+        Derived = Expression, SableView = 172, MgmtTable = 173, Small = 174, Medium = 175, BigInt = 176, Widetext = 177,
         Multiline = 178, CaptureImage = 179, Quantity = 180, Entry = 181, DmsOverview = 182, List = 183,
         References = 184, Documents = 185, HandFax = 186, SCAN = 187, IMAGE = 188, VirtualDocumentProperty = 189,
         EntryOid = 190, DocumentOid = 191, CodeText = 192, TextFile = 193, BinaryFile = 194, PreviewImage = 195,

@@ -11,6 +11,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Mapping {
     class SortOrderColumnSortOrderMapper : MelnoTec.Mapping.Abstractions.EnumTypeMapperBase<SortOrder, ColumnSortOrder> {
         public SortOrderColumnSortOrderMapper()
             : base(false) { }
+        // SortOrder has several names for each value (None, NONE, Undefined, Unspecified, ...) and
+        // which one Enum.GetName gives is not fixed, so the name need not be ColumnSortOrder's: the
+        // value is mapped (the three values are the same in both).
+        protected override ColumnSortOrder Map(SortOrder source, MelnoTec.Mapping.Abstractions.IMapper mapper) => (ColumnSortOrder)(int)source;
     }
     #endregion //SortOrderToColumnSortOrder
     #region ColumnSortOrderToSortOrder
