@@ -67,9 +67,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			}
 			else
 			{
-				// Actions are matched by the enum name of ActionType, so the action string must
-				// spell the enum member exactly, and case matters.
-				ERPViewAction erpviewAction = view.Actions.ViewActions.FirstOrDefault((ERPViewAction a) => a.ActionType.ToString() == action);
+				// Actions are matched by their name, as the callers (menu entries, links, the list
+				// screen) name and then look them up; case matters.
+				ERPViewAction erpviewAction = view.Actions.ViewActions.FirstOrDefault((ERPViewAction a) => a.ActionName == action);
 				if (erpviewAction == null)
 				{
 					return false;
