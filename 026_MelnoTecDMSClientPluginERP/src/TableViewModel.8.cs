@@ -67,9 +67,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			}
 			else
 			{
-				// Actions are matched by the enum name of ActionType, so the action string must
-				// spell the enum member exactly, and case matters.
-				ERPViewAction erpviewAction = view.Actions.ViewActions.FirstOrDefault((ERPViewAction a) => a.ActionType.ToString() == action);
+				// Actions are matched by their name, as the callers (menu entries, links, the list
+				// screen) name and then look them up; case matters.
+				ERPViewAction erpviewAction = view.Actions.ViewActions.FirstOrDefault((ERPViewAction a) => a.ActionName == action);
 				if (erpviewAction == null)
 				{
 					return false;
@@ -114,10 +114,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 							}
 							return false;
 						}
-						// A file import is offered only when its ActionParameter names an import
+						// A file import is offered only when its ActionParameter is the type of an import
 						// configuration that exists on the view.
 						string importName = erpviewAction.ActionParameter;
-						if (string.IsNullOrEmpty(importName) || !view.ImportConfig.Any((ERPFileImportConfig a) => a.Name == importName))
+						if (string.IsNullOrEmpty(importName) || !view.ImportConfig.Any((ERPFileImportConfig a) => a.Type == importName))
 						{
 							return false;
 						}
