@@ -95,7 +95,7 @@ namespace TorroNix
         /// <summary>User administration: the password policies' names, the e-mail check, the invitation's keys and file.</summary>
         public const string UserManagementStandardPolicyName = "Standard";
         public const string UserManagementBuiltinPolicyName = "builtin";
-        public const string UserManagementEmailRegex = @"^[^@\s]+@[^@\s]+\.[^@\s]+$";
+        public const string UserManagementEmailRegex = @"^[\w.@\-]+$";
         public const string UM_Invite_MailaddressKey = "mailaddress";
         public const string UM_Export_Name = "Name";
         public const string UM_Export_DisplayName = "DisplayName";

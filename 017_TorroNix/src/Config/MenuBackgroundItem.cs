@@ -55,7 +55,7 @@ namespace TorroNix.Config
             // Weak handlers keep this item collectable even though the manager's static events
             // outlive it. The null source subscribes to the static events.
             System.Windows.WeakEventManager<BackgroundImageManager,
-                DataEventArgs<SystemConnection>>.AddHandler(null, "ImageChanged", BackgroundChanged);
+                DataEventArgs<SystemConnection>>.AddHandler(null, "BackgroundChanged", BackgroundChanged);
 
             System.Windows.WeakEventManager<BackgroundImageManager,
                 DataEventArgs<SystemConnection>>.AddHandler(null, "HighlightChanged", HighlightChanged);

@@ -57,7 +57,7 @@ namespace TorroNix.Config
 
         private void Model_PoliciesChanged(object sender, EventArgs e) => UpdatePolicies();
 
-        private void UpdatePolicies() => m_parent.UpdatePasswordPolicies(m_model.Policies?.Where(a => !a.IsNewPolicy).Select(a => a.Name).ToArray());
+        private void UpdatePolicies() => m_parent.UpdatePasswordPolicies(m_model.Policies?.Where(a => !a.IsNewPolicy).Select(a => a.Policy.Name).ToArray());
 
         protected override void Dispose(bool disposing)
         {

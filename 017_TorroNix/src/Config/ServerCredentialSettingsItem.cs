@@ -104,7 +104,7 @@ namespace TorroNix.Config
 
         private void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (m_CredEditModel != null && e.PropertyName.Equals(nameof(HasLock)))
+            if (m_CredEditModel != null && e.PropertyName.Equals(nameof(Model.IsEditable)))
             {
                 // The edit model becomes editable only while this item holds the lock.
                 m_CredEditModel.IsEditable = HasLock;

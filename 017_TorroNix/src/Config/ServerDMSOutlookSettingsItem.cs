@@ -18,7 +18,7 @@ namespace TorroNix.Config
     {
         private const string c_LockId = "{0EA1DBF3-55BC-4E51-BE7D-1AA3494F1E5F}";
         /// <summary>Group id of the server's configuration part that holds the pushed add-in settings and actions.</summary>
-        private const string c_ConfigurationPartOutlookAddInHeader = "OutlookAddIn";
+        private const string c_ConfigurationPartOutlookAddInHeader = PushedGlobalSettingsParentItem.OfficeAddinSettings_GUID;
 
         private SystemConnection m_Connection;
         private ServerActionsOutlookAddinSettingsModel m_Model;
@@ -88,7 +88,7 @@ namespace TorroNix.Config
 
         private void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals(nameof(HasLock)))
+            if (e.PropertyName.Equals(nameof(Model.IsEditable)))
             {
                 m_Model.IsEditable = this.HasLock;
             }

@@ -31,7 +31,7 @@ namespace TorroNix.Config
             IconName = "Content/media/mail_32.ico";
             LockId = "Config.MailSettings";
             Init();
-            WeakEventManager<SystemConnection, EventArgs>.AddHandler(m_connection, "MailSettingsChanged", UpdateData);
+            WeakEventManager<DMSConnection, EventArgs>.AddHandler(m_connection.ContentConnection, nameof(DMSConnection.MailConfigurationChanged), UpdateData);
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace TorroNix.Config
             {
                 // The handler is removed before the model is disposed so no late notification
                 // reaches a disposed model.
-                WeakEventManager<SystemConnection, EventArgs>.RemoveHandler(m_connection, "MailSettingsChanged", UpdateData);
+                WeakEventManager<DMSConnection, EventArgs>.RemoveHandler(m_connection.ContentConnection, nameof(DMSConnection.MailConfigurationChanged), UpdateData);
                 m_model?.Dispose();
                 if (m_editControl != null)
                 {
