@@ -153,7 +153,7 @@ namespace TorroNix.FileView.Views
             m_model.OnSelectionChanged();
         }
 
-        /// <summary>A folder opens in the tree; anything else runs its default action (open).</summary>
+        /// <summary>A folder opens in the tree; anything else runs its default action as in the search tab (edit or open).</summary>
         private void FileList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if (m_model == null || !((e.OriginalSource as FrameworkElement)?.DataContext is BaseItem item))
@@ -167,7 +167,7 @@ namespace TorroNix.FileView.Views
             }
             try
             {
-                FileSystemActions.ActionOpenFiles(m_model.Window, new System.Collections.Generic.List<BaseItem> { item }, false);
+                FileSystemActions.ProcessAction(m_model.Window, FileSystemActions.ActionType.None, new System.Collections.Generic.List<BaseItem> { item });
             }
             catch (Exception ex)
             {
@@ -216,7 +216,14 @@ namespace TorroNix.FileView.Views
             try
             {
                 if (m_menuActions.UpdateMenuActions(m_helper.AllowedActions(fileList, AllowedActionFlags.None)))
-                    m_menuActions.PopupMenu.ShowPopup(fileList);
+                {
+                    // The popup is built with the base entries; Items also holds the plug-ins' entries.
+                    var menu = m_menuActions.PopupMenu;
+                    menu.Items.Clear();
+                    foreach (var item in m_menuActions.Items)
+                        menu.Items.Add(item);
+                    menu.ShowPopup(fileList);
+                }
                 e.Handled = true;
             }
             catch (Exception ex)
