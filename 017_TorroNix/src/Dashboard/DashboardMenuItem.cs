@@ -48,12 +48,12 @@ namespace TorroNix.Dashboard
 
 			// A weak handler lets the connection keep no reference to this menu item; Dispose
 			// removes it explicitly.
-			WeakEventManager<DMSConnection, EventArgs>.AddHandler(connection.ContentConnection, "ConnectionStateChanged", ContentConnection_ConnectionStateChanged);
+			WeakEventManager<DMSConnection, EventArgs>.AddHandler(connection.ContentConnection, "ConnectionStatusChanged", ContentConnection_ConnectionStateChanged);
 		}
 
 		public void Dispose()
 		{
-			WeakEventManager<DMSConnection, EventArgs>.RemoveHandler(Connection.ContentConnection, "ConnectionStateChanged", ContentConnection_ConnectionStateChanged);
+			WeakEventManager<DMSConnection, EventArgs>.RemoveHandler(Connection.ContentConnection, "ConnectionStatusChanged", ContentConnection_ConnectionStateChanged);
 		}
 
 		private void ContentConnection_ConnectionStateChanged(object sender, EventArgs e)
