@@ -113,13 +113,13 @@ namespace TorroNix
 
         #region PAC files
 
-        private const string PacFilter = "MelveVo archive (*.pac)|*.pac|All files (*.*)|*.*";
+        private const string PacFilter = "MelveVo archive (*.dmsx)|*.dmsx|All files (*.*)|*.*";
 
         /// <summary>Creates a new archive file where the user chooses and opens it.</summary>
         public static SystemConnection CreatePacFile(IParentWindow pwin)
         {
             string file;
-            using (var dialog = new SaveFileDialog { Filter = PacFilter, DefaultExt = "pac", AddExtension = true, OverwritePrompt = true })
+            using (var dialog = new SaveFileDialog { Filter = PacFilter, DefaultExt = "dmsx", AddExtension = true, OverwritePrompt = true })
             {
                 if (dialog.ShowDialog(pwin) != DialogResult.OK)
                     return null;

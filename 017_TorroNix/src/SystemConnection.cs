@@ -425,7 +425,8 @@ namespace TorroNix
                 }
                 lock (m_PluginRootItems)
                     m_Plugins = plugins;
-                BaseItem.Dispatcher.Invoke(() =>
+                // Queued, not awaited: the start waits for this task on the dispatcher's thread.
+                BaseItem.Dispatcher.InvokeAsync(() =>
                 {
                     m_PluginRootItems.Remove(loader);
                     foreach (var plugin in plugins)
