@@ -46,7 +46,8 @@ namespace TorroNix
 
             if (connection.IsCloudConnection)
             {
-                uurl += connection.ClientId+ "/";
+                // Read back by SplitLink as the connection's address cloud://<ClientId> (ConnectionUri).
+                uurl += connection.ClientId + "/cloud";
             }
             else
             {

@@ -52,14 +52,15 @@ namespace TorroNix
             entryLock.Dispose();
         }
 
-        private static Stream TempStream() => new FileStream(Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose);
+        private static Stream TempStream(string file) => new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose);
 
+        // The connections close the stream they download into: the file is written, then opened for reading.
         private Stream Download(Action<Stream> download)
         {
-            var s = TempStream();
-            download(s);
-            s.Position = 0;
-            return s;
+            var file = Path.GetTempFileName();
+            using (var s = File.OpenWrite(file))
+                download(s);
+            return TempStream(file);
         }
 
         private string SplitLink(string link)

@@ -43,11 +43,14 @@ namespace TorroNix
         {
             // IsPacLink throws on an unparsable link or an unknown scheme; IsValidLink turns that
             // into false.
-            bool isPacLink = IsPacLink(link, false);
+            var melveVoLink = MelveVoLink.Match(link ?? string.Empty);
+            bool isPacLink = !melveVoLink.Success && IsPacLink(link, false);
             string serverUri;
             string connectionId = null;
 
-            if (isPacLink)
+            if (melveVoLink.Success)
+                serverUri = MelveVoLinkServer(melveVoLink);
+            else if (isPacLink)
             {
                 GetPartsFromPacLink(link, out connectionId, out serverUri, out _, out _, out _);
             }
@@ -67,7 +70,8 @@ namespace TorroNix
             if (!connection.Connected)
                 return true;
 
-            var result = isPacLink
+            var result = melveVoLink.Success ? ResolveMelveVoLink(null, melveVoLink, null, false)
+                : isPacLink
                 ? ResolvePacLink(null, link, null, false)
                 : ResolveHtmlLink(null, link, false, null);
             return result != null;
@@ -82,8 +86,13 @@ namespace TorroNix
         public ResolveLinkResult ResolveLink(IParentWindow pwin, string link, FileSystemViewModel fw, bool allowAddConnection = true, bool logException = true)
         {
             // Dispatch is by scheme: "file" goes to the connection-id form, "dms" to the
-            // server-path form. Any other scheme throws before either branch runs.
-            if (IsPacLink(link, logException))
+            // server-path form, 012's melvevo links to their own. Any other scheme throws before either branch runs.
+            var melveVoLink = MelveVoLink.Match(link ?? string.Empty);
+            if (melveVoLink.Success)
+            {
+                return ResolveMelveVoLink(pwin, melveVoLink, fw, allowAddConnection);
+            }
+            else if (IsPacLink(link, logException))
             {
                 return ResolvePacLink(pwin, link, fw, allowAddConnection);
             }
@@ -129,6 +138,20 @@ namespace TorroNix
             }
 
             throw new Exception(tr._(Loc.DmsLinkInvalidSchema, link));
+        }
+
+        /// <summary>
+        /// 012's link (DMSLinkHelper.CreateLink): [url:]melvevo://&lt;authority&gt;/&lt;scheme&gt;[/&lt;path&gt;]/&lt;item id&gt;.
+        /// </summary>
+        private static readonly Regex MelveVoLink = new Regex(@"^(?:url:)?(?:melvevo|compusme)://([^/?#]+)/([^/?#]+)(/[^?#]*)?/([^/?#]+)$", RegexOptions.IgnoreCase);
+
+        private static string MelveVoLinkServer(Match link) => link.Groups[2].Value + "://" + link.Groups[1].Value + link.Groups[3].Value;
+
+        /// <summary>The server's connection is found as for the other forms; the DMS link handler gets the item id.</summary>
+        private ResolveLinkResult ResolveMelveVoLink(IParentWindow pwin, Match link, FileSystemViewModel fw, bool allowAddConnection)
+        {
+            var handler = GetConnection(null, MelveVoLinkServer(link), pwin, allowAddConnection)?.FindLinkHandler(PacServerSpecificValue.ShowFolderAction, fw);
+            return handler == null ? null : new ResolveLinkResult(PacServerSpecificValue.IDArgument + "=" + HttpUtility.UrlEncode(Uri.UnescapeDataString(link.Groups[4].Value)), handler, default(LinkFlags));
         }
 
         private ResolveLinkResult ResolvePacLink(IParentWindow pwin, string link, FileSystemViewModel fw, bool allowAddConnection)
