@@ -193,15 +193,15 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 
 		public override void OcrFile(string fileId) => Call(nameof(OcrFile), fileId);
 
-		public override FileSystemEntry[] GetEntries(string[] ids) => Call<FileSystemEntry[]>(nameof(GetEntries), (object)ids);
+		public override FileSystemEntry[] GetEntries(string[] ids) => Call<FileSystemEntry[]>(nameof(GetEntries), ids);
 
-		public override MetaField[] GetFieldData(string[] ids) => Call<MetaField[]>(nameof(GetFieldData), (object)ids);
+		public override MetaField[] GetFieldData(string[] ids) => Call<MetaField[]>(nameof(GetFieldData), ids);
 
-		public override FileDataInfo[] GetFiles(string[] ids) => Call<FileDataInfo[]>(nameof(GetFiles), (object)ids);
+		public override FileDataInfo[] GetFiles(string[] ids) => Call<FileDataInfo[]>(nameof(GetFiles), ids);
 
-		public override FolderInfo[] GetFolders(string[] ids) => Call<FolderInfo[]>(nameof(GetFolders), (object)ids);
+		public override FolderInfo[] GetFolders(string[] ids) => Call<FolderInfo[]>(nameof(GetFolders), ids);
 
-		public override VersionInfo[] GetVersions(string[] ids) => Call<VersionInfo[]>(nameof(GetVersions), (object)ids);
+		public override VersionInfo[] GetVersions(string[] ids) => Call<VersionInfo[]>(nameof(GetVersions), ids);
 
 		public override void Login(string username, string password, string secondFactor, params LoginParameter[] param) => Call(nameof(Login), username, password, secondFactor, param);
 
@@ -259,7 +259,7 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 
 		public override CredRule[] GetConnectionRules() => Call<CredRule[]>(nameof(GetConnectionRules));
 
-		public override void SaveConnectionRules(CredRule[] rules) => Call(nameof(SaveConnectionRules), (object)rules);
+		public override void SaveConnectionRules(CredRule[] rules) => Call(nameof(SaveConnectionRules), rules);
 
 		public override void SaveCredRules(string parent, CredRule[] rules, bool stopInheritance) => Call(nameof(SaveCredRules), parent, rules, stopInheritance);
 

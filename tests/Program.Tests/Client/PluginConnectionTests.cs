@@ -71,7 +71,10 @@ namespace Program.Tests.Client
         {
             var id = m_plugin.CreateFile(m_plugin.CreateFolder(m_root, new FolderInfo { Name = "Reports" }), "q1.txt", new MemoryStream(Encoding.UTF8.GetBytes("figures")));
             var ms = new MemoryStream();
-            m_plugin.DownloadToStream(m_plugin.GetFiles(new[] { id }).Single(), ms);
+            var sdk = Connection.CreateServerConnection("Archive", m_server.BaseUri.ToString());
+            sdk.Login("alice", "alice-pw");
+            m_plugin.DownloadToStream(sdk.GetFiles(new[] { id }).Single(), ms);
+            sdk.Dispose();
             Assert.Equal("figures", Encoding.UTF8.GetString(ms.ToArray()));
         }
 
