@@ -1581,9 +1581,10 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
                             name0 = "TMP";
                         }
 
-                        // A file name is generated in the checkout folder from the base name, " -
-                        // ID_", a random number from 0 to 65534 and the extension, for example
-                        // "Report - ID_4711.docx", with a retry while the name exists. A fresh
+                        // A file name is generated in the checkout folder from the base name, "_",
+                        // a random number from 0 to 65534 as four hex digits (what the Office
+                        // add-in cuts off again) and the extension, for example "Report_1A2F.docx",
+                        // with a retry while the name exists. A fresh
                         // Random per attempt is seeded from the clock, so quick retries may repeat
                         // a number, which only causes another retry.
                         if (string.IsNullOrEmpty(localFile))
@@ -1591,7 +1592,7 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
                             do
                             {
                                 // Same unique-name rule applies when no local file is given.
-                                fullPath = CheckoutPath + name0 + " - ID_" + string.Format("{0}", new Random().Next(0, 65535)) + ext;
+                                fullPath = CheckoutPath + name0 + "_" + string.Format("{0:X4}", new Random().Next(0, 65535)) + ext;
                             } while (File.Exists(fullPath));
                         }
                     }

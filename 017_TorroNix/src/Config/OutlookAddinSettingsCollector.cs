@@ -99,8 +99,9 @@ namespace TorroNix.Config
                     values.TryGetValue(UsrSettingsKeys.c_Setting_OfficeActions, out string office);
                     var uri = conn.ConnectionUri.ToString();
                     var addons = AddonConfigurations(conn);
-                    var outlookActions = WithAddonLinks(addons, string.IsNullOrEmpty(outlook) ? new OutlookActionLinkModel[0] : JsonConvert.DeserializeObject<OutlookActionLinkModel[]>(outlook), "officeLink");
-                    var officeActions = WithAddonLinks(addons, string.IsNullOrEmpty(office) ? new OfficeActionLinkModel[0] : JsonConvert.DeserializeObject<OfficeActionLinkModel[]>(office), "officeLinks");
+                    // The server's page stores its editor models: each becomes the add-in's model with its action link, as the local actions do.
+                    var outlookActions = WithAddonLinks(addons, Edited<DMSOutlookActionLinkModel>(outlook).Select(a => { var m = a.GetActionLinkModel(); m.ActionLink = ActionLink.CreateLink(conn, a.GenerateLinkData()); return m; }).ToArray(), "officeLink");
+                    var officeActions = WithAddonLinks(addons, Edited<DMSOfficeActionLinkModel>(office).Select(a => { var m = a.GetActionLinkModel(); m.ActionLink = ActionLink.CreateLink(conn, a.GenerateLinkData()); return m; }).ToArray(), "officeLinks");
                     if (outlookActions.Length == 0 && officeActions.Length == 0)
                     {
                         result.Remove(uri);
@@ -121,6 +122,8 @@ namespace TorroNix.Config
             }
             return result.Values.ToArray();
         }
+
+        private static T[] Edited<T>(string json) => string.IsNullOrEmpty(json) ? new T[0] : JsonConvert.DeserializeObject<T[]>(json) ?? new T[0];
 
         /// <summary>
         /// The configuration of each add-on of the connection, by the plug-in's name (which its GetName()

@@ -22,6 +22,12 @@ internal static class IPCHelper
         {
             (ex as RequestException).ToRequestResult(r);
         }
+        else if (ex.Unwrap() is OperationCanceledException)
+        {
+            r.Type = RequestResultType.UserCancel;
+            r.Code = 0;
+            r.Message = ex.Message;
+        }
         else if (ex is MelnoTec.DMS.Connection.DMSException)
         {
             MelnoTec.DMS.Connection.DMSException dMSException = (MelnoTec.DMS.Connection.DMSException)ex;

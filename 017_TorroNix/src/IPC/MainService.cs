@@ -104,6 +104,7 @@ namespace TorroNix.IPC
                 {
                     SourceId = r.SourceId,
                     FileLink = r.FileLink,
+                    CheckoutFile = fileData?.Any(a => a.CreateCheckout && a.SourceId == r.SourceId) == true ? CreateCheckout(pwin, connection, r.FileId) : null,
                     SubFiles = r.SubFiles?.Select(s => new FileDataReturn { SourceId = s.SourceId, FileLink = s.FileLink }).ToArray(),
                 }).ToArray(),
             };
@@ -137,14 +138,24 @@ namespace TorroNix.IPC
                 if (stored?.FileLink == null)
                     return new SaveFileAsResult { Type = RequestResultType.UserCancel };
                 var result = new SaveFileAsResult { Type = RequestResultType.Ok, FileLink = stored.FileLink };
-                if (createCheckout && !string.IsNullOrEmpty(stored.FileId))
-                {
-                    var item = connection.GetItem(stored.FileId);
-                    if (item != null)
-                        result.CheckoutPath = CheckoutManager.CreateCheckout(pwin, Singleton<DummyProgressStatus>.Instance, item, sourceFile, false)?.LocalFile;
-                }
+                if (createCheckout)
+                    result.CheckoutPath = CreateCheckout(pwin, connection, stored.FileId);
                 return result;
             });
+        }
+
+        /// <summary>
+        /// Checks the stored file out as the client's own edits do: its own local file in the checkout
+        /// folder (the caller's file is a temporary copy), known to this session, so that closing it in
+        /// its program is reported back. Gives the local file, or null.
+        /// </summary>
+        private static string CreateCheckout(IParentWindow pwin, SystemConnection connection, string fileId)
+        {
+            var item = string.IsNullOrEmpty(fileId) ? null : connection.GetItem(fileId);
+            var checkout = item == null ? null : CheckoutManager.CreateCheckout(pwin, Singleton<DummyProgressStatus>.Instance, item, null, false);
+            if (checkout != null)
+                checkout.FromThisSession = true;
+            return checkout?.LocalFile;
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using NetOffice.OfficeApi;
 using NetOffice.OfficeApi.Native;
 using NetOffice.Tools;
+using TorroNix.IPC;
 using Xunit;
 
 namespace Program.Tests.OfficeAddin
@@ -165,6 +166,30 @@ namespace Program.Tests.OfficeAddin
             WriteCheckoutRecord(m_doc);
             Assert.False(addin.GetEnabled(new IRibbonControl("btnSave")));
             Assert.True(addin.GetEnabled(new IRibbonControl("btnSaveAs")));
+        }
+
+        [Fact]
+        public void ACancelledSaveComesBackAsACancel()
+        {
+            // What the client's IPC service answers when its destination dialog is cancelled (FolderSaveAction
+            // throws OperationCanceledException, through the window's Invoke): the add-in's HandleResult takes
+            // UserCancel quietly and shows an error for Failed.
+            Assert.Equal(RequestResultType.UserCancel, IPCHelper.OnReturn<SaveFileAsResult>(new OperationCanceledException()).Type);
+            Assert.Equal(RequestResultType.UserCancel, IPCHelper.OnReturn<PerformFileActionResult>(new TargetInvocationException(new OperationCanceledException())).Type);
+        }
+
+        [Fact]
+        public void ACheckoutCopysNameGivesBackTheDocumentsName()
+        {
+            // The client names a checkout copy <name>_<four hex digits><ext> (CheckoutManager.CreateCheckout).
+            var copy = Path.Combine(Path.GetTempPath(), "Offer_1A2F.docx");
+            File.WriteAllText(copy, "offer");
+            m_remove.Add(copy);
+            var word = new NetOffice.WordApi.Application();
+            word.Documents.Open(copy);
+            Connect(word);
+            var fields = (Dictionary<string, string>)AddInBase.Instance.GetType().GetMethod("GetDocumentFields", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AddInBase.Instance, null);
+            Assert.Equal("Offer", fields["document_name"]);
         }
 
         [Fact]

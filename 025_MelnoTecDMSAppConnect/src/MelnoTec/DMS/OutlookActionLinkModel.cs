@@ -27,12 +27,10 @@ namespace MelnoTec.DMS {
 		[JsonProperty]
         public string ActionLink { get; set; }
 
-		/// <summary>
-		/// Properties without JsonProperty, such as category and move-to-folder settings, are not
-		/// read from or written to JSON.
-		/// </summary>
+		[JsonProperty]
 		public bool AssignCategory { get; set; }
 
+		[JsonProperty]
 		public string Category { get; set; }
 
         [JsonProperty]
@@ -44,12 +42,16 @@ namespace MelnoTec.DMS {
 		[ JsonProperty ]
 		public bool MultiFile { get; set; }
 
+		[JsonProperty]
 		public bool MoveToFolder { get; set; }
 
+		[JsonProperty]
 		public string MoveToFolderName { get; set; }
 
+		[JsonProperty]
 		public string MoveToFolderStoreId { get; set; }
 
+		[JsonProperty]
 		public string MoveToFolderEntryId { get; set; }
 
 		[ JsonProperty ]
