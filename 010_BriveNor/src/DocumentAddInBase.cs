@@ -369,6 +369,12 @@ namespace BriveNor
                     {
                         if (parent != null)
                             parent.ReleaseHandle();
+                        // The client checks the stored file out into a file of its own.
+                        try
+                        {
+                            File.Delete(tempFile);
+                        }
+                        catch { }
                     }
                     // Reopens the returned copy only if the save produced a link and the file
                     // exists on disk.

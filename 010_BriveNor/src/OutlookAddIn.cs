@@ -789,11 +789,11 @@ namespace BriveNor
                 // action already ran.
                 if (action.MoveToFolder)
                 {
-                    if (String.IsNullOrEmpty(action.MoveToFolderStoreId) && String.IsNullOrEmpty(action.MoveToFolderEntryId))
+                    if (String.IsNullOrEmpty(action.MoveToFolderStoreId) && String.IsNullOrEmpty(action.MoveToFolderEntryId) && String.IsNullOrEmpty(action.MoveToFolderName))
                     {
                         throw new Exception(tr._("Kein Zielverzeichnis konfiguriert."));
                     }
-                    var fi = Application.Session.GetFolderFromID(action.MoveToFolderEntryId, action.MoveToFolderStoreId);
+                    var fi = GetMoveFolder(action);
                     if (fi == null)
                         throw new Exception(tr._("Zielverzeichnis nicht gefunden. Bitte korrigieren Sie Ihre Konfiguration."));
                 }
@@ -934,11 +934,11 @@ namespace BriveNor
             {
                 if (action.MoveToFolder)
                 {
-                    if (String.IsNullOrEmpty(action.MoveToFolderStoreId) && String.IsNullOrEmpty(action.MoveToFolderEntryId))
+                    if (String.IsNullOrEmpty(action.MoveToFolderStoreId) && String.IsNullOrEmpty(action.MoveToFolderEntryId) && String.IsNullOrEmpty(action.MoveToFolderName))
                     {
                         throw new Exception(tr._("Kein Zielverzeichnis konfiguriert."));
                     }
-                    var fi = Application.Session.GetFolderFromID(action.MoveToFolderEntryId, action.MoveToFolderStoreId);
+                    var fi = GetMoveFolder(action);
                     if (fi == null)
                         throw new Exception(tr._("Zielverzeichnis nicht gefunden. Bitte korrigieren Sie Ihre Konfiguration."));
                 }
@@ -1071,6 +1071,28 @@ namespace BriveNor
             }
         }
         /// <summary>
+        /// The folder mails are moved to: by its store and entry id, else by the name the desktop client's
+        /// settings give (the first folder of that name, searched from the top folders down); null if none.
+        /// </summary>
+        private MAPIFolder GetMoveFolder(OutlookActionLinkModel action)
+        {
+            if (!String.IsNullOrEmpty(action.MoveToFolderStoreId) || !String.IsNullOrEmpty(action.MoveToFolderEntryId))
+                return Application.Session.GetFolderFromID(action.MoveToFolderEntryId, action.MoveToFolderStoreId);
+            return String.IsNullOrEmpty(action.MoveToFolderName) ? null : FindFolder(Application.Session.Folders, action.MoveToFolderName);
+        }
+
+        private static MAPIFolder FindFolder(IEnumerable<MAPIFolder> folders, string name)
+        {
+            foreach (var folder in folders)
+            {
+                var found = String.Equals(folder.Name, name, StringComparison.CurrentCultureIgnoreCase) ? folder : FindFolder(folder.Folders, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Applies the action's follow-up to one mail, in this order: add missing categories, store
         /// the archive link, save, then move. The save happens before Move so the changes end up on
         /// the item that is moved. A null mail is ignored.
@@ -1085,8 +1107,7 @@ namespace BriveNor
             {
                 // A folder that can't be resolved at this point just means no move. The earlier
                 // check in PerformDMSAction is what reports configuration errors.
-                if (!String.IsNullOrEmpty(action.MoveToFolderStoreId) || !String.IsNullOrEmpty(action.MoveToFolderEntryId))
-                    targetFolder = Application.Session.GetFolderFromID(action.MoveToFolderEntryId, action.MoveToFolderStoreId);
+                targetFolder = GetMoveFolder(action);
             }
             if (action.AssignCategory && !String.IsNullOrEmpty(action.Category))
             {

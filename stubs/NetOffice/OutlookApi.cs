@@ -185,6 +185,9 @@ namespace NetOffice.OutlookApi
             return f;
         }
 
+        /// <summary>The folders the host added (Outlook: the stores' top folders).</summary>
+        public IEnumerable<MAPIFolder> Folders { get { return m_folders; } }
+
         /// <summary>Reading a .msg file needs Outlook itself.</summary>
         public object OpenSharedItem(string Path)
         {
@@ -200,12 +203,14 @@ namespace NetOffice.OutlookApi
             EntryID = entryId;
             StoreID = storeId;
             Items = new List<object>();
+            Folders = new List<MAPIFolder>();
         }
 
         public string Name { get; private set; }
         public string EntryID { get; private set; }
         public string StoreID { get; private set; }
         public List<object> Items { get; private set; }
+        public List<MAPIFolder> Folders { get; private set; }
     }
 
     /// <summary>MAPI properties by their schema name; the stand-in keeps those the host sets.</summary>
