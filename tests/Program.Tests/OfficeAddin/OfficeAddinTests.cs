@@ -179,6 +179,22 @@ namespace Program.Tests.OfficeAddin
         }
 
         [Fact]
+        public void AnOutlookActionsCategoryAndMoveSurviveOfficeAddinConf()
+        {
+            // The client takes this machine's Outlook actions as the add-in's models (LocalActionsOutlookAddinSettingsModel)
+            // and writes them to office_addin.conf, which the add-in reads.
+            var client = new TorroNix.Config.OutlookAddinSettingsCollector();
+            client.UpdateLocalActions(new TorroNix.Config.OfficeConfiguration { Outlook = "[{\"Name\":\"Archive\",\"PlugInName\":\"MelveVo\"," +
+                "\"ActionLink\":\"dmsaction://dms.example/https/MelveVo?e30\",\"AssignCategory\":true,\"Category\":\"Archived\",\"MoveToFolder\":true,\"MoveToFolderName\":\"Done\"}]" }, false);
+
+            var action = new BriveNor.Models.OfficeAddinSettingsModel().Groups[0].OutlookActions[0]; // as the Outlook add-in reads it
+            Assert.True(action.AssignCategory);
+            Assert.Equal("Archived", action.Category);
+            Assert.True(action.MoveToFolder);
+            Assert.Equal("Done", action.MoveToFolderName);
+        }
+
+        [Fact]
         public void ACheckoutCopysNameGivesBackTheDocumentsName()
         {
             // The client names a checkout copy <name>_<four hex digits><ext> (CheckoutManager.CreateCheckout).
