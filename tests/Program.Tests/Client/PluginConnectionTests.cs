@@ -13,12 +13,14 @@ using TorroNix;
 using Xunit;
 using ActionLink = TorroNix.ActionLink;
 using Server = DmsServer;
+using Types = MelnoTec.DMS.Connection.Types;
 
 namespace Program.Tests.Client
 {
     /// <summary>
     /// A plug-in's connection (012) through the client's dispatch (017 ConnectionDispatch) to a
-    /// server connection on the DMS stand-in, and the client's action links. The client's link
+    /// server connection on the DMS stand-in (012's id lists and rules go one parameter each), and
+    /// the client's action links. The client's link
     /// resolution (LinkHelper, ConnectionManager.ConnectionForUri) loads WPF types (Helper) and is
     /// followed through the code.
     /// </summary>
@@ -28,6 +30,7 @@ namespace Program.Tests.Client
         private readonly SystemConnection m_connection;
         private readonly MelveVoConnection m_plugin;
         private readonly string m_root;
+        private readonly Server.User m_alice;
 
         private class DispatchLink : IConnectionLink
         {
@@ -49,8 +52,7 @@ namespace Program.Tests.Client
         public PluginConnectionTests()
         {
             var store = new Server.Store();
-            var staff = store.AddGroup("Staff", store.AddUser("alice", "alice-pw"));
-            store.Grant(Server.Store.RootFolderId, staff.Id, Server.Credential.ReadFolder | Server.Credential.ModifyFolder | Server.Credential.Read | Server.Credential.Write | Server.Credential.Create);
+            m_alice = store.AddUser("alice", "alice-pw", admin: true);
             m_root = Server.Store.RootFolderId;
             m_server = new Server.Server(store);
             m_server.Start();
@@ -76,6 +78,25 @@ namespace Program.Tests.Client
             m_plugin.DownloadToStream(sdk.GetFiles(new[] { id }).Single(), ms);
             sdk.Dispose();
             Assert.Equal("figures", Encoding.UTF8.GetString(ms.ToArray()));
+        }
+
+        [Fact]
+        public void APluginReadsEntriesFilesFoldersVersionsAndFieldsByTheirIds_AndSavesServerRules()
+        {
+            var dms = m_connection.ContentConnection;
+            var folder = dms.CreateFolder(null, new Types.FolderInfo { Name = "Letters" });
+            var a = dms.CreateFile(DummyProgressStatus.Instance, folder, "a.txt", new MemoryStream(Encoding.UTF8.GetBytes("a")), new Types.FieldData[0]);
+            var b = dms.CreateFile(DummyProgressStatus.Instance, folder, "b.txt", new MemoryStream(Encoding.UTF8.GetBytes("b")), new Types.FieldData[0]);
+            dms.CreateVersion(new Types.VersionInfo { Id = a, Version = "0.0.1.0", FieldData = new Types.FieldData[0] });
+            var field = dms.CreateField("00000000-0000-4000-a000-000000000001", new Types.MetaField { Name = "Number", Type = "line", Config = "" });
+
+            Assert.Equal(new[] { "a.txt", "b.txt" }, m_plugin.GetFiles(new[] { a, b }).Select(f => f.Name).ToArray());
+            Assert.Equal(new[] { "b.txt", "a.txt" }, m_plugin.GetEntries(new[] { b, a }).Select(e => e.Name).ToArray());
+            Assert.Equal("Letters", m_plugin.GetFolders(new[] { folder }).Single().Name);
+            Assert.Equal(a, m_plugin.GetVersions(new[] { a }).Single().Id);
+            Assert.Equal("Number", m_plugin.GetFieldData(new[] { field }).Single().Name);
+            m_plugin.SaveConnectionRules(new[] { new CredRule { Object = new CredObject { Id = m_alice.Id, Type = CredObjectType.User }, Allowed = new[] { Credential.UserManagement }, Denied = new Credential[0] } });
+            Assert.Equal(m_alice.Id, m_plugin.GetConnectionRules().Single().Object.Id);
         }
 
         [Fact]
