@@ -52,11 +52,14 @@ namespace TorroNix
             {
                 link = link.Substring(4);
             }
+            // 012's links (DMSLinkHelper.CreateLink) have the same parts under their own scheme: [url:]melvevo://
+            if (link.StartsWith(@"url:", StringComparison.OrdinalIgnoreCase))
+                link = link.Substring(4);
 
             Uri parsed;
             try { parsed = new Uri(link); }
             catch (Exception e) { MelnoTec.Common.Logging.WriteException(e); throw new Exception(MelnoTec.Common.tr._(@"Invalid link '{0}'", link), e); }
-            if (!parsed.Scheme.Equals(@"syntheos-omnios", StringComparison.InvariantCultureIgnoreCase)) { throw new Exception(MelnoTec.Common.tr._(@"Syntheos-Omnios-Deeplink required, got '{0}'", link)); }
+            if (!parsed.Scheme.Equals(@"syntheos-omnios", StringComparison.InvariantCultureIgnoreCase) && !parsed.Scheme.Equals(@"melvevo", StringComparison.InvariantCultureIgnoreCase) && !parsed.Scheme.Equals(@"compusme", StringComparison.InvariantCultureIgnoreCase)) { throw new Exception(MelnoTec.Common.tr._(@"Syntheos-Omnios-Deeplink required, got '{0}'", link)); }
 
             // Needs at least the root segment, one further segment and the item segment.
             if (parsed.Segments.Length < 3) { throw new Exception(MelnoTec.Common.tr._(@"Invalid link '{0}'", link)); }
