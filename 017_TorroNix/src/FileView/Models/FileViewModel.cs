@@ -129,7 +129,7 @@ namespace TorroNix.FileView.Models
         {
             try
             {
-                if (!item.HasChildren(ViewMode.ContentViewStructure))
+                if (!(item is FileItem || item is VersionGroupItem) || !item.HasChildren(ViewMode.ContentViewStructure))
                     return Enumerable.Empty<BaseItem>();
                 var children = ((await item.GetChildItems(ViewMode.ContentViewStructure))?.ToArray() ?? new BaseItem[0]).Where(a => item.VisibleChild(ViewMode.ContentViewStructure, a)).ToArray();
                 var below = await Task.WhenAll(children.Select(Structure));
