@@ -205,9 +205,13 @@ internal sealed class WebViewHost
         };
 
         // SourceURI is bound only after the core is ready, so no navigation starts on a default
-        // environment.
+        // environment. A pop-up's is not bound: its core goes unnavigated to e.NewWindow, which
+        // loads the page's request in it.
         var binding = new System.Windows.Data.Binding("DataContext.SourceURI") { Source = _parentControl };
-        _webView.SetBinding(WebView2.SourceProperty, binding);
+        if (_parentControl.DataContext is not BAFPopupModel)
+        {
+            _webView.SetBinding(WebView2.SourceProperty, binding);
+        }
 
     }
 
