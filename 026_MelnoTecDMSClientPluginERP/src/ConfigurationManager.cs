@@ -38,9 +38,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         private ConnectionAddon m_addon;
 
         /// <summary>
-        /// internal Value Change-Events to refresh configuration on
+        /// internal Value Change-Events to refresh configuration on: those that change what the
+        /// cache holds (the applications with their tables, interfaces and view group tree, and the
+        /// views of the view structure)
         /// </summary>
-        internal static System.Collections.Generic.HashSet<NotificationType> ReloadTypes;
+        internal static System.Collections.Generic.HashSet<NotificationType> ReloadTypes = new System.Collections.Generic.HashSet<NotificationType>
+        {
+            NotificationType.ApplicationAdded, NotificationType.ApplicationChanged, NotificationType.ApplicationRemoved,
+            NotificationType.ViewGroupAdded, NotificationType.ViewGroupChanged, NotificationType.ViewGroupRemoved,
+            NotificationType.ViewAdded, NotificationType.ViewChanged, NotificationType.ViewRemoved,
+            NotificationType.TableAdded, NotificationType.TableChanged, NotificationType.TableRemoved,
+            NotificationType.InterfaceAdded, NotificationType.InterfaceChanged, NotificationType.InterfaceRemoved,
+        };
 
         /// <summary>
         /// <see cref="ConfigItems"/>
