@@ -120,17 +120,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     {
                         foreach (var r in requests)
                         {
-                            // The keys are view ids, compared as strings because notification
+                            // A notice names a view by its table reference (ViewRef), compared with
+                            // the loaded view's (a view not loaded matches none), or by its id
+                            // (ViewId), compared with the key; as strings because notification
                             // values are strings. The checks are exclusive, in this order: a
                             // changed view invalidates its counts, changed data reloads the view
                             // and then recounts, and otherwise only an entry or access change on a
                             // loaded view triggers a recount.
-                            if (viewsUpdated.Contains(r.Key.ToString()))
+                            if (viewsUpdated.Contains(r.Value.View?.Actions.ViewRef.ToString()))
                             {
                                 r.Value.View = null;
                                 r.Value.Requests.ForEach(a => a.Value = -1);
                             }
-                            else if (dataChanged.Contains(r.Key.ToString()))
+                            else if (dataChanged.Contains(r.Value.View?.Actions.ViewRef.ToString()))
                             {
                                 // Keyed by the view id, so repeated data notifications for one
                                 // view collapse into one reload. Recounts are keyed by each
@@ -158,7 +160,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             {
                                 // A null ApplicationId becomes an empty string, so it can only
                                 // match an access notification that carries an empty key.
-                                if (!viewEntriesUpdated.Contains(r.Value.View.Actions.ViewRef.ToString()) && !applicationAccessUpdate.Contains(r.Value.View.ApplicationId?.ToString() ?? string.Empty))
+                                if (!viewEntriesUpdated.Contains(r.Key.ToString()) && !applicationAccessUpdate.Contains(r.Value.View.ApplicationId?.ToString() ?? string.Empty))
                                     continue;
 
                                 r.Value.Requests.ForEach(a => { QueueWork(a, () => UpdateViewEntryCount(a)); });

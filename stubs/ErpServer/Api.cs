@@ -73,6 +73,8 @@ namespace ErpServer
                         case "Core/AcquireNamedLock": return AcquireNamedLock((string)body["name"], (bool?)body["exclusive"] ?? false);
                         case "Core/ReleaseNamedLock": return ReleaseNamedLock((string)body["name"]);
                         case "Core/ImportData": return ImportData(body);
+                        // Every notice goes to every session's socket, so a view's notices need no subscription here.
+                        case "Core/RequestViewNotifications": case "Core/DismissViewNotifications": return Json(new JsonObject());
                     }
                 }
                 return Reply.Error("InvalidAction", s[1] + "/" + s[2]);

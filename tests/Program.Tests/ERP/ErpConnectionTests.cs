@@ -3,11 +3,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using LinqExpression = System.Linq.Expressions.Expression;
 using System.Threading;
 using System.Threading.Tasks;
 using MelnoTec.Common;
 using MelnoTec.Common.ResXImport;
+using MelnoTec.DMS.ClientPlugin.ERP;
 using MelnoTec.ERP.Connection;
 using MelnoTec.ERP.Connection.ServerREST;
 using Xunit;
@@ -179,6 +182,33 @@ namespace Program.Tests.ERP
             read.GetProperties<ERPEntityStringProperty>("City").Single().Value = "Köln";
             c.SaveEntities(ContactsRef, read).Wait();
             Assert.Equal("Köln", c.GetEntities(ContactsRef, saved.Id).Single().GetProperties<ERPEntityStringProperty>("City").Single().Value);
+        }
+
+        [Fact]
+        public void PlugInMenuCount_IsCountedAgain_OnItsViewsDataNotice()
+        {
+            var c = Connect();
+            // 026's badge counter as its constructor sets it up; the notice subscription it makes through WPF's
+            // WeakEventManager (not in Mono) is made here directly.
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            var addonType = typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon);
+            var addon = FormatterServices.GetUninitializedObject(addonType);
+            addonType.GetProperty("ERPConnection").SetValue(addon, c);
+            var manager = (EntryCountManager)FormatterServices.GetUninitializedObject(typeof(EntryCountManager));
+            typeof(EntryCountManager).GetProperty("Addon").SetValue(manager, addon);
+            foreach (var field in new[] { "requests", "workQueue", "rnd" }.Select(n => typeof(EntryCountManager).GetField(n, flags)))
+                field.SetValue(manager, Activator.CreateInstance(field.FieldType));
+            var handler = typeof(EntryCountManager).GetMethod("Instance_NotificationEvent", flags);
+            c.Notifications += (s, e) => handler.Invoke(manager, new object[] { s, e });
+
+            var count = manager.RequestEntryCount(20, null);
+            Assert.True(SpinWait.SpinUntil(() => count.Value == 3, 15000));
+
+            // The save's notice names the view by its table reference (100), not by its id (20).
+            var entity = c.GetNewEntity(ContactsRef);
+            entity.GetProperties<ERPEntityStringProperty>("Name").Single().Value = "Neu AG";
+            c.SaveEntities(ContactsRef, entity).Wait();
+            Assert.True(SpinWait.SpinUntil(() => count.Value == 4, 15000));
         }
 
         [Fact]
