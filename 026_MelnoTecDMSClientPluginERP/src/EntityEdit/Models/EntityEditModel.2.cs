@@ -180,8 +180,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         /// <summary>
         /// A preview exists only for a single entity when the client supports previews. Fields in
         /// Read show mode are skipped. A document, folder or OCR field with no preview flag counts
-        /// as previewable. A reference field counts only if it has document columns and an explicit
-        /// true flag.
+        /// as previewable. A reference field counts if it has document columns and no false flag,
+        /// as CreatePreviewModels creates its preview.
         /// </summary>
         public bool HasPreview
         {
@@ -214,7 +214,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                                 if (field is EntityReferencePropertyModelBase && (field as EntityReferencePropertyModelBase).HasDocumentColumns)
                                 {
                                     string previewAtt = field.Field.Config.GetStringValue(FieldConfig.k_allowPreviewFlag);
-                                    if (!string.IsNullOrEmpty(previewAtt) && previewAtt.ToBool())
+                                    if (string.IsNullOrEmpty(previewAtt) || previewAtt.ToBool())
                                     {
                                         return true;
                                     }
