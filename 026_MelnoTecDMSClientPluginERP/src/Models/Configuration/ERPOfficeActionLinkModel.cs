@@ -37,8 +37,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 		}
 
 		/// <summary>
-		/// Only array types, plus TABLE, count as data fields. DOCUMENT fields are listed as file
-		/// targets instead, and every other type is ignored.
+		/// These types, plus TABLE, count as data fields. The ARR_* names stand in 011 for the server's
+		/// types by the storage each implies (text, numbers, dates, references, ...). DOCUMENT fields
+		/// are listed as file targets instead, and every other type is ignored.
 		/// </summary>
 		private static readonly ERPDataType[] SupportedFieldTypes = new ERPDataType[]
 		{
