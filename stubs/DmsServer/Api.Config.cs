@@ -324,17 +324,13 @@ namespace DmsServer
         }
 
         /// <summary>Removes a user from the server and its groups; its sessions end.</summary>
-        private Reply DeleteUser(string id)
+        private Reply DeleteUser(string id) => WithUser(id, user =>
         {
-            var user = m_store.Users.FirstOrDefault(u => u.Id == id);
-            if (user == null)
-                return Reply.Error(RequestResultType.NotExists);
             m_store.Users.Remove(user);
             m_store.Groups.ForEach(g => g.Members.Remove(id));
             foreach (var session in m_store.Sessions.Where(x => x.User == user).ToList())
                 Disconnect(session);
-            return Reply.Ok();
-        }
+        });
 
         /// <summary>Creates (id null) or changes a group with its members and the groups it is in; a group may not end up inside itself.</summary>
         private Reply SaveGroup(string id, UserManagementGroup data)

@@ -576,7 +576,7 @@ namespace DmsServer
             if (refused != null)
                 return refused;
             var data = version == null || version == "active" || Versions.IsZero(version) ? e.Content
-                : e.Versions.FirstOrDefault(v => Versions.Compare(v.Version, version) == 0)?.Content;
+                : FindVersion(e, version)?.Content;
             if (data == null)
                 return Reply.Error(RequestResultType.NotExists);
             var reply = new Reply { RawBody = data, ContentType = "application/octet-stream" };
@@ -589,20 +589,28 @@ namespace DmsServer
             return reply;
         }
 
+        /// <summary>A file's version (null without the file or the version).</summary>
+        private static FileVersion FindVersion(Entry e, string version) => e?.Versions.FirstOrDefault(v => Versions.Compare(v.Version, version) == 0);
+
+        /// <summary>The file of "id" or "id@version" if the user may read it, and the version named (null for none).</summary>
+        private Reply ReadableFile(Session s, string id, out Entry e, out string version)
+        {
+            int at = id.IndexOf('@');
+            version = at < 0 ? null : id.Substring(at + 1);
+            e = FindFile(at < 0 ? id : id.Substring(0, at));
+            return e == null ? Reply.Error(RequestResultType.NotExists) : Deny(s, e, Credential.Read);
+        }
+
         /// <summary>Versions of files, by file id ("id") or of one version ("id@version").</summary>
         private Reply GetVersions(Session s, JsonElement body)
         {
             var result = new List<VersionInfo>();
             foreach (var id in body.Strs("ids"))
             {
-                int at = id.IndexOf('@');
-                var e = FindFile(at < 0 ? id : id.Substring(0, at));
-                if (e == null)
-                    return Reply.Error(RequestResultType.NotExists);
-                var refused = Deny(s, e, Credential.Read);
+                var refused = ReadableFile(s, id, out var e, out var version);
                 if (refused != null)
                     return refused;
-                result.AddRange(e.Versions.Where(v => at < 0 || Versions.Compare(v.Version, id.Substring(at + 1)) == 0).Select(v => ToVersion(e, v)));
+                result.AddRange(e.Versions.Where(v => version == null || Versions.Compare(v.Version, version) == 0).Select(v => ToVersion(e, v)));
             }
             return Reply.Ok(new { versions = result.ToArray() });
         }
@@ -610,7 +618,7 @@ namespace DmsServer
         private Reply GetVersion(Session s, JsonElement body)
         {
             var e = FindFile(body.Str("id"));
-            var v = e?.Versions.FirstOrDefault(x => Versions.Compare(x.Version, body.Str("version")) == 0);
+            var v = FindVersion(e, body.Str("version"));
             if (v == null)
                 return Reply.Error(RequestResultType.NotExists);
             return Deny(s, e, Credential.Read) ?? Reply.Ok(new { version = ToVersion(e, v) });
@@ -650,7 +658,7 @@ namespace DmsServer
         private Reply RevertToVersion(Session s, JsonElement body)
         {
             var e = FindFile(body.Str("id"));
-            var v = e?.Versions.FirstOrDefault(x => Versions.Compare(x.Version, body.Str("version")) == 0);
+            var v = FindVersion(e, body.Str("version"));
             if (v == null)
                 return Reply.Error(e == null ? RequestResultType.NotExists : RequestResultType.InvalidVersion);
             var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? Archived(e);
@@ -730,14 +738,10 @@ namespace DmsServer
             long raw = 0;
             foreach (var id in ids)
             {
-                int at = id.IndexOf('@');
-                var e = FindFile(at < 0 ? id : id.Substring(0, at));
-                if (e == null)
-                    return Reply.Error(RequestResultType.NotExists);
-                var refused = Deny(s, e, Credential.Read);
+                var refused = ReadableFile(s, id, out var e, out var version);
                 if (refused != null)
                     return refused;
-                var data = at < 0 ? e.Content : e.Versions.FirstOrDefault(v => Versions.Compare(v.Version, id.Substring(at + 1)) == 0)?.Content;
+                var data = version == null ? e.Content : FindVersion(e, version)?.Content;
                 if (data == null)
                     return Reply.Error(RequestResultType.InvalidVersion);
                 var header = Bytes(new MultiFileHeader { Id = 0x44414548, Size = data.Length, Name = id });
@@ -1026,18 +1030,7 @@ namespace DmsServer
             var rules = new List<CredRule>();
             for (var e = entry; e != null; e = e.StopInheritance ? null : m_store.Find(e.Parent))
             {
-                foreach (var r in e.Rules.Where(r => e == entry || r.Inheritable))
-                {
-                    var user = m_store.Users.FirstOrDefault(u => u.Id == r.ObjectId);
-                    var group = m_store.Groups.FirstOrDefault(g => g.Id == r.ObjectId);
-                    rules.Add(new CredRule
-                    {
-                        ResourceId = e.Id,
-                        Object = user != null ? new CredObject { Id = user.Id, Type = CredObjectType.User, Name = user.DisplayName, Login = user.Name }
-                            : new CredObject { Id = r.ObjectId, Type = group != null ? CredObjectType.Group : CredObjectType.Unknown, Name = group?.Name },
-                        Allowed = Store.Split(r.Allowed), Denied = Store.Split(r.Denied), Inherited = e != entry, Inheritable = r.Inheritable,
-                    });
-                }
+                rules.AddRange(e.Rules.Where(r => e == entry || r.Inheritable).Select(r => ToCredRule(r, e.Id, e != entry)));
             }
             return Reply.Ok(new { stopInheritance = entry.StopInheritance, hideInaccessible = false, rules = rules.ToArray() });
         }

@@ -122,8 +122,6 @@ namespace DmsServer
         [JsonPropertyName("minCHarTypes")]
         public uint MinCharTypes { get; set; }
         public uint CompareDictionaryLength { get; set; }
-
-        public PasswordPolicy Clone() => (PasswordPolicy)MemberwiseClone();
     }
 
     public class UserManagementCustomId
