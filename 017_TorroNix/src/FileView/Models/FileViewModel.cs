@@ -132,8 +132,7 @@ namespace TorroNix.FileView.Models
                 if (!(item is FileItem || item is VersionGroupItem) || !item.HasChildren(ViewMode.ContentViewStructure))
                     return Enumerable.Empty<BaseItem>();
                 var children = ((await item.GetChildItems(ViewMode.ContentViewStructure))?.ToArray() ?? new BaseItem[0]).Where(a => item.VisibleChild(ViewMode.ContentViewStructure, a)).ToArray();
-                var below = await Task.WhenAll(children.Select(Structure));
-                return children.SelectMany((a, i) => new[] { a }.Concat(below[i])).ToArray();
+                return await WithStructure(children);
             }
             catch (Exception ex)
             {
@@ -142,16 +141,21 @@ namespace TorroNix.FileView.Models
             }
         }
 
+        /// <summary>Each item followed by its children in the tree column's structure.</summary>
+        private static async Task<BaseItem[]> WithStructure(BaseItem[] items)
+        {
+            var below = await Task.WhenAll(items.Select(Structure));
+            return items.SelectMany((a, i) => new[] { a }.Concat(below[i])).ToArray();
+        }
+
         /// <summary>The folder's items, each file followed by its versions.</summary>
         private async void Refill()
         {
             if (m_disposed)
                 return;
-            var top = Visible(m_source?.ToArray(), RootItem).ToArray();
-            var below = await Task.WhenAll(top.Select(Structure));
+            var items = await WithStructure(Visible(m_source?.ToArray(), RootItem).ToArray());
             if (m_disposed)
                 return;
-            var items = top.SelectMany((a, i) => new[] { a }.Concat(below[i])).ToArray();
             foreach (var gone in Items.Where(a => !items.Contains(a)).ToArray())
             {
                 Items.Remove(gone);
