@@ -180,13 +180,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             return false;
         }
 
-        private bool IsDocumentField(IColumnInfo field)
+        internal static bool IsDocumentField(IColumnInfo field)
         {
             return field?.DataType == ERPDataType.DOCUMENT ||
                 field?.DataType == ERPDataType.DOCUMENTCATEGORY;
         }
 
-        private bool IsDirectoryField(IColumnInfo field)
+        internal static bool IsDirectoryField(IColumnInfo field)
         {
             return field?.DataType == ERPDataType.DIRECTORY;
         }

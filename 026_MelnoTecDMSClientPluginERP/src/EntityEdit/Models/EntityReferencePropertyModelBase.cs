@@ -392,7 +392,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 		}
 
 		public virtual bool HasDocumentColumns
-			=> m_gridModel?.GridColumns?.Any() == true && m_gridModel.GridColumns.Any(a => a.IsAvailable && (a.DataType == ERPDataType.DOCUMENT || a.DataType == ERPDataType.DOCUMENTCATEGORY || a.DataType == ERPDataType.DIRECTORY));
+			=> m_gridModel?.GridColumns?.Any() == true && m_gridModel.GridColumns.Any(a => a.IsAvailable && (ReferencePreviewModel.IsDocumentField(a) || ReferencePreviewModel.IsDirectoryField(a)));
 
 		public ERPTranslationInfo TranslationInfo
 		{
