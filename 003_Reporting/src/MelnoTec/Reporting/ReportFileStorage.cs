@@ -102,7 +102,7 @@ namespace MelnoTec.Reporting
             // Nothing is written when no path was chosen or the provider's report is not a
             // ReportObject, and the caller gets null.
             if(reportID == null || report == null) return null;
-            using(FileStream stream = File.OpenWrite(reportID))
+            using(FileStream stream = File.Create(reportID))
                 report.Save(stream);
 
             return reportID;
