@@ -295,7 +295,7 @@ namespace MelnoTec.BAF.Connection.ServerREST
       else if (res.Result is JsonElement)
       {
         JsonElement obj = (JsonElement)res.Result;
-        result.Response = JsonSerializer.Deserialize<T>(obj.GetRawText());
+        result.Response = JsonSerializer.Deserialize<T>(obj.GetRawText(), SerializerOptions);
       }
       else
       {
