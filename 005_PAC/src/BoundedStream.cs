@@ -51,8 +51,8 @@ internal sealed class BoundedStream : Stream
 	{
 		get
 		{
-			// Compares the limit with the whole base length, not with what is left after start.
-			return Math.Min(limit, baseStream.Length);
+			// Compares the limit with what is left of the base stream after start.
+			return Math.Min(limit, baseStream.Length - start);
 		}
 	}
 
@@ -65,6 +65,7 @@ internal sealed class BoundedStream : Stream
 		set
 		{
 			baseStream.Position = start + value;
+			remaining = limit - value;
 		}
 	}
 
@@ -122,9 +123,8 @@ internal sealed class BoundedStream : Stream
 		if(count > remaining)
 		{
 			baseStream.Write(buffer, offset, (int)remaining);
-			// Counts the full requested count even when fewer bytes were written, so remaining can
-			// go negative.
-			remaining -= count;
+			// Only the bytes up to the limit are written, so remaining ends at zero.
+			remaining = 0;
 			return;
 		}
 
