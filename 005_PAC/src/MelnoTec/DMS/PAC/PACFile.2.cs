@@ -966,8 +966,11 @@ namespace MelnoTec.DMS.PAC
                 throw new PacException(-98, PacErrorType.InvalidFile, filename);
             }
 
-            // progress is used without a null check, although the parameter text allows null.
-            progress.Status(-1, tr._("general.intro"), tr._("Opening {0}...", filename));
+            // progress may be null, in which case no status is reported.
+            if (progress != null)
+            {
+                progress.Status(-1, tr._("general.intro"), tr._("Opening {0}...", filename));
+            }
 
             // The stream is handed to the other overload and not disposed here, so that overload
             // owns it.
