@@ -114,9 +114,6 @@ namespace MelnoTec.DMS.PAC
 
             var parent = Entries[entry.Parent];
             PacFileInfo info = Files[entry.Id];
-            // This lookup throws when the parent is not itself a file, so only entries under a
-            // file pass this point.
-            _ = Files[parent.Id];
 
             // Deletion is refused while the archive period is running. Once the expiration date
             // has passed, the file can be deleted again.
@@ -868,10 +865,9 @@ namespace MelnoTec.DMS.PAC
                 var e = new PacFSEntry();
                 e.Id = id;
                 e.Parent = parent;
-                // A link to a plain file becomes a FileLink. Any other source that passed the
-                // check, including a subfile or a deleted file with extra flags, becomes a
-                // FolderLink.
-                e.Type = ((PacFSEntryType)Entries[source].Type == PacFSEntryType.File) ? PacFSEntryType.FileLink : PacFSEntryType.FolderLink;
+                // A link to a file, including a subfile, becomes a FileLink. Any other source that
+                // passed the check becomes a FolderLink.
+                e.Type = Entries[source].Type.HasAnyFlag(PacFSEntryType.File) ? PacFSEntryType.FileLink : PacFSEntryType.FolderLink;
                 e.Timestamp = DateTime.Now;
                 e.Name = name;
                 e.LinkTo = source;
@@ -920,7 +916,7 @@ namespace MelnoTec.DMS.PAC
                 var tmpEntry = Entries[id];
                 // The journal entry is written before the entry is removed, while its id is still
                 // known.
-                AppendJournalEntry(tmpEntry.Id, PacJournalAction.RemoveField);
+                AppendJournalEntry(tmpEntry.Id, PacJournalAction.Delete);
                 Entries.Remove(id);
                 evargs = new PACEntryEventArgs(tmpEntry.Id, tmpEntry.Parent);
 
