@@ -63,7 +63,11 @@ namespace MelnoTec.DMS.PAC
 					}
 				}
 				catch {
-					// do nothing
+					// ignore errors while probing the header
+					if (fs != null && !found) {
+						fs.Dispose();
+						throw;
+					}
 				}
 				if (fs != null)
 					fs.Dispose();
