@@ -458,8 +458,8 @@ namespace MelnoTec.DMS.PAC
           var version = item.Versions.FirstOrDefault(p => new MelnoTec.Common.CKVersion(p.Version) == fileversion);
           if (version != null)
           {
-            var link = version.SubfileLinks.FirstOrDefault(p => p.SubfileId == entry.Id);
-            var masterentry = fileinfo.SubfileLinks.FirstOrDefault(p => p.SubfileId == entry.Id);
+            var link = verinfo.SubfileLinks?.FirstOrDefault(p => p.SubfileId == entry.Id);
+            var masterentry = fileinfo.SubfileLinks?.FirstOrDefault(p => p.SubfileId == entry.Id);
             dirSizeDifference += version.Size - item.Size;
             entry.Timestamp = DateTime.Now;
             if (link != null && !String.IsNullOrEmpty(link.LastName))
