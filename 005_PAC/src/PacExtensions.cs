@@ -32,7 +32,8 @@ internal static class PacExtensions
     /// </summary>
     public static UInt64 ToUnixMicroseconds(this DateTime p)
     {
-        return p.ToMonotonicMicroseconds(0);
+        var unixTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        return Convert.ToUInt64((p.ToUniversalTime() - unixTime).TotalMilliseconds * 1000);
     }
 
     /// <summary>
@@ -183,8 +184,8 @@ internal static class PacExtensions
     private static String StatusText(this PacFileInfo p)
     {
         // The checks run in order and the first match wins, so reordering changes the status text.
-        // The final branch reads ExpirationDate.Value and throws if no earlier branch matched and
-        // ExpirationDate is null.
+        // The final branch does not match when ExpirationDate is null, so the status text is then
+        // empty.
         if (p.Modified == null && p.OnLastVersion == false)
             return StringResolver.Lookup(1067620267);
         else if (p.Modified != null && p.OnLastVersion == false)
@@ -193,7 +194,7 @@ internal static class PacExtensions
             return StringResolver.Lookup(1067620232);
         else if (p.Archived == null && p.OnLastVersion == true)
             return StringResolver.Lookup(1067620255);
-        else if (p.ExpirationDate.Value <= DateTime.Now)
+        else if (p.ExpirationDate <= DateTime.Now)
             return StringResolver.Lookup(1067619951);
         return string.Empty;
     }
