@@ -88,10 +88,10 @@ internal sealed class PacRecord
 		// Flags aus dem Datensatz übernehmen.
 		flags = 0;
 
-		// Lock maps to bit 0 and archive to bit 1, the same bits IsPrimary and IsClosed read back.
+		// Lock maps to bit 2 and archive to bit 1, the same bits IsLocked and IsClosed read back.
 		if(record.IsLocked)
 		{
-			flags |= 1;
+			flags |= 4;
 		}
 
 		if(record.IsArchived)
