@@ -11,9 +11,8 @@ internal sealed class SearchKeywordTokenizer
         const string comma = ",";
         int i;
         int ilen = content.Length;
-        // Index 2 skips the added leading comma and the first original character, so a token
-        // starting at position 0 is only caught as its tail.
-        int last_p = 2;
+        // Index 1 skips the added leading comma.
+        int last_p = 1;
         bool flag1 = true;
         bool flag2 = true;
 
@@ -186,6 +185,7 @@ internal sealed class SearchKeywordTokenizer
         if (i >= 2 && i <= s.Length)
             if (s[i] == '.' || s[i] == ',')
                 if (Char.IsDigit(s, i - 1)
+                    && i + 1 < s.Length
                     && Char.IsDigit(s, i + 1))
                     return (true);
         return (false);
