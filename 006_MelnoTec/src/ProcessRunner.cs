@@ -34,6 +34,8 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 
 	private readonly StringBuilder _output = new StringBuilder();
 
+	private volatile bool _starting;
+
 	private EventHandler _startCompleteEvent;
 
 	public RelayCommand StartCommand
@@ -67,7 +69,7 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 		PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyname));
 	}
 
-	public string Output => _output.ToString();
+	public string Output { get { lock (_output) { return _output.ToString(); } } }
 
 	public string ButtonText
 	{
@@ -94,7 +96,10 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 
 	private void AddOutput(string pOut)
 	{
-		_output.AppendLine(pOut);
+		lock (_output)
+		{
+			_output.AppendLine(pOut);
+		}
 		OnPropertyChanged("Output");
 	}
 
@@ -152,10 +157,11 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 			_startCompleteEvent?.Invoke(this, EventArgs.Empty);
 			return;
 		}
-		if (StartCommand.CanExecute(null))
+		if (!_starting && StartCommand.CanExecute(null))
 		{
 			// Starting runs on a pool thread so the UI stays responsive; any error is reported
 			// from there.
+			_starting = true;
 			ThreadPool.QueueUserWorkItem(new WaitCallback(ExeStart));
 		}
 	}
@@ -265,6 +271,10 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 		catch (Exception ex)
 		{
 			Message.ErrorBox(null, MelnoTec.Common.tr._("Fehler beim Starten der Exe: {0}", ex.Unwrap().Message), MelnoTec.Common.tr._("Fehler"));
+		}
+		finally
+		{
+			_starting = false;
 		}
 	}
 }
