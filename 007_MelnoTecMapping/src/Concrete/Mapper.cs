@@ -30,7 +30,7 @@ namespace MelnoTec.Mapping.Concrete
             // decides between an exact match and an assignable one.
             var typeMapper = _mappers.FirstOrDefault(m =>
                 (m.SourceType == typeof(TSource) && m.DestinationType == typeof(T)) ||
-                (typeof(TSource).IsAssignableFrom(m.SourceType) && typeof(T).IsAssignableFrom(m.DestinationType)));
+                (m.SourceType.IsAssignableFrom(typeof(TSource)) && typeof(T).IsAssignableFrom(m.DestinationType)));
 
             // Collections are only tried when no converter matched the whole pair, so a registered
             // converter for a collection type takes precedence.
