@@ -309,6 +309,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			// This is the delay between spinner frames, in milliseconds.
 			mSpinningEvent.Interval = 80;
 			mSpinningEvent.Elapsed += Tick;
+			mSpinningEvent.SynchronizingObject = this;
 			// With AutoReset off, each Start gives one frame. The painting code restarts it only
 			// while some item is still loading.
 			mSpinningEvent.AutoReset = false;
@@ -564,7 +565,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 					if (SelectedItem == -1)
 					{
 						// With nothing selected, the arrow keys pick the current anchor item.
-						SelectedItem = intScrollValue/(DefaultItemHeight*100);
+						SelectedItem = GetScrollValue();
 					}
 					else
 					{
@@ -577,7 +578,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 				case Keys.Down:
 					if (SelectedItem == -1)
 					{
-						SelectedItem = intScrollValue/(DefaultItemHeight*100);
+						SelectedItem = GetScrollValue();
 					}
 					else
 					{
