@@ -69,11 +69,9 @@ internal abstract class LinkedXmlSection : XmlSection
 
             if (!string.IsNullOrWhiteSpace(xpath))
             {
-                // An xpath such as "//a" becomes "///a" and a bare "a" becomes "//a"; only paths
-                // already starting with a single "/" are left as they are.
-                if (xpath.StartsWith("//"))
-                    xpath = "/" + xpath;
-                else if (!xpath.StartsWith("/"))
+                // A bare "a" becomes "//a"; paths already starting with "/" or "//" are left as
+                // they are.
+                if (!xpath.StartsWith("/"))
                     xpath = "//" + xpath;
 
                 // With no "file" attribute, the xpath is evaluated against this node rather than
