@@ -230,7 +230,7 @@ namespace MelnoTec.Common
             }
 
             // Items are joined with "; ". An empty array writes nothing.
-            WriteLogLine(eventType, String.Join("; ", data.Select(o => o.ToString())));
+            WriteLogLine(eventType, String.Join("; ", data.Select(o => o?.ToString())));
         }
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
@@ -710,7 +710,7 @@ namespace MelnoTec.Common
                 case TraceEventType.Critical:
                     return "Error";
                 case TraceEventType.Error:
-                    return "Warning";
+                    return "Error";
                 case TraceEventType.Warning:
                     return "Warning";
                 case TraceEventType.Verbose:
