@@ -102,14 +102,14 @@ namespace MelnoTec.Common
         }
 
         /// <summary>
-        /// Always concatenates both layers, main first, regardless of the combine attribute. Unlike
-        /// GetListSetting, a null list from either layer is not replaced with an empty one here.
+        /// Always concatenates both layers, main first, regardless of the combine attribute. As in
+        /// GetListSetting, a null list from either layer counts as empty.
         /// </summary>
         public IConfig[] GetMergedListSetting(string section, string name)
         {
             var l = new List<IConfig>();
-            l.AddRange(m_mainConfig.GetListSetting(section, name));
-            l.AddRange(m_subConfig.GetListSetting(section, name));
+            l.AddRange(m_mainConfig.GetListSetting(section, name) ?? Array.Empty<IConfig>());
+            l.AddRange(m_subConfig.GetListSetting(section, name) ?? Array.Empty<IConfig>());
             return l.ToArray();
         }
 
