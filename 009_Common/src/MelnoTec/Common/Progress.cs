@@ -662,12 +662,19 @@ namespace MelnoTec.Common
                         // still sets the event and wakes the wait.
                         m_event.Reset();
                     }
-                    while (m_funcs.Count > 0)
+                    while (true)
                     {
-                        var func = m_funcs[0];
-                        var args = m_args[0];
-                        m_funcs.RemoveAt(0);
-                        m_args.RemoveAt(0);
+                        Delegate func;
+                        object[] args;
+                        lock (m_lock)
+                        {
+                            if (m_funcs.Count == 0)
+                                break;
+                            func = m_funcs[0];
+                            args = m_args[0];
+                            m_funcs.RemoveAt(0);
+                            m_args.RemoveAt(0);
+                        }
                         try
                         {
                             // Job exceptions are swallowed so that one failing job does not stop
@@ -690,22 +697,33 @@ namespace MelnoTec.Common
             }
             finally
             {
-                m_workerRunning = false;
-                SetJobRunning(false);
-                if (HasConsole && m_printToConsole)
+                bool current;
+                lock (m_lock)
                 {
-                    try { Console.WriteLine(); }
-                    catch (Exception) { HasConsole = false; }
+                    current = m_worker == Thread.CurrentThread;
+                    if (current)
+                    {
+                        m_workerRunning = false;
+                        SetJobRunning(false);
+                    }
                 }
-                if (m_hideTimer == null)
+                if (current)
                 {
-                    m_hideTimer = new System.Timers.Timer();
-                    m_hideTimer.Elapsed += new System.Timers.ElapsedEventHandler(HideTimer_Tick);
-                    m_hideTimer.AutoReset = true;
-                    m_hideTimer.Interval = 1000;
+                    if (HasConsole && m_printToConsole)
+                    {
+                        try { Console.WriteLine(); }
+                        catch (Exception) { HasConsole = false; }
+                    }
+                    if (m_hideTimer == null)
+                    {
+                        m_hideTimer = new System.Timers.Timer();
+                        m_hideTimer.Elapsed += new System.Timers.ElapsedEventHandler(HideTimer_Tick);
+                        m_hideTimer.AutoReset = true;
+                        m_hideTimer.Interval = 1000;
+                    }
+                    m_lastHideReceiver = Receiver;
+                    m_hideTimer.Start();
                 }
-                m_lastHideReceiver = Receiver;
-                m_hideTimer.Start();
             }
         }
         /// <summary>
@@ -716,15 +734,15 @@ namespace MelnoTec.Common
         {
             try
             {
-                if (m_funcs == null)
-                {
-                    m_funcs = new List<Delegate>();
-                    m_args = new List<object[]>();
-                }
-                m_funcs.Add(job);
-                m_args.Add(args);
                 lock (m_lock)
                 {
+                    if (m_funcs == null)
+                    {
+                        m_funcs = new List<Delegate>();
+                        m_args = new List<object[]>();
+                    }
+                    m_funcs.Add(job);
+                    m_args.Add(args);
                     if (!m_workerRunning)
                     {
                         m_workerRunning = true;
