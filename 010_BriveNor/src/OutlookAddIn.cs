@@ -1238,9 +1238,9 @@ namespace BriveNor
         }
 
         /// <summary>
-        /// Only by-value attachments whose first checked property has no "@" and whose second
-        /// property is not 4 count as real. Any other case, including a missing first property or a
-        /// property read that throws, returns false.
+        /// Only by-value attachments whose first checked property, when present, has no "@" and
+        /// whose second property is not 4 count as real. A property that is missing or cannot be
+        /// read counts as absent.
         /// </summary>
         private bool IsRealAttachment(Attachment att)
         {
@@ -1250,21 +1250,20 @@ namespace BriveNor
                 return false;
             try
             {
-                var val = att.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
-                if (val != null)
+                object val = null;
+                try { val = att.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E"); } catch { }
+                if (val != null && val.ToString().Contains("@"))
                 {
-                    if (val.ToString().Contains("@"))
-                    {
-                        return false;
-                    }
-                    val = att.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
-                    long v = 0;
-                    if (val != null)
-                        v = Convert.ToInt64(val);
-                    if (v != 4)
-                    {
-                        return true;
-                    }
+                    return false;
+                }
+                val = null;
+                try { val = att.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003"); } catch { }
+                long v = 0;
+                if (val != null)
+                    v = Convert.ToInt64(val);
+                if (v != 4)
+                {
+                    return true;
                 }
             }
             catch { }
