@@ -97,7 +97,7 @@ namespace BriveNor
 				request.MaxAPIVersion = MaxSupportedAPIVersion;
 				var result = MainService.Initialize(request);
 				APIVersion = result.APIVersion;
-				return MainService.Initialize(request).Type == RequestResultType.Ok;
+				return result.Type == RequestResultType.Ok;
 			}
 			catch (Exception ex)
 			{
