@@ -124,6 +124,7 @@ namespace MelnoTec.ERP.Connection {
                 // Handlers are rewired only when SetProperty returns true. The new collection is
                 // then watched so that adds and removes invalidate the field cache.
                 if (SetProperty(value)) {
+                    m_propCacheByName = null;
                     if (pc != null)
                         pc.CollectionChanged -= PropertiesCollectionChanged;
                     if (value != null)
@@ -211,6 +212,7 @@ namespace MelnoTec.ERP.Connection {
             clone.ExtendedInfo = ExtendedInfo;
             clone.LockedBy = LockedBy;
             clone.ActionReference = ActionReference;
+            clone.ReferenceState = ReferenceState;
             clone.ReferenceChangeReference = ReferenceChangeReference;
             clone.__PrivateData = __PrivateData;
             if (Properties != null)
