@@ -230,6 +230,7 @@ namespace MelnoTec.ERP.Connection.ServerREST
                 catch (Exception ex)
                 {
                     Logging.WriteException(ex);
+                    await Task.Delay(5000);
                 }
             }
 
@@ -326,9 +327,9 @@ namespace MelnoTec.ERP.Connection.ServerREST
                 message.Type = "PerformCommand";
                 await m_webSocket.SendAsync(message.Serialize(), WebSocketMessageType.Text, true, m_cancellationToken.Token);
             }
-            catch (Exception ex) when (ExceptionHandling.NeedsExceptionTransform(ex))
+            catch (Exception ex)
             {
-                throw ExceptionHandling.TransformException(ex);
+                Logging.WriteException(ex);
             }
         }
     }
