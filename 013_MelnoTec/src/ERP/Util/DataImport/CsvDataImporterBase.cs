@@ -74,6 +74,7 @@ namespace MelnoTec.ERP.Util.DataImport
             m_reader = new CsvReader();
 
             Reader.Encoding = "ISO-8859-1";
+            m_encoding = Reader.Encoding;
         }
 
         protected void UpdateReader()
