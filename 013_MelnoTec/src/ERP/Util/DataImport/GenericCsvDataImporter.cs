@@ -61,7 +61,7 @@ namespace MelnoTec.ERP.Util.DataImport
 		{
 			System.Text.Encoding enc = System.Text.Encoding.GetEncoding(encoding);
 			// Other encodings are stored by body name. Windows-1252 is kept under that exact name.
-			if (enc != null && encoding != "Windows-1252")
+			if (enc != null && enc.CodePage != 1252)
 			{
 				Encoding = enc.BodyName;
 			}
