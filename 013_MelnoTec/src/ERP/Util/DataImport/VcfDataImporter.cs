@@ -62,7 +62,7 @@ namespace MelnoTec.ERP.Util.DataImport
 		{
 			if (copyStream)
 			{
-				Stream = new MemoryStream(new byte[str.Length]);
+				Stream = new MemoryStream();
 				str.CopyTo(Stream);
 			}
 			else
