@@ -72,7 +72,7 @@ namespace MelnoTec.ERP.Util.ScanImporter
                     // Barcode field data is only collected for new entities, because only they get
                     // an entry in barcodeFieldDatas. Named regex groups become keys, and a later
                     // group with the same name overwrites the earlier value.
-                    if (!g.AddToExisting)
+                    if (!g.AddToExisting && entity != null && barcodeFieldDatas.ContainsKey(entity))
                     {
                         if (!string.IsNullOrEmpty(g.ScanConfig?.BarcodeRegex))
                         {                            
@@ -369,6 +369,7 @@ namespace MelnoTec.ERP.Util.ScanImporter
                         }
                     }
 
+                    action = entity.Actions.FirstOrDefault(s => s.FieldName == item.FieldName);
                     if (action is ResXImportAssignValueAction ac)
                     {
                         ac.Value = value;
