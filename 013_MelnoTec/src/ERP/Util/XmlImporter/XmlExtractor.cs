@@ -101,8 +101,17 @@ namespace MelnoTec.ERP.Util.XmlImporter
             foreach (var filePath in validFiles)
             {
                 XmlImportRoot inputFile = null;
-                using (var stream = OpenFileStream(filePath))
-                    inputFile = Deserialize(stream);
+                try
+                {
+                    using (var stream = OpenFileStream(filePath))
+                        inputFile = Deserialize(stream);
+                }
+                catch (Exception ex)
+                {
+                    Logging.WriteException(ex);
+                    if (breakOnError)
+                        throw;
+                }
 
                 fileInputs.Add(new Tuple<string, XmlImportRoot>(filePath, inputFile));
             }
