@@ -54,9 +54,8 @@ internal sealed class CollectionNotEmptyResolver : DefaultContractResolver
             // collection each time.
             property.ShouldSerialize = (target) =>
             {
-                // The value is read again by reflection on the target's runtime type rather than
-                // through the JsonProperty's value provider.
-                IEnumerable enumerable = target.GetType().GetProperty(property.PropertyName).GetValue(target) as IEnumerable;
+                // The value is read through the JsonProperty's value provider.
+                IEnumerable enumerable = property.ValueProvider.GetValue(target) as IEnumerable;
                 return enumerable != null && enumerable.Cast<object>().Count() > 0;
             };
         }
