@@ -174,8 +174,8 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models;
             if (ps == null || (string.IsNullOrEmpty(ps.Verb) && !saveFile && !clearVerb))
 			{
 				string notepad = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "notepad.exe");
-				notepad = notepad + " \"" + path + "\"";
-				ps = new ProcessStartInfo("cmd", notepad);
+				string arguments = "\"" + path + "\"";
+				ps = new ProcessStartInfo(notepad, arguments);
 			}
 
 			return ps;
