@@ -115,7 +115,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models
                     MimeMessage message;
                     // The stream is closed right after loading, so the file is not held open for
                     // the lifetime of the preview.
-                    using (var stream = new FileStream(filename, FileMode.Open))
+                    using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         message = MimeMessage.Load(stream);
                     }
@@ -217,8 +217,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models
                 return attachments;
             }
 
-            // Each prefix gets a ";" appended before matching, so the check requires the MIME type
-            // string to be followed by a semicolon.
+            // Each entry is matched as a prefix of the part's MIME type.
             string[] noNameMimeTypes = new[]
             {
                 "image/",
@@ -238,7 +237,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models
                     || !string.IsNullOrEmpty(a.ContentDisposition?.FileName)
                     || (a.ContentDisposition == null
                         && !string.IsNullOrEmpty(a.ContentType?.Name)
-                        && IsMimeType(a.ContentType.MimeType, noNameMimeTypes.Select(m => $"{m};"))))
+                        && IsMimeType(a.ContentType.MimeType, noNameMimeTypes)))
                 .ToList();
 
             // extract attachments from the TNEF and add them to the attachment list
