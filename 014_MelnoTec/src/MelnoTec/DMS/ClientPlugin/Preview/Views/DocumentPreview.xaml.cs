@@ -155,7 +155,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                     catch (Exception e)
                     {
                         Logging.WriteException(e);
-                        this.IsFaulted = true;
+                        this.SetCurrentValue(PreviewBase.IsFaultedProperty, true);
                         this.ErrorDisplay = Translator._("Vorschau nicht möglich");
                     }
                 }
@@ -212,6 +212,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
             if (d is DocumentPreview r)
             {
                 r.m_documentLoaded = false;
+                BindingOperations.GetBindingExpression(r, PreviewBase.IsFaultedProperty)?.UpdateTarget();
                 r.Dispatcher.BeginInvoke(new Action(r.LoadDocument));
             }
         }
