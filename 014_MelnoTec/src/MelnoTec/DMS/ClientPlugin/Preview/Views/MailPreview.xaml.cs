@@ -188,6 +188,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
             if (d is MailPreview thisView)
             {
                 thisView.m_documentLoaded = false;
+                BindingOperations.GetBindingExpression(thisView, IsFaultedProperty)?.UpdateTarget();
                 thisView.Dispatcher.BeginInvoke(new Action(thisView.LoadDocument));
             }
         }
@@ -244,6 +245,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                                 richEdit.BeginUpdate();
 
                                 richEdit.CreateNewDocument(false);
+                                this.m_lastDocPos = null;
                                 richEdit.Document.AppendDocumentContent(this.Document.Document.Range);
 
                                 // Every load starts at the top of the document, not at the
@@ -259,7 +261,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                             Logging.WriteException(ex);
                             // A failed copy switches the pane to its error display instead of
                             // showing a partial document.
-                            this.IsFaulted = true;
+                            this.SetCurrentValue(IsFaultedProperty, true);
                             this.ErrorDisplay = Translator._("DocX-Dokument konnte nicht geladen werden!", Array.Empty<object>());
                         }
                     }
