@@ -47,7 +47,6 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
         private SemaphoreSlim                       m_ctLock             = new SemaphoreSlim(1, 1);
         private CancellationTokenSource             m_hlControl          = null;
         private ConcurrentDictionary<int, bool>     m_highlightMap       = new ConcurrentDictionary<int, bool>();
-        private ConcurrentQueue<PdfPageWord>        m_loadedWords        = new ConcurrentQueue<PdfPageWord>();
         private TaskCompletionSource<bool>          m_firstHighlightFoundTask = new TaskCompletionSource<bool>();
 
         private object                              m_hlLock             = new object();
@@ -503,14 +502,13 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
         }
 
         /// <summary>
-        /// Runs on its own task. It replaces m_loadedWords with a fresh queue so FindHighlights
-        /// reads only this document's words. The file is opened with wide sharing so the viewer and
+        /// Runs on its own task. It fills the queue that FindHighlights created for its run, so
+        /// each run reads only its own words. The file is opened with wide sharing so the viewer and
         /// other processes can keep it open. Load errors are only logged, so the consumer just sees
         /// the loader finish.
         /// </summary>
-        private void LoadPdfWords(string path, CancellationToken ct)
+        private void LoadPdfWords(string path, CancellationToken ct, ConcurrentQueue<PdfPageWord> loadedWords)
         {
-            m_loadedWords = new ConcurrentQueue<PdfPageWord>();
             try
             {
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete))
@@ -521,7 +519,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                     PdfPageWord pw = dp.NextWord();
                     while (pw != null && !ct.IsCancellationRequested)
                     {
-                        m_loadedWords.Enqueue(pw);
+                        loadedWords.Enqueue(pw);
                         pw = dp.NextWord();
                     }
                 }
@@ -563,7 +561,8 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                     select a).ToList();
 
             // load pdf content async
-            Task tl = Task.Run(() => LoadPdfWords(path, ct));
+            ConcurrentQueue<PdfPageWord> loadedWords = new ConcurrentQueue<PdfPageWord>();
+            Task tl = Task.Run(() => LoadPdfWords(path, ct, loadedWords));
 
             // hwmax is the longest term in words, but never below 10, so every batch holds at
             // least ten words even when only single-word terms are configured. Example: terms of 1
@@ -586,16 +585,16 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
             int wordCounterToRemove = -1;
             Dictionary<int, bool> wordIsStillInHighlight = new Dictionary<int, bool>();
 
-            // Streaming matcher: words arrive from the loader task through m_loadedWords, are
+            // Streaming matcher: words arrive from the loader task through loadedWords, are
             // matched in batches of at most hmax words, and finished pages are published to
             // m_highlights. Runs until the queue is drained and the loader has completed, or the
             // token is cancelled.
             do
             {
                 // get enough words to detect a potential sequence
-                while (sequenceList.Count < hmax && (!m_loadedWords.IsEmpty || !tl.IsCompleted) && !ct.IsCancellationRequested)
+                while (sequenceList.Count < hmax && (!loadedWords.IsEmpty || !tl.IsCompleted) && !ct.IsCancellationRequested)
                 {
-                    if (m_loadedWords.TryDequeue(out var pw))
+                    if (loadedWords.TryDequeue(out var pw))
                     {
                         sequenceList.Add(pw);
                         maxpagenum = Math.Max(maxpagenum, pw.PageNumber);
@@ -802,7 +801,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                     sequenceList.Clear();
                 }
 
-                bool tlComp = m_loadedWords.IsEmpty && tl.IsCompleted;
+                bool tlComp = loadedWords.IsEmpty && tl.IsCompleted;
                 // A page is published only when it is known to be finished: all words are read, or
                 // a match already exists on an earlier page than the highest page seen. The newest
                 // page group is held back unless loading is complete, because more matches may
@@ -876,7 +875,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
                     nextpagenum = maxpagenum - 1;
                 }
 
-                if (m_loadedWords.IsEmpty && tl.IsCompleted)
+                if (loadedWords.IsEmpty && tl.IsCompleted)
                 {
                     break;
                 }
@@ -887,13 +886,16 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Views
             {
                 lock (m_hlLock)
                 {
-                    // finish existing outstanding states
-                    foreach (var kvp in m_loadTasks.ToArray())
+                    // finish existing outstanding states, unless a newer run already owns them
+                    if (GetHighlightLoadingToken() == CancellationToken.None)
                     {
-                        kvp.Value.SetResult(null);
+                        foreach (var kvp in m_loadTasks.ToArray())
+                        {
+                            kvp.Value.SetResult(null);
+                        }
+                        m_loadTasks.Clear();
+                        m_highlights.Clear();
                     }
-                    m_loadTasks.Clear();
-                    m_highlights.Clear();
                 }
             }
         }
