@@ -32,7 +32,7 @@ namespace AppWindows
         {            
             this.GetWindowPosition(out int left, out int top);
 
-            return $@"if(typeof(window.setWindowProperties) == ""function"") {{ window.setWindowProperties({left},{top},{Width},{Height});}}";
+            return FormattableString.Invariant($@"if(typeof(window.setWindowProperties) == ""function"") {{ window.setWindowProperties({left},{top},{Width},{Height});}}");
         }
         
         /// <summary>
