@@ -55,8 +55,10 @@ internal sealed class ApplicationVirtualGroupsEditor : ControlWrapperBase
         DestroyControl();
 
         // Requires an application. The constructor always sets one, but Update can clear it when
-        // the cache no longer returns it.
-        _model = new(_cache, _application!.Id);
+        // the cache no longer returns it, and then no control is created.
+        if (_application == null)
+            return null;
+        _model = new(_cache, _application.Id);
         _model.IsEditable = IsEditable;
 
         var control = new EditApplicationVirtualGroupsControl();
