@@ -48,7 +48,7 @@ static class BafLinks
         {
             // A true result means an already open window took the link, so no new window is
             // opened. A false result or a faulted task opens a window instead.
-            if (connected.IsCompleted && connected.Result)
+            if (connected.IsCompleted && !connected.IsFaulted && !connected.IsCanceled && connected.Result)
                 return;
 
             //Failed to focus. We need to open a window
