@@ -95,7 +95,7 @@ internal sealed class FileTypeRegistry
                 var subKey = defaultProgkey.OpenSubKey(@"OpenWithProgIds");
                 // If the association key has no OpenWithProgIds subkey, this throws and the method
                 // falls through to the registry lookups below.
-                foreach (string name in subKey.GetSubKeyNames())
+                foreach (string name in subKey.GetValueNames())
                 {
                     progIds.Add(name.ToLower());
                 }
@@ -116,7 +116,7 @@ internal sealed class FileTypeRegistry
             RegistryKey? progIdKey = userChoice.OpenSubKey(@"OpenWithProgids");
             if (progIdKey != null)
             {
-                foreach (string name in progIdKey.GetSubKeyNames())
+                foreach (string name in progIdKey.GetValueNames())
                 {
                     progIds.Add(name.ToLower());
                 }
@@ -129,7 +129,7 @@ internal sealed class FileTypeRegistry
                 progIdKey = userChoiceKey.OpenSubKey(default_val + @"\OpenWithProgids");
                 if (progIdKey != null)
                 {
-                    foreach (string name in progIdKey.GetSubKeyNames())
+                    foreach (string name in progIdKey.GetValueNames())
                     {
                         progIds.Add(name.ToLower());
                     }
@@ -138,7 +138,7 @@ internal sealed class FileTypeRegistry
             progIdKey = userChoiceKey.OpenSubKey(@"SystemFileAssociations\" + ext + @"\OpenWithProgids");
             if (progIdKey != null)
             {
-                foreach (string name in progIdKey.GetSubKeyNames())
+                foreach (string name in progIdKey.GetValueNames())
                 {
                     progIds.Add(name.ToLower());
                 }
@@ -149,7 +149,7 @@ internal sealed class FileTypeRegistry
                 progIdKey = userChoiceKey.OpenSubKey(@"SystemFileAssociations\" + default_val + @"\OpenWithProgids");
                 if (progIdKey != null)
                 {
-                    foreach (string name in progIdKey.GetSubKeyNames())
+                    foreach (string name in progIdKey.GetValueNames())
                     {
                         progIds.Add(name.ToLower());
                     }
