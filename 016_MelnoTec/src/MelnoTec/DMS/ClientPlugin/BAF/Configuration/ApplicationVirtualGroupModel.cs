@@ -129,6 +129,8 @@ internal class ApplicationVirtualGroupModel : ViewModelBase
             Entities.Remove(e);
         }
 
+        SelectedEntities.Clear();
+
         // Clamps the index to the last remaining item; e.g. removing the last of 3 items at index
         // 2 selects index 1, and an empty list gives -1 so nothing is selected.
         for(; idx >= Entities.Count; idx--);
