@@ -188,7 +188,12 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration
 
         public void PermissionsRefresh()
         {
-            foreach (ManagerApplicationModel app in this.Applications)
+            ManagerApplicationModel[] apps;
+            lock (this.Applications)
+            {
+                apps = this.Applications.ToArray();
+            }
+            foreach (ManagerApplicationModel app in apps)
             {
                 app.UpdateCredentials();
             }
