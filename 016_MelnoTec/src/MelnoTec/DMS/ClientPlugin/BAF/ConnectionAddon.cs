@@ -602,7 +602,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
             get
             {
                 return m_initialized.ContinueWith(
-                    res => m_configurationManager.GetConfigItems()
+                    res => m_configurationManager?.GetConfigItems() ?? new ObservableCollection<IConfigItem>()
                 );
             }
         }
@@ -685,8 +685,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
 
         /// <summary>
         /// Disposing raises SessionLost before detaching from the DMS connection. The finalizer
-        /// path only sets the flag and touches no managed objects. BAFConnection and the lock are
-        /// not disposed here.
+        /// path only sets the flag and touches no managed objects. The lock is not disposed here.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -703,6 +702,13 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
                         DMSConnection.Dispose();
                         DMSConnection = null;
                     }
+
+                    EntryCountManager?.Dispose();
+                    EntryCountManager = null;
+                    BAFConnection?.Dispose();
+                    BAFConnection = null;
+                    ((object)Proxy as IDisposable)?.Dispose();
+                    Proxy = null;
                 }
 
                 disposedValue = true;
