@@ -252,11 +252,12 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Models
 
     private void OnAppStopped(object sender, AppChangedEventArgs e)
     {
-      // Unsubscribes on the first stop event of any application, even when the id does not match.
-      this.Addon.AppStopped -= this.OnAppStopped;
-
+      // Unsubscribes only when the stop event is for this window's application.
       if (!string.IsNullOrEmpty(this.ApplicationId) && e.AppId == this.ApplicationId)
+      {
+        this.Addon.AppStopped -= this.OnAppStopped;
         this.CloseParentWindow();
+      }
     }
 
     public ConnectionAddon Addon { get; }
