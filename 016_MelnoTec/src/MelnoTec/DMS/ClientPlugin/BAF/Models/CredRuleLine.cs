@@ -83,6 +83,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Models
                     }
                 }
 				OnPropertyChanged("Allowed");
+				OnPropertyChanged("Denied");
 			}
 		}
 
