@@ -23,7 +23,7 @@ internal static class MenuItemActions
         BAFWindowModel.DispatchLink(addon, menuItem.ApplicationId, StringResolver.GetString(-1710207497) + menuItem.Url.TrimStart('/'), 1000).ContinueWith(task =>
         {
             // A faulted or canceled task also falls through to open a new window.
-            if (task.IsCompleted && task.Result)
+            if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result)
             {
                 return;
             }
