@@ -194,10 +194,11 @@ internal sealed class WebViewHost
         _webView.CoreWebView2.NewWindowRequested += NewWindow;
         _webView.CoreWebView2.PermissionRequested += (a, e) =>
         {
-            if (e.PermissionKind == CoreWebView2PermissionKind.Camera
+            if ((e.PermissionKind == CoreWebView2PermissionKind.Camera
             || e.PermissionKind == CoreWebView2PermissionKind.WindowManagement
             || e.PermissionKind == CoreWebView2PermissionKind.ClipboardRead
             || e.PermissionKind == CoreWebView2PermissionKind.FileReadWrite)
+            && IsTrustedOrigin(e.Uri))
             {
                 e.State = CoreWebView2PermissionState.Allow;
                 e.Handled = true;
@@ -218,6 +219,22 @@ internal sealed class WebViewHost
     internal CoreWebView2 GetCoreWebView2()
     {
         return _webView.CoreWebView2;
+    }
+
+    /// <summary>
+    /// True only when the origin is on the same host as the start page of the hosting window.
+    /// Other origins are left to the default permission prompt.
+    /// </summary>
+    private bool IsTrustedOrigin(string origin)
+    {
+        var model = _parentControl.DataContext is BAFPopupModel popupModel ? popupModel.ParentModel : _parentControl.DataContext as BAFWindowModel;
+        if (model == null
+            || !Uri.TryCreate(model.SourceURI, UriKind.Absolute, out var startUri)
+            || !Uri.TryCreate(origin, UriKind.Absolute, out var originUri))
+        {
+            return false;
+        }
+        return string.Equals(startUri.Host, originUri.Host, StringComparison.InvariantCultureIgnoreCase);
     }
 
     private async void NewWindow(object sender, CoreWebView2NewWindowRequestedEventArgs e)
