@@ -90,7 +90,7 @@ namespace TorroNix
 				using (var cert = new X509Certificate2(fileName))
 				{
 					// Each RDN of the subject sits on its own line. Only CN entries are compared,
-					// in lower case and without quotes. A name that contains either text is
+					// in lower case and without quotes. A name equal to either text is
 					// accepted.
 					string[] rdns = cert.SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines)
 						.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -101,7 +101,7 @@ namespace TorroNix
 							continue;
 
 						string commonName = part.Substring(3).Trim().Trim('"').ToLowerInvariant();
-						if (commonName.Contains("int-sys-system") || commonName.Contains("melnotec-bs-system"))
+						if (commonName == "int-sys-system" || commonName == "melnotec-bs-system")
 							return true;
 					}
 					return false;
