@@ -253,9 +253,19 @@ namespace TorroNix
                                 // uploads from it. Both must run at the same time, because a
                                 // single thread would wait on itself.
                                 var myStream = new PipeStream();
+                                Exception extractEx = null;
                                 var thread = new Thread(() =>
                                 {
-                                    file.item.Connection.ExtractToStream(DummyProgressStatus.Instance, file.item, myStream, false);
+                                    try
+                                    {
+                                        file.item.Connection.ExtractToStream(DummyProgressStatus.Instance, file.item, myStream, false);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Logging.WriteException(ex);
+                                        extractEx = ex;
+                                        myStream.Close();
+                                    }
                                 });
                                 thread.Start();
 
@@ -263,7 +273,20 @@ namespace TorroNix
                                 // The copy receives the target folder's default metadata for its
                                 // new name, not the source file's metadata.
                                 var metaData = DMSConnection.GetDefaultMetadata(Helper.GetFolderInfo(newParent), newName);
-                                newItems.Add(file.item.Connection.UploadNewFile(range, newParent.Id, myStream, newName, metaData, opt));
+                                try
+                                {
+                                    var newId = file.item.Connection.UploadNewFile(range, newParent.Id, myStream, newName, metaData, opt);
+                                    // A failed extraction closes the pipe, so the upload ends early;
+                                    // the copy then counts as failed.
+                                    if (extractEx != null)
+                                        throw extractEx;
+                                    newItems.Add(newId);
+                                }
+                                catch
+                                {
+                                    myStream.Close();
+                                    throw;
+                                }
                             }
                         }
                         catch (DMSSessionLostException)
@@ -275,7 +298,11 @@ namespace TorroNix
                         {
                             Message.Error(pwin, 9, ex, null, tr._("Der Eintrag '{0}' konnte nicht kopiert werden: {1}", file.name, ex.Unwrap().Message));
                             // The first failure stops the loop, so later entries in fileList are
-                            // neither copied nor moved.
+                            // neither copied nor moved; their locks are released.
+                            foreach (var rest in fileList.SkipWhile(x => x != file))
+                            {
+                                rest.entryLock?.Release(false);
+                            }
                             break;
                         }
 
@@ -301,6 +328,10 @@ namespace TorroNix
                         catch (Exception ex)
                         {
                             Message.Error(pwin, 10, ex, null, tr._("Der Eintrag '{0}' konnte nicht verschoben werden: {1}", file.name, ex.Unwrap().Message));
+                            foreach (var rest in fileList.SkipWhile(x => x != file))
+                            {
+                                rest.entryLock?.Release(false);
+                            }
                             break;
                         }
 
@@ -634,7 +665,7 @@ namespace TorroNix
                                 if (checkAllLocked)
                                 {
                                     // apply globally
-                                    locked = opExists;
+                                    locked = OperationType.Rename;
                                 }
 
                                 break;
@@ -1557,6 +1588,10 @@ namespace TorroNix
                     }
                     catch (Exception ex)
                     {
+                        if (uo.Type == OperationType.Update)
+                        {
+                            uo.EntryLock?.Release(false);
+                        }
                         switch (uo.Type)
                         {
                             case OperationType.New:
@@ -1786,6 +1821,15 @@ namespace TorroNix
                         }
                     };
 
+                    Action releaseLocks = () =>
+                    {
+                        foreach (var l in locks.Values)
+                        {
+                            l?.Release(true);
+                        }
+                        filesLock?.Release(true);
+                    };
+
                     try
                     {
                         // All files are locked together first. If that fails, each file is locked
@@ -1808,6 +1852,7 @@ namespace TorroNix
                     catch (Exception ex)
                     {
                         Message.Error(pwin, 15, ex, null, tr._("Die Versionierung konnte nicht vorbereitet werden: {0}", ex.Unwrap().Message));
+                        releaseLocks();
                         return false;
                     }
 
@@ -1819,6 +1864,7 @@ namespace TorroNix
                         if (grouped != null)
                         {
                             Message.ErrorBox(pwin, tr._("Die Datei '{0}' enthält Abhängigkeiten und kann nur einzeln versioniert werden", grouped.Name));
+                            releaseLocks();
                             return false;
                         }
                     }
@@ -2007,6 +2053,7 @@ namespace TorroNix
                                 else
                                 {
                                     Message.ErrorBox(pwin, tr._("Die neue Version konnte nicht ohne Dialog erstellt werden"));
+                                    releaseLocks();
                                     return false;
                                 }
                             }
@@ -2047,6 +2094,7 @@ namespace TorroNix
                                 catch (Exception ex)
                                 {
                                     Message.Error(a, 16, ex, null, tr._("Die Versionierung konnte nicht vorbereitet werden: {0}", ex.Unwrap().Message));
+                                    releaseLocks();
                                     return false;
                                 }
 
@@ -2552,8 +2600,8 @@ namespace TorroNix
             if (info == null || (string.IsNullOrEmpty(info.Verb) && !opened && !isArcive))
             {
                 var system32 = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.System), @"rundll32.exe");
-                system32 += @" shell32.dll,OpenAs_RunDLL " + path;
-                info = new ProcessStartInfo("rundll32.exe", system32);
+                var openAsArgs = @"shell32.dll,OpenAs_RunDLL """ + path + @"""";
+                info = new ProcessStartInfo(system32, openAsArgs);
             }
 
             Process process = new Process();
