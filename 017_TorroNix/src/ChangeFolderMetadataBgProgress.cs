@@ -234,7 +234,7 @@ namespace TorroNix
                 if (isItemConflict)
                     labelText = tr._("Metadata of folder '{0}' changed by another user or process", folderPath + args["Name"]);
                 else
-                    labelText = tr._("Folder changed during job.", folderPath + args["Name"]);
+                    labelText = tr._("Folder '{0}' changed during job.", folderPath + args["Name"]);
 
                 dialogModel.AddControl(new SimpleTaskLabel { Text = labelText, Description = message });
                 dialogModel.AddControl(new SimpleTaskButton { Text = tr._("Process this folder"), Description = tr._("Apply metadata of this folder even if it was changed."), Result = SimpleTaskResult.Retry });
@@ -317,7 +317,7 @@ namespace TorroNix
                     {
                         // The format puts cnt in {1} and tot in {0}, so with cnt=3 and tot=10 the
                         // text reads "Container 3 of 10".
-                        ret[0] = tr._("Container {1} of {0}", cnt, tot);
+                        ret[0] = tr._("Container {1} of {0}", tot, cnt);
                     }
                     catch { }
 
