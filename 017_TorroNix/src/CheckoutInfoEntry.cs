@@ -28,8 +28,8 @@ namespace TorroNix
         internal CheckoutInfoEntry(Checkout c)
         {
             this.checkouts = new Checkout[] { c };
-            // Only display values that depend on the checkout state are re-announced; Name and the
-            // warning properties are not raised here.
+            // Only display values that depend on the checkout state are re-announced, including the
+            // warning properties; Name is not raised here.
             c.CheckoutChanged += new EventHandler(delegate(object a, EventArgs b)
                 {
                     if (PropertyChanged != null)
@@ -38,6 +38,10 @@ namespace TorroNix
                         PropertyChanged(this, new PropertyChangedEventArgs("ImageExtension"));
                         PropertyChanged(this, new PropertyChangedEventArgs("IconName"));
                         PropertyChanged(this, new PropertyChangedEventArgs("LastChange"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("InWarningState"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("ShowInfo"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("ShowWarning"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("WarningControl"));
                     }
                 });
         }
@@ -63,6 +67,10 @@ namespace TorroNix
                         PropertyChanged(this, new PropertyChangedEventArgs("ImageExtension"));
                         PropertyChanged(this, new PropertyChangedEventArgs("IconName"));
                         PropertyChanged(this, new PropertyChangedEventArgs("LastChange"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("InWarningState"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("ShowInfo"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("ShowWarning"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("WarningControl"));
                     }
                 });
             }
