@@ -344,14 +344,15 @@ namespace TorroNix
 
             // get entries
             FileSystemEntry[] entries = null;
-            // A failed entry lookup is ignored; the notifications are then processed with a null
-            // entry, which counts as "no exclusive lock".
+            // A failed entry lookup skips these notifications, so a lookup error is not taken as
+            // "no exclusive lock".
             try
             {
                 entries = conn.GetEntries(notis.Select(x => x.ItemId).Distinct().ToArray());
             }
             catch
             {
+                return;
             }
 
             foreach (var noti in notis)
@@ -379,9 +380,8 @@ namespace TorroNix
                 {
                     if (conn_oo.RemoteCheckouts.Any(a => a.Id == noti.ItemId))
                     {
-                        // A null entry means GetEntries failed or returned no entry for this id,
-                        // and it is treated like an unlocked item, so the remote checkout is
-                        // dropped.
+                        // A null entry means GetEntries returned no entry for this id, and it is
+                        // treated like an unlocked item, so the remote checkout is dropped.
                         if (li == null || li.Lock == null || (li.Lock.Flags & LockFlags.AccessModeExclusive) == 0)
                         {
                             var checkout = conn_oo.RemoteCheckouts.First(x => x.Id == noti.ItemId);
@@ -1180,7 +1180,7 @@ namespace TorroNix
             // Records the write time that was uploaded; DoCheckoutCleanUp compares against it to
             // skip unchanged saves.
             co.LastUpdate = File.GetLastWriteTime(co.LocalFile);
-            updateStream.Close();
+            updateStream?.Close();
 
             // Set by DocumentClosed when the editor closed while an upload was still pending, so
             // the checkout ends only after its data has reached the server.
