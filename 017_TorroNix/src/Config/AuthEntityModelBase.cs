@@ -175,7 +175,7 @@ namespace TorroNix.Config {
             // not null.
             if (ParentGroups?.Any(pg => pg != null && !Entity.ParentGroups.Contains(pg.Id)) ?? false)
                 return true; // contains parents that aren't in the Entity
-            if (Entity?.ParentGroups?.Any(id => !ParentGroups.Any(pg => pg.Id.Equals(id))) ?? false)
+            if (Entity?.ParentGroups?.Any(id => GetSibling(id) != null && !ParentGroups.Any(pg => pg != null && string.Equals(pg.Id, id))) ?? false)
                 return true; // Entity has parents that aren't in the list of parents
             // A missing attribute reads as an empty string, compared as whatever ToBool makes of
             // it.
@@ -348,8 +348,8 @@ namespace TorroNix.Config {
         /// </summary>
         protected virtual void PropagateChanges(UserManagementEntity newEntity) {
             // update parent objects that were added
-            foreach (var parent in newEntity.ParentGroups.Except(Entity?.ParentGroups ?? new string[] { })) {
-                var g = GetSibling(parent).Entity as UserManagementGroup;
+            foreach (var parent in (newEntity.ParentGroups ?? new string[] { }).Except(Entity?.ParentGroups ?? new string[] { })) {
+                var g = GetSibling(parent)?.Entity as UserManagementGroup;
                 if (g == null)
                     continue;
                 if (newEntity is UserManagementUser) {
@@ -367,8 +367,8 @@ namespace TorroNix.Config {
             }
             // update parent objects that were removed
             if (!IsNewEntity) {
-                foreach (var parent in Entity.ParentGroups.Except(newEntity.ParentGroups ?? new string[] { })) {
-                    var g = GetSibling(parent).Entity as UserManagementGroup;
+                foreach (var parent in (Entity.ParentGroups ?? new string[] { }).Except(newEntity.ParentGroups ?? new string[] { })) {
+                    var g = GetSibling(parent)?.Entity as UserManagementGroup;
                     if (g == null)
                         continue;
                     // Removal happens only when the child is actually listed; otherwise this
