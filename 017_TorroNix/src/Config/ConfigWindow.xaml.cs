@@ -53,7 +53,7 @@ namespace TorroNix.Config {
 
                 // descend into tree and find searched tree node
                 foreach( string treeElement in idSegments.Skip( 1 ) ) {
-                    IDynTreeItem nextTreeElement = item.ChildItems?.FirstOrDefault( i => String.Equals( i.Id, item.Id + '/' + treeElement ) );
+                    IDynTreeItem nextTreeElement = item?.ChildItems?.FirstOrDefault( i => String.Equals( i.Id, item.Id + '/' + treeElement ) );
 
                     // is the tree element found
                     if( nextTreeElement != null ) {
