@@ -68,6 +68,7 @@ namespace TorroNix.Config {
                     buttonItem.ContentTemplate = Resources[Res.s[4629]] as DataTemplate;
 
                 buttonItem.IsEnabled = wrapper.IsEnabled;
+                buttonItem.IsVisible = wrapper.IsVisible;
 
                 // The command runs with a null parameter, and an entry without a command does
                 // nothing when clicked.
