@@ -19,8 +19,7 @@ namespace TorroNix.Config
 		public LocalDMSOutlookSettings(LocalConfigItem parent) : base(parent, parent.Id + "_OutlookSettings", tr._("Configure Outlook app", new object[0]))
 		{
 			base.IconName = "0.Outlook32.png";
-			// CanRevertToDefault reads m_Model directly, so this command assumes the edit control
-			// has already been created.
+			// CanRevertToDefault reports false until the edit control has been created.
 			this.RevertToDefaultCommand = new DelegateCommand(new Action(this.PerformRevertToDefault), () => this.CanRevertToDefault, null);
 		}
 
@@ -71,10 +70,10 @@ namespace TorroNix.Config
 					{
 						DataContext = this.m_Model
 					};
+					// Loads only when the control is first created, so unsaved edits survive
+					// when the page is shown again.
+					this.LoadData();
 				}
-				// Reloads on every access, even when the control is cached, which discards unsaved
-				// edits each time the page is shown again.
-				this.LoadData();
 				return this.m_EditControl;
 			}
 		}
@@ -127,7 +126,7 @@ namespace TorroNix.Config
 		{
 			get
 			{
-				return this.m_Model.CanRevertModelValuesToDefault;
+				return this.m_Model != null && this.m_Model.CanRevertModelValuesToDefault;
 			}
 		}
 
