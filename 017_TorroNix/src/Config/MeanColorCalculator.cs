@@ -102,9 +102,9 @@ namespace TorroNix.Config
 			}
 			// Seeding: the first pixel is the first centre, and each further centre is the pixel
 			// furthest (Manhattan RGB distance) from all existing centres. An image with no pixels
-			// leaves Center null, and the loop below then fails.
-			means[0].Center = pixels.FirstOrDefault();
-			for (var i = 1; i < NumGroups; ++i)
+			// keeps black centres for all groups.
+			means[0].Center = pixels.FirstOrDefault() ?? new MyColor();
+			for (var i = 1; i < NumGroups && n > 0; ++i)
 			{
 				// find the pixel with the largest distance to all existing means
 				var imax = 0;
