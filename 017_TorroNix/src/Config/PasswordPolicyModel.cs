@@ -193,7 +193,7 @@ namespace TorroNix.Config
 	      // The name must be letters or digits, optionally joined by single '_', '-' or '.'
 	      // characters; it may not start or end with a separator or have two in a row. An empty
 	      // name fails.
-	      var regex = new Regex(@"^([a-zA-Zß0-9]+(_|\-|\.)?)*[a-zA-Zß0-9]+$", RegexOptions.IgnoreCase);
+	      var regex = new Regex(@"^[a-zA-Zß0-9]+((_|\-|\.)[a-zA-Zß0-9]+)*$", RegexOptions.IgnoreCase);
 	      if (!regex.IsMatch(Name))
 	      {
 	          Message.Warning(m_parent.Window, tr._("Der Name der Passworteigenschaft ist ungültig."));
