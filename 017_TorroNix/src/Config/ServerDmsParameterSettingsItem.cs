@@ -224,11 +224,14 @@ namespace TorroNix.Config
                 alternative = ArchiveTimespans[index - 1];
             }
             ArchiveTimespans.Remove(SelectedTimespan);
-            // When the last remaining entry is removed, the selection keeps pointing at the
-            // removed object.
+            // When the last remaining entry is removed, the selection is cleared.
             if (alternative != null)
             {
                 SelectedTimespan = alternative;
+            }
+            else
+            {
+                SelectedTimespan = null;
             }
         }
 
