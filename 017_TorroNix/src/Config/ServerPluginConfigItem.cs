@@ -346,7 +346,7 @@ namespace TorroNix.Config
             {
                 if (_controlWrapper?.SaveCommand != null)
                 {
-                    PerformCommand(_controlWrapper.SaveCommand);
+                    _controlWrapper.SaveCommand.Execute(null);
                 }
             }
             catch (Exception ex)
