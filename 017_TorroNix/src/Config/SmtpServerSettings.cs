@@ -140,6 +140,8 @@ namespace TorroNix.Config
             // PEM text itself is not returned.
             SMimeCertPemSet = scc?.SMime?.CertKeyPemSet ?? false;
             SMimePrivateKeyPemSet = scc?.SMime?.PrivateKeyPemSet ?? false;
+            SMimeCertPemChanged = false;
+            SMimePrivateKeyPemChanged = false;
 
             // Must come last, so everything loaded above counts as unchanged.
             SaveState();
