@@ -673,7 +673,7 @@ namespace TorroNix.Config
 			{
 				// Turning expiry back on restores the stored date if any, else the earliest
 				// allowed date, tomorrow.
-				if (UserEntity.Expires > ExpiresDbNullValue)
+				if (UserEntity?.Expires > ExpiresDbNullValue)
 				{
 					Expires = UserEntity.Expires;
 				}
