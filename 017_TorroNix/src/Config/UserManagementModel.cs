@@ -645,7 +645,7 @@ namespace TorroNix.Config
                 }
 
                 var users = entList.Select(x => AuthEntityModelBase.Create(this, x, m_passwordPolicies))
-                                   .Where(a => a != null && a.CredObjectType != CredentialObjectType.Group || !string.Equals(a.Name, "TorroNix", StringComparison.OrdinalIgnoreCase));
+                                   .Where(a => a != null && (a.CredObjectType != CredentialObjectType.Group || !string.Equals(a.Name, "TorroNix", StringComparison.OrdinalIgnoreCase)));
 
                 foreach (var ent in users)
                 {
