@@ -26,8 +26,8 @@ namespace TorroNix.Config.Views
             {
                 workingWidth -= gView.Columns[i].ActualWidth;
             }
-            // The result can go negative when the other columns are wider than the list.
-            gView.Columns[0].Width = workingWidth;
+            // The result is held at zero when the other columns are wider than the list.
+            gView.Columns[0].Width = workingWidth < 0 ? 0 : workingWidth;
         }
     }
 }
