@@ -509,8 +509,8 @@ namespace TorroNix
 		{
 			if(!string.IsNullOrEmpty(connectionId)) {
 				if(cloudConnectionIds.Any(x => x.Value == connectionId)) {
-					var uri                       = $"https://{cloudConnectionIds.First( x => x.Value == connectionId).Key}";
-					var result                    = ConnectionForUri( new Uri(uri), out var tmp );
+					var clientId                  = cloudConnectionIds.First( x => x.Value == connectionId).Key;
+					var result                    = clouds.Keys.FirstOrDefault( cmp => cmp.ClientId == clientId );
 					if(result != null)
 						return result;
 				}
