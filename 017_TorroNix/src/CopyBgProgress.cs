@@ -427,8 +427,8 @@ namespace TorroNix
             }
           }
         }
-        // The folder is checked only when a base element is given. For a purely local source,
-        // destfolder may be null here, and the later destfolder.Name would then throw.
+        // The folder is checked here when a base element is given, and below for a purely
+        // local source.
         if (version == null || destfolder == null)
         {
           Message.Error(ParentWindow, 47, null, args1, MelnoTec.Common.tr._("Fehler beim Kopieren"));
@@ -436,6 +436,11 @@ namespace TorroNix
         }
         Helper.EnsureHasData(version);
         Helper.EnsureHasData(destfolder);
+      }
+      else if (destfolder == null)
+      {
+        Message.Error(ParentWindow, 47, null, args1, MelnoTec.Common.tr._("Fehler beim Kopieren"));
+        return false;
       }
       SimpleTaskResult resultcode = SimpleTaskResult.Cancel;
       bool donotaskanymore = false;
@@ -829,10 +834,13 @@ namespace TorroNix
       #endregion
 
       BaseItem version = null;
-      // "destelement" is resolved before the null check, which is reached only when "baseelement"
-      // is present. For a purely local source, a null destItem therefore reaches GenButtonInfos
-      // unchecked.
+      // "destelement" is resolved and checked for null before the source element is looked up.
       var destItem = m_destination.Connection.GetItem(args["destelement"]);
+      if (destItem == null)
+      {
+        Message.Error(ParentWindow, 84, null, args1, MelnoTec.Common.tr._("Fehler beim Kopieren"));
+        return false;
+      }
       Helper.EnsureHasData(destItem);
       if (args.ContainsKey("baseelement"))
       {
