@@ -331,7 +331,7 @@ namespace TorroNix
                         // name.
                         if (parms["resumeType"] == "skip")
                             action = ConflictAction.Skip;
-                        else if (parms["resumeType"] == "create")
+                        else if (isFolder && parms["resumeType"] == "create")
                             action = ConflictAction.Update;
                         else
                             action = ConflictAction.Rename;
@@ -888,7 +888,7 @@ namespace TorroNix
         {
             // Matches names ending in a number in parentheses, with an optional space before it,
             // such as "Report (3)". The lazy name group leaves that space out of the base name.
-            var reg = new Regex(@"^(?<name>.*?) ?\((?<num>[0-9]*)\)$");
+            var reg = new Regex(@"^(?<name>.*?) ?\((?<num>[0-9]+)\)$");
             var newName = string.Empty;
             var fname = name;
             var ext = string.Empty;
@@ -903,8 +903,8 @@ namespace TorroNix
             var match = reg.Match(fname);
             if (match.Success)
             {
-                // An empty "()" suffix also matches, and Convert.ToInt32 throws on an empty
-                // string, so a name like "x ()" fails here.
+                // An empty "()" suffix does not match, so a name like "x ()" keeps it and gets
+                // a number appended.
                 num = Convert.ToInt32(match.Groups["num"].Value);
                 fname = match.Groups["name"].Value;
                 ++num;
