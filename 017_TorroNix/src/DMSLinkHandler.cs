@@ -181,14 +181,14 @@ namespace TorroNix
 					ICredentialItem credItem = null;
 
 					// The credentials sit on the containing folder, so the walk goes up one level
-					// per wrapper: a version sits below its file, and an attachment one level
-					// further down.
+					// per wrapper: a version sits below its file, and an attachment below its
+					// file or version.
 					if (item is FolderItem)
 						credItem = item as ICredentialItem;
 					else if (item is VersionItem)
 						credItem = item.Parent?.Parent as ICredentialItem;
 					else if (item is FileAttachmentItemBase)
-						credItem = item.Parent?.Parent?.Parent as ICredentialItem;
+						credItem = (item.Parent is VersionItem ? item.Parent?.Parent?.Parent : item.Parent?.Parent) as ICredentialItem;
 					else
 						credItem = item.Parent as ICredentialItem;
 
