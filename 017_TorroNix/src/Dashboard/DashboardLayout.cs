@@ -82,7 +82,6 @@ namespace TorroNix.Dashboard
                     column.SortMode = _col.SortMode;
                     column.SortOrder = _col.SortOrder;                 
                     column.Width = (GridColumnWidth)System.ComponentModel.TypeDescriptor.GetConverter(typeof(GridColumnWidth)).ConvertFromString(_col.Width);
-                    this.Columns.Add(_col);
                 }
             }
 
