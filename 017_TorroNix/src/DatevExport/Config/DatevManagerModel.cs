@@ -144,15 +144,15 @@ namespace TorroNix.DatevExport.Config
                 string? accessToken = TokenSafe.GetAccessToken();
                 string? refreshToken = TokenSafe.GetRefreshToken();
 
-                // Nothing happens unless both tokens are present, so a half-filled token safe is
-                // left as is.
-                if (!String.IsNullOrEmpty(accessToken) && !String.IsNullOrEmpty(refreshToken))
+                // Nothing happens unless at least one token is present; a missing token counts as
+                // already revoked.
+                if (!String.IsNullOrEmpty(accessToken) || !String.IsNullOrEmpty(refreshToken))
                 {
-                    bool accessRevoked = RequestHandler.RevokeAccessToken(m_useSandbox, accessToken);
-                    bool refreshRevoked = RequestHandler.RevokeRefreshToken(m_useSandbox, refreshToken);
+                    bool accessRevoked = String.IsNullOrEmpty(accessToken) || RequestHandler.RevokeAccessToken(m_useSandbox, accessToken);
+                    bool refreshRevoked = String.IsNullOrEmpty(refreshToken) || RequestHandler.RevokeRefreshToken(m_useSandbox, refreshToken);
 
-                    // Logout and local deletion run only after both revocations return true; if
-                    // either fails, the tokens stay stored and can be revoked again.
+                    // Logout and local deletion run only after every stored token is revoked; if
+                    // a revocation fails, the tokens stay stored and can be revoked again.
                     if (accessRevoked && refreshRevoked)
                     {
                         // This BrowserHelper gets true where Connect and the status check pass
