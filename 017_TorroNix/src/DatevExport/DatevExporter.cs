@@ -157,10 +157,9 @@ namespace TorroNix.DatevExport
                 message = tr._("Datev: Abrechnungsperiode konnte nicht erkannt werden");
                 return false;
             }
-            // Only the first three characters are kept, so a value shorter than three throws
-            // ArgumentOutOfRangeException instead of failing the check. The same applies to the
-            // two-character country code below.
-            ledger.CurrenyCode = GetValue(values, "Datev.Currency.Code", false)?.Substring(0, 3)?.ToUpper();
+            // Only the first three characters are kept; a shorter value is kept as it is. The same
+            // applies to the two-character country code below.
+            ledger.CurrenyCode = Truncate(GetValue(values, "Datev.Currency.Code", false), 3)?.ToUpper();
             if (string.IsNullOrEmpty(ledger.CurrenyCode))
             {
                 message = tr._("Datev: WKZ konnte nicht erkannt werden");
@@ -182,7 +181,7 @@ namespace TorroNix.DatevExport
                 return false;
             }
             ledger.IBAN = GetValue(values, "Datev.IBAN", true);
-            ledger.BankCountry = GetValue(values, "Datev.Bank.Country", true)?.Substring(0,2)?.ToUpper();
+            ledger.BankCountry = Truncate(GetValue(values, "Datev.Bank.Country", true), 2)?.ToUpper();
             ledger.SwiftCode = GetValue(values, "Datev.SWIFT.Code", true);
             ledger.BPName = GetValue(values, "Datev.Business.Partner", true);
             ledger.BPCity = GetValue(values, "Datev.Business.Partner.City", true);
@@ -364,6 +363,11 @@ namespace TorroNix.DatevExport
 
             return result;
         }
+
+        private static string Truncate(string value, int length)
+        {
+            return value == null || value.Length <= length ? value : value.Substring(0, length);
+        }
        
 
         /// <summary>
@@ -536,7 +540,7 @@ namespace TorroNix.DatevExport
                     {
                         message =
                             tr._("Fehler beim erstellen des Buchungssatzes für {0} - {1}", 
-                                ledger.InvoiceId + " - " + subresult);
+                                ledger.InvoiceId, subresult);
                         return false;
                     }
 
