@@ -27,8 +27,8 @@ namespace TorroNix.DatevExport
             InitializeComponent();
 
             // Init is started without awaiting, so the constructor returns before the browser
-            // environment exists; exceptions from Init are not observed here.
-            Init();
+            // environment exists; exceptions from Init are logged.
+            Init().ContinueWith(t => Logging.WriteExceptionWithSource(DatevConstants.DATEV_SOURCE, t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
 
             webView.CoreWebView2InitializationCompleted += WebView_CoreWebView2InitializationCompleted;
             webView.KeyDown += WebView_KeyDown;
