@@ -136,7 +136,7 @@ namespace TorroNix.DatevExport
         {
             // Output is tab-separated with a header row and CRLF line ends so it pastes into a
             // spreadsheet as columns.
-            string output = tr._("Typ\tZeitstempel\tDatei\tNachricht\tAktion");
+            string output = tr._("Typ\tZeitstempel\tDatei\tNachricht\tAktion") + "\r\n";
 
             foreach (var msg in EntryList)
             {
