@@ -242,7 +242,7 @@ namespace TorroNix
             }
             else if (result == SimpleTaskResult.Skip)
             {
-                ret["action"] = "RETRY";
+                ret["action"] = "SKIP";
             }
             else
             {
