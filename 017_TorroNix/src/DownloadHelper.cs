@@ -114,7 +114,7 @@ namespace TorroNix
                     StartInfo =
                     {
                         FileName        = uninstall ,
-                        Arguments       = "-i " + fn + " -s " + runInstallerArgs,
+                        Arguments       = "-i \"" + fn + "\" -s " + runInstallerArgs,
                         UseShellExecute = false,
                         CreateNoWindow  = true,
                         RedirectStandardOutput = false
