@@ -38,19 +38,19 @@ namespace TorroNix
 
         public override DialogResult HostDialog(Form form)
         {
-            return parentWindow.HostDialog(form);
+            return parentWindow?.HostDialog(form) ?? DialogResult.None;
         }
 
         public override MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton button, MessageBoxImage image, MessageBoxResult defaultResult)
         {
             if (InvokeRequired)
                 return Invoke(() => ShowMessage(message, caption, button, image, defaultResult));
-            return parentWindow.ShowMessage(message, caption, button, image, defaultResult);
+            return parentWindow?.ShowMessage(message, caption, button, image, defaultResult) ?? defaultResult;
         }
 
         public override Nullable<bool> HostDialog(Window wnd)
         {
-            return parentWindow.HostDialog(wnd);
+            return parentWindow?.HostDialog(wnd);
         }
 
         private void parentWindow_Activated(object sender, EventArgs e)
