@@ -301,9 +301,9 @@ namespace TorroNix.FieldManagement.Models
                 newPosition = SelectedValues.Max(a => Values.IndexOf(a) + 1);
 
             var entry = new SelectionEntry(value, imageName ?? string.Empty, true, (newPosition == -1) ? Values.Count : newPosition);
-            // With newPosition -1 every position is incremented; the new entry is not affected
+            // With newPosition -1 no position is incremented; the new entry is not affected
             // because it is not yet in Values.
-            foreach (var entryToIncrease in Values.Where(a => a.Position >= newPosition))
+            foreach (var entryToIncrease in Values.Where(a => newPosition != -1 && a.Position >= newPosition))
                 entryToIncrease.Position++;
 
             if (newPosition == -1)
