@@ -1372,6 +1372,7 @@ namespace TorroNix
                             DateTime? time;
                             if (f.File.OnLastVersion)
                             {
+                                if (f.LastVersion == null) return false;
                                 time = f.LastVersion.Imported;
                                 if (time == null) return false;
                                 if (!string.IsNullOrEmpty(f.LastVersion.ImportedOnBehalfOf)) return false;
@@ -1821,7 +1822,7 @@ namespace TorroNix
 
             try
             {
-                locks = items.Cast<ILockableItem>();
+                locks = items.Cast<ILockableItem>().ToList();
             }
             catch (InvalidCastException) { return; }
             catch (Exception ex)
