@@ -71,6 +71,16 @@ namespace TorroNix.FileView.Models
                 // or a new attachment therefore still forces a rebuild.
                 if (file == m_lastItem && m_previewDict != null && PreviewTypes.All(a => m_previewDict.ContainsKey(a) == ShouldShowPreviewTab(a, previewConfig, file)))
                 {
+                    // The existing tabs still receive the current commands and highlighting.
+                    foreach (var entry in m_previewDict)
+                    {
+                        if (entry.Key != PreviewType.Details && entry.Value != null)
+                        {
+                            PreviewCollectionAdapter adapter = new PreviewCollectionAdapter(entry.Value);
+                            adapter.SetCommands(previewCommands);
+                            adapter.SetHighlighting(highlighting);
+                        }
+                    }
                     return;
                 }
                 else
