@@ -1201,6 +1201,10 @@ namespace TorroNix.FileView.Models
                         // the next forward entry is tried.
                         m_backList.RemoveLast();
                     }
+                    else
+                    {
+                        m_forwardList.RemoveLast();
+                    }
                 }
             }
         }
@@ -1713,8 +1717,8 @@ namespace TorroNix.FileView.Models
                 catch (Exception ex)
                 {
                     Logging.WriteException(ex);
-                    // Unreadable default settings return null instead of the start layout.
-                    return null;
+                    // Unreadable default settings return the start layout.
+                    return GetStartColumnState();
                 }
 
                 // Stored defaults are used only if at least one column sorts. Otherwise the
