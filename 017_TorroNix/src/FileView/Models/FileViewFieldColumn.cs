@@ -121,8 +121,8 @@ namespace TorroNix.FileView.Models
     {
       Width            = 100;
       Visible          = false;
-      Update (field);
       FilterPopupMode  = FilterPopupMode.Default;
+      Update (field);
     }
 
     public MelnoTec.DMS.Connection.Types.MetaField Field
@@ -148,8 +148,7 @@ namespace TorroNix.FileView.Models
       ShowText         = true;
       ShowIcon         = false;
       m_imageMap       = null;
-      // The lowered type is used only for the branch choice below. GetValue compares Field.Type as
-      // stored.
+      // The lowered type is used for the branch choice below and by GetValue.
       FieldType        = field.Type.ToLowerInvariant();
 
       if (FieldType == "date")
@@ -296,7 +295,7 @@ namespace TorroNix.FileView.Models
         }
 
         var strValue = file.GetFieldValue (Id);
-        if (Field.Type == "date")
+        if (FieldType == "date")
         {
           DateTime dateValue;
           // An exact day-first pattern with the invariant culture, so "07.11.2023" is 7 November
@@ -306,7 +305,7 @@ namespace TorroNix.FileView.Models
             value = dateValue;
           }
         }
-        else if (Field.Type == "image")
+        else if (FieldType == "image")
         {
           DateTime dateValue;
           // Example: "05.03.2021 14:30:00" is 5 March 2021, 14:30. A date alone with no time does
@@ -330,7 +329,7 @@ namespace TorroNix.FileView.Models
         // If the version has no entry for this field, strValue is null, and the result is null, or
         // a null string for text types.
         string strValue = verItem.DataInfo?.FieldData?.FirstOrDefault (fd => fd.FieldId == Id)?.Data;
-        if (Field.Type == "date")
+        if (FieldType == "date")
         {
           DateTime dateValue;
           if (DateTime.TryParseExact(strValue, "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
@@ -338,7 +337,7 @@ namespace TorroNix.FileView.Models
             value = dateValue;
           }
         }
-        else if (Field.Type == "image")
+        else if (FieldType == "image")
         {
           DateTime dateValue;
           if (DateTime.TryParseExact(strValue, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out dateValue))
