@@ -341,9 +341,8 @@ namespace TorroNix.FileView.Models
 
         public override int GetHashCode()
         {
-            // State is part of the hash but not of CompareTo, so two items that are Equal can
-            // still hash differently once their lock or version state differs.
-            return this.Id.GetHashCode() ^ this.State.GetHashCode();
+            // Only Id is hashed, since items that compare equal always share the same Id.
+            return this.Id.GetHashCode();
         }
 
         public int CompareTo(object obj)
