@@ -247,7 +247,7 @@ namespace TorroNix.FileView.Models
                             // Items from this collection are never filtered out -> no need to check
                             if (!this.searchedItems.Contains(n.ItemId))
                             {
-                                return;
+                                break;
                             }
 
                             // check if it is an update
