@@ -292,6 +292,7 @@ namespace TorroNix.FileView.Views
                 return;
             // Record the mouse start position.
             m_startPoint = e.GetPosition(null);
+            m_DragItems = null;
             // No drag items are captured while a cell is being edited.
             if (!tableView.IsEditing)
             {
