@@ -104,14 +104,13 @@ namespace TorroNix
         {
             if (this._form != null)
             {
-                return System.Threading.Tasks.Task.Factory.FromAsync(this._form.BeginInvoke(action), EndInvokeResult);
+                Form form = this._form;
+                return System.Threading.Tasks.Task.Factory.FromAsync(form.BeginInvoke(action), a => { form.EndInvoke(a); });
             }
             else
             {
                 return System.Threading.Tasks.Task.Run(action);
             }
         }
-
-        private object EndInvokeResult(System.IAsyncResult a) { return _form.EndInvoke(a); }
     }
 }
