@@ -2148,7 +2148,7 @@ internal static class Helper
 	}
 
 	/// <summary>
-	/// Fills the list once from the entry assembly's ".g" resources, storing keys as pack URIs. A
+	/// Fills the list once from the entry assembly's ".g" resources, storing keys as plain paths. A
 	/// load failure sets the field to null, so the reload is never attempted again and callers get
 	/// a new empty set each time. An assembly with no "/" resources leaves the set empty, which
 	/// triggers a rescan on each call.
@@ -2168,7 +2168,7 @@ internal static class Helper
 					.ToList()
 					.ForEach(delegate(string a)
 					{
-						_Resource_FilesInAssembly.Add("pack://application:,,," + a);
+						_Resource_FilesInAssembly.Add(a);
 					});
 			}
 			catch (Exception exception)
