@@ -132,10 +132,10 @@ namespace TorroNix.HomeView.Models
 
                 if (connected)
                 {
-                    // Blocks until the menu load ends so HasMenuItems is final before deciding
+                    // Waits until the menu load ends so HasMenuItems is final before deciding
                     // whether to open the DMS window; LoadRootItems catches its own exceptions, so
-                    // Wait does not throw from them.
-                    LoadingTask.Wait();
+                    // awaiting it does not throw from them.
+                    await LoadingTask;
 
                     if (!HasMenuItems)
                     {
