@@ -76,7 +76,7 @@ namespace TorroNix.HomeView.Models
                 tab = Servers.FirstOrDefault(a => a.Connection == ev.Data);
             }
 
-            tab.OnBackgroundImageChanged();
+            tab?.OnBackgroundImageChanged();
         }
 
         public void EnsureSelection(bool force = false)
@@ -131,6 +131,12 @@ namespace TorroNix.HomeView.Models
         private void SystemConnectionRootItemRemoved(object sender, DataEventArgs<BaseItem> e)
         {
             var ev = e;
+            if (ParentWindow?.InvokeRequired ?? false)
+            {
+                ParentWindow.InvokeAsync(() => SystemConnectionRootItemRemoved(sender, ev));
+                return;
+            }
+
             lock (Servers)
             {
                 // Suche den Index des Servers in der Liste
