@@ -79,7 +79,7 @@ namespace TorroNix
 			if (src.StartsWith("member:", StringComparison.CurrentCultureIgnoreCase))
 			{
 				string member2 = string.Empty;
-				Type type2 = ResolveType(src.Substring(9), out member2);
+				Type type2 = ResolveType(src.Substring(7), out member2);
 				if (type2 == (Type)null)
 				{
 					return null;
