@@ -80,7 +80,7 @@ namespace TorroNix.IPC
                     res.Type = RequestResultType.InvalidAPIVersion;
                     return IPCHelper.OnReturn<InitializeResult>(res);
                 }
-                res.APIVersion = Math.Min(req.MaxAPIVersion, MaxSupportedAsClientAPIVersion);
+                res.APIVersion = req.MaxAPIVersion > 0 ? Math.Min(req.MaxAPIVersion, MaxSupportedAsClientAPIVersion) : MaxSupportedAsClientAPIVersion;
                 return IPCHelper.OnReturn<InitializeResult>(res);
             }
             catch (Exception e)
