@@ -110,6 +110,7 @@ namespace TorroNix
 				catch (System.UnauthorizedAccessException uex)
 				{
 					this.mBackgroundJobId = -1;
+					this.DestroyLock();
 					Message.ErrorBox(this.ParentWindow, uex.Message);
 				}
 
@@ -301,10 +302,10 @@ namespace TorroNix
 
 				dlgModel.AddControl(new SimpleTaskLabel() { Text = string.Empty, Description = tr._("As a result of this, the complete index could not be imported/created/adapted.") });
 
-				// The button results are crossed over: "Stop indexing" returns Ignore and
-				// "Continue indexing" returns Abort, and the code below acts on those values.
-				dlgModel.AddControl(new SimpleTaskButton() { Text = tr._("Stop indexing"), Description = tr._("Do not continue with indexing"), Result = SimpleTaskResult.Ignore });
-				dlgModel.AddControl(new SimpleTaskButton() { Text = tr._("Continue indexing"), Description = tr._("Continue with indexing, ignoring the reason why the import has been rejected."), Result = SimpleTaskResult.Abort });
+				// "Stop indexing" returns Abort and "Continue indexing" returns Ignore, and the
+				// code below acts on those values.
+				dlgModel.AddControl(new SimpleTaskButton() { Text = tr._("Stop indexing"), Description = tr._("Do not continue with indexing"), Result = SimpleTaskResult.Abort });
+				dlgModel.AddControl(new SimpleTaskButton() { Text = tr._("Continue indexing"), Description = tr._("Continue with indexing, ignoring the reason why the import has been rejected."), Result = SimpleTaskResult.Ignore });
 
 				SimpleTaskDialog dialog = new SimpleTaskDialog() { DataContext = dlgModel };
 				((IParentWindow)this.ParentWindow).HostDialog(dialog);
