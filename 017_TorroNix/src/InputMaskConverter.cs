@@ -130,7 +130,7 @@ namespace TorroNix
 							break;
 						case 'C':
 							if (!isMaskReverted.HasValue)
-								builder.Append("L");
+								builder.Append("C");
 							else
 								if (isMaskReverted.Value)
 									builder.Append("c");
@@ -151,9 +151,9 @@ namespace TorroNix
 								builder.Append("a");
 							else
 								if (isMaskReverted.Value)
-									builder.Append("A");
-								else
 									builder.Append("a");
+								else
+									builder.Append("A");
 							break;
 						case '.':
 							// Localized separators can contain characters special in Dx, so each
