@@ -39,25 +39,25 @@ namespace TorroNix
             // Equality is checked after rounding, so anything from 0.95 up to just under 1.05
             // years shows as the singular form.
             if (years == 1) 
-                return tr._("{0:0.#} year");
+                return tr._("{0:0.#} year", years);
 
             if (months > 1)
                 return tr._("{0:0.#} months", months);
             if (months == 1)
-                return tr._("{0:0.#} month");
+                return tr._("{0:0.#} month", months);
 
             if (d > 1)
                 return tr._("{0:0.#} days", d);
             if (d == 1)
-                return tr._("{0:0.#} day");
+                return tr._("{0:0.#} day", d);
 
             if (h > 1)
                 return tr._("{0:0.#} hours", h);
             if (h == 1)
-                return tr._("{0:0.#} hour");
+                return tr._("{0:0.#} hour", h);
 
             if (m == 1)
-                return tr._("{0:0.#} minute");
+                return tr._("{0:0.#} minute", m);
 
             // Spans under about one hour always end up here, including zero, which shows as "0
             // minutes".
