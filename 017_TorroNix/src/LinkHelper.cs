@@ -464,10 +464,10 @@ namespace TorroNix
             // Hub: dms://hub/cloud/semaphoreId[/path][?id]
             //       0    1     2        3 - (len-1)  last
             if (uri.Authority.Equals("hub", StringComparison.CurrentCultureIgnoreCase)
-                && new Regex(@"^cloud$").IsMatch(segments[1]))
+                && new Regex(@"^cloud$").IsMatch(segments[1].TrimEnd('/')))
             {
-                resultUri = "cloud";
-                for (int i = 1; i < segments.Length - 1; i++)
+                resultUri = "cloud:/";
+                for (int i = 2; i < segments.Length - 1; i++)
                 {
                     resultUri += "/" + segments[i].TrimEnd('/');
                 }
