@@ -799,7 +799,7 @@ namespace TorroNix
             private string _loginFailedMessage;
 
             /// <summary>
-            /// The divisor is 86400. For example, a MinLifetime of 172800 is shown as 2.
+            /// The divisor is 86400. For example, a MinLifetime of 172800 is two days, shown as 48 hours.
             /// </summary>
             private static ulong DS_PACKAGE_EXPIRATION = 86400L;
 
@@ -1081,7 +1081,7 @@ namespace TorroNix
 
                 if (policy.MinLifetime > 0)
                 {
-                    ulong hours = policy.MinLifetime / DS_PACKAGE_EXPIRATION;
+                    ulong hours = policy.MinLifetime / (DS_PACKAGE_EXPIRATION / 24);
                     strMsg += "<li>" + tr._("PASSWORD_POLICY_MIN_LIFETIME") + " ";
                     strMsg += "<b>" + hours.ToString() + " ";
                     strMsg += "</b> " + tr.P_("DATE_UNIT_HOUR", "DATE_UNIT_HOURS", (long)hours) + "</li>";
