@@ -251,7 +251,10 @@ namespace MelnoTec.Common
 			if (count == 0) return;
             while (count > 0)
             {
-                Int32 availableToWrite = this._bufferLength - (int)this.Length;
+                Int32 availableToWrite;
+                lock (this._buffer)
+                {
+                availableToWrite = this._bufferLength - (int)this.Length;
 
                 if (this._rbp == this._wbp)
                 {
@@ -270,6 +273,7 @@ namespace MelnoTec.Common
                 }
 
                 availableToWrite = Math.Min(availableToWrite, count);
+                }
 
                 if (availableToWrite <= 0)
                 {
