@@ -154,10 +154,11 @@ namespace MelnoTec.Common
         /// <param name="pcbRead">Указатель, куда записывается число прочитанных байт</param>
         public void Read(Byte[] pv, Int32 cb, IntPtr pcbRead)
         {
-            // The count is written to pcbRead without a null check, and pv is always filled from
+            // The count is written to pcbRead when it is not null, and pv is always filled from
             // index 0.
-            System.Runtime.InteropServices.Marshal.WriteInt32(
-                pcbRead, this._stream.Read(pv, 0, cb));
+            int read = this._stream.Read(pv, 0, cb);
+            if (pcbRead != IntPtr.Zero)
+                System.Runtime.InteropServices.Marshal.WriteInt32(pcbRead, read);
         }
 
         /// <summary>
@@ -169,9 +170,10 @@ namespace MelnoTec.Common
         public void Seek(Int64 dlibMove, Int32 dwOrigin, IntPtr plibNewPosition)
         {
             // The cast relies on the COM seek origins SET, CUR and END having the same values 0, 1
-            // and 2 as SeekOrigin. The new position is written as 32 bits.
-            System.Runtime.InteropServices.Marshal.WriteInt32(
-                plibNewPosition, (int)this._stream.Seek(dlibMove, (System.IO.SeekOrigin)dwOrigin));
+            // and 2 as SeekOrigin. The new position is written as 64 bits.
+            long position = this._stream.Seek(dlibMove, (System.IO.SeekOrigin)dwOrigin);
+            if (plibNewPosition != IntPtr.Zero)
+                System.Runtime.InteropServices.Marshal.WriteInt64(plibNewPosition, position);
         }
 
         /// <summary>
