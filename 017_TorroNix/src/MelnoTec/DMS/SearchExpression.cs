@@ -1010,8 +1010,7 @@ namespace MelnoTec.DMS
       /// <returns>Eine Kopie des Abfrageobjekts.</returns>
       public override SearchExpression MakeCopy()
       {
-        // The value is shared with the original rather than copied.
-        return new Metadata() { key = this.key, keyName = this.keyName, op = this.op, value = this.value };
+        return new Metadata() { key = this.key, keyName = this.keyName, op = this.op, value = this.value?.MakeCopy() };
       }
     }
 
@@ -1278,9 +1277,8 @@ namespace MelnoTec.DMS
         Var result = new Var();
         result.text = input;
 
-        // Unquoted text must start with a word character; note that this pattern also requires a
-        // colon after the first word.
-        if (!withinQuotionMarks && !new Regex(@"^([\w]+::?[\w][\s]*)+").IsMatch(input))
+        // Unquoted text must start with a word character.
+        if (!withinQuotionMarks && !new Regex(@"^([\w]+:?[\w]*[\s]*)+").IsMatch(input))
         {
           throw new SearchException(-223);
         }
@@ -1391,9 +1389,8 @@ namespace MelnoTec.DMS
       /// <returns>Eine Kopie des Abfrageobjekts.</returns>
       public override SearchExpression MakeCopy()
       {
-        // The copy shares the word list with the original and does not take over its text or
-        // word-search flag.
-        return new Var() { words = this.words };
+        // The copy gets its own word list and takes over the text and word-search flag.
+        return new Var() { words = new List<string>(this.words), text = this.text, wordSearch = this.wordSearch };
       }
 
 
