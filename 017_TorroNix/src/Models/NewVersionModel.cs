@@ -1013,9 +1013,9 @@ namespace TorroNix.Models
         /// </summary>
         private void CreateAttachedFileData()
         {
-            // SingleOrDefault throws when more than one main document has group links; this view
-            // only handles a single root document.
-            var root = m_data?.SingleOrDefault(a => !a.IsDepFile && a.File.GroupData != null && a.File.GroupData.Length > 0);
+            // Without any main document that has group links there is nothing to show; several
+            // such documents are merged below.
+            var root = m_data?.FirstOrDefault(a => !a.IsDepFile && a.File.GroupData != null && a.File.GroupData.Length > 0);
             if (root == null)
             {
                 AttachedFiles = null;
