@@ -147,9 +147,10 @@ namespace TorroNix.Notifications
         /// </summary>
         public void WakeUpIpc()
         {
+            IIPCNotificationService service = null;
             try
             {
-                var service = GetService();
+                service = GetService();
                 if (service != null)
                 {
                     service.WakeUp(new WakeUpRequest());
@@ -159,13 +160,42 @@ namespace TorroNix.Notifications
             {
                 Logging.WriteException(ex);
             }
+            finally
+            {
+                CloseChannel(service);
+            }
+        }
+
+        private static void CloseChannel(IIPCNotificationService service)
+        {
+            var channel = service as ICommunicationObject;
+            if (channel == null)
+            {
+                return;
+            }
+            try
+            {
+                if (channel.State == CommunicationState.Faulted)
+                {
+                    channel.Abort();
+                }
+                else
+                {
+                    channel.Close();
+                }
+            }
+            catch
+            {
+                channel.Abort();
+            }
         }
 
         public void CloseIpc()
         {
+            IIPCNotificationService service = null;
             try
             {
-                var service = GetService();
+                service = GetService();
                 if (service != null)
                 {
                     service.Close(new CloseRequest());
@@ -174,6 +204,10 @@ namespace TorroNix.Notifications
             catch (Exception ex)
             {
                 Logging.WriteException(ex);
+            }
+            finally
+            {
+                CloseChannel(service);
             }
         }
 
@@ -323,6 +357,10 @@ namespace TorroNix.Notifications
                         catch (Exception ex)
                         {
                             Logging.WriteException(ex);
+                        }
+                        finally
+                        {
+                            CloseChannel(service);
                         }
                         if (m_bStop)
                         {
