@@ -219,7 +219,7 @@ namespace TorroNix.Preview.Models
             ShowPreviewElement = false;
             try
             {
-                if (info != m_selectedItem)
+                if (info != m_selectedItem || m_selectedItem == null)
                 {
                     // Unsubscribe from the previous item before switching, or its changes would
                     // keep re-triggering this handler.
