@@ -80,7 +80,9 @@ namespace TorroNix.Preview.Models
 
                 m_preview = pref;
                 OnPropertyChanged(nameof(PreviewElement));
-
+            }
+            if (!m_showPreviewElement)
+            {
                 m_showPreviewElement = true;
                 OnPropertyChanged(nameof(ShowPreviewElement));
             }
