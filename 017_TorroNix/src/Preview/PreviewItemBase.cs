@@ -80,8 +80,8 @@ namespace TorroNix.Preview
             var hostUrl = String.Empty;
             if (uri.Authority.Equals("localhost", StringComparison.CurrentCultureIgnoreCase) && new Regex(@"\d\d\d+").IsMatch(segs[1]))
             {
-                hostUrl = "http://localhost";
-                for (var i = 1; i < segs.Length - 1; i++)
+                hostUrl = "http://localhost:" + segs[1].TrimEnd('/');
+                for (var i = 2; i < segs.Length - 1; i++)
                 {
                     hostUrl += "/" + segs[i].TrimEnd('/');
                 }
