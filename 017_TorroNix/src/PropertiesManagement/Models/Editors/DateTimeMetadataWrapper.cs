@@ -55,9 +55,9 @@ namespace TorroNix.PropertiesManagement.Models.Editors
             if (SelectedDate.HasValue)
             {
                 if (!IncludeTimeOfDay)
-                    return SelectedDate.Value.ToString("yyyy-MM-dd");
+                    return SelectedDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 else
-                    return SelectedDate.Value.ToString("yyyyMMddHHmmss");
+                    return SelectedDate.Value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             }
 
             return null;
