@@ -418,6 +418,15 @@ namespace TorroNix.PropertiesManagement.Models.Editors
 
             UpdateFieldData();
 
+            if (MixedData)
+            {
+                // The saved value now applies to every file.
+                foreach (var key in MultiData.Keys.ToList())
+                    MultiData[key] = FieldData;
+
+                MixedData = false;
+            }
+
             UpdateOnSave();
         }
 
@@ -545,7 +554,7 @@ namespace TorroNix.PropertiesManagement.Models.Editors
             }
 
             // Read-only stays set even when the remaining files agree.
-            MixedData = MultiData?.Count > 1 && MultiData.Values.Any(e => !string.Equals(e, FieldData));
+            MixedData = MultiData?.Count > 1 && MultiData.Values.Any(e => !string.Equals(e, MultiData.Values.First()));
             IsReadOnly |= MixedData;
 
             // With no files left the editor is emptied and reloaded from null. When the remaining
@@ -661,6 +670,8 @@ namespace TorroNix.PropertiesManagement.Models.Editors
                 // Mixed data is shown as placeholder text, with the editor value cleared.
                 SetFieldDataToNull();
             }
+            else if (!HasErrors)
+                ShowStaticTextDisplay = false;
         }
 
         protected virtual string ErrorText => tr._("@TorroNix.PropertiesManagement.PropertyEditors.InvalidDataText");
