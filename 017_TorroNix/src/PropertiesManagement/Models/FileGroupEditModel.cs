@@ -201,7 +201,7 @@ namespace TorroNix.PropertiesManagement.Models
                         }
                         else
                         {
-                            groupItem = Items.FirstOrDefault((a) => a.FileName.Equals(actionItem.FileName, StringComparison.CurrentCultureIgnoreCase));
+                            groupItem = Items.FirstOrDefault((a) => a.FileName != null && a.FileName.Equals(actionItem.FileName, StringComparison.CurrentCultureIgnoreCase));
                             if (groupItem != null)
                             {
                                 Message.Warning(m_Parent.ParentWindow, tr._("An item with the name '{0}' is already contained in this group. This item is ignored!", groupItem.FileName));
@@ -220,12 +220,12 @@ namespace TorroNix.PropertiesManagement.Models
                                 }
                                 else
                                 {
-                                    // FileItem is dereferenced here even though the code below
-                                    // checks it for null.
-                                    if (groupItem.FileItem.State != FileState.Archived && groupItem.FileItem.State != FileState.Expired)
+                                    // FileItem may be null here, as the code below also
+                                    // allows; the version then stays zero.
+                                    if (groupItem.FileItem != null && groupItem.FileItem.State != FileState.Archived && groupItem.FileItem.State != FileState.Expired)
                                         groupItem.Data.Flags = SubfileFlags.UseMaxVersion;
 
-                                    groupItem.Data.SubfileVersion = groupItem.FileItem.MaxVersion.ToString(3);
+                                    groupItem.Data.SubfileVersion = groupItem.FileItem?.MaxVersion.ToString(3) ?? CKVersion.Zero.ToString(3);
                                 }
                                 groupItem.SubfileVersion = GetVersionValue(groupItem.Data);
 
