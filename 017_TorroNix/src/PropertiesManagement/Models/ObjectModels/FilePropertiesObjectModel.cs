@@ -110,7 +110,7 @@ internal class FilePropertiesObjectModel : PropertiesObjectModelBase, IFileSyste
 
     private void LoadMetadata()
     {
-        if (FileInfo?.FieldData is null)
+        if (FileInfo is null || (FileInfo.FieldData is null && !(ParentFolder?.FolderInfo?.Fields?.Any() ?? false)))
         {
             // No fields to show
             Metadata_ = null;
@@ -123,7 +123,7 @@ internal class FilePropertiesObjectModel : PropertiesObjectModelBase, IFileSyste
         var done = new Dictionary<string, object>();
         var loaded = new List<MetadataWrapper>();
 
-        if (FileInfo.Archived == null && ParentFolder?.FolderInfo is not null)
+        if (FileInfo.Archived == null && ParentFolder?.FolderInfo?.Fields is not null)
         {
             var folderFields = ParentFolder.FolderInfo.Fields;
             var metaTasks = folderFields.Select(a => Connection.GetFieldAsync(a.FieldId)).ToList();
@@ -158,7 +158,7 @@ internal class FilePropertiesObjectModel : PropertiesObjectModelBase, IFileSyste
                 // is what keeps the loop finite. A null temp is not in the list, so that removal
                 // does nothing.
                 metaTasks.Remove(temp);
-                if (temp?.Result is null)
+                if (temp?.Status != TaskStatus.RanToCompletion || temp.Result is null)
                 {
                     Logging.WriteWarn(tr._("Error while retrieving field data!"));
                     continue;
@@ -228,7 +228,7 @@ internal class FilePropertiesObjectModel : PropertiesObjectModelBase, IFileSyste
                 {
                     metaTasks.Remove(temp);
                 }
-                if (temp?.Result is null)
+                if (temp?.Status != TaskStatus.RanToCompletion || temp.Result is null)
                 {
                     Logging.WriteWarn(tr._("Error while retrieving field data!"));
                     continue;
