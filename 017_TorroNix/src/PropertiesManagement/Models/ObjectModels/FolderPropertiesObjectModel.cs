@@ -62,8 +62,8 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
             if (CanChangeCredentials && mCredentialsChanged)
             {
                 // Sends only the folder's own rules, excluding inherited ones, and only those
-                // whose SourceName is blank or that have neither allowed nor denied entries.
-                Connection.SaveCredRules(FolderInfo.Id, CredRules.Where(a => !a.Inherited && (string.IsNullOrWhiteSpace(a.SourceName) || (((a.Allowed == null) || a.Allowed.Length == 0) && ((a.Denied == null) || a.Denied.Length == 0)))).ToArray(), StopInheritance, HideInaccessible);
+                // whose SourceName is set and that have allowed or denied entries.
+                Connection.SaveCredRules(FolderInfo.Id, CredRules.Where(a => !a.Inherited && !(string.IsNullOrWhiteSpace(a.SourceName) || (((a.Allowed == null) || a.Allowed.Length == 0) && ((a.Denied == null) || a.Denied.Length == 0)))).ToArray(), StopInheritance, HideInaccessible);
             }
             // The change flag is cleared even when the credential save was skipped.
             mCredentialsChanged = false;
