@@ -221,7 +221,7 @@ namespace TorroNix.PropertiesManagement.Models.ObjectModels
 
         public string FolderName
         {
-            get => FolderInfo.Name;
+            get => FolderInfo?.Name;
             set
             {
                 // can't alter name
