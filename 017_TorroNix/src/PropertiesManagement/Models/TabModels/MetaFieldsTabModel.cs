@@ -170,10 +170,9 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 				{
 					if (folder.CanSaveChanges)
 					{
-						// Each folder gets its own array copy, but the FolderField objects are
-						// shared, so the FolderId loop overwrites the same objects for every
-						// folder; the last folder's id wins.
-						folder.FolderInfo.Fields = newFields.ToArray();
+						// Each folder gets its own array and its own FolderField objects, so the
+						// FolderId loop only touches this folder's fields.
+						folder.FolderInfo.Fields = newFields.Select(f => new D.FolderField { FieldId = f.FieldId, Position = f.Position, Flags = f.Flags, DefaultValue = f.DefaultValue }).ToArray();
 						foreach (var field in folder.FolderInfo.Fields)
 						{
 							field.FolderId = folder.FolderInfo.Id;
@@ -295,7 +294,7 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 				{
 					// Differing folders start in the multi-value view unless the parent's fields
 					// were applied.
-					MultiFieldValues = !equalFields;
+					MultiFieldValues = !equalFields && !m_ApplyParentFields;
 				}
 				EqualFieldValues = equalFields;
 			}
@@ -521,6 +520,7 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 					if (pos == -1 || pos >= Fields.Count - 1)
 					{
 						Fields.Add(metaField);
+						pos = Fields.Count - 1;
 					}
 					else
 					{
