@@ -581,13 +581,13 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 
                 this.FolderContent = string.Format("{0} and {1}", lableFiles, lableFolders);
 
-                this.Created = PropertiesTabModelBase.CommonDate(this.m_Folders, a => a.FolderInfo.Created);
+                this.Created = this.m_Folders.Any() ? PropertiesTabModelBase.CommonDate(this.m_Folders, a => a.FolderInfo.Created) : string.Empty;
                 this.CreatedOnBehalfOf = string.Empty;
                 // One shared creator is shown by name. The on-behalf text appears only if at least
                 // one folder has a non-blank value, and shows "Different" when the values differ.
                 if (this.m_Folders.AllEqual(a => a.FolderInfo.CreatedBy))
                 {
-                    this.CreatedBy = this.m_Folders.First().FolderInfo.CreatedBy;
+                    this.CreatedBy = this.m_Folders.FirstOrDefault()?.FolderInfo.CreatedBy ?? string.Empty;
                     if (this.m_Folders.Any(a => !string.IsNullOrWhiteSpace(a.FolderInfo.CreatedOnBehalfOf)))
                     {
                         this.CreatedOnBehalfOf = tr._("on behalf of {0}", this.m_Folders.AllOrDefault(tr._("Different"), a => a.FolderInfo.CreatedOnBehalfOf ?? string.Empty));
