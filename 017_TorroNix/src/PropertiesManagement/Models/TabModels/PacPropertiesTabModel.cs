@@ -182,7 +182,7 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 
         /// <summary>
         /// When the file name still matches the old project name, renaming the project renames the
-        /// file too. The ".PAC" test compares against "PAC" without the dot, as GetExtension
+        /// file too. The ".PAC" test compares against ".PAC" with the dot, as GetExtension
         /// returns it. Errors here are ignored.
         /// </summary>
         public string ProjectName
@@ -194,7 +194,7 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
                 try
                 {
                     if (saveFileName(m_oldProjectName) == System.IO.Path.GetFileNameWithoutExtension(FileName) &&
-                        System.IO.Path.GetExtension(FileName).Equals("PAC", StringComparison.CurrentCultureIgnoreCase))
+                        System.IO.Path.GetExtension(FileName).Equals(".PAC", StringComparison.CurrentCultureIgnoreCase))
                     {
                         var newFileName = Helper.PathFileCombine(System.IO.Path.GetDirectoryName(FileName), saveFileName(value) + System.IO.Path.GetExtension(FileName));
                         FileName = newFileName;
