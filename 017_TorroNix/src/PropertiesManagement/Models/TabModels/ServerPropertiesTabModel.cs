@@ -115,14 +115,15 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
         }
 
         /// <summary>
-        /// Both sizes are divided by the same factor until the larger one drops below 1024, so they
+        /// Both sizes are divided by the same factor until the larger one drops below 1024 or the
+        /// largest unit is reached, so they
         /// share one unit and their ratio is unchanged. For example, 1536 of 3145728 bytes becomes
         /// 0.00 of 3.00 MB.
         /// </summary>
         private void ConvertSizes(ref double currentSize, ref double allowedSize, out string unit)
         {
             int position = 0;
-            while (position < this.sizeUnitNames.Length)
+            while (position < this.sizeUnitNames.Length - 1)
             {
                 // The larger of the two values decides the unit, so the allowance is never shown
                 // as thousands of a smaller unit.
