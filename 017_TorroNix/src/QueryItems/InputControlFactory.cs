@@ -59,9 +59,9 @@ namespace TorroNix.QueryItems
                 case QueryStatementQueryType.Date:
                     return GetDateControl(qsc, "d");
                 case QueryStatementQueryType.DateTime:
-                    // DateTime lines use the short date plus general time pattern, so a date line
+                    // DateTime lines use the general date and short time pattern, so a date line
                     // and a datetime line differ only in the mask.
-                    return GetDateControl(qsc, "d g");
+                    return GetDateControl(qsc, "g");
                 case QueryStatementQueryType.State:
                     return GetStateControl(qsc);
                 case QueryStatementQueryType.Selection:
@@ -249,14 +249,14 @@ namespace TorroNix.QueryItems
             if (!qsc.CanDateBeInFuture)
                 dateEdit.MaxValue = DateTime.Now;
 
-            // An initial line stores its date as text; it is parsed with the same mask as the
-            // editor. If parsing fails, the model's Date stays unchanged and the error is
-            // swallowed.
+            // An initial line stores its date as text in the form QueryStatementModel.Value writes
+            // ("dd.MM.yyyy" or "dd.MM.yyyy HH:mm"). If parsing fails, the model's Date stays
+            // unchanged and the error is swallowed.
             if (qsc.IsInitialTime)
             {
                 try
                 {
-                    qsc.Date = DateTime.ParseExact(qsc.Text, mask, CultureInfo.InvariantCulture);
+                    qsc.Date = DateTime.ParseExact(qsc.Text, new[] { "dd.MM.yyyy", "dd.MM.yyyy HH:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                 }
                 catch (Exception)
                 {
