@@ -53,12 +53,15 @@ namespace TorroNix
                         break;
                     // When a document is deleted, remove it from this list immediately
                     case DMSItemNotification.NotificationType.DELETED:
-                        if (this.ItemIds.Contains(not.ItemId))
+                        lock (this.Items)
                         {
-                            var item = Items.FirstOrDefault(it => it.Id == not.ItemId);
-                            Items.Remove(item);
-                            ItemIds.Remove(not.ItemId);
-                            reload = true;
+                            if (this.ItemIds.Contains(not.ItemId))
+                            {
+                                var item = Items.FirstOrDefault(it => it.Id == not.ItemId);
+                                Items.Remove(item);
+                                ItemIds.Remove(not.ItemId);
+                                reload = true;
+                            }
                         }
                         break;
                     // If a whole folder is dropped (well, cut and pasted), treat that like document modification
