@@ -67,7 +67,7 @@ namespace TorroNix.SystemItems
           return Path.GetFileNameWithoutExtension(m_actionParent.FileName) + FilenamePostfix + FilenameExtension;
 
         return Path.GetFileNameWithoutExtension(m_actionParent.FileName) + "."
-          + new CKVersion(m_data.SubfileVersion).ToString(1, Connection.Configuration.DisplayedVersionFields).Replace("0", ".") + FilenamePostfix + FilenameExtension;
+          + new CKVersion(m_data.SubfileVersion).ToString(1, Connection.Configuration.DisplayedVersionFields) + FilenamePostfix + FilenameExtension;
       } }
     public CKVersion Version { get { return new CKVersion(m_data.SubfileVersion); } }
     public byte[] Hash { get {
