@@ -356,7 +356,7 @@ namespace TorroNix.SystemItems
                 {
                     // Matches the 30-second retry throttle in UpdateInfoAsync, so FetchFailed is
                     // true exactly while retries are held back.
-                    var secondsSince = (int)(DateTime.Now - m_fetchFailed.Value).TotalSeconds;
+                    var secondsSince = (DateTime.Now - m_fetchFailed.Value).TotalSeconds;
                     return secondsSince < 30;
                 }
 
@@ -454,7 +454,7 @@ namespace TorroNix.SystemItems
                 // Check whether we may want to have another go at updating the item.
                 if(m_fetchFailed != null)
                 {
-                    var secondsSince = (int)(DateTime.Now - m_fetchFailed.Value).TotalSeconds;
+                    var secondsSince = (DateTime.Now - m_fetchFailed.Value).TotalSeconds;
                     if (secondsSince < 30 )
                         return Task.FromResult<FileVersionData>(null);
                 }
@@ -1358,6 +1358,8 @@ File Information
         {
             if (m_info == null)
                 UpdateInfo(false);
+            if (m_info == null)
+                return false;
 
             // For editing, the dependency groups come from the working file, and otherwise from
             // the max version when it exists. GetDeps uses the same rule and passes cloned group
