@@ -192,6 +192,7 @@ namespace TorroNix.SystemItems
                         IconName = Instance.IconName;
                         break;
                     case nameof(ISystemItem.ChildItems):
+                        ClearChildren();
                         OnStructureChanged();
                         break;
                 }
