@@ -282,7 +282,7 @@ namespace TorroNix.SystemItems
             {
                 try
                 {
-                    if (m_credentials == null)
+                    if (m_credentials == null || m_fetchFailed != null)
                     {
                         LoadCredentialsAsync();
                     }
@@ -387,6 +387,7 @@ namespace TorroNix.SystemItems
                     if (t.IsCompleted && !t.IsFaulted && !t.IsCanceled)
                     {
                         SetCredentials(t.Result);
+                        m_fetchFailed = null;
                     }
                     else
                     {
@@ -667,12 +668,12 @@ namespace TorroNix.SystemItems
         #endregion ITreeViewItem
 
         /// <summary>
-        /// The action list is built once; if CanAddFiles was false on the first call because rights
-        /// were still loading, the save action is not added later.
+        /// The action list is built once and rebuilt if CanAddFiles has become true since, for
+        /// example after the rights finished loading.
         /// </summary>
         public override Task<IEnumerable<IExtAction>> GetExternalActions()
         {
-            if (m_actions == null)
+            if (m_actions == null || (CanAddFiles && !m_actions.OfType<FolderSaveAction>().Any()))
             {
                 m_actions = new List<IExtAction>();
                 if (CanAddFiles)
