@@ -35,7 +35,7 @@ namespace TorroNix
                 var info = GetInfo();
                 // A tab counts as visible only when its host window is visible and it is the
                 // selected tab there.
-                if (!(info?.Window.IsVisible == true))
+                if (!(info?.Window?.IsVisible == true))
                     return false;
                 return info.Model.SelectedTab == Model;
             }
@@ -140,7 +140,7 @@ namespace TorroNix
             var win = GetInfo();
             if (win != null)
             {
-                win.Window.Window?.Show();
+                win.Window?.Window?.Show();
                 Activate();
             }
         }
