@@ -423,6 +423,7 @@ namespace TorroNix.Views {
                     // Checking if there was a date selected and it survived the buttonclicks
                     customArchiveDate.EditValue = saveDateTime;
                     saveDateTime = null;
+                    return;
                     
                 } else if (customArchiveDate.EditValue != null && customArchiveDate.EditValue is DateTime datetime) {
                     useAsError = true;
