@@ -76,9 +76,9 @@ public partial class DonationBox : ThemedWindow
     {
         try
         {
-            // The URL is passed to Process.Start, so the shell opens it with the default handler;
+            // The URL is passed to Process.Start with shell execution, so the shell opens it with the default handler;
             // any failure is logged and shown in an error box.
-            Process.Start(GetDonationUrl());
+            Process.Start(new ProcessStartInfo(GetDonationUrl()) { UseShellExecute = true });
         }
         catch (Exception exc)
         {
