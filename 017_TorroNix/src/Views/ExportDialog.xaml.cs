@@ -387,6 +387,7 @@ namespace TorroNix.Views
         {
             m_Running = false;
             m_Cancel = false;
+            inputGrid.IsEnabled = true;
 
             CancelCommand.RaiseCanExecuteChanged();
             StartCommand.RaiseCanExecuteChanged();
