@@ -294,7 +294,7 @@ namespace TorroNix
                         else if (CommandLineHelper.IsDefined(Program.CLParamFiles))
                         {
                             //Bring window to the front
-                            mainWindow.Window.Activate();
+                            ((IParentWindow)mainWindow.Window).InvokeAsync(() => mainWindow.Window.Activate());
 
                             ((IParentWindow)mainWindow.Window).InvokeAsync(() =>
                             {
