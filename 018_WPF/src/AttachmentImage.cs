@@ -141,7 +141,7 @@ internal sealed class IconStack
             try
             {
                 path = new IconItem();
-                path.SetGeometry(Geometry.Parse(part[0].Substring(4, part[0].Length - 5)));
+                path.SetGeometry(Geometry.Parse(part[0].Substring(5, part[0].Length - 6)));
                 path.GetGeometry().Freeze();
 
                 path.SetWidth(path.GetGeometry().Bounds.Width);
@@ -440,6 +440,8 @@ internal sealed class IconStack
                 drawingContext.Pop(); // ClippingMask
             }
         }
+
+        drawingContext.Pop(); // Area clip
     }
 
     private TransformGroup GetPathTransform(IconItem path, double width, double height)
