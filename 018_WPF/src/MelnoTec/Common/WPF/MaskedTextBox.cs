@@ -19,6 +19,8 @@ namespace MelnoTec.Common.WPF
 
 		private bool isInitilized;
 
+		private bool isUpdatingCleanText;
+
 		#region Dependency Properties
 
 		/// <summary>
@@ -230,7 +232,7 @@ namespace MelnoTec.Common.WPF
 		private static void CleanTextPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
 		{
 			var mb = sender as MaskedTextBox;
-			if (mb != null && !object.Equals(args.OldValue, args.NewValue))
+			if (mb != null && !mb.isUpdatingCleanText && !object.Equals(args.OldValue, args.NewValue))
 			{
 				mb.UpdateTextFromCleanText((string)args.NewValue);
 			}
@@ -431,7 +433,10 @@ namespace MelnoTec.Common.WPF
 		/// </summary>
 		private void ProcessText(string text, int index, bool replace)
 		{
-			this.HandleSelected();
+			if (this.HandleSelected())
+			{
+				this.UpdateMaskFromIndex(this.SelectionStart);
+			}
 			if (string.IsNullOrWhiteSpace(text) || this.MaskProvider == null)
 			{
 				return;
@@ -488,7 +493,10 @@ namespace MelnoTec.Common.WPF
 			if (e.Key == Key.Space)
 			{
 				e.Handled = true;
-				this.HandleSelected();
+				if (this.HandleSelected())
+				{
+					this.UpdateMaskFromIndex(this.SelectionStart);
+				}
 				int next = this.GetNextEditIndex(this.CaretIndex);
 				if (!this.MaskProvider.InsertAt(" ", next))
 				{
@@ -624,7 +632,15 @@ namespace MelnoTec.Common.WPF
 
 			if (!string.Equals(cleanTxt, this.CleanText))
 			{
-				this.CleanText = cleanTxt;
+				this.isUpdatingCleanText = true;
+				try
+				{
+					this.CleanText = cleanTxt;
+				}
+				finally
+				{
+					this.isUpdatingCleanText = false;
+				}
 			}
 		}
 
