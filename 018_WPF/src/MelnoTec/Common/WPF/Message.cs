@@ -99,9 +99,12 @@ namespace MelnoTec.Common.WPF
 			MessageBoxResult defaultResult = MessageBoxResult.None,
 			MessageBoxOptions options = MessageBoxOptions.None)
 		{
-			// WPF windows need an STA thread, so calls from other threads run on a new STA thread;
-			// Join blocks the caller until the dialog closes, and the result is returned from
-			// there.
+			// WPF windows need an STA thread, so calls from other threads run on the owner's thread,
+			// or without an owner on a new STA thread; Join blocks the caller until the dialog
+			// closes, and the result is returned from there.
+			if (owner != null && !owner.Dispatcher.CheckAccess())
+				return owner.Dispatcher.Invoke(() => ShowMessageBox(owner, message, caption,
+					buttons, image, defaultResult, options));
 			if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
 			{
 				var retval = MessageBoxResult.None;
@@ -120,9 +123,10 @@ namespace MelnoTec.Common.WPF
 
 			// Without an owner the active Win32 window of the calling thread becomes the owner,
 			// which on the new STA thread may be no window at all. Window.GetWindow returns null
-			// for an element not in a window.
-			IntPtr handle = (owner != null) ? new
-				WindowInteropHelper(Window.GetWindow(owner)).Handle
+			// for an element not in a window; the active window is then used.
+			Window ownerWindow = (owner != null) ? Window.GetWindow(owner) : null;
+			IntPtr handle = (ownerWindow != null) ? new
+				WindowInteropHelper(ownerWindow).Handle
 				: GetActiveWindow();
 
 			ThemedMessageBoxWindow box = new ThemedMessageBoxWindow
