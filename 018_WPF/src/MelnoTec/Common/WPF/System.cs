@@ -87,13 +87,13 @@ namespace MelnoTec.Common.WPF
         {
             // Only tasks whose AsyncState is of this exact type name go through the dispatcher
             // path; every other task falls through to a plain Wait at the end.
-            if (t.AsyncState != null && t.AsyncState.GetType().FullName == "Microsoft.Win32.SafeHandles.SafeWaitHandle")
+            if (t.AsyncState != null && t.AsyncState.GetType().FullName == "System.Windows.Threading.DispatcherOperationTaskMapping")
             {
                 try
                 {
                     var asyncState = t.AsyncState;
                     if (asyncStateProperty == null)
-                        asyncStateProperty = asyncState.GetType().GetProperty("Task");
+                        asyncStateProperty = asyncState.GetType().GetProperty("Operation");
                     if (asyncStateProperty != null)
                     {
                         // When the state carries a DispatcherOperation, waiting on that operation
