@@ -30,6 +30,11 @@ namespace MelnoTec.Common.WPF.Translation
         /// </summary>
         private string m_Context;
 
+        /// <summary>
+        ///     The id used for the current translation.
+        /// </summary>
+        private string m_Id;
+
         #endregion
 
         #region Constructors
@@ -54,9 +59,8 @@ namespace MelnoTec.Common.WPF.Translation
             set
             {
                 m_Context = value;
-                // Uses the current Text as the id; after a translation Text already holds
-                // translated text, so setting Context later looks that text up again.
-                UpdateData(Text);
+                // Uses the id of the current translation, or the current Text when none was loaded yet.
+                UpdateData(m_Id ?? Text);
             }
         }
 
@@ -71,6 +75,7 @@ namespace MelnoTec.Common.WPF.Translation
             }
 
             // load the data
+            m_Id = id;
             m_Data = new TranslationData(id, Context);
             // Text is set before subscribing, so this first value raises no callback.
             Text = m_Data.Value;
