@@ -327,6 +327,7 @@ namespace MelnoTec.Common.WPF.TreeView
 
                         Action act = () =>
                         {
+                            var index = e.NewStartingIndex;
                             foreach (var item in e.NewItems.Cast<IDynTreeItem>())
                             {
                                 var node = m_nodes.OfType<DynNode>().FirstOrDefault(a => a.Item == item);
@@ -335,7 +336,18 @@ namespace MelnoTec.Common.WPF.TreeView
                                 if (node == null)
                                 {
                                     node = new DynNode(m_parent, item);
-                                    m_nodes.Add(node);
+                                    if (index >= 0 && index <= m_nodes.Count)
+                                    {
+                                        m_nodes.Insert(index, node);
+                                    }
+                                    else
+                                    {
+                                        m_nodes.Add(node);
+                                    }
+                                }
+                                if (index >= 0)
+                                {
+                                    index++;
                                 }
                             }
                         };
