@@ -526,6 +526,15 @@ namespace MelnoTec.Common.WPF
                 var top = Owner.Top + (Owner.Height - ActualHeight) / 2;
                 var left = Owner.Left + (Owner.Width - ActualWidth) / 2;
 
+                // Owner position is in WPF units; convert to device pixels for the screen clamp.
+                var ownerSource = PresentationSource.FromVisual(this);
+                if (ownerSource != null)
+                {
+                    var devicePoint = ownerSource.CompositionTarget.TransformToDevice.Transform(new Point(left, top));
+                    left = devicePoint.X;
+                    top = devicePoint.Y;
+                }
+
                 this.ChangeWindowTopLeft(new System.Windows.Interop.WindowInteropHelper(Owner).Handle, top, left);
             }
             else if (this.parentWindow != IntPtr.Zero)
