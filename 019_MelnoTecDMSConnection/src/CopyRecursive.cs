@@ -330,8 +330,7 @@ namespace MelnoTec.DMS.Connection
               DefaultCredAction = ConflictAction.Skip;
             return null;
           }
-          if(src.Parent != null)
-            CredentialCache.Remove((src.Parent));
+          CredentialCache.Remove(src.Id);
         }
 
         // Schreibvorgang erlaubt wenn kein Konflikt
@@ -508,9 +507,9 @@ namespace MelnoTec.DMS.Connection
               DefaultCredAction = ConflictAction.Skip;
             return;
           }
-          // Clears the cache entry and asks again on the next pass. The key removed is the parent
-          // value and not the file's own id.
-          CredentialCache.Remove(src.Parent);
+          // Clears the cache entry and asks again on the next pass. The key removed is the file's
+          // own id.
+          CredentialCache.Remove(src.Id);
         }
 
         // Schreibvorgang erlaubt wenn kein Konflikt
@@ -647,7 +646,7 @@ namespace MelnoTec.DMS.Connection
             hash = vi.Hash;
           }
           // asynchron auslesen und in die Pipe schreiben
-          m_extractThread.BeginInvoke(new Action(() =>
+          System.Threading.Tasks.Task extract = m_extractThread.BeginInvoke(new Action(() =>
           {
             try
             {
@@ -658,15 +657,24 @@ namespace MelnoTec.DMS.Connection
               // Closing the pipe ends the reading side, so the upload does not keep waiting for
               // data that will never come. The stored exception is checked after the upload
               // returns.
-              pipe.Close();
               extractEx = exExtract;
+              pipe.Close();
             }
           }));
 
           // Datei in DMS hochladen
-          this.Connection.CreateFileInternal(m_progress, parent.Id, name, ps, null);
+          try
+          {
+            this.Connection.CreateFileInternal(m_progress, parent.Id, name, ps, null);
+          }
+          finally
+          {
+            pipe.Close();
+          }
           // A download error is only visible here after the upload has finished, so an upload that
-          // ended without error can still be turned into a failure and offered for retry.
+          // ended without error can still be turned into a failure and offered for retry. The
+          // download closes the pipe before it checks the hash, so its end is awaited first.
+          extract.Wait();
           if (extractEx != null)
             // InvalidOperationException anstelle von SecurityException, da dieses die weitere
             // Berarbeitung unterbricht
@@ -859,7 +867,7 @@ namespace MelnoTec.DMS.Connection
               hash = vi.Hash;
             }
             // asynchron auslesen und in die Pipe schreiben
-            m_extractThread.BeginInvoke(new Action(() =>
+            System.Threading.Tasks.Task extract = m_extractThread.BeginInvoke(new Action(() =>
             {
               try
               {
@@ -867,8 +875,8 @@ namespace MelnoTec.DMS.Connection
               }
               catch (Exception exExtract)
               {
-                pipe.Close();
                 extractEx = exExtract;
+                pipe.Close();
               }
             }));
 
@@ -884,6 +892,9 @@ namespace MelnoTec.DMS.Connection
               ps.Dispose();
               ps = null;
             }
+            extract.Wait();
+            if (extractEx != null)
+              throw new InvalidOperationException("Extraktionsfehler: " + extractEx.Unwrap().Message, extractEx);
           }
           return;
         }
