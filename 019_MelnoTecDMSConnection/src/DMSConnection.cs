@@ -2476,6 +2476,7 @@ namespace MelnoTec.DMS.Connection
                     // The source hash is passed so the download can be checked against it. The
                     // version string is passed as given to DownloadToStream.
                     DownloadToStream(progres, id, "000.000.000.000", pipe, UtilityFunctions.FromHexString(fdi.Hash));
+                    pipe.Close();
                 }
                 catch (Exception e)
                 {
