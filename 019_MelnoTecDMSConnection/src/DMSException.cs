@@ -232,9 +232,10 @@ namespace MelnoTec.DMS.Connection
             get {
                 switch(Type)
                 {
-                    // InternalError is listed among the non-internal cases, so it returns false
-                    // despite its name.
+                    // InternalError always counts as internal.
                     case RequestResultType.InternalError:
+                        return true;
+
                     case RequestResultType.InvalidName:
                     case RequestResultType.FileExists:
                     case RequestResultType.FolderExists:
