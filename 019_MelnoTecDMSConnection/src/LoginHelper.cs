@@ -467,7 +467,8 @@ namespace MelnoTec.DMS.Connection
                                 {
                                     m_handler.ShowError(tr._("Benutzername oder Kennwort falsch!"));
                                     m_handler.LoginFailed(true, false);
-                                    // Loops for another attempt and leaves the flags as they are.
+                                    // Loops for another attempt and asks the user for credentials.
+                                    needsAuthentification = true;
                                     continue;
                                 }
                             case LoginResultType.SecondFactorRequired:
@@ -497,10 +498,9 @@ namespace MelnoTec.DMS.Connection
                                 }
                             case LoginResultType.AccountExpired:
                                 {
-                                    m_handler.ShowError(tr._("Der Benutzerzugang ist abgelaufen!"));
-                                    // Retries in the same state after the message, without ending
-                                    // the login.
-                                    continue;
+                                    m_handler.LoginFailed(true, false, tr._("Der Benutzerzugang ist abgelaufen!"));
+                                    // Ends the login after the message.
+                                    return false;
                                 }
                             case LoginResultType.LockedTemporarily:
                                 {
