@@ -128,12 +128,12 @@ namespace MelnoTec.DMS
                     if (!(GetPropertyMapping(property) is null))
                     {
                         Type type = property.PropertyType;
-                        // An array type is replaced by its element type, so the property is
-                        // modelled as a single value, not a collection; byte[] and char[] become
-                        // byte and char here, never matching their Binary and String entries.
-                        if (type.IsArray)
+                        // An array type without its own mapping entry is treated as a List of its
+                        // element type, so it is modelled as a collection; byte[] and char[] keep
+                        // their Binary and String entries.
+                        if (type.IsArray && !_builtInV4TypesMapping.ContainsKey(type))
                         {
-                            type = type.GetElementType();
+                            type = typeof(List<>).MakeGenericType(type.GetElementType());
                         }
 
                         // Only List<T> becomes a collection; other generic collections fall
