@@ -291,7 +291,7 @@ namespace MelnoTec.DMS
             /// <summary>See <see cref="SearchExpression.MakeCopy()"/></summary>
             public override SearchExpression MakeCopy()
             {
-                return new Metadata() { m_key = m_key, m_keyName = m_keyName, m_op = m_op, m_value = m_value };
+                return new Metadata() { m_key = m_key, m_keyName = m_keyName, m_op = m_op, m_value = m_value?.MakeCopy() };
             }
 
             /// <summary>Characters that are not allowed inside metadata expressions.</summary>
@@ -1127,7 +1127,7 @@ namespace MelnoTec.DMS
 
             public override SearchExpression MakeCopy()
             {
-                return new Var() { m_keys = m_keys };
+                return new Var() { m_keys = new List<string>(m_keys), m_text = m_text, WordSearch = WordSearch };
             }
 
             /// <summary>
