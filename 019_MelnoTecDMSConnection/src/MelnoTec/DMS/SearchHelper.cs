@@ -267,7 +267,10 @@ namespace MelnoTec.DMS
                                 }
                                 else
                                 {
-                                    newRtn.Add(VersionList.And(enm1.Current, enm2.Current));
+                                    VersionList vl = VersionList.And(enm1.Current, enm2.Current);
+
+                                    if (!vl.IsNull)
+                                        newRtn.Add(vl);
                                     b1 = enm1.MoveNext();
                                     b2 = enm2.MoveNext();
                                 }
