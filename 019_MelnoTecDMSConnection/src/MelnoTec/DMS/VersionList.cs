@@ -381,20 +381,9 @@ namespace MelnoTec.DMS
 
                     if (vl.Equals(curr))
                     {
-                        // The current entry already covers all versions, so further versions add
-                        // nothing.
-                        if (curr.posList == null)
-                            continue;
-
-                        foreach (CKVersion ver in vl.GetVersions())
-                        {
-                            if (ver == CKVersion.Zero)
-                                curr.posList = null;
-                            else
-                                curr.AddPosVersion(ver);
-
-                            curr.AddPosVersion(ver);
-                        }
+                        // Entries for the same Guid are combined with Or, which also handles
+                        // negated versions and NULL lists.
+                        curr = Or(curr, vl);
                     }
                     else
                     {
