@@ -39,12 +39,12 @@ namespace MelnoTec.DMS.Connection
                     var ver = (CKVersion)(CKVersion.Zero);
                     String itemId;
                     // An id longer than 37 characters carries a version. The first 36 characters
-                    // are the item id and the version text starts at index 38, skipping the
+                    // are the item id and the version text starts at index 37, skipping the
                     // separator at index 36. A 36-character id stays unversioned.
                     if (id.Length > 36 + 1)
                     {
                         itemId = id.Substring(0, 36);
-                        ver = new CKVersion(id.Substring(36 + 2));
+                        ver = new CKVersion(id.Substring(36 + 1));
                     }
                     else
                     {
@@ -117,7 +117,7 @@ namespace MelnoTec.DMS.Connection
                     if (id.Length > 36 + 1)
                     {
                         itemId = id.Substring(0, 36);
-                        ver = new CKVersion(id.Substring(36 + 2));
+                        ver = new CKVersion(id.Substring(36 + 1));
                     }
                     else
                     {
@@ -189,7 +189,7 @@ namespace MelnoTec.DMS.Connection
                     if (id.Length > 36 + 1)
                     {
                         itemId = id.Substring(0, 36);
-                        ver = new CKVersion(id.Substring(36 + 2));
+                        ver = new CKVersion(id.Substring(36 + 1));
                     }
                     else
                     {
@@ -240,7 +240,7 @@ namespace MelnoTec.DMS.Connection
                     if (id.Length > 36 + 1)
                     {
                         itemId = id.Substring(0, 36);
-                        ver = new CKVersion(id.Substring(36 + 2));
+                        ver = new CKVersion(id.Substring(36 + 1));
                     }
                     else
                     {
