@@ -230,7 +230,7 @@ namespace MelnoTec.DMS.Connection {
             }
             PACFile pf = PacFile;
             if (pf != null) {
-                PacLockInfo pInfo = (pf.GetEntry(id)).Lock;
+                PacLockInfo pInfo = pf.GetEntry(id)?.Lock;
                 if (pInfo != null) {
                     if (info == null)
                         info = new LockInfo();
@@ -638,7 +638,6 @@ namespace MelnoTec.DMS.Connection {
 
         internal override EntriesResult GetChildEntriesInternal(string parent, FileSystemEntryType types) {
             EntriesResult retVal = new EntriesResult();
-            retVal.Credentials = m_pac.ReadOnly ? ReadOnlyCredentials : AllCredentials;
             if (types == 0) {
                 return null;
             }
@@ -647,6 +646,7 @@ namespace MelnoTec.DMS.Connection {
             if (pf == null) {
                 return null;
             }
+            retVal.Credentials = pf.ReadOnly ? ReadOnlyCredentials : AllCredentials;
             IEnumerable<PacFSEntry> entries = pf.GetEntries(parent, types.ToPACType());
             if (entries == null) {
                 return null;
@@ -1095,7 +1095,7 @@ namespace MelnoTec.DMS.Connection {
             foreach(var id in items) {
                 var info = GetLockInfo(id);
                 if(info == null)
-                    return;
+                    continue;
                 PACFile pf = PacFile;
                 if(pf != null) {
                     if((info.Flags & LockFlags.PermanentLock) != 0) {
