@@ -211,7 +211,7 @@ namespace MelnoTec.DMS.Connection
                 case PACErrorType.WriteError:
                     return _("Fehler beim Schreiben: {0}", SubMessage);
 
-                case PACErrorType.NotClosedDataCorrupted:
+                case PACErrorType.NotClosedNotRecoverable:
                     return _(
                         "Die Datei '{0}' wurde nicht ordnungsgemäß geschlossen!\nWiederherstellung nicht möglich, da keine Wiederherstellungsdaten gefunden wurden.", SubMessage);
 
