@@ -841,15 +841,15 @@ namespace MelnoTec.DMS.Connection.REST
         /// <summary>
         /// Open connection regardless of username/password, this is used for web based access.
         /// </summary>
-        public Task SetSession(string sessionId, string authKey, bool withNotifications = false)
+        public async Task SetSession(string sessionId, string authKey, bool withNotifications = false)
         {
             // A call while already connected is a no-op, so an existing session is never replaced.
             if (Connected)
-                return Task.CompletedTask;
+                return;
 
             try
             {
-                return SetSessionInternal(sessionId, authKey, withNotifications);
+                await SetSessionInternal(sessionId, authKey, withNotifications);
             }
             catch (Exception eOriginal) when (ExceptionHandling.NeedsExceptionTransform(eOriginal))
             {
