@@ -607,25 +607,16 @@ namespace MelnoTec.DMS.Connection.REST
                 // Inform Client that connection is lost
                 if (!m_performingSessionLost)
                 {
-                    // Session state is cleared on a pool thread under the semaphore. DoSessionLost
-                    // is raised outside the lock, and only if a session was still marked present.
+                    // Session state is cleared here while the semaphore is held. DoSessionLost
+                    // is raised on a pool thread, and only if a session was still marked present.
+                    bool hasSession = HasSession;
+                    HasSession = false;
+                    m_needsLogin = true;
+                    m_sessionId = "";
+                    Token = null;
+
                     WaitCallback t = x =>
                     {
-                        bool hasSession = false;
-                        m_syncSemaphore.Wait();
-                        try
-                        {
-                            hasSession = HasSession;
-                            HasSession = false;
-                            m_needsLogin = true;
-                            m_sessionId = "";
-                            Token = null;
-                        }
-                        finally
-                        {
-                            m_syncSemaphore.Release();
-                        }
-
                         if (hasSession)
                         {
                             Logging.WriteInfo("Disconnected from: " + Uri);
