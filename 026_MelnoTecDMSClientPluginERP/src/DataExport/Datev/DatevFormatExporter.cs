@@ -156,9 +156,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
                     return false;
                 }
                 newDoc.Amount = invAmount.Value;
-                // Only the first three characters are kept and uppercased; a currency value
-                // shorter than three characters makes Substring throw.
-                newDoc.CurrenyCode = ExportHelper.GetStringValue(exportEntity, "CDSCUR", false)?.Substring(0, 3)?.ToUpper();
+                // Only the first three characters are kept and uppercased; a shorter value is kept as it is.
+                newDoc.CurrenyCode = TrimString(ExportHelper.GetStringValue(exportEntity, "CDSCUR", false), 3, TrimMode.TrimEnd)?.ToUpper();
                 if (string.IsNullOrEmpty(newDoc.CurrenyCode))
                 {
                     message = prefix + tr._("Währungscode auf Kopfebene wurde nicht angegeben!");

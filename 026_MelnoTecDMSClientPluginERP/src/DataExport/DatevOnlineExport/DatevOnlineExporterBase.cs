@@ -189,7 +189,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
 
                 // Only the first three characters of the currency field are used, as the uppercase
                 // currency code.
-                exportLedger.CurrenyCode = ExportHelper.GetStringValue(entity, "cmb_Currency")?.Substring(0, 3)?.ToUpper();
+                exportLedger.CurrenyCode = TrimString(ExportHelper.GetStringValue(entity, "cmb_Currency"), 3, TrimMode.TrimEnd)?.ToUpper();
                 if (string.IsNullOrEmpty(exportLedger.CurrenyCode))
                 {
                     message = tr._("Es ist keine 'Währung' in 'auditinfo' angegeben");
@@ -222,7 +222,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
                     exportLedger.IBAN = Regex.Replace(exportLedger.IBAN, @"[_ -]", string.Empty);
 
                 // Only the first two characters are used, as the uppercase country code.
-                exportLedger.BankCountry = ExportHelper.GetStringValue(entity, "att_IDN_country", true)?.Substring(0, 2)?.ToUpper();
+                exportLedger.BankCountry = TrimString(ExportHelper.GetStringValue(entity, "att_IDN_country", true), 2, TrimMode.TrimEnd)?.ToUpper();
 
                 exportLedger.SwiftCode = ExportHelper.GetStringValue(entity, "SWIFTCode", true);
                 if (!string.IsNullOrEmpty(exportLedger.SwiftCode))
