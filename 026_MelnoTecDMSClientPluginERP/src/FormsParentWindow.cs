@@ -156,12 +156,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		public Task InvokeAsync(Action action)
 		{
 			// EndInvoke rethrows exceptions from action, so they fault the returned task.
-			return Task.Factory.FromAsync(_Form.BeginInvoke(action), a => _Form.EndInvoke(a));
+			Form form = _Form;
+			return Task.Factory.FromAsync(form.BeginInvoke(action), a => form.EndInvoke(a));
 		}
 
 		public Task<T> InvokeAsync<T>(Func<T> action)
 		{
-			return Task.Factory.FromAsync(_Form.BeginInvoke(action), a => (T)_Form.EndInvoke(a));
+			Form form = _Form;
+			return Task.Factory.FromAsync(form.BeginInvoke(action), a => (T)form.EndInvoke(a));
 		}
 
 		public bool CanFocus => _Form?.CanFocus ?? false;
