@@ -156,6 +156,20 @@ namespace Program.Tests.PAC
         }
 
         [Fact]
+        public void LinksASubfileAsAFileAndJournalsTheRemovedLinkAsADeletion()
+        {
+            PACFile pac = NewArchive("a.pac", "pw");
+            string mail = pac.CreateFile(progress, RootFolder, "mail.eml", Text("mail"));
+            string attachment = pac.CreateFile(progress, mail, "anlage.pdf", Text("%PDF"));
+
+            string link = pac.CreateLink(RootFolder, attachment, "anlage.pdf");
+            Assert.Equal(PacFSEntryType.FileLink, pac.GetEntry(link).Type.Enum);
+
+            pac.RemoveLink(link);
+            Assert.Equal("Delete", pac.GetJournalEntries().Last().Action);
+        }
+
+        [Fact]
         public void SearchesByNameAndStopsAtTheHiddenFieldNamesWhenSearchingByField()
         {
             PACFile pac = NewArchive("a.pac", "pw");
@@ -273,6 +287,14 @@ namespace Program.Tests.PAC
             Assert.Equal(pac.Id, info.Id);
             Assert.Equal("Akten", info.Project);
             Assert.Equal("Ablage 2024", info.Description);
+        }
+
+        [Fact]
+        public void ReadsTheInfoWithoutAProgress()
+        {
+            PACFile pac = NewArchive("a.pac", "pw");
+
+            Assert.Equal(pac.Id, PACFile.GetPACInfo(null, PathOf("a.pac")).Id);
         }
 
         [Fact]
