@@ -67,6 +67,16 @@ namespace Program.Tests.ErpUtil
         }
 
         [Fact]
+        public void Csv_file_in_windows_1252_named_in_lowercase_keeps_the_euro_sign()
+        {
+            string config = "{\"WithHeader\":true,\"Encoding\":\"windows-1252\",\"Separator\":\";\",\"Bracket\":\"\\\"\"}";
+            byte[] file = Encoding.GetEncoding(1252).GetBytes("Betrag\r\n5 €\r\n");
+
+            using (var importer = Open(".csv", config, file))
+                Assert.Equal("5 €", Read(importer, out _, out _)[0][0]);
+        }
+
+        [Fact]
         public void Csv_rows_that_do_not_fit_the_header_or_are_empty_are_reported()
         {
             using (var importer = Open(".csv", null, Encoding.UTF8.GetBytes("A;B;C\r\n1;2;3\r\n4;5\r\n")))

@@ -111,6 +111,21 @@ namespace Program.Tests.ErpUtil
         }
 
         [Fact]
+        public void Xml_batch_skips_a_malformed_file_and_one_without_entities()
+        {
+            var conn = new DialogConnection();
+            conn.Dialogs[7] = new ERPDialogConfig { Id = 7, Fields = new[] { Field("Umsatz", ERPDataType.DecimalNumber) } };
+            string broken = Path.Combine(dir, "a.xml"), empty = Path.Combine(dir, "b.xml"), good = Path.Combine(dir, "c.xml");
+            File.WriteAllText(broken, "<ERPImport><Entity>");
+            File.WriteAllText(empty, "<ERPImport></ERPImport>");
+            File.WriteAllText(good, "<ERPImport><Entity><Value FieldName=\"Umsatz\">12.5</Value></Entity></ERPImport>");
+
+            var result = new XmlExtractor(() => conn, new ERPViewAction[0]).GetXmlImportEntities(new[] { broken, empty, good }, false, new ERPViewAction { DialogRef = 7 });
+
+            Assert.Equal(new[] { good }, result.Keys);
+        }
+
+        [Fact]
         public void Import_package_is_written_to_a_pac_file_and_read_back()
         {
             var entity = new ResXImportEntity { RefId = 7, CreateNewEntity = true };
@@ -166,6 +181,16 @@ namespace Program.Tests.ErpUtil
             var sum = (ResXImportAssignExpressionAction)entity.Actions.Single(a => a.FieldName == "Summe");
             Assert.Equal("[Netto] * 1.19", sum.Expression);
             Assert.Equal("4711", sum.AdditionalValues["nr"]);
+        }
+
+        [Fact]
+        public void Scan_profile_field_assignment_with_an_expression_and_a_value_keeps_only_the_value()
+        {
+            var entity = new ResXImportEntity();
+
+            new PDFExtractor(null).ProcessFieldAssignments(entity, new[] { new ERPScanProfileFieldAssignment { FieldName = "Summe", Expression = "[Netto]", Value = "0" } });
+
+            Assert.Equal("0", ((ResXImportAssignValueAction)entity.Actions.Single()).Value);
         }
     }
 }
