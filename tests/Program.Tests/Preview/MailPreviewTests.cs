@@ -82,5 +82,29 @@ namespace Program.Tests.Preview
             File.Copy(path, msg);
             Assert.Null(MailMetadataModel.FromFile(msg));
         }
+
+        [Fact]
+        public void ANamedImageWithoutDispositionIsAnAttachment()
+        {
+            string path = Path.Combine(_dir, "photo.eml");
+            File.WriteAllText(path, string.Join("\r\n",
+                "From: anna@example.org",
+                "Subject: Photo",
+                "MIME-Version: 1.0",
+                "Content-Type: multipart/mixed; boundary=\"b1\"",
+                "",
+                "--b1",
+                "Content-Type: text/plain",
+                "",
+                "Hi.",
+                "--b1",
+                "Content-Type: image/png; name=\"photo.png\"",
+                "",
+                "png",
+                "--b1--",
+                ""));
+
+            Assert.Equal(new[] { "photo.png" }, MailMetadataModel.FromFile(path).Attachments.Select(a => a.Name));
+        }
     }
 }
