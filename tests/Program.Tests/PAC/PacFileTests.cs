@@ -139,6 +139,20 @@ namespace Program.Tests.PAC
         }
 
         [Fact]
+        public void RevertsAFileWithAnAttachmentToAVersion()
+        {
+            PACFile pac = NewArchive("a.pac", "pw");
+            string mail = pac.CreateFile(progress, RootFolder, "mail.eml", Text("mail"));
+            string attachment = pac.CreateFile(progress, mail, "anlage.pdf", Text("%PDF"));
+            pac.CreateVersion(mail, "1.0", new PacFieldData[0]);
+            pac.MoveEntry(attachment, null, "neu.pdf");
+
+            pac.RevertToVersion(mail, "1.0");
+
+            Assert.Equal("anlage.pdf", pac.GetEntry(attachment).Name);
+        }
+
+        [Fact]
         public void LinksAnEntry()
         {
             PACFile pac = NewArchive("a.pac", "pw");
