@@ -68,5 +68,24 @@ namespace Program.Tests.DMS
             string created = conn.CreateFolder(RootFolder, new FolderInfo { Name = "Neu" });
             Assert.Contains(conn.GetChildEntries(RootFolder, FileSystemEntryType.Folder).Entries, e => e.Id == created && e.Name == "Neu");
         }
+
+        [Fact]
+        public void DropLockDropsEveryLockOfTheList()
+        {
+            PACFile pac = PACFile.NewPac(progress, "", true);
+            Assert.True(pac.ChangePassword(string.Empty, "pw"));
+            string free = pac.CreateFile(progress, RootFolder, "a.txt", new MemoryStream());
+            string locked = pac.CreateFile(progress, RootFolder, "b.txt", new MemoryStream());
+            pac.AcquireLock(locked, "x");
+            pac.SaveTo(progress, Path.Combine(dir, "saved.dmsx"));
+            File.Copy(Path.Combine(dir, "saved.dmsx"), Path.Combine(dir, "ablage.dmsx"));
+            DMSConnection conn = DMSConnectionFactory.GetConnection(new Uri(Path.Combine(dir, "ablage.dmsx")).AbsoluteUri, "Ablage", "test", null);
+            conn.Login(progress, null, "pw", null);
+
+            // The first item holds no lock; the lock of the second is dropped all the same.
+            conn.DropLock(null, new[] { free, locked });
+
+            Assert.Null(conn.GetFiles(new[] { locked }).Single().Lock);
+        }
     }
 }

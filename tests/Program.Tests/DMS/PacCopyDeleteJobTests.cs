@@ -123,5 +123,24 @@ namespace Program.Tests.DMS
             Assert.Equal(old, file.Id);
             Assert.Equal(Encoding.UTF8.GetByteCount("Neue Fassung"), conn.GetFiles(new[] { old }).Single().Size);
         }
+
+        [Fact]
+        public void CopyOfAVersionCopiesThatVersion()
+        {
+            PACFile pac = PACFile.NewPac(progress, "", true);
+            Assert.True(pac.ChangePassword(string.Empty, "pw"));
+            string to = pac.CreateFolder(RootFolder, "Ablage");
+            string src = NewFile(pac, RootFolder, "brief.txt", "Erste Fassung");
+            pac.CreateVersion(src, "2.0", new PacFieldData[0]);
+            pac.UpdateFile(progress, src, new MemoryStream(Encoding.UTF8.GetBytes("Neue Fassung")));
+            DMSConnection conn = Open(pac);
+
+            // A version is copied by its id as the client's version items give it: item id, "_", version.
+            Assert.Empty(Follow(conn, conn.CopyEntries(progress, new[] { src + "_2.0.0" }, to), h => null));
+
+            var file = Assert.Single(conn.GetChildEntries(to, FileSystemEntryType.File).Entries);
+            Assert.StartsWith("brief-2", file.Name);
+            Assert.Equal(Encoding.UTF8.GetByteCount("Erste Fassung"), conn.GetFiles(new[] { file.Id }).Single().Size);
+        }
     }
 }
