@@ -2469,7 +2469,7 @@ namespace MelnoTec.DMS.Connection
             if (string.IsNullOrEmpty(destinationName))
                 destinationName = fdi.Name;
 
-            thread.BeginInvoke(new Action(delegate
+            Task download = thread.BeginInvoke(new Action(delegate
             {
                 try
                 {
@@ -2488,8 +2488,11 @@ namespace MelnoTec.DMS.Connection
                 }
             }));
             // This call blocks until the upload has read the pipe to its end. It returns the new
-            // file's ID.
-            return CreateFile(progres, destinationDir, destinationName, pipe, new FieldData[0]);
+            // file's ID. A download error (the hash is checked after the data) is only known once
+            // the download has ended, so it is awaited and rethrown here.
+            string newId = CreateFile(progres, destinationDir, destinationName, pipe, new FieldData[0]);
+            download.GetAwaiter().GetResult();
+            return newId;
         }
 
         public void DeleteUser(string userID)
