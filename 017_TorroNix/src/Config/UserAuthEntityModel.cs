@@ -1076,7 +1076,8 @@ namespace TorroNix.Config
 				tUser.CustomIds = CustomIds.Select(a => a.ToServerType()).ToArray();
 			}
 
-			tUser.ParentGroups = ParentGroups?.Select(a => a.Id).ToArray() ?? Array.Empty<string>();
+			tUser.ParentGroups = ParentGroups?.Where(a => a != null).Select(a => a.Id)
+				.Concat(UserEntity?.ParentGroups?.Where(id => GetSibling(id) == null) ?? Enumerable.Empty<string>()).ToArray() ?? Array.Empty<string>();
 			tUser.DisplayName = DisplayName;
 			tUser.Forename = Forename;
 			tUser.Surname = Surname;
