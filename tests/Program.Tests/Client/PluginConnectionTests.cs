@@ -110,5 +110,31 @@ namespace Program.Tests.Client
             Assert.Equal(ActionLink.CoreOwner, owner);
             Assert.Equal(new byte[] { 1, 2 }, data);
         }
+
+        /// <summary>
+        /// A link's stored connection id of a cloud connection (LinkHelper) finds that cloud connection.
+        /// </summary>
+        [Fact]
+        public void AStoredCloudConnectionIdFindsItsCloudConnection()
+        {
+            var cloud = Client(new CloudConnection("Cloud", "AB12CD34", "app", null));
+            // The lists InitConnections fills from the settings (its connections need WPF types): set here.
+            var lists = new (string, object)[] { ("clouds", new System.Collections.Generic.Dictionary<SystemConnection, TorroNix.Properties.CloudConfig> { [cloud] = new TorroNix.Properties.CloudConfig() }),
+                ("servers", new System.Collections.Generic.Dictionary<SystemConnection, TorroNix.Properties.ServerConfig>()),
+                ("cloudConnectionIds", new TorroNix.Properties.StringDict { new TorroNix.Properties.StringTuple { Key = cloud.ClientId, Value = "conn-1" } }),
+                ("serverConnectionIds", new TorroNix.Properties.StringDict()) };
+            void Set(string name, object value) => typeof(ConnectionManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+            try
+            {
+                foreach (var (name, value) in lists)
+                    Set(name, value);
+                Assert.Same(cloud, ConnectionManager.ConnectionForConnectionId("conn-1"));
+            }
+            finally
+            {
+                foreach (var (name, _) in lists)
+                    Set(name, null);
+            }
+        }
     }
 }
