@@ -430,10 +430,7 @@ namespace TorroNix
                     }
 
                     // invalidate credentials cache
-                    if (src.Parent != null)
-                    {
-                        CredentialCache.Remove(src.Parent.Id);
-                    }
+                    CredentialCache.Remove(src.Id);
                 }
 
                 // check access correctness  
@@ -596,8 +593,8 @@ namespace TorroNix
             NumFiles++;
             try
             {
-                // Reading the source needs GetDataSource. Retry drops the parent's cache entry,
-                // but the loop checks src.
+                // Reading the source needs GetDataSource. Retry drops src's cache entry, which
+                // the loop checks.
                 while (!GetCredentials(src).Contains(Credential.GetDataSource))
                 {
                     if (DefaultCredAction == ConflictAction.Skip)
@@ -639,7 +636,7 @@ namespace TorroNix
                     }
 
                     // invalidate credentials cache
-                    CredentialCache.Remove(src.ParentId);
+                    CredentialCache.Remove(src.Id);
                 }
 
                 // check access correctness
@@ -1010,8 +1007,8 @@ namespace TorroNix
                         {
                             // Closing the pipe on a read failure ends the upload's read instead of
                             // leaving it waiting for data that never comes.
-                            inputStream.Close();
                             bgEx = e;
+                            inputStream.Close();
                         }
                     }));
 
@@ -1020,7 +1017,15 @@ namespace TorroNix
                     // With EnforceCreateVersion the file is uploaded to "newversion" instead of
                     // the parent, and DoFinish later turns it into a version of the entry in
                     // parent.
-                    string newId = parent.Connection.UploadNewFile(GetAsyncProgress(), EnforceCreateVersion ? "newversion" : parent.Id, progressStream, name, fields, opt);
+                    string newId;
+                    try
+                    {
+                        newId = parent.Connection.UploadNewFile(GetAsyncProgress(), EnforceCreateVersion ? "newversion" : parent.Id, progressStream, name, fields, opt);
+                    }
+                    finally
+                    {
+                        inputStream.Close();
+                    }
 
                     if (EnforceCreateVersion)
                     {
@@ -1232,14 +1237,22 @@ namespace TorroNix
                         }
                         catch (Exception e)
                         {
-                            inputStream.Close();
                             bgEx = e;
+                            inputStream.Close();
                         }
                     }));
 
                     var fields = DMSConnection.GetDefaultMetadata(Helper.GetFolderInfo(parent), name);
 
-                    string newId = parent.Connection.UploadNewFile(GetAsyncProgress(), EnforceCreateVersion ? "newversion" : parent.Id, progressStream, name, fields);
+                    string newId;
+                    try
+                    {
+                        newId = parent.Connection.UploadNewFile(GetAsyncProgress(), EnforceCreateVersion ? "newversion" : parent.Id, progressStream, name, fields);
+                    }
+                    finally
+                    {
+                        inputStream.Close();
+                    }
 
                     if (EnforceCreateVersion)
                     {
@@ -1326,8 +1339,8 @@ namespace TorroNix
                             }
                             catch (Exception e)
                             {
-                                inputStream.Close();
                                 bgEx = e;
+                                inputStream.Close();
                                 return;
                             }
                         }));
@@ -1341,6 +1354,11 @@ namespace TorroNix
                             // The stream is closed even when the update throws, so the reading
                             // thread is not left blocked on a full pipe.
                             progressStream.Close();
+                        }
+
+                        if (bgEx != null)
+                        {
+                            throw new InvalidOperationException(tr._("exc_inside", bgEx.Message), bgEx);
                         }
                     }
 
