@@ -136,5 +136,16 @@ namespace Program.Tests.Client
                     Set(name, null);
             }
         }
+
+        [Fact]
+        public void AHubLinkGivesItsCloudsAddress()
+        {
+            // LinkHelper's lookup loads WPF types: its reading of the link (a private step) is called alone.
+            var args = new object[] { "dms:dms://hub/cloud/AB12CD34/Letters/x.pdf?7", null, null, null };
+            typeof(LinkHelper).GetMethod("GetPartsFromHtmlLink", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new LinkHelper(), args);
+
+            Assert.Equal(new Uri("cloud://ab12cd34/Letters"), new Uri((string)args[1]));
+            Assert.Equal("7", args[3]);
+        }
     }
 }
