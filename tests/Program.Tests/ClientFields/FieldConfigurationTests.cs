@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using TorroNix.FieldManagement.Models;
+using TorroNix.PropertiesManagement.Models.Editors;
 using Xunit;
 using ErpTableConfiguration = MelnoTec.DMS.ClientPlugin.ERP.Models.TableConfiguration;
 
@@ -29,6 +30,25 @@ namespace Program.Tests.ClientFields
             var again = new MetaDataTableConfiguration(null, true, model.GetConfig());
             Assert.Equal(new[] { "Position", "Amount" }, again.Columns);
             Assert.False(again.HasChanges);
+        }
+
+        /// <summary>
+        /// A field shown for three files, two of them with the same value: once the differing file is
+        /// removed, the common value is shown again.
+        /// </summary>
+        [Fact]
+        public void AFieldIsNoLongerMixedWhenTheDifferingFileIsRemoved()
+        {
+            var field = new MelnoTec.DMS.Connection.Types.MetaField { Id = "customer", Name = "Customer", Type = "text" };
+            var wrapper = MetadataWrapper.Create("a", field, "Miller", false);
+            wrapper.AddFileData("b", "Miller");
+            wrapper.AddFileData("c", "Smith");
+            Assert.True(wrapper.MixedData);
+
+            wrapper.ClearFileData("c");
+            Assert.False(wrapper.MixedData);
+            Assert.False(wrapper.ShowStaticTextDisplay);
+            Assert.Equal("Miller", wrapper.DisplayData);
         }
     }
 }
