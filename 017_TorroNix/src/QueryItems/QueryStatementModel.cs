@@ -311,9 +311,9 @@ namespace TorroNix.QueryItems
                         // The value sent to the server uses the same day-month-year format that
                         // SearchExpressionHelper.checkDate parses, e.g. "05.03.2024" or
                         // "05.03.2024 14:30".
-                        return Date.ToString("dd.MM.yyyy");
+                        return Date.ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     case QueryStatementQueryType.DateTime:
-                        return Date.ToString("dd.MM.yyyy HH:mm");
+                        return Date.ToString("dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 return Text;
             }
