@@ -122,9 +122,9 @@ internal sealed class ExtActionAdapter : IExtAction
                         3000)
                     .ContinueWith(dispatchTask =>
                     {
-                        // A faulted dispatch also falls through and opens the link window, because
-                        // IsCompleted is true for faulted tasks too.
-                        if (dispatchTask.IsCompleted && dispatchTask.Result)
+                        // A faulted or canceled dispatch also falls through and opens the link
+                        // window.
+                        if (dispatchTask.IsCompleted && !dispatchTask.IsFaulted && !dispatchTask.IsCanceled && dispatchTask.Result)
                         {
                             return;
                         }
