@@ -66,5 +66,22 @@ namespace Program.Tests.BafPlugin
                 Assert.Equal("u3", Assert.Single(saved.Members).Object.Id);
             }
         }
+
+        [Fact]
+        public async Task RemovingTwiceWithoutReselectingSendsEachMemberOnce()
+        {
+            using (var baf = new BAFServerRESTConnection(m_server.BaseUri.ToString(), "s1", "t1"))
+            {
+                await baf.InitializeSession();
+                var model = new ApplicationVirtualGroupsModel(new ConfCache(null, await baf.GetConfigurations()), CrmId) { IsEditable = true };
+                var group = model.SelectedVirtualGroup;
+                group.SelectedEntities.Add(group.Entities.Single(e => e.Object.Id == "u2"));
+                group.RemoveEntity();
+                group.RemoveEntity();
+
+                Assert.Empty(group.Entities);
+                Assert.Equal(new[] { "u2", "u3" }, group.ToGroup().Members.Select(m => m.Object.Id).OrderBy(i => i));
+            }
+        }
     }
 }
