@@ -85,6 +85,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 }
 
                 OnPropertyChanged(nameof(Allowed));
+                OnPropertyChanged(nameof(Denied));
             }
         }
 
