@@ -100,6 +100,21 @@ namespace Program.Tests.Common
             Assert.Contains("upload " + marker + "\";", datevLines.Single(l => l.Contains(marker)));
         }
 
+        [Fact]
+        public void TraceDataWithANullItemIsWrittenAndAnErrorIsLabelledError()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "h009-log-" + Guid.NewGuid().ToString("N"));
+            string marker = Guid.NewGuid().ToString("N");
+            var listener = new AppTraceListener("Data") { LogPath = dir, FileName = "data.log" };
+
+            listener.TraceData(null, "import", TraceEventType.Error, 0, marker, null, "end");
+
+            string line = File.ReadAllLines(Path.Combine(dir, "data.log")).Single(l => l.Contains(marker));
+            DeleteLogFolder(dir);
+            Assert.Contains(";\"Error\";\"R", line);
+            Assert.EndsWith(";" + marker + "; ; end\"", line);
+        }
+
         private sealed class SilentListener : TraceListener
         {
             public override void Write(string message) { }

@@ -147,6 +147,21 @@ namespace Program.Tests.CommonGUI
 		[Theory]
 		[InlineData(50)]
 		[InlineData(300)]
+		public void ADownKeyWithNothingSelectedAtTheEndSelectsTheLastRow(long count)
+		{
+			using (Form form = new Form())
+			{
+				List list = ShowList(form, count);
+				list.PaintRows();
+				list.Wheel(-1000000);
+				list.Press(Keys.Down);
+				Assert.Equal(count - 1, list.SelectedItem);
+			}
+		}
+
+		[Theory]
+		[InlineData(50)]
+		[InlineData(300)]
 		public void ClickAndKeysSelectAndRaiseSelectedItemsChanged(long count)
 		{
 			using (Form form = new Form())

@@ -185,6 +185,19 @@ namespace Program.Tests.ERP
         }
 
         [Fact]
+        public void AnEntitysFieldsFollowANewPropertyCollection_AndItsCloneKeepsTheReferenceState()
+        {
+            var entity = new ERPEntity { ReferenceState = EntityRefenceState.Set };
+            entity.Properties = new System.Collections.ObjectModel.ObservableCollection<ERPEntityPropertyBase> { new ERPEntityStringProperty { FieldName = "Name", Value = "Alt" } };
+            Assert.Equal("Alt", entity.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
+
+            entity.Properties = new System.Collections.ObjectModel.ObservableCollection<ERPEntityPropertyBase> { new ERPEntityStringProperty { FieldName = "Name", Value = "Neu" } };
+
+            Assert.Equal("Neu", entity.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
+            Assert.Equal(EntityRefenceState.Set, entity.Clone().ReferenceState);
+        }
+
+        [Fact]
         public void PlugInMenuCount_IsCountedAgain_OnItsViewsDataNotice()
         {
             var c = Connect();

@@ -70,6 +70,23 @@ namespace Program.Tests.Mapping
         {
         }
 
+        public class Animal { public string Name; }
+        public class Dog : Animal { }
+
+        private sealed class AnimalToText : TypeMapperBase<Animal, string>
+        {
+            protected override string Map(Animal source, IMapper mapper)
+            {
+                return source.Name;
+            }
+        }
+
+        [Fact]
+        public void ADerivedSourceUsesTheConverterOfItsBaseType()
+        {
+            Assert.Equal("Rex", new Mapper(new ITypeMapper[] { new AnimalToText() }).Map<Dog, string>(new Dog { Name = "Rex" }));
+        }
+
         [Fact]
         public void FlagsAreMappedOneByOneByName()
         {

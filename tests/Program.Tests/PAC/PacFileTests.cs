@@ -202,6 +202,18 @@ namespace Program.Tests.PAC
         }
 
         [Fact]
+        public void KeywordsOfAFieldValueEndingInADigitKeepTheFirstWord()
+        {
+            // The tokenizer of the keyword search (PACFile's change detection; its search path
+            // stops at the hidden field names here).
+            var tokenize = typeof(PACFile).Assembly.GetType("SearchKeywordTokenizer").GetMethod("Tokenize");
+
+            var keywords = (string[])tokenize.Invoke(null, new object[] { "Meier 4711" });
+
+            Assert.Equal(new[] { "4711", "meier" }, keywords.OrderBy(k => k));
+        }
+
+        [Fact]
         public void SavesAQueryAndAFavourite()
         {
             PACFile pac = NewArchive("a.pac", "pw");

@@ -14,6 +14,22 @@ namespace Program.Tests.Reporting
         static MetadataProperty Property(string name, PropertyType type, string typeName, string displayName = null, FieldImageType image = FieldImageType.Default)
             => new MetadataProperty { Name = name, Type = type, TypeName = typeName, DisplayName = displayName, ImageType = image };
 
+        public class Payment
+        {
+            public DateTime Date { get; set; }
+            public decimal Amount { get; set; }
+        }
+
+        [Fact]
+        public void DatesAndDecimalsArePlainFields()
+        {
+            var metadata = MetadataV2.GetMetadata(new List<Payment>());
+
+            var properties = metadata.Types.Single(t => t.Name == metadata.MainType).Properties;
+            Assert.Equal(new[] { typeof(DateTime).FullName, typeof(decimal).FullName }, properties.Select(p => p.TypeName));
+            Assert.All(properties, p => Assert.Equal(PropertyType.BuildIn, p.Type));
+        }
+
         [Fact]
         public void BuildsTypedDataSourceThroughDynamicTypes()
         {

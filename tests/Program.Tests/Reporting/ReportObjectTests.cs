@@ -164,6 +164,29 @@ namespace Program.Tests.Reporting
             Assert.Equal("[Name] [Customer.Ort]", LabelText(ReportObject.Load(stream, loadEmptyParameters: false)));
         }
 
+        class Provider : DevExpress.Xpf.Reports.UserDesigner.IReportProvider
+        {
+            public XtraReport Report;
+            public XtraReport GetReport() => Report;
+        }
+
+        [Fact]
+        public void SavingOverALongerFileLeavesOnlyTheNewReport()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[100000]);
+            var report = CreateReport("x");
+            try
+            {
+                Assert.Equal(file, new ReportFileStorage().Save(file, new Provider { Report = report }, false, "Invoice", null));
+                Assert.Equal(Save(report).ToArray(), File.ReadAllBytes(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void LoadRejectsWhatIsNoReportFile()
         {
