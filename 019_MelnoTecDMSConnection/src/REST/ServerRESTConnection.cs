@@ -392,7 +392,7 @@ namespace MelnoTec.DMS.Connection.REST
             }
             else if (res.Result is JsonElement element)
             {
-                callResult.Response = JsonSerializer.Deserialize<T>(element.GetRawText());
+                callResult.Response = JsonSerializer.Deserialize<T>(element.GetRawText(), SerializerOptions);
             }
             else
             {
