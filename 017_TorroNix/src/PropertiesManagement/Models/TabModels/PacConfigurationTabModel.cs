@@ -86,8 +86,8 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
                     vers.Patch = VersionIncPatch;
                 if (m_pac.Configuration.DisplayedVersionFields > 3)
                     vers.Build = VersionIncBuild;
-                // ToString(3) formats three fields, so any Build value set above does not reach
-                // the stored string.
+                // ToString(3) gives each of the four fields three digits, so a Build value set above
+                // is stored as well.
                 m_pac.Configuration.DefaultVersionIncrement = vers.ToString(3);
 
                 m_pac.Configuration.ArchiveTimespans = ArchiveTimeSpans.Select(span => span.TimeSpan).ToArray();
