@@ -33,6 +33,8 @@ internal static class PacExtensions
     public static UInt64 ToUnixMicroseconds(this DateTime p)
     {
         var unixTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        // Millisecond value times 1000, e.g. 1.5 ms after the epoch gives 1500. Convert.ToUInt64
+        // rounds and throws OverflowException for dates before 1970.
         return Convert.ToUInt64((p.ToUniversalTime() - unixTime).TotalMilliseconds * 1000);
     }
 
@@ -46,10 +48,7 @@ internal static class PacExtensions
         // even for equal or earlier inputs.
         UInt64 result;
 
-        var unixTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        // Millisecond value times 1000, e.g. 1.5 ms after the epoch gives 1500. Convert.ToUInt64
-        // rounds and throws OverflowException for dates before 1970.
-        result = Convert.ToUInt64((p.ToUniversalTime() - unixTime).TotalMilliseconds * 1000);
+        result = p.ToUnixMicroseconds();
 
         // The compare and the update of lastUnixTimestamp must happen together, otherwise two
         // threads could receive the same value.
