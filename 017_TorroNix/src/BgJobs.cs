@@ -232,6 +232,13 @@ namespace TorroNix
                 }
             }
 
+            // Releases the locks of a failed entry and of all entries after it.
+            void ReleaseLocksFrom(FileState failed)
+            {
+                foreach (var rest in fileList.SkipWhile(x => x != failed))
+                    rest.entryLock?.Release(false);
+            }
+
             using (newParent.Connection.RequestDelayedUpdates())
             {
                 foreach (var file in fileList)
@@ -299,10 +306,7 @@ namespace TorroNix
                             Message.Error(pwin, 9, ex, null, tr._("Der Eintrag '{0}' konnte nicht kopiert werden: {1}", file.name, ex.Unwrap().Message));
                             // The first failure stops the loop, so later entries in fileList are
                             // neither copied nor moved; their locks are released.
-                            foreach (var rest in fileList.SkipWhile(x => x != file))
-                            {
-                                rest.entryLock?.Release(false);
-                            }
+                            ReleaseLocksFrom(file);
                             break;
                         }
 
@@ -328,10 +332,7 @@ namespace TorroNix
                         catch (Exception ex)
                         {
                             Message.Error(pwin, 10, ex, null, tr._("Der Eintrag '{0}' konnte nicht verschoben werden: {1}", file.name, ex.Unwrap().Message));
-                            foreach (var rest in fileList.SkipWhile(x => x != file))
-                            {
-                                rest.entryLock?.Release(false);
-                            }
+                            ReleaseLocksFrom(file);
                             break;
                         }
 
