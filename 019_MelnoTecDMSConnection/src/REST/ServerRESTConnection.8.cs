@@ -241,9 +241,12 @@ namespace MelnoTec.DMS.Connection.REST
                     finished.Reset();
                     ThreadPool.QueueUserWorkItem(streamRead);
                     fileDownload(element, outStream);
-                    // The wait is bounded at 5 s; if the worker is still running then, subex may
-                    // not yet be set when it is checked.
-                    finished.WaitOne(5000);
+                    // A consumer that returned without reading to the end no longer drains the
+                    // pipe; closing it lets the worker skip the rest instead of blocking.
+                    outStream.Close();
+                    // Waits until the worker has finished, so subex is set and the shared stream
+                    // is positioned at the footer before it is read here.
+                    finished.WaitOne();
 
                     //Im Falle eines Abbruches der Funktion das Lesen abbrechen
                     if (cancel?.Invoke() == true) {
