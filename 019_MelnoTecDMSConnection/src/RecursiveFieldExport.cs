@@ -42,7 +42,7 @@ namespace MelnoTec.DMS.Connection
             this.m_parent.Push(rootId);
             // Metadata for all fields is loaded once up front; IterateChild looks fields up by id.
             // A null Entries here throws.
-            FileSystemEntry[] entries = m_export.Connection.GetChildEntries(null, FileSystemEntryType.Field).Entries;
+            FileSystemEntry[] entries = m_export.Connection.GetChildEntries(null, FileSystemEntryType.Field | FileSystemEntryType.DeletedField).Entries;
             this.Fields = m_export.Connection.GetFieldData(
                 entries.Select(fse => fse.Id).ToArray()
                 ).ToDictionary(mf => mf.Id);
