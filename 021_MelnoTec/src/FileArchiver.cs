@@ -332,8 +332,6 @@ internal class FileArchiver : IImportSource
   {
     this.pendingFiles = null;
     this.handledFiles.Clear();
-    this.pendingArchiveMoves.Clear();
-    this.pendingErrorMoves.Clear();
     try
     {
       IDisposable disposable = (IDisposable)this.fileLock;
