@@ -82,8 +82,8 @@ internal sealed class ResXImportProcessor : IImportProcessor
                 {
                     foreach (var ric in jobRequest.GetEntityCollections())
                     {
-                        // Each collection gets its own transaction id. Only the first id per file
-                        // handle is used later when matching results.
+                        // Each collection gets its own transaction id. All ids per file handle are
+                        // used later when matching results.
                         var transactionId = Guid.NewGuid().ToString();
 
                         responseKeys.Add(new KeyValuePair<FileHandle, string>(jobRequest.GetFile(), transactionId));
@@ -147,8 +147,17 @@ internal sealed class ResXImportProcessor : IImportProcessor
                 continue;
             }
 
-            // Only the result for the request's first transaction id decides its outcome.
+            // The first missing or failed result among the request's transaction ids decides its outcome.
             var requestResult = requestResults.FirstOrDefault(rq => string.Equals(rq.TransactionId, transactionId));
+            foreach (var kv in responseKeys.Where(kv => kv.Key == jobRequest.GetFile()))
+            {
+                var collectionResult = requestResults.FirstOrDefault(rq => string.Equals(rq.TransactionId, kv.Value));
+                if (collectionResult == null || collectionResult.Type != MelnoTec.ERP.Connection.RequestResultType.Success)
+                {
+                    requestResult = collectionResult;
+                    break;
+                }
+            }
 
             if (requestResult == null)
             {
