@@ -197,7 +197,8 @@ sealed class RingBufferStream : Stream
             {
                 lock (buffer)
                 {
-                    closed = false;
+                    if (closed)
+                        throw new EndOfStreamException();
                     Array.Copy(data, offset, buffer, writePos, free);
                     offset += free;
                     count -= free;
