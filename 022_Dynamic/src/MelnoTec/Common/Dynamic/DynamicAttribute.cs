@@ -36,11 +36,26 @@ namespace MelnoTec.Common.Dynamic
             string hashCodeString = Constructor.DeclaringType.FullName;
             if (Params?.Length > 0)
             {
-                // Only the argument count enters the signature, not the values, so two uses of one
-                // constructor with different arguments give the same hash.
-                hashCodeString += "(" + string.Join(",", Params.Select(p => "Object")) + ")";
+                // The argument types and values enter the signature, so two uses of one
+                // constructor with different arguments give different hashes.
+                hashCodeString += "(" + string.Join(",", Params.Select(FormatValue)) + ")";
+            }
+            if (PropertyValues.Count > 0)
+            {
+                hashCodeString += "{" + string.Join(",", PropertyValues
+                    .OrderBy(kv => kv.Key.Name, System.StringComparer.Ordinal)
+                    .Select(kv => kv.Key.Name + "=" + FormatValue(kv.Value))) + "}";
             }
             return hashCodeString;
+        }
+
+        private static string FormatValue(object value)
+        {
+            if (value == null)
+                return "null";
+            if (value is System.Array array)
+                return "[" + string.Join(",", array.Cast<object>().Select(FormatValue)) + "]";
+            return value.GetType().FullName + ":" + System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
