@@ -91,6 +91,10 @@ namespace MelnoTec.Common.Dynamic
 
             sb.AppendLine(NamePrefix);
             sb.AppendLine(BaseClassType?.GetTypeKey(processed) ?? "$");
+            foreach (var iface in Interfaces ?? new DynamicTypeRef[0])
+            {
+                sb.AppendLine(":" + iface.GetTypeKey(processed));
+            }
             // Fields and properties are sorted by name so their declaration order does not change
             // the hash.
             foreach (var field in Fields.OrderBy(f => f.FieldName))
