@@ -22,6 +22,7 @@ namespace MelnoTec.SME.GUI.Progress
         private double? m_lastValue = null;
         private DateTime m_lastTime;
         private double? m_lastSpeedValue = null;
+        private readonly object m_speedLock = new object();
 
         /// <summary>Constructor of <see cref="ProgressStatusModel"/>.</summary>
         /// <param name="window">Progress window.</param>
@@ -107,6 +108,7 @@ namespace MelnoTec.SME.GUI.Progress
         /// <summary><see cref="IProgressStatus"/> statndard function.</summary>
         public void Status(double val, string line1, string line2, bool force)
         {
+            lock (m_speedLock)
             if (ShowProgress)
             {
                 // A negative or non-finite value means indeterminate progress; it resets the
@@ -169,6 +171,7 @@ namespace MelnoTec.SME.GUI.Progress
                     // A forced update cancels the pending delayed one and renders now, so the 250
                     // ms throttle never shows stale values after it.
                     this.RemoveDelayedExecute();
+                    m_pendingUpdate = false;
                     StatusInt();
                 }
                 else if (m_pendingUpdate == false) // update at most every 250 ms
@@ -200,13 +203,21 @@ namespace MelnoTec.SME.GUI.Progress
 
                 // The remaining time text is rebuilt at most every 5 seconds, and after a reset
                 // only 5 seconds later, to keep it from flickering.
-                if ((DateTime.Now - m_lastTimeCalc).TotalSeconds > 5)
+                DateTime lastTimeCalc;
+                double? lastSpeedValue, lastValue;
+                lock (m_speedLock)
                 {
-                    if (m_lastSpeedValue != null)
+                    lastTimeCalc = m_lastTimeCalc;
+                    lastSpeedValue = m_lastSpeedValue;
+                    lastValue = m_lastValue;
+                }
+                if ((DateTime.Now - lastTimeCalc).TotalSeconds > 5)
+                {
+                    if (lastSpeedValue != null && lastValue != null)
                     {
                         // Remaining milliseconds are speed times the points still missing.
                         // Example: 500 ms per point at 40% gives 30000 ms.
-                        var val = m_lastSpeedValue.Value * (100 - m_lastValue.Value);
+                        var val = lastSpeedValue.Value * (100 - lastValue.Value);
                         // Converts to seconds rounded up to a multiple of 5; 30000 ms gives 30 s,
                         // 31000 ms gives 35 s.
                         val = Math.Ceiling(val / 5000) * 5; // calculate to xx:xx:05
@@ -284,7 +295,8 @@ namespace MelnoTec.SME.GUI.Progress
                         else
                             s.AppendLine(tr.C_("Progress", "Times remaining"));
 
-                        m_lastTimeCalc = DateTime.Now;
+                        lock (m_speedLock)
+                            m_lastTimeCalc = DateTime.Now;
                         TimeCalc = s.ToString();
                     }
                 }
