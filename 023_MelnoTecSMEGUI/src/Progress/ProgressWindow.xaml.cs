@@ -53,7 +53,7 @@ namespace MelnoTec.SME.GUI.Progress
             Exception exception = null;
 
             // Detect sub executions of a form. In this cases the first execution must close the windows.
-            var propInfo = typeof(Dispatcher).GetField("_hooks", BindingFlags.Instance | BindingFlags.NonPublic);
+            var propInfo = typeof(Dispatcher).GetField("_frameDepth", BindingFlags.Instance | BindingFlags.NonPublic);
             int? progressOrigin = null;
             wnd.ContentRendered += (b, e) =>
             {
