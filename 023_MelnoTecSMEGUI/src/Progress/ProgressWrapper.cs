@@ -86,8 +86,12 @@ namespace MelnoTec.SME.GUI.Progress
                     else
                     {
                         // Blocks this dispatcher thread until the dialog, and the job inside it,
-                        // finished on the parent thread.
-                        pwin.Invoke(() => ProgressWindow.Show(pwin, tr._("Please wait ..."), action, ProgressWindow.Options.Progress));
+                        // finished on the parent thread, or on this thread without a parent.
+                        Action show = () => ProgressWindow.Show(pwin, tr._("Please wait ..."), action, ProgressWindow.Options.Progress);
+                        if (pwin != null)
+                            pwin.Invoke(show);
+                        else
+                            show();
                     }
                 }
             }));
