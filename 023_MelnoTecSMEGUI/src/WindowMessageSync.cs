@@ -27,6 +27,7 @@ namespace MelnoTec.SME.GUI
         private static object _instancelockobj = new object();
         private static int _counter = 0;
         private Thread _thread;
+        private HashSet<DispatcherOperation> _uncounted = new HashSet<DispatcherOperation>();
 
         public WindowMessageSync()
         {
@@ -108,10 +109,16 @@ namespace MelnoTec.SME.GUI
             {
                 _entry_counter++;
             }
+            else
+            {
+                _uncounted.Add(e.Operation);
+            }
         }
 
         private void OnOperationCompleted(object sender, DispatcherHookEventArgs e)
         {
+            if (_uncounted.Remove(e.Operation))
+                return;
             if (_entry_counter > 0)
             {
                 this._entry_counter--;
