@@ -77,19 +77,19 @@ namespace MelnoTec.Common.Expression
             bool bResult;
             // Accepts "True"/"False" in any case, or an integer where non-zero counts as true,
             // such as "2" or "-1". Only the chosen branch is evaluated.
-            if (bool.TryParse(test.ToString(), out bResult))
+            if (bool.TryParse(Convert.ToString(test), out bResult))
             {
                 return bResult ? NichtNullExpr.Evaluate(ctx) : NullExpr.Evaluate(ctx);
             }
             else
             {
                 int iResult;
-                if (int.TryParse(test.ToString(), out iResult))
+                if (int.TryParse(Convert.ToString(test), out iResult))
                 {
                     return iResult != 0 ? NichtNullExpr.Evaluate(ctx) : NullExpr.Evaluate(ctx);
                 }
             }
-            throw new ExpressionContextException(this.Context, string.Format("Type incompatibility: Cannot convert '{0}' to bool.", test.ToString()), this, Test.Center);
+            throw new ExpressionContextException(this.Context, string.Format("Type incompatibility: Cannot convert '{0}' to bool.", Convert.ToString(test)), this, Test.Center);
         }
     }
 }
