@@ -36,8 +36,8 @@ namespace MelnoTec.Common.Expression
                 case System.Collections.IEnumerable enm:
                     return enm.Cast<object>().Count();
                 default:
-                    // A null result throws here.
-                    return res.ToString().Length;
+                    // A null result yields 0 here.
+                    return res?.ToString().Length ?? 0;
             }
         }
     }
