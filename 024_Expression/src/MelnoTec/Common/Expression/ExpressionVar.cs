@@ -90,9 +90,9 @@ namespace MelnoTec.Common.Expression {
 			}
 
 			// Reached only with an accessor set or a name taken from an expression; an
-			// expression-named variable without an accessor evaluates to null, not to the
-			// expression's value.
-			return this.accessor == null ? null : this.accessor.Evaluate(val, ctx);
+			// expression-named variable without an accessor evaluates to the expression's
+			// value.
+			return this.accessor == null ? val : this.accessor.Evaluate(val, ctx);
 		}
 
 		public object Evaluate(object inObj, EvaluationContext ctx) {
@@ -112,7 +112,7 @@ namespace MelnoTec.Common.Expression {
 				val = e.Evaluate(inObj, ctx);
 			}
 			
-			// Unlike the context-level Evaluate, the value is returned when there is no further
+			// As in the context-level Evaluate, the value is returned when there is no further
 			// accessor.
 			return this.accessor == null ? val : this.accessor.Evaluate(val, ctx);
 		}
