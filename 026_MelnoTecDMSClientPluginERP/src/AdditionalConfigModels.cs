@@ -197,14 +197,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             set { }
         }
 
-        // Only the model is disposed. The view, table and action model stay cached, so a later
-        // Model read rebuilds against the same view.
+        // Only the model is disposed, and the action model built on it is dropped. The view and
+        // table stay cached, so a later Model read rebuilds against the same view.
         public override void ReleaseData()
         {
             if (m_model != null)
             {
                 m_model.Dispose();
                 m_model = null;
+                m_viewActionModel = null;
             }
         }
     }
