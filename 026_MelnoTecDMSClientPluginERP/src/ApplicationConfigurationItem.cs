@@ -287,7 +287,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     }
 
                     // Mirrors the group tree beneath the app-integration node recursively.
-                    Update(appIntItem, Id, permissions.ConfigurationId, permissions, permissions.RootItem.SubItems);
+                    Update(appIntItem, Id, permissions.ConfigurationId, permissions, permissions.RootItem.SubItems ?? new CredDescriptionObject[0]);
                 }
                 else
                 {
