@@ -366,6 +366,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart.Models
 				{
 				// export to Image
 				ChartControl.ExportToImage(stream);
+				stream.Position = 0;
 				// set image in clipboard
 				System.Windows.Forms.Clipboard.SetImage(System.Drawing.Image.FromStream(stream));
 				}
