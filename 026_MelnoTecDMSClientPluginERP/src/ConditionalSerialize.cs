@@ -152,7 +152,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			var customConverer = baseValue.CustomConverter;
 			if (customConverer != null)
 			{
-				baseValue.RawValue = customConverer.ReadJson(reader, objectType, baseValue.RawValue, serializer);
+				baseValue.RawValue = customConverer.ReadJson(reader, baseValue.ValueType, baseValue.RawValue, serializer);
 			}
 			else
 			{
