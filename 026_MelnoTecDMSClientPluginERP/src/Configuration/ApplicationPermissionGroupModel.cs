@@ -149,6 +149,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             else
             {
                 Columns = null;
+                SelectedColumns = null;
                 AvailablePermissions = TablePermissions;
                 HasColumnSelection = false;
             }
