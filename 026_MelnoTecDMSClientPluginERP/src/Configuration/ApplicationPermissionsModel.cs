@@ -148,10 +148,9 @@ internal class ApplicationPermissionsModel : ViewModelBase
         foreach(var item in Groups.Collection)
         {
             var group = item.ToGroup();
-            // A group whose only members are unknown accounts is removed entirely. Note that All
-            // is also true when Objects is empty, so a group with no members is marked Removed
-            // too.
-            if(group.Objects.All(a => a.Type == Connection.CredObjectType.LoginRoot))
+            // A group whose only members are unknown accounts is removed entirely. A group with
+            // no members at all is kept.
+            if(group.Objects.Any() && group.Objects.All(a => a.Type == Connection.CredObjectType.LoginRoot))
             {
                 group.State = ConfChangeState.Removed;
             }
