@@ -154,6 +154,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
                 }
                 Entities.Remove(item);
             }
+            SelectedEntities.Clear();
 
             // After removal the index is pulled back inside the list. For example, with 3 members
             // left and pos 4, it ends at 2. When the list is empty it ends at -1 and nothing is
