@@ -79,7 +79,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			ERPDataInfo aggregatedInfo = null;
 			// A collection aggregate walks into the named child; otherwise it stays at the current
 			// level.
-			if (processCollectionProperty)
+			if (processCollectionProperty && !ReferenceEquals(theOperand.CollectionProperty, null))
 			{
 				findElement(theOperand.CollectionProperty, out aggregatedInfo);
 			}
