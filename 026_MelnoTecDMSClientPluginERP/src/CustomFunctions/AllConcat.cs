@@ -25,9 +25,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.CustomFunctions
         public object Evaluate(params object[] operands)
         {
             string val = string.Empty;
-            // OfType skips null and non-string operands, so a null operand is dropped rather than
-            // emptying the result.
-            foreach (string s in operands.OfType<string>())
+            // Non-string operands are skipped; a null operand empties the result.
+            foreach (string s in operands.Where(o => o == null || o is string).Cast<string>())
             {
                 if (string.IsNullOrEmpty(s) == true)
                 {
