@@ -38,11 +38,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.CustomFunctions
 
         /// <summary>
         /// Format emits the name as a quoted literal rather than a function call; any quote inside
-        /// the name is inserted as it is.
+        /// the name is doubled.
         /// </summary>
         public string Format(Type providerType, params string[] operands)
         {
-            return w.bcm(-643509586) /*"'"*/ + username + w.bcm(-643509586) /*"'"*/;
+            return w.bcm(-643509586) /*"'"*/ + username.Replace("'", "''") + w.bcm(-643509586) /*"'"*/;
         }
 
         public bool IsValidOperandCount(int count)
