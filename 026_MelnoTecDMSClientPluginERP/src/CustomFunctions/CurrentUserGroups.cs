@@ -41,7 +41,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.CustomFunctions
         public string Format(Type providerType, params string[] operands)
         {
             // Example: groups A and B format as 'A', 'B', a quoted list ready for an IN clause.
-            return w.bcm(-643509586) /*"'"*/ + string.Join(w.bcm(-643509690) /*"', '"*/, groups) + w.bcm(-643509586) /*"'"*/;
+            return w.bcm(-643509586) /*"'"*/ + string.Join(w.bcm(-643509690) /*"', '"*/, groups.Select(g => g?.Replace("'", "''"))) + w.bcm(-643509586) /*"'"*/;
         }
 
         public bool IsValidOperandCount(int count)
