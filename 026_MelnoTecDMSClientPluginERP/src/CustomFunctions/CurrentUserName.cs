@@ -36,8 +36,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.CustomFunctions
 
         public string Format(Type providerType, params string[] operands)
         {
-            // The name is quoted as it stands; embedded quotes are not escaped.
-            return w.bcm(-643509586) /*"'"*/ + username + w.bcm(-643509586) /*"'"*/;
+            // The name is quoted; embedded quotes are doubled.
+            string quote = w.bcm(-643509586) /*"'"*/;
+            return quote + username.Replace(quote, quote + quote) + quote;
         }
 
 
