@@ -50,8 +50,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.CustomFunctions
 
             if (sep)
             {
-                // The leading # adds no grouping separators; only a comma in the pattern would.
-                format = w.bcm(-643509800) /*"#"*/ + format;
+                // The leading #, adds grouping separators.
+                format = w.bcm(-643509800) /*"#"*/ + "," + format;
             }
 
             if (right > 0)
