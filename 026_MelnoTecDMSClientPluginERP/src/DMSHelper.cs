@@ -89,7 +89,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             if (link.StartsWith(@"\\"))
             {
                 // Network path
-                name = link.Split('|')[2];
+                name = link.Split('|')[1];
             }
             else if (link.Contains('|'))
             {
