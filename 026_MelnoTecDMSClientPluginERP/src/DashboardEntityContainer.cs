@@ -52,7 +52,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 				// If any row fails the condition, or reading the field throws, the action is
 				// dropped. HasAction is then false instead of the constructor throwing.
-				if (!String.IsNullOrEmpty (_action.ConditionField) && cmpt.Any (x =>
+				if (_action != null && !String.IsNullOrEmpty (_action.ConditionField) && cmpt.Any (x =>
 				{
 					try
 					{
