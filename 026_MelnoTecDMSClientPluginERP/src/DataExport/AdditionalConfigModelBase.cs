@@ -113,7 +113,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
                 return expr;
             }
 
-            string tmp1 = expr.Substring(2);
+            string tmp1 = expr.Substring(1);
             return tmp1.Substring(0, tmp1.Length - 1);
         }
     }
