@@ -99,7 +99,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
             // does not count as changed on load alone.
             m_initConfig = additionalConfig;
 
-            // Values stored without a mask are converted into expressions. These four flags go
+            // Values stored without a mask are converted into expressions. These six flags go
             // through ToBool first, so a plain value becomes a boolean expression. Values that are
             // already masked or empty are left as they are.
             if (!string.IsNullOrEmpty(additionalConfig.DoAggregate) && !IsMaskedExpression(additionalConfig.DoAggregate))
@@ -114,8 +114,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
             if (!string.IsNullOrEmpty(additionalConfig.DoGroup) && !IsMaskedExpression(additionalConfig.DoGroup))
                 additionalConfig.DoGroup = MigrateExpression(UtilityFunctions.ToBool(additionalConfig.DoGroup));
 
+            if (!string.IsNullOrEmpty(additionalConfig.AddLinkToDatev) && !IsMaskedExpression(additionalConfig.AddLinkToDatev))
+                additionalConfig.AddLinkToDatev = MigrateExpression(UtilityFunctions.ToBool(additionalConfig.AddLinkToDatev));
+
+            if (!string.IsNullOrEmpty(additionalConfig.ExportDocAsLink) && !IsMaskedExpression(additionalConfig.ExportDocAsLink))
+                additionalConfig.ExportDocAsLink = MigrateExpression(UtilityFunctions.ToBool(additionalConfig.ExportDocAsLink));
+
             // GroupField and MaxReceiptFieldLength are migrated from their raw text without a bool
-            // conversion. AddLinkToDatev, ExportDocAsLink and LinkAppId are never migrated here.
+            // conversion. LinkAppId is never migrated here.
             if (!string.IsNullOrEmpty(additionalConfig.GroupField) && !IsMaskedExpression(additionalConfig.GroupField))
                 additionalConfig.GroupField = MigrateExpression(additionalConfig.GroupField);
 
