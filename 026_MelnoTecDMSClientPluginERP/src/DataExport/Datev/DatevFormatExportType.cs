@@ -22,7 +22,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
 		public const string LEDGER_PARTS_FIELD = "Kontierung";
 		/// <summary>
 		/// The ledger-part amount uses the same name as the top-level amount. The two are kept
-		/// apart only by their position, top level versus sub-field of the link field.
+		/// apart only by their position, top level versus sub-field of the ledger parts field.
 		/// </summary>
 		public const string LEDGER_PARTS_AMOUNT_FIELD = AMOUNT_FIELD;
 		public const string LEDGER_PARTS_BOOKINGTEXT_FIELD = "Buchungstext";
@@ -216,14 +216,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
             },
             new ExportField
             {
-                Name = LEDGER_PARTS_FIELD,
-                DMSField = LEDGER_PARTS_FIELD,
+                Name = DOC_LINK_FIELD,
+                DMSField = DOC_LINK_FIELD,
                 Optional = false,
                 CanBeExpression=false,
-                CanBeRef=false,
+                CanBeRef=true,
                 CanBeSystemField=false,
-                DataType=ERPDataType.GROUPED_LIST,
-                ShowInDialog=true
+                DataType=ERPDataType.URL,
             },
             new ExportField{
                     Name=RECEIVE_DATE,
@@ -323,17 +322,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
             },
             new ExportField
             {
-                    Name=DOC_LINK_FIELD,
-                    DMSField = DOC_LINK_FIELD,
+                    Name=LEDGER_PARTS_FIELD,
+                    DMSField = LEDGER_PARTS_FIELD,
                     Optional=false,
                     CanBeExpression=false,
-                    CanBeRef=true,
+                    CanBeRef=false,
                     CanBeSystemField=false,
-                    DataType=ERPDataType.URL,
+                    DataType=ERPDataType.GROUPED_LIST,
+                    ShowInDialog=true,
                     Fields = new ExportField[]
                     {
                             new ExportField{
-                                // Sub-fields of the document link field. They take their values
+                                // Sub-fields of the ledger parts field. They take their values
                                 // through DMSSubField rather than DMSField.
                                 Name=LEDGER_PARTS_AMOUNT_FIELD,
                                 Optional=false,
