@@ -145,7 +145,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
                 CanBeExpression = true,
                 CanBeRef = true,
                 CanBeSystemField = true,
-                DataType = MelnoTec.ERP.Connection.ERPDataType.Number
+                DataType = MelnoTec.ERP.Connection.ERPDataType.Text
             }
         };
 
