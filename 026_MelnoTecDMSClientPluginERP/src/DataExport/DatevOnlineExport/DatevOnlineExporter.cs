@@ -99,6 +99,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
                 Logging.WriteInfo("Test - Export: {0}{1}", this.Action.ExportConfig.DisplayName, this.Action.ExportConfig.InternalName);
                 Logging.WriteInfo("Test - Path: {0}", directory);
 
+                HashSet<string> usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (ZipFile zipFile in zipFiles)
                 {
                     // CreateZipFilename creates missing subfolders, so a Directory value from the
@@ -110,7 +111,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
                         error = tr._("Ermittlung eines freien Dateinamens im Verzeichnis {0} für die Exportdatei fehlgeschlagen", currentDirectory);
                         return false;
                     }
-                    zipFile.Name = UtilityFunctions.PathFileCombine(currentDirectory, filename);
+                    string fullName = UtilityFunctions.PathFileCombine(currentDirectory, filename);
+                    int suffix = 0;
+                    while (usedNames.Contains(fullName) || File.Exists(fullName))
+                    {
+                        fullName = UtilityFunctions.PathFileCombine(currentDirectory, Path.GetFileNameWithoutExtension(filename) + UtilityFunctions.UUD + (++suffix).ToString() + Path.GetExtension(filename));
+                    }
+                    usedNames.Add(fullName);
+                    zipFile.Name = fullName;
                 }
 
                 // Saving only begins after every file name has been resolved; if a save throws
