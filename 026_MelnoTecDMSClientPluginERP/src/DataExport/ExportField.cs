@@ -44,7 +44,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 				DMSSubField = DMSSubField,
 				CanBeSystemField = CanBeSystemField,
 				ShowInDialog = ShowInDialog,
-				SubFields = Fields?.Select(a => a.ToConfig(DMSField)).ToArray()
+				SubFields = Fields?.Select(a => a.ToConfig(DMSField ?? parentDMSField)).ToArray()
 			};
 
 			return field;
