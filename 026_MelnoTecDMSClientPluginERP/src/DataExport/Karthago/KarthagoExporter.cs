@@ -201,7 +201,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
 
                 // The invoice id is the base name for both files, so two ledgers with the same id
                 // in one folder overwrite each other's XML and document.
-                string expotFilePath = Common.UtilityFunctions.PathFileCombine(mandantFolderPath, invoice.InvoiceId);
+                string baseFileName = string.IsNullOrEmpty(invoice.InvoiceId)
+                    ? Common.UtilityFunctions.CreateValidFileSystemName(invoice.FileId + "_" + cnt)
+                    : invoice.InvoiceId;
+                string expotFilePath = Common.UtilityFunctions.PathFileCombine(mandantFolderPath, baseFileName);
                 string filePath = expotFilePath + ".xml";
                 // Written as UTF-8 without a byte order mark.
                 File.WriteAllText(filePath, invoice.ToString(), new UTF8Encoding(false));
