@@ -68,10 +68,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.vCardExport
             // with false.
             try
             {
+                bool exported;
                 if (singleFile)
-                    DoExportAsFile(cards, out message);
+                    exported = DoExportAsFile(cards, out message);
                 else
-                    DoExportAsFilesInDir(cards, out message);
+                    exported = DoExportAsFilesInDir(cards, out message);
+                if (!exported)
+                    return false;
             }
             catch (Exception ex)
             {
@@ -106,7 +109,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.vCardExport
             AddPhone(card, row, "{@@PHONEOTHER@@}", VSCType.Other, false);
             AddPhone(card, row, "{@@FAXPRIVATE@@}", VSCType.Private, true);
             AddPhone(card, row, "{@@FAXOFFICE@@}", VSCType.Work, true);
-            AddPhone(card, row, "{@@FAXPRIVATE@@}", VSCType.Other, true);
+            AddPhone(card, row, "{@@FAXOTHER@@}", VSCType.Other, true);
             var adrPrivate = new Adress {
                 Type = VSCType.Private,
                 Street = ExportHelper.GetStringValue(row, "{@@ADDRESSLINE1@@}", false),
@@ -195,13 +198,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.vCardExport
         private bool DoExportAsFilesInDir(IEnumerable<VCard> cards, out string message)
         {
             // Cards are keyed by their cleaned file name. If two contacts end up with the same
-            // name, the later card replaces the earlier one, so only one file is written for that
-            // name. Renaming only protects against files that already exist on disk.
+            // name, the later card gets a numbered name, so a file is written for each card.
+            // Renaming also protects against files that already exist on disk.
             var vcfs = new Dictionary<string, string>();
             foreach (var card in cards)
             {
                 var name = card.DisplayName.ToString() + ".vcf";
                 name = UtilityFunctions.CreateValidFileSystemName(name);
+                if (vcfs.ContainsKey(name))
+                    name = CreateNextFileName(name, vcfs.Keys);
                 vcfs[name] = card.ToVcf();
             }
 
@@ -212,7 +217,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.vCardExport
 
             message = null;
             // If the dialog is cancelled or no folder is chosen, the method returns false with no
-            // message and writes no files. DoExport still reports success in that case.
+            // message and writes no files. DoExport then reports failure as well.
             if (string.IsNullOrEmpty(foldername))
                 return false;
             Logging.WriteInfo(@"### Begin export {0}: {1}", Action.ExportConfig.DisplayName, Action.ExportConfig.InternalName);
