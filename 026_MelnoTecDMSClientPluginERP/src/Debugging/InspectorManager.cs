@@ -148,7 +148,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging
 				}
 				else if (context.Request.RawUrl.StartsWith("/devtools/inspector.html?", StringComparison.OrdinalIgnoreCase))
 				{
-					string modelId = context.Request.RawUrl.Substring(15);
+					string modelId = context.Request.RawUrl.Substring("/devtools/inspector.html?".Length);
 					if (Items.Any(m => modelId.Equals(m.Id, StringComparison.OrdinalIgnoreCase)))
 					{
 						WriteTextResponse(context, @"<html><head><title>Debugger running...</title></head><body><p>Debugger connecting...</p></body></html>", "text/html");
@@ -160,7 +160,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging
 				}
 				else if (context.Request.RawUrl.StartsWith("/devtools/inspector.json?", StringComparison.OrdinalIgnoreCase))
 				{
-					string modelId = context.Request.RawUrl.Substring(12);
+					string modelId = context.Request.RawUrl.Substring("/devtools/inspector.json?".Length);
 					if (Items.Any(o => modelId.Equals(o.Id, StringComparison.OrdinalIgnoreCase)))
 					{
 						WriteTextResponse(context, @"<html><head><title>Debugger running...</title></head><body><p>Debugger connecting...</p></body></html>", "text/html");
