@@ -154,24 +154,25 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging.Models
                     Message   = e.Message
                 };
 
-            // Server messages are marshalled with a blocking Invoke while m_messageLock is held.
-            // Client messages below use InvokeAsync, so they may appear in the list after later
-            // calls.
-            lock (m_messageLock)
+            // Server messages are marshalled with a blocking Invoke, and m_messageLock is taken on
+            // the UI thread around the add. Client messages below use InvokeAsync, so they may
+            // appear in the list after later calls.
             {
                 // With no helper service, the message is added on the calling thread, and only the
                 // lock keeps this consistent with the UI.
                 if (HelperService != null)
                     HelperService.Invoke(new Action(() =>
                         {
-                            Messages.Add(message);
+                            lock (m_messageLock)
+                                Messages.Add(message);
                             // Focusing each new row keeps the grid scrolled to the latest message.
                             FocussedRow = message;
                         }
                     ));
                 else
                 {
-                    Messages.Add(message);
+                    lock (m_messageLock)
+                        Messages.Add(message);
                     FocussedRow = message;
                 }
             }
@@ -461,7 +462,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging.Models
         public string Command
         {
             get { return GetValue<string>(); }
-            set { SetValue(value); }
+            set { SetValue(value, () => SendCommand?.RaiseCanExecuteChanged()); }
         }
         public DelegateCommand SendCommand
         {
