@@ -62,7 +62,7 @@ internal class RemoteScriptDebug : DebugScriptModelBase {
         try {
             // The Host header names the inspector's address as seen from the remote side, not a
             // local port.
-            var request = "GET /json HTTP/1.1\r\nHost: 127.0.0.1:9999\r\n\r\n";
+            var request = "GET /json HTTP/1.1\r\nHost: 127.0.0.1:9999\r\nConnection: close\r\n\r\n";
             var dstSocket = m_port.Connect();
             
             var mre = new ManualResetEvent(false);
