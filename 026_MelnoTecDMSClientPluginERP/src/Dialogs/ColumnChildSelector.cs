@@ -84,7 +84,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs {
                                 string path = table.Name + ".";
                                 var fields = dyn.Fields.Where(a => a.Type != ERPDataType.long_text && table.NumInPath(a) < 2);
                                 var systemFields = fields.Where(a => a.Type != ERPDataType.long_text && table.NumInPath(a) < 2 && a.IsSystemField);
-                                var lst = fields.Select(a => new TableColumnWithMetaField(table, a, table.Fields, table.ElementCache, path)).ToList();
+                                var lst = fields.Where(a => !a.IsSystemField).Select(a => new TableColumnWithMetaField(table, a, table.Fields, table.ElementCache, path)).ToList();
 
                                 if (systemFields.Any()) {
                                     lst.Add(TableColumnWithMetaField.GetSystemGroup(table, table.ElementCache, dyn, table.Fields));
