@@ -640,7 +640,7 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
                 {
                     // Line breaks are normalised to Environment.NewLine and the cell wraps, so
                     // multi-line text shows inside one Excel cell.
-                    e.Value = Regex.Replace(val, "[\r\n](?!=)", Environment.NewLine);
+                    e.Value = Regex.Replace(val, "(\r\n|[\r\n])(?!=)", Environment.NewLine);
                 }
                 catch (Exception ex)
                 {
