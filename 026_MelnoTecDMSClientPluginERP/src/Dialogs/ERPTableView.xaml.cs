@@ -103,28 +103,31 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         private void DataConfigurationRequested(object sender, ViewConfigurationEventArgs e)
         {
             // With a scheduler view there is no grid, and e.Data is left unchanged.
-            if (Grid != null)
+            Dispatcher.Invoke(() =>
             {
                 
                 // Invoke is synchronous, so e.Data is set before the raiser reads it, even when
                 // raised off the UI thread.
-                Grid.Dispatcher.Invoke(() =>
+                if (Grid != null)
                 {
                     // Konfiguration lesen
                     e.Data = ViewConfigurationDevexpressHelper.CreateViewConfiguration(Grid, Model);
-                });
-            }
+                }
+            });
 
         }
 
 
         private void RestoreUIConfigurationRequested(object sender, ViewConfigurationEventArgs e)
         {
-            if (Grid != null)
+            Dispatcher.Invoke(() =>
             {
-                // Restores onto the inner grid control, not the ERPGrid wrapper.
-                Grid.Dispatcher.Invoke(() => { ViewConfigurationDevexpressHelper.RestoreViewConfiguration(e.Data, Grid.grid, Model); });
-            }
+                if (Grid != null)
+                {
+                    // Restores onto the inner grid control, not the ERPGrid wrapper.
+                    ViewConfigurationDevexpressHelper.RestoreViewConfiguration(e.Data, Grid.grid, Model);
+                }
+            });
 
         }
 
