@@ -392,7 +392,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 
          // The topmost remaining adorner belongs to the previously opened embedded dialog, which
          // becomes active again. Tag is null once that dialog is detached.
-         AdornerContainer lastAdorner = LayoutTreeHelper.GetVisualChildren(layer).OfType<AdornerContainer>().LastOrDefault();
+         AdornerContainer lastAdorner = LayoutTreeHelper.GetVisualChildren(layer).OfType<AdornerContainer>().LastOrDefault(a => a != adorner && (a.Tag as object[])?[1] is EmbeddedDialog d && d.rootPartField?.Visibility == Visibility.Visible);
          if (lastAdorner != null && lastAdorner.Tag != null)
          {
             var dialogActivationTargetWindow = ((object[])lastAdorner.Tag)[1] as EmbeddedDialog;
