@@ -47,8 +47,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 			MaxWidth = _width;
 
 			Width = 500d;
-			// If layout init fails, the error is logged and shown, and the window closes right
-			// away.
+			// If layout init fails, the error is logged and shown, and the window closes as soon
+			// as it is shown.
 			try
 			{
 				model?.InitLayoutCtrl();
@@ -57,7 +57,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 			{
 				Logging.WriteException(ex);
 				Message.ErrorBox(this, ex.Unwrap().Message, tr._("Fehler bei EntityEdit.InitLayoutCtrl"));
-				Close();
+				Dispatcher.BeginInvoke(new Action(Close));
 			}
 		}
 
