@@ -18,7 +18,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 			get
 			{
 				if (resources == null)
-					resources = new System.Windows.ResourceDictionary() { Source = new System.Uri("pack://application:,,/DMS.ClientPlugin.ERP;component/EntityEdit/Controls/ExpressionEditorStyle.xaml", System.UriKind.RelativeOrAbsolute) };
+					resources = new System.Windows.ResourceDictionary() { Source = new System.Uri("pack://application:,,,/DMS.ClientPlugin.ERP;component/EntityEdit/Controls/ExpressionEditorStyle.xaml", System.UriKind.RelativeOrAbsolute) };
 				return resources;
 			}
 		}
