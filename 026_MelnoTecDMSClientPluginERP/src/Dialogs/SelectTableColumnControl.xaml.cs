@@ -171,6 +171,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         #endregion AllowReferenceFieldSelection
 
         private bool _updatingColumn = false;
+        private bool _showingParentItem = false;
 
         /// <summary>
         /// Guarded by _updatingColumn so changes made by this control itself are not resolved
@@ -250,7 +251,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
                             if (i != splittet.Length - 1)
                             {
                                 currentItem = null;
-                                SelectedTreeItem = parentItem;
+                                _showingParentItem = true;
+                                try
+                                {
+                                    SelectedTreeItem = parentItem;
+                                }
+                                finally
+                                {
+                                    _showingParentItem = false;
+                                }
                                 break;
                             }
                         }
@@ -311,7 +320,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         /// </summary>
         private void SelectTreeItem(ERPTreeItem selectedTreeItem)
         {
-            if (selectedTreeItem is ERPTableColumnTreeItem &&
+            if (!_showingParentItem &&
+                selectedTreeItem is ERPTableColumnTreeItem &&
                 !(selectedTreeItem as ERPTableColumnTreeItem).IsSystemGroup &&
                 ((selectedTreeItem as ERPTableColumnTreeItem).Type != ERPDataType.Reference || AllowReferenceFieldSelection))
             {
