@@ -189,9 +189,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
                     {
                         _selectedTreeItem.IsExpanded = true;
                     }
+                    return;
                 }
-                // Raised after every selection, so the tree is rebuilt each time an item is
-                // picked.
+                // Raised after every selection except an expanded node, so the tree is rebuilt
+                // without discarding a drill-down.
                 OnPropertyChanged("AppList");
             }
         }
@@ -204,11 +205,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         {
             get
             {
-                // Only logged; the GetMgmtApplications call further down still needs a non-null
-                // cache.
+                // Logged, and an empty list is returned while no cache is set.
                 if (ElementCache == null)
                 {
                     Logging.WriteError("ElementCache == null");
+                    return new ObservableCollection<ERPTreeItem>();
                 }
                 var items = new ObservableCollection<ERPTreeItem>();
 
