@@ -259,9 +259,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         /// <returns>wenn sie geleert werden kann</returns>
         private bool CanReset()
         {
-            // Unlike the table control, this does not check IsReadOnly, so reset stays available
-            // in read-only mode while a group is set.
-            return ViewGroup != null;
+            // Like the table control, this checks IsReadOnly, so reset is unavailable
+            // in read-only mode even while a group is set.
+            return ViewGroup != null && !IsReadOnly;
         }
     }
 }
