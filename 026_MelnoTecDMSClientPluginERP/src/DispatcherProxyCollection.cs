@@ -60,6 +60,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     forReset = _wrappedCollection.ToArray();
                     break;
                 default:
+                    // Changes that cannot be applied in place fall back to a rebuild, which needs
+                    // the current contents.
+                    forReset = _wrappedCollection.ToArray();
                     break;
             }
 
