@@ -515,10 +515,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 if (Item != null)
                 {
-                    // Passes the resolved link to GotoLink rather than writing to the clipboard
-                    // here.
+                    // Writes the resolved link to the clipboard.
                     string dest = DMSHelper.GetLinkLink(Connection, DMSLink);
-                    Helper.MelveVo.GotoLink(dest, LinkOpenType.OpenFile);
+                    Clipboard.SetText(dest);
                 }
             }
             catch (Exception e)
