@@ -36,7 +36,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 string result = Interface.TableName;
                 if (result.StartsWith("COM_ERP_SCHEMA_"))
                 {
-                    result = result.Substring(12);
+                    result = result.Substring("COM_ERP_SCHEMA_".Length);
                 }
                 return result;
             }
