@@ -210,8 +210,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <inheritdoc/>
         public override int ID
         {
-            // Throws for a system-group item, since it has no Column.
-            get => Column.Id;
+            // A system-group item has no Column, so it takes a negative ID derived from its parent.
+            get => Column?.Id ?? -(m_parent?.ID ?? 0) - 1;
         }
 
         /// <inheritdoc/>
