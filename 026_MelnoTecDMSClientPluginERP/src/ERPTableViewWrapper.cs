@@ -36,6 +36,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         private bool m_IsHomeView;
         private ViewProperties m_ViewProperties = ViewProperties.None;
         private Task m_AttachTask;
+        private int m_DetachRequests;
         private EventHandler m_SelectionChanged;
         private PropertyChangedEventHandler m_PropertyChanged;
 
@@ -111,14 +112,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             // m_IsAttached works as an inverted "detach requested" flag: false means the view
             // should load, true means Detached() was called or InitializeModel failed. Clearing it
-            // here lets a new attach proceed after an earlier detach.
-            m_IsAttached = false;
-            if (m_AttachTask != null)
-            {
-                // Blocks the caller until a previous load finishes, so two background loads never
-                // build models at the same time.
-                m_AttachTask.Wait();
-            }
+            // lets a new attach proceed after an earlier detach; while an earlier load is still
+            // running it is cleared only after that load has finished.
+            var previous = m_AttachTask;
+            var detachRequests = System.Threading.Volatile.Read(ref m_DetachRequests);
+            if (previous == null || previous.IsCompleted)
+                m_IsAttached = false;
             lock (this)
             {
                 if (m_Model != null)
@@ -130,8 +129,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     //  we do that in a Task, so the containing TabContainer shows the tab and displays the loading view.
                     m_AttachTask = Task.Run(() =>
                     {
+                        if (previous != null)
+                        {
+                            // Waits until a previous load finishes, so two background loads never
+                            // build models at the same time.
+                            previous.Wait();
+                            m_IsAttached = false;
+                            System.Threading.Thread.MemoryBarrier();
+                            if (System.Threading.Volatile.Read(ref m_DetachRequests) != detachRequests)
+                                m_IsAttached = true;
+                        }
                         //Do nothing if detach is called
-                        if (m_IsAttached)
+                        if (m_IsAttached || m_Initialized)
                             return;
 
                         //  When the connection switches from online to offline or vice versa, a notification is sent to all views
@@ -278,6 +287,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         public void Detached()
         {
             // This flag tells the running attach task, and ShowView and RefreshView, to stop.
+            System.Threading.Interlocked.Increment(ref m_DetachRequests);
             m_IsAttached = true;
             if (Model != null)
             {
