@@ -37,7 +37,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     public void Reset()
     {
       _data.Clear();
-      _loadedRanges.Clear();
+      lock (_loadedRanges)
+        _loadedRanges.Clear();
       _maxDate = _minDate = null;
     }
 
@@ -45,13 +46,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     {
       var loaded = new List<ERPViewEntity>();
 
+      // Once more than 500 records are held, everything is dropped and reloading starts over
+      // from the current period.
+      if (_data.Count > 500)
+        Reset();
+
       await Task.Run(delegate
       {
-        // Once more than 500 records are held, everything is dropped and reloading starts over
-        // from the current period.
-        if (_data.Count > 500)
-          Reset();
-
         var bufferTimeSpan = maxDate - minDate;
         // The buffer is twice the visible span on each side; for a 7-day view, 14 days are loaded
         // before and after it.
@@ -144,11 +145,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
         // The buffer range is recorded even if the query threw, so a failed period is not retried
         // until Reset.
-        _loadedRanges.Add(bufferRange);
-        if (beginRange != null && beginRange.Value.IsEmpty)
-          _loadedRanges.Add(beginRange.Value);
-        if (endRange != null && endRange.Value.IsEmpty)
-          _loadedRanges.Add(endRange.Value);
+        lock (_loadedRanges)
+        {
+          _loadedRanges.Add(bufferRange);
+          if (beginRange != null && beginRange.Value.IsEmpty)
+            _loadedRanges.Add(beginRange.Value);
+          if (endRange != null && endRange.Value.IsEmpty)
+            _loadedRanges.Add(endRange.Value);
+        }
       });
 
       // Adding happens after the background task finishes, on the caller's context, and skips
@@ -204,7 +208,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
     private DateTimeRange UnloadedRangesOfLoadedRange(DateTimeRange range)
     {
       var retval = range;
-      foreach (var loadRange in _loadedRanges)
+      List<DateTimeRange> loadedRanges;
+      lock (_loadedRanges)
+        loadedRanges = _loadedRanges.ToList();
+      foreach (var loadRange in loadedRanges)
       {
         var intersect = loadRange.Intersect(retval, true);
         if (intersect.IsEmpty == false)
