@@ -189,9 +189,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit
         /// </summary>
         private void ModelContentUpdated(object sender, EventArgs e)
         {
-            // Content updates raise a standard reload (false), unlike attaching a model, which
-            // raises a full one.
-            RaiseDialogReloaded(false);
+            // Content updates raise a full reload (true), as attaching a model
+            // does.
+            RaiseDialogReloaded(true);
         }
     }
 }
