@@ -329,7 +329,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
             // only this one takes effect.
             MultiBinding b2 = new MultiBinding();
             b2.Converter = new BooleanAndConverter();
-            b2.Bindings.Add(new Binding() { Path = new PropertyPath("EnableButtons"), Converter = new BooleanNegationConverter()});
+            b2.Bindings.Add(new Binding() { Path = new PropertyPath("EnableButtons") });
             b2.Bindings.Add(new Binding() { Path = new PropertyPath("Readonly"), Source = configInfo.GetControlProxy(button.LayoutElementName), Converter = new BooleanNegationConverter() });
             b2.NotifyOnSourceUpdated = true;
 
@@ -939,8 +939,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
 
 
             Binding visibilityBinding = new Binding() {
-                Path = new PropertyPath(nameof(DXTabItem.IsVisible)),
-                RelativeSource = RelativeSource.Self,
+                Path = new PropertyPath("Controls[" + layoutTab.LayoutElementName + "].Visibility"),
+                Source = configInfo.GetControlProxy(tabControlName),
                 Converter = new BooleanToVisibilityConverter()
         };
 
