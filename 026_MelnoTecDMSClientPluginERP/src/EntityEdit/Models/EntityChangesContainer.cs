@@ -180,10 +180,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         // remove elements that are gone
                         foreach (ERPEntity erpEntity in entities.ToArray())
                         {
-                            // When the server reports an EntityId error, any action whose id is
-                            // not present in the current view rows is dropped. The exception is
-                            // kept so it can be rethrown after the refresh.
-                            if (!viewItems.Any(x => x.__Id == erpEntity.Id))
+                            // When the server reports an EntityId error, any non-insert action
+                            // whose id is not present in the current view rows is dropped. The
+                            // exception is kept so it can be rethrown after the refresh.
+                            if (erpEntity.State != EntityState.Inserted && !viewItems.Any(x => x.__Id == erpEntity.Id))
                             {
                                 EntityActions.Remove(erpEntity);
                             }
