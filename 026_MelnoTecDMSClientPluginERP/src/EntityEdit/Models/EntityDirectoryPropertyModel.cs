@@ -58,9 +58,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             // Collects this field's value model from each selected record; values of any other
             // type are dropped by OfType, so the array can be shorter than Parent.Values.
             m_values = Parent.Values.Select(c => c.Values[Field.FieldName]).OfType<EntityDirectoryValueModel>().ToArray();
-            // FirstOrDefault returns null on an empty array, so reading DirectoryConfig throws
-            // before the fallback is reached when no record holds a directory value.
-            m_dirConfig = m_values.FirstOrDefault().DirectoryConfig ?? new DirectoryConfig(Parent.Addon, Field);
+            // FirstOrDefault returns null on an empty array, in which case the fallback config is
+            // used when no record holds a directory value.
+            m_dirConfig = m_values.FirstOrDefault()?.DirectoryConfig ?? new DirectoryConfig(Parent.Addon, Field);
 
             if (m_values != null)
             {
@@ -505,7 +505,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         // When the shortened path differs from the stored name, the link is
                         // rebuilt from the folder id and written straight to the backing value,
                         // which skips validation and the lock switch.
-                        if (dirPath != FolderName)
+                        if (dirPath != FolderName && Value == val)
                         {
                             FolderName = dirPath;
                             var dmsLink = DMSHelper.CreateDMSLink(Parent.Addon.Connection, f.Id, f.Name, false);
