@@ -190,7 +190,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             {
                 if (m_getBaseItem?.IsCompleted == true)
                 {
-                    var baseItem = m_getBaseItem.Result;
+                    var getBaseItem = m_getBaseItem;
+                    var baseItem = getBaseItem.Result;
                     if (baseItem != null && baseItem.CanOpen)
                     {
                         // Must run before the dispatched lambda, which reads m_dndId and
@@ -208,10 +209,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                             }
 
                             // The item is disposed after the drag call returns. This also disposes
-                            // the instance held in the completed m_getBaseItem task, which later
-                            // readers of that task still receive.
+                            // the instance held in the completed m_getBaseItem task, so the lookup
+                            // is started again for later readers.
                             if (baseItem is IDisposable disposable) {
                                 disposable.Dispose();
+                                if (ReferenceEquals(m_getBaseItem, getBaseItem)) {
+                                    m_getBaseItem = Task.Run(() => this.GetBaseItem());
+                                }
                             }
                         }));                        
                     }
@@ -593,7 +597,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         catch (Exception e2)
                         {
                             e2 = e2.Unwrap();
-                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during drag & drop upload.{0}{0}{1}"), e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during drag & drop upload.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                             return;
                         }
                         var initName = this.GetInitFilename(Path.GetFileNameWithoutExtension(uploadFileName), Path.GetExtension(uploadFileName));
@@ -619,7 +623,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         {
                             e2 = e2.Unwrap();
                             this.Value = oldValue;
-                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during copy file item.{0}{0}{1}"), e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during copy file item.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                         }
                     }
                 }
@@ -945,7 +949,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             {
                 e = e.Unwrap();
                 Logging.WriteException(e);
-                this.HelperService.Show(string.Format(tr._("An error occured during upload.{0}{0}{1}"), e.Message), tr._("Error"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                this.HelperService.Show(string.Format(tr._("An error occured during upload.{0}{0}{1}"), Environment.NewLine, e.Message), tr._("Error"), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
@@ -978,7 +982,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     rootDir = this.GetRootDir();
                 } catch (Exception e2) {
                     e2 = e2.Unwrap();
-                    this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                    this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                     return;
                 }
                 var initName = this.GetInitFilename(Path.GetFileNameWithoutExtension(uploadFileName), Path.GetExtension(uploadFileName));
@@ -1011,7 +1015,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         e2 = e2.Unwrap();
                         this.Value = oldValue;
-                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                     }
                 }
         }
@@ -1125,7 +1129,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         e2 = e2.Unwrap();
                         this.Value = oldValue;
-                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during selecting file.{0}{0}{1}"), e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during selecting file.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                     }
                 }
             }
