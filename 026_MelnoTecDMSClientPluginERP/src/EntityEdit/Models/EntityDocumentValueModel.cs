@@ -392,7 +392,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 if (async)
                     Parent?.Dispatcher.BeginInvoke((Action)(UpdateFileNameByItemInternal));
                 else
-                    Parent?.Dispatcher.Invoke((Action)(UpdateFileNameByItemInternal));
+                    UpdateFileNameByItemInternal();
             }
 
         }
