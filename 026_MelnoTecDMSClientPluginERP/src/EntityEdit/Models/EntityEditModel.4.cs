@@ -46,7 +46,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         var users = this.Entities.Where(a => !string.IsNullOrEmpty(a.LockedBy)).Select(a => a.LockedBy);
                         return "The Archived Entity is currently locked by user(s) " + String.Join(", ", users);
                     }
-                    else if (this.Entities.Any(a=> a.ExpirationDate.HasValue))
+                    else if (this.Entities.Any(a=> a.ExpirationDate.HasValue && !(a.Archived.HasValue && a.ExpirationDate <= DateTime.Now)))
                     {
                         // The single-entity message needs both ExpirationDate and Archived;
                         // Archived.Value throws if an entity has an expiration date but no archive
@@ -455,8 +455,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                                 return a.CreatedOnBehalfOf;
                         }
                     }, tr._("Unknown"));
-                    // This covers every entity, although some entities may have no Modified date.
-                    this.ModifiedText = GetCommonDate(this.Entities, a => a.Modified.Value);
+                    // Only entities that have a Modified date are covered.
+                    this.ModifiedText = GetCommonDate(this.Entities.Where(a => a.Modified.HasValue), a => a.Modified.Value);
                     this.IsModified = true;
                 }
                 else
