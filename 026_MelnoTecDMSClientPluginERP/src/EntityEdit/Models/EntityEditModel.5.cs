@@ -257,6 +257,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models {
             try {
                 // Only visible, editable external-reference fields are checked. The first field
                 // with a usable create action sets both ext flags and stops the search.
+                this.ExtProfileActive = false;
                 foreach (EntityExtReferencePropertyModel extRefFieldModel in this.FieldList.Where(a => a.DataType == ERPDataType.ExternalReference && !a.IsReadOnly && a.IsVisible).ToArray()) {
                     if (extRefFieldModel != null) {
                         try {
@@ -572,7 +573,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models {
 
                 var res = this.MessageBoxService?.ShowMessage(tr._("Datensatz speichern?"), tr._("Speichern"), MessageButton.YesNo, MessageIcon.Warning);
                 if (res == MessageResult.Yes) {
-                    this.DoSaveInternalWithAction();
+                    if (!this.DoSaveInternalWithAction())
+                        return false;
                     // An empty entity list after saving means the record is gone, so the action is
                     // not run.
                     if (this.Entities.Length == 0)
@@ -593,7 +595,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models {
 
                 var res = this.MessageBoxService?.ShowMessage(tr._("Datensatz speichern?"), tr._("Speichern"), MessageButton.YesNo, MessageIcon.Warning);
                 if (res == MessageResult.Yes) {
-                    this.DoSaveInternalWithAction();
+                    if (!this.DoSaveInternalWithAction())
+                        return false;
                     if (this.Entities.Length == 0)
                         return false;
 
