@@ -315,7 +315,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityIntegerProperty intProperty)
                 {
-                    int? intValue = value as int?;
+                    int? intValue = value is string intText
+                        ? (string.IsNullOrEmpty(intText) ? (int?)null : int.Parse(intText, this.m_DataTable.Locale))
+                        : value as int?;
                     hasChanged = intProperty.Value != intValue;
                     if (hasChanged)
                     {
@@ -324,7 +326,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityDecimalProperty decimalProperty)
                 {
-                    decimal? decimalValue = value as decimal?;
+                    decimal? decimalValue = value is string decimalText
+                        ? (string.IsNullOrEmpty(decimalText) ? (decimal?)null : decimal.Parse(decimalText, this.m_DataTable.Locale))
+                        : value as decimal?;
                     hasChanged = decimalProperty.Value != decimalValue;
                     if (hasChanged)
                     {
@@ -333,7 +337,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityBooleanProperty boolProperty)
                 {
-                    bool? boolValue = value as bool?;
+                    bool? boolValue = value is string boolText
+                        ? (string.IsNullOrEmpty(boolText) ? (bool?)null : bool.Parse(boolText))
+                        : value as bool?;
                     hasChanged = boolProperty.Value != boolValue;
                     if (hasChanged)
                     {
@@ -342,7 +348,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityDateTimeProperty dateProperty)
                 {
-                    DateTime? dateValue = value as DateTime?;
+                    DateTime? dateValue = value is string dateText
+                        ? (string.IsNullOrEmpty(dateText) ? (DateTime?)null : DateTime.Parse(dateText, this.m_DataTable.Locale))
+                        : value as DateTime?;
                     // Two empty values count as equal, and a value that is set is compared with
                     // the proposed one. For example, null against null is unchanged, while null
                     // against a date is a change.
