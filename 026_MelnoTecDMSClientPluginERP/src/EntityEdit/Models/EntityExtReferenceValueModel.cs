@@ -32,7 +32,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
         public IEnumerable<ERPEntity> Entities => Property?.Entities ?? new ObservableCollection<ERPEntity>();
 
-        public bool ContainsRefEntities => Property.ContainsRefEntities;
+        public bool ContainsRefEntities => Property?.ContainsRefEntities == true;
 
         public override void Apply(ERPEntity entity, bool isFirst)
         {
