@@ -36,8 +36,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             lock (Helper.ConfigLockObj)
             {
                 var config = Helper.Config.GetSection("Dms.ERP.Client");
-                // Runs before the password is read, so any stored MailPassword is cleared first
-                // and Password below ends up empty whenever one was set.
+                // Runs after the password is read, so Password keeps any stored MailPassword
+                // before the setting is cleared.
+                Password = config.GetStringSetting("MailPassword");
                 EncryptPasword();
 
                 SMTPHost = config.GetStringSetting("MailSMTPHost");
@@ -46,7 +47,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 // must therefore be read before this line.
                 SMTPPort = config.GetIntSetting("MailSMTPPort", UseSSL ? 465 : 25);
                 SenderAdress = config.GetStringSetting("MailSender");
-                Password = config.GetStringSetting("MailPassword");
             }
         }
 
@@ -232,6 +232,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
 
             ClosePopup();
+            m_result = false;
 
             if (!HasEmailConfigurationSet())
             {
@@ -267,7 +268,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
 
             // m_result is set only by DoSend when the SMTP send succeeds, so closing the window
-            // without sending keeps its prior value.
+            // without sending keeps it false.
             return m_result;
         }
 
