@@ -29,7 +29,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
         public override void SelectByKey(string key, bool focus, object[] values) => model.GridModel?.SelectByKey(key, focus, values);
 
-        public override Task<object[]> SelectByKeyAsync(string key, bool moveFocus, params object[] values) => model.GridModel?.SelectByKeyAsync(key, moveFocus, values);
+        public override Task<object[]> SelectByKeyAsync(string key, bool moveFocus, params object[] values) => model.GridModel?.SelectByKeyAsync(key, moveFocus, values) ?? Task.FromResult<object[]>(null);
 
         public override ERPViewActions ViewActions => model.ViewActions;
 
