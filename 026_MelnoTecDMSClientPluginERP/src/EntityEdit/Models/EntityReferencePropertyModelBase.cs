@@ -479,7 +479,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
 			// With several rows selected in inline mode, the default edit action is disabled, so a
 			// multi-row selection does not open the dialog.
-			if (SelectedItemIds.Length > 1 && UseInlineMode && action.ActionType == ERPActionType.EditEntity && action == ViewActionHelper.GetDefaultEntityAction(ViewActions, Parent.Addon, SelectedItems.FirstOrDefault(), false))
+			if (SelectedItemIds?.Length > 1 && UseInlineMode && action.ActionType == ERPActionType.EditEntity && action == ViewActionHelper.GetDefaultEntityAction(ViewActions, Parent.Addon, SelectedItems.FirstOrDefault(), false))
 				return false;
 
 			if (action.ActionType == ERPActionType.CreateEntity || action.ActionType == ERPActionType.AddFile || action.ActionType == ERPActionType.BusinessAction)
