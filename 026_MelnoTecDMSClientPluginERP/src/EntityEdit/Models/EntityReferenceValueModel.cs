@@ -94,6 +94,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 if (SetValue(value))
                 {
                     // Keeps Value equal to the entity's id; a null entity gives a null Value.
+                    m_valueObject = null;
                     SetValue(Entity?.Id, nameof(Value));
                 }
             }
