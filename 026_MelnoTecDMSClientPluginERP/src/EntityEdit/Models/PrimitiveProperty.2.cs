@@ -59,7 +59,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             {
                 message = null;
                 result = true;
-                if (IsMandatory && Value == null)
+                if (IsMandatory && !IsSet)
                 {
                     // A mandatory field fails only if some record lacks a value. Differing but
                     // filled records make Value return the default without failing.
