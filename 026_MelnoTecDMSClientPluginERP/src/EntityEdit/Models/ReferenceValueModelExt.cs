@@ -53,7 +53,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 			}
 			else
 			{
-				found = parent.ViewActions.ViewActions.FirstOrDefault((ERPViewAction va) => va.ActionName == name && va.ActionType == ERPActionType.ActionEditForCreate);
+				found = parent.ViewActions.ViewActions.FirstOrDefault((ERPViewAction va) => va.ActionName == name && va.ActionType == ERPActionType.ActionEdit);
 			}
 			ERPViewAction viewAction = found;
 			if (viewAction == null)
