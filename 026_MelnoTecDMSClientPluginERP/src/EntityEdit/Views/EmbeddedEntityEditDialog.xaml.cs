@@ -21,7 +21,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
     {
         public EmbeddedEntityEditDialog()
         {
-            this.MaxHeight = 100;
+            this.MaxHeight = double.PositiveInfinity;
             InitializeComponent();
             this.Width = 500;
             ((IWindowSurrogate)this).Closing += EmbeddedEntityEditDialog_Closing;
