@@ -82,7 +82,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 helperService.ThreadDispatcher.BeginInvoke((Action)(SetDataSource));
             }
             // Reports whether the new view has any rows.
-            return m_view.Queryable.Count() > 0;
+            return m_view != null && m_view.Queryable.Count() > 0;
         }
 
         private void SetDataSource()
