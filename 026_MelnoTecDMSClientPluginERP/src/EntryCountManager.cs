@@ -150,10 +150,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                         r.Value.View = null;
                                     }
 
-                                    if (r.Value.View != null)
-                                        r.Value.Requests.ForEach(a => { QueueWork(a, () => UpdateViewEntryCount(a)); });
-                                    else
-                                        r.Value.Requests.ForEach(a => a.Value = -1);
+                                    lock (this)
+                                    {
+                                        if (r.Value.View != null)
+                                            r.Value.Requests.ForEach(a => { QueueWork(a, () => UpdateViewEntryCount(a)); });
+                                        else
+                                            r.Value.Requests.ForEach(a => a.Value = -1);
+                                    }
                                 });
                             }
                             else if (r.Value.View != null)
@@ -405,8 +408,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             catch (Exception ex)
             {
                 Logging.WriteException(ex);
-                // This assignment is outside the lock, unlike the one on the success path.
-                countRequest.Value = -1;
+                // This assignment is under the lock, like the one on the success path.
+                lock (this)
+                {
+                    countRequest.Value = -1;
+                }
             }
         }
 
