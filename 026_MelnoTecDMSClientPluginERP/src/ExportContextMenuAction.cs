@@ -57,8 +57,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
         private bool CanExecute(object obj)
         {
-            // The return value here is discarded.
-            if (m_action.UseWholeView) m_model.HasEntitites(m_action.UseWholeView);
+            // Whole-view actions depend only on the view having entities.
+            if (m_action.UseWholeView) return m_model.HasEntitites(m_action.UseWholeView);
 
             // With no selection, or no model, the action is disabled.
             if (m_model?.SelectedEntities?.Any() != true) return false;
