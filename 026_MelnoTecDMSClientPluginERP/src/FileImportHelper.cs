@@ -163,8 +163,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     // one value.
                     var work = Task.Run(async () =>
                     {
-                        var providers = dlg.FileNames.Select(f => new FileStreamProvider(f)).ToArray();
-                        return await DoImportInternal(providers, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err);
+                        try
+                        {
+                            var providers = dlg.FileNames.Select(f => new FileStreamProvider(f)).ToArray();
+                            return await DoImportInternal(providers, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logging.WriteException(ex);
+                            err.Value = ex.Message;
+                            return false;
+                        }
                     });
                     WaitWindow.Show(result, work, helperService);
                     // Reading Result blocks until the task is done. WaitWindow.Show is called
@@ -202,7 +211,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 var err = new OutValueHolder();
                 var work = Task.Run(async () =>
                 {
-                    return await DoImportInternal(strProvider, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err);
+                    try
+                    {
+                        return await DoImportInternal(strProvider, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logging.WriteException(ex);
+                        err.Value = ex.Message;
+                        return false;
+                    }
                 });
                 WaitWindow.Show(result, work, helperService);
                 if (!work.Result)
