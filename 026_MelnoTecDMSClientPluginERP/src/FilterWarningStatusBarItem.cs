@@ -55,10 +55,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
         void ModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // ShowAlways is not included here, so a model change can hide the item even while
+            // ShowAlways is included here, so a model change cannot hide the item while
             // ShowAlways is true.
             if (e.PropertyName == nameof(m_model.AllowFilter) || e.PropertyName == nameof(m_model.IsFilterEnabled) || e.PropertyName == nameof(m_model.FilterCriteria))
-                IsVisible = m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter;
+                IsVisible = this.ShowAlways || (m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter);
         }
     }
 }
