@@ -27,13 +27,14 @@ public class GridFilterWindowEditorSettings : PopupBaseEditSettings, INotifyProp
 		{
 			fwElement.MinWidth = 100;
 		}
-		// The most recently created editor is remembered; settings shared by several editors only
-		// adjust that last one.
+		// The editor most recently created, activated or changed is remembered; settings shared by
+		// several editors adjust that one.
 		this.CurrentEditor = editor;
 		this.AdjustEditor();
 		// Editors can be reused, so the state is reapplied each time the editor is activated.
 		editor.EditorActivated += (s, e) =>
 		{
+			this.CurrentEditor = editor;
 			AdjustEditor();
 		};
 		// Every value change raises PropertyChanged and reapplies read-only state and button
@@ -44,6 +45,9 @@ public class GridFilterWindowEditorSettings : PopupBaseEditSettings, INotifyProp
 
 	private void Editor_EditValueChanged(object sender, EditValueChangedEventArgs e)
 	{
+		IBaseEdit senderEditor = sender as IBaseEdit;
+		if (senderEditor != null)
+			this.CurrentEditor = senderEditor;
 		OnPropertyChanged(w.bcm(-643553915));
 		this.AdjustEditor();			
 	}
