@@ -16,6 +16,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		private readonly RichEditControl _richEditController;
 		private readonly SyntaxHighlightInfo _info;
 		private bool _javaScriptMode;
+		private const string JsonPrefix = "var test =";
 		private List<JsonTokenRange> _currentTokens = new List<JsonTokenRange>();
 
 		public JsonHighlightService(RichEditControl editor)
@@ -52,7 +53,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				// characters.
 				if (!string.IsNullOrEmpty(text) && !_javaScriptMode)
 				{
-					text = "var test =" + text + ";";
+					text = JsonPrefix + text + ";";
 				}
 				tokens = helper.GetTokens(text);
 				ApplyHighlight(tokens);
@@ -87,15 +88,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			// The update is opened on the first character only as an update bracket; it must be
 			// closed after the highlight is applied.
 			CharacterProperties cp = document.BeginUpdateCharacters(0, 1);
-			List<SyntaxHighlightToken> syntaxTokens = new List<SyntaxHighlightToken>(tokens.Count);
-			List<JsonTokenRange> ranges = new List<JsonTokenRange>();
-			foreach (CategorizedToken token in tokens)
+			try
 			{
-				AddTokenToSyntaxTokensList(token, syntaxTokens, ranges);
+				List<SyntaxHighlightToken> syntaxTokens = new List<SyntaxHighlightToken>(tokens.Count);
+				List<JsonTokenRange> ranges = new List<JsonTokenRange>();
+				foreach (CategorizedToken token in tokens)
+				{
+					AddTokenToSyntaxTokensList(token, syntaxTokens, ranges);
+				}
+				SetCurrentTokens(ranges);
+				document.ApplySyntaxHighlight(syntaxTokens);
 			}
-			SetCurrentTokens(ranges);
-			document.ApplySyntaxHighlight(syntaxTokens);
-			document.EndUpdateCharacters(cp);
+			finally
+			{
+				document.EndUpdateCharacters(cp);
+			}
 		}
 
 		private void AddTokenToSyntaxTokensList(CategorizedToken token, List<SyntaxHighlightToken> syntaxTokens, List<JsonTokenRange> ranges)
@@ -122,13 +129,26 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			if (parCount < token.Range.Start.Line)
 				return null;
 
+			int startOffset = token.Range.Start.Offset;
+			int endOffset = token.Range.End.Offset;
+			if (!_javaScriptMode)
+			{
+				// First-line offsets include the prefix added in Execute; tokens of the prefix itself are dropped.
+				if (token.Range.Start.Line == 1)
+					startOffset -= JsonPrefix.Length;
+				if (token.Range.End.Line == 1)
+					endOffset -= JsonPrefix.Length;
+				if (startOffset < 1)
+					return null;
+			}
+
 			int lineStart = _richEditController.Document.Paragraphs[token.Range.Start.Line - 1].GetParagraphStart();
 			// Token offsets are 1-based, hence the minus 1.
-			int startPosition = lineStart + token.Range.Start.Offset - 1;
+			int startPosition = lineStart + startOffset - 1;
 
 			if (token.Range.End.Line != token.Range.Start.Line)
 				lineStart = _richEditController.Document.Paragraphs[token.Range.End.Line - 1].GetParagraphStart();
-			int endPosition = lineStart + token.Range.End.Offset - 1;
+			int endPosition = lineStart + endOffset - 1;
 
 			return new SyntaxHighlightToken(startPosition, endPosition - startPosition, props);
 		}
