@@ -152,8 +152,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 if (template != null)
                 {
                     template.ParentWindow.Activate();
-                    // A reused window receives null as the action parameter.
-                    template.ExecuteAction(action, doSelection, null, selectEntities, selectionFilter, callback);
+                    // A reused window receives the same action parameter as a new window.
+                    template.ExecuteAction(action, doSelection, actionParam, selectEntities, selectionFilter, callback);
                 }
                 else
                 {
