@@ -210,24 +210,27 @@ namespace MelnoTec.Common
 
             while (count > 0)
             {
-                int freeLength = m_bufferLength - (int)Length;
                 int bufferCount = 0;
-                // Free contiguous run from the write position to the buffer end or to the read
-                // position. Equal positions mean empty unless m_emptyFlag marks the buffer as
-                // full.
-                if (m_writePos == m_readPos)
+                lock (m_pipeBuffer)
                 {
-                    bufferCount = m_emptyFlag == true ? 0 : m_pipeBuffer.Length - m_readPos;
+                    int freeLength = m_bufferLength - (int)Length;
+                    // Free contiguous run from the write position to the buffer end or to the read
+                    // position. Equal positions mean empty unless m_emptyFlag marks the buffer as
+                    // full.
+                    if (m_writePos == m_readPos)
+                    {
+                        bufferCount = m_emptyFlag == true ? 0 : m_pipeBuffer.Length - m_readPos;
+                    }
+                    else if (m_writePos > m_readPos)
+                    {
+                        bufferCount = m_writePos - m_readPos;
+                    }
+                    else
+                    {
+                        bufferCount = m_pipeBuffer.Length - m_readPos;
+                    }
+                    bufferCount = Math.Min(bufferCount, count);
                 }
-                else if (m_writePos > m_readPos)
-                {
-                    bufferCount = m_writePos - m_readPos;
-                }
-                else
-                {
-                    bufferCount = m_pipeBuffer.Length - m_readPos;
-                }
-                bufferCount = Math.Min(bufferCount, count);
 
                 if (bufferCount <= 0)
                 {
@@ -240,8 +243,6 @@ namespace MelnoTec.Common
                 {
                     lock (m_pipeBuffer)
                     {
-                        m_closedFlag = false;
-
                         Array.Copy(buffer, offset, m_pipeBuffer, m_readPos, bufferCount);
 
                         offset += bufferCount;
