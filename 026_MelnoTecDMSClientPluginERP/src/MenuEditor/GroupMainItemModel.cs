@@ -138,12 +138,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
         }
 
         /// <summary>
-        /// Adding or removing sub-items changes CanHaveView for bindings, so it is announced before
+        /// Adding or removing sub-items changes CanBeEmbeddedView for bindings, so it is announced before
         /// the base handling runs.
         /// </summary>
         protected override void SubItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            this.RaisePropertyChanged(nameof(CanHaveView));
+            this.RaisePropertyChanged(nameof(CanBeEmbeddedView));
             base.SubItemsCollectionChanged(sender, e);
         }
 
