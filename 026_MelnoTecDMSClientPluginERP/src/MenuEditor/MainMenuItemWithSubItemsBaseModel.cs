@@ -32,7 +32,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 				} else {
 					// In the flat layout, items from all configured groups are merged into one
 					// list; writing back stores them as a single group.
-					foreach(MelnoTec.ERP.Connection.IMenuItem itemConfig in config.Groups.SelectMany((a) => a.Items)) {
+					foreach(MelnoTec.ERP.Connection.IMenuItem itemConfig in config.Groups.SelectMany((a) => a.Items ?? Enumerable.Empty<MelnoTec.ERP.Connection.IMenuItem>())) {
 						SubMenuItemBaseModel subItem = MenuItemFactory.CreateSubItem(this, cache, itemConfig);
 						if(subItem != null) {
 							Items.Add(subItem);
