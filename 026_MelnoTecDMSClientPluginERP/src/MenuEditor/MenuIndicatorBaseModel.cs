@@ -162,6 +162,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 
 		private void IndicatorPropertyChangedInternal()
 		{
+			if(Indicator == null) {
+				return;
+			}
 			ShowIndicator = Indicator.Value != 0;
 			IndicatorValue = Indicator.Value;
 			UpdateParentIndicator();
@@ -202,6 +205,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 						FilterModel = new FilterPanelModel(ElementCache.Addon, m_getHelperService, columns);
 						FilterModel.DataControl.PropertyChanged += FilterDataControlPropertyChanged;
 						FilterModel.IsEnabled = true;
+						UpdateIndicator();
 					}
 				}
 			}
