@@ -44,6 +44,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 		
 		bool m_isRootModel;
 		bool m_inSelectionChange;
+		bool m_loadFailed;
 
 		public MenuRootModelLegacy(MgmtCache cache, int? appId, bool isReadOnly = false)
 		{
@@ -240,14 +241,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 
 		/// <summary>
 		/// The selected menu is written from the live Items, because its Content only holds a
-		/// snapshot taken when the selection last changed. Each other menu uses its stored edit, or
-		/// its original JSON if it was never opened.
+		/// snapshot taken when the selection last changed, unless it could not be loaded. Each other
+		/// menu uses its stored edit, or its original JSON if it was never opened.
 		/// </summary>
 		public string WriteToJson(string extConfig)
 		{
 			foreach (var menEtry in Menus)
 			{
-				if (menEtry == SelectedMenu)
+				if (menEtry == SelectedMenu && !m_loadFailed)
 				{
 					extConfig = Helper.AddJsonStringPropertyToJson(extConfig, menEtry.PropertyName, WriteToString());
 				}
@@ -264,13 +265,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 			// m_order is reset first so that HasChanges compares against this load only.
 			Items.Clear();
 			m_order = string.Empty;
+			m_loadFailed = false;
 
 			if (!string.IsNullOrWhiteSpace(json))
 			{
 				try
 				{
-					// If the JSON cannot be read, the exception is only logged, and any entries
-					// added before the failure stay in Items.
+					// If the JSON cannot be read, the exception is logged, any entries added
+					// before the failure stay in Items, and the stored JSON is kept when saving.
 					var items = JsonConvert.DeserializeObject<SME.SharedTypes.Menu.MainMenuConfig[]>(json);
 					if (items == null)
 					{
@@ -288,6 +290,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 				}
 				catch (Exception ex)
 				{
+					m_loadFailed = true;
 					Logging.WriteException(ex);
 				}
 			}
@@ -535,7 +538,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 				// SelectedMenu point to the new menu that gets loaded.
 				if (value != SelectedMenu)
 				{
-					if (SelectedMenu != null)
+					if (SelectedMenu != null && !m_loadFailed)
 					{
 						SelectedMenu.Content = WriteToString();
 					}
