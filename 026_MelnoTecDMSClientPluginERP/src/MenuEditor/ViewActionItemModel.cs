@@ -456,8 +456,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
             }
             else
             {
-                // This needs View to be non-null. A view-action entry without a view throws here.
-                config.ViewName = View.Name;
+                // A view-action entry without a view is stored with an empty view name.
+                config.ViewName = View?.Name ?? string.Empty;
                 config.ViewAction = ViewAction?.ActionName;
                 if(ViewAction?.ActionType == ERPActionType.SelectAnalyzeView)
                 {
