@@ -381,8 +381,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             if(Data?.Dialogs != null)
                 return Data.Dialogs.Where(a => a.InterfaceId == id);
-            // The fallback calls GetTableDialogs with the interface id.
-            return Addon.ERPConnection.GetTableDialogs(id);
+            // The fallback resolves the interface's application and filters its dialogs by interface id.
+            var iface = Addon.ERPConnection.GetInterfaces(new[] { id })?.FirstOrDefault(a => a.Id == id);
+            if(iface == null)
+                return Enumerable.Empty<MgmtDialog>();
+            return Addon.ERPConnection.GetApplicationDialogs(iface.ApplicationId)?.Where(a => a.InterfaceId == id);
         }
 
         public IEnumerable<MgmtApplication> GetMgmtApplications(params int[] ids)
