@@ -30,6 +30,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		public MgmtTableWrapperBase Table => m_table;
 		QueryableResult m_preview;
 		private object m_previewLockObj = new object();
+		private readonly object m_updateLockObj = new object();
 		public MgmtEditViewModelBase (Dispatcher dispatcher, MgmtCache elementCache) : base(elementCache.Addon, dispatcher)
 		{
 			ElementCache = elementCache;
@@ -90,24 +91,34 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		/// </summary>
 		private void UpdatePreviewInternal()
 		{
-			HelperService.ThreadDispatcher.Invoke(() => { DataSource = null; });
-			lock (m_previewLockObj)
+			lock (m_updateLockObj)
 			{
-				try
+				HelperService.ThreadDispatcher.Invoke(() =>
 				{
-					m_preview?.Dispose();
+					DataSource = null;
+					lock (m_previewLockObj)
+					{
+						try
+						{
+							m_preview?.Dispose();
+						}
+						catch (Exception) { }
+						m_preview = null;
+					}
+				});
+				// With no table set yet, the grid stays empty and no query is built.
+				if (m_table == null) return;
+				var preview = GetQueryable();
+				lock (m_previewLockObj)
+				{
+					m_preview = preview;
 				}
-				catch (Exception) { }
-				m_preview = null;
-			}
-			// With no table set yet, the grid stays empty and no query is built.
-			if (m_table == null) return;
-			m_preview = GetQueryable();
-			if(m_preview != null)
-			{
-				// BeginInvoke lets this worker return without waiting; SetDataSource takes the
-				// same lock, so it sees either the new preview or null.
-				HelperService.ThreadDispatcher.BeginInvoke(new Action(SetDataSource));
+				if(preview != null)
+				{
+					// BeginInvoke lets this worker return without waiting; SetDataSource takes the
+					// same lock, so it sees either the new preview or null.
+					HelperService.ThreadDispatcher.BeginInvoke(new Action(SetDataSource));
+				}
 			}
 		}
 
