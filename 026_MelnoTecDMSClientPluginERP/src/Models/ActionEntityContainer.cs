@@ -376,7 +376,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
                 var action = this.GetEditAction(entities.Select(e => e.Id).ToArray());
 
-                if (action != null && getEntitiesResult.Any())
+                if (action != null && getEntitiesResult != null && getEntitiesResult.Any())
                 {
                     getEntitiesResult = this.Addon.ERPConnection.GetEntities(action.DialogRef, getEntitiesResult.Select(entity => entity.Id).ToArray());
                 }
