@@ -48,9 +48,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
 			if (ElementCache.Addon.CustomFunctions != null)
 				DevExpress.Data.Filtering.CriteriaOperator.RegisterCustomFunctions(ElementCache.Addon.CustomFunctions);
-			if (ElementCache.Addon.CustomFunctions != null)
-				foreach (var function in ElementCache.Addon.CustomFunctions)
-					DevExpress.Data.Filtering.CriteriaOperator.UnregisterCustomFunction(function);
 		}
 
 		private void ERPConnectionNotifications(object sender, NotificationEventArgs e)
@@ -360,7 +357,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 				}
 				catch (Exception ex)
 				{
-					HelperService.ShowMessage(tr._("Error deleting application ({0})", ex.Message), tr._("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+					HelperService.ShowMessage(tr._("Error deleting application ({0})", ex.Message), tr._("Error"), MessageButton.OK, MessageIcon.Error);
 					Logging.WriteException(ex);
 				}
 			}
@@ -535,6 +532,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 				m_debugWndModel.Dispose();
 				m_debugWndModel = null;
 			}
+			if (ElementCache.Addon.CustomFunctions != null)
+				foreach (var function in ElementCache.Addon.CustomFunctions)
+					DevExpress.Data.Filtering.CriteriaOperator.UnregisterCustomFunction(function);
 			ElementCache?.Dispose();
 			SelectedTreeItem = null;
 			TreeMainRoot = null;
