@@ -50,6 +50,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
             // Menu is replaced before any change notification, so bindings that react to Icon,
             // Name and Id read the new menu.
+            var oldView = m_view;
             Menu = para.Menu;
             RaisePropertiesChanged(nameof(Icon), nameof(Name), nameof(Id));
             if (!string.IsNullOrEmpty(Menu?.ViewName))
@@ -61,6 +62,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             else
             {
                 m_view = null;
+            }
+            if (m_viewWrapper != null && !ReferenceEquals(oldView, m_view))
+            {
+                m_viewWrapper.Detached();
+                m_viewWrapper = null;
             }
             // Groups are rebuilt before Groups and View are raised, so a listener that re-reads
             // them gets the new content.
@@ -80,7 +86,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             get
             {
                 // The wrapper is created on first read while a view exists, and detached and
-                // dropped on the first read after the view is gone. Attached and Detached
+                // dropped when Reload changes the view or on the first read after the view is gone. Attached and Detached
                 // therefore stay paired per wrapper.
                 if (HasView && m_viewWrapper == null)
                 {
