@@ -396,6 +396,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                         }
                     }
 
+                    // A newer row value arrived while this lookup was pending; its own call
+                    // fills the preview.
+                    if (searchValue != m_PreviewValue)
+                    {
+                        return;
+                    }
+
                     SetAttachmentList(dpsItem, dpsLink);
 
                     // Clears the locals after use. The item is still held through m_DpsItem if
@@ -571,8 +578,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
                 // When shown again, the attached group's item is refreshed if present, otherwise
                 // the main item, using the last hooked DMS item.
-                IPreviewItem item = m_AttachedDocumentPreviewCollection?.Items?.FirstOrDefault() ?? m_MainDocumentPreviewCollection?.Items?.FirstOrDefault();
-                UpdatePreviewItem(m_DpsItem, item);
+                // Folder and link columns have no DMS item and keep their preview.
+                if (Column.DataType == ERPDataType.Document || Column.DataType == ERPDataType.Decimal)
+                {
+                    IPreviewItem item = m_AttachedDocumentPreviewCollection?.Items?.FirstOrDefault() ?? m_MainDocumentPreviewCollection?.Items?.FirstOrDefault();
+                    UpdatePreviewItem(m_DpsItem, item);
+                }
             }
             else
             {
