@@ -84,33 +84,29 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         public ERPEntity CreateNewEntity()
         {
-            // Without an id a blank entity is fetched from the dialog; with one, the existing
-            // record is loaded instead.
-            if (m_entId == null)
+            // A blank entity is fetched from the dialog; with an id it is linked to the selected
+            // row.
+            var ent = m_addon.ERPConnection.GetNewEntity(m_action.DialogRef);
+            if (m_entId.HasValue)
             {
-                var ent = m_addon.ERPConnection.GetNewEntity(m_action.DialogRef);
-                if (m_entId.HasValue)
+                var parentReference = ent.GetProperties(m_action.ActionParameter).OfType<ERPEntityEntityProperty>().FirstOrDefault();
+                if (parentReference != null)
                 {
-                    var parentReference = ent.GetProperties(m_action.ActionParameter).OfType<ERPEntityEntityProperty>().FirstOrDefault();
-                    if (parentReference != null)
+                    if (parentReference.Entities == null)
                     {
-                        if (parentReference.Entities == null)
-                        {
-                            parentReference.Entities = new ObservableCollection<ERPEntity>();
-                        }
-                        else
-                        {
-                            parentReference.Entities.Clear();
-                        }
-                        var childEnt = new ERPEntity();
-                        childEnt.Id = m_entId.Value;
-                        childEnt.State = EntityState.New;
-                        parentReference.Entities.Add(childEnt);
+                        parentReference.Entities = new ObservableCollection<ERPEntity>();
                     }
+                    else
+                    {
+                        parentReference.Entities.Clear();
+                    }
+                    var childEnt = new ERPEntity();
+                    childEnt.Id = m_entId.Value;
+                    childEnt.State = EntityState.New;
+                    parentReference.Entities.Add(childEnt);
                 }
-                return ent;
             }
-            return m_addon.ERPConnection.GetEntities(m_action.DialogRef, m_entId.Value).FirstOrDefault();
+            return ent;
         }
 
         public int? GetActionRef(ERPEntity entity)
