@@ -1023,7 +1023,7 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 			}
 			string text = DMSHelper.ToValidLink(Parent.ElementCache.DMSConnection, TemplateFile);
 			string text2 = EditTemplateInternal(text);
-			if (text2 != text)
+			if (text2 != null && text2 != text)
 			{
 				TemplateFile = text2;
 				UpdateFile();
