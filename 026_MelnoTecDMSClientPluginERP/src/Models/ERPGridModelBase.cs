@@ -454,6 +454,8 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
                     gridControl.DataController.BeginUpdate();
                     
                     async Task DoReload() {
+                        bool updateEnded = false, selectionEnded = false;
+                        try {
                         DataSourceHelpers.Refresh(dataSource);
 
                         if (dataSource is EntityInstantFeedbackDataSource or ODataInstantFeedbackDataSource) {
@@ -471,6 +473,7 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
                         int[] rows = (await Task.WhenAll(ids.Select(id => gridControl.FindRowByValueAsync(@"ID", id)))).Where(a => a != int.MinValue).ToArray();
                         
                         gridControl.DataController.EndUpdate();
+                        updateEnded = true;
                         wcProperty.SetValue(gridControl, true);
                         if (ids.Length > 0) {
                             gridControl.DataController.WaitForAsyncEnd();
@@ -489,6 +492,7 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
                             }
                         }
                         gridControl.DataController.Selection.EndSelection();
+                        selectionEnded = true;
                         gridControl.DataController.Selection.RaiseChanged();
                         // The wait flag stays set for another 100 ms after the selection events,
                         // and the layout update waits a further 900 ms, so DataSourceReloaded
@@ -500,6 +504,12 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
                         ((IDataControllerVisualClient)gridControl).UpdateLayout();
                         gridControl.View.WaitIndicatorType = waitIndicatorType;
                         DataSourceReloaded?.Invoke(this, EventArgs.Empty);
+                        } finally {
+                            if (!updateEnded) { gridControl.DataController.EndUpdate(); }
+                            if (!selectionEnded) { gridControl.DataController.Selection.EndSelection(); }
+                            wcProperty.SetValue(gridControl, false);
+                            gridControl.View.WaitIndicatorType = waitIndicatorType;
+                        }
                     }
 
                     m_activeReload = DoReload();
@@ -507,6 +517,7 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
                     // pending reload is started on the same thread as the caller. It is read and
                     // cleared before it is invoked, so a reload it schedules is not lost.
                     m_activeReload.ContinueWith(x => {
+                        if (x.IsFaulted) { Logging.WriteException(x.Exception); }
                         var nextRefresh = m_nextRefresh;
                         m_nextRefresh = null;
                         nextRefresh?.Invoke();
@@ -562,8 +573,9 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
     private string GetPrefix(SummaryItemType t) {
         switch (t) {
             case SummaryItemType.Average: return "Mittel.Wert";
-            case SummaryItemType.Min: return "Durchs.N.";
-            case SummaryItemType.Max: return "Summe";
+            case SummaryItemType.Sum: return "Summe";
+            case SummaryItemType.Min: return "Minimum";
+            case SummaryItemType.Max: return "Maximum";
             default: return string.Empty;
         }
     }
