@@ -163,13 +163,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         private bool CanClearTemplate()
         {
-            // Unlike the other checks this dereferences SelectedConfig without a null test.
-            return !string.IsNullOrEmpty(SelectedConfig.TemplateFile);
+            // Like the other checks this tolerates a null SelectedConfig.
+            return !string.IsNullOrEmpty(SelectedConfig?.TemplateFile);
         }
 
         private void UpdateFile()
         {
-            if (string.IsNullOrEmpty(SelectedConfig.TemplateFile))
+            if (string.IsNullOrEmpty(SelectedConfig?.TemplateFile))
             {
                 TemplateName = null;
             }
