@@ -356,11 +356,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           try
           {
             inStream.CopyTo(outStream);
-            outStream.Close();
           }
           catch (Exception ex)
           {
             Logging.WriteException(ex);
+          }
+          finally
+          {
+            outStream.Close();
           }
         }));
         return this.Addon.ERPConnection.CheckImportPackage(exportId, minVersion, maxVersion,
