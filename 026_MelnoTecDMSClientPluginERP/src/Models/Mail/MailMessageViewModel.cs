@@ -40,8 +40,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mail
         // Create Uri to image (eg. by CID schema). Parameter "rootUri" is root URI too.
         public string CreateImageUri(string rootUri, OfficeImage image, string relativeUri)
         {
-            // Each call stores the image as an attachment; CreateHtmlView later links them all, so
-            // a repeated export adds duplicates.
+            // Each call stores the image as an attachment; CreateHtmlView later links them all.
             var contentId = string.Format("word{0}b", imageId);
             imageId++;
 
@@ -157,6 +156,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mail
         private void Send(DevExpress.Xpf.RichEdit.RichEditControl control)
         {
             control.BeforeExport += OnBeforeExport;
+            Attachments.Clear();
 
             // Passing this as the URI provider makes the export call CreateImageUri for each
             // image, which fills Attachments.
