@@ -107,7 +107,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
         /// </summary>
         private void UpdateActions()
         {
-            DialogActions = Dialog.Dialog?.Actions?.Where(
+            DialogActions = Dialog?.Dialog?.Actions?.Where(
                 a => !DialogActionHelper.IntActionNames.Contains(a.Name) && a.ExportAction).ToArray()
                           ?? Array.Empty<MgmtDialogAction>();
         }
