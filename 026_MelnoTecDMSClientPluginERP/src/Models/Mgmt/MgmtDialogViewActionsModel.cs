@@ -161,6 +161,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 return;
             var name = SelectedAction.Name;
             int ix = Actions.IndexOf(SelectedAction);
+            if (ix < 0)
+                return;
             // After removal the selection moves to the item now at the same index, or to the
             // previous one when the last item was removed; with an empty list the selection is
             // left unchanged.
