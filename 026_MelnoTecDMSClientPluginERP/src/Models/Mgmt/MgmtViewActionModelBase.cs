@@ -202,7 +202,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 ExtendedConfiguration = action.ExtendedConfiguration;
                 ContextMenuDisplayName = action.ContextMenuDisplayName;
                 ShowInToolbar = action.ShowInToolbar;
-                UseWholeView = action.UseWholeView;
+                this.SetValue(action.UseWholeView, nameof(UseWholeView));
                 ShowInContextMenu = action.ShowInContextMenu;
                 AvailableExpression = action.AvailableExpression;
                 IsDefault = action.IsDefault;
@@ -286,9 +286,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 }
                 // The JSON is rebuilt on each read from the current ShowDialog,
                 // AllowMultiSelection and extension fields. If the setter never produced a
-                // parameters object, the stored plain value is returned instead.
+                // parameters object, an empty one is created first.
                 if (m_UseSelectFileAndCreateParameters)
                 {
+					if (m_SelectFileAndCreateParameters == null)
+						m_SelectFileAndCreateParameters = new SelectFileAndCreateParameters();
 					if (m_SelectFileAndCreateParameters != null)
 					{
 						m_SelectFileAndCreateParameters.ShowDialog = ShowDialog;
