@@ -55,15 +55,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 if (m_app.TranslationConfiguration == null)
                     return Collection.Any() || this.DefaultLanguage != c_DefaultLanguage;
 
-                // An empty stored default language is ignored, because Update then shows the
-                // fallback.
-                if (!string.IsNullOrEmpty(m_app.TranslationConfiguration.DefaultLanguage)
-                    && m_app.TranslationConfiguration.DefaultLanguage != this.DefaultLanguage)
+                // An empty stored default language is compared as the fallback, because Update then
+                // shows the fallback.
+                if ((string.IsNullOrEmpty(m_app.TranslationConfiguration.DefaultLanguage) ? c_DefaultLanguage : m_app.TranslationConfiguration.DefaultLanguage)
+                    != this.DefaultLanguage)
                     return true;
 
                 // A shorter list means something was removed, since removed entries aren't tracked
                 // anywhere else.
-                if (m_app.TranslationConfiguration.Translations.Count() > this.Collection.Count())
+                if (m_app.TranslationConfiguration.Translations?.Count() > this.Collection.Count())
                     return true;
 
 
