@@ -307,8 +307,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       IconName = m_backup.IconName;
       ShowInToolbar = m_backup.ShowInToolbar;
 
-      // The setters here do not go through SelectedExportHelper, so the selected entry is not
-      // reset along with the flags.
+      // The selected entry is reset first; the flags below are then restored exactly as saved.
+      SelectedExportHelper = ExportHelper.FirstOrDefault(a => a.ExportAction == m_backup.ExportAction && a.ExportShowDialog == m_backup.ExportShowDialog) ?? ExportHelper.FirstOrDefault(a => a.ExportAction == m_backup.ExportAction);
       ExportAction = m_backup.ExportAction;
       CloseDialog = m_backup.CloseDialog;
       Function = m_backup.Function;
