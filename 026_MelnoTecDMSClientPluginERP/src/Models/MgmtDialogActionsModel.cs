@@ -436,12 +436,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             Actions.RemoveAt(index);
 
             // The selection moves to the next item in the same position, or to the last item when
-            // the removed one was at the end. An empty list leaves index at -1 and keeps the old
-            // selection.
+            // the removed one was at the end. An empty list leaves index at -1 and leaves the
+            // selection cleared.
             if (index >= Actions.Count)
                 index -= 1;
-            if (index >= 0)
-                SelectedAction = Actions[index];
+            SelectedAction = index >= 0 ? Actions[index] : null;
 
             // An action that was never stored only needs to leave the list; there is nothing to
             // delete.
