@@ -339,7 +339,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     // so a reordering of existing fields counts as a change. With 5 edited fields
                     // and 4 stored ones, only indices 0 to 3 are compared; the extra field is
                     // caught by its own HasChanges check above.
-                    for (i = 0, l = System.Math.Min(Fields.Count, Dialog.Fields.Length); i < l; i++)
+                    for (i = 0, l = System.Math.Min(Fields.Count, Dialog.Fields?.Length ?? 0); i < l; i++)
                     {
                         if (Fields[i].Name != Dialog.Fields[i].Name)
                         {
@@ -392,7 +392,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             // A dialog without a field array yields an empty collection, so Fields is never null
             // after this point.
-            Fields = new ObservableCollection<MgmtEditDialogFieldModel>(Dialog.Fields?.Select((MgmtDialogField a) => new MgmtEditDialogFieldModel(this, a)));
+            Fields = new ObservableCollection<MgmtEditDialogFieldModel>(Dialog.Fields?.Select((MgmtDialogField a) => new MgmtEditDialogFieldModel(this, a)) ?? Enumerable.Empty<MgmtEditDialogFieldModel>());
             // Must run after Fields is rebuilt, because it looks up existing entries by name to
             // avoid duplicates.
             AddNewFields();
