@@ -713,7 +713,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                             view = ElementCache.GetView(vg.Id);
                         }
                         if (vg != null && vg.ApplicationId == TableWrapper?.ApplicationId
-                        && view?.TableId == MappedTableId)
+                        && (!vg.HasView || view?.TableId == MappedTableId))
                         {
                             MappingViewGroup = vg;
                         }
@@ -952,11 +952,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                                 {
                                     if (Interface.InterfaceMapping?.FieldName == val.Column.ColumnName)
                                     {
-                                        // The interface's own mapping only overrides a
-                                        // newer-checked table mapping. When there is no table
-                                        // mapping, the comparison is false, so the interface's own
-                                        // mapping is not used.
-                                        if (val.Mapping?.Timestamp < Interface.InterfaceMapping.Timestamp)
+                                        // The interface's own mapping overrides an older table
+                                        // mapping. When there is no table mapping, the interface's
+                                        // own mapping is used.
+                                        if (!(val.Mapping?.Timestamp >= Interface.InterfaceMapping.Timestamp))
                                         {
                                             val.Mapping = Interface.InterfaceMapping;
                                         }
