@@ -325,8 +325,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			get => base.GetValue<List<object>>();
 			set {
 				this.SetValue<List<object>>(value == null ? new List<object>() : value);
-				// Keeps only the time of day. For example, 14:30:15 on any date gives 14:30:15.
-				var onlyTime = this.CurrentTimePickerValue - this.CurrentTimePickerValue.Date;
+				// Keeps only the hour and minute. For example, 14:30:15 on any date gives 14:30:00.
+				var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
 				// Entries may be null, so the comparison uses a null-conditional.
 				this.ExistingTimeSelected = this.Times.Cast<ComboItem<TimeSpan>>().Any(a => onlyTime == a?.Value);
 			}
@@ -336,7 +336,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			get => base.GetValue<DateTime>();
 			set{
 				this.SetValue<DateTime>(value);
-				var onlyTime = this.CurrentTimePickerValue - this.CurrentTimePickerValue.Date;
+				var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
 				this.ExistingTimeSelected = this.Times.Cast<ComboItem<TimeSpan>>().Any(a => onlyTime == a?.Value);
 			}
 		}
@@ -347,7 +347,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 		public DelegateCommand RemoveTimePickerValueCommand { get => base.GetValue<DelegateCommand>(); set => this.SetValue<DelegateCommand>(value); }
 		private void PerformCommitTimePickerValue()
 		{
-			var onlyTime = this.CurrentTimePickerValue - this.CurrentTimePickerValue.Date;
+			var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
 			this.Times.Add(new ComboItem<TimeSpan>() { Name = onlyTime.ToString(w.bcm(-643467944)), Value = onlyTime });
 			// Reassigning a new sorted list raises notification; the in-place Add alone would not
 			// refresh the view.
@@ -357,7 +357,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
 		private void PerformRemoveTimePickerValue()
 		{
-			var onlyTime = this.CurrentTimePickerValue - this.CurrentTimePickerValue.Date;
+			var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
 			this.Times = this.Times.Cast<ComboItem<TimeSpan>>().Where(a => a.Value != onlyTime).OrderBy(a => a.Value).ToList<object>();
 			this.TimePickerPopupOpen = false;
 		}
