@@ -340,9 +340,9 @@ internal class MgmtEditTableColumnModel : MgmtConfigEditBase<MgmtEditTableModel>
         {
             field.State = MgmtChangeState.Changed;
         }
-        // Configuration is always rewritten from the config model; permissions are replaced only
+        // Configuration is rewritten from the config model when one exists; permissions are replaced only
         // when they were edited.
-        field.Configuration = ConfigModel.SaveTo(true).Select(a => new MgmtTableColumnConfiguration { Key = a.Key, Value = a.Value, ConfigType = a.Type }).ToArray();
+        field.Configuration = ConfigModel?.SaveTo(true).Select(a => new MgmtTableColumnConfiguration { Key = a.Key, Value = a.Value, ConfigType = a.Type }).ToArray() ?? field.Configuration;
         if (PermissionConfig?.HasChanges ?? false)
         {
             field.DMSPermissions = PermissionConfig.GetConfigs();
