@@ -143,7 +143,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             }
             else
             {
+                var suggestion = RootDirSuggestion;
                 RootDirName = tr._(@"Ordner existiert nicht mehr am DMS-Server.");
+                RootDirSuggestion = suggestion;
             }
         }
 
