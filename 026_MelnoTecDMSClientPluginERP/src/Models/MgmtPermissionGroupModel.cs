@@ -76,6 +76,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       else
       {
         this.Columns = (ObservableCollection<MgmtPermissionGroupModel.ColumnWrapper>) null;
+        this.SelectedColumns = (ObservableCollection<MgmtTableColumn>) null;
         this.AvailablePermissions = ApplicationPermissionGroupModel.TablePermissions;
         this.HasColumnSelection = false;
       }
