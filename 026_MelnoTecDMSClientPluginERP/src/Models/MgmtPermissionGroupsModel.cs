@@ -48,8 +48,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			foreach (var table in tables)
 			{
 				var menuItem = new BarSubItem() { Content = table.DisplayName };
-				menuItem.Items.Add(new BarButtonItem() { Content = tr._("Add empty table column group"), Command = new DelegateCommand(() => { AddNewGroup(table, false); }) });
-				menuItem.Items.Add(new BarButtonItem() { Content = tr._("Add empty table row group"), Command = new DelegateCommand(() => { AddNewGroup(table, true); }) });
+				menuItem.Items.Add(new BarButtonItem() { Content = tr._("Add empty table column group"), Command = new DelegateCommand(() => { AddNewGroup(table, true); }) });
+				menuItem.Items.Add(new BarButtonItem() { Content = tr._("Add empty table row group"), Command = new DelegateCommand(() => { AddNewGroup(table, false); }) });
 				AddActionItems.Add(menuItem);
 			}
 		}
