@@ -241,6 +241,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			{
 				SelectedAction = m_collection[index];
 			}
+			else
+			{
+				SelectedAction = null;
+			}
 
 			RaisePropertyChanged(null);
 		}
