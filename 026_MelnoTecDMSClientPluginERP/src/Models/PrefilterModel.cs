@@ -40,7 +40,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             }
             else
             {
-                SetValue(action.Entity?.Id, nameof(ValueId));
+                SetValue(action?.Entity?.Id, nameof(ValueId));
             }
 
             // Child models are matched to their actions by prefilter name; a missing name yields a
@@ -201,7 +201,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 // Falls back to the default action's entity when no filter action is given;
                 // SetValue goes through the property setter path only via the explicit
                 // RaisePropertyChanged.
-                if (SetValue(filterAction != null ? filterAction.Entity?.Id : m_action.Entity?.Id, nameof(ValueId)))
+                if (SetValue(filterAction != null ? filterAction.Entity?.Id : m_action?.Entity?.Id, nameof(ValueId)))
                     RaisePropertyChanged(nameof(ValueId));
             }));
 
