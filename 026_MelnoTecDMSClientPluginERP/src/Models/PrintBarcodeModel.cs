@@ -68,7 +68,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			// Wenn FieldName nicht leer ist, sollen nur ScanProfiles angezeigt werden, die für das Feld bestimmt sind
 			if (!string.IsNullOrEmpty(this.FieldName))
 			{
-				scanProfiles = scanProfiles.Where(sp => sp.Configs.Any(c => c.Field.FieldName == this.FieldName && c.IsActive));
+				scanProfiles = scanProfiles.Where(sp => sp.Configs != null && sp.Configs.Any(c => c.Field.FieldName == this.FieldName && c.IsActive));
 			}
 
 			Init(addon, scanProfiles, refId, canEditCount);
