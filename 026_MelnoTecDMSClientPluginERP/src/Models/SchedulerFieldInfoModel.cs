@@ -171,6 +171,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			{
 				ViewColumnName = null;
 			}
+			else
+			{
+				var item = TreeItem as ERPTableColumnTreeItem;
+				if (item != null && !m_parent.Parent.IsSelected(item.ColumnName))
+				{
+					ViewColumnName = m_parent.Parent.SelectColumn(item);
+				}
+				else
+				{
+					ViewColumnName = m_parent.Parent.GetColumnByPath(TableColumnName)?.Column.FieldName;
+				}
+			}
 
 			//Forces the preview to update without reiniting whole preview
 			RaisePropertyChanged(nameof(IsEnabled));
