@@ -34,12 +34,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         #endregion
 
         /// <summary>
-        /// ItemChanged is left out because WPF item changes go through each item's own
+        /// ItemChanged for a property is left out because WPF item changes go through each item's own
         /// PropertyChanged. Collection listeners are notified before the base ListChanged event.
         /// </summary>
         protected override void OnListChanged(ListChangedEventArgs e)
         {
-            if (e.ListChangedType != ListChangedType.ItemChanged)
+            if (e.ListChangedType != ListChangedType.ItemChanged || e.PropertyDescriptor == null)
             {
                 CollectionChanged?.Invoke(this, ConvertEventArgs(e));
             }
@@ -106,8 +106,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         }
         
         /// <summary>
-        /// Sorts in place through an ArrayList wrapper. Items move without per-item events, so
-        /// listeners see no notification for the reorder.
+        /// Sorts in place through an ArrayList wrapper. Items are written back by index, so
+        /// listeners see a Reset for each write.
         /// </summary>
         public void Sort(Comparison<T> comparison)
         {
