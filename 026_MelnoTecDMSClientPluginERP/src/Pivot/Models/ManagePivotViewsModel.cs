@@ -47,7 +47,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
 
             this.Views.Remove(this.SelectedView);
 
-            if (idx < this.Views.Count)
+            if (idx >= 0 && idx < this.Views.Count)
             {
                 this.SelectedView = this.Views[idx];
             }
