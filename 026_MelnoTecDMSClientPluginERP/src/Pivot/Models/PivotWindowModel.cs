@@ -198,11 +198,13 @@ internal class PivotWindowModel : ViewModelBase
     /// </summary>
     private void ERPConnectionNotifications(object sender, NotificationEventArgs e)
     {
-        if (e.Notifications.Any(n =>
+        var view = m_view;
+
+        if (view != null && e.Notifications.Any(n =>
             {
                 if (n.Values.ContainsKey("ViewRef"))
                 {
-                    if (n.Values["ViewRef"] == m_view.Id.ToString())
+                    if (n.Values["ViewRef"] == view.Id.ToString())
                     {
                         return n.Type == NotificationType.ViewChanged;
                     }
@@ -292,7 +294,10 @@ internal class PivotWindowModel : ViewModelBase
     void Attached()
     {
         // Waits for any earlier load to finish, so two loads never build models at the same time
-        // and no older load overwrites m_model.
+        // and no older load overwrites m_model. A switch made while waiting starts its own load,
+        // which is then waited for as well.
+        while (m_attachTask?.IsCompleted == false)
+            WaitKeepingDispatcher(m_attachTask);
         m_attachTask?.Wait();
 
         // Cleared before the new load starts, so a Destroy from an earlier switch does not cancel
@@ -386,6 +391,17 @@ internal class PivotWindowModel : ViewModelBase
                 });
             }
         }
+    }
+
+    /// <summary>
+    /// Waits for the task while the calling thread's dispatcher keeps processing, so work the task
+    /// invokes on this thread can still run.
+    /// </summary>
+    private static void WaitKeepingDispatcher(Task task)
+    {
+        var frame = new System.Windows.Threading.DispatcherFrame();
+        task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+        System.Windows.Threading.Dispatcher.PushFrame(frame);
     }
 
     /// <summary>
