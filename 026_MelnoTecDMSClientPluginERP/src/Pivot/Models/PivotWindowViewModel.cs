@@ -377,7 +377,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
         {
             // Layouts opened by a state id are never written back, so a shared or named
             // configuration is not overwritten by browsing.
-            if (!string.IsNullOrEmpty(m_stateId))
+            if (!string.IsNullOrEmpty(m_stateId) || this.DoNotSaveViewChanges)
             {
                 return;
             }
