@@ -80,7 +80,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot
 					return PivotTypeConversions.ToDXColumns(valueAsPivotTotalsLocation1);
 				}
 			}
-			if (value is DevExpress.Xpf.PivotGrid.FieldRowTotalsLocation valueAsDXTotalsLocation2)
+			if (value is DevExpress.Xpf.PivotGrid.FieldColumnTotalsLocation valueAsDXTotalsLocation2)
 			{
 				if (targetType == typeof(Models.PivotTotalsLocation))
 				{
@@ -103,8 +103,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot
 				}
 			}
 
-			// Reached for any unmatched pair, including a FieldColumnTotalsLocation value
-			// converted back to the model type.
+			// Reached for any unmatched pair.
 			throw new InvalidOperationException();
 		}
 	}
