@@ -76,6 +76,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Views
                     {
                         try
                         {
+                            FilterCriteria = null;
                             ReloadData();
                         }
                         catch (Exception exc)
@@ -163,7 +164,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Views
         {
             // After a best fit, the time unit is re-derived from the column layout and the change
             // is reported only when it differs.
-            if (e.Property?.Name == nameof(BestFitProperty))
+            if (e.Property == BestFitProperty)
             {
                 if ((e.NewValue as bool?).GetValueOrDefault())
                 {
