@@ -265,6 +265,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 // string gets the display name, other value types get their
                                 // default, and everything else gets DBNull.
                                 var convertType = ERPItemHelper.ToExpressionType(field);
+                                convertType = Nullable.GetUnderlyingType(convertType) ?? convertType;
                                 dataTable.Columns.Add(prefix + field.ColumnName, convertType);
                                 if (convertType == typeof(DateTime))
                                 {
