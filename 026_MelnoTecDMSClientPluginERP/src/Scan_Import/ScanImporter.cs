@@ -91,6 +91,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
         /// </summary>
         public void Import(ConnectionAddon addon)
         {
+            _addon = addon;
             // A file dialog stands in for folder selection. The user picks any existing file
             // inside the scan folder, and that file's name is passed on.
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
@@ -202,7 +203,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
                     }
                     else
                     {
-                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", str.Count, new object[] { str.Name, str.Detail ?? string.Empty, str.Count }));
+                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", str.Count, new object[] { str.Name, str.Detail ?? string.Empty, str.Count, str.Count }));
                     }
                     
                 }
@@ -221,7 +222,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
                     }
                     else
                     {
-                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", str.Count, new object[] { str.Name, str.Detail ?? string.Empty, str.Count }));
+                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", str.Count, new object[] { str.Name, str.Detail ?? string.Empty, str.Count, str.Count }));
                     }
                 }
 
