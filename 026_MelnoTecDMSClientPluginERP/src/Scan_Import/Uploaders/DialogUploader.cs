@@ -349,9 +349,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import.Uploaders
 
                     try
                     {
-                        // This result overwrites the create action above, so only the
-                        // select-file-and-create action decides whether the field is offered.
-                        createAction = p?.ViewActions?.GetDefaultSelectFileAndCreateAction(_owner);
+                        // The select-file-and-create action is only a fallback when no create
+                        // action was found above.
+                        createAction = createAction ?? p?.ViewActions?.GetDefaultSelectFileAndCreateAction(_owner);
                     }
                     catch (NullReferenceException)
                     {
