@@ -101,11 +101,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import.Uploaders
             {
                 foreach (IScanDataType result in allResults)
                 {
-                    // A result without images ends the row with false, but entries already queued
-                    // for this row in earlier iterations stay in the pending list.
+                    // A result without images ends the row with false, and entries already queued
+                    // for this row in earlier iterations are removed from the pending list.
                     if (result.Images?.Any() != true)
                     {
                         Logging.WriteError("This scan row had no scans assigned.");
+                        _pendingImports.RemoveAll(a => a.Item1 == currentEntry);
                         return false;
                     }
 
