@@ -93,14 +93,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
         public string ModifiedBy
         {
             [ScriptMember]
-            get { return this.m_fi?.CreatedBy; }
+            get { return this.m_fi?.ModifiedBy; }
         }
 
         [ScriptMember( "modifiedOnBehalfOf" )]
         public string ModifiedOnBehalfOf
         {
             [ScriptMember]
-            get { return this.m_fi?.CreatedOnBehalfOf; }
+            get { return this.m_fi?.ModifiedOnBehalfOf; }
         }
 
         [ScriptMember( "path" )]
@@ -365,7 +365,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
 
             // Für abwärtskompatibilität bei Platzhaltern bei denen jeweils nur nach einem Ordner, unabhängig vom Schreibstil, gesucht werden soll //
 
-            var dir = this.ScriptContext.Addon.Connection.GetChildEntries( parent.Id , FileSystemEntryType.Directory ).Entries
+            var dir = this.ScriptContext.Addon.Connection.GetChildEntries( parent.Id , includeFile ? FileSystemEntryType.Directory | FileSystemEntryType.File : FileSystemEntryType.Directory ).Entries
                 .FirstOrDefault( a => a.Name.ToLower() == name.ToLower() );
 
             // The folder is created with just its sanitised name. The entry is read back so the
