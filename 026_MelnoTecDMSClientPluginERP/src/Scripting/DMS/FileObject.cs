@@ -104,7 +104,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
             [ScriptMember()]
             get
             {
-                return m_fdi?.CreatedBy;
+                return m_fdi?.ModifiedBy;
             }
         }
 
@@ -114,7 +114,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
             [ScriptMember()]
             get
             {
-                return m_fdi?.CreatedOnBehalfOf;
+                return m_fdi?.ModifiedOnBehalfOf;
             }
         }
 
