@@ -77,6 +77,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                     throw new Exception(tr._("No metadata information about the file or directory available. Object has been removed via fingerCRAWL."));
                 }
                 ((Connection)ScriptContext.Addon.Connection).MoveEntry(Id, null, dst.Id);
+                Update();
                 return true;
             }
             catch (Exception ex)
