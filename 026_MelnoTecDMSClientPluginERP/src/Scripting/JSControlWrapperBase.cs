@@ -52,14 +52,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         }
 
         /// <summary>
-        /// Exposed under the same script name as Reset, so ClearScript sees both as overloads of
+        /// Exposed under the capitalised script name "Reset" for older scripts; forwards to
         /// "reset".
         /// </summary>
         [Obsolete]
-        [ScriptMember("reset")]
+        [ScriptMember("Reset")]
         public void ResetDep()
         {
-            ScriptContext?.WarnDeprecatedNewName("reset", "reset");
+            ScriptContext?.WarnDeprecatedNewName("Reset", "reset");
             Reset();
         }
 
