@@ -153,7 +153,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                             JSDirectoryValueWrapper newDir = new JSDirectoryValueWrapper(ScriptContext, Model, p);
                             if (value is JSDirectoryValueWrapper)
                                 newDir.Assign(value as JSDirectoryValueWrapper);
-                            else if (value is FileObject)
+                            else if (value is DirectoryObject)
                                 newDir.Assign(value as DirectoryObject);
                             else
                                 newDir.Assign(value?.ToString());
@@ -438,7 +438,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                         jsField = new PropertyBagObject<string>(name, x =>
                         {
                             m_ctx.ScriptContext.WarnDeprecatedNewName(item, x);
-                            return GetValue(name);
+                            return GetValue(item);
                         }, null);
                     }
                 }
