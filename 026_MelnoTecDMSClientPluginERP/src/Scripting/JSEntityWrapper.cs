@@ -222,7 +222,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                         // to the field model; anything not recognised is assigned by its string
                         // form, and null stays null.
                         var wrapper = new JSDocumentValueWrapper(this.ScriptContext, this.Model, model);
-                        if (value is JSDirectoryValueWrapper)
+                        if (value is JSDocumentValueWrapper)
                         {
                             wrapper.Assign(value as JSDocumentValueWrapper);
                         }
@@ -249,7 +249,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                         {
                             wrapper.Assign((JSDirectoryValueWrapper)value);
                         }
-                        else if (value is FileObject)
+                        else if (value is DirectoryObject)
                         {
                             wrapper.Assign(value as DirectoryObject);
                         }
