@@ -317,7 +317,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             {
                 lock (this)
                 {
-                    this.m_pendingActions.Clear();
+                    lock (this.m_pendingActions)
+                        this.m_pendingActions.Clear();
                     if (abortThread && this.m_actionThread != null)
                     {
                         this.m_threadAlive = false;
@@ -359,16 +360,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 
         private void ProcessDelayedScripts(System.Windows.Threading.Dispatcher dispatcher)
         {
-            string script;
+            List<string> scripts;
             lock (this.m_delayedScripts)
             {
                 if (this.m_delayedScripts.Count == 0)
                     return;
-                // Takes only the newest script each time; older queued scripts wait for the next
-                // call.
-                script = this.m_delayedScripts.Last();
-                this.m_delayedScripts.RemoveAt(this.m_delayedScripts.Count - 1);
-                dispatcher.BeginInvoke(new Action(() => this.EvaluateAction(script)));
+                // Takes all queued scripts each time and runs them in queue order.
+                scripts = this.m_delayedScripts.ToList();
+                this.m_delayedScripts.Clear();
+                dispatcher.BeginInvoke(new Action(() =>
+                {
+                    foreach (var script in scripts)
+                        this.EvaluateAction(script);
+                }));
             }
         }
 
