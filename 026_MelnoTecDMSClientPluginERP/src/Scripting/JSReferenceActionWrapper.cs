@@ -101,8 +101,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
             // Execute does nothing when the command is missing or cannot run with a null
             // parameter, even if actionParam would be accepted.
             if (CanExecute) {
-                // Dispatcher is used here without a null check, unlike the property accessors.
-                Dispatcher.Invoke(() => Action.Command.Execute(actionParam));
+                // Without a dispatcher the command runs on the calling thread, like the property accessors.
+                var dispatcher = Dispatcher;
+                if (dispatcher == null) {
+                    Action.Command.Execute(actionParam);
+                } else {
+                    dispatcher.Invoke(() => Action.Command.Execute(actionParam));
+                }
             }
         }
 
