@@ -146,7 +146,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                 {
                     var viewParams = new ViewWindowParams
                     {
-                        DisplayName = displayName ?? viewGroup.DisplayName ?? myView.Name,
+                        DisplayName = displayName ?? viewGroup?.DisplayName ?? myView.Name,
                         IconName = myApplication.RootViewGroup?.IconName,
                         RestoreId = ident,
                         RestoreParam = string.Empty,
@@ -245,11 +245,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                     }
                 }
 
-                // Unlike the list view path, this runs outside the Model null check.
-                if (prefilterValues != null)
+                // As in the list view path, this only runs when the window has a Model.
+                if (prefilterValues != null && viewWindow.Model != null)
                     viewWindow.Model.ApplyPrefilters(prefilterValues);
 
-                viewWindow.ParentWindow.Activate();
+                viewWindow.ParentWindow.InvokeAsync(() => viewWindow.ParentWindow.Activate());
             }
             else
             {
@@ -257,7 +257,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                 {
                 var viewParams = new PivotWindowParams
                 {
-                        DisplayName = displayName ?? Common.tr._("Analyze")+": "+viewGroup.DisplayName,
+                        DisplayName = displayName ?? Common.tr._("Analyze")+": "+(viewGroup?.DisplayName ?? myView.Name),
                         IconName = myApplication.RootViewGroup?.IconName,
                         RestoreId = ident,
                         RestoreParam = string.Empty,
