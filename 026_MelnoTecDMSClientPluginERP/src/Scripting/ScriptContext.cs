@@ -427,7 +427,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                     }
                 }
             }
-            else
+            else if (obj != null)
             {
                 AddEntity(entities, obj, ref refIdEffektiv);
             }
