@@ -69,8 +69,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     conn.DownloadToStream(fdi, ms);
 
+                    // DownloadToStream closes ms, so its length cannot be read any more; ToArray
+                    // still works and gives just the downloaded bytes.
                     var res = new StreamHelper();
-                    res.Stream = new MemoryStream(ms.GetBuffer());
+                    res.Stream = new MemoryStream(ms.ToArray());
                     res.LeaveOpen = leaveOpen;
                     return res;
                 }
