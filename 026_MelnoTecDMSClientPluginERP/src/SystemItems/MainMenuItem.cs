@@ -231,7 +231,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                 {
                     // Windows tracked here but no longer under this parent are ignored, so a click
                     // on another parent opens a new window instead of activating one elsewhere.
-                    var ids = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select(a => a.Id));
+                    var ids = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select(a => a.Id) ?? Enumerable.Empty<string>());
                     // Matching on the config Id means a window opened before an Update with a
                     // different Id is not reused.
                     var win = this.ActiveModels.FirstOrDefault(a => a.Id == this.m_config.Id && ids.Contains(a.AppWindow.Id));
@@ -285,7 +285,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             var ret = new List<IMenuGroup>();
             foreach (var m in menus)
             {
-                foreach (var grp in m.m_config.Groups)
+                foreach (var grp in m.m_config.Clone(this.Addon.ERPConnection).Groups)
                 {
                     // Groups without a MergeName are always added as their own entry; a named
                     // group joins the first earlier group with the same name.
