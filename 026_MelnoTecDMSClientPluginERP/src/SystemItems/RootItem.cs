@@ -252,7 +252,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                         }
                     }
                     foreach (var app in vs.Applications)
-                        if (!menus.Contains(app.Id))
+                        if (!menus.Contains(app.Id) && app.Menu != null)
                             foreach (var menuItem in app.Menu)
                                 RefreshMenuItem(vs, menuItem, ref pos);
 
@@ -390,7 +390,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             if (viewStructure != null)
             {
                 _scanProfileDictionary = new Dictionary<int, ERPScanProfileWrapper[]>();
-                foreach (var view in viewStructure.Views.Where(a => a.Actions.ScanProfiles != null && a.Actions.ScanProfiles.Any()))
+                foreach (var view in viewStructure.Views.Where(a => a.Actions?.ScanProfiles != null && a.Actions.ScanProfiles.Any()))
                     _scanProfileDictionary.Add(view.Id, ViewActionHelper.GetScanProfiles(view.Actions).Select(a => new ERPScanProfileWrapper(a, ViewActionHelper.GetDirectScanAction(view.Actions) != null || ViewActionHelper.GetDirectScanEditAction(view.Actions) != null)).ToArray());
             }
         }
