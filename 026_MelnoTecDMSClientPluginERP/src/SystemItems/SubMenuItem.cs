@@ -158,7 +158,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       {
         if (this.ActiveModels.Count > 0)
         {
-          HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>((Func<IParentWindowEx, string>) (a => a.Id)));
+          HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>((Func<IParentWindowEx, string>) (a => a.Id)) ?? Enumerable.Empty<string>());
           // Views being edited are skipped, so running the action never disturbs unsaved edits. A
           // new window is opened instead.
           ViewWindowModel viewWindowModel = this.ActiveModels.FirstOrDefault<ViewWindowModel>((Func<ViewWindowModel, bool>) (a => a.ViewId == this.m_view.Id && a.Model?.InEdit == false && windowIds.Contains(a.AppWindow.Id)));
