@@ -49,9 +49,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
         // for them.
         Task.Run((Action) (() =>
         {
-          if (this.CurrentViews.Count > 0)
+          List<ERPTableViewWrapper> wrappers;
+          lock (this.CurrentViews)
+            wrappers = this.CurrentViews.Values.ToList<ERPTableViewWrapper>();
+          if (wrappers.Count > 0)
           {
-            foreach (ERPTableViewWrapper erpTableViewWrapper in this.CurrentViews.Values)
+            foreach (ERPTableViewWrapper erpTableViewWrapper in wrappers)
             {
               // When the view is gone, every wrapper is detached and the per-thread cache is
               // cleared, so new wrappers are made once a view exists again.
@@ -66,7 +69,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
               }
             }
             if (a.Result == null)
-              this.CurrentViews.Clear();
+            {
+              lock (this.CurrentViews)
+                this.CurrentViews.Clear();
+            }
           }
           if (hasView != (a.Result != null))
             this.RaisePropertyChanged("ShowViewControl");
@@ -113,9 +119,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
         // Each thread keeps its own wrapper, keyed by managed thread id, so every UI thread gets
         // its own control instance.
         int managedThreadId = Thread.CurrentThread.ManagedThreadId;
-        if (!this.CurrentViews.ContainsKey(managedThreadId))
-          this.CurrentViews[managedThreadId] = new ERPTableViewWrapper(this.Addon, this.View, this.m_isPreviewActive, this.Path);
-        return (IViewControlWrapper) this.CurrentViews[managedThreadId];
+        lock (this.CurrentViews)
+        {
+          if (!this.CurrentViews.ContainsKey(managedThreadId))
+            this.CurrentViews[managedThreadId] = new ERPTableViewWrapper(this.Addon, this.View, this.m_isPreviewActive, this.Path);
+          return (IViewControlWrapper) this.CurrentViews[managedThreadId];
+        }
       }
     }
 
