@@ -176,7 +176,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
                             // Server summaries that the saved layout lacks are appended after the
                             // saved ones, with duplicates found by ==.
-                            foreach (var u in view.Info.Configuration.SummaryConfiguration)
+                            foreach (var u in view.Info.Configuration.SummaryConfiguration ?? Array.Empty<ERPViewSummaryConfiguration>())
                             {
                                 if (!serverUberlagerungen.Any(a => a == u))
                                     serverUberlagerungen.Add(u);
@@ -294,10 +294,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 }
 
 
-                // The mask Embedded ^ Visible keeps columns whose Visible bit is set and whose
-                // other Embedded bits are clear; columns already in result are skipped, so a field
-                // name appears only once.
-                foreach (var c in view.Info.ViewColumns.Where(a => (a.State & (ColumnState.Embedded ^ ColumnState.Visible)) == ColumnState.Visible))
+                // Only columns without the Embedded bit are added, as for a saved layout above;
+                // columns already in result are skipped, so a field name appears only once.
+                foreach (var c in view.Info.ViewColumns.Where(a => (a.State & ColumnState.Embedded) == ColumnState.Visible))
                 {
                     if (!result.Any(a => a.FieldName == c.FieldName))
                     {
