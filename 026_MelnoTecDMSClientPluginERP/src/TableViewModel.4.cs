@@ -480,7 +480,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         else
         {
           list.Add(new SeparatorContextMenuAction());
-          foreach (ContextMenuAction groupItem in group.Item2)
+          foreach (ContextMenuAction groupItem in visible)
           {
             list.Add(groupItem);
           }
