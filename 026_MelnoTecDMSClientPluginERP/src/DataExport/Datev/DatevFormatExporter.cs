@@ -477,7 +477,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
             // "hh" is the 12-hour clock, so exports made twelve hours apart can get the same
             // folder name.
             var url = folder + DateTime.Now.ToString("yyyyMMdd-hhmmss");
-            var fileNameBook = url + @"{0}{1}BuchStapel.csv";
+            var fileNameBook = url + @"{0}{1}{2}BuchStapel.csv";
 
             if (allDocs != null && allDocs.Any())
             {
