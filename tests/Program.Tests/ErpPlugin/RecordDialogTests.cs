@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using MelnoTec.DMS.ClientPlugin.ERP;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.ERP.Connection;
 using Xunit;
@@ -21,6 +22,15 @@ namespace Program.Tests.ErpPlugin
             var fields = Enumerable.Range(1, 19).Except(new[] { 5, 15, 16 }).Select(t => new ERPDialogField { FieldName = ((ERPDataType)t).ToString(), DataType = (ERPDataType)t, Config = new Dictionary<string, string>() }).ToArray();
             var record = new EntityValueContainer(list, fields, new ERPEntity(), new Dictionary<ERPDialogField, object>(), 0);
             Assert.Equal(fields.Select(f => f.FieldName), fields.Select(f => f.FieldName).Where(record.Values.ContainsKey));
+        }
+
+        [Fact]
+        public void ADocumentFieldWhoseFileIsStillToBeCreated_ShowsItsFileName()
+        {
+            // The value DMSUploadHelper gives a document field before its upload: the parent folder and the file name.
+            string link = DMSHelper.CreateDMSLink(null, "4711", "Rechnung.pdf", true);
+            Assert.Equal("Rechnung.pdf", DMSHelper.GetLinkName(null, link));
+            Assert.Null(DMSHelper.GetLinkLink(null, link));
         }
     }
 }
