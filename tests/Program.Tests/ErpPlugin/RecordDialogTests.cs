@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using MelnoTec.DMS.ClientPlugin.ERP;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
@@ -31,6 +33,22 @@ namespace Program.Tests.ErpPlugin
             string link = DMSHelper.CreateDMSLink(null, "4711", "Rechnung.pdf", true);
             Assert.Equal("Rechnung.pdf", DMSHelper.GetLinkName(null, link));
             Assert.Null(DMSHelper.GetLinkLink(null, link));
+        }
+
+        [Fact]
+        public void ATranslatedNumberTypedIntoTheTranslationsGrid_IsKeptOnTheRecord()
+        {
+            var quantity = new ERPEntityIntegerProperty { FieldName = "Quantity_de", Value = 3, Options = new Dictionary<string, string> { ["__language"] = "de-DE", ["__field"] = "Quantity" } };
+            var model = (EntityEditModel)FormatterServices.GetUninitializedObject(typeof(EntityEditModel));
+            typeof(EntityEditModel).GetProperty(nameof(EntityEditModel.Entities)).SetValue(model, new[] { new ERPEntity { Properties = new ObservableCollection<ERPEntityPropertyBase> { quantity } } });
+            var list = (EntityPropertyList)FormatterServices.GetUninitializedObject(typeof(EntityPropertyList));
+            typeof(Collection<EntityPropertyModelBase>).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, new List<EntityPropertyModelBase>());
+            typeof(EntityPropertyList).GetProperty(nameof(EntityPropertyList.Model)).SetValue(list, model);
+            var translations = new EntityEditTranslationsModel(list);
+
+            translations.DataTable.Rows[1]["Quantity"] = "5";
+
+            Assert.Equal(5, quantity.Value);
         }
     }
 }
