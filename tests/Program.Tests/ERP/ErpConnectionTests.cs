@@ -225,6 +225,24 @@ namespace Program.Tests.ERP
         }
 
         [Fact]
+        public void ListScreenNew_GivesABlankRecord_WithOrWithoutASelectedRow()
+        {
+            var c = Connect();
+            // 026's "New" action of a list screen (TableViewModel) as it sets up its record: the selected row's id, or none.
+            var addonType = typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon);
+            var addon = (MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon)FormatterServices.GetUninitializedObject(addonType);
+            addonType.GetProperty("ERPConnection").SetValue(addon, c);
+            var action = new ERPViewAction { DialogRef = ContactsRef, ActionType = ERPActionType.New, ActionParameter = "Name" };
+
+            foreach (var selectedRow in new int?[] { 2, null })
+            {
+                var entity = new MelnoTec.DMS.ClientPlugin.ERP.Models.CreateForeignEntityContainer(addon, null, null, action, selectedRow).CreateNewEntity();
+                Assert.Equal(0, entity.Id);
+                Assert.True(string.IsNullOrEmpty(entity.GetProperties<ERPEntityStringProperty>("Name").Single().Value));
+            }
+        }
+
+        [Fact]
         public void DialogFieldTypes_ReachTheNamesTheRecordDialogsEditorsAreChosenBy()
         {
             var c = Connect();
