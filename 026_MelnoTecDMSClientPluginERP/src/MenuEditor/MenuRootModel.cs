@@ -481,10 +481,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 
         /// <summary>
         /// Always returns an array and never null. Unreadable legacy json is logged and yields an
-        /// empty array, but the property is still removed from json.
+        /// empty array, and json keeps the property, so saving does not drop the stored menu.
         /// </summary>
         public static Connection.IERPMenu[] Migrate(ref string json)
         {
+            string stored = json;
             // Remove menu config from json, because it is not needed anymore
             string res = Helper.RemovePropertyFromJson("MenuConfig", ref json);
 
@@ -503,6 +504,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
                 catch (System.Exception ex)
                 {
                     Common.Logging.WriteException(ex);
+                    json = stored;
                 }
             }
             return System.Array.Empty<Connection.IERPMenu>();
