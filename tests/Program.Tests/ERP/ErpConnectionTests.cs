@@ -275,6 +275,16 @@ namespace Program.Tests.ERP
         }
 
         [Fact]
+        public void ALegacyMenuThePlugInCannotRead_StaysInTheApplicationsConfiguration()
+        {
+            // 026's menu editor takes an application's old menu ("MenuConfig") out of its configuration, which is
+            // then saved; this one names an entry type the plug-in does not know.
+            var json = "{\"MenuConfig\":[{\"Type\":\"Dashboard\",\"Name\":\"Start\"}],\"Color\":\"blue\"}";
+            Assert.Empty(MelnoTec.DMS.ClientPlugin.ERP.MenuEditor.MenuRootModel.Migrate(ref json));
+            Assert.Contains("Dashboard", json);
+        }
+
+        [Fact]
         public void NamedLock_ExcludesOthers_UntilItIsReleased()
         {
             var c = Connect();
