@@ -466,7 +466,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       List<ToolbarItemModel> source = new List<ToolbarItemModel>();
       foreach (IMenuGroup group in groups)
       {
-        IEnumerable<ToolbarItemModel> toolbarItemModels = this.BuildMenuItemTree(viewStruct, group.Items);
+        IEnumerable<ToolbarItemModel> toolbarItemModels = this.BuildMenuItemTree(viewStruct, group.Items ?? Array.Empty<IMenuItem>());
         if (toolbarItemModels != null)
           source.Add(new ToolbarItemModel()
           {
