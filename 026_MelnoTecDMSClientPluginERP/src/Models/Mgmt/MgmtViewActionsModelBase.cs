@@ -222,11 +222,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 			var index = this.Actions.IndexOf(this.SelectedAction);
 			this.Actions.RemoveAt(index);
 			// After removing the last row the selection moves to the new last row; on an empty
-			// list it is left unset.
+			// list it is cleared.
 			if (index >= Actions.Count)
 				index--;
-			if (index >= 0)
-				this.SelectedAction = this.Actions[index];
+			this.SelectedAction = index >= 0 ? this.Actions[index] : null;
 			// Children of the removed action lose their parent link instead of pointing to a
 			// missing action.
 			foreach (var a in this.Actions)
