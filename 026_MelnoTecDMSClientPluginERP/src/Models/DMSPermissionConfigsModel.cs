@@ -230,7 +230,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             this.m_collection.Remove(this.SelectedConfig);
 
             // Removing the last rule moves the selection to the new last one, e.g. index 3 of 4
-            // becomes 2; an emptied list leaves index -1 and no new selection.
+            // becomes 2; an emptied list leaves index -1 and clears the selection.
             if (index >= m_collection.Count)
             {
                 index--;
@@ -239,6 +239,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             if (index >= 0)
             {
                 this.SelectedConfig = m_collection[index];
+            }
+            else
+            {
+                this.SelectedConfig = null;
             }
 
             RaisePropertyChanged(nameof(SelectedConfig));
