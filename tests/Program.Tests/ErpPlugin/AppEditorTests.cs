@@ -1,0 +1,24 @@
+using MelnoTec.DMS.ClientPlugin.ERP.Models;
+using MelnoTec.ERP.Connection;
+using Xunit;
+
+namespace Program.Tests.ErpPlugin
+{
+    /// <summary>
+    /// The application editor's translations as they decide what is saved: MgmtAppTranslationsModel.HasChanges
+    /// gates the save of the default language and the translation files. The editor's windows and the server
+    /// are left out.
+    /// </summary>
+    public class AppEditorTests
+    {
+        [Fact]
+        public void ANewDefaultLanguage_OfAnAppStoredWithoutOne_IsAChange()
+        {
+            var app = new MgmtApplication { TranslationConfiguration = new MgmtTranslationConfiguration { DefaultLanguage = "", Translations = new MgmtTranslation[0] } };
+            var model = new MgmtAppTranslationsModel(null, app);
+            Assert.False(model.HasChanges);
+            model.DefaultLanguage = "en";
+            Assert.True(model.HasChanges);
+        }
+    }
+}
