@@ -2,14 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using MelnoTec.DATEVconnect;
 using MelnoTec.DATEVconnect.DatevDataTypes;
 using MelnoTec.DATEVconnect.TypeWrapper;
+using MelnoTec.DMS.App.Connect;
 using MelnoTec.DMS.ClientPlugin.API;
+using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnline.DatevConnect;
 using MelveVoCommon.DatevOnlineExport;
 using Program.Tests.DATEV;
+using Program.Tests.PluginBase;
 using Xunit;
 using Type = MelnoTec.DATEVconnect.TypeWrapper.Type;
 
@@ -61,6 +65,27 @@ namespace Program.Tests.ErpPlugin
             Assert.Contains(messages.Entries, e => e.FileName == archive.Ledger[0].GetExportFilename(string.Empty) && e.Text == "2 Buchungssatz/-sätze übernommen.");
             Assert.Contains(messages.Entries, e => e.FileName == archive.Ledger[1].GetExportFilename(string.Empty) && e.Text == "1 Buchungssatz/-sätze übernommen.");
             Assert.DoesNotContain(messages.Entries, e => e.Type == Type.Error);
+        }
+
+        [Fact]
+        public void AnInvoicesDocument_IsAttachedWithJustItsOwnBytes()
+        {
+            // The DMS reports no size for the document, so the download buffer grows past its content.
+            var link = new FakeConnectionLink();
+            var content = Encoding.ASCII.GetBytes("%PDF-1.4 Rechnung RE-4711");
+            link.Answer("GetFiles", new[] { new FileDataInfo { Id = "F1", Name = "RE-4711.pdf" } });
+            link.Answers["DownloadToStreamFile"] = new ConnectionActionResult { Data = new MemoryStream(content) };
+            var ledger = Invoice("F1", "RE-4711", new DateTime(2024, 3, 5), 100.0);
+            ledger.FileName = "RE-4711.pdf";
+            var archive = new ExportArchive { Date = DateTime.Now, ClientId = 1, ConsultantId = 1001, BookingPeriod = "2024-03", Folder = "Rechnungseingang", IsIncomingInvoice = true, LedgerAccountLength = 4 };
+            archive.Ledger.Add(ledger);
+
+            IDatevImportFile[] files = new ExportArchiveWrapper(archive, MelveVoConnection.OpenConnection(link, new Uri("https://dms.example/"))).GetFiles().ToArray();
+
+            var document = files.Single(f => f.FileName == ledger.GetDocumentFilename(string.Empty));
+            var uploaded = new MemoryStream();
+            document.FileContent.CopyTo(uploaded);
+            Assert.Equal(content, uploaded.ToArray());
         }
 
         [Fact]
