@@ -116,6 +116,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import.Uploaders
                         (_helper?.PdfCreator?.CreatePdf(result.Images) is not { } pdf))
                     {
                         Logging.WriteError("The scan data was invalid.");
+                        _pendingImports.RemoveAll(a => a.Item1 == currentEntry);
                         return false;
                     }
 
