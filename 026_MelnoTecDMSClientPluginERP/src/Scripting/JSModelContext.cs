@@ -378,7 +378,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 
         public void ProcessDelayedActionsSync()
         {
-            string script = null;
+            List<string> scripts;
             // Gives up after 500 ms rather than blocking the caller behind a busy lock.
             if (!Monitor.TryEnter(this.m_delayedScripts, 500))
                 return;
@@ -386,15 +386,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             {
                 if (this.m_delayedScripts.Count == 0)
                     return;
-                script = this.m_delayedScripts.Last();
-                this.m_delayedScripts.RemoveAt(this.m_delayedScripts.Count - 1);
+                scripts = this.m_delayedScripts.ToList();
+                this.m_delayedScripts.Clear();
             }
             finally
             {
                 Monitor.Exit(this.m_delayedScripts);
             }
-            if (!string.IsNullOrEmpty(script))
-                this.EvaluateAction(script);
+            foreach (var script in scripts)
+                if (!string.IsNullOrEmpty(script))
+                    this.EvaluateAction(script);
         }
 
         public Task<bool> EvaluateAction(string action, bool direct = false)
