@@ -142,7 +142,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
           {
             // Only windows belonging to this parent count, so a matching model in another parent
             // window does not block opening a new one here.
-            HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>((Func<IParentWindowEx, string>) (a => a.Id)));
+            HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>((Func<IParentWindowEx, string>) (a => a.Id)) ?? Enumerable.Empty<string>());
             PivotWindowModel pivotWindowModel = this.ActiveAnalyzeModels.FirstOrDefault<PivotWindowModel>((Func<PivotWindowModel, bool>) (a => a.ViewId == this.m_view.Id && a.StateId == this.m_config.ViewActionParameter && windowIds.Contains(a.AppWindow.Id)));
             if (pivotWindowModel != null)
             {
