@@ -177,7 +177,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             {
                 // All items of all groups are flattened into one list keyed by item Id; existing
                 // sub-items are updated rather than recreated.
-                this.m_subItems.ChangeCollection(this.m_config?.Groups?.SelectMany<IMenuGroup, ERPMenuItem>((Func<IMenuGroup, IEnumerable<ERPMenuItem>>)(a => (IEnumerable<ERPMenuItem>)a.Items)));
+                this.m_subItems.ChangeCollection(this.m_config?.Groups?.SelectMany<IMenuGroup, ERPMenuItem>((Func<IMenuGroup, IEnumerable<ERPMenuItem>>)(a => (IEnumerable<ERPMenuItem>)a.Items ?? Enumerable.Empty<ERPMenuItem>())));
                 this.UpdateIndicator();
             }
             catch (Exception ex)
@@ -294,8 +294,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                     {
                         // The items of the merged group are appended in menu order, the earlier
                         // group keeping its items first.
-                        var list = new List<ERPMenuItem>(nmgr.Items);
-                        list.AddRange(grp.Items);
+                        var list = new List<ERPMenuItem>(nmgr.Items ?? Array.Empty<ERPMenuItem>());
+                        list.AddRange(grp.Items ?? Array.Empty<ERPMenuItem>());
                         nmgr.Items = list.ToArray();
                     }
                     else
