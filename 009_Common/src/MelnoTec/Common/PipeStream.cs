@@ -287,9 +287,7 @@ namespace MelnoTec.Common
                     lock (this._buffer)
                     {
 
-                        // A write clears _closed, so writing after Close makes the stream readable
-                        // again.
-                        this._closed = false;
+                        if (this._closed) throw new EndOfStreamException();
 
                         System.Array.Copy(buffer, offset, this._buffer, this._wbp, availableToWrite);
                         offset += availableToWrite;
