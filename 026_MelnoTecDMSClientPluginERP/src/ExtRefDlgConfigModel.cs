@@ -465,12 +465,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         }
         public override void ReleaseData()
         {
-            // After disposal, Model rebuilds the grid model on its next access. The tag and action
-            // models are kept.
+            // After disposal, Model rebuilds the grid model on its next access. The tag model is
+            // kept; the action model built on the disposed model is dropped.
             if (m_model != null)
             {
                 m_model.Dispose();
                 m_model = null;
+                m_viewActionModel = null;
             }
         }
     }
