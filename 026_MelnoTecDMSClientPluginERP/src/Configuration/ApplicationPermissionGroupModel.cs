@@ -529,6 +529,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             {
                 Entities.Remove(entity);
             }
+            SelectedEntities.Clear();
             // The position is clamped to the last remaining entity. For example, with 5 entities,
             // a first selection at 4 and 2 removed, the index goes to 2. When the list becomes
             // empty it reaches -1 and nothing is selected.
