@@ -93,6 +93,26 @@ namespace Program.Tests.Dynamic
         }
 
         [Fact]
+        public void AttributeValuesTellDescriptionsApart()
+        {
+            Func<string, DynamicClassInfo> describe = title =>
+            {
+                var info = new DynamicClassInfo("Titled", null);
+                var name = new DynamicPropertyInfo("Name", typeof(string));
+                name.Attributes.Add(new DynamicAttribute(typeof(DisplayNameAttribute).GetConstructor(new[] { typeof(string) }), title));
+                info.Properties.Add(name);
+                return info;
+            };
+            var factory = DynamicTypeFactory.GetDynamicTypeFactory("Tests");
+
+            var customer = factory.CreateDynamicType(describe("Customer"));
+            var supplier = factory.CreateDynamicType(describe("Supplier"));
+
+            Assert.Equal("Customer", customer.GetProperty("Name").GetCustomAttributes(false).OfType<DisplayNameAttribute>().Single().DisplayName);
+            Assert.Equal("Supplier", supplier.GetProperty("Name").GetCustomAttributes(false).OfType<DisplayNameAttribute>().Single().DisplayName);
+        }
+
+        [Fact]
         public void KnownBaseClassAndInterfaceAreImplemented()
         {
             // The form TableDataCache uses: base class and interfaces as types.
