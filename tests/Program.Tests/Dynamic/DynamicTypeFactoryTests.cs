@@ -127,5 +127,23 @@ namespace Program.Tests.Dynamic
             Assert.Equal(7, type.GetProperty("ID").GetValue(obj));
             Assert.Equal("x", type.GetProperty("Name").GetValue(obj));
         }
+
+        [Fact]
+        public void InterfacesTellDescriptionsApart()
+        {
+            Func<Type[], DynamicClassInfo> describe = interfaces =>
+            {
+                var info = new DynamicClassInfo("Named", typeof(Entity), interfaces);
+                info.Properties.Add(new DynamicPropertyInfo("Name", typeof(string)) { Virtual = true });
+                return info;
+            };
+            var factory = DynamicTypeFactory.GetDynamicTypeFactory("Tests");
+
+            var plain = factory.CreateDynamicType(describe(new Type[0]));
+            var named = factory.CreateDynamicType(describe(new[] { typeof(INamed) }));
+
+            Assert.False(typeof(INamed).IsAssignableFrom(plain));
+            Assert.True(typeof(INamed).IsAssignableFrom(named));
+        }
     }
 }
