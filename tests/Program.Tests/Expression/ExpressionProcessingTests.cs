@@ -97,6 +97,16 @@ namespace Program.Tests.Expression
         }
 
         [Fact]
+        public void LengthOfAnEmptyValueIsZero()
+        {
+            var vars = Vars();
+            vars["none"] = null;
+
+            Assert.Equal(0, ExpressionProcessing.ProcessExpression("@none", vars));
+            Assert.Equal("0 letters", ExpressionProcessing.Process("${&{@none}}$ letters", vars));
+        }
+
+        [Fact]
         public void ErrorsReportMessageAndPosition()
         {
             var ex = Assert.Throws<ExpressionContextException>(() => ExpressionProcessing.ProcessExpression("a + nope", Vars()));
