@@ -94,5 +94,17 @@ namespace Program.Tests.ImportRobot
                 Assert.Equal(new[] { "Mahnung 4711", "Rechnung 4711" }, subjects.OrderBy(s => s));
             }
         }
+
+        [Fact]
+        public void AMailBufferClosedByTheReaderEndsTheWrite()
+        {
+            // As CollectEntries' using leaves it when the document import stops before the whole
+            // mail was read: the writing side must stop, not fill the buffer and wait for ever.
+            var data = new RingBufferStream(16);
+            data.Write(new byte[4], 0, 4);
+            data.Close();
+
+            Assert.Throws<EndOfStreamException>(() => data.Write(new byte[4], 0, 4));
+        }
     }
 }
