@@ -133,8 +133,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevAccount
                 accounts.Add(account);
             }
 
-            // The exported date is set before the folder dialog and the file writes. If the user
-            // cancels or a write fails, the records still carry the date.
+            // The exported date is set before the folder dialog and the file writes. The records are
+            // saved only after a successful export (ExportHelper.RunExport), so a cancel or a failed
+            // write stores no date.
             if (!SetExportedDate(editModel, out message, true))
             {
                 return false;

@@ -502,8 +502,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevGP
 				entityTable.Add(gpEntity);
 			}
 
-			// The export date is set before the folder dialog opens. If the user then cancels,
-			// entities stay marked as exported even though no file gets written.
+			// The export date is set before the folder dialog opens. The entities are saved only after
+			// a successful export (ExportHelper.RunExport), so a cancel stores no date.
 			if (!SetExportedDate(editModel, out message, true))
 			{
 				return false;

@@ -150,8 +150,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
                 ledger.ToString();
             }
 
-            // The export date is recorded before any file is written, so a cancelled folder dialog
-            // or a write error leaves the documents marked as exported.
+            // The export date is recorded before any file is written. The documents are saved only
+            // after a successful export (ExportHelper.RunExport), so a cancelled folder dialog or a
+            // write error stores no date.
             if (!SetExportedDate(editModel, out message, false))
                 return false;
             return ExportLedgers(ledgers, out message);

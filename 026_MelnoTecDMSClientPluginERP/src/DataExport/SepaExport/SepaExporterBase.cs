@@ -325,8 +325,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport
             }
 
 
-            // Records are marked as exported before any file is written. A cancelled folder dialog
-            // or a failed write after this point leaves them marked.
+            // Records are marked as exported before any file is written. They are saved only after a
+            // successful export (ExportHelper.RunExport), so a cancelled folder dialog or a failed
+            // write stores no mark.
             if (!SetExportedDate(editModel, out message, true))
                 return false;
 
