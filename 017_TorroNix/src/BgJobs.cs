@@ -2107,11 +2107,7 @@ namespace TorroNix
                             }
                         }
 
-                        foreach (var l in locks.Values)
-                        {
-                            l?.Release(true);
-                        }
-                        filesLock?.Release(true);
+                        releaseLocks();
                         return result;
                     };//Work
 
