@@ -30,20 +30,7 @@ namespace TorroNix
             this.checkouts = new Checkout[] { c };
             // Only display values that depend on the checkout state are re-announced, including the
             // warning properties; Name is not raised here.
-            c.CheckoutChanged += new EventHandler(delegate(object a, EventArgs b)
-                {
-                    if (PropertyChanged != null)
-                    {
-                        PropertyChanged(this, new PropertyChangedEventArgs("Image"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("ImageExtension"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("IconName"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("LastChange"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("InWarningState"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("ShowInfo"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("ShowWarning"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("WarningControl"));
-                    }
-                });
+            c.CheckoutChanged += new EventHandler(OnCheckoutChanged);
         }
 
         /// <summary>
@@ -59,20 +46,22 @@ namespace TorroNix
             // whole row.
             foreach (Checkout ch in Checkouts)
             {
-                ch.CheckoutChanged += new EventHandler(delegate(object a, EventArgs b)
-                {
-                    if (PropertyChanged != null)
-                    {
-                        PropertyChanged(this, new PropertyChangedEventArgs("Image"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("ImageExtension"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("IconName"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("LastChange"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("InWarningState"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("ShowInfo"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("ShowWarning"));
-                        PropertyChanged(this, new PropertyChangedEventArgs("WarningControl"));
-                    }
-                });
+                ch.CheckoutChanged += new EventHandler(OnCheckoutChanged);
+            }
+        }
+
+        private void OnCheckoutChanged(object sender, EventArgs e)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs("Image"));
+                PropertyChanged(this, new PropertyChangedEventArgs("ImageExtension"));
+                PropertyChanged(this, new PropertyChangedEventArgs("IconName"));
+                PropertyChanged(this, new PropertyChangedEventArgs("LastChange"));
+                PropertyChanged(this, new PropertyChangedEventArgs("InWarningState"));
+                PropertyChanged(this, new PropertyChangedEventArgs("ShowInfo"));
+                PropertyChanged(this, new PropertyChangedEventArgs("ShowWarning"));
+                PropertyChanged(this, new PropertyChangedEventArgs("WarningControl"));
             }
         }
 
