@@ -74,11 +74,9 @@ namespace TorroNix.FileView.Models
                     // The existing tabs still receive the current commands and highlighting.
                     foreach (var entry in m_previewDict)
                     {
-                        if (entry.Key != PreviewType.Details && entry.Value != null)
+                        if (entry.Key != PreviewType.Details)
                         {
-                            PreviewCollectionAdapter adapter = new PreviewCollectionAdapter(entry.Value);
-                            adapter.SetCommands(previewCommands);
-                            adapter.SetHighlighting(highlighting);
+                            SetCommandsAndHighlighting(entry.Value, previewCommands, highlighting);
                         }
                     }
                     return;
@@ -233,40 +231,32 @@ namespace TorroNix.FileView.Models
         private IPreviewItemCollection CreateFilePreviewTab(BaseItem item, IEnumerable<IPreviewAction> commands, IHighlighting highlighting)
         {
             IPreviewItemCollection preview = CreatePreviewTab(item, PreviewType.FilePreview);
-            if (preview != null)
-            {
-                PreviewCollectionAdapter adapter = new PreviewCollectionAdapter(preview);
-                adapter.SetCommands(commands);
-                adapter.SetHighlighting(highlighting);
-            }
-
+            SetCommandsAndHighlighting(preview, commands, highlighting);
             return preview;
         }
 
         private IPreviewItemCollection CreatePDFAttachmentPreviewTab(BaseItem item, IEnumerable<IPreviewAction> commands, IHighlighting highlighting)
         {
             IPreviewItemCollection preview = CreatePreviewTab(item.PdfAttachment, PreviewType.PdfPreview);
-            if (preview != null)
-            {
-                PreviewCollectionAdapter adapter = new PreviewCollectionAdapter(preview);
-                adapter.SetCommands(commands);
-                adapter.SetHighlighting(highlighting);
-            }
-
+            SetCommandsAndHighlighting(preview, commands, highlighting);
             return preview;
         }
 
         private IPreviewItemCollection CreateFileAttachmentPreviewTab(BaseItem item, IEnumerable<IPreviewAction> commands, PreviewType type, IHighlighting highlighting)
         {
             IPreviewItemCollection preview = CreatePreviewTab(item.AdditionalAttachments?.FirstOrDefault(a => a.PreviewType == type), type);
+            SetCommandsAndHighlighting(preview, commands, highlighting);
+            return preview;
+        }
+
+        private static void SetCommandsAndHighlighting(IPreviewItemCollection preview, IEnumerable<IPreviewAction> commands, IHighlighting highlighting)
+        {
             if (preview != null)
             {
                 PreviewCollectionAdapter adapter = new PreviewCollectionAdapter(preview);
                 adapter.SetCommands(commands);
                 adapter.SetHighlighting(highlighting);
             }
-
-            return preview;
         }
 
         private IPreviewItemCollection CreateFileDescriptionPreviewTab(BaseItem item)
