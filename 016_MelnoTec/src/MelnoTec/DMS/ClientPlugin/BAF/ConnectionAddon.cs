@@ -707,7 +707,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF
                     EntryCountManager = null;
                     BAFConnection?.Dispose();
                     BAFConnection = null;
-                    ((object)Proxy as IDisposable)?.Dispose();
+                    Proxy?.Dispose();
                     Proxy = null;
                 }
 
