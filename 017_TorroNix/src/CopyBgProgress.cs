@@ -864,7 +864,7 @@ namespace TorroNix
             }
           }
         }
-        if (version == null || destItem == null)
+        if (version == null)
         {
           Message.Error(ParentWindow, 84, null, args1, MelnoTec.Common.tr._("Fehler beim Kopieren"));
           return false;
