@@ -799,7 +799,8 @@ namespace TorroNix
             private string _loginFailedMessage;
 
             /// <summary>
-            /// The divisor is 86400. For example, a MinLifetime of 172800 is two days, shown as 48 hours.
+            /// Seconds per day; the policy message divides MinLifetime by a 24th of it, so a MinLifetime of
+            /// 172800 (two days) is shown as 48 hours.
             /// </summary>
             private static ulong DS_PACKAGE_EXPIRATION = 86400L;
 
