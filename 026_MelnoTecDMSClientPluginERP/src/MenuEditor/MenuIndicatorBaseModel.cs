@@ -191,7 +191,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 				if(SetValue(value, nameof(IndicatorViewGroup))) {
 					var resolved = MenuItemFactory.ResolveViewGroup(ElementCache, value);
 					IndicatorApplication = resolved?.Item1;
-					IndicatorView = resolved?.Item3;
+					// Set without the setter's count, as in the constructor; the count is requested once
+					// below, after the filter model for the new view is built.
+					bool viewChanged = SetValue(resolved?.Item3, nameof(IndicatorView));
 					if(FilterModel != null) {
                         // The old filter model is unhooked so it cannot trigger counts after being
                         // replaced.
@@ -205,6 +207,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 						FilterModel = new FilterPanelModel(ElementCache.Addon, m_getHelperService, columns);
 						FilterModel.DataControl.PropertyChanged += FilterDataControlPropertyChanged;
 						FilterModel.IsEnabled = true;
+					}
+					if(viewChanged || IndicatorView != null) {
 						UpdateIndicator();
 					}
 				}
