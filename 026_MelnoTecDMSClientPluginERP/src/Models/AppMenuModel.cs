@@ -86,17 +86,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             get
             {
                 // The wrapper is created on first read while a view exists, and detached and
-                // dropped when Reload changes the view or on the first read after the view is gone. Attached and Detached
-                // therefore stay paired per wrapper.
+                // dropped by Reload when the view changes. Attached and Detached therefore stay
+                // paired per wrapper.
                 if (HasView && m_viewWrapper == null)
                 {
                     m_viewWrapper = CreateView();
                     m_viewWrapper.Attached();
-                }
-                else if (!HasView && m_viewWrapper != null)
-                {
-                    m_viewWrapper.Detached();
-                    m_viewWrapper = null;
                 }
                 if (!HasView)
                     return null;
