@@ -57,8 +57,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
                 // An empty stored default language is compared as the fallback, because Update then
                 // shows the fallback.
-                if ((string.IsNullOrEmpty(m_app.TranslationConfiguration.DefaultLanguage) ? c_DefaultLanguage : m_app.TranslationConfiguration.DefaultLanguage)
-                    != this.DefaultLanguage)
+                if (StoredDefaultLanguage != this.DefaultLanguage)
                     return true;
 
                 // A shorter list means something was removed, since removed entries aren't tracked
@@ -115,19 +114,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         #endregion
 
         #region Methods
+        /// <summary>
+        /// The stored default language, or the fallback when none is stored.
+        /// </summary>
+        private string StoredDefaultLanguage => string.IsNullOrEmpty(m_app.TranslationConfiguration?.DefaultLanguage) ? c_DefaultLanguage : m_app.TranslationConfiguration.DefaultLanguage;
+
         private void Update()
         {
             // The collection is rebuilt each time, so nothing from an earlier load is left in it.
             Collection = new ObservableCollection<MgmtAppTranslationModel>();
 
-            if (string.IsNullOrEmpty(m_app.TranslationConfiguration?.DefaultLanguage))
-            {
-                DefaultLanguage = c_DefaultLanguage;
-            }  
-            else
-            {
-                DefaultLanguage = m_app.TranslationConfiguration.DefaultLanguage;
-            }
+            DefaultLanguage = StoredDefaultLanguage;
 
             if (m_app.TranslationConfiguration?.Translations != null)
             {
