@@ -38,9 +38,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       ShowInToolbar = action.ShowInToolbar;
       ExportAction = action.ExportAction;
       ExportShowDialog = action.ExportShowDialog;
-      // Exact match on both flags first. Otherwise it falls back to the first entry with the same
-      // ExportAction: ExportAction false with ExportShowDialog true selects "No export".
-      SelectedExportHelper = ExportHelper.FirstOrDefault(a => a.ExportAction == action.ExportAction && a.ExportShowDialog == action.ExportShowDialog) ?? ExportHelper.FirstOrDefault(a => a.ExportAction == action.ExportAction);
+      SelectedExportHelper = FindExportHelper(action);
 
       CloseDialog = action.CloseDialog;
       Function = action.Function;
@@ -308,7 +306,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       ShowInToolbar = m_backup.ShowInToolbar;
 
       // The selected entry is reset first; the flags below are then restored exactly as saved.
-      SelectedExportHelper = ExportHelper.FirstOrDefault(a => a.ExportAction == m_backup.ExportAction && a.ExportShowDialog == m_backup.ExportShowDialog) ?? ExportHelper.FirstOrDefault(a => a.ExportAction == m_backup.ExportAction);
+      SelectedExportHelper = FindExportHelper(m_backup);
       ExportAction = m_backup.ExportAction;
       CloseDialog = m_backup.CloseDialog;
       Function = m_backup.Function;
@@ -328,6 +326,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     #endregion
 
     #region ExportHelper
+
+    /// <summary>
+    /// Exact match on both flags first. Otherwise it falls back to the first entry with the same
+    /// ExportAction: ExportAction false with ExportShowDialog true selects "No export".
+    /// </summary>
+    private DialogAcitonExportHelper FindExportHelper(MgmtDialogAction action)
+    {
+      return ExportHelper.FirstOrDefault(a => a.ExportAction == action.ExportAction && a.ExportShowDialog == action.ExportShowDialog) ?? ExportHelper.FirstOrDefault(a => a.ExportAction == action.ExportAction);
+    }
 
     public DialogAcitonExportHelper SelectedExportHelper
     {
