@@ -291,13 +291,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 {
 					if (m_SelectFileAndCreateParameters == null)
 						m_SelectFileAndCreateParameters = new SelectFileAndCreateParameters();
-					if (m_SelectFileAndCreateParameters != null)
-					{
-						m_SelectFileAndCreateParameters.ShowDialog = ShowDialog;
-						m_SelectFileAndCreateParameters.AllowMultiSelection = AllowMultiSelection;
-						m_SelectFileAndCreateParameters.AllowedFileExtensions = GetAllowedFileExtensionsFromModelValue();
-						return JsonConvert.SerializeObject(m_SelectFileAndCreateParameters);
-					}
+					m_SelectFileAndCreateParameters.ShowDialog = ShowDialog;
+					m_SelectFileAndCreateParameters.AllowMultiSelection = AllowMultiSelection;
+					m_SelectFileAndCreateParameters.AllowedFileExtensions = GetAllowedFileExtensionsFromModelValue();
+					return JsonConvert.SerializeObject(m_SelectFileAndCreateParameters);
 				}
 				return GetValue<string>(nameof(ActionParameter));
             }
