@@ -243,11 +243,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                         viewWindow.Model.ServerFilter = filter;
                         viewWindow.Model.Reload();
                     }
-                }
 
-                // As in the list view path, this only runs when the window has a Model.
-                if (prefilterValues != null && viewWindow.Model != null)
-                    viewWindow.Model.ApplyPrefilters(prefilterValues);
+                    // As in the list view path, this only runs when the window has a Model.
+                    if (prefilterValues != null)
+                        viewWindow.Model.ApplyPrefilters(prefilterValues);
+                }
 
                 viewWindow.ParentWindow.InvokeAsync(() => viewWindow.ParentWindow.Activate());
             }
