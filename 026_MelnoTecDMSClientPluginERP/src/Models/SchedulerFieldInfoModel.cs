@@ -173,15 +173,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			}
 			else
 			{
-				var item = TreeItem as ERPTableColumnTreeItem;
-				if (item != null && !m_parent.Parent.IsSelected(item.ColumnName))
-				{
-					ViewColumnName = m_parent.Parent.SelectColumn(item);
-				}
-				else
-				{
-					ViewColumnName = m_parent.Parent.GetColumnByPath(TableColumnName)?.Column.FieldName;
-				}
+				ViewColumnName = SelectOrReuseColumn(TreeItem as ERPTableColumnTreeItem, TableColumnName);
 			}
 
 			//Forces the preview to update without reiniting whole preview
@@ -252,6 +244,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 		}
 
 		/// <summary>
+		/// Selects the item's column, or reuses the column already selected for the path instead
+		/// of adding a duplicate.
+		/// </summary>
+		private string SelectOrReuseColumn(ERPTableColumnTreeItem item, string path)
+		{
+			if (item != null && !m_parent.Parent.IsSelected(item.ColumnName))
+			{
+				return m_parent.Parent.SelectColumn(item);
+			}
+			return m_parent.Parent.GetColumnByPath(path)?.Column.FieldName;
+		}
+
+		/// <summary>
 		/// A tree selection only changes the view column while no expression is set, since the
 		/// expression takes priority.
 		/// </summary>
@@ -261,16 +266,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			{
 				if (item != null)
 				{
-					if (!m_parent.Parent.IsSelected(item.ColumnName))
-					{
-						ViewColumnName = m_parent.Parent.SelectColumn(item);
-					}
-					else
-					{
-						// Reuses the column already selected for this path instead of adding a
-						// duplicate.
-						ViewColumnName = m_parent.Parent.GetColumnByPath(item.ColumnName)?.Column.FieldName;
-					}
+					ViewColumnName = SelectOrReuseColumn(item, item.ColumnName);
 				}
 				else
 				{
