@@ -143,9 +143,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             }
             else
             {
-                var suggestion = RootDirSuggestion;
-                RootDirName = tr._(@"Ordner existiert nicht mehr am DMS-Server.");
-                RootDirSuggestion = suggestion;
+                // Set past the setter, so the error text never becomes the suggestion.
+                SetValue(tr._(@"Ordner existiert nicht mehr am DMS-Server."), nameof(RootDirName));
             }
         }
 
