@@ -39,7 +39,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
 		/// <summary>
 		/// These types, plus TABLE, count as data fields. The ARR_* names stand in 011 for the server's
 		/// types by the storage each implies (text, numbers, dates, references, ...). DOCUMENT fields
-		/// are listed as file targets instead, and every other type is ignored.
+		/// are listed as file targets instead (ARR_BLOB and ARR_XMLDOC equal DOCUMENT, so such fields
+		/// are file targets too), and every other type is ignored.
 		/// </summary>
 		private static readonly ERPDataType[] SupportedFieldTypes = new ERPDataType[]
 		{
