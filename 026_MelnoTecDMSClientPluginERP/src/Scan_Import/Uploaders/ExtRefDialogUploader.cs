@@ -96,17 +96,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import.Uploaders
             // All definitions produced from this one scan row share this index, so PerformImport
             // later handles them as one group and saves them into a single new record.
             int                                   currentEntry = _pendingImports.Count;
+            // The row's entries are queued only once all its results are valid, so a rejected row
+            // leaves nothing in the pending list.
+            var rowEntries = new List<Tuple<int, IScanDataDefinition, byte[]>>();
 
             try
             {
                 foreach (IScanDataType result in allResults)
                 {
-                    // A result without images ends the row with false, and entries already queued
-                    // for this row in earlier iterations are removed from the pending list.
+                    // A result without images ends the row with false.
                     if (result.Images?.Any() != true)
                     {
                         Logging.WriteError("This scan row had no scans assigned.");
-                        _pendingImports.RemoveAll(a => a.Item1 == currentEntry);
                         return false;
                     }
 
@@ -116,25 +117,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import.Uploaders
                         (_helper?.PdfCreator?.CreatePdf(result.Images) is not { } pdf))
                     {
                         Logging.WriteError("The scan data was invalid.");
-                        _pendingImports.RemoveAll(a => a.Item1 == currentEntry);
                         return false;
                     }
 
-                    _pendingImports.Add(Tuple.Create(currentEntry, (IScanDataDefinition)config, pdf));
+                    rowEntries.Add(Tuple.Create(currentEntry, (IScanDataDefinition)config, pdf));
                 }
+                _pendingImports.AddRange(rowEntries);
             }
             catch (Exception ex)
             {
                 Logging.WriteError("The file content could not be parsed correctly.", ex);
-                // Drops only the entries added for the failing row; entries from earlier rows keep
-                // their own index and stay queued. ToArray is needed because the list is modified
-                // while iterating.
-                foreach (Tuple<int, IScanDataDefinition, byte[]> element in _pendingImports.ToArray())
-                {
-                    if (element.Item1 == currentEntry)
-                        _pendingImports.Remove(element);
-                }
-
                 return false;
             }
 
