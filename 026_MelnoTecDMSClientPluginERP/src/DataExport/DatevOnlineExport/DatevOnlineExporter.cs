@@ -105,20 +105,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
                     // CreateZipFilename creates missing subfolders, so a Directory value from the
                     // entity can produce new nested folders under the chosen path.
                     string currentDirectory = string.IsNullOrWhiteSpace(zipFile.Name) ? directory : UtilityFunctions.PathCombine(directory, zipFile.Name);
-                    string filename = this.CreateZipFilename(currentDirectory);
+                    string filename = this.CreateZipFilename(currentDirectory, usedNames);
                     if (string.IsNullOrWhiteSpace(filename))
                     {
                         error = tr._("Ermittlung eines freien Dateinamens im Verzeichnis {0} für die Exportdatei fehlgeschlagen", currentDirectory);
                         return false;
                     }
-                    string fullName = UtilityFunctions.PathFileCombine(currentDirectory, filename);
-                    int suffix = 0;
-                    while (usedNames.Contains(fullName) || File.Exists(fullName))
-                    {
-                        fullName = UtilityFunctions.PathFileCombine(currentDirectory, Path.GetFileNameWithoutExtension(filename) + UtilityFunctions.UUD + (++suffix).ToString() + Path.GetExtension(filename));
-                    }
-                    usedNames.Add(fullName);
-                    zipFile.Name = fullName;
+                    zipFile.Name = UtilityFunctions.PathFileCombine(currentDirectory, filename);
+                    usedNames.Add(zipFile.Name);
                 }
 
                 // Saving only begins after every file name has been resolved; if a save throws
@@ -193,7 +187,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
             };
         }
 
-        private string CreateZipFilename(string folder)
+        private string CreateZipFilename(string folder, ICollection<string> taken)
         {
             // The base name carries seconds, so two exports within the same second would collide
             // without the counter loop.
@@ -212,8 +206,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
 
                 string checkname = name + extension;
                 int index = 0;
-                // The probe tries name, then name_1, name_2 and so on until one is free.
-                while (dirInfo.GetFiles(checkname).Length != 0)
+                // The probe tries name, then name_1, name_2 and so on until one is free on disk and
+                // not already given to another zip of this export.
+                while (dirInfo.GetFiles(checkname).Length != 0 || taken.Contains(UtilityFunctions.PathFileCombine(folder, checkname)))
                 {
                     checkname = $"{name}{UtilityFunctions.UUD}{(++index)}{extension}";
                 }
