@@ -50,21 +50,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
         private void wrappedCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Source[] forReset = null;
-            switch (e.Action)
-            {
-                case NotifyCollectionChangedAction.Reset:
-                    // A reset carries no items, so the source contents are snapshotted now on the
-                    // source thread; by the time the queued call runs the source may already have
-                    // changed again.
-                    forReset = _wrappedCollection.ToArray();
-                    break;
-                default:
-                    // Changes that cannot be applied in place fall back to a rebuild, which needs
-                    // the current contents.
-                    forReset = _wrappedCollection.ToArray();
-                    break;
-            }
+            // The source contents are snapshotted now on the source thread: a reset carries no
+            // items, and changes that cannot be applied in place fall back to a rebuild; by the
+            // time the queued call runs the source may already have changed again.
+            Source[] forReset = _wrappedCollection.ToArray();
 
             this._dispatcher.BeginInvoke(new Action(() =>
                                                         this.PerformCollectionChange(sender, e, forReset)
