@@ -161,20 +161,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     // The import runs on the thread pool so that the wait window stays responsive.
                     // The error text comes back through the holder, because a task can return only
                     // one value.
-                    var work = Task.Run(async () =>
+                    var work = Task.Run(() => CatchImportError(() =>
                     {
-                        try
-                        {
-                            var providers = dlg.FileNames.Select(f => new FileStreamProvider(f)).ToArray();
-                            return await DoImportInternal(providers, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err);
-                        }
-                        catch (Exception ex)
-                        {
-                            Logging.WriteException(ex);
-                            err.Value = ex.Message;
-                            return false;
-                        }
-                    });
+                        var providers = dlg.FileNames.Select(f => new FileStreamProvider(f)).ToArray();
+                        return DoImportInternal(providers, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err);
+                    }, err));
                     WaitWindow.Show(result, work, helperService);
                     // Reading Result blocks until the task is done. WaitWindow.Show is called
                     // first and handles the wait while the task runs. The err holder is read only
@@ -209,19 +200,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 var result = new WaitWindowStatus();
                 result.WaitMessage = tr._("DMS/ERP/Model - Import");
                 var err = new OutValueHolder();
-                var work = Task.Run(async () =>
-                {
-                    try
-                    {
-                        return await DoImportInternal(strProvider, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err);
-                    }
-                    catch (Exception ex)
-                    {
-                        Logging.WriteException(ex);
-                        err.Value = ex.Message;
-                        return false;
-                    }
-                });
+                var work = Task.Run(() => CatchImportError(() => DoImportInternal(strProvider, cfg, addon, action, new WaitWindowProgressModel(result, helperService), err), err));
                 WaitWindow.Show(result, work, helperService);
                 if (!work.Result)
                 {
@@ -245,6 +224,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <param name="prog">The progress for the process.</param>
         /// <param name="err">The error result.</param>
         /// <returns>A task which returns true if the import was successful or false if it failed. The error message is in <paramref name="err"/>.</returns>
+        private static async Task<bool> CatchImportError(Func<Task<bool>> import, OutValueHolder err)
+        {
+            try
+            {
+                return await import();
+            }
+            catch (Exception ex)
+            {
+                // An import that throws fails like one that reports its error, with the message in err.
+                Logging.WriteException(ex);
+                err.Value = ex.Message;
+                return false;
+            }
+        }
+
         private static async Task<bool> DoImportInternal(IStreamProvider[] strProvider, ERPFileImportConfig cfg, ConnectionAddon addon, ERPViewAction action, IProgressStatus prog, OutValueHolder err)
         {
             using (var importer = DataImporterFactory.GetImporterForType(cfg.Type, cfg.Config))
