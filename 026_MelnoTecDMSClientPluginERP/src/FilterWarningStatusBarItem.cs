@@ -33,7 +33,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     if (m_model != null)
                     {
                         PropertyChangedEventManager.AddHandler(m_model, ModelPropertyChanged, string.Empty);
-                        this.IsVisible = this.ShowAlways || (m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter);
+                        this.IsVisible = ShouldShow;
                     }
                     else
                         this.IsVisible = this.ShowAlways;
@@ -48,7 +48,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 if (this.SetValue<bool>(value))
                 {
-                    this.IsVisible = this.ShowAlways || (m_model != null && m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter);
+                    this.IsVisible = ShouldShow;
                 }
             }
         }
@@ -58,7 +58,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             // ShowAlways is included here, so a model change cannot hide the item while
             // ShowAlways is true.
             if (e.PropertyName == nameof(m_model.AllowFilter) || e.PropertyName == nameof(m_model.IsFilterEnabled) || e.PropertyName == nameof(m_model.FilterCriteria))
-                IsVisible = this.ShowAlways || (m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter);
+                IsVisible = ShouldShow;
         }
+
+        /// <summary>
+        /// Shown always when ShowAlways is set, else while the model has an active, allowed filter.
+        /// </summary>
+        private bool ShouldShow => this.ShowAlways || (m_model != null && m_model.IsFilterEnabled && m_model.FilterCriteria != null && m_model.AllowFilter);
     }
 }
