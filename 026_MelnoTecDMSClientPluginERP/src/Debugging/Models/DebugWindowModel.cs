@@ -157,24 +157,22 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging.Models
             // Server messages are marshalled with a blocking Invoke, and m_messageLock is taken on
             // the UI thread around the add. Client messages below use InvokeAsync, so they may
             // appear in the list after later calls.
+            // With no helper service, the message is added on the calling thread, and only the
+            // lock keeps this consistent with the UI.
+            if (HelperService != null)
+                HelperService.Invoke(new Action(() =>
+                    {
+                        lock (m_messageLock)
+                            Messages.Add(message);
+                        // Focusing each new row keeps the grid scrolled to the latest message.
+                        FocussedRow = message;
+                    }
+                ));
+            else
             {
-                // With no helper service, the message is added on the calling thread, and only the
-                // lock keeps this consistent with the UI.
-                if (HelperService != null)
-                    HelperService.Invoke(new Action(() =>
-                        {
-                            lock (m_messageLock)
-                                Messages.Add(message);
-                            // Focusing each new row keeps the grid scrolled to the latest message.
-                            FocussedRow = message;
-                        }
-                    ));
-                else
-                {
-                    lock (m_messageLock)
-                        Messages.Add(message);
-                    FocussedRow = message;
-                }
+                lock (m_messageLock)
+                    Messages.Add(message);
+                FocussedRow = message;
             }
         }
 
