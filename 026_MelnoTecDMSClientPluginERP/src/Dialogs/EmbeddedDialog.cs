@@ -390,14 +390,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 
          OnClose();
 
-         // The topmost remaining adorner belongs to the previously opened embedded dialog, which
-         // becomes active again. Tag is null once that dialog is detached.
-         AdornerContainer lastAdorner = LayoutTreeHelper.GetVisualChildren(layer).OfType<AdornerContainer>().LastOrDefault(a => a != adorner && (a.Tag as object[])?[1] is EmbeddedDialog d && d.rootPartField?.Visibility == Visibility.Visible);
-         if (lastAdorner != null && lastAdorner.Tag != null)
-         {
-            var dialogActivationTargetWindow = ((object[])lastAdorner.Tag)[1] as EmbeddedDialog;
-            dialogActivationTargetWindow.Activate();
-         }
+         // The topmost remaining adorner of a visible embedded dialog belongs to the previously
+         // opened one, which becomes active again. Tag is null once that dialog is detached.
+         EmbeddedDialog previousDialog = LayoutTreeHelper.GetVisualChildren(layer).OfType<AdornerContainer>()
+            .Where(a => a != adorner)
+            .Select(a => (a.Tag as object[])?[1] as EmbeddedDialog)
+            .LastOrDefault(d => d?.rootPartField?.Visibility == Visibility.Visible);
+         previousDialog?.Activate();
          adornedElement = null;
 
          if (mainWindowField != null)
