@@ -68,13 +68,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.vCardExport
             // with false.
             try
             {
-                bool exported;
                 if (singleFile)
-                    exported = DoExportAsFile(cards, out message);
+                    return DoExportAsFile(cards, out message);
                 else
-                    exported = DoExportAsFilesInDir(cards, out message);
-                if (!exported)
-                    return false;
+                    return DoExportAsFilesInDir(cards, out message);
             }
             catch (Exception ex)
             {
@@ -82,8 +79,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.vCardExport
                 message = ex.Message;
                 return false;
             }
-
-            return true;
         }
 
         private VCard ParseERPExportEntity(ERPExportEntity row)
