@@ -290,6 +290,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         {
             return this.GetProperty(cultureInfo, fieldName)?.GetValueAsObject();
         }
+        /// <summary>
+        /// The grid's columns hold text: a text cell is parsed, an empty one is no value, and any
+        /// other value is taken as it is.
+        /// </summary>
+        private static T? ParseCell<T>(object value, Func<string, T> parse) where T : struct
+        {
+            return value is string text ? (string.IsNullOrEmpty(text) ? (T?)null : parse(text)) : value as T?;
+        }
+
         private void SetValue(CultureInfo cultureInfo, string fieldName, object value)
         {
             try
@@ -315,9 +324,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityIntegerProperty intProperty)
                 {
-                    int? intValue = value is string intText
-                        ? (string.IsNullOrEmpty(intText) ? (int?)null : int.Parse(intText, this.m_DataTable.Locale))
-                        : value as int?;
+                    int? intValue = ParseCell(value, text => int.Parse(text, this.m_DataTable.Locale));
                     hasChanged = intProperty.Value != intValue;
                     if (hasChanged)
                     {
@@ -326,9 +333,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityDecimalProperty decimalProperty)
                 {
-                    decimal? decimalValue = value is string decimalText
-                        ? (string.IsNullOrEmpty(decimalText) ? (decimal?)null : decimal.Parse(decimalText, this.m_DataTable.Locale))
-                        : value as decimal?;
+                    decimal? decimalValue = ParseCell(value, text => decimal.Parse(text, this.m_DataTable.Locale));
                     hasChanged = decimalProperty.Value != decimalValue;
                     if (hasChanged)
                     {
@@ -337,9 +342,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityBooleanProperty boolProperty)
                 {
-                    bool? boolValue = value is string boolText
-                        ? (string.IsNullOrEmpty(boolText) ? (bool?)null : bool.Parse(boolText))
-                        : value as bool?;
+                    bool? boolValue = ParseCell(value, bool.Parse);
                     hasChanged = boolProperty.Value != boolValue;
                     if (hasChanged)
                     {
@@ -348,9 +351,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else if (property is ERPEntityDateTimeProperty dateProperty)
                 {
-                    DateTime? dateValue = value is string dateText
-                        ? (string.IsNullOrEmpty(dateText) ? (DateTime?)null : DateTime.Parse(dateText, this.m_DataTable.Locale))
-                        : value as DateTime?;
+                    DateTime? dateValue = ParseCell(value, text => DateTime.Parse(text, this.m_DataTable.Locale));
                     // Two empty values count as equal, and a value that is set is compared with
                     // the proposed one. For example, null against null is unchanged, while null
                     // against a date is a change.
