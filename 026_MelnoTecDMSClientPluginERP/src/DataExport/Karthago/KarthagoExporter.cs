@@ -200,8 +200,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
                     Directory.CreateDirectory(mandantFolderPath);
                 }
 
-                // The invoice id is the base name for both files, so two ledgers with the same id
-                // in one folder overwrite each other's XML and document.
+                // The invoice id (for an empty id, the file id and running number) is the base name
+                // for both files, so two ledgers with the same non-empty id in one folder overwrite
+                // each other's XML and document.
                 string baseFileName = string.IsNullOrEmpty(invoice.InvoiceId)
                     ? Common.UtilityFunctions.CreateValidFileSystemName(invoice.FileId + "_" + cnt)
                     : invoice.InvoiceId;
