@@ -310,7 +310,6 @@ namespace MelnoTec.DMS.Connection.REST
                     else throw new DMSException(RequestResultType.DataCorrupted, 103, null, this, null);
                 }
             }
-            catch (EndOfStreamException) { throw; }
             finally
             {
                 // The response data stream is always released, including when an exception is
