@@ -89,9 +89,7 @@ namespace MelnoTec.Common
                     if (conf.GetAttributes()?.ContainsKey("combineValueList") == true && UtilityFunctions.ToBool(conf.GetAttributes()["combineValueList"]))
                     {
                         //Combine settings
-                        var l = m_mainConfig.GetListSetting(section, name)?.ToList() ?? new List<IConfig>();
-                        l.AddRange(m_subConfig.GetListSetting(section, name) ?? Array.Empty<IConfig>());
-                        return l.ToArray();
+                        return GetMergedListSetting(section, name);
                     }
                 }
                 return m_mainConfig.GetListSetting(section, name);
