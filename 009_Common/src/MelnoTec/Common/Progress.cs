@@ -714,15 +714,7 @@ namespace MelnoTec.Common
                         try { Console.WriteLine(); }
                         catch (Exception) { HasConsole = false; }
                     }
-                    if (m_hideTimer == null)
-                    {
-                        m_hideTimer = new System.Timers.Timer();
-                        m_hideTimer.Elapsed += new System.Timers.ElapsedEventHandler(HideTimer_Tick);
-                        m_hideTimer.AutoReset = true;
-                        m_hideTimer.Interval = 1000;
-                    }
-                    m_lastHideReceiver = Receiver;
-                    m_hideTimer.Start();
+                    ResetStatus();
                 }
             }
         }
