@@ -148,13 +148,13 @@ internal sealed class ResXImportProcessor : IImportProcessor
             }
 
             // The first missing or failed result among the request's transaction ids decides its outcome.
-            var requestResult = requestResults.FirstOrDefault(rq => string.Equals(rq.TransactionId, transactionId));
+            // The loop starts with transactionId, the file's first id, so it always sets the result.
+            ResXImportResult requestResult = null;
             foreach (var kv in responseKeys.Where(kv => kv.Key == jobRequest.GetFile()))
             {
-                var collectionResult = requestResults.FirstOrDefault(rq => string.Equals(rq.TransactionId, kv.Value));
-                if (collectionResult == null || collectionResult.Type != MelnoTec.ERP.Connection.RequestResultType.Success)
+                requestResult = requestResults.FirstOrDefault(rq => string.Equals(rq.TransactionId, kv.Value));
+                if (requestResult == null || requestResult.Type != MelnoTec.ERP.Connection.RequestResultType.Success)
                 {
-                    requestResult = collectionResult;
                     break;
                 }
             }
