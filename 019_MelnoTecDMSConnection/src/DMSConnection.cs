@@ -2476,15 +2476,17 @@ namespace MelnoTec.DMS.Connection
                     // The source hash is passed so the download can be checked against it. The
                     // version string is passed as given to DownloadToStream.
                     DownloadToStream(progres, id, "000.000.000.000", pipe, UtilityFunctions.FromHexString(fdi.Hash));
-                    pipe.Close();
                 }
                 catch (Exception e)
                 {
-                    // Closing the pipe on a download error stops the reading side from waiting
-                    // forever for more data.
                     Logging.WriteException(e);
-                    pipe.Close();
                     throw;
+                }
+                finally
+                {
+                    // Closing the pipe after the data, or on a download error, ends the upload's
+                    // read, so the reading side never waits forever for more data.
+                    pipe.Close();
                 }
             }));
             // This call blocks until the upload has read the pipe to its end. It returns the new
