@@ -77,10 +77,7 @@ namespace Program.Tests.DMS
             string free = pac.CreateFile(progress, RootFolder, "a.txt", new MemoryStream());
             string locked = pac.CreateFile(progress, RootFolder, "b.txt", new MemoryStream());
             pac.AcquireLock(locked, "x");
-            pac.SaveTo(progress, Path.Combine(dir, "saved.dmsx"));
-            File.Copy(Path.Combine(dir, "saved.dmsx"), Path.Combine(dir, "ablage.dmsx"));
-            DMSConnection conn = DMSConnectionFactory.GetConnection(new Uri(Path.Combine(dir, "ablage.dmsx")).AbsoluteUri, "Ablage", "test", null);
-            conn.Login(progress, null, "pw", null);
+            DMSConnection conn = PacCopyDeleteJobTests.Open(pac, dir);
 
             // The first item holds no lock; the lock of the second is dropped all the same.
             conn.DropLock(null, new[] { free, locked });

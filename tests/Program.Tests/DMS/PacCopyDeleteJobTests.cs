@@ -35,9 +35,10 @@ namespace Program.Tests.DMS
             Directory.Delete(dir, true);
         }
 
-        private DMSConnection Open(PACFile pac)
+        internal static DMSConnection Open(PACFile pac, string dir)
         {
             // Saved as the desktop client saves one; SaveTo keeps its file open, so a copy is opened.
+            IProgressStatus progress = Singleton<DummyProgressStatus>.Instance;
             string path = Path.Combine(dir, "ablage.dmsx");
             pac.SaveTo(progress, Path.Combine(dir, "saved.dmsx"));
             File.Copy(Path.Combine(dir, "saved.dmsx"), path);
@@ -86,7 +87,7 @@ namespace Program.Tests.DMS
             string c = NewFile(pac, folder, "c.txt");
             pac.AcquireLock(a, "x");
             pac.AcquireLock(c, "y");
-            DMSConnection conn = Open(pac);
+            DMSConnection conn = Open(pac, dir);
 
             // The delete handler's answer for "skip" with "apply to all operations" ticked.
             var halts = Follow(conn, conn.DeleteEntries(new[] { folder }),
@@ -108,7 +109,7 @@ namespace Program.Tests.DMS
             string to = pac.CreateFolder(RootFolder, "Ablage");
             string src = NewFile(pac, from, "brief.txt", "Neue Fassung");
             string old = NewFile(pac, to, "brief.txt", "alt");
-            DMSConnection conn = Open(pac);
+            DMSConnection conn = Open(pac, dir);
 
             // The copy handler's answer for "overwrite" in its conflict dialog where the asker
             // offers an update.
@@ -133,7 +134,7 @@ namespace Program.Tests.DMS
             string src = NewFile(pac, RootFolder, "brief.txt", "Erste Fassung");
             pac.CreateVersion(src, "2.0", new PacFieldData[0]);
             pac.UpdateFile(progress, src, new MemoryStream(Encoding.UTF8.GetBytes("Neue Fassung")));
-            DMSConnection conn = Open(pac);
+            DMSConnection conn = Open(pac, dir);
 
             // A version is copied by its id as the client's version items give it: item id, "_", version.
             Assert.Empty(Follow(conn, conn.CopyEntries(progress, new[] { src + "_2.0.0" }, to), h => null));
