@@ -197,6 +197,14 @@ namespace Program.Tests.ERP
             Assert.Equal(EntityRefenceState.Set, entity.Clone().ReferenceState);
         }
 
+        /// <summary>026's add-on with its ERP connection only (its constructor needs the host).</summary>
+        private static MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon Addon(ERPServerRESTConnection c)
+        {
+            var addon = (MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon)FormatterServices.GetUninitializedObject(typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon));
+            typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon).GetProperty("ERPConnection").SetValue(addon, c);
+            return addon;
+        }
+
         [Fact]
         public void PlugInMenuCount_IsCountedAgain_OnItsViewsDataNotice()
         {
@@ -204,9 +212,7 @@ namespace Program.Tests.ERP
             // 026's badge counter as its constructor sets it up; the notice subscription it makes through WPF's
             // WeakEventManager (not in Mono) is made here directly.
             var flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            var addonType = typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon);
-            var addon = FormatterServices.GetUninitializedObject(addonType);
-            addonType.GetProperty("ERPConnection").SetValue(addon, c);
+            var addon = Addon(c);
             var manager = (EntryCountManager)FormatterServices.GetUninitializedObject(typeof(EntryCountManager));
             typeof(EntryCountManager).GetProperty("Addon").SetValue(manager, addon);
             foreach (var field in new[] { "requests", "workQueue", "rnd" }.Select(n => typeof(EntryCountManager).GetField(n, flags)))
@@ -229,9 +235,7 @@ namespace Program.Tests.ERP
         {
             var c = Connect();
             // 026's "New" action of a list screen (TableViewModel) as it sets up its record: the selected row's id, or none.
-            var addonType = typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon);
-            var addon = (MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon)FormatterServices.GetUninitializedObject(addonType);
-            addonType.GetProperty("ERPConnection").SetValue(addon, c);
+            var addon = Addon(c);
             var action = new ERPViewAction { DialogRef = ContactsRef, ActionType = ERPActionType.New, ActionParameter = "Name" };
 
             foreach (var selectedRow in new int?[] { 2, null })
