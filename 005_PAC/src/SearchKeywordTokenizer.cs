@@ -182,10 +182,9 @@ internal sealed class SearchKeywordTokenizer
     private static Boolean IsSeparator(string s, int i)
     {
         // A single digit on each side suffices, so "3.5" and "1,000" stay one token.
-        if (i >= 2 && i <= s.Length)
+        if (i >= 2 && i + 1 < s.Length)
             if (s[i] == '.' || s[i] == ',')
                 if (Char.IsDigit(s, i - 1)
-                    && i + 1 < s.Length
                     && Char.IsDigit(s, i + 1))
                     return (true);
         return (false);
