@@ -63,7 +63,8 @@ namespace MelnoTec.DMS.PAC
 					}
 				}
 				catch {
-					// ignore errors while probing the header
+					// Errors while probing the header are ignored; if opening the locked archive
+					// fails, the stream is disposed and the error rethrown.
 					if (fs != null && !found) {
 						fs.Dispose();
 						throw;
