@@ -645,7 +645,7 @@ namespace MelnoTec.DMS.Connection.REST
             Logging.WriteInfo("Disconnect from: " + Uri);
 
             // The header is built before the task starts, so it holds the current token even after
-            // the session-lost callback clears Token.
+            // the disconnect clears Token.
             Dictionary<string, string> headers = new Dictionary<string, string>();
             if (Token != null)
             {
