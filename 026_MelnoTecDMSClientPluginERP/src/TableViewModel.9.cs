@@ -111,8 +111,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				var adornerDecorator = ((IHelperService)base.HelperService).GetParentOfType<AdornerDecorator>();
 				// Starting from the nearest decorator tagged "normal", this walks up through
 				// consecutive "normal"-tagged ancestors. It stops at the first ancestor with
-				// another tag, or at the top, so the dialog is shown over the outermost decorator
-				// of that run.
+				// another tag, and the dialog is shown over that ancestor; at the top it stays on
+				// the outermost decorator of the run.
 				if (adornerDecorator != null && adornerDecorator.Tag?.ToString() == "normal")
 				{
 					while (true)
@@ -175,7 +175,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			}
 			// On dashboard views, when every selected entity has a positive id, a link is opened
 			// instead of the editor.
-			if (IsDashboardView && selectedEntities.All((ERPViewEntity i) => i.__Id > 0))
+			if (IsDashboardView && selectedEntities.All((ERPViewEntity i) => i != null && i.__Id > 0))
 			{
 				OpenLink(selectedEntities);
 				return;
@@ -237,7 +237,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					List<string> list = new List<string>();
 					foreach (string path in paths)
 					{
-						using FileStream fileStream = File.Open(path, FileMode.Open);
+						using FileStream fileStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 						// A single Read call is assumed to fill the buffer; only the bytes
 						// actually read (num) are encoded.
 						byte[] array = new byte[fileStream.Length];
