@@ -495,7 +495,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
         }
     }
 
-    public override void DropFiles(OutlookDataObjectWpf odo, OutlookDataFile[] files)
+    public override async void DropFiles(OutlookDataObjectWpf odo, OutlookDataFile[] files)
     {
         try
         {
@@ -569,7 +569,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
             {
                 var entity = ViewActionHelper.GetDefaultSelectFileAndCreateAction(ViewActions, Addon);
 
-                CreateEntitesForFiles(entity, odo, files);
+                await CreateEntitesForFiles(entity, odo, files);
             }
         }
         catch (Exception ex)
@@ -645,7 +645,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
         return false;
     }
 
-    private async void CreateEntitesForFiles(ERPViewAction action, OutlookDataObjectWpf odo, OutlookDataFile[] files)
+    private async Task CreateEntitesForFiles(ERPViewAction action, OutlookDataObjectWpf odo, OutlookDataFile[] files)
     {
         ERPViewEntity entity = null;
         // With several files the user picks one record (the one selected in the list) and all files
