@@ -118,7 +118,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Templates {
                                     if (!dateTimeVal.HasValue)
                                         entries.Add(string.Empty);
                                     else if (dateTimeVal.Value.Date == new DateTime(2000, 1, 1))
-                                        entries.Add(dateTimeVal.Value.ToString("d"));
+                                        entries.Add(dateTimeVal.Value.ToString("t"));
                                     else if (dateTimeVal.Value.TimeOfDay == new TimeSpan())
                                         entries.Add(dateTimeVal.Value.ToString("d"));
                                     else
