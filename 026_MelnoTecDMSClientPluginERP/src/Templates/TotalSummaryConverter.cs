@@ -144,6 +144,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Templates
                             }
                             else
                             {
+                                totalTexts.RemoveAt(totalTexts.Count - 1);
                                 break;
                             }
                         }
