@@ -88,9 +88,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
             //POT-Datei zusammenbauen
             StringBuilder potFile = new StringBuilder();
-            // The header entry, an empty msgid, has no msgstr line of its own.
+            // The header entry has an empty msgid and an empty msgstr.
             potFile.AppendLine("# ");
             potFile.AppendLine("msgid \"\"");
+            potFile.AppendLine("msgstr \"\"");
+            potFile.AppendLine();
             // Groups are written sorted by key and entries by text, so the output does not depend
             // on the order the configuration was read in. Every entry repeats its group comment
             // first, then its own comments, joined with " | ".
@@ -110,15 +112,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     // The reference line holds only the group key followed by a slash, with no
                     // file or line.
                     potFile.AppendLine("#: " + potGroup.Id + "/");
-                    // Texts are written without escaping, so a quote, backslash or line break in a
-                    // text ends up as written inside the msgid.
-                    potFile.AppendLine("msgid \"" + potEntry.MsgId + "\"");
+                    // Texts are escaped, so a quote, backslash or line break in a text stays
+                    // inside the msgid.
+                    potFile.AppendLine("msgid \"" + EscapePoString(potEntry.MsgId) + "\"");
                     potFile.AppendLine("msgstr \"\"");
                     potFile.AppendLine();
                 }
             }
 
             return potFile.ToString();
+        }
+
+        private static string EscapePoString(string text)
+        {
+            return text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
         }
 
         /// <summary>
@@ -282,9 +289,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             //Elemente der Dialoge
             foreach (MgmtDialogField mdf in md.Fields)
             {
-                // IsVisibleExpr is lowercased without a null check, unlike the other expression
-                // checks.
-                if (mdf.IsVisibleExpr.ToLower() == "false")
+                // IsVisibleExpr may be null, like the other expressions.
+                if (mdf.IsVisibleExpr?.ToLower() == "false")
                 {
                     continue;
                 }
