@@ -290,9 +290,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 
 		void LoadApplication()
 		{
-			// If the server no longer returns the app, the field becomes null, and later calls
-			// that use it, such as CanDelete and HasError, throw.
-			this._application = this._model.ElementCache.GetMgmtApplications(new int[] { _application.Id })?.FirstOrDefault();
+			// If the server no longer returns the app, the previous app object is kept.
+			this._application = this._model.ElementCache.GetMgmtApplications(new int[] { _application.Id })?.FirstOrDefault() ?? this._application;
 		}
 
 	}
