@@ -69,9 +69,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
         {
             // The incoming dialog replaces the current one unless both carry a timestamp and the
             // incoming one is not newer, so an older or equal copy from the cache never overwrites
-            // a fresher one. Passing null with a current timestamp still takes this branch and
-            // then fails on dlg.Name.
-            if ((this.Dialog == null || !this.Dialog.Timestamp.HasValue) || (dlg == null || !dlg.Timestamp.HasValue) || (dlg.Timestamp.Value > this.Dialog.Timestamp.Value))
+            // a fresher one. A null dialog is ignored and the current one is kept.
+            if (dlg != null && ((this.Dialog == null || !this.Dialog.Timestamp.HasValue) || !dlg.Timestamp.HasValue || (dlg.Timestamp.Value > this.Dialog.Timestamp.Value)))
             {
                 this.Dialog = dlg;
                 // Name is composed from the base name and the dialog's table name, so both
