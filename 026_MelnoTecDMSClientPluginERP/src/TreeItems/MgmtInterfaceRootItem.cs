@@ -181,9 +181,9 @@ internal class MgmtInterfaceRootItem : TreeItemBase, IApplicationItem
     /// </summary>
     private ERPDataType GetInterfaceFieldType(MgmtFieldWrapperBase a)
     {
-        if (a.Type == ERPDataType.PreviewImage)
+        if (a.Type == ERPDataType.Expression)
         {
-            // For preview images the type comes from the column's expression result, falling back
+            // For expression columns the type comes from the column's expression result, falling back
             // to String for any other kind.
             return ERPItemHelper.GetExpressionDataType(a) switch
             {
