@@ -169,7 +169,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 						{
 							DisplayName = "Name",
 							State = MgmtChangeState.Created,
-							Type = ERPDataType.ERPMoney,
+							Type = ERPDataType.ERPString,
 							Configuration = new MgmtTableColumnConfiguration[1]
 							{
 								new MgmtTableColumnConfiguration
@@ -185,7 +185,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 						{
 							DisplayName = "Bundesland",
 							State = MgmtChangeState.Created,
-							Type = ERPDataType.ERPDateTime,
+							Type = ERPDataType.ERPString,
 							Configuration = new MgmtTableColumnConfiguration[1]
 							{
 								new MgmtTableColumnConfiguration
@@ -201,7 +201,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 						{
 							DisplayName = "Landkreis",
 							State = MgmtChangeState.Created,
-							Type = ERPDataType.ERPDateTime,
+							Type = ERPDataType.ERPString,
 							Configuration = new MgmtTableColumnConfiguration[1]
 							{
 								new MgmtTableColumnConfiguration
@@ -217,7 +217,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 						{
 							DisplayName = "Straße",
 							State = MgmtChangeState.Created,
-							Type = ERPDataType.ERPDateTime,
+							Type = ERPDataType.ERPString,
 							Configuration = new MgmtTableColumnConfiguration[1]
 							{
 								new MgmtTableColumnConfiguration
