@@ -214,9 +214,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                     ctrl = new EditViewGroupControl();
 
                     // Re-reads the root group from the element cache by the application's root id,
-                    // so the editor works on the cached state rather than the group this item was
-                    // given; if none is found, Group becomes null.
-                    this.group = this.model.ElementCache.GetMgmtViewGroups(new[] { this.application.RootViewGroupId }).FirstOrDefault();
+                    // so the editor works on the cached state when it is newer than the group this
+                    // item was given; if none is found, the current group is kept.
+                    var cached = this.model.ElementCache.GetMgmtViewGroups(new[] { this.application.RootViewGroupId }).FirstOrDefault();
+                    if (cached != null && (this.group?.Timestamp == null || cached.Timestamp == null || cached.Timestamp > this.group.Timestamp))
+                    {
+                        this.group = cached;
+                    }
 
                     SetModel(new MgmtEditViewGroupModel(this.model, Group, this));
                     ctrl.DataContext = GetModel();
