@@ -257,7 +257,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 // chosen.
                 if (this.colWithField == null)
                 {
-                    this.colWithField = new MelnoTec.DMS.ClientPlugin.ERP.Models.ColumnWithMetaField { ColumnName = this.Name, Field = value.Id };
+                    this.colWithField = new MelnoTec.DMS.ClientPlugin.ERP.Models.ColumnWithMetaField { ColumnName = this.Name, Field = value?.Id };
                     this.fields.Add(this.colWithField);
                 }
                 else
