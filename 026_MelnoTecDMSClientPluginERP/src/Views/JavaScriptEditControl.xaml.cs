@@ -168,7 +168,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
           {
             // A handler that marks the value invalid without a message gets the generic translated
             // error.
-            ErrorMessage = args.ErrorMessage ?? tr._( "errors.generic" );
+            ErrorMessage = string.IsNullOrEmpty( args.ErrorMessage ) ? tr._( "errors.generic" ) : args.ErrorMessage;
 
             IsValid = false;
             return;
