@@ -516,28 +516,34 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
                             }
 
                             var change = old.BeginUpdateDocument();
-                            var position = change.InsertText(old, value).Start.ToInt();
-                            // For snippets containing "\"$" the caret goes to the last line break
-                            // before the last ']'; this throws if no ']' exists and the exception
-                            // is logged.
-                            if (value.Contains("\"$"))
+                            try
                             {
-                                //set cursor inside text selections
-                                var open = value.LastIndexOf(']');
-                                open = value.Substring(0, open).LastIndexOf('\n');
-                                document.CaretPosition = document.CreatePosition(position + open);
-                            }
-                            else
-                            {
-                                //in array set the cursor to the first value
-                                var first = value.IndexOf(',');
-                                var last = value.LastIndexOf(',');
-                                if (first == last && first >= 0)
+                                var position = change.InsertText(old, value).Start.ToInt();
+                                // For snippets containing "\"$" the caret goes to the last line break
+                                // before the last ']'; this throws if no ']' exists and the exception
+                                // is logged.
+                                if (value.Contains("\"$"))
                                 {
-                                    document.CaretPosition = document.CreatePosition(position + first);
+                                    //set cursor inside text selections
+                                    var open = value.LastIndexOf(']');
+                                    open = value.Substring(0, open).LastIndexOf('\n');
+                                    document.CaretPosition = document.CreatePosition(position + open);
+                                }
+                                else
+                                {
+                                    //in array set the cursor to the first value
+                                    var first = value.IndexOf(',');
+                                    var last = value.LastIndexOf(',');
+                                    if (first == last && first >= 0)
+                                    {
+                                        document.CaretPosition = document.CreatePosition(position + first);
+                                    }
                                 }
                             }
-                            old.EndUpdateDocument(change);
+                            finally
+                            {
+                                old.EndUpdateDocument(change);
+                            }
                         }
                         richEdit.Focus();
                     }
