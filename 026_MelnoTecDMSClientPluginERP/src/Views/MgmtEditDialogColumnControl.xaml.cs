@@ -65,11 +65,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
         }
 
         /// <summary>
-        /// Runs only after a non-null Model has been set, since the handler is added only then.
+        /// The handler is added only once a non-null Model has been set; a change that arrives
+        /// after Model was cleared again is ignored.
         /// </summary>
         private void Erpgrid_ViewConfigurationChanged(object sender, EventArgs e)
         {
-            Model.ViewConfigChanged();
+            Model?.ViewConfigChanged();
         }
 
         public MgmtDialogColumnViewModel Model
