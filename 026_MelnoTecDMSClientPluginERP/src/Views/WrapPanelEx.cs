@@ -254,10 +254,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
             }
             // The size is converted to device pixels, rounded up, and converted back so the panel
             // never reports a fraction of a pixel; for example 100.2 logical units at 1.5 scale
-            // become 150.3, round to 151 and return as about 100.67. This requires the panel to be
-            // connected to a presentation source when measured.
-            Matrix fromDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
-            Matrix toDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
+            // become 150.3, round to 151 and return as about 100.67. Without a presentation source
+            // the size is returned unrounded.
+            PresentationSource source = PresentationSource.FromVisual(this);
+            if (source == null)
+                return pageSize;
+            Matrix fromDevice = source.CompositionTarget.TransformToDevice;
+            Matrix toDevice = source.CompositionTarget.TransformFromDevice;
 
             Point logicalPageSize = fromDevice.Transform(new Point(pageSize.Width, pageSize.Height));
             Point devicePageSize = toDevice.Transform(new Point(Math.Ceiling(logicalPageSize.X), Math.Ceiling(logicalPageSize.Y)));
@@ -286,12 +289,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
 
                         if (sz.Width > arrangeBounds.Width)
                         {
-                            // The pre-increment lets this oversized child occupy a one-element
-                            // line and skips it in the loop; firstInLine then points to the next
-                            // child.
-                            ArrangeLine(lineAccu, sz, arrangeBounds.Width, i, ++i);
+                            // This oversized child occupies a one-element line; firstInLine then
+                            // points to the next child.
+                            ArrangeLine(lineAccu, sz, arrangeBounds.Width, i, i + 1);
                             lineAccu += sz.Height;
                             lineSize = new Size();
+                            firstInLine = i + 1;
+                            continue;
                         }
 
                         firstInLine = i;
@@ -320,9 +324,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
 
                         if (sz.Height > arrangeBounds.Height)
                         {
-                            ArrangeRow(lineAccu, sz, arrangeBounds.Height, i, ++i);
+                            ArrangeRow(lineAccu, sz, arrangeBounds.Height, i, i + 1);
                             lineAccu += sz.Width;
                             lineSize = new Size();
+                            firstInLine = i + 1;
+                            continue;
                         }
 
                         firstInLine = i;
