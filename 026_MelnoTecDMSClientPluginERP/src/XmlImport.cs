@@ -186,7 +186,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 						throw new Exception(tr._("Unable to find field \"{0}\" within reference action for entity field \"{1}\"", refKeyField, valuefkt.Field.DisplayName));
 
 					object parsed;
-					if (!ParseType(refKeyCol.StorageType, action.Value, out parsed))
+					if (!ParseType(refKeyCol.StorageType, action.Value, out parsed, this.cultureInfo))
 					{
 						throw new Exception(tr._("Unable to convert value \"{0}\" to type {1}", action.Value, refKeyCol.FieldName));
 					}
