@@ -366,8 +366,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                         control = new EditViewGroupControl();
 
                         // Refetch the group from the cache so the editor works on the current
-                        // state. If the cache returns nothing, _Group becomes null.
-                        _Group = Model.ElementCache.GetMgmtViewGroups(new[] { _Group.Id }).FirstOrDefault();
+                        // state when it is newer. If the cache returns nothing, _Group is kept.
+                        var cached = Model.ElementCache.GetMgmtViewGroups(new[] { _Group.Id }).FirstOrDefault();
+                        if (cached != null && (_Group?.Timestamp == null || cached.Timestamp == null || cached.Timestamp > _Group.Timestamp))
+                            _Group = cached;
 
                         _EditViewGroupModel = new MgmtEditViewGroupModel(Model, Group, this);
                         control.DataContext = _EditViewGroupModel;
