@@ -242,7 +242,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
                     if (!args.IsValid)
                     {
                         // A handler that rejects without a message gets a default translated text.
-                        ErrorMessage = args.ErrorMessage ?? tr._("Invalid JSON");
+                        ErrorMessage = string.IsNullOrEmpty(args.ErrorMessage) ? tr._("Invalid JSON") : args.ErrorMessage;
                         IsValid = false;
                         return;
                     }
