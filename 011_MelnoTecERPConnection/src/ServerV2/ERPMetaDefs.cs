@@ -151,7 +151,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
         Unknown = Undefined, Text = String, Varchar = String, Int = Integer, Date = DateTime, Timestamp = DateTime,
         Double = Decimal, Bool = Boolean, Reference = Entity, XML = 8, Guid = 9, Pict = 10, NotStored = 11,
-        External = 12, Float = 13, Original = 14, Processed = 15, OCR = 16, Thumb = 17, Scan = 18, Import = 19,
+        External = 12, Float = 13, Original = 14, Processed = String, OCR = Integer, Thumb = DateTime, Scan = Decimal, Import = Boolean,
         Import_Unrecognized = 20, Char = 21, Number = 22,
     }
 }
