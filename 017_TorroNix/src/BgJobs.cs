@@ -1589,10 +1589,6 @@ namespace TorroNix
                     }
                     catch (Exception ex)
                     {
-                        if (uo.Type == OperationType.Update)
-                        {
-                            uo.EntryLock?.Release(false);
-                        }
                         switch (uo.Type)
                         {
                             case OperationType.New:
@@ -1602,6 +1598,7 @@ namespace TorroNix
                                 Message.Error(pwin, 13, ex, null, tr._("Datei '{0}' konnte nicht hochgeladen werden: {1}", uo.NewName, ex.Unwrap().Message));
                                 break;
                             case OperationType.Update:
+                                uo.EntryLock?.Release(false);
                                 Message.Error(pwin, 14, ex, null, tr._("Aktualisierung der Datei '{0}' fehlgeschlagen: {1}", uo.FileName, ex.Unwrap().Message));
                                 break;
                         }
