@@ -99,7 +99,7 @@ namespace TorroNix
 				if (this.mTargetItem != null)
 				{
 					// The lock is taken before the import request, so a failure in either step
-					// reaches the outer handlers and releases it.
+					// releases it: a refused import below, anything else in the outer handlers.
 					this.mTargetLock = this.mTargetItem.Connection.AcquireLock(this.mTargetItem.Id, true);
 				}
 
