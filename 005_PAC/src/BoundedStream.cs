@@ -64,8 +64,7 @@ internal sealed class BoundedStream : Stream
 		}
 		set
 		{
-			baseStream.Position = start + value;
-			remaining = limit - value;
+			Seek(value, SeekOrigin.Begin);
 		}
 	}
 
