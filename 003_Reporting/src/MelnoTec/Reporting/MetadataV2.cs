@@ -235,7 +235,7 @@ namespace MelnoTec.Reporting
                     prop.Type = PropertyType.List;
                     prop.TypeName = GetType(nameDict, types, _t).Name;
                 }
-                else if (propertyInfo.PropertyType.IsPrimitive || propertyInfo.PropertyType == typeof(string) || (propertyInfo.PropertyType.IsValueType && !propertyInfo.PropertyType.IsGenericType))
+                else if (propertyInfo.PropertyType == typeof(string) || (propertyInfo.PropertyType.IsValueType && !propertyInfo.PropertyType.IsGenericType))
                 {
                     prop.TypeName = propertyInfo.PropertyType.FullName;
                     prop.Type = PropertyType.BuildIn;
