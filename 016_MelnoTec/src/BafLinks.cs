@@ -2,6 +2,7 @@ using System;
 using System.Text.Json.Serialization;
 using System.Text.Json;
 using System.Text;
+using System.Threading.Tasks;
 using AppWindows;
 using MelnoTec.Common;
 using MelnoTec.Common.WPF;
@@ -48,7 +49,7 @@ static class BafLinks
         {
             // A true result means an already open window took the link, so no new window is
             // opened. A false result or a faulted task opens a window instead.
-            if (connected.IsCompleted && !connected.IsFaulted && !connected.IsCanceled && connected.Result)
+            if (connected.Status == TaskStatus.RanToCompletion && connected.Result)
                 return;
 
             //Failed to focus. We need to open a window

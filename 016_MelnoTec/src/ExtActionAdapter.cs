@@ -124,7 +124,7 @@ internal sealed class ExtActionAdapter : IExtAction
                     {
                         // A faulted or canceled dispatch also falls through and opens the link
                         // window.
-                        if (dispatchTask.IsCompleted && !dispatchTask.IsFaulted && !dispatchTask.IsCanceled && dispatchTask.Result)
+                        if (dispatchTask.Status == TaskStatus.RanToCompletion && dispatchTask.Result)
                         {
                             return;
                         }

@@ -3,6 +3,7 @@ using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.BAF;
 using MelnoTec.DMS.ClientPlugin.BAF.Models;
 using System;
+using System.Threading.Tasks;
 using IMenuItem = MelnoTec.BAF.Connection.IMenuItem;
 
 /// <summary>
@@ -23,7 +24,7 @@ internal static class MenuItemActions
         BAFWindowModel.DispatchLink(addon, menuItem.ApplicationId, StringResolver.GetString(-1710207497) + menuItem.Url.TrimStart('/'), 1000).ContinueWith(task =>
         {
             // A faulted or canceled task also falls through to open a new window.
-            if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result)
+            if (task.Status == TaskStatus.RanToCompletion && task.Result)
             {
                 return;
             }
