@@ -615,23 +615,19 @@ namespace MelnoTec.DMS.Connection.REST
                     m_sessionId = "";
                     Token = null;
 
-                    WaitCallback t = x =>
-                    {
-                        if (hasSession)
-                        {
-                            Logging.WriteInfo("Disconnected from: " + Uri);
-
-                            DoSessionLost(this, new SessionLostEventArgs(true));
-
-                        }
-
-                    };
-
                     // Set before queuing, so a repeated disconnect does not queue a second
                     // notification. A successful login resets it.
                     m_performingSessionLost = true;
 
-                    ThreadPool.QueueUserWorkItem(t);
+                    if (hasSession)
+                    {
+                        ThreadPool.QueueUserWorkItem(x =>
+                        {
+                            Logging.WriteInfo("Disconnected from: " + Uri);
+
+                            DoSessionLost(this, new SessionLostEventArgs(true));
+                        });
+                    }
                 }
             }
             finally
