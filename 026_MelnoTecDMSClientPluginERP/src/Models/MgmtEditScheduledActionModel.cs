@@ -325,8 +325,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			get => base.GetValue<List<object>>();
 			set {
 				this.SetValue<List<object>>(value == null ? new List<object>() : value);
-				// Keeps only the hour and minute. For example, 14:30:15 on any date gives 14:30:00.
-				var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
+				var onlyTime = this.CurrentPickedTime;
 				// Entries may be null, so the comparison uses a null-conditional.
 				this.ExistingTimeSelected = this.Times.Cast<ComboItem<TimeSpan>>().Any(a => onlyTime == a?.Value);
 			}
@@ -336,18 +335,24 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			get => base.GetValue<DateTime>();
 			set{
 				this.SetValue<DateTime>(value);
-				var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
+				var onlyTime = this.CurrentPickedTime;
 				this.ExistingTimeSelected = this.Times.Cast<ComboItem<TimeSpan>>().Any(a => onlyTime == a?.Value);
 			}
 		}
 		public bool ExistingTimeSelected { get => base.GetValue<bool>(); set => this.SetValue<bool>(value); }
+
+		/// <summary>
+		/// The picked time to the minute, as the times are stored. For example, 14:30:15 on any
+		/// date gives 14:30:00.
+		/// </summary>
+		private TimeSpan CurrentPickedTime => new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
 
 		public bool TimePickerPopupOpen { get => base.GetValue<bool>(); set => this.SetValue<bool>(value); }
 		public DelegateCommand CommitTimePickerValueCommand { get => base.GetValue<DelegateCommand>(); set => this.SetValue<DelegateCommand>(value); }
 		public DelegateCommand RemoveTimePickerValueCommand { get => base.GetValue<DelegateCommand>(); set => this.SetValue<DelegateCommand>(value); }
 		private void PerformCommitTimePickerValue()
 		{
-			var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
+			var onlyTime = this.CurrentPickedTime;
 			this.Times.Add(new ComboItem<TimeSpan>() { Name = onlyTime.ToString(w.bcm(-643467944)), Value = onlyTime });
 			// Reassigning a new sorted list raises notification; the in-place Add alone would not
 			// refresh the view.
@@ -357,7 +362,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
 		private void PerformRemoveTimePickerValue()
 		{
-			var onlyTime = new TimeSpan(this.CurrentTimePickerValue.Hour, this.CurrentTimePickerValue.Minute, 0);
+			var onlyTime = this.CurrentPickedTime;
 			this.Times = this.Times.Cast<ComboItem<TimeSpan>>().Where(a => a.Value != onlyTime).OrderBy(a => a.Value).ToList<object>();
 			this.TimePickerPopupOpen = false;
 		}
