@@ -376,9 +376,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
                 var action = this.GetEditAction(entities.Select(e => e.Id).ToArray());
 
-                if (action != null && getEntitiesResult != null && getEntitiesResult.Any())
+                if (action != null && ids.Length > 0)
                 {
-                    getEntitiesResult = this.Addon.ERPConnection.GetEntities(action.DialogRef, getEntitiesResult.Select(entity => entity.Id).ToArray());
+                    getEntitiesResult = this.Addon.ERPConnection.GetEntities(action.DialogRef, ids);
                 }
                 else
                 {
