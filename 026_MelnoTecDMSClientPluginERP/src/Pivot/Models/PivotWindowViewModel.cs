@@ -376,7 +376,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
         public void OnLeaving()
         {
             // Layouts opened by a state id are never written back, so a shared or named
-            // configuration is not overwritten by browsing.
+            // configuration is not overwritten by browsing. Nor is anything written when the
+            // window was opened with saveViewConfig false.
             if (!string.IsNullOrEmpty(m_stateId) || this.DoNotSaveViewChanges)
             {
                 return;
