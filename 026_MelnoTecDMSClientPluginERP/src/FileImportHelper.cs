@@ -214,16 +214,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
         }
 
-        /// <summary>
-        /// Does the activity in the background to import the file.
-        /// </summary>
-        /// <param name="strProvider">The String provider.</param>
-        /// <param name="cfg">The import config.</param>
-        /// <param name="addon">The connection addon.</param>
-        /// <param name="action">The action that wanted to perform the import.</param>
-        /// <param name="prog">The progress for the process.</param>
-        /// <param name="err">The error result.</param>
-        /// <returns>A task which returns true if the import was successful or false if it failed. The error message is in <paramref name="err"/>.</returns>
         private static async Task<bool> CatchImportError(Func<Task<bool>> import, OutValueHolder err)
         {
             try
@@ -239,6 +229,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
         }
 
+        /// <summary>
+        /// Does the activity in the background to import the file.
+        /// </summary>
+        /// <param name="strProvider">The String provider.</param>
+        /// <param name="cfg">The import config.</param>
+        /// <param name="addon">The connection addon.</param>
+        /// <param name="action">The action that wanted to perform the import.</param>
+        /// <param name="prog">The progress for the process.</param>
+        /// <param name="err">The error result.</param>
+        /// <returns>A task which returns true if the import was successful or false if it failed. The error message is in <paramref name="err"/>.</returns>
         private static async Task<bool> DoImportInternal(IStreamProvider[] strProvider, ERPFileImportConfig cfg, ConnectionAddon addon, ERPViewAction action, IProgressStatus prog, OutValueHolder err)
         {
             using (var importer = DataImporterFactory.GetImporterForType(cfg.Type, cfg.Config))
