@@ -18,5 +18,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         public abstract void Reload();
         public abstract MgmtViewGroup Group { get; }
         public abstract void SetViewGroup(MgmtViewGroup group);
+
+        /// <summary>
+        /// Whether <paramref name="group"/> may replace <see cref="Group"/>: only when it is newer,
+        /// so a stale copy never overwrites fresher data; when either timestamp is null it always
+        /// may.
+        /// </summary>
+        protected bool IsNewerThanGroup(MgmtViewGroup group)
+        {
+            return Group?.Timestamp == null || group?.Timestamp == null || group.Timestamp > Group.Timestamp;
+        }
     }
 }

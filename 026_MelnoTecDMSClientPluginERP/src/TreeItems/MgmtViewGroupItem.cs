@@ -118,10 +118,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 
         public override void SetViewGroup(MgmtViewGroup grp)
         {
-            // Drop an incoming group whose timestamp is not newer than the current one, so a stale
-            // copy never overwrites fresher data. When either timestamp is null the update is
-            // always taken.
-            if (_Group?.Timestamp != null && grp?.Timestamp != null && grp.Timestamp <= _Group.Timestamp) return;
+            // Drop an incoming group whose timestamp is not newer than the current one.
+            if (!IsNewerThanGroup(grp)) return;
             _Group = grp;
             RaisePropertiesChanged(nameof(Image), nameof(IconName));
             Reload();
@@ -368,7 +366,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                         // Refetch the group from the cache so the editor works on the current
                         // state when it is newer. If the cache returns nothing, _Group is kept.
                         var cached = Model.ElementCache.GetMgmtViewGroups(new[] { _Group.Id }).FirstOrDefault();
-                        if (cached != null && (_Group?.Timestamp == null || cached.Timestamp == null || cached.Timestamp > _Group.Timestamp))
+                        if (cached != null && IsNewerThanGroup(cached))
                             _Group = cached;
 
                         _EditViewGroupModel = new MgmtEditViewGroupModel(Model, Group, this);

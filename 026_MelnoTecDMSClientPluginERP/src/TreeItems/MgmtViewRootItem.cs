@@ -50,9 +50,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 
         public override void SetViewGroup(MgmtViewGroup grp)
         {
-            // Ignores a group that is not newer than the current one, so a stale copy never
-            // replaces fresher data; when either timestamp is null the new group is always taken.
-            if (this.group?.Timestamp != null && grp?.Timestamp != null && !(grp.Timestamp > this.group.Timestamp))
+            // Ignores a group that is not newer than the current one.
+            if (!IsNewerThanGroup(grp))
             {
                 return;
             }
@@ -217,7 +216,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                     // so the editor works on the cached state when it is newer than the group this
                     // item was given; if none is found, the current group is kept.
                     var cached = this.model.ElementCache.GetMgmtViewGroups(new[] { this.application.RootViewGroupId }).FirstOrDefault();
-                    if (cached != null && (this.group?.Timestamp == null || cached.Timestamp == null || cached.Timestamp > this.group.Timestamp))
+                    if (cached != null && IsNewerThanGroup(cached))
                     {
                         this.group = cached;
                     }
