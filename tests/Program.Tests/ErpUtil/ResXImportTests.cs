@@ -93,36 +93,23 @@ namespace Program.Tests.ErpUtil
         }
 
         [Fact]
-        public void Xml_file_with_a_field_the_dialog_lacks_or_a_value_it_cannot_read_is_left_out()
+        public void Xml_file_with_a_field_the_dialog_lacks_a_value_it_cannot_read_no_entity_or_malformed_xml_is_left_out()
         {
             var conn = new DialogConnection();
             conn.Dialogs[7] = new ERPDialogConfig { Id = 7, Fields = new[] { Field("Umsatz", ERPDataType.DecimalNumber) } };
-            string unknown = Path.Combine(dir, "a.xml"), wrong = Path.Combine(dir, "b.xml"), good = Path.Combine(dir, "c.xml");
+            string unknown = Path.Combine(dir, "a.xml"), wrong = Path.Combine(dir, "b.xml"), empty = Path.Combine(dir, "c.xml"), broken = Path.Combine(dir, "d.xml"), good = Path.Combine(dir, "e.xml");
             File.WriteAllText(unknown, "<ERPImport><Entity><Value FieldName=\"Farbe\">rot</Value></Entity></ERPImport>");
             File.WriteAllText(wrong, "<ERPImport><Entity><Value FieldName=\"Umsatz\">viel</Value></Entity></ERPImport>");
+            File.WriteAllText(empty, "<ERPImport></ERPImport>");
+            File.WriteAllText(broken, "<ERPImport><Entity>");
             File.WriteAllText(good, "<ERPImport><Entity><Value FieldName=\"Umsatz\">12.5</Value></Entity></ERPImport>");
             var extractor = new XmlExtractor(() => conn, new ERPViewAction[0]);
 
-            var result = extractor.GetXmlImportEntities(new[] { unknown, wrong, good }, false, new ERPViewAction { DialogRef = 7 });
+            var result = extractor.GetXmlImportEntities(new[] { unknown, wrong, empty, broken, good }, false, new ERPViewAction { DialogRef = 7 });
 
             Assert.Equal(new[] { good }, result.Keys);
             Assert.Equal(12.5m, ((ResXImportAssignValueAction)result[good].Entities.Single().Actions.Single()).Value);
             Assert.Throws<Exception>(() => extractor.GetXmlImportEntities(new[] { wrong }, true, new ERPViewAction { DialogRef = 7 }));
-        }
-
-        [Fact]
-        public void Xml_batch_skips_a_malformed_file_and_one_without_entities()
-        {
-            var conn = new DialogConnection();
-            conn.Dialogs[7] = new ERPDialogConfig { Id = 7, Fields = new[] { Field("Umsatz", ERPDataType.DecimalNumber) } };
-            string broken = Path.Combine(dir, "a.xml"), empty = Path.Combine(dir, "b.xml"), good = Path.Combine(dir, "c.xml");
-            File.WriteAllText(broken, "<ERPImport><Entity>");
-            File.WriteAllText(empty, "<ERPImport></ERPImport>");
-            File.WriteAllText(good, "<ERPImport><Entity><Value FieldName=\"Umsatz\">12.5</Value></Entity></ERPImport>");
-
-            var result = new XmlExtractor(() => conn, new ERPViewAction[0]).GetXmlImportEntities(new[] { broken, empty, good }, false, new ERPViewAction { DialogRef = 7 });
-
-            Assert.Equal(new[] { good }, result.Keys);
         }
 
         [Fact]
