@@ -165,12 +165,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 return;
             // After removal the selection moves to the item now at the same index, or to the
             // previous one when the last item was removed; with an empty list the selection is
-            // left unchanged.
+            // cleared.
             Actions.RemoveAt(ix);
             if (ix >= Actions.Count)
                 ix--;
-            if (ix >= 0)
-                SelectedAction = Actions[ix];
+            SelectedAction = ix >= 0 ? Actions[ix] : null;
             // Actions that referred to the removed one as their parent are detached so no dangling
             // parent name remains.
             foreach (var action in Actions)
