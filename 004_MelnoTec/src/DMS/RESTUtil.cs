@@ -45,10 +45,10 @@ namespace MelnoTec.DMS
             byte[] utf8 = Encoding.UTF8.GetBytes(value);
             // Each escaped byte becomes three, e.g. "ä" (UTF-8 C3 A4) turns into "%C3%A4"; if the
             // total equals the byte count nothing needs escaping and the input is returned as is.
-            int num = utf8.Sum(b => NeedsEncode(b) ? 3 : 1);
-            if (num == utf8.Length)
+            int encodedLength = utf8.Sum(b => NeedsEncode(b) ? 3 : 1);
+            if (encodedLength == utf8.Length)
                 return value;
-            byte[] utf8enc = new byte[num];
+            byte[] utf8enc = new byte[encodedLength];
             int idx = 0;
             foreach (var c in utf8)
             {

@@ -221,8 +221,8 @@ namespace MelnoTec.BAF.Connection.ServerREST
                   _ = webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", cancellationToken);
                   break;
                 case "RequestResultMessage":
-                  var result2 = msg.GetData<ServerV1.RequestResultMessage>();
-                  var cr = HandleServerResult<T>(result2);
+                  var resultMessage = msg.GetData<ServerV1.RequestResultMessage>();
+                  var cr = HandleServerResult<T>(resultMessage);
                   if (cr.Exception != null)
                     completionSource.TrySetException(cr.Exception);
                   else
