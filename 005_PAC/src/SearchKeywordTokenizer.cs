@@ -13,8 +13,8 @@ internal sealed class SearchKeywordTokenizer
         int ilen = content.Length;
         // Index 1 skips the added leading comma.
         int last_p = 1;
-        bool flag1 = true;
-        bool flag2 = true;
+        bool atBoundary = true;
+        bool foundToken = true;
 
         var hash = new HashSet<string>();
 
@@ -22,9 +22,9 @@ internal sealed class SearchKeywordTokenizer
         // original edges.
         content = comma + content + comma;
         ilen += 2;
-        while (flag2)
+        while (foundToken)
         {
-            flag2 = false;
+            foundToken = false;
             //find first
             for (i = last_p; i < ilen; i++)
             {
@@ -32,12 +32,12 @@ internal sealed class SearchKeywordTokenizer
                 if (IsTokenChar(content[i]))
                 {
                     //skip leading comma
-                    if (!flag1)
+                    if (!atBoundary)
                     {
-                        //flag1 -> if last filled with comma close -> skip this char
+                        //atBoundary -> if last filled with comma close -> skip this char
                         continue;
                     }
-                    flag1 = false;
+                    atBoundary = false;
                     // A leading '-' moves the restart point one further.
                     if ((IsSubChar(content[i]) && ((i + 1) < ilen)))
                         last_p = i + 1;
@@ -100,13 +100,13 @@ internal sealed class SearchKeywordTokenizer
                     }
                     // Next scan resumes at the character that ended this token.
                     last_p = k;
-                    flag2 = true;
+                    foundToken = true;
                     break;
                 }
-                if (!flag1)
+                if (!atBoundary)
                 {
                     //end comma -> close
-                    flag1 = true;
+                    atBoundary = true;
                 }
             }
         }

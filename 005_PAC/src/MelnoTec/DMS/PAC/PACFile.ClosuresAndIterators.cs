@@ -246,8 +246,8 @@ namespace MelnoTec.DMS.PAC
             [DebuggerHidden]
             void IDisposable.Dispose()
             {
-                int num = this.state;
-                if (num == -3 || num == 1)
+                int currentState = this.state;
+                if (currentState == -3 || currentState == 1)
                 {
                     try
                     {
@@ -652,19 +652,19 @@ namespace MelnoTec.DMS.PAC
             [DebuggerHidden]
             void IDisposable.Dispose()
             {
-                int num = this.state;
+                int currentState = this.state;
                 // Only the running and paused states hold open enumerators. The field enumerator
                 // is always released before the file enumerator, and the finally block makes sure
                 // the file enumerator is released even if releasing the field one throws.
-                if (num == -5 || num == -4 || num == -3 || num == 1 || num == 2)
+                if (currentState == -5 || currentState == -4 || currentState == -3 || currentState == 1 || currentState == 2)
                 {
                     try
                     {
-                        if (num == -4 || num == 1)
+                        if (currentState == -4 || currentState == 1)
                         {
                             this.ReleaseFieldEnumerator();
                         }
-                        else if (num == -5 || num == 2)
+                        else if (currentState == -5 || currentState == 2)
                         {
                             this.ReleaseFieldEnumeratorAlt();
                         }
@@ -1093,12 +1093,12 @@ namespace MelnoTec.DMS.PAC
             {
                 // Progress starts at -1 as the "unknown" value; when the archive reports no total
                 // size, no status update is sent at all.
-                double num = -1;
+                double percent = -1;
                 if (e.TotalBytesToTransfer > 0L)
                 {
                     // Percentage of the read so far, for example 2,500 of 10,000 bytes gives 25.0.
-                    num = (double)e.BytesTransferred * 100.0 / (double)e.TotalBytesToTransfer;
-                    this.progressStatus.Status(num, tr._(StringResolver.Lookup(1067619890), new object[0]));
+                    percent = (double)e.BytesTransferred * 100.0 / (double)e.TotalBytesToTransfer;
+                    this.progressStatus.Status(percent, tr._(StringResolver.Lookup(1067619890), new object[0]));
                 }
             }
         }
@@ -1314,19 +1314,19 @@ namespace MelnoTec.DMS.PAC
 
             internal void OnSaveProgress(object sender, SaveProgressEventArgs e)
             {
-                double num;
-                string text;
-                string text2;
-                long num2;
-                this.context.owner.ResolveEntryInfo(e.CurrentEntry, out text, out text2, out num2);
+                double percentPerUnit;
+                string entryType;
+                string entryDescription;
+                long entrySize;
+                this.context.owner.ResolveEntryInfo(e.CurrentEntry, out entryType, out entryDescription, out entrySize);
                 if (e.EventType == ZipProgressEventType.Saving_BeforeWriteEntry)
                 {
                     // Percent per unit of totalCount. Each entry's slice of the whole bar runs
-                    // from bytesDone * num to (bytesDone + entry size) * num, so totalCount must
+                    // from bytesDone * percentPerUnit to (bytesDone + entry size) * percentPerUnit, so totalCount must
                     // be in the same units as the sizes added to bytesDone. For example, with
                     // totalCount 1,000, bytesDone 200 and an entry of 300 the slice is 20 to 50
                     // percent.
-                    num = 100.0 / (double)this.totalCount;
+                    percentPerUnit = 100.0 / (double)this.totalCount;
                     // Sub-ranges are only opened while the owner is closing; otherwise
                     // BeforeWriteEntry does nothing here, and the later byte events send no
                     // status.
@@ -1344,7 +1344,7 @@ namespace MelnoTec.DMS.PAC
                             // The whole range call is skipped when no progress range was supplied,
                             // so the per-entry status stays null and the later events become
                             // no-ops.
-                            progressStatusRange = progressRange.GetProgressRange((double)this.bytesDone * num, (double)(this.bytesDone + num2) * num, null);
+                            progressStatusRange = progressRange.GetProgressRange((double)this.bytesDone * percentPerUnit, (double)(this.bytesDone + entrySize) * percentPerUnit, null);
                         }
                         saveContext.progressStatus = progressStatusRange;
                         IProgressStatusRange currentProgress = this.context.progressStatus;
@@ -1352,7 +1352,7 @@ namespace MelnoTec.DMS.PAC
                         {
                             return;
                         }
-                        currentProgress.Status(0.0, text);
+                        currentProgress.Status(0.0, entryType);
                         return;
                     }
                 }
@@ -1369,27 +1369,27 @@ namespace MelnoTec.DMS.PAC
                         }
                         // bytesDone moves forward even when no range was opened, so the slices of
                         // later entries still start at the right offset.
-                        this.bytesDone += num2;
+                        this.bytesDone += entrySize;
                         return;
                     }
                     if (e.EventType == ZipProgressEventType.Saving_EntryBytesRead)
                     {
-                        double num3 = -1.0;
+                        double entryPercent = -1.0;
                         if (e.TotalBytesToTransfer > 0L)
                         {
                             // This percentage is relative to the current entry only; the sub-range
                             // maps it into that entry's slice of the whole bar. It stays at -1
                             // when the entry's size is unknown, and then no update is sent.
-                            num3 = (double)e.BytesTransferred * 100.0 / (double)e.TotalBytesToTransfer;
+                            entryPercent = (double)e.BytesTransferred * 100.0 / (double)e.TotalBytesToTransfer;
                         }
-                        if (num3 >= 0.0 && this.context.owner.closing)
+                        if (entryPercent >= 0.0 && this.context.owner.closing)
                         {
                             IProgressStatusRange progressStatusRange = this.context.progressStatus;
                             if (progressStatusRange == null)
                             {
                                 return;
                             }
-                            progressStatusRange.Status(num3, text);
+                            progressStatusRange.Status(entryPercent, entryType);
                         }
                     }
                 }

@@ -509,19 +509,19 @@ namespace MelnoTec.DMS.PAC
 		/// <param name="types">  entry type</param>
 		public uint NumEntries( string parent, PacFSEntryType types )
 		{
-		uint num;
+		uint count;
 		lock (this) {
 			if (parent!=null) {
-				num = (uint) Entries.Values
+				count = (uint) Entries.Values
 					.Where( p => ((p.Type & (PacFSEntryType.Subfile | types)) != 0) && (p.Type != PacFSEntryType.Subfile && p.Type != PacFSEntryType.Field && p.Parent==parent) )
 					.Count();
 			} else {
-				num = (uint) Entries.Values
+				count = (uint) Entries.Values
 					.Where( p => ((p.Type & (PacFSEntryType.Subfile | types)) != 0) )
 					.Count();
 			}
 		}
-		return num;
+		return count;
 		}
 
 
