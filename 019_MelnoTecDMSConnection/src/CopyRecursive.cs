@@ -1038,12 +1038,12 @@ namespace MelnoTec.DMS.Connection
         field = m.Groups["name"].Value;
         num++;
       }
-      int num0;
+      int previousNum;
       // On each hit the number goes up and the scan starts over. The loop ends when a full pass
       // finds no equal name, so the result is free among existingItems.
       do
       {
-        num0 = num;
+        previousNum = num;
         sza = field + " (" + num.ToString() + ")" + fileExt;
         if(existingItems != null)
           foreach (var ei in existingItems)
@@ -1054,7 +1054,7 @@ namespace MelnoTec.DMS.Connection
               break;
             }
           }
-      } while (num0 != num);
+      } while (previousNum != num);
       return sza;
     }
 

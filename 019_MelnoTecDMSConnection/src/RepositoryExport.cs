@@ -565,7 +565,7 @@ namespace MelnoTec.DMS.Connection
 
                         // Keeps the original version and hash for the report before latest-only
                         // mode renumbers them.
-                        var item1 = next.VersionInfo == null ? null : new VersionInfo() { Version = next.VersionInfo.Version, Hash = next.VersionInfo.Hash };
+                        var originalVersion = next.VersionInfo == null ? null : new VersionInfo() { Version = next.VersionInfo.Version, Hash = next.VersionInfo.Hash };
                         // In latest-only mode every non-blank, non-zero version on the item and
                         // its attachments becomes 1.0.0.0. Zero or empty values keep their meaning
                         // of "no version".
@@ -601,19 +601,19 @@ namespace MelnoTec.DMS.Connection
                         {
                             case ExportItem.ActionType.CreateVersion:
                                 CreateVersion(rangeProgress, next, stream);
-                                m_Report.Append(new ExportReportFile(next.FileInfo, item1));
+                                m_Report.Append(new ExportReportFile(next.FileInfo, originalVersion));
                                 break;
                             case ExportItem.ActionType.FinishFile:
                                 FinishFile(rangeProgress, next, stream);
                                 // For the current version the report gets the original version
                                 // snapshot. Otherwise it gets only the file.
                                 if (next.FileInfo.OnLastVersion)
-                                    m_Report.Append(new ExportReportFile(next.FileInfo, item1));
+                                    m_Report.Append(new ExportReportFile(next.FileInfo, originalVersion));
                                 else m_Report.Append(new ExportReportFile(next.FileInfo));
                                 break;
                             case ExportItem.ActionType.UpdateFile:
                                 UpdateFile(rangeProgress, next, stream);
-                                m_Report.Append(new ExportReportFile(next.FileInfo, item1));
+                                m_Report.Append(new ExportReportFile(next.FileInfo, originalVersion));
                                 break;
                         }
                         ++m_FileCount;

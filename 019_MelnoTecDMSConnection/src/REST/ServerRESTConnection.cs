@@ -412,8 +412,8 @@ namespace MelnoTec.DMS.Connection.REST
         private CallResult<T> HandleServerResult<T>(HttpResponseMessage res)
         {
             RequestResultType requestResultType = RequestResultType.Failed;
-            int result = 0;
-            uint num = 0U;
+            int resultCode = 0;
+            uint callId = 0U;
             string error = null;
             CallResult<T> callResult;
             callResult = default(CallResult<T>);
@@ -449,17 +449,17 @@ namespace MelnoTec.DMS.Connection.REST
             if (res.Headers.Contains("ResultCode"))
             {
                 // A missing or unparseable ResultCode stays 0. The same applies to ResultCallID.
-                int.TryParse(res.Headers.GetValues("ResultCode").First<string>(), out result);
+                int.TryParse(res.Headers.GetValues("ResultCode").First<string>(), out resultCode);
             }
-            callResult.Code = result;
+            callResult.Code = resultCode;
             // --------------------------------------------------------------------------
             // ERROR-CALLID
             // --------------------------------------------------------------------------
             if (res.Headers.Contains("ResultCallID"))
             {
-                uint.TryParse(res.Headers.GetValues("ResultCallID").First<string>(), out num);
+                uint.TryParse(res.Headers.GetValues("ResultCallID").First<string>(), out callId);
             }
-            callResult.CallId = num;
+            callResult.CallId = callId;
             // --------------------------------------------------------------------------
             // ERROR-JOBID (BackgroundTasks)
             // --------------------------------------------------------------------------
@@ -503,7 +503,7 @@ namespace MelnoTec.DMS.Connection.REST
                     return callResult;
 
                 default:
-                    callResult.Exception = new ServerRESTException(requestResultType, result, error, num, this);
+                    callResult.Exception = new ServerRESTException(requestResultType, resultCode, error, callId, this);
                     return callResult;
             }
         }
@@ -529,7 +529,7 @@ namespace MelnoTec.DMS.Connection.REST
             {
                 WaitCallback callBack = delegate (object x)
                 {
-                    bool flag = false;
+                    bool hadSession = false;
                     this.m_syncSemaphore.Wait();
                     try
                     {
@@ -556,7 +556,7 @@ namespace MelnoTec.DMS.Connection.REST
                         // The session-lost event is raised only if a session existed before. Both
                         // events are raised after the semaphore has been released, so handlers may
                         // take the semaphore again without deadlocking.
-                        flag = this.HasSession;
+                        hadSession = this.HasSession;
                         this.HasSession = false;
                         this.m_needsLogin = true;
                         this.m_sessionId = "";
@@ -567,7 +567,7 @@ namespace MelnoTec.DMS.Connection.REST
                     {
                         this.m_syncSemaphore.Release();
                     }
-                    if (flag)
+                    if (hadSession)
                     {
                         base.DoSessionLost(this, new SessionLostEventArgs(false, message));
                     }
