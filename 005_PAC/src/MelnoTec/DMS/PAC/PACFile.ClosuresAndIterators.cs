@@ -1097,7 +1097,7 @@ namespace MelnoTec.DMS.PAC
                 if (e.TotalBytesToTransfer > 0L)
                 {
                     // Percentage of the read so far, for example 2,500 of 10,000 bytes gives 25.0.
-                    percent = (double)e.BytesTransferred * 100.0 / (double)e.TotalBytesToTransfer;
+                    percent = e.BytesTransferred * 100.0 / e.TotalBytesToTransfer;
                     this.progressStatus.Status(percent, tr._(StringResolver.Lookup(1067619890), new object[0]));
                 }
             }
@@ -1326,7 +1326,7 @@ namespace MelnoTec.DMS.PAC
                     // be in the same units as the sizes added to bytesDone. For example, with
                     // totalCount 1,000, bytesDone 200 and an entry of 300 the slice is 20 to 50
                     // percent.
-                    percentPerUnit = 100.0 / (double)this.totalCount;
+                    percentPerUnit = 100.0 / this.totalCount;
                     // Sub-ranges are only opened while the owner is closing; otherwise
                     // BeforeWriteEntry does nothing here, and the later byte events send no
                     // status.
@@ -1344,7 +1344,7 @@ namespace MelnoTec.DMS.PAC
                             // The whole range call is skipped when no progress range was supplied,
                             // so the per-entry status stays null and the later events become
                             // no-ops.
-                            progressStatusRange = progressRange.GetProgressRange((double)this.bytesDone * percentPerUnit, (double)(this.bytesDone + entrySize) * percentPerUnit, null);
+                            progressStatusRange = progressRange.GetProgressRange(this.bytesDone * percentPerUnit, (this.bytesDone + entrySize) * percentPerUnit, null);
                         }
                         saveContext.progressStatus = progressStatusRange;
                         IProgressStatusRange currentProgress = this.context.progressStatus;
@@ -1380,7 +1380,7 @@ namespace MelnoTec.DMS.PAC
                             // This percentage is relative to the current entry only; the sub-range
                             // maps it into that entry's slice of the whole bar. It stays at -1
                             // when the entry's size is unknown, and then no update is sent.
-                            entryPercent = (double)e.BytesTransferred * 100.0 / (double)e.TotalBytesToTransfer;
+                            entryPercent = e.BytesTransferred * 100.0 / e.TotalBytesToTransfer;
                         }
                         if (entryPercent >= 0.0 && this.context.owner.closing)
                         {

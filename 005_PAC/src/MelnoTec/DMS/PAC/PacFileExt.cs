@@ -122,28 +122,28 @@ namespace MelnoTec.DMS.PAC
             }
             filepos += count;
             TimeSpan timeDifference = DateTime.Now - startTime;
-            ulong msec = 0;
-            var mseci = (ulong)timeDifference.TotalMilliseconds;
-            if (mseci > 0)
+            ulong bytesPerSecond = 0;
+            var elapsedMs = (ulong)timeDifference.TotalMilliseconds;
+            if (elapsedMs > 0)
             {
               // Throughput in bytes per second, e.g. 1,048,576 bytes after 500 ms gives 2,097,152.
               // Zero while less than a millisecond has elapsed.
-              msec = (ulong)(filepos * 1000) / mseci;
+              bytesPerSecond = (ulong)(filepos * 1000) / elapsedMs;
             }
             // Adapt the chunk size to throughput: double it (up to 512 KB) when more than one
             // chunk per second is moved, halve it (down to 8 KB) when less than half a chunk per
             // second is moved, so progress updates stay roughly once per second.
-            if ((ulong)msec > (ulong)buffersize && buffersize < BUFFERSIZE)
+            if (bytesPerSecond > (ulong)buffersize && buffersize < BUFFERSIZE)
             {
               buffersize = Math.Min(BUFFERSIZE, buffersize * 2);
             }
-            else if ((ulong)msec < (ulong)(buffersize / 2) && buffersize > 8 * 1024)
+            else if (bytesPerSecond < (ulong)(buffersize / 2) && buffersize > 8 * 1024)
             {
               buffersize = Math.Max(8 * 1024, buffersize / 2);
             }
             // Percentage is based on the size taken before reading; a zero size yields a
             // non-finite value here.
-            MelnoTec.Common.ProgressStatusExt.Status(progress, (filepos * 100.0) / size, MelnoTec.Common.tr._(Resources._000961, title, MelnoTec.Common.UtilityFunctions.FormatSize(msec)));
+            MelnoTec.Common.ProgressStatusExt.Status(progress, (filepos * 100.0) / size, MelnoTec.Common.tr._(Resources._000961, title, MelnoTec.Common.UtilityFunctions.FormatSize(bytesPerSecond)));
             if (count > 0)
             {
               cstream.Write(buffer, 0, count);
@@ -248,7 +248,7 @@ namespace MelnoTec.DMS.PAC
         {
           // Entries with this field id are accepted only when every such entry has Flags exactly
           // 1. They are kept on the version but stripped from the file's current field data below.
-          if (verinfo.FieldData.Where(p => p.FieldId == Resources._000295).All(p => (int)p.Flags.Enum == 1))
+          if (verinfo.FieldData.Where(p => p.FieldId == Resources._000295).All(p => (int)p.Flags.Enum == (int)PacFieldDataFlags.FileField))
           {
             this.EnsureFieldEntry();
           }
