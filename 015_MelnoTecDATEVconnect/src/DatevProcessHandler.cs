@@ -337,7 +337,7 @@ namespace MelnoTec.DATEVconnect
 
                 //check for job status
                 //https://developer.api.datev.de/en/api/v2/181844#tag/Dxso-Jobs/paths/~1clients~1%7Bclient-id%7D~1dxso-jobs~1%7Bdxso-job-id%7D/get
-                if (status.Status == 2 || status.Status == 3 || status.Status == 4 || status.Status == 5 || status.Status == 6) 
+                if (status.Status == (int)Transferstatus.Successfully || status.Status == (int)Transferstatus.NotProcessed || status.Status == (int)Transferstatus.PartlyProcessed || status.Status == (int)Transferstatus.CancelledSuccessfully || status.Status == (int)Transferstatus.CouldNotCancel) 
                 {
                     isFinished = true;                 
                     return status;
