@@ -39,8 +39,7 @@ namespace MelnoTec.DMS.Connection
 
 			UpdateProgress("");
 
-			bool result = base.BeginIteration();
-			return result;
+			return base.BeginIteration();
 		}
 
 		public string CurrentPath
