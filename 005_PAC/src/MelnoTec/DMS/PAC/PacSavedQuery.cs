@@ -42,8 +42,7 @@ namespace MelnoTec.DMS.PAC
                 {
                     // A new array is built on each read, so changing the returned array does not
                     // change Parameters.
-                    PacStringKeyValue[] result = Parameters.Select ( p => ( PacStringKeyValue )p ).ToArray ();
-                    return result;
+                    return Parameters.Select ( p => ( PacStringKeyValue )p ).ToArray ();
                 }
 
                 return null;
