@@ -202,8 +202,7 @@ namespace BriveNor
 		public T CreateRequest<T>()
 			where T : Request, new()
 		{
-			T req = new T();
-			return req;
+			return new T();
 		}
 
 		/// <summary>
