@@ -211,8 +211,6 @@ namespace MelnoTec.DMS.PAC
         /// <param name="id">ID of field group to delete.</param>
         public void RemoveFieldGroup(string id)
         {
-            string id1 = id;
-
             if (this.ReadOnly)
             {
                 throw new PacException(-109, PacErrorType.ReadOnly);
@@ -222,24 +220,24 @@ namespace MelnoTec.DMS.PAC
 
             using (PACTransaction transaction = new PACTransaction(this))
             {
-                if (!this.Entries.ContainsKey(id1) || (PacFSEntryType)this.Entries[id1].Type != PacFSEntryType.FieldGroup)
+                if (!this.Entries.ContainsKey(id) || (PacFSEntryType)this.Entries[id].Type != PacFSEntryType.FieldGroup)
                 {
                     throw new PacException(-53, PacErrorType.InvalidId);
                 }
 
                 // A group holding fields or subgroups cannot be removed, so removal only ever
                 // takes empty leaves.
-                if (this.Entries.Values.Any(p => p.Parent == id1))
+                if (this.Entries.Values.Any(p => p.Parent == id))
                 {
                     throw new PacException(-54, PacErrorType.NotEmpty);
                 }
 
-                PacFSEntry entry = this.Entries[id1];
+                PacFSEntry entry = this.Entries[id];
 
                 // Journalled before removal for the same reason as RemoveFolder; the entry must
                 // still be present for the lookup.
                 this.AppendJournalEntry(entry.Id, PacJournalAction.RemoveField);
-                this.Entries.Remove(id1);
+                this.Entries.Remove(id);
 
                 removeArgs = new PACEntryEventArgs(entry.Id, entry.Parent);
                 transaction.CommitTransaction();
@@ -315,8 +313,6 @@ namespace MelnoTec.DMS.PAC
         /// <param name="id">ID of field group to delete.</param>
         public void RemoveField(string id)
         {
-            string id1 = id;
-
             if (this.ReadOnly)
             {
                 throw new PacException(-111, PacErrorType.ReadOnly);
@@ -326,7 +322,7 @@ namespace MelnoTec.DMS.PAC
 
             using (PACTransaction transaction = new PACTransaction(this))
             {
-                if (!this.MetaFields.ContainsKey(id1))
+                if (!this.MetaFields.ContainsKey(id))
                 {
                     throw new PacException(-56, PacErrorType.InvalidId);
                 }
@@ -334,16 +330,16 @@ namespace MelnoTec.DMS.PAC
                 // The field's Entries record is kept but reparented to the deleted path and
                 // retyped, and its MetaFields record stays, so the ID stays valid for journalling
                 // and later cleanup.
-                PacFSEntry field = this.Entries[id1];
+                PacFSEntry field = this.Entries[id];
 
                 // Remove references to this field in the view
                 foreach (PacFolderInfo folderInfo in this.Folders.Values)
                 {
                     // Rebuilding the array only when the field occurs avoids replacing Fields
                     // arrays of folders that never referenced it.
-                    if (folderInfo.Fields.Any(p => p.FieldId == id1))
+                    if (folderInfo.Fields.Any(p => p.FieldId == id))
                     {
-                        folderInfo.Fields = folderInfo.Fields.Where(p => p.FieldId != id1).ToArray();
+                        folderInfo.Fields = folderInfo.Fields.Where(p => p.FieldId != id).ToArray();
                     }
                 }
 
