@@ -255,16 +255,16 @@ namespace MelnoTec.DMS.Connection
                 while (index < fsEntries.Count)
                 {
                     versions.Clear();
-                    // num counts versions, not files, so one request asks for about
+                    // versionCount counts versions, not files, so one request asks for about
                     // NumItemsPerFetch (500) versions; entries without versions are skipped, and
                     // one file with more than 500 versions still makes a request by itself.
-                    for (int num = 0; num < NumItemsPerFetch && index < fsEntries.Count;)
+                    for (int versionCount = 0; versionCount < NumItemsPerFetch && index < fsEntries.Count;)
                     {
                         var entry = fsEntries[index++];
                         if (entry.NumChildren > 0)
                         {
                             versions.Add(entry.Id);
-                            num += (int)entry.NumChildren;
+                            versionCount += (int)entry.NumChildren;
                         }
                     }
                     // An empty list here means the remaining entries have no versions, so no
