@@ -533,40 +533,39 @@ namespace MelnoTec.DMS.App.Connect
 		{
 			// MaxVersion, Path, GuidPath and AdditionalInformationen are not copied back to the
 			// connection type, so they come out at their defaults.
-			FileDataInfo fir = fi;
 			return new DmsConnTypes.FileDataInfo()
 			{
-				Id = fir.Id,
-				Name = fir.Name,
-				Imported = fir.Imported,
-				ImportedBy = fir.ImportedBy,
+				Id = fi.Id,
+				Name = fi.Name,
+				Imported = fi.Imported,
+				ImportedBy = fi.ImportedBy,
 
-				Created = fir.Created,
-				CreatedBy = fir.CreatedBy,
-				CreatedOnBehalfOf = fir.CreatedOnBehalfOf,
+				Created = fi.Created,
+				CreatedBy = fi.CreatedBy,
+				CreatedOnBehalfOf = fi.CreatedOnBehalfOf,
 
-				Modified = fir.Modified,
-				ModifiedBy = fir.ModifiedBy,
-				ModifiedOnBehalfOf = fir.ModifiedOnBehalfOf,
+				Modified = fi.Modified,
+				ModifiedBy = fi.ModifiedBy,
+				ModifiedOnBehalfOf = fi.ModifiedOnBehalfOf,
 
-				Archived = fir.Archived,
-				ArchivedBy = fir.ArchivedBy,
-				ArchivedOnBehalfOf = fir.ArchivedOnBehalfOf,
+				Archived = fi.Archived,
+				ArchivedBy = fi.ArchivedBy,
+				ArchivedOnBehalfOf = fi.ArchivedOnBehalfOf,
 
-				ExpirationDate = fir.ExpirationDate,
+				ExpirationDate = fi.ExpirationDate,
 
-				Hash = fir.Hash,
-				Size = fir.Size,
+				Hash = fi.Hash,
+				Size = fi.Size,
 
-				OnLastVersion = fir.OnLastVersion,
+				OnLastVersion = fi.OnLastVersion,
 
-				FieldData = fir.FieldData?.Select(field =>
+				FieldData = fi.FieldData?.Select(field =>
 				{
 					// Every field is stamped with version "1" whatever the file's actual version
 					// is, and Flags is always cleared to 0.
 					return new DmsConnTypes.FieldData()
 					{
-						FileId = fir.Id,
+						FileId = fi.Id,
 						Flags = 0,
 						Version = "1",
 						FieldId = field.FieldId,
@@ -574,8 +573,8 @@ namespace MelnoTec.DMS.App.Connect
 					};
 				}).ToArray(),
 
-				GroupData = fir.GroupData?.Select(v => v.FromAppAPI()).ToArray(),
-				AttachmentData = fir.AttachmentData?.Select(v => v.FromAppAPI()).ToArray()
+				GroupData = fi.GroupData?.Select(v => v.FromAppAPI()).ToArray(),
+				AttachmentData = fi.AttachmentData?.Select(v => v.FromAppAPI()).ToArray()
 			};
 		}
 		
@@ -644,30 +643,29 @@ namespace MelnoTec.DMS.App.Connect
 
 		public static DmsConnTypes.VersionInfo FromAppAPI(this VersionInfo fi)
 		{
-			VersionInfo fir = fi;
 
 			return new DmsConnTypes.VersionInfo()
 			{
-				Id = fir.Id,
-				Version = fir.Version,
-				Imported = fir.Imported,
-				ImportedBy = fir.ImportedBy,
+				Id = fi.Id,
+				Version = fi.Version,
+				Imported = fi.Imported,
+				ImportedBy = fi.ImportedBy,
 
-				Created = fir.Created,
-				CreatedBy = fir.CreatedBy,
+				Created = fi.Created,
+				CreatedBy = fi.CreatedBy,
 
-				Hash = fir.Hash,
-				Size = fir.Size,
+				Hash = fi.Hash,
+				Size = fi.Size,
 
-				FieldData = fir.FieldData?.Select(field =>
+				FieldData = fi.FieldData?.Select(field =>
 				{
 					// Each field takes the file id and version of the enclosing VersionInfo, so
 					// every FieldData in the result belongs to that one version.
 					return new DmsConnTypes.FieldData()
 					{
-						FileId = fir.Id,
+						FileId = fi.Id,
 						Flags = 0,
-						Version = fir.Version,
+						Version = fi.Version,
 						FieldId = field.FieldId,
 						Data = field.Data
 					};
