@@ -467,8 +467,8 @@ namespace MelnoTec.DMS.PAC
                 }
 
                 var f = Files[id];
-                var ntrA = Entries[id];
-                if (ntrA.Type.HasAnyFlag(PacFSEntryType.Subfile))
+                var entry = Entries[id];
+                if (entry.Type.HasAnyFlag(PacFSEntryType.Subfile))
                 {
                     throw new PacException(-150, PacErrorType.InvalidId);
                 }
@@ -496,7 +496,7 @@ namespace MelnoTec.DMS.PAC
                 f.ArchivedBy = CurrentUser;
                 f.ExpirationDate = expirationDate;
                 f.FieldData = new PacFieldData[0];
-                ntrA.Timestamp = DateTime.Now;
+                entry.Timestamp = DateTime.Now;
                 // The file's direct children are its subfiles. Each must also be on its last
                 // version, and any failure rolls back the whole archive operation.
                 var subfiles = Entries.Values.Where(p => p.Parent == id).ToArray();
@@ -525,7 +525,7 @@ namespace MelnoTec.DMS.PAC
                 // Add archive event to the journal.
                 AppendJournalEntry(f.Id, PacJournalAction.Archive);
 
-                postTr.Add(() => EventHandlerExt.Raise(EntryRenamed, this, new PACEntryEventArgs(ntrA.Id, ntrA.Parent)));
+                postTr.Add(() => EventHandlerExt.Raise(EntryRenamed, this, new PACEntryEventArgs(entry.Id, entry.Parent)));
 
                 tr.CommitTransaction();
             }

@@ -311,9 +311,9 @@ namespace MelnoTec.DMS.PAC
             // The rename uses the parent's version, which equals v.Version here.
             EnqueueAction(new PacFileAction { Operation = PacFileOp.Rename, DstName = BuildVersionedName(item.Id, verinfo.Version), SrcName = BuildVersionedName(item.Id, null) });
           }
-          var cerz = item.Versions.ToList();
-          cerz.Add(v);
-          item.Versions = cerz.ToArray();
+          var versions = item.Versions.ToList();
+          versions.Add(v);
+          item.Versions = versions.ToArray();
           item.OnLastVersion = true;
           item.MaxVersion = v.Version;
           entry.Timestamp = DateTime.Now;
