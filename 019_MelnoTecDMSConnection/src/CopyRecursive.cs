@@ -1021,7 +1021,7 @@ namespace MelnoTec.DMS.Connection
       // "Report.pdf" becomes "Report (2).pdf". For files the extension is kept apart so the number
       // goes before it.
       Regex nameNum = new Regex(@"(?<name>.*) \((?<num>\d+)\)$");
-      string sza;
+      string candidate;
       string field = name;
       string fileExt = "";
       if (isFile)
@@ -1044,18 +1044,18 @@ namespace MelnoTec.DMS.Connection
       do
       {
         previousNum = num;
-        sza = field + " (" + num.ToString() + ")" + fileExt;
+        candidate = field + " (" + num.ToString() + ")" + fileExt;
         if(existingItems != null)
           foreach (var ei in existingItems)
           {
-            if (sza.Equals(ei.Name, StringComparison.CurrentCultureIgnoreCase))
+            if (candidate.Equals(ei.Name, StringComparison.CurrentCultureIgnoreCase))
             {
               num++;
               break;
             }
           }
       } while (previousNum != num);
-      return sza;
+      return candidate;
     }
 
     #endregion

@@ -117,12 +117,12 @@ namespace MelnoTec.DMS.Connection
 			{
 				UpdateProgress(item.Name);
 				// re-read item for lock refresh, should not fail since the parent folder is checked out
-				var lus = Connection.GetEntries(new[] { item.Id });
-				if (lus == null || lus.Length == 0)
+				var entries = Connection.GetEntries(new[] { item.Id });
+				if (entries == null || entries.Length == 0)
 				{
 					return false;
 				}
-				item = lus[0];
+				item = entries[0];
 				// A folder that still has children is left in place without asking the user.
 				if (item.NumChildren > 0 || item.NumContainers > 0)
 				{
