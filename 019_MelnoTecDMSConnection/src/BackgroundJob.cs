@@ -138,11 +138,11 @@ namespace MelnoTec.DMS.Connection
 
                     if (ex is DMSException)
                     {
-                        n.Error = (DMSException)(ex as DMSException);
+                        n.Error = ex as DMSException;
                     }
                     else
                     {
-                        n.Error = new DMSException(RequestResultType.InternalError, 0, ex.Message, (DMSConnection)null, ex);
+                        n.Error = new DMSException(RequestResultType.InternalError, 0, ex.Message, null, ex);
                     }
 
                     AddNotification(n, false);

@@ -500,7 +500,7 @@ namespace MelnoTec.DMS.Connection
 
         protected void SaveReport(string directory)
         {
-            m_Report.Append(new ExportReportResult(ExportReport.ExportReportTexts.Num_Of_Files, (long)m_FileCount));
+            m_Report.Append(new ExportReportResult(ExportReport.ExportReportTexts.Num_Of_Files, m_FileCount));
             m_Report.Append(new ExportReportResult(ExportReport.ExportReportTexts.Export_Finished, DateTime.Now));
 
             // The report name uses the export start time to the minute; a second export in the

@@ -36,7 +36,7 @@ namespace MelnoTec.DMS.Connection
                 recursiveCounter.Job = theJob;
                 foreach (var id in ids)
                 {
-                    var ver = (CKVersion)(CKVersion.Zero);
+                    var ver = CKVersion.Zero;
                     String itemId;
                     // An id longer than 37 characters carries a version. The first 36 characters
                     // are the item id and the version text starts at index 37, skipping the
@@ -110,7 +110,7 @@ namespace MelnoTec.DMS.Connection
                 recursive.CredentialCache[destination] = credentials;
                 foreach (var id in ids)
                 {
-                    var ver = (CKVersion)(CKVersion.Zero);
+                    var ver = CKVersion.Zero;
                     String itemId;
                     // Same id format as in the counting pass: 36-character item id, a separator,
                     // then an optional version.
@@ -184,7 +184,7 @@ namespace MelnoTec.DMS.Connection
                 recursiveCounter.Job = theJob;
                 foreach (var id in ids)
                 {
-                    var ver = (CKVersion)(CKVersion.Zero);
+                    var ver = CKVersion.Zero;
                     String itemId;
                     if (id.Length > 36 + 1)
                     {
@@ -235,7 +235,7 @@ namespace MelnoTec.DMS.Connection
                 recursive.TotalLinks = recursiveCounter.NumLinks;
                 foreach (var id in ids)
                 {
-                    var ver = (CKVersion)(CKVersion.Zero);
+                    var ver = CKVersion.Zero;
                     String itemId;
                     if (id.Length > 36 + 1)
                     {

@@ -344,7 +344,7 @@ namespace MelnoTec.DMS.Connection {
             m_eventDispatcher.BeginInvoke(new Action(() => {
                 // Params carries the PacLockInfo as its first element. Notifications are queued to
                 // m_eventDispatcher instead of being raised on the thread that changed the PAC.
-                var param = LockChangeParams(a.Item, (PacLockInfo)((object[])a.Params)[0]);
+                var param = LockChangeParams(a.Item, (PacLockInfo)a.Params[0]);
                 param["action"] = "add_pernament";
                 DoItemNotifications(this, new DMSItemNotificationEventArgs(new[] {
                 new DMSItemNotification(DMSItemNotification.NotificationType.ItemLockChanged, param)
@@ -355,7 +355,7 @@ namespace MelnoTec.DMS.Connection {
 
         void OnLockRemoved(object sender, PACEntryEventArgs a) {
             m_eventDispatcher.BeginInvoke(new Action(() => {
-                var param = LockChangeParams(a.Item, (PacLockInfo)((object[])a.Params)[0]);
+                var param = LockChangeParams(a.Item, (PacLockInfo)a.Params[0]);
                 param["action"] = "drop_pernament";
                 DoItemNotifications(this, new DMSItemNotificationEventArgs(new[] {
                 new DMSItemNotification(DMSItemNotification.NotificationType.ItemLockChanged, param)

@@ -88,8 +88,7 @@ namespace MelnoTec.DMS.Connection.Cloud
             foreach (var op in channel.Endpoint.Contract.Operations)
             {
                 var dataContractBehavior =
-                    op.Behaviors.Find<System.ServiceModel.Description.DataContractSerializerOperationBehavior>() as
-                        System.ServiceModel.Description.DataContractSerializerOperationBehavior;
+                    op.Behaviors.Find<System.ServiceModel.Description.DataContractSerializerOperationBehavior>();
                 if (dataContractBehavior != null)
                 {
                     dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;

@@ -242,7 +242,7 @@ namespace MelnoTec.DMS.Connection.REST
                 // otherwise the original exception is rethrown.
                 if (await IsLegacyDMSServer(username, password))
                 {
-                    throw new DMSLoginException(LoginResultType.UnsupportedServerVersion, (Exception)null);
+                    throw new DMSLoginException(LoginResultType.UnsupportedServerVersion, null);
                 }
 
                 throw;

@@ -19,7 +19,7 @@ namespace MelnoTec.DMS
         public static void SetupBindingLimits(NetTcpBinding binding, bool streamIO)
         {
             binding.MaxBufferPoolSize = 0xffffff;
-            binding.MaxBufferSize = (int)MaxMessageSize;
+            binding.MaxBufferSize = MaxMessageSize;
 
             if (streamIO)
             {
@@ -47,7 +47,7 @@ namespace MelnoTec.DMS
         public static void SetupBindingLimits(HttpBindingBase binding, bool streamIO)
         {
             binding.MaxBufferPoolSize = 0xffffff;
-            binding.MaxBufferSize = (int)MaxMessageSize;
+            binding.MaxBufferSize = MaxMessageSize;
 
             if (streamIO)
             {
@@ -95,7 +95,7 @@ namespace MelnoTec.DMS
             }
             else if (encoder is MtomMessageEncodingBindingElement)
             {
-                (encoder as MtomMessageEncodingBindingElement).MaxBufferSize = (int)MaxMessageSize;
+                (encoder as MtomMessageEncodingBindingElement).MaxBufferSize = MaxMessageSize;
 
                 MtomMessageEncodingBindingElement w = encoder as MtomMessageEncodingBindingElement;
 

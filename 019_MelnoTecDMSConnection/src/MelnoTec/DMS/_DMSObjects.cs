@@ -283,7 +283,7 @@ namespace MelnoTec.DMS
 
 			// Length includes the header, so it can never be below 16. The upper bound keeps the
 			// cast to int below non-negative.
-			if( bHdr.Length < ( uint )hdrSize || bHdr.Length > ( uint )int.MaxValue ) { throw new Exception( "Invalid block header." ); }
+			if( bHdr.Length < ( uint )hdrSize || bHdr.Length > int.MaxValue ) { throw new Exception( "Invalid block header." ); }
 
 			// read block data (buffer grows with the data actually received)
 			int total = ( int )bHdr.Length;
@@ -299,7 +299,7 @@ namespace MelnoTec.DMS
 			{
 				// Doubling is done in long so that a buffer above 1 GB does not overflow int
 				// before the cap at total applies.
-				if( pos == block.Length ) { Array.Resize( ref block, ( int )Math.Min( ( long )total, ( long )block.Length * 2 ) ); }
+				if( pos == block.Length ) { Array.Resize( ref block, ( int )Math.Min( total, ( long )block.Length * 2 ) ); }
 				b = m_stream.Read( block, pos, block.Length - pos );
 				if( b == 0 ) { throw new Exception( "Stream incomplete." ); }
 				pos += b;
@@ -334,7 +334,7 @@ namespace MelnoTec.DMS
 			// validate header
 			if( CRC32.Compute( hdr.Take( hdrSize - 4 ).ToArray() ) != bHdr.Crc32 ) { throw new Exception( "Invalid block header." ); }
 
-			if( bHdr.Length < ( uint )hdrSize || bHdr.Length > ( uint )int.MaxValue ) { throw new Exception( "Invalid block header." ); }
+			if( bHdr.Length < ( uint )hdrSize || bHdr.Length > int.MaxValue ) { throw new Exception( "Invalid block header." ); }
 
 			// read block data (buffer grows with the data actually received)
 			int total = ( int )bHdr.Length;
@@ -344,7 +344,7 @@ namespace MelnoTec.DMS
 			pos = hdrSize;
 			while( pos < total )
 			{
-				if( pos == block.Length ) { Array.Resize( ref block, ( int )Math.Min( ( long )total, ( long )block.Length * 2 ) ); }
+				if( pos == block.Length ) { Array.Resize( ref block, ( int )Math.Min( total, ( long )block.Length * 2 ) ); }
 				b = await m_stream.ReadAsync( block, pos, block.Length - pos );
 				if( b == 0 ) { throw new Exception( "Stream incomplete." ); }
 				pos += b;
