@@ -1219,7 +1219,7 @@ namespace MelnoTec.DMS.PAC
                 {
                     // A direct cast, so an inner status that does not also implement IWindow
                     // throws InvalidCastException; a null inner status gives a zero handle.
-                    IWindow window = (IWindow)this.innerStatus;
+                    IWindow window = this.innerStatus;
                     IntPtr result;
                     if (window == null)
                     {
@@ -1237,7 +1237,7 @@ namespace MelnoTec.DMS.PAC
             {
                 get
                 {
-                    IWindow window = (IWindow)this.innerStatus;
+                    IWindow window = this.innerStatus;
                     return window != null && window.InvokeRequired;
                 }
             }
