@@ -241,7 +241,7 @@ namespace BriveNor
 			var ce = channel.Endpoint.Contract;
 			foreach (var op in ce.Operations)
 			{
-				var dcsob = op.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+				var dcsob = op.Behaviors.Find<DataContractSerializerOperationBehavior>();
 				if (dcsob != null)
 					dcsob.MaxItemsInObjectGraph = int.MaxValue;
 			}
