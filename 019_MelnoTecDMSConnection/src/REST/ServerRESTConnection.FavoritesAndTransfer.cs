@@ -226,8 +226,8 @@ namespace MelnoTec.DMS.Connection.REST
                 long tp = 0;
                 // The buffer is allocated at the 4 MiB maximum chunk size so rdl can grow without
                 // reallocating. rdl starts at 128 KiB.
-                byte[] buf = new byte[4 * 1024 * 1024];
-                int rdl = 128 * 1024;
+                byte[] buf = new byte[WCFGlobals.MaxHttpBlockSize];
+                int rdl = WCFGlobals.MinHttpBlockSize;
                 timer.Start();
                 while (true)
                 {
@@ -255,10 +255,10 @@ namespace MelnoTec.DMS.Connection.REST
                     // arrives per second, and halves when less than half a chunk does, staying
                     // within 128 KiB to 4 MiB. With 307200 B/s against rdl = 131072, rdl becomes
                     // 262144.
-                    if ((long)bytesPerSec > rdl && rdl < 4 * 1024 * 1024)
-                        rdl = Math.Min(4 * 1024 * 1024, rdl * 2);
-                    else if ((long)bytesPerSec < rdl / 2 && rdl > 128 * 1024)
-                        rdl = Math.Max(128 * 1024, rdl / 2);
+                    if ((long)bytesPerSec > rdl && rdl < WCFGlobals.MaxHttpBlockSize)
+                        rdl = Math.Min(WCFGlobals.MaxHttpBlockSize, rdl * 2);
+                    else if ((long)bytesPerSec < rdl / 2 && rdl > WCFGlobals.MinHttpBlockSize)
+                        rdl = Math.Max(WCFGlobals.MinHttpBlockSize, rdl / 2);
                     // Percent done from the size the server reported. For example, 50 MiB of a 200
                     // MiB file gives 25.0.
                     progress.Status((double)(tp * 100) / len, tr._("{0}{1}/sec", msg, bytesPerSec.FormatSize()));

@@ -72,7 +72,7 @@ namespace MelnoTec.DMS.Connection.REST
 
                 // The 4 MiB buffer is the upper bound for blockSize, which starts at 4 MiB / 32 =
                 // 128 KiB and adapts between 128 KiB and 4 MiB.
-                byte[] buffer = new byte[4096 * 1024];
+                byte[] buffer = new byte[WCFGlobals.MaxHttpBlockSize];
                 int blockSize = buffer.Length / 32;
                 DateTime begin = DateTime.Now;
                 long readTotal = 0;
@@ -200,11 +200,11 @@ namespace MelnoTec.DMS.Connection.REST
                                 // Doubling when throughput exceeds one block per second and
                                 // halving below half a block per second keeps roughly one block
                                 // per second between progress updates.
-                                if ((long)speedPerSecond > blockSize && blockSize < 4096 * 1024) {
-                                    blockSize = Math.Min(4096 * 1024, blockSize * 2);
+                                if ((long)speedPerSecond > blockSize && blockSize < WCFGlobals.MaxHttpBlockSize) {
+                                    blockSize = Math.Min(WCFGlobals.MaxHttpBlockSize, blockSize * 2);
                                 }
-                                else if ((long)speedPerSecond < blockSize / 2 && blockSize > 128 * 1024) {
-                                    blockSize = Math.Max(128 * 1024, blockSize / 2);
+                                else if ((long)speedPerSecond < blockSize / 2 && blockSize > WCFGlobals.MinHttpBlockSize) {
+                                    blockSize = Math.Max(WCFGlobals.MinHttpBlockSize, blockSize / 2);
                                 }
                                 // Percentage of RawSize, the size the server reported for the
                                 // whole response.
