@@ -474,7 +474,7 @@ namespace MelnoTec.DMS.App.Connect
 					fiRet.Fields[i].Position = i;
 					fiRet.Fields[i].FieldId = fi.Fields[i].FieldId;
 					fiRet.Fields[i].DefaultValue = fi.Fields[i].DefaultValue;
-					fiRet.Fields[i].Flags = 0;
+					fiRet.Fields[i].Flags = DmsConnTypes.FieldFlags.None;
 
 					// Inverse of the read side: KeepValue false sets AlwaysCopy.
 					if (!fi.Fields[i].KeepValue)
@@ -566,7 +566,7 @@ namespace MelnoTec.DMS.App.Connect
 					return new DmsConnTypes.FieldData()
 					{
 						FileId = fi.Id,
-						Flags = 0,
+						Flags = DmsConnTypes.FieldDataFlags.None,
 						Version = "1",
 						FieldId = field.FieldId,
 						Data = field.Data
@@ -664,7 +664,7 @@ namespace MelnoTec.DMS.App.Connect
 					return new DmsConnTypes.FieldData()
 					{
 						FileId = fi.Id,
-						Flags = 0,
+						Flags = DmsConnTypes.FieldDataFlags.None,
 						Version = fi.Version,
 						FieldId = field.FieldId,
 						Data = field.Data
