@@ -44,11 +44,11 @@ internal abstract class ImportJobBase : Schedule
   /// </summary>
   internal override int GetWeight()
   {
-    int num1 = 0;
-    int num2;
+    int exitCode = 0;
+    int prepareCode;
     IImportProcessor processor = null;
     EvaluationVars evaluationVars = new EvaluationVars();
-    evaluationVars.SetVariable(StringTable.yf(-1086278416), (object) this.GetName());
+    evaluationVars.SetVariable(StringTable.yf(-1086278416), this.GetName());
     IImportSource source = null;
     try
     {
@@ -57,39 +57,39 @@ internal abstract class ImportJobBase : Schedule
         return 4;
       List<EntryBase> entryList = new List<EntryBase>();
       List<IImportResult> resultList = new List<IImportResult>();
-      bool flag1 = false;
-      bool flag2;
+      bool anyItemSeen = false;
+      bool itemSeenInPass;
       // Re-enumerates the source until a pass yields nothing, so items that appear while
       // processing are picked up.
       do
       {
-        flag2 = false;
+        itemSeenInPass = false;
         entryList.Clear();
         resultList.Clear();
         foreach (IFileEntry fileEntry in source.EnumerateItems(evaluationVars))
         {
-          flag1 = true;
+          anyItemSeen = true;
           // The processor is prepared once, on the first item, so an empty source never prepares
           // one.
           if (processor == null)
           {
-            (num2, processor) = this.PrepareProcessor(source, evaluationVars);
-            if (num2 != 0)
-              return num2;
+            (prepareCode, processor) = this.PrepareProcessor(source, evaluationVars);
+            if (prepareCode != 0)
+              return prepareCode;
             if (processor == null)
               return 100;
             if (fileEntry is IVariableHolder holder)
             {
               // Copies job variables into the first item's holder without overwriting keys the
               // item already has.
-              foreach (var keyValuePair in (Dictionary<string, object>) evaluationVars)
+              foreach (var keyValuePair in evaluationVars)
               {
-                if (!((Dictionary<string, object>) holder.GetVariables()).ContainsKey(keyValuePair.Key))
+                if (!holder.GetVariables().ContainsKey(keyValuePair.Key))
                   ImportExtensions.SetVariable(holder.GetVariables(), keyValuePair.Key, keyValuePair.Value);
               }
             }
           }
-          flag2 = true;
+          itemSeenInPass = true;
           this.Classify(fileEntry, out EntryBase entry, out IImportResult result);
           // A ready-made result skips the processor; only classified entries without a result are
           // batched.
@@ -99,13 +99,13 @@ internal abstract class ImportJobBase : Schedule
             entryList.Add(entry);
         }
         if (entryList.Count > 0)
-          resultList.AddRange(processor.ProcessEntries((IEnumerable<EntryBase>) entryList));
+          resultList.AddRange(processor.ProcessEntries(entryList));
         // Max keeps the worst code across passes, e.g. passes returning 0, 3, 0 give 3.
-        num1 = Math.Max(num1, source.GetExitCode((IEnumerable<IImportResult>) resultList));
+        exitCode = Math.Max(exitCode, source.GetExitCode(resultList));
       }
-      while (flag2);
-      if (!flag1)
-        num1 = Math.Max(num1, 2);
+      while (itemSeenInPass);
+      if (!anyItemSeen)
+        exitCode = Math.Max(exitCode, 2);
     }
     catch (Exception ex)
     {
@@ -125,6 +125,6 @@ internal abstract class ImportJobBase : Schedule
       {
       }
     }
-    return num1;
+    return exitCode;
   }
 }
