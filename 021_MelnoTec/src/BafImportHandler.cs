@@ -90,7 +90,7 @@ internal sealed class BafImportHandler : ImportJobBase
         // Without the required section the job does not start and returns code 4.
         if (!Config.HasSection(StringTable.Get(-1086278350)))
         {
-            Logging.WriteError(StringTable.Get(-1086279376), Array.Empty<object>());
+            Logging.WriteError(StringTable.Get(-1086279376));
             return (4, null);
         }
 

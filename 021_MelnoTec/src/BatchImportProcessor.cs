@@ -29,7 +29,7 @@ sealed class BatchImportProcessor : IImportSource
         {
             // Outer variables are copied into each item as it is yielded, so items carry the
             // caller's variables.
-            foreach (var kv in (Dictionary<string, object>)innerVars)
+            foreach (var kv in innerVars)
             {
                 ImportExtensions.SetVariable(item.GetVariables(), kv.Key, kv.Value);
             }

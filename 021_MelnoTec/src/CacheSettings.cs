@@ -69,7 +69,7 @@ internal sealed class CacheSettings
 	{
 		if (!config.HasSetting(StringTable.yf(-1086275728)))
 		{
-			Logging.WriteError(StringTable.yf(-1086263008), System.Array.Empty<object>());
+			Logging.WriteError(StringTable.yf(-1086263008));
 			return null;
 		}
 		// A missing or unrecognised page kind makes Load return null. A missing setting falls back
@@ -77,7 +77,7 @@ internal sealed class CacheSettings
 		string kind = NormalizePageKind(config.GetStringSetting(StringTable.yf(-1086262561), PageKinds[0]));
 		if (string.IsNullOrEmpty(kind))
 		{
-			Logging.WriteError(StringTable.yf(-1086262535), System.Array.Empty<object>());
+			Logging.WriteError(StringTable.yf(-1086262535));
 			return null;
 		}
 		bool enabled = config.GetBoolSetting(StringTable.yf(-1086262678), false);
@@ -86,7 +86,7 @@ internal sealed class CacheSettings
 		// combination fails first.
 		if (withSection && !enabled)
 		{
-			Logging.WriteError(StringTable.yf(-1086262772), System.Array.Empty<object>());
+			Logging.WriteError(StringTable.yf(-1086262772));
 			return null;
 		}
 		bool refresh = config.GetBoolSetting(StringTable.yf(-1086262292), false);
@@ -98,13 +98,13 @@ internal sealed class CacheSettings
 			limits = LoadDateRange(config, StringTable.yf(-1086262277));
 			if (limits == null)
 			{
-				Logging.WriteError(StringTable.yf(-1086262383), System.Array.Empty<object>());
+				Logging.WriteError(StringTable.yf(-1086262383));
 				return null;
 			}
 		}
 		// The two flags are published only on success; an early null return leaves vars unchanged.
-		ImportExtensions.SetVariable(vars, StringTable.yf(-1086262678), (object)enabled);
-		ImportExtensions.SetVariable(vars, StringTable.yf(-1086262659), (object)withSection);
+		ImportExtensions.SetVariable(vars, StringTable.yf(-1086262678), enabled);
+		ImportExtensions.SetVariable(vars, StringTable.yf(-1086262659), withSection);
 		// Only reached after every check passed, so the name, directory and other settings are
 		// read here and nothing is built from a rejected configuration.
 		return new CacheSettings(){name = config.GetStringSetting(StringTable.yf(-1086275728)), directory = config.GetStringSetting(StringTable.yf(-1086262449), string.Empty), readOnly = config.GetBoolSetting(StringTable.yf(-1086262436), false), temporary = config.GetBoolSetting(StringTable.yf(-1086262409), false), cacheEnabled = enabled, autoRefresh = refresh, usesSection = withSection, pageKind = kind, label = config.GetStringSetting(StringTable.yf(-1086262518), string.Empty), pageLimits = limits};

@@ -43,11 +43,11 @@ internal sealed class DataImportProcessor : IImportProcessor
         ExecutionRecord record = new ExecutionRecord();
         record.SetOwner(payload.GetFile());
         record.SetRetryCount(3);
-        record.SetSubject(string.Format(StringTable.yf(-1086279291), (object) ex.Unwrap().Message));
+        record.SetSubject(string.Format(StringTable.yf(-1086279291), ex.Unwrap().Message));
         record.SetMailbox(ResultStatus.Failed);
         results.Add(record);
       }
     }
-    return (IEnumerable<IImportResult>) results;
+    return results;
   }
 }

@@ -92,7 +92,7 @@ sealed class DocumentFileImporter : MappedImportBase
                 tmp.SetParts(new List<TextSanitizer>());
                 tmp.SetVariables(new EvaluationVars());
 
-                foreach (var item in (Dictionary<string, object>)fsInfo.GetVariables())
+                foreach (var item in fsInfo.GetVariables())
                 {
                     ImportExtensions.SetVariable(tmp.GetVariables(), item.Key, item.Value);
                 }

@@ -105,7 +105,7 @@ internal class FileArchiver : IImportSource
       fileVariables.Add(bag.Name(), evaluationVars);
       ++count;
     }
-    Logging.WriteInfo(fileVariables.Count == 1 ? StringTable.yf(-1086284295) : string.Format(StringTable.yf(-1086284333), (object)fileVariables.Count));
+    Logging.WriteInfo(fileVariables.Count == 1 ? StringTable.yf(-1086284295) : string.Format(StringTable.yf(-1086284333), fileVariables.Count));
 
     this.groups = this.Loader.GroupVariables(fileVariables);
     foreach (KeyValuePair<string, Dictionary<string, EvaluationVars>> group in this.groups)
@@ -142,9 +142,9 @@ internal class FileArchiver : IImportSource
             AddPathVariables(item.GetVariables(), filePath);
             // File variables go first and the caller's variables after, so on a name clash the
             // caller's value overwrites the file's.
-            foreach (KeyValuePair<string, object> keyValuePair in (Dictionary<string, object>)entry.Value)
+            foreach (KeyValuePair<string, object> keyValuePair in entry.Value)
               ImportExtensions.SetVariable(item.GetVariables(), keyValuePair.Key, keyValuePair.Value);
-            foreach (KeyValuePair<string, object> keyValuePair in (Dictionary<string, object>)variables)
+            foreach (KeyValuePair<string, object> keyValuePair in variables)
               ImportExtensions.SetVariable(item.GetVariables(), keyValuePair.Key, keyValuePair.Value);
             items.Add(item);
           }
@@ -202,7 +202,7 @@ internal class FileArchiver : IImportSource
     }
     else
     {
-      Logging.WriteInfo(this.pendingFiles.Count > 1 ? string.Format(StringTable.yf(-1086284094), (object)this.pendingFiles.Count) : StringTable.yf(-1086284514));
+      Logging.WriteInfo(this.pendingFiles.Count > 1 ? string.Format(StringTable.yf(-1086284094), this.pendingFiles.Count) : StringTable.yf(-1086284514));
     }
   }
 
@@ -233,7 +233,7 @@ internal class FileArchiver : IImportSource
           Path.AltDirectorySeparatorChar
         });
         ImportExtensions.SetVariable(variables, StringTable.yf(-1086281186), parts);
-        ImportExtensions.SetVariable(variables, StringTable.yf(-1086284042), ((IEnumerable<string>)parts).Reverse<string>().ToArray<string>());
+        ImportExtensions.SetVariable(variables, StringTable.yf(-1086284042), parts.Reverse().ToArray());
       }
     }
   }
@@ -257,7 +257,7 @@ internal class FileArchiver : IImportSource
       return false;
     if (!this.ValidateConfig(config))
       return false;
-    foreach (KeyValuePair<string, object> keyValuePair in (Dictionary<string, object>)settings)
+    foreach (KeyValuePair<string, object> keyValuePair in settings)
     {
       ImportExtensions.SetVariable(variables, keyValuePair.Key, keyValuePair.Value);
     }
@@ -428,7 +428,7 @@ internal class FileArchiver : IImportSource
       Logging.WriteError(StringTable.yf(-1086284891));
       return false;
     }
-    ((Dictionary<string, object>)variables).Add(StringTable.yf(-1086284057), (object)directory);
+    variables.Add(StringTable.yf(-1086284057), directory);
     string outString;
     if (this.GetArchiveDirectory(config, directory, variables, out outString))
       this.archiveDirectory = outString;

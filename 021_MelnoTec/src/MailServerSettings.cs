@@ -91,7 +91,7 @@ internal sealed class MailServerSettings : MailProtocolBase
     service.AuthenticationMechanisms.Remove(StringTable.yf(-1086282268));
     try
     {
-      Logging.WriteInfo(StringTable.yf(-1086282254), this.ProtocolName(), (object) this.GetPort(), (object) this.GetUseSsl());
+      Logging.WriteInfo(StringTable.yf(-1086282254), this.ProtocolName(), this.GetPort(), this.GetUseSsl());
       service.Connect(this.ProtocolName(), this.GetPort(), this.GetUseSsl(), new CancellationToken());
     }
     catch (Exception ex)

@@ -112,7 +112,7 @@ internal sealed class ProviderRegistry : PollingWorker
       {
         this.PrepareConfig(description, listSetting[index]);
         string stringSetting = listSetting[index].GetStringSetting(StringTable.yf(-1086278416));
-        if (!this.ValidateName(stringSetting, (IEnumerable<string>) providers.Keys))
+        if (!this.ValidateName(stringSetting, providers.Keys))
           return false;
         IConfig mergedConfig;
         // Precedence is item over key defaults over root defaults; absent layers are left out.
@@ -178,7 +178,7 @@ internal sealed class ProviderRegistry : PollingWorker
     };
     try
     {
-      section.SetDefaultSettings((IEnumerable<ConfigDefaultSetting>) defaultSettings);
+      section.SetDefaultSettings(defaultSettings);
     }
     catch (Exception ex)
     {
@@ -211,7 +211,7 @@ internal sealed class ProviderRegistry : PollingWorker
     }
     if (!existingNames.Any<string>(new Func<string, bool>(matcher.Matches)))
       return true;
-    Logging.WriteError(StringTable.yf(-1086277667), (object) matcher.Pattern);
+    Logging.WriteError(StringTable.yf(-1086277667), matcher.Pattern);
     return false;
   }
 

@@ -28,11 +28,11 @@ sealed class ScanImportProcessor : IImportProcessor
                     => {
                         if (a.Error)
                         {
-                            Logging.WriteError(a.Message, Array.Empty<object>());
+                            Logging.WriteError(a.Message);
                         }
                         else
                         {
-                            Logging.WriteInfo(a.Message, Array.Empty<object>());
+                            Logging.WriteInfo(a.Message);
                         }
                     };
                     task.Progress += (s, a)
@@ -46,7 +46,7 @@ sealed class ScanImportProcessor : IImportProcessor
                             message += " ⇾ " + step;
                         }
 
-                        Logging.WriteDebug(message, Array.Empty<object>());
+                        Logging.WriteDebug(message);
                     };
                     // Blocks until the upload finishes, keeping the stream open for the whole
                     // upload.

@@ -41,7 +41,7 @@ static class TraceListenerSuppressor
         if (error != null)
         {
             // The error is logged only after listeners are back, so the message is not lost.
-            Logging.WriteError(error.Message, Array.Empty<object>());
+            Logging.WriteError(error.Message);
         }
     }
 }

@@ -54,7 +54,7 @@ sealed class XmlFileImporter : XmlImportTask
 
         if (!File.Exists(fileName))
         {
-            Logging.WriteError("file " + fileName + " does not exist", Array.Empty<object>());
+            Logging.WriteError("file " + fileName + " does not exist");
             return null;
         }
 

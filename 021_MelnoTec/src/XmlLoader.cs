@@ -36,7 +36,7 @@ internal sealed class XmlLoader : IGroupResolver
         {
           XPathNavigator navigator = xpathNodeIterator.Current.Clone();
           EvaluationVars variables = new EvaluationVars((IDictionary<string, object>)keyValuePair.Value);
-          ((Dictionary<string, object>)variables).Add(StringTable.yf(-1086288689), new XMLWrapper(navigator));
+          variables.Add(StringTable.yf(-1086288689), new XMLWrapper(navigator));
           string stringSetting = config.GetStringSetting(StringTable.yf(-1086284026));
           string path = ExpressionProcessing.Process(stringSetting, variables);
           if (!string.IsNullOrEmpty(path))
