@@ -66,7 +66,7 @@ namespace MelnoTec.ERP.Util.XmlImporter
             #region check arguments
             if (files == null || !files.Any())
             {
-                Logging.WriteError("Fehler ({0}): es wurden keine Dateien angegeben!", Array.Empty<object>());
+                Logging.WriteError("Fehler ({0}): es wurden keine Dateien angegeben!");
                 throw new Exception(Translator._("Es wurden keine Dateien angegeben."));
             }
 
@@ -92,7 +92,7 @@ namespace MelnoTec.ERP.Util.XmlImporter
 
             if (validFiles.Count == 0)
             {
-                Logging.WriteError("Fehler ({0}): es wurden keine gültigen Dateien gefunden!", Array.Empty<object>());
+                Logging.WriteError("Fehler ({0}): es wurden keine gültigen Dateien gefunden!");
                 throw new Exception(Translator._("Es wurden keine gültigen Dateien gefunden."));
             }
             #endregion
@@ -124,7 +124,7 @@ namespace MelnoTec.ERP.Util.XmlImporter
             // check arguments
             if (GetDialogConfig(viewAction.DialogRef) == null)
             {
-                Logging.WriteError("Fehler ({0}): Dialog-Dialog ist null!", Array.Empty<object>());
+                Logging.WriteError("Fehler ({0}): Dialog-Dialog ist null!");
                 throw new Exception(Translator._("Dialog-Konfig ist null."));
             }
 
@@ -431,7 +431,7 @@ namespace MelnoTec.ERP.Util.XmlImporter
 
                     var errorDetails = string.IsNullOrWhiteSpace(invalidAction.FieldName) ? "Zugriff auf " : "Aktion zu Feld \"" + invalidAction.FieldName + "\"";
 
-                    Logging.WriteError(string.IsNullOrWhiteSpace(message) ? (errorDetails + " ist ungültig!") : (errorDetails + " " + message), Array.Empty<object>());
+                    Logging.WriteError(string.IsNullOrWhiteSpace(message) ? (errorDetails + " ist ungültig!") : (errorDetails + " " + message));
                 };
 
                 var fileDir = Path.GetDirectoryName(filePath);
