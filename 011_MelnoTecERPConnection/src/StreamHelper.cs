@@ -17,38 +17,38 @@ namespace MelnoTec.ERP.Connection
 		{
 			return GetPipedStream(delegate(Stream s)
 			{
-				MultiFileHeader structure = default(MultiFileHeader);
-				MultiFileFooter structure2 = default(MultiFileFooter);
+				MultiFileHeader header = default(MultiFileHeader);
+				MultiFileFooter footer = default(MultiFileFooter);
 				// Fixed marker values for the header and footer structures.
-				structure.Id = 1145128264u;
-				structure2.Id = 1414483782u;
-				byte[] array = new byte[Marshal.SizeOf(structure)];
-				byte[] array2 = new byte[Marshal.SizeOf(structure2)];
+				header.Id = MultiFileHeaderId;
+				footer.Id = MultiFileFooterId;
+				byte[] headerBytes = new byte[Marshal.SizeOf(header)];
+				byte[] footerBytes = new byte[Marshal.SizeOf(footer)];
 				// One unmanaged buffer big enough for either structure is reused for each marshal
 				// step.
-				IntPtr intPtr = Marshal.AllocHGlobal(Math.Max(array2.Length, array.Length));
+				IntPtr marshalBuffer = Marshal.AllocHGlobal(Math.Max(footerBytes.Length, headerBytes.Length));
 				try
 				{
 					// The footer is the same for every file, so it is marshalled once before the
 					// loop.
-					Marshal.StructureToPtr(structure2, intPtr, fDeleteOld: true);
-					Marshal.Copy(intPtr, array2, 0, array2.Length);
-					byte[] array3 = new byte[524288];
-					int num;
+					Marshal.StructureToPtr(footer, marshalBuffer, fDeleteOld: true);
+					Marshal.Copy(marshalBuffer, footerBytes, 0, footerBytes.Length);
+					byte[] copyBuffer = new byte[524288];
+					int bytesRead;
 					foreach (Stream stream in streams)
 					{
 						long length = stream.Length;
 						// Length is taken up front, so the source streams must support Length.
-						structure.Size = length;
-						structure.Name = "";
-						Marshal.StructureToPtr(structure, intPtr, fDeleteOld: true);
-						Marshal.Copy(intPtr, array, 0, array.Length);
-						s.Write(array, 0, array.Length);
-						while ((num = stream.Read(array3, 0, array3.Length)) > 0)
+						header.Size = length;
+						header.Name = "";
+						Marshal.StructureToPtr(header, marshalBuffer, fDeleteOld: true);
+						Marshal.Copy(marshalBuffer, headerBytes, 0, headerBytes.Length);
+						s.Write(headerBytes, 0, headerBytes.Length);
+						while ((bytesRead = stream.Read(copyBuffer, 0, copyBuffer.Length)) > 0)
 						{
-							s.Write(array3, 0, num);
+							s.Write(copyBuffer, 0, bytesRead);
 						}
-						s.Write(array2, 0, array2.Length);
+						s.Write(footerBytes, 0, footerBytes.Length);
 						stream.Close();
 					}
 				}
@@ -59,7 +59,7 @@ namespace MelnoTec.ERP.Connection
 				}
 				// Freed outside the try so the unmanaged buffer is released after both success and
 				// a caught error.
-				Marshal.FreeHGlobal(intPtr);
+				Marshal.FreeHGlobal(marshalBuffer);
 			});
 		}
 
