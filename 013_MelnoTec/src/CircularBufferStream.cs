@@ -137,27 +137,27 @@ internal sealed class CircularBufferStream : System.IO.Stream
             return 0;
         }
 
-        int num = 0;
+        int totalRead = 0;
         while (count > 0)
         {
-            int num2 = 0;
+            int chunk = 0;
             lock (ringBuffer)
             {
                 // Counts only the contiguous readable run up to the physical end of the array;
                 // wrapped data is read on the next loop pass.
-                num2 = ((readPosition != writePosition) ? ((readPosition > writePosition) ? (ringBuffer.Length - readPosition) : (writePosition - readPosition)) : (isFull ? (ringBuffer.Length - readPosition) : 0));
-                num2 = Math.Min(num2, count);
-                if (num2 <= 0)
+                chunk = ((readPosition != writePosition) ? ((readPosition > writePosition) ? (ringBuffer.Length - readPosition) : (writePosition - readPosition)) : (isFull ? (ringBuffer.Length - readPosition) : 0));
+                chunk = Math.Min(chunk, count);
+                if (chunk <= 0)
                 {
                     if (closed)
                     {
-                        return num;
+                        return totalRead;
                     }
 
                     // With nothing more to read, Read waits unless partial reads are allowed and
                     // some bytes were already copied. While paused it always waits, even after a
                     // partial read.
-                    if (num == 0 || (num > 0 && !GetAllowPartial()) || paused)
+                    if (totalRead == 0 || (totalRead > 0 && !GetAllowPartial()) || paused)
                     {
                         // Signals the writer that space may be free before this thread waits for
                         // data.
@@ -169,12 +169,12 @@ internal sealed class CircularBufferStream : System.IO.Stream
                     break;
                 }
 
-                Array.Copy(ringBuffer, readPosition, buffer, offset, num2);
-                offset += num2;
-                count -= num2;
-                readPosition += num2;
+                Array.Copy(ringBuffer, readPosition, buffer, offset, chunk);
+                offset += chunk;
+                count -= chunk;
+                readPosition += chunk;
                 isFull = false;
-                num += num2;
+                totalRead += chunk;
                 // Wraps to the array start once the read index reaches capacity.
                 if (readPosition >= capacity)
                 {
@@ -186,8 +186,8 @@ internal sealed class CircularBufferStream : System.IO.Stream
             }
         }
 
-        position += num;
-        return num;
+        position += totalRead;
+        return totalRead;
     }
 
     public override void Write(byte[] buffer, int offset, int count)
@@ -203,22 +203,22 @@ internal sealed class CircularBufferStream : System.IO.Stream
             {
                 // Replaced right away by the contiguous free run up to the read index or the array
                 // end, so a single copy never crosses the wrap point.
-                int num = capacity - (int)Length;
+                int chunk = capacity - (int)Length;
                 if (readPosition == writePosition)
                 {
-                    num = ((!isFull) ? (ringBuffer.Length - writePosition) : 0);
+                    chunk = ((!isFull) ? (ringBuffer.Length - writePosition) : 0);
                 }
                 else if (readPosition > writePosition)
                 {
-                    num = readPosition - writePosition;
+                    chunk = readPosition - writePosition;
                 }
                 else
                 {
-                    num = ringBuffer.Length - writePosition;
+                    chunk = ringBuffer.Length - writePosition;
                 }
 
-                num = Math.Min(num, count);
-                if (num <= 0)
+                chunk = Math.Min(chunk, count);
+                if (chunk <= 0)
                 {
                     // Waits outside the lock until the reader frees space or Close is called.
                     dataEvent.WaitOne();
@@ -235,10 +235,10 @@ internal sealed class CircularBufferStream : System.IO.Stream
                     // A new write reopens the stream, so a Close that lands while data still
                     // arrives does not end reading.
                     closed = false;
-                    Array.Copy(buffer, offset, ringBuffer, writePosition, num);
-                    offset += num;
-                    count -= num;
-                    writePosition += num;
+                    Array.Copy(buffer, offset, ringBuffer, writePosition, chunk);
+                    offset += chunk;
+                    count -= chunk;
+                    writePosition += chunk;
                     if (writePosition >= capacity)
                     {
                         writePosition = 0;
