@@ -29,58 +29,58 @@ public class ResXImportEntityCollection
 			return true;
 		}
 		// Works on copies and assigns them only at the end, so a rejected merge changes nothing.
-		List<ResXImportEntity> list = Entities.ToList();
-		Dictionary<ResXImportAction, byte[]> dictionary = Data.ToDictionary((KeyValuePair<ResXImportAction, byte[]> s) => s.Key, (KeyValuePair<ResXImportAction, byte[]> s) => s.Value);
-		foreach (ResXImportEntityCollection item in toMerge)
+		List<ResXImportEntity> mergedEntities = Entities.ToList();
+		Dictionary<ResXImportAction, byte[]> mergedData = Data.ToDictionary((KeyValuePair<ResXImportAction, byte[]> s) => s.Key, (KeyValuePair<ResXImportAction, byte[]> s) => s.Value);
+		foreach (ResXImportEntityCollection collection in toMerge)
 		{
-			foreach (ResXImportEntity item2 in item.Entities)
+			foreach (ResXImportEntity entity in collection.Entities)
 			{
 				// Only entities already present before this call are skipped; duplicates within
 				// the merged sets are checked against the working list.
-				if (Entities != null && Entities.Contains(item2))
+				if (Entities != null && Entities.Contains(entity))
 				{
 					continue;
 				}
-				int? entityId = item2.EntityId;
+				int? entityId = entity.EntityId;
 				if (entityId.HasValue)
 				{
 					// Entities with the same RefId and EntityId may be combined only if their
 					// action lists do not overlap; a duplicate without actions is dropped.
-					IEnumerable<ResXImportEntity> enumerable = list?.Where((ResXImportEntity s) => s.RefId == item2.RefId && s.EntityId == item2.EntityId);
-					if (enumerable != null && enumerable.Any())
+					IEnumerable<ResXImportEntity> sameEntities = mergedEntities?.Where((ResXImportEntity s) => s.RefId == entity.RefId && s.EntityId == entity.EntityId);
+					if (sameEntities != null && sameEntities.Any())
 					{
-						List<ResXImportAction> actions = item2.Actions;
+						List<ResXImportAction> actions = entity.Actions;
 						if (actions == null || !actions.Any())
 						{
 							continue;
 						}
-						if (item2.Actions.Where((ResXImportAction s) => enumerable.Any((ResXImportEntity p) => p.Actions != null && p.Actions.Contains(s))).Any())
+						if (entity.Actions.Where((ResXImportAction s) => sameEntities.Any((ResXImportEntity p) => p.Actions != null && p.Actions.Contains(s))).Any())
 						{
 							Logging.WriteError(StringDecryptor.Decode(-301588310));
 							return false;
 						}
 					}
 				}
-				list.Add(item2);
+				mergedEntities.Add(entity);
 			}
-			foreach (KeyValuePair<ResXImportAction, byte[]> datum in item.Data)
+			foreach (KeyValuePair<ResXImportAction, byte[]> datum in collection.Data)
 			{
-				if (dictionary.ContainsKey(datum.Key))
+				if (mergedData.ContainsKey(datum.Key))
 				{
 					// A key with a null existing value, or the same array reference, is accepted;
 					// byte content is not compared.
-					if (dictionary[datum.Key] == null || dictionary[datum.Key] == datum.Value)
+					if (mergedData[datum.Key] == null || mergedData[datum.Key] == datum.Value)
 					{
 						continue;
 					}
 					Logging.WriteError(StringDecryptor.Decode(-301588103));
 					return false;
 				}
-				dictionary.Add(datum.Key, datum.Value);
+				mergedData.Add(datum.Key, datum.Value);
 			}
 		}
-		Entities = list;
-		Data = dictionary;
+		Entities = mergedEntities;
+		Data = mergedData;
 		return true;
 	}
 
