@@ -92,9 +92,9 @@ internal static class MailMessageVars
                 // tried until one parses; parse errors are swallowed and give false.
                 foreach (var value in dateHeader.Value.Split(';'))
                 {
-                    if (DateUtils.TryParse(value, out var result2))
+                    if (DateUtils.TryParse(value, out var receivedDate))
                     {
-                        result = result2.DateTime;
+                        result = receivedDate.DateTime;
                         return true;
                     }
                 }
