@@ -12,12 +12,12 @@ internal sealed class InlineExpressionDirective : Directive
 	private static string[] noParts = new string[0];
 	private static readonly Regex inlineExpressionRegex = new Regex(StringDecoder.Decode(1594853672), RegexOptions.Compiled);
 
-	public InlineExpressionDirective(ExpressionContext cseExpressionContext_)
+	public InlineExpressionDirective(ExpressionContext context)
 	{
-		context = cseExpressionContext_;
+		this.context = context;
 	}
 
-	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable stateMaintenance_)
+	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable macros)
 	{
 		// While strict mode is on, this line contributes no output at all, not even its unexpanded
 		// text.
@@ -25,7 +25,7 @@ internal sealed class InlineExpressionDirective : Directive
 		{
 			return noParts;
 		}
-		string input = stateMaintenance_.ExpandMacros(context.FullLine);
+		string input = macros.ExpandMacros(context.FullLine);
 		// Each pass searches from the start of the line again. A value inserted earlier that
 		// itself matches the pattern is therefore expanded on a later pass.
 		while (true)
@@ -37,11 +37,11 @@ internal sealed class InlineExpressionDirective : Directive
 			}
 			try
 			{
-				ExpressionContext cseExpressionContext = context.Clone();
-				cseExpressionContext.FullLine = input;
-				cseExpressionContext.ExpressionStart = match.Groups[StringDecoder.Decode(1594853884)].Index;
-				cseExpressionContext.ExpressionLength = match.Groups[StringDecoder.Decode(1594853884)].Length;
-				Expression expression = ExpressionHandler.Parse(cseExpressionContext);
+				ExpressionContext expressionContext = context.Clone();
+				expressionContext.FullLine = input;
+				expressionContext.ExpressionStart = match.Groups[StringDecoder.Decode(1594853884)].Index;
+				expressionContext.ExpressionLength = match.Groups[StringDecoder.Decode(1594853884)].Length;
+				Expression expression = ExpressionHandler.Parse(expressionContext);
 				// The matched text is removed before evaluation. When Parse returns null, the
 				// match is simply dropped from the line.
 				input = input.Remove(match.Index, match.Length);
@@ -52,7 +52,7 @@ internal sealed class InlineExpressionDirective : Directive
 					{
 						// A null result is rejected because nothing could be inserted in place of
 						// the match.
-						throw new ExpressionContextException(cseExpressionContext, StringDecoder.Decode(1594854938));
+						throw new ExpressionContextException(expressionContext, StringDecoder.Decode(1594854938));
 					}
 					input = input.Insert(match.Index, obj.ToString());
 				}
@@ -63,9 +63,9 @@ internal sealed class InlineExpressionDirective : Directive
 				// with this line's context.
 				throw;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				throw new ExpressionContextException(context, ex2.Message, ex2);
+				throw new ExpressionContextException(context, ex.Message, ex);
 			}
 			if (match.Success)
 			{
@@ -92,7 +92,7 @@ internal sealed class ConditionDirective : Directive
 	};
 	private static Regex statementRegex = new Regex(StringDecoder.Decode(1594852478));
 
-	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable stateMaintenance_)
+	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable macros)
 	{
 		if (command == StringDecoder.Decode(1594852231))
 		{
@@ -101,13 +101,13 @@ internal sealed class ConditionDirective : Directive
 		}
 		else if (command == StringDecoder.Decode(1594852234))
 		{
-			WriteMessage(evalContext, stateMaintenance_);
+			WriteMessage(evalContext, macros);
 		}
 		// Neither command produces output lines.
 		return new string[0];
 	}
 
-	private void WriteMessage(EvaluationContext evalContext, MacroTable stateMaintenance_)
+	private void WriteMessage(EvaluationContext evalContext, MacroTable macros)
 	{
 		// Substitution runs only when an opener appears before the last closer. Otherwise the
 		// message is logged exactly as written.
@@ -146,7 +146,7 @@ internal sealed class ConditionDirective : Directive
 						else
 						{
 							string inner = text.Substring(start + 2, i - (start + 2));
-							inner = stateMaintenance_.ExpandMacros(inner);
+							inner = macros.ExpandMacros(inner);
 							// The macro-expanded text replaces the raw text inside the delimiters,
 							// so ExpressionStart and ExpressionLength point at what is actually
 							// parsed.
@@ -213,19 +213,19 @@ internal sealed class ConditionDirective : Directive
 			throw new ExpressionContextException(contexts[index], StringDecoder.Decode(1594852414));
 		}
 		// The command is lower-cased first, so matching against the known commands ignores case.
-		string text = match.Groups[StringDecoder.Decode(1594854246)].ToString().ToLower();
-		if (!commands.Contains(text))
+		string commandText = match.Groups[StringDecoder.Decode(1594854246)].ToString().ToLower();
+		if (!commands.Contains(commandText))
 		{
 			throw new ExpressionContextException(contexts[index], StringDecoder.Decode(1594852368) + match.Groups[StringDecoder.Decode(1594854246)].ToString() + StringDecoder.Decode(1594858942));
 		}
-		string text2 = match.Groups[StringDecoder.Decode(1594855360)].ToString();
-		ConditionDirective cseExpressionStatement = new ConditionDirective();
-		cseExpressionStatement.command = text;
-		cseExpressionStatement.message = text2;
+		string messageText = match.Groups[StringDecoder.Decode(1594855360)].ToString();
+		ConditionDirective directive = new ConditionDirective();
+		directive.command = commandText;
+		directive.message = messageText;
 		// A clone is stored so later changes to the shared context do not affect this directive.
-		cseExpressionStatement.context = contexts[index].Clone();
+		directive.context = contexts[index].Clone();
 		index++;
-		return cseExpressionStatement;
+		return directive;
 	}
 }
 
@@ -239,14 +239,14 @@ internal sealed class IncludeDirective : Directive
 
 	private static Regex includeRegex = new Regex(StringDecoder.Decode(1594851589));
 
-	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable stateMaintenance_)
+	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable macros)
 	{
-		string text = IncludePath;
-		List<string> list = new List<string>();
-		ExpressionContext[] array;
+		string path = IncludePath;
+		List<string> searchedDirectories = new List<string>();
+		ExpressionContext[] includedLines;
 		// A rooted path is used as given and skips every search below. In that case the list stays
 		// empty.
-		if (!Path.IsPathRooted(text))
+		if (!Path.IsPathRooted(path))
 		{
 			if (!SearchIncludePaths)
 			{
@@ -254,25 +254,25 @@ internal sealed class IncludeDirective : Directive
 				// current directory when the line has no file.
 				if (!string.IsNullOrEmpty(context.File))
 				{
-					text = UtilityFunctions.PathFileCombine(Path.GetDirectoryName(context.File), IncludePath);
+					path = UtilityFunctions.PathFileCombine(Path.GetDirectoryName(context.File), IncludePath);
 				}
-				text = Path.GetFullPath(text);
-				list.Add(Path.GetDirectoryName(text));
+				path = Path.GetFullPath(path);
+				searchedDirectories.Add(Path.GetDirectoryName(path));
 			}
 			// A search-style include always walks the include paths, and the first existing file
 			// wins. A relative include falls back to them only when it is not found beside the
 			// including file.
-			if (!File.Exists(text) || SearchIncludePaths)
+			if (!File.Exists(path) || SearchIncludePaths)
 			{
 				foreach (string item in evalContext.IncludePaths)
 				{
 					try
 					{
-						text = UtilityFunctions.PathFileCombine(item, IncludePath);
-						text = Path.GetFullPath(text);
+						path = UtilityFunctions.PathFileCombine(item, IncludePath);
+						path = Path.GetFullPath(path);
 						// Every directory tried is recorded so the not-found error can list it.
-						list.Add(item);
-						if (File.Exists(text))
+						searchedDirectories.Add(item);
+						if (File.Exists(path))
 						{
 							break;
 						}
@@ -283,46 +283,46 @@ internal sealed class IncludeDirective : Directive
 					}
 				}
 				// As a last resort, the path is resolved relative to the including file again.
-				if (!File.Exists(text))
+				if (!File.Exists(path))
 				{
 					if (!string.IsNullOrEmpty(context.File))
 					{
-						text = UtilityFunctions.PathFileCombine(Path.GetDirectoryName(context.File), IncludePath);
+						path = UtilityFunctions.PathFileCombine(Path.GetDirectoryName(context.File), IncludePath);
 					}
-					text = Path.GetFullPath(text);
-					list.Add(Path.GetDirectoryName(text));
+					path = Path.GetFullPath(path);
+					searchedDirectories.Add(Path.GetDirectoryName(path));
 				}
 			}
 		}
-		if (!File.Exists(text))
+		if (!File.Exists(path))
 		{
-			if (list.Count == 0)
+			if (searchedDirectories.Count == 0)
 			{
 				throw new ExpressionContextException(context, StringDecoder.Decode(1594851750) + IncludePath + StringDecoder.Decode(1594851753));
 			}
-			throw new ExpressionContextException(context, StringDecoder.Decode(1594851750) + IncludePath + StringDecoder.Decode(1594851713) + string.Join(StringDecoder.Decode(1594851941), list.ToArray()) + StringDecoder.Decode(1594858942));
+			throw new ExpressionContextException(context, StringDecoder.Decode(1594851750) + IncludePath + StringDecoder.Decode(1594851713) + string.Join(StringDecoder.Decode(1594851941), searchedDirectories.ToArray()) + StringDecoder.Decode(1594858942));
 		}
 		try
 		{
 			// Each included line gets a context derived from this directive's context.
-			array = File.ReadAllLines(text, parseContext.FileEncoding).Select(CreateContext).ToArray();
-			for (int i = 0; i < array.Length; i++)
+			includedLines = File.ReadAllLines(path, parseContext.FileEncoding).Select(CreateContext).ToArray();
+			for (int i = 0; i < includedLines.Length; i++)
 			{
 				// File and 1-based line numbers are reset so errors point into the included file.
-				array[i].File = text;
-				array[i].Line = i + 1;
+				includedLines[i].File = path;
+				includedLines[i].Line = i + 1;
 			}
 			// The included file is parsed and expanded with the same evaluation state and macros.
 			// Its expanded lines replace this directive.
-			return NodeParser.ParseAll(parseContext, array).Expand(parseContext, evalContext, stateMaintenance_);
+			return NodeParser.ParseAll(parseContext, includedLines).Expand(parseContext, evalContext, macros);
 		}
 		catch (ExpressionContextException)
 		{
 			throw;
 		}
-		catch (Exception ex3)
+		catch (Exception ex)
 		{
-			throw new ExpressionContextException(context, StringDecoder.Decode(1594851948) + text + StringDecoder.Decode(1594851908) + ex3.Message, ex3);
+			throw new ExpressionContextException(context, StringDecoder.Decode(1594851948) + path + StringDecoder.Decode(1594851908) + ex.Message, ex);
 		}
 	}
 
@@ -338,21 +338,21 @@ internal sealed class IncludeDirective : Directive
 		{
 			throw new ExpressionContextException(contexts[index], StringDecoder.Decode(1594851914));
 		}
-		IncludeDirective cseExpressionStatement = new IncludeDirective();
+		IncludeDirective directive = new IncludeDirective();
 		// Which capture group matched decides whether the include paths are searched first.
 		if (match.Groups[StringDecoder.Decode(1594851883)].Success)
 		{
-			cseExpressionStatement.IncludePath = match.Groups[StringDecoder.Decode(1594851883)].Value;
-			cseExpressionStatement.SearchIncludePaths = false;
+			directive.IncludePath = match.Groups[StringDecoder.Decode(1594851883)].Value;
+			directive.SearchIncludePaths = false;
 		}
 		else
 		{
-			cseExpressionStatement.IncludePath = match.Groups[StringDecoder.Decode(1594851871)].Value;
-			cseExpressionStatement.SearchIncludePaths = true;
+			directive.IncludePath = match.Groups[StringDecoder.Decode(1594851871)].Value;
+			directive.SearchIncludePaths = true;
 		}
-		cseExpressionStatement.context = contexts[index];
+		directive.context = contexts[index];
 		index++;
-		return cseExpressionStatement;
+		return directive;
 	}
 
 	private ExpressionContext CreateContext(string line)
@@ -363,14 +363,14 @@ internal sealed class IncludeDirective : Directive
 
 internal abstract class Directive
 {
-	public abstract string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable stateMaintenance_);
+	public abstract string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable macros);
 }
 
 internal sealed class EndOfBlockDirective : Directive
 {
 	private static Regex endRegex = new Regex(StringDecoder.Decode(1594852596));
 
-	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable stateMaintenance_)
+	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable macros)
 	{
 		// A block end marks structure only and contributes no output lines.
 		return new string[0];
@@ -423,13 +423,13 @@ internal sealed class SetVariableDirective : Directive
 		variableName = value;
 	}
 
-	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable stateMaintenance_)
+	public override string[] Expand(ParseSettings parseContext, EvaluationContext evalContext, MacroTable macros)
 	{
 		try
 		{
 			// Macros are expanded before parsing. The expanded text is then spliced into a cloned
 			// line so error positions refer to what is parsed.
-			string text = stateMaintenance_.ExpandMacros(GetContext().ExpressionString);
+			string text = macros.ExpandMacros(GetContext().ExpressionString);
 			ExpressionContext expressionContext = GetContext().Clone();
 			expressionContext.FullLine = expressionContext.FullLine.Remove(expressionContext.ExpressionStart, expressionContext.ExpressionLength).Insert(expressionContext.ExpressionStart, text);
 			// The length must follow the expanded text, which can be longer or shorter than the
@@ -444,9 +444,9 @@ internal sealed class SetVariableDirective : Directive
 		{
 			throw;
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			throw new ExpressionContextException(GetContext(), ex2.Message, ex2);
+			throw new ExpressionContextException(GetContext(), ex.Message, ex);
 		}
 		return new string[0];
 	}
@@ -463,14 +463,14 @@ internal sealed class SetVariableDirective : Directive
 		{
 			throw new ExpressionContextException(contexts[index], StringDecoder.Decode(1594854020));
 		}
-		SetVariableDirective cseExpressionStatement = new SetVariableDirective();
-		cseExpressionStatement.SetContext(contexts[index].Clone());
-		cseExpressionStatement.SetVariableName(match.Groups[StringDecoder.Decode(1594854246)].Value);
+		SetVariableDirective directive = new SetVariableDirective();
+		directive.SetContext(contexts[index].Clone());
+		directive.SetVariableName(match.Groups[StringDecoder.Decode(1594854246)].Value);
 		// Only the expression group's span is kept. FullLine still holds the whole line for error
 		// reporting.
-		cseExpressionStatement.GetContext().ExpressionStart = match.Groups[StringDecoder.Decode(1594853884)].Index;
-		cseExpressionStatement.GetContext().ExpressionLength = match.Groups[StringDecoder.Decode(1594853884)].Length;
+		directive.GetContext().ExpressionStart = match.Groups[StringDecoder.Decode(1594853884)].Index;
+		directive.GetContext().ExpressionLength = match.Groups[StringDecoder.Decode(1594853884)].Length;
 		index++;
-		return cseExpressionStatement;
+		return directive;
 	}
 }
