@@ -107,60 +107,60 @@ namespace MelnoTec.ERP.Util.DataImport
 				strList.Add(card.Position);
 				// The preferred mail address is used. If none is preferred and there is only one,
 				// that one is used. With several and none preferred, the column stays empty.
-				MailAdress placeholder = card.Mails.FirstOrDefault(s => s.IsPreferred);
-				if (placeholder == null && card.Mails.Count == 1)
+				MailAdress preferredMail = card.Mails.FirstOrDefault(s => s.IsPreferred);
+				if (preferredMail == null && card.Mails.Count == 1)
 				{
-					placeholder = card.Mails.FirstOrDefault();
+					preferredMail = card.Mails.FirstOrDefault();
 				}
-				strList.Add(placeholder?.Adress);
+				strList.Add(preferredMail?.Adress);
 				strList.Add(card.Mails.FirstOrDefault(s => s.Type == VSCType.WORK)?.Adress);
 				strList.Add(card.Mails.FirstOrDefault(s => s.Type == VSCType.HOME)?.Adress);
 				// The generic column skips the address already used as preferred, so the same
 				// address does not appear twice.
-				strList.Add(card.Mails.FirstOrDefault(s => s.Type == VSCType.OTHER && s != placeholder)?.Adress);
-				PhoneNumber placeholder2 = card.Telephone.FirstOrDefault(s => !s.IsFax && s.IsPreferred);
-				if (placeholder2 == null && card.Telephone.Count == 1)
+				strList.Add(card.Mails.FirstOrDefault(s => s.Type == VSCType.OTHER && s != preferredMail)?.Adress);
+				PhoneNumber preferredPhone = card.Telephone.FirstOrDefault(s => !s.IsFax && s.IsPreferred);
+				if (preferredPhone == null && card.Telephone.Count == 1)
 				{
-					placeholder2 = card.Telephone.FirstOrDefault(s => !s.IsFax);
+					preferredPhone = card.Telephone.FirstOrDefault(s => !s.IsFax);
 				}
-				strList.Add(placeholder2?.Number);
+				strList.Add(preferredPhone?.Number);
 				strList.Add(card.Telephone.FirstOrDefault(s => !s.IsFax && s.Type == VSCType.WORK)?.Number);
 				strList.Add(card.Telephone.FirstOrDefault(s => !s.IsFax && s.Type == VSCType.CELL)?.Number);
 				strList.Add(card.Telephone.FirstOrDefault(s => !s.IsFax && s.Type == VSCType.HOME)?.Number);
-				strList.Add(card.Telephone.FirstOrDefault(s => !s.IsFax && s.Type == VSCType.OTHER && s != placeholder2)?.Number);
-				PhoneNumber placeholder3 = card.Telephone.FirstOrDefault(s => s.IsFax && s.IsPreferred);
+				strList.Add(card.Telephone.FirstOrDefault(s => !s.IsFax && s.Type == VSCType.OTHER && s != preferredPhone)?.Number);
+				PhoneNumber preferredFax = card.Telephone.FirstOrDefault(s => s.IsFax && s.IsPreferred);
 				// Count includes phone numbers as well as faxes, so a card with one phone and one
 				// fax gets no fallback for either.
-				if (placeholder3 == null && card.Telephone.Count == 1)
+				if (preferredFax == null && card.Telephone.Count == 1)
 				{
-					placeholder3 = card.Telephone.FirstOrDefault(s => s.IsFax);
+					preferredFax = card.Telephone.FirstOrDefault(s => s.IsFax);
 				}
-				strList.Add(placeholder3?.Number);
+				strList.Add(preferredFax?.Number);
 				strList.Add(card.Telephone.FirstOrDefault(s => s.IsFax && s.Type == VSCType.WORK)?.Number);
 				strList.Add(card.Telephone.FirstOrDefault(s => s.IsFax && s.Type == VSCType.HOME)?.Number);
-				strList.Add(card.Telephone.FirstOrDefault(s => s.IsFax && s.Type == VSCType.OTHER && s != placeholder3)?.Number);
-				Adress placeholder4 = card.Adresses.FirstOrDefault(s => s.IsPreferred);
-				if (placeholder4 == null && card.Adresses.Count == 1)
+				strList.Add(card.Telephone.FirstOrDefault(s => s.IsFax && s.Type == VSCType.OTHER && s != preferredFax)?.Number);
+				Adress address = card.Adresses.FirstOrDefault(s => s.IsPreferred);
+				if (address == null && card.Adresses.Count == 1)
 				{
-					placeholder4 = card.Adresses.FirstOrDefault();
+					address = card.Adresses.FirstOrDefault();
 				}
-				strList.Add(placeholder4?.Street);
-				strList.Add(placeholder4?.PostalCode);
-				strList.Add(placeholder4?.City);
-				strList.Add(placeholder4?.Region);
-				strList.Add(placeholder4?.Country);
-				placeholder4 = card.Adresses.FirstOrDefault(s => s.Type == VSCType.WORK);
-				strList.Add(placeholder4?.Street);
-				strList.Add(placeholder4?.PostalCode);
-				strList.Add(placeholder4?.City);
-				strList.Add(placeholder4?.Region);
-				strList.Add(placeholder4?.Country);
-				placeholder4 = card.Adresses.FirstOrDefault(s => s.Type == VSCType.HOME);
-				strList.Add(placeholder4?.Street);
-				strList.Add(placeholder4?.PostalCode);
-				strList.Add(placeholder4?.City);
-				strList.Add(placeholder4?.Region);
-				strList.Add(placeholder4?.Country);
+				strList.Add(address?.Street);
+				strList.Add(address?.PostalCode);
+				strList.Add(address?.City);
+				strList.Add(address?.Region);
+				strList.Add(address?.Country);
+				address = card.Adresses.FirstOrDefault(s => s.Type == VSCType.WORK);
+				strList.Add(address?.Street);
+				strList.Add(address?.PostalCode);
+				strList.Add(address?.City);
+				strList.Add(address?.Region);
+				strList.Add(address?.Country);
+				address = card.Adresses.FirstOrDefault(s => s.Type == VSCType.HOME);
+				strList.Add(address?.Street);
+				strList.Add(address?.PostalCode);
+				strList.Add(address?.City);
+				strList.Add(address?.Region);
+				strList.Add(address?.Country);
 				strList.Add(card.Url);
 				// A short date in the current culture.
 				strList.Add(card.Birthday?.ToString("d"));
