@@ -41,9 +41,9 @@ public abstract class FileLockBase : IFileLock, IDisposable
 			}
 		}
 
-		public ReleasableStream(FileStream s)
+		public ReleasableStream(FileStream stream)
 		{
-			internalStream = s;
+			internalStream = stream;
 		}
 
 		public override void Flush()
@@ -124,36 +124,36 @@ public abstract class FileLockBase : IFileLock, IDisposable
 			string fullPath = Path.GetFullPath(filename);
 			if (fileLockCache.ContainsKey(fullPath))
 			{
-				ReleasableStream val = fileLockCache[fullPath];
-				val?.ReleaseLock();
+				ReleasableStream cachedStream = fileLockCache[fullPath];
+				cachedStream?.ReleaseLock();
 				fileLockCache.Remove(fullPath);
 			}
 		}
 	}
 
-	private Stream GetLockedFileStream(string s)
+	private Stream GetLockedFileStream(string path)
 	{
 		lock (lockObject)
 		{
-			string fullPath = Path.GetFullPath(s);
+			string fullPath = Path.GetFullPath(path);
 			// A cached, unreleased stream is handed out again instead of reopening, since the file
 			// is already held exclusively by this instance.
 			if (fileLockCache.ContainsKey(fullPath))
 			{
-				ReleasableStream val = fileLockCache[fullPath];
-				if (val?.IsReleased() == false)
+				ReleasableStream cachedStream = fileLockCache[fullPath];
+				if (cachedStream?.IsReleased() == false)
 				{
-					if (val.CanSeek)
+					if (cachedStream.CanSeek)
 					{
-						val.Seek(0L, SeekOrigin.Begin);
+						cachedStream.Seek(0L, SeekOrigin.Begin);
 					}
-					return val;
+					return cachedStream;
 				}
 				// A stream marked released still holds its handle, so it is closed here before the
 				// file is reopened.
-				if (val?.IsReleased() == true)
+				if (cachedStream?.IsReleased() == true)
 				{
-					val.ReleaseLock();
+					cachedStream.ReleaseLock();
 				}
 			}
 			try
@@ -163,17 +163,17 @@ public abstract class FileLockBase : IFileLock, IDisposable
 				fileLockCache[fullPath] = releasableStream;
 				return releasableStream;
 			}
-			catch (Exception value)
+			catch (Exception ex)
 			{
-				Logging.WriteError(StringDecryptor.Decode(-301588474) + fullPath + StringDecryptor.Decode(-301588464), value);
+				Logging.WriteError(StringDecryptor.Decode(-301588474) + fullPath + StringDecryptor.Decode(-301588464), ex);
 				// Any failure after the retries surfaces as FileLockedException carrying the full
 				// path.
-				throw new FileLockedException(fullPath, value);
+				throw new FileLockedException(fullPath, ex);
 			}
 		}
 	}
 
-	private FileStream GetLockedFileStreamInternal(string s)
+	private FileStream GetLockedFileStreamInternal(string path)
 	{
 		// Five attempts; only IOException is retried, with waits of 500, 1000, 1500 and 2000 ms,
 		// about 5 s in total before the last error is rethrown.
@@ -181,13 +181,13 @@ public abstract class FileLockBase : IFileLock, IDisposable
 		{
 			try
 			{
-				return GetActualLock(s);
+				return GetActualLock(path);
 			}
 			catch (IOException ex)
 			{
 				if (i < 4)
 				{
-					Logging.WriteError(string.Format(StringDecryptor.Decode(-301588274), s, i + 1, 5), ex);
+					Logging.WriteError(string.Format(StringDecryptor.Decode(-301588274), path, i + 1, 5), ex);
 					Thread.Sleep(500 * (i + 1));
 					continue;
 				}
@@ -210,11 +210,11 @@ public abstract class FileLockBase : IFileLock, IDisposable
 				lock (lockObject)
 				{
 					// One failing release is logged so the remaining locks are still freed.
-					foreach (ReleasableStream value in fileLockCache.Values)
+					foreach (ReleasableStream stream in fileLockCache.Values)
 					{
 						try
 						{
-							value?.ReleaseLock();
+							stream?.ReleaseLock();
 						}
 						catch (Exception e)
 						{
