@@ -84,11 +84,11 @@ abstract class PollingWorker : WorkerBase
 
     public override void Dispose()
     {
-        Dispose2(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
-    protected virtual void Dispose2(bool v)
+    protected virtual void Dispose(bool disposing)
     {
        // nothing todo here
     }
