@@ -25,7 +25,7 @@ namespace MelnoTec.ERP.Connection.Mappers
 			if (source is null)
 			    return null;
 
-			var result = new global::MelnoTec.ERP.Connection.ERPMenu
+			return new global::MelnoTec.ERP.Connection.ERPMenu
 			{
 			    Id = source.Id,
 			    Name = source.Name,
@@ -42,7 +42,6 @@ namespace MelnoTec.ERP.Connection.Mappers
 			    Hidden = source.Hidden,
 			    Type = source.Type,
 			};
-			return result;
 		}
 	}
 
@@ -54,13 +53,12 @@ namespace MelnoTec.ERP.Connection.Mappers
 			if (source is null)
 			    return null;
 
-			var result = new global::MelnoTec.ERP.Connection.MenuGroup
+			return new global::MelnoTec.ERP.Connection.MenuGroup
 			{
 			    Name = source.Name,
 			    MergeName = source.MergeName,
 			    Items = source.Items?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.IMenuItem, global::MelnoTec.ERP.Connection.IMenuItem>(a)).ToArray(),
 			};
-			return result;
 		}
 	}
 
@@ -72,7 +70,7 @@ namespace MelnoTec.ERP.Connection.Mappers
 			if (source is null)
 			    return null;
 
-			var result = new global::MelnoTec.ERP.Connection.MenuItem
+			return new global::MelnoTec.ERP.Connection.MenuItem
 			{
 			    Id = source.Id,
 			    AppId = source.AppId,
@@ -89,7 +87,6 @@ namespace MelnoTec.ERP.Connection.Mappers
 			    IndicatorViewName = source.IndicatorViewName,
 			    IndicatorFilter = source.IndicatorFilter,
 			};
-			return result;
 		}
 	}
 }

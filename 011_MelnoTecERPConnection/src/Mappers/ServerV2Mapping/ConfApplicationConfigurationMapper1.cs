@@ -16,7 +16,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         {
             // Null in gives null out, matching the other direction.
             if (source == null) return null;
-            ConfApplicationConfiguration dest = new()
+            return new ConfApplicationConfiguration()
             {
                 ApplicationId = source.ApplicationId,
                 Configuration = source.Configuration,
@@ -24,7 +24,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 ConfigurationId = source.ConfigurationId,
                 Timestamp = source.Timestamp
             };
-            return dest;
         }
     }
     #endregion

@@ -18,7 +18,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ERPBarcodeConfig Map(ServerV2.ERPBarcodeConfig source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ERPBarcodeConfig()
+            return new ERPBarcodeConfig()
             {
                 BarcodeTypes           = source.BarcodeTypes?.ToArray(),
                 LeftToRight            = source.LeftToRight,
@@ -33,7 +33,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 AreaBottom             = source.AreaBottom,
                 AreaRight              = source.AreaRight
             };
-            return result;
         }
     }
 }

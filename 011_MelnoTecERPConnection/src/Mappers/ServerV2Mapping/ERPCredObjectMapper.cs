@@ -17,7 +17,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ServerV2.ERPCredObject Map(ERPCredObject source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ServerV2.ERPCredObject()
+            return new ServerV2.ERPCredObject()
             {
                 Id                = source.Id,
                 Type              = mapper.Map<CredObjectType, ServerV2.CredObjectType>(source.Type),
@@ -27,7 +27,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 SourceName        = source.SourceName,
                 SourceDisplayName = source.SourceDisplayName,
             };
-            return result;
         }
     }
 
@@ -45,7 +44,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ERPCredObject Map(ServerV2.ERPCredObject source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ERPCredObject()
+            return new ERPCredObject()
             {
                 Id                = source.Id,
                 Type              = mapper.Map<ServerV2.CredObjectType, CredObjectType>(source.Type),
@@ -55,7 +54,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 SourceName        = source.SourceName,
                 SourceDisplayName = source.SourceDisplayName,
             };
-            return result;
         }
     }
 }

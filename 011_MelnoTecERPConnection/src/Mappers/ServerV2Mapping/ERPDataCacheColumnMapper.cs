@@ -16,12 +16,11 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ERPDataCacheColumn Map(ServerV2.ERPDataCacheColumn source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ERPDataCacheColumn()
+            return new ERPDataCacheColumn()
             {
                 FieldName   = source.FieldName,
                 StorageType = mapper.Map<ServerV2.ERPStorageType, ERPStorageType>(source.StorageType),
             };
-            return result;
         }
     }
 }

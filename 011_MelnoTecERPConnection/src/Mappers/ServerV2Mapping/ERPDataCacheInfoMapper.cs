@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ERPDataCacheInfo Map(ServerV2.ERPDataCacheInfo source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ERPDataCacheInfo()
+            return new ERPDataCacheInfo()
             {
                 CacheRefId     = source.CacheRefId,
                 LastDataChange = source.LastDataChange,
@@ -27,7 +27,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 ViewMapping    = mapper.Map<Dictionary<string,string>, Dictionary<string,string>>(source.ViewMapping),
                 ViewFilter     = source.ViewFilter,
             };
-            return result;
         }
     }
 }

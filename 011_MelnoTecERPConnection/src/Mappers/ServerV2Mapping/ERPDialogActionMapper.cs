@@ -16,7 +16,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ServerV2.ERPDialogAction Map(ERPDialogAction source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ServerV2.ERPDialogAction()
+            return new ServerV2.ERPDialogAction()
             {
                 Name                   = source.Name,
                 DisplayName            = source.DisplayName,
@@ -28,7 +28,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 SingleEntityOnly       = source.SingleEntityOnly,
                 ExtendedConfiguration  = source.ExtendedConfiguration
             };
-            return result;
         }
     }
 
@@ -45,7 +44,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ERPDialogAction Map(ServerV2.ERPDialogAction source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ERPDialogAction()
+            return new ERPDialogAction()
             {
                 Name                   = source.Name,
                 DisplayName            = source.DisplayName,
@@ -57,7 +56,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 SingleEntityOnly       = source.SingleEntityOnly,
                 ExtendedConfiguration  = source.ExtendedConfiguration
             };
-            return result;
         }
     }
 }

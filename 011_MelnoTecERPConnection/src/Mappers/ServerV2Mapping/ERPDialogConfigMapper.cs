@@ -18,7 +18,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ERPDialogConfig Map(ServerV2.ERPDialogConfig source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ERPDialogConfig()
+            return new ERPDialogConfig()
             {
                 Id                    = source.Id,
                 Title                 = source.Title,
@@ -34,7 +34,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 ApplicationConfiguration = source.ApplicationConfiguration,
                 ApplicationRootDir       = source.ApplicationRootDir,
             };
-            return result;
         }
     }
 
@@ -52,7 +51,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ServerV2.ERPDialogConfig Map(ERPDialogConfig source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ServerV2.ERPDialogConfig()
+            return new ServerV2.ERPDialogConfig()
             {
                 Id                    = source.Id,
                 Title                 = source.Title,
@@ -68,7 +67,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 ApplicationConfiguration = source.ApplicationConfiguration,
                 ApplicationRootDir       = source.ApplicationRootDir,
             };
-            return result;
         }
     }
 }

@@ -16,7 +16,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ERPDialogField Map(ServerV2.ERPDialogField source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ERPDialogField()
+            return new ERPDialogField()
             {
                 FieldName             = source.FieldName,
                 DisplayName           = source.DisplayName,
@@ -25,7 +25,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 ViewInfo              = mapper.Map<ServerV2.ERPViewInfo, ERPViewInfo>(source.ViewInfo),
                 ExtendedConfiguration = source.ExtendedConfiguration,
             };
-            return result;
         }
     }
 
@@ -42,7 +41,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         protected override ServerV2.ERPDialogField Map(ERPDialogField source, IMapper mapper)
         {
             if (source is null) return null;
-            var result = new ServerV2.ERPDialogField()
+            return new ServerV2.ERPDialogField()
             {
                 FieldName             = source.FieldName,
                 DisplayName           = source.DisplayName,
@@ -51,7 +50,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 ViewInfo              = mapper.Map<ERPViewInfo, ServerV2.ERPViewInfo>(source.ViewInfo),
                 ExtendedConfiguration = source.ExtendedConfiguration,
             };
-            return result;
         }
     }
 }

@@ -12,11 +12,10 @@ internal partial class ERPImportFieldMapper : global::MelnoTec.Mapping.Abstracti
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPImportField
+        return new global::MelnoTec.ERP.Connection.ERPImportField
         {
             InternalName = source.InternalName,
             DisplayName = source.DisplayName,
         };
-        return result;
     }
 }

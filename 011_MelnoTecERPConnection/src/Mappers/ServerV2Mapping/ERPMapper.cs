@@ -262,11 +262,10 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ERPExportEntity
+            return new global::MelnoTec.ERP.Connection.ERPExportEntity
             {
                 Properties = source.Properties?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty, global::MelnoTec.ERP.Connection.ERPExportProperty>(a)).ToArray(),
             };
-            return result;
         }
     }
 
@@ -278,11 +277,10 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity
+            return new global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity
             {
                 Properties = source.Properties?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ERPExportProperty, global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty>(a)).ToArray(),
             };
-            return result;
         }
     }
 
@@ -294,12 +292,11 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty
+            return new global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntityProperty
             {
                 DataType = mapper.Map<global::MelnoTec.ERP.Connection.ERPDataType, global::MelnoTec.ERP.Connection.ServerV2.ERPDataType>(source.DataType),
                 Properties = mapper.Map<global::System.Collections.Generic.Dictionary<string, string>, global::System.Collections.Generic.Dictionary<string, string>>(source.Properties),
             };
-            return result;
         }
     }
 
@@ -311,12 +308,11 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ERPExportEntityProperty
+            return new global::MelnoTec.ERP.Connection.ERPExportEntityProperty
             {
                 DataType = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPDataType, global::MelnoTec.ERP.Connection.ERPDataType>(source.DataType),
                 Properties = mapper.Map<global::System.Collections.Generic.Dictionary<string, string>, global::System.Collections.Generic.Dictionary<string, string>>(source.Properties),
             };
-            return result;
         }
     }
 
@@ -328,14 +324,13 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ERPExportField
+            return new global::MelnoTec.ERP.Connection.ERPExportField
             {
                 Name = source.Name,
                 TableColumnName = source.TableColumnName,
                 Expression = source.Expression,
                 SubFields = source.SubFields?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPExportField, global::MelnoTec.ERP.Connection.ERPExportField>(a)).ToArray(),
             };
-            return result;
         }
     }
 
@@ -347,13 +342,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ERPExportProperty
+            return new global::MelnoTec.ERP.Connection.ERPExportProperty
             {
                 FieldName = source.FieldName,
                 Value = source.Value,
                 Entities = source.Entities?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity, global::MelnoTec.ERP.Connection.ERPExportEntity>(a)).ToArray(),
             };
-            return result;
         }
     }
     [GeneratedMapper(typeof(ERPExportProperty), typeof(MelnoTec.ERP.Connection.ServerV2.ERPExportProperty))]
@@ -364,13 +358,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty
+            return new global::MelnoTec.ERP.Connection.ServerV2.ERPExportProperty
             {
                 FieldName = source.FieldName,
                 Value = source.Value,
                 Entities = source.Entities?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ERPExportEntity, global::MelnoTec.ERP.Connection.ServerV2.ERPExportEntity>(a)).ToArray(),
             };
-            return result;
         }
     }
 }

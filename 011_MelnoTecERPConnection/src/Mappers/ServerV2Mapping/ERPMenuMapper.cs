@@ -12,7 +12,7 @@ internal partial class ERPMenuMapper : global::MelnoTec.Mapping.Abstractions.Typ
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPMenu
+        return new global::MelnoTec.ERP.Connection.ERPMenu
         {
             Id = source.Id,
             Name = source.Name,
@@ -29,6 +29,5 @@ internal partial class ERPMenuMapper : global::MelnoTec.Mapping.Abstractions.Typ
             Hidden = source.Hidden,
             Type = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MenuConfigType, global::MelnoTec.ERP.Connection.MenuConfigType>(source.Type),
         };
-        return result;
     }
 }

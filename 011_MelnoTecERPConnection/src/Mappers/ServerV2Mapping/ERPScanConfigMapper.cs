@@ -12,7 +12,7 @@ internal partial class ERPScanConfigMapper : global::MelnoTec.Mapping.Abstractio
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPScanConfig
+        return new global::MelnoTec.ERP.Connection.ERPScanConfig
         {
             Id = source.Id,
             TemplateFile = source.TemplateFile,
@@ -27,6 +27,5 @@ internal partial class ERPScanConfigMapper : global::MelnoTec.Mapping.Abstractio
             Barcode = source.Barcode,
             BarcodeRegex = source.BarcodeRegex,
         };
-        return result;
     }
 }

@@ -12,12 +12,11 @@ internal partial class ERPScanProfileFieldAssignmentMapper : global::MelnoTec.Ma
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPScanProfileFieldAssignment
+        return new global::MelnoTec.ERP.Connection.ERPScanProfileFieldAssignment
         {
             FieldName = source.FieldName,
             Value = source.Value,
             Expression = source.Expression,
         };
-        return result;
     }
 }

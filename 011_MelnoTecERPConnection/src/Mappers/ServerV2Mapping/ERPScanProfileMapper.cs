@@ -12,7 +12,7 @@ internal partial class ERPScanProfileMapper : global::MelnoTec.Mapping.Abstracti
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPScanProfile
+        return new global::MelnoTec.ERP.Connection.ERPScanProfile
         {
             Id = source.Id,
             Name = source.Name,
@@ -26,6 +26,5 @@ internal partial class ERPScanProfileMapper : global::MelnoTec.Mapping.Abstracti
             FieldAssignment = source.FieldAssignment?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPScanProfileFieldAssignment, global::MelnoTec.ERP.Connection.ERPScanProfileFieldAssignment>(a)).ToArray(),
             ExtendedConfiguration = source.ExtendedConfiguration,
         };
-        return result;
     }
 }

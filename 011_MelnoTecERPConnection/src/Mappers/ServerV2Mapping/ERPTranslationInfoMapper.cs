@@ -12,13 +12,12 @@ internal partial class ERPTranslationInfoMapper : global::MelnoTec.Mapping.Abstr
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPTranslationInfo
+        return new global::MelnoTec.ERP.Connection.ERPTranslationInfo
         {
             CultureCode = source.CultureCode,
             TranslationId = source.TranslationId,
             Hash = source.Hash,
         };
-        return result;
     }
 }
 
@@ -30,12 +29,11 @@ internal partial class ERPTranslationInfoMapper1 : global::MelnoTec.Mapping.Abst
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPTranslationInfo
+        return new global::MelnoTec.ERP.Connection.ServerV2.ERPTranslationInfo
         {
             CultureCode = source.CultureCode,
             TranslationId = source.TranslationId,
             Hash = source.Hash,
         };
-        return result;
     }
 }

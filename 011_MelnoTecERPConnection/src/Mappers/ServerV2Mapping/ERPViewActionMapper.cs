@@ -12,7 +12,7 @@ internal partial class ERPViewActionMapper : global::MelnoTec.Mapping.Abstractio
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPViewAction
+        return new global::MelnoTec.ERP.Connection.ERPViewAction
         {
             DialogRef = source.DialogRef,
             ActionType = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.ERPActionType, global::MelnoTec.ERP.Connection.ERPActionType>(source.ActionType),
@@ -38,6 +38,5 @@ internal partial class ERPViewActionMapper : global::MelnoTec.Mapping.Abstractio
             SingleEntityOnly = source.SingleEntityOnly,
             ExtendedConfiguration = source.ExtendedConfiguration,
         };
-        return result;
     }
 }

@@ -12,7 +12,7 @@ internal partial class ERPViewColumnMapper : global::MelnoTec.Mapping.Abstractio
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ERPViewColumn
+        return new global::MelnoTec.ERP.Connection.ERPViewColumn
         {
             FieldName = source.FieldName,
             DisplayName = source.DisplayName,
@@ -26,7 +26,6 @@ internal partial class ERPViewColumnMapper : global::MelnoTec.Mapping.Abstractio
             Configuration = mapper.Map<global::System.Collections.Generic.Dictionary<string, string>, global::System.Collections.Generic.Dictionary<string, string>>(source.Configuration),
             ExtendedConfiguration = source.ExtendedConfiguration,
         };
-        return result;
     }
 }
 
@@ -38,7 +37,7 @@ internal partial class ERPViewColumnMapper1 : global::MelnoTec.Mapping.Abstracti
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPViewColumn
+        return new global::MelnoTec.ERP.Connection.ServerV2.ERPViewColumn
         {
             FieldName = source.FieldName,
             DisplayName = source.DisplayName,
@@ -52,6 +51,5 @@ internal partial class ERPViewColumnMapper1 : global::MelnoTec.Mapping.Abstracti
             Configuration = mapper.Map<global::System.Collections.Generic.Dictionary<string, string>, global::System.Collections.Generic.Dictionary<string, string>>(source.Configuration),
             ExtendedConfiguration = source.ExtendedConfiguration,
         };
-        return result;
     }
 }

@@ -12,7 +12,7 @@ internal partial class ERPViewConfigurationMapper : global::MelnoTec.Mapping.Abs
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPViewConfiguration
+        return new global::MelnoTec.ERP.Connection.ServerV2.ERPViewConfiguration
         {
             ShowSummary = source.ShowSummary,
             ShowGroupBox = source.ShowGroupBox,
@@ -27,6 +27,5 @@ internal partial class ERPViewConfigurationMapper : global::MelnoTec.Mapping.Abs
             FormatConditions = source.FormatConditions,
             ExtendedConfiguration = source.ExtendedConfiguration,
         };
-        return result;
     }
 }

@@ -21,7 +21,7 @@ internal partial class IERPMenuMapper : global::MelnoTec.Mapping.Abstractions.Ty
         if (source is null)
             return null;
 
-        var result = new global::MelnoTec.ERP.Connection.ServerV2.ERPMenu
+        return new global::MelnoTec.ERP.Connection.ServerV2.ERPMenu
         {
             Name = source.Name,
             TileName = source.TileName,
@@ -35,6 +35,5 @@ internal partial class IERPMenuMapper : global::MelnoTec.Mapping.Abstractions.Ty
             Type = mapper.Map<global::MelnoTec.ERP.Connection.MenuConfigType, global::MelnoTec.ERP.Connection.ServerV2.MenuConfigType>(source.Type),
             Groups = source.Groups?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.IMenuGroup, global::MelnoTec.ERP.Connection.ServerV2.MenuGroup>(a)).ToArray(),
         };
-        return result;
     }
 }

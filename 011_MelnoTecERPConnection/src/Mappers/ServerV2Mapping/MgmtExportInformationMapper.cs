@@ -17,7 +17,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
         {
             if (source is null)
                 return null;
-            var retVal = new ServerV2.MgmtExportInformation
+            return new ServerV2.MgmtExportInformation
             {
                 ExportID = source.ExportID,
                 HasChanged = source.HasChanged,
@@ -26,7 +26,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 History = source.History?.Select(a => mapper.Map<MgmtExportHistoryEntry, ServerV2.MgmtExportHistoryEntry>(a)).ToArray(),
                 RootDirSuggestion = source.RootDirSuggestion
             };
-            return retVal;
         }
     }
 

@@ -74,7 +74,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportConfiguration
+            return new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportConfiguration
             {
                 ImportType = source.ImportType,
                 ImportConfigJson = source.ImportConfigJson,
@@ -92,7 +92,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 DisplayNameConfig = source.DisplayNameConfig,
                 IsActiveExpression = source.IsActiveExpression,
             };
-            return result;
         }
     }
 }

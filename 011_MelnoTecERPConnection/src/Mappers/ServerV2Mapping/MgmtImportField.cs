@@ -12,12 +12,11 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.MgmtImportField
+            return new global::MelnoTec.ERP.Connection.MgmtImportField
             {
                 DisplayName = source.DisplayName,
                 InternalName = source.InternalName,
             };
-            return result;
         }
     }
 
@@ -29,12 +28,11 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportField
+            return new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportField
             {
                 DisplayName = source.DisplayName,
                 InternalName = source.InternalName,
             };
-            return result;
         }
     }
 }

@@ -12,13 +12,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportHistoryEntry
+            return new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportHistoryEntry
             {
                 Timestamp = source.Timestamp,
                 Version = source.Version,
                 ImportedBy = source.ImportedBy,
             };
-            return result;
         }
     }
 
@@ -30,13 +29,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.MgmtImportHistoryEntry
+            return new global::MelnoTec.ERP.Connection.MgmtImportHistoryEntry
             {
                 Timestamp = source.Timestamp,
                 Version = source.Version,
                 ImportedBy = source.ImportedBy,
             };
-            return result;
         }
     }
 }

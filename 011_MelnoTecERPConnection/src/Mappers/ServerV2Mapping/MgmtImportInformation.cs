@@ -12,7 +12,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportInformation
+            return new global::MelnoTec.ERP.Connection.ServerV2.MgmtImportInformation
             {
                 ExportID = source.ExportID,
                 PackageName = source.PackageName,
@@ -23,7 +23,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 History = source.History?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtImportHistoryEntry, global::MelnoTec.ERP.Connection.ServerV2.MgmtImportHistoryEntry>(a)).ToArray(),
                 Dependencies = source.Dependencies?.Select(a => mapper.Map<global::MelnoTec.ERP.Connection.MgmtExportDependency, global::MelnoTec.ERP.Connection.ServerV2.MgmtExportDependency>(a)).ToArray(),
             };
-            return result;
         }
     }
 

@@ -12,7 +12,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.MgmtInterface
+            return new global::MelnoTec.ERP.Connection.MgmtInterface
             {
                 ApplicationId = source.ApplicationId,
                 State = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtChangeState, global::MelnoTec.ERP.Connection.MgmtChangeState>(source.State),
@@ -32,7 +32,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 Timestamp = source.Timestamp,
                 InterfaceMapping = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceMapping, global::MelnoTec.ERP.Connection.MgmtInterfaceMapping>(source.InterfaceMapping),
             };
-            return result;
         }
     }
 
@@ -44,7 +43,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.MgmtInterface
+            return new global::MelnoTec.ERP.Connection.ServerV2.MgmtInterface
             {
                 Id = source.Id,
                 ApplicationId = source.ApplicationId,
@@ -63,7 +62,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 Timestamp = source.Timestamp,
                 InterfaceMapping = mapper.Map<global::MelnoTec.ERP.Connection.MgmtInterfaceMapping, global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceMapping>(source.InterfaceMapping),
             };
-            return result;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceField
+            return new global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceField
             {
                 Id = source.Id,
                 FieldName = source.FieldName,
@@ -28,7 +28,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 IsReadOnly = source.IsReadOnly,
                 State = mapper.Map<global::MelnoTec.ERP.Connection.MgmtChangeState, global::MelnoTec.ERP.Connection.ServerV2.MgmtChangeState>(source.State),
             };
-            return result;
         }
     }
 
@@ -40,7 +39,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.MgmtInterfaceField
+            return new global::MelnoTec.ERP.Connection.MgmtInterfaceField
             {
                 Id = source.Id,
                 FieldName = source.FieldName,
@@ -56,7 +55,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
                 ExtendedConfiguration = source.ExtendedConfiguration,
                 IsSystemField = source.IsSystemField,
             };
-            return result;
         }
     }
 }

@@ -12,13 +12,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceFieldMapping
+            return new global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceFieldMapping
             {
                 InterfaceFieldName = source.InterfaceFieldName,
                 Mapping = source.Mapping,
                 Type = mapper.Map<global::MelnoTec.ERP.Connection.MgmtInterfaceFieldMappingType, global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceFieldMappingType>(source.Type),
             };
-            return result;
         }
     }
 
@@ -30,13 +29,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
             if (source is null)
                 return null;
 
-            var result = new global::MelnoTec.ERP.Connection.MgmtInterfaceFieldMapping
+            return new global::MelnoTec.ERP.Connection.MgmtInterfaceFieldMapping
             {
                 InterfaceFieldName = source.InterfaceFieldName,
                 Mapping = source.Mapping,
                 Type = mapper.Map<global::MelnoTec.ERP.Connection.ServerV2.MgmtInterfaceFieldMappingType, global::MelnoTec.ERP.Connection.MgmtInterfaceFieldMappingType>(source.Type),
             };
-            return result;
         }
     }
 }

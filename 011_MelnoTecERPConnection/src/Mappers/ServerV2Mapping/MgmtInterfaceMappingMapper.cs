@@ -22,7 +22,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				return null;
 			// A null field mapping list stays null and is not turned into an empty array; each
 			// element goes through the registered field mapping mapper.
-			ServerV2.MgmtInterfaceMapping destination = new ServerV2.MgmtInterfaceMapping() 
+			return new ServerV2.MgmtInterfaceMapping() 
 			{
 				ApplicationId = source.ApplicationId,
 				InterfaceName = source.InterfaceName,
@@ -32,7 +32,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				Timestamp = source.Timestamp,
 				FieldMapping = source.FieldMapping?.Select(x => mapper.Map<MgmtInterfaceFieldMapping, ServerV2.MgmtInterfaceFieldMapping>(x)).ToArray(),
 			};
-			return destination;
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// Rules and objects are mapped element by element through the mapper, and a null list
 			// stays null. TableColumns is copied into a new array without converting its elements,
 			// and the change state also goes through the mapper.
-			ServerV2.MgmtPermissionGroup destination = new ServerV2.MgmtPermissionGroup() 
+			return new ServerV2.MgmtPermissionGroup() 
 			{
 				Id = source.Id,
 				Name = source.Name,
@@ -32,7 +32,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				Objects = source.Objects?.Select(x => mapper.Map<ERPCredObject, ServerV2.ERPCredObject>(x)).ToArray(),
 				State = mapper.Map<MgmtChangeState, ServerV2.MgmtChangeState>(source.State),
 			};
-			return destination;
 		}
 	}
 }

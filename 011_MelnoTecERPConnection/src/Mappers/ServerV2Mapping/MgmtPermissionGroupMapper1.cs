@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				return null;
 			// A null list stays null. TableColumns becomes a new array holding the same elements,
 			// and rules, objects and state go through their registered mappers.
-			MgmtPermissionGroup destination = new MgmtPermissionGroup() 
+			return new MgmtPermissionGroup() 
 			{
 				Id = source.Id,
 				Name = source.Name,
@@ -31,7 +31,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				Objects = source.Objects?.Select(x => mapper.Map<ServerV2.ERPCredObject, ERPCredObject>(x)).ToArray(),
 				State = mapper.Map<ServerV2.MgmtChangeState, MgmtChangeState>(source.State),
 			};
-			return destination;
 		}
 	}
 }

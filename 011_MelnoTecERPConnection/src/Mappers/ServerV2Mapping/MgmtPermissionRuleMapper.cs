@@ -18,13 +18,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// in the resulting array.
 			if (source == null) 
 				return null;
-			ServerV2.MgmtPermissionRule destination = new ServerV2.MgmtPermissionRule() 
+			return new ServerV2.MgmtPermissionRule() 
 			{
 				Permission = source.Permission,
 				Deny = source.Deny,
 				Condition = source.Condition,
 			};
-			return destination;
 		}
 	}
 }

@@ -18,13 +18,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// in the resulting array.
 			if (source == null) 
 				return null;
-			MgmtPermissionRule destination = new MgmtPermissionRule() 
+			return new MgmtPermissionRule() 
 			{
 				Permission = source.Permission,
 				Deny = source.Deny,
 				Condition = source.Condition,
 			};
-			return destination;
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// ScanTemplates is copied into a new array as is, and the configuration values are
 			// assigned directly. Credential rules and menu entries are converted one by one, and a
 			// null list stays null.
-			ServerV2.MgmtRootProperties destination = new ServerV2.MgmtRootProperties() 
+			return new ServerV2.MgmtRootProperties() 
 			{
 				State = mapper.Map<MgmtChangeState, ServerV2.MgmtChangeState>(source.State),
 				ScanTemplates = source.ScanTemplates?.Select(x => x).ToArray(),
@@ -29,7 +29,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				UserConfiguration = source.UserConfiguration,
 				Menu = source.Menu?.Select(x => mapper.Map<IERPMenu, ServerV2.ERPMenu>(x)).ToArray(),
 			};
-			return destination;
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				return null;
 			// ScanTemplates is copied into a new array as is, and the configuration values are
 			// assigned directly. A null credential rule or menu list stays null.
-			MgmtRootProperties destination = new MgmtRootProperties() 
+			return new MgmtRootProperties() 
 			{
 				State = mapper.Map<ServerV2.MgmtChangeState, MgmtChangeState>(source.State),
 				ScanTemplates = source.ScanTemplates?.Select(x => x).ToArray(),
@@ -28,7 +28,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				UserConfiguration = source.UserConfiguration,
 				Menu = source.Menu?.Select(x => mapper.Map<ServerV2.ERPMenu, IERPMenu>(x)).ToArray(),
 			};
-			return destination;
 		}
 	}
 }

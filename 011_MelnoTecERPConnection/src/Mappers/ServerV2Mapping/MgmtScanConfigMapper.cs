@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// stays null.
 			if (source == null) 
 				return null;
-			ServerV2.MgmtScanConfig destination = new ServerV2.MgmtScanConfig() 
+			return new ServerV2.MgmtScanConfig() 
 			{
 				TemplateFile = source.TemplateFile,
 				IsActive = source.IsActive,
@@ -33,7 +33,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				BarcodeRegex = source.BarcodeRegex,
 				Barcode = source.Barcode,
 			};
-			return destination;
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// stays null.
 			if (source == null) 
 				return null;
-			MgmtScanConfig destination = new MgmtScanConfig() 
+			return new MgmtScanConfig() 
 			{
 				TemplateFile = source.TemplateFile,
 				IsActive = source.IsActive,
@@ -32,7 +32,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				Barcode = source.Barcode,
 				BarcodeRegex = source.BarcodeRegex,
 			};
-			return destination;
 		}
 	}
 }

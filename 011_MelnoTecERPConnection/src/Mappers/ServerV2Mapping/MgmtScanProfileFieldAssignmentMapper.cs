@@ -18,13 +18,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// list stays null.
 			if (source == null) 
 				return null;
-			ServerV2.MgmtScanProfileFieldAssignment destination = new ServerV2.MgmtScanProfileFieldAssignment() 
+			return new ServerV2.MgmtScanProfileFieldAssignment() 
 			{
 				FieldName = source.FieldName,
 				Value = source.Value,
 				Expression = source.Expression,
 			};
-			return destination;
 		}
 	}
 }

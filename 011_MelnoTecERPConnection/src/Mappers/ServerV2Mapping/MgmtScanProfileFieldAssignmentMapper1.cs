@@ -18,13 +18,12 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// list stays null.
 			if (source == null) 
 				return null;
-			MgmtScanProfileFieldAssignment destination = new MgmtScanProfileFieldAssignment() 
+			return new MgmtScanProfileFieldAssignment() 
 			{
 				FieldName = source.FieldName,
 				Value = source.Value,
 				Expression = source.Expression,
 			};
-			return destination;
 		}
 	}
 }

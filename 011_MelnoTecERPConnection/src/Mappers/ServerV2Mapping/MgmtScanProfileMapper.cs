@@ -20,7 +20,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// Configs and FieldAssignment are mapped element by element through the registered
 			// mappers, and a null list stays null rather than becoming empty. The state goes
 			// through the mapper, and flags and text values are copied directly.
-			ServerV2.MgmtScanProfile destination = new ServerV2.MgmtScanProfile() 
+			return new ServerV2.MgmtScanProfile() 
 			{
 				Id = source.Id,
 				TableId = source.TableId,
@@ -37,7 +37,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				ExtendedConfiguration = source.ExtendedConfiguration,
 				FieldAssignment = source.FieldAssignment?.Select(x => mapper.Map<MgmtScanProfileFieldAssignment, ServerV2.MgmtScanProfileFieldAssignment>(x)).ToArray(),
 			};
-			return destination;
 		}
 	}
 }

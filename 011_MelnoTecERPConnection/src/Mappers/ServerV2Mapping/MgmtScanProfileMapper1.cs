@@ -20,7 +20,7 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 			// Nested configurations and field assignments are converted one by one through the
 			// registered mappers, and a null list stays null. The state goes through the mapper,
 			// and the remaining values are copied directly.
-			MgmtScanProfile destination = new MgmtScanProfile() 
+			return new MgmtScanProfile() 
 			{
 				Id = source.Id,
 				TableId = source.TableId,
@@ -37,7 +37,6 @@ namespace MelnoTec.ERP.Connection.Mappers.ServerV2Mapping
 				ExtendedConfiguration = source.ExtendedConfiguration,
 				FieldAssignment = source.FieldAssignment?.Select(x => mapper.Map<ServerV2.MgmtScanProfileFieldAssignment, MgmtScanProfileFieldAssignment>(x)).ToArray(),
 			};
-			return destination;
 		}
 	}
 }
