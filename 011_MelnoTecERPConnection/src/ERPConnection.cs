@@ -184,8 +184,8 @@ namespace MelnoTec.ERP.Connection
 			{
 				// A null array counts as 0, which selects the plural message; a single
 				// configuration gets the singular one.
-				var num = configurations?.Length ?? 0;
-				throw new Exception(tr.P_("Die Anwendung wurde vor dem Speichern nicht gesperrt.", "Die Anwendungen wurden vor dem Speichern nicht gesperrt.", num), x);
+				var count = configurations?.Length ?? 0;
+				throw new Exception(tr.P_("Die Anwendung wurde vor dem Speichern nicht gesperrt.", "Die Anwendungen wurden vor dem Speichern nicht gesperrt.", count), x);
 			}
 			catch (Exception x) when (ExceptionHandling.NeedsExceptionTransform(x))
 			{
@@ -226,8 +226,8 @@ namespace MelnoTec.ERP.Connection
 			catch (ERPException x) when (x.Type == RequestResultType.NotLocked)
 			{
 				// Same count rule as for configurations: null gives 0 and the plural text.
-				var num = permissions?.Length ?? 0;
-				throw new Exception(tr.P_("Die Anwendung wurde vor dem Speichern nicht gesperrt.", "Die Anwendungen wurden vor dem Speichern nicht gesperrt.", num), x);
+				var count = permissions?.Length ?? 0;
+				throw new Exception(tr.P_("Die Anwendung wurde vor dem Speichern nicht gesperrt.", "Die Anwendungen wurden vor dem Speichern nicht gesperrt.", count), x);
 			}
 			catch (Exception x) when (ExceptionHandling.NeedsExceptionTransform(x))
 			{
