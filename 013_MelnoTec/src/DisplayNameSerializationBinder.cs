@@ -18,13 +18,13 @@ internal sealed class DisplayNameSerializationBinder : DefaultSerializationBinde
     public DisplayNameSerializationBinder()
     {
         // Only attributes declared directly on a type count, since inherit is false.
-        IEnumerable<Type> enumerable = GetType().Assembly.GetTypes().Where(delegate (Type x)
+        IEnumerable<Type> displayNamedTypes = GetType().Assembly.GetTypes().Where(delegate (Type x)
         {
             return x.GetCustomAttributes(inherit: false).Any((object a) => a is DisplayNameAttribute);
         });
         // Two types with the same display name make ToDictionary throw, so display names must be
         // unique across the assembly.
-        typesByName = enumerable.ToDictionary((Type x) => x.GetCustomAttributes(inherit: false).OfType<DisplayNameAttribute>()
+        typesByName = displayNamedTypes.ToDictionary((Type x) => x.GetCustomAttributes(inherit: false).OfType<DisplayNameAttribute>()
             .First()
             .DisplayName, (Type x) => x);
         namesByType =
@@ -39,11 +39,11 @@ internal sealed class DisplayNameSerializationBinder : DefaultSerializationBinde
         }
         else
         {
-            string text = namesByType[serializedType];
+            string displayName = namesByType[serializedType];
             // A null assembly name leaves only the display name in the type field, which
             // BindToType looks up first.
             assemblyName = null;
-            typeName = text;
+            typeName = displayName;
         }
     }
 
