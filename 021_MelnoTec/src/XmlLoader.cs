@@ -19,10 +19,10 @@ internal sealed class XmlLoader : IGroupResolver
   // hier wird konfig aus importXML ausgewertet
   public Dictionary<string, Dictionary<string, EvaluationVars>> GroupVariables(Dictionary<string, EvaluationVars> fileVariables)
   {
-    Dictionary<string, Dictionary<string, EvaluationVars>> dictionary = new Dictionary<string, Dictionary<string, EvaluationVars>>();
+    Dictionary<string, Dictionary<string, EvaluationVars>> groups = new Dictionary<string, Dictionary<string, EvaluationVars>>();
     foreach (KeyValuePair<string, EvaluationVars> keyValuePair in fileVariables)
     {
-      dictionary[keyValuePair.Key] = new Dictionary<string, EvaluationVars>();
+      groups[keyValuePair.Key] = new Dictionary<string, EvaluationVars>();
       try
       {
         var xmlDocument = new XmlDocument();
@@ -43,11 +43,11 @@ internal sealed class XmlLoader : IGroupResolver
           {
             if (System.IO.File.Exists(path))
             {
-              dictionary[keyValuePair.Key][path] = variables;
+              groups[keyValuePair.Key][path] = variables;
             }
             else
             {
-              Logging.WriteError(StringTable.yf(-1086288679), (path));
+              Logging.WriteError(StringTable.yf(-1086288679), path);
             }
           }
           else
@@ -61,7 +61,7 @@ internal sealed class XmlLoader : IGroupResolver
         Logging.WriteException(ex);
       }
     }
-    return dictionary;
+    return groups;
   }
 
   /// <summary>
