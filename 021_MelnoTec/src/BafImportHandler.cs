@@ -170,10 +170,10 @@ internal sealed class BafImportHandler : ImportJobBase
             {
                 Logging.WriteError(mappingError.Message, mappingError);
                 var mappingRecord = new ExecutionRecord();
-                mappingRecord.SetOwner(attachment.GetFile());
-                mappingRecord.SetRetryCount(3);
-                mappingRecord.SetSubject(string.Format("File {0} does not exist.", attachment.FileName()));
-                mappingRecord.SetMailbox(ResultStatus.Error);
+                mappingRecord.SetFile(attachment.GetFile());
+                mappingRecord.SetStatusCode(3);
+                mappingRecord.SetText(string.Format("File {0} does not exist.", attachment.FileName()));
+                mappingRecord.SetStatus(ResultStatus.Error);
                 result = mappingRecord;
                 return;
             }
@@ -186,10 +186,10 @@ internal sealed class BafImportHandler : ImportJobBase
         }
 
         var record = new ExecutionRecord();
-        record.SetOwner(attachment.GetFile());
-        record.SetRetryCount(3);
-        record.SetSubject(string.Format("File {0} does not exist.", attachment.FileName()));
-        record.SetMailbox(ResultStatus.Error);
+        record.SetFile(attachment.GetFile());
+        record.SetStatusCode(3);
+        record.SetText(string.Format("File {0} does not exist.", attachment.FileName()));
+        record.SetStatus(ResultStatus.Error);
         result = record;
     }
 

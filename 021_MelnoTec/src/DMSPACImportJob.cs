@@ -103,11 +103,11 @@ internal sealed class DefaultImportHandler : ImportJobBase
         }
 
         var record = new ExecutionRecord();
-        record.SetOwner(xFile.GetFile());
+        record.SetFile(xFile.GetFile());
         // 3 is the retry count used for every error except a locked file, which gets 7.
-        record.SetRetryCount(3);
-        record.SetSubject(string.Format("File {0} does not exist.", xFile.FileName()));
-        record.SetMailbox(ResultStatus.Error);
+        record.SetStatusCode(3);
+        record.SetText(string.Format("File {0} does not exist.", xFile.FileName()));
+        record.SetStatus(ResultStatus.Error);
 
         result = record;
     }

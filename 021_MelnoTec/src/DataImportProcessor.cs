@@ -31,20 +31,20 @@ internal sealed class DataImportProcessor : IImportProcessor
         // Wait blocks until the import finishes, so a failure surfaces here as an exception.
         Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetCurrentErpConnection().ImportData(payload.GetFileConfig().Name, payload.GetHeaderRowCount(), payload.GetFields().Select(field => field.InternalName).ToArray(), payload.GetRows(), (IProgressStatus) null).Wait();
         ExecutionRecord record = new ExecutionRecord();
-        record.SetOwner(payload.GetFile());
-        record.SetRetryCount(0);
-        record.SetSubject(string.Format(StringTable.yf(-1086279673)));
-        record.SetMailbox(ResultStatus.Success);
+        record.SetFile(payload.GetFile());
+        record.SetStatusCode(0);
+        record.SetText(string.Format(StringTable.yf(-1086279673)));
+        record.SetStatus(ResultStatus.Success);
         results.Add(record);
       }
       catch (Exception ex)
       {
         Logging.WriteException(ex);
         ExecutionRecord record = new ExecutionRecord();
-        record.SetOwner(payload.GetFile());
-        record.SetRetryCount(3);
-        record.SetSubject(string.Format(StringTable.yf(-1086279291), ex.Unwrap().Message));
-        record.SetMailbox(ResultStatus.Failed);
+        record.SetFile(payload.GetFile());
+        record.SetStatusCode(3);
+        record.SetText(string.Format(StringTable.yf(-1086279291), ex.Unwrap().Message));
+        record.SetStatus(ResultStatus.Failed);
         results.Add(record);
       }
     }

@@ -34,25 +34,25 @@ internal sealed class DmsBackupImportTask : DmsFileListingSource
         {
             string file = item.FileName();
             var record = new ExecutionRecord();
-            record.SetOwner(item.GetFile());
+            record.SetFile(item.GetFile());
             try
             {
                 if (uploader.ImportFile(file, item.GetVariables(), item.GetColumns(), fileLock))
                 {
-                    record.SetMailbox(ResultStatus.Success);
+                    record.SetStatus(ResultStatus.Success);
                 }
                 else
                 {
-                    record.SetRetryCount(3);
-                    record.SetSubject(String.Format(Resources.fileImportError, file, Resources.fileImportErrorLogged));
-                    record.SetMailbox(ResultStatus.Critical);
+                    record.SetStatusCode(3);
+                    record.SetText(String.Format(Resources.fileImportError, file, Resources.fileImportErrorLogged));
+                    record.SetStatus(ResultStatus.Critical);
                 }
             }
             catch (Exception ex)
             {
-                record.SetRetryCount(ex is FileLockedException ? 7 : 3);
-                record.SetSubject(String.Format(Resources.fileImportError2, file, ex.Unwrap().Message));
-                record.SetMailbox(ResultStatus.System);
+                record.SetStatusCode(ex is FileLockedException ? 7 : 3);
+                record.SetText(String.Format(Resources.fileImportError2, file, ex.Unwrap().Message));
+                record.SetStatus(ResultStatus.System);
                 record.SetError(ex);
             }
             results.Add(record);

@@ -102,10 +102,10 @@ abstract class DmsImportTask : DmsFileListingSource
         foreach (EntryBase entry in entries.Where(x => !results.Any(r => ReferenceEquals(r.GetFile(), x.GetFile()))))
         {
             var record = new ExecutionRecord();
-            record.SetOwner(entry.GetFile());
-            record.SetRetryCount(3);
-            record.SetSubject(string.Format(StringTable.Get(-1086263266)));
-            record.SetMailbox(ResultStatus.Error);
+            record.SetFile(entry.GetFile());
+            record.SetStatusCode(3);
+            record.SetText(string.Format(StringTable.Get(-1086263266)));
+            record.SetStatus(ResultStatus.Error);
             results.Add(record);
         }
 
@@ -197,10 +197,10 @@ abstract class DmsImportTask : DmsFileListingSource
                 if (knownItems.ContainsKey(id))
                 {
                     var record = new ExecutionRecord();
-                    record.SetOwner(knownItems[id]);
-                    record.SetRetryCount(0);
-                    record.SetSubject(string.Format(StringTable.Get(-1086279673)));
-                    record.SetMailbox(ResultStatus.Success);
+                    record.SetFile(knownItems[id]);
+                    record.SetStatusCode(0);
+                    record.SetText(string.Format(StringTable.Get(-1086279673)));
+                    record.SetStatus(ResultStatus.Success);
                     results.Add(record);
                 }
             }
@@ -212,10 +212,10 @@ abstract class DmsImportTask : DmsFileListingSource
                     string message = Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetDmsConnection().ParseDMSXImportResult(failed.Value.Type, failed.Value.Code, failed.Value.Message);
 
                     var record = new ExecutionRecord();
-                    record.SetOwner(knownItems[failed.Key]);
-                    record.SetRetryCount(3);
-                    record.SetSubject(!string.IsNullOrEmpty(message) ? message : string.Format(StringTable.Get(-1086288422)));
-                    record.SetMailbox(ResultStatus.Error);
+                    record.SetFile(knownItems[failed.Key]);
+                    record.SetStatusCode(3);
+                    record.SetText(!string.IsNullOrEmpty(message) ? message : string.Format(StringTable.Get(-1086288422)));
+                    record.SetStatus(ResultStatus.Error);
                     results.Add(record);
                 }
             }

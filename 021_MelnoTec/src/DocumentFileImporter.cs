@@ -109,11 +109,11 @@ sealed class DocumentFileImporter : MappedImportBase
             catch (Exception ex)
             {
                 var tmp = new ExecutionRecord();
-                tmp.SetOwner(fsInfo.GetFile());
+                tmp.SetFile(fsInfo.GetFile());
                 // Locked files get 7 retries, other failures 3.
-                tmp.SetRetryCount(ex is FileLockedException ? 7 : 3);
-                tmp.SetSubject(String.Format(StringTable.Get(-1086279626), fsInfo.FileName(), ex.Unwrap().Message));
-                tmp.SetMailbox(ResultStatus.Error);
+                tmp.SetStatusCode(ex is FileLockedException ? 7 : 3);
+                tmp.SetText(String.Format(StringTable.Get(-1086279626), fsInfo.FileName(), ex.Unwrap().Message));
+                tmp.SetStatus(ResultStatus.Error);
                 tmp.SetError(ex);
                 resultError = tmp;
             }
@@ -121,10 +121,10 @@ sealed class DocumentFileImporter : MappedImportBase
         else
         {
             var tmp = new ExecutionRecord();
-            tmp.SetOwner(fsInfo.GetFile());
-            tmp.SetRetryCount(3);
-            tmp.SetSubject(String.Format(StringTable.Get(-1086279144), fsInfo.FileName()));
-            tmp.SetMailbox(ResultStatus.Error);
+            tmp.SetFile(fsInfo.GetFile());
+            tmp.SetStatusCode(3);
+            tmp.SetText(String.Format(StringTable.Get(-1086279144), fsInfo.FileName()));
+            tmp.SetStatus(ResultStatus.Error);
             resultError = tmp;
         }
     }

@@ -172,21 +172,21 @@ internal sealed class ErpFileImportTask : ErpJobBase
                 else
                 {
                     ExecutionRecord error = new ExecutionRecord();
-                    error.SetOwner(attachment.GetFile());
-                    error.SetRetryCount(3);
-                    error.SetSubject(string.Format(Strings.ERP_Couldnt_Import_Attachment_file, attachment.FileName()));
-                    error.SetMailbox(ResultStatus.Error);
+                    error.SetFile(attachment.GetFile());
+                    error.SetStatusCode(3);
+                    error.SetText(string.Format(Strings.ERP_Couldnt_Import_Attachment_file, attachment.FileName()));
+                    error.SetStatus(ResultStatus.Error);
                     result = error;
                 }
             }
             catch (Exception Ex)
             {
                 ExecutionRecord error = new ExecutionRecord();
-                error.SetOwner(attachment.GetFile());
+                error.SetFile(attachment.GetFile());
                 // Locked files get retry count 7 instead of 3.
-                error.SetRetryCount(Ex is FileLockedException ? 7 : 3);
-                error.SetSubject(string.Format(Strings.ERP_Error_Importing_Attachment_file, attachment.FileName(), MelnoTec.Common.ExceptionExtensions.Unwrap(Ex).Message));
-                error.SetMailbox(ResultStatus.Error);
+                error.SetStatusCode(Ex is FileLockedException ? 7 : 3);
+                error.SetText(string.Format(Strings.ERP_Error_Importing_Attachment_file, attachment.FileName(), MelnoTec.Common.ExceptionExtensions.Unwrap(Ex).Message));
+                error.SetStatus(ResultStatus.Error);
                 error.SetError(Ex);
                 result = error;
             }
@@ -194,10 +194,10 @@ internal sealed class ErpFileImportTask : ErpJobBase
         else
         {
             ExecutionRecord error = new ExecutionRecord();
-            error.SetOwner(attachment.GetFile());
-            error.SetRetryCount(3);
-            error.SetSubject(string.Format(Strings.ERP_Attachment_eml_File_not_found, attachment.FileName()));
-            error.SetMailbox(ResultStatus.Error);
+            error.SetFile(attachment.GetFile());
+            error.SetStatusCode(3);
+            error.SetText(string.Format(Strings.ERP_Attachment_eml_File_not_found, attachment.FileName()));
+            error.SetStatus(ResultStatus.Error);
             result = error;
         }
     }

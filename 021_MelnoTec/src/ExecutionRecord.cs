@@ -9,9 +9,9 @@ internal sealed class ExecutionRecord : IImportResult, IFileEntry
     /// <summary>
     /// Defaults to zero until set.
     /// </summary>
-    private int retryCount;
-    private string subject;
-    private ResultStatus mailbox;
+    private int statusCode;
+    private string text;
+    private ResultStatus status;
     /// <summary>
     /// Stays null unless a failure is recorded.
     /// </summary>
@@ -26,39 +26,39 @@ internal sealed class ExecutionRecord : IImportResult, IFileEntry
         return file;
     }
 
-    public void SetOwner(FileHandle value)
+    public void SetFile(FileHandle value)
     {
         file = value;
     }
 
     public int StatusCode()
     {
-        return retryCount;
+        return statusCode;
     }
 
-    public void SetRetryCount(int value)
+    public void SetStatusCode(int value)
     {
-        retryCount = value;
+        statusCode = value;
     }
 
     public string Text()
     {
-        return subject;
+        return text;
     }
 
-    public void SetSubject(string value)
+    public void SetText(string value)
     {
-        subject = value;
+        text = value;
     }
 
-    public ResultStatus GetMailbox()
+    public ResultStatus GetStatus()
     {
-        return mailbox;
+        return status;
     }
 
-    public void SetMailbox(ResultStatus value)
+    public void SetStatus(ResultStatus value)
     {
-        mailbox = value;
+        status = value;
     }
 
     public Exception Error()

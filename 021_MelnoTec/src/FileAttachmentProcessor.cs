@@ -110,10 +110,10 @@ sealed class FileAttachmentProcessor : CredentialImportBase
                 // Exceptions become an error record with retry count 3 instead of propagating, so
                 // one bad mail does not stop the batch.
                 ExecutionRecord record = new ExecutionRecord();
-                record.SetOwner(mailEntry.GetFile());
-                record.SetRetryCount(3);
-                record.SetSubject(string.Format("Mail import error. {0}", e.Unwrap().Message));
-                record.SetMailbox(ResultStatus.Error);
+                record.SetFile(mailEntry.GetFile());
+                record.SetStatusCode(3);
+                record.SetText(string.Format("Mail import error. {0}", e.Unwrap().Message));
+                record.SetStatus(ResultStatus.Error);
                 record.SetError(e);
                 errItem = record;
             }
@@ -123,10 +123,10 @@ sealed class FileAttachmentProcessor : CredentialImportBase
             // A mail entry without a parsed message becomes an error record rather than an import
             // request.
             ExecutionRecord record = new ExecutionRecord();
-            record.SetOwner(mailEntry.GetFile());
-            record.SetRetryCount(3);
-            record.SetSubject("(Missing) local parameter a section 'postprocessing' in the config does not contain required item 'Method'.");
-            record.SetMailbox(ResultStatus.Error);
+            record.SetFile(mailEntry.GetFile());
+            record.SetStatusCode(3);
+            record.SetText("(Missing) local parameter a section 'postprocessing' in the config does not contain required item 'Method'.");
+            record.SetStatus(ResultStatus.Error);
             errItem = record;
         }
     }

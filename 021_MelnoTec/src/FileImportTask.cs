@@ -36,12 +36,12 @@ internal sealed class FileImportTask : DmsImportTask
                 if(!fileInfo.Exists)
                 {
                     var notFoundRecord = new ExecutionRecord();
-                    notFoundRecord.SetOwner(cji.GetFile());
+                    notFoundRecord.SetFile(cji.GetFile());
                     // Missing files and failed imports are critical with 3 retries; exceptions are
                     // system errors with 7 retries for a locked file, otherwise 3.
-                    notFoundRecord.SetRetryCount(3);
-                    notFoundRecord.SetSubject(String.Format(Resources.importFileNotFound, strFile));
-                    notFoundRecord.SetMailbox(ResultStatus.Critical);
+                    notFoundRecord.SetStatusCode(3);
+                    notFoundRecord.SetText(String.Format(Resources.importFileNotFound, strFile));
+                    notFoundRecord.SetStatus(ResultStatus.Critical);
                     errors.Add(notFoundRecord);
                     continue;
                 }
@@ -65,10 +65,10 @@ internal sealed class FileImportTask : DmsImportTask
                     if(!ok || string.IsNullOrEmpty(newFileId))
                     {
                         var failedRecord = new ExecutionRecord();
-                        failedRecord.SetOwner(cji.GetFile());
-                        failedRecord.SetRetryCount(3);
-                        failedRecord.SetSubject(String.Format(Resources.fileImportError, strFile, newFilePath));
-                        failedRecord.SetMailbox(ResultStatus.Critical);
+                        failedRecord.SetFile(cji.GetFile());
+                        failedRecord.SetStatusCode(3);
+                        failedRecord.SetText(String.Format(Resources.fileImportError, strFile, newFilePath));
+                        failedRecord.SetStatus(ResultStatus.Critical);
                         errors.Add(failedRecord);
                     }
                     else
@@ -82,10 +82,10 @@ internal sealed class FileImportTask : DmsImportTask
             catch (Exception ex)
             {
                 var errorRecord = new ExecutionRecord();
-                errorRecord.SetOwner(cji.GetFile());
-                errorRecord.SetRetryCount(ex is FileLockedException ? 7 : 3);
-                errorRecord.SetSubject(String.Format(Resources.fileImportError2, strFile, ex.Unwrap().Message));
-                errorRecord.SetMailbox(ResultStatus.System);
+                errorRecord.SetFile(cji.GetFile());
+                errorRecord.SetStatusCode(ex is FileLockedException ? 7 : 3);
+                errorRecord.SetText(String.Format(Resources.fileImportError2, strFile, ex.Unwrap().Message));
+                errorRecord.SetStatus(ResultStatus.System);
                 errorRecord.SetError(ex);
                 errors.Add(errorRecord);
             }

@@ -39,21 +39,21 @@ sealed class ImportFilesStep : IImportProcessor
         }
 
         var successRecord = new ExecutionRecord();
-        successRecord.SetOwner(importFile.GetFile());
-        successRecord.SetRetryCount(0);
-        successRecord.SetSubject(string.Format(MelnoTec.ERP.Util.Strings.ProcessFinish));
-        successRecord.SetMailbox(ResultStatus.Success);
+        successRecord.SetFile(importFile.GetFile());
+        successRecord.SetStatusCode(0);
+        successRecord.SetText(string.Format(MelnoTec.ERP.Util.Strings.ProcessFinish));
+        successRecord.SetStatus(ResultStatus.Success);
         mailInfos.Add(successRecord);
       }
       catch (FileLockedException ex)
       {
         var lockedRecord = new ExecutionRecord();
-        lockedRecord.SetOwner(importFile.GetFile());
+        lockedRecord.SetFile(importFile.GetFile());
         // Inside this catch the exception is always a FileLockedException, so the retry count is
         // always 7.
-        lockedRecord.SetRetryCount(ex is FileLockedException ? 7 : 3);
-        lockedRecord.SetSubject(string.Format(MelnoTec.ERP.Util.Strings.ExError, importFile.GetRoot().FileName(), ex.Unwrap().Message));
-        lockedRecord.SetMailbox(ResultStatus.UserError);
+        lockedRecord.SetStatusCode(ex is FileLockedException ? 7 : 3);
+        lockedRecord.SetText(string.Format(MelnoTec.ERP.Util.Strings.ExError, importFile.GetRoot().FileName(), ex.Unwrap().Message));
+        lockedRecord.SetStatus(ResultStatus.UserError);
         lockedRecord.SetError(ex);
         mailInfos.Add(lockedRecord);
       }
@@ -61,11 +61,11 @@ sealed class ImportFilesStep : IImportProcessor
       {
         Logging.WriteException(ex);
         var errorRecord = new ExecutionRecord();
-        errorRecord.SetOwner(importFile.GetFile());
+        errorRecord.SetFile(importFile.GetFile());
         // Other failures are retried 3 times and reported as Error, not UserError.
-        errorRecord.SetRetryCount(3);
-        errorRecord.SetSubject(string.Format(MelnoTec.ERP.Util.Strings.ExErrorUnknown, ex.Unwrap().Message));
-        errorRecord.SetMailbox(ResultStatus.Error);
+        errorRecord.SetStatusCode(3);
+        errorRecord.SetText(string.Format(MelnoTec.ERP.Util.Strings.ExErrorUnknown, ex.Unwrap().Message));
+        errorRecord.SetStatus(ResultStatus.Error);
         mailInfos.Add(errorRecord);
       }
     }

@@ -139,10 +139,10 @@ internal sealed class ResXImportProcessor : IImportProcessor
             if (string.IsNullOrWhiteSpace(transactionId))
             {
                 var notSentResult = new ExecutionRecord();
-                notSentResult.SetOwner(jobRequest.GetFile());
-                notSentResult.SetRetryCount(3);
-                notSentResult.SetSubject(string.Format("ERPToDMSImport.ImportResult.TransactionWasNotSent", new object[0]));
-                notSentResult.SetMailbox(ResultStatus.Error);
+                notSentResult.SetFile(jobRequest.GetFile());
+                notSentResult.SetStatusCode(3);
+                notSentResult.SetText(string.Format("ERPToDMSImport.ImportResult.TransactionWasNotSent", new object[0]));
+                notSentResult.SetStatus(ResultStatus.Error);
                 results.Add(notSentResult);
                 continue;
             }
@@ -162,28 +162,28 @@ internal sealed class ResXImportProcessor : IImportProcessor
             if (requestResult == null)
             {
                 var noResult = new ExecutionRecord();
-                noResult.SetOwner(jobRequest.GetFile());
-                noResult.SetRetryCount(3);
-                noResult.SetSubject(string.Format("ERPToDMSImport.ImportResult.RequestDidNotHaveAResult", new object[0]));
-                noResult.SetMailbox(ResultStatus.Error);
+                noResult.SetFile(jobRequest.GetFile());
+                noResult.SetStatusCode(3);
+                noResult.SetText(string.Format("ERPToDMSImport.ImportResult.RequestDidNotHaveAResult", new object[0]));
+                noResult.SetStatus(ResultStatus.Error);
                 results.Add(noResult);
             }
             else if (requestResult.Type == MelnoTec.ERP.Connection.RequestResultType.Success)
             {
                 var successResult = new ExecutionRecord();
-                successResult.SetOwner(jobRequest.GetFile());
-                successResult.SetRetryCount(0);
-                successResult.SetSubject(string.Format("ERPToDMSImport.ImportResult.RequestIsExecuted", new object[0]));
-                successResult.SetMailbox(ResultStatus.Ok);
+                successResult.SetFile(jobRequest.GetFile());
+                successResult.SetStatusCode(0);
+                successResult.SetText(string.Format("ERPToDMSImport.ImportResult.RequestIsExecuted", new object[0]));
+                successResult.SetStatus(ResultStatus.Ok);
                 results.Add(successResult);
             }
             else
             {
                 var errorResult = new ExecutionRecord();
-                errorResult.SetOwner(jobRequest.GetFile());
-                errorResult.SetRetryCount(3);
-                errorResult.SetSubject(requestResult.Exception != null ? requestResult.Exception.Unwrap().Message : "ERPToDMSImport.ImportResult.RequestReturnedNoExceptions");
-                errorResult.SetMailbox(ResultStatus.Error);
+                errorResult.SetFile(jobRequest.GetFile());
+                errorResult.SetStatusCode(3);
+                errorResult.SetText(requestResult.Exception != null ? requestResult.Exception.Unwrap().Message : "ERPToDMSImport.ImportResult.RequestReturnedNoExceptions");
+                errorResult.SetStatus(ResultStatus.Error);
                 errorResult.SetError(requestResult.Exception);
                 results.Add(errorResult);
             }

@@ -50,12 +50,12 @@ internal sealed class MailImportProcessor : DmsImportTask
                 if (mail.Message() == null)
                 {
                     ExecutionRecord doc = new ExecutionRecord();
-                    doc.SetOwner(mail.GetFile());
+                    doc.SetFile(mail.GetFile());
                     // A mail without a parsed message is reported as an error with retry count 3
                     // and is not written.
-                    doc.SetRetryCount(3);
-                    doc.SetSubject(Strings.Receiver_No_Docs);
-                    doc.SetMailbox(ResultStatus.Error);
+                    doc.SetStatusCode(3);
+                    doc.SetText(Strings.Receiver_No_Docs);
+                    doc.SetStatus(ResultStatus.Error);
 
                     results.Add(doc);
 
@@ -95,10 +95,10 @@ internal sealed class MailImportProcessor : DmsImportTask
                     {
                         ExecutionRecord doc = new ExecutionRecord();
 
-                        doc.SetOwner(mail.GetFile());
-                        doc.SetRetryCount(3);
-                        doc.SetSubject(string.Format(Strings.Receiver_Mail_Couldnt_be_Stored, xmlDoc, hash));
-                        doc.SetMailbox(ResultStatus.Error);
+                        doc.SetFile(mail.GetFile());
+                        doc.SetStatusCode(3);
+                        doc.SetText(string.Format(Strings.Receiver_Mail_Couldnt_be_Stored, xmlDoc, hash));
+                        doc.SetStatus(ResultStatus.Error);
 
                         results.Add(doc);
                     }
@@ -114,12 +114,12 @@ internal sealed class MailImportProcessor : DmsImportTask
             {
                 ExecutionRecord doc = new ExecutionRecord();
 
-                doc.SetOwner(mail.GetFile());
-                doc.SetRetryCount(3);
-                doc.SetSubject(string.Format(Strings.Receiver_Generic_Error_on_Storing_Document, ex.Unwrap().Message));
+                doc.SetFile(mail.GetFile());
+                doc.SetStatusCode(3);
+                doc.SetText(string.Format(Strings.Receiver_Generic_Error_on_Storing_Document, ex.Unwrap().Message));
                 // Unexpected exceptions are marked Critical, unlike the handled failures above
                 // which are Error.
-                doc.SetMailbox(ResultStatus.Critical);
+                doc.SetStatus(ResultStatus.Critical);
                 doc.SetError(ex);
                 results.Add(doc);
             }

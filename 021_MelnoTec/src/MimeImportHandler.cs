@@ -125,10 +125,10 @@ internal sealed class MimeImportHandler : CredentialImportBase
             catch (Exception exc)
             {
                 var readError = new ExecutionRecord();
-                readError.SetOwner(attachment.GetFile());
-                readError.SetRetryCount(exc is FileLockedException ? 7 : 3);
-                readError.SetSubject(string.Format("Error reading file \"{0}\". {1}", attachment.FileName(), ExceptionExtensions.Unwrap(exc).Message));
-                readError.SetMailbox(ResultStatus.Error);
+                readError.SetFile(attachment.GetFile());
+                readError.SetStatusCode(exc is FileLockedException ? 7 : 3);
+                readError.SetText(string.Format("Error reading file \"{0}\". {1}", attachment.FileName(), ExceptionExtensions.Unwrap(exc).Message));
+                readError.SetStatus(ResultStatus.Error);
                 readError.SetError(exc);
                 result = readError;
             }
@@ -136,10 +136,10 @@ internal sealed class MimeImportHandler : CredentialImportBase
         else
         {
             var missingError = new ExecutionRecord();
-            missingError.SetOwner(attachment.GetFile());
-            missingError.SetRetryCount(3);
-            missingError.SetSubject(string.Format("File {0} does not exist.", attachment.FileName()));
-            missingError.SetMailbox(ResultStatus.Error);
+            missingError.SetFile(attachment.GetFile());
+            missingError.SetStatusCode(3);
+            missingError.SetText(string.Format("File {0} does not exist.", attachment.FileName()));
+            missingError.SetStatus(ResultStatus.Error);
             result = missingError;
         }
     }

@@ -75,24 +75,24 @@ internal abstract class ResXImportHandlerBase : ErpJobBase
                 else
                 {
                     var erpImportErrorDefault = new ExecutionRecord();
-                    erpImportErrorDefault.SetOwner(xEntity.GetFile());
-                    erpImportErrorDefault.SetRetryCount(3);
-                    erpImportErrorDefault.SetSubject(string.Format("Error reading file \"{0}\". (File might be corrupted or empty c.f. *.log in MessageFolder)", xEntity.FileName()));
-                    erpImportErrorDefault.SetMailbox(ResultStatus.Error);
+                    erpImportErrorDefault.SetFile(xEntity.GetFile());
+                    erpImportErrorDefault.SetStatusCode(3);
+                    erpImportErrorDefault.SetText(string.Format("Error reading file \"{0}\". (File might be corrupted or empty c.f. *.log in MessageFolder)", xEntity.FileName()));
+                    erpImportErrorDefault.SetStatus(ResultStatus.Error);
                     result = erpImportErrorDefault;
                 }
             }
             catch (Exception exc)
             {
                 var erpImportActionError = new ExecutionRecord();
-                erpImportActionError.SetOwner(xEntity.GetFile());
+                erpImportActionError.SetFile(xEntity.GetFile());
                 // Lock failures get 7 retries instead of 3, because a locked file may become free
                 // later.
-                erpImportActionError.SetRetryCount(exc is FileLockedException ? 7 : 3);
+                erpImportActionError.SetStatusCode(exc is FileLockedException ? 7 : 3);
                 // Unwrap brings the inner cause's message into the subject rather than the
                 // wrapper's.
-                erpImportActionError.SetSubject(string.Format("Error reading file \"{0}\". {1}", xEntity.FileName(), ExceptionExtensions.Unwrap(exc).Message));
-                erpImportActionError.SetMailbox(ResultStatus.Error);
+                erpImportActionError.SetText(string.Format("Error reading file \"{0}\". {1}", xEntity.FileName(), ExceptionExtensions.Unwrap(exc).Message));
+                erpImportActionError.SetStatus(ResultStatus.Error);
                 erpImportActionError.SetError(exc);
                 result = erpImportActionError;
             }
@@ -100,10 +100,10 @@ internal abstract class ResXImportHandlerBase : ErpJobBase
         else
         {
             var erpImportErrorDefault = new ExecutionRecord();
-            erpImportErrorDefault.SetOwner(xEntity.GetFile());
-            erpImportErrorDefault.SetRetryCount(3);
-            erpImportErrorDefault.SetSubject(string.Format("File {0} does not exist.", xEntity.FileName()));
-            erpImportErrorDefault.SetMailbox(ResultStatus.Error);
+            erpImportErrorDefault.SetFile(xEntity.GetFile());
+            erpImportErrorDefault.SetStatusCode(3);
+            erpImportErrorDefault.SetText(string.Format("File {0} does not exist.", xEntity.FileName()));
+            erpImportErrorDefault.SetStatus(ResultStatus.Error);
 
             result = erpImportErrorDefault;
         }

@@ -59,28 +59,28 @@ sealed class ScanImportProcessor : IImportProcessor
                 if (refused.Length > 0)
                 {
                     var failed = new ExecutionRecord();
-                    failed.SetOwner(item.GetFile());
-                    failed.SetRetryCount(3);
-                    failed.SetSubject(string.Join("; ", refused.Select(r => string.IsNullOrEmpty(r.Detail) ? r.Name : r.Name + ": " + r.Detail)));
-                    failed.SetMailbox(ResultStatus.Error);
+                    failed.SetFile(item.GetFile());
+                    failed.SetStatusCode(3);
+                    failed.SetText(string.Join("; ", refused.Select(r => string.IsNullOrEmpty(r.Detail) ? r.Name : r.Name + ": " + r.Detail)));
+                    failed.SetStatus(ResultStatus.Error);
                     items.Add(failed);
                     continue;
                 }
 
                 var success = new ExecutionRecord();
-                success.SetOwner(item.GetFile());
-                success.SetRetryCount(0);
-                success.SetSubject(String.Format(StringTable.Get(-1086279673)));
-                success.SetMailbox(ResultStatus.Success);
+                success.SetFile(item.GetFile());
+                success.SetStatusCode(0);
+                success.SetText(String.Format(StringTable.Get(-1086279673)));
+                success.SetStatus(ResultStatus.Success);
                 items.Add(success);
             }
             catch (FileLockedException ex)
             {
                 var locked = new ExecutionRecord();
-                locked.SetOwner(item.GetFile());
-                locked.SetRetryCount(7);
-                locked.SetSubject(String.Format(StringTable.Get(-1086279626), item.GetSource().FileName(), ex.Unwrap().Message));
-                locked.SetMailbox(ResultStatus.Error);
+                locked.SetFile(item.GetFile());
+                locked.SetStatusCode(7);
+                locked.SetText(String.Format(StringTable.Get(-1086279626), item.GetSource().FileName(), ex.Unwrap().Message));
+                locked.SetStatus(ResultStatus.Error);
                 locked.SetError(ex);
                 items.Add(locked);
             }
@@ -88,10 +88,10 @@ sealed class ScanImportProcessor : IImportProcessor
             {
                 Logging.WriteException(ex);
                 var failed = new ExecutionRecord();
-                failed.SetOwner(item.GetFile());
-                failed.SetRetryCount(3);
-                failed.SetSubject(String.Format(StringTable.Get(-1086279291), ex.Unwrap().Message));
-                failed.SetMailbox(ResultStatus.Failed);
+                failed.SetFile(item.GetFile());
+                failed.SetStatusCode(3);
+                failed.SetText(String.Format(StringTable.Get(-1086279291), ex.Unwrap().Message));
+                failed.SetStatus(ResultStatus.Failed);
                 items.Add(failed);
             }
         }
