@@ -6,7 +6,7 @@ using MelnoTec.DMS.PAC;
 
 /// <summary>
 /// Base for scheduled imports: opens a source, classifies its items and feeds them to a processor;
-/// GetWeight returns the run's exit code.
+/// Run returns the run's exit code.
 /// </summary>
 internal abstract class ImportJobBase : Schedule
 {
@@ -42,7 +42,7 @@ internal abstract class ImportJobBase : Schedule
   /// 100 when no processor is produced; otherwise the highest exit code over all passes, at least 2
   /// if no item was ever seen.
   /// </summary>
-  internal override int GetWeight()
+  internal override int Run()
   {
     int exitCode = 0;
     int prepareCode;

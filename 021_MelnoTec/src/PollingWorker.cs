@@ -32,7 +32,7 @@ abstract class PollingWorker : WorkerBase
     List<Schedule> mailStructures = new List<Schedule>();
 
     /// <summary>
-    /// Returns the largest weight or delay of the schedules run, -1 on abort, or 4 when any
+    /// Returns the largest exit code or delay of the schedules run, -1 on abort, or 4 when any
     /// exception is caught.
     /// </summary>
     public int ProcessItems(bool testing, bool runNow)
@@ -43,10 +43,10 @@ abstract class PollingWorker : WorkerBase
         {
             if (!BeforeThreadWork())
                 throw new Exception("BeforeThreadWork is FALSE! Please check the log for details.");
-            foreach (Schedule structure in mailStructures)
+            foreach (Schedule schedule in mailStructures)
             {
                 // In testing mode every schedule runs whether it is due or not.
-                if (testing || structure.IsDue())
+                if (testing || schedule.IsDue())
                 {
                     if (DoAbort)
                     {
@@ -54,15 +54,15 @@ abstract class PollingWorker : WorkerBase
                         return -1;
                     }
 
-                    Logging.WriteInfo(Msg.PROCESS_SERVICE, structure.GetName());
+                    Logging.WriteInfo(Msg.PROCESS_SERVICE, schedule.GetName());
 
                     // The return code keeps the maximum over all schedules run in this cycle, not
                     // the last one.
-                    returnCode = Math.Max(runNow ? structure.GetWeight() : structure.GetDelaySeconds(), returnCode);
+                    returnCode = Math.Max(runNow ? schedule.Run() : schedule.GetDelaySeconds(), returnCode);
 
-                    Logging.WriteInfo(Msg.PROCESS_ENDSERVICE, structure.GetName());
+                    Logging.WriteInfo(Msg.PROCESS_ENDSERVICE, schedule.GetName());
 
-                    structure.MarkRun();
+                    schedule.MarkRun();
                 }
             }
 

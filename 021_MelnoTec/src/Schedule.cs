@@ -15,7 +15,7 @@ internal abstract class Schedule
     private TimeSpan[] times;
     private int[] days;
 
-    internal abstract int GetWeight();
+    internal abstract int Run();
 
     public Schedule(string name, IConfig config)
     {
