@@ -15,7 +15,7 @@ abstract class CredentialImportBase : MappedImportBase
   bool hasFileAccess = false;
   string accessPermissions;
 
-  protected abstract (int, IImportProcessor) ExecuteCore(IImportSource source, EvaluationVars startVars, ConnectionTokens tokens);
+  protected abstract (int, IImportProcessor) ExecuteCore(IImportSource source, EvaluationVars startVars, RulesSource rulesSource);
 
   string[] idRules = Array.Empty<string>();
   string[] permittedFields = fileFieldsGetFiles;
@@ -44,11 +44,11 @@ abstract class CredentialImportBase : MappedImportBase
       return (4, null);
     }
 
-    var tokens = new ConnectionTokens();
-    tokens.SetPrimary(ExpressionParserBase.DMSGenericUserId);
-    tokens.SetSecondary(ExpressionParserBase.DMSGenericUserName);
-    tokens.SetTertiary(ExpressionParserBase.CloudUserIdPrefix);
-    var result = this.ExecuteCore(source, startVars, tokens);
+    var rulesSource = new RulesSource();
+    rulesSource.SetName(ExpressionParserBase.DMSGenericUserId);
+    rulesSource.SetDisplayName(ExpressionParserBase.DMSGenericUserName);
+    rulesSource.SetUsersFieldKey(ExpressionParserBase.CloudUserIdPrefix);
+    var result = this.ExecuteCore(source, startVars, rulesSource);
     if (result.Item1 != 0)
     {
       return result;

@@ -17,7 +17,7 @@ abstract class DmsImportTask : DmsFileListingSource
 {
     protected CacheSettings context;
     protected PacImporter runner;
-    private ConnectionTokens tokens;
+    private RulesSource rulesSource;
 
     protected abstract void CollectEntries(IList<IImportResult> results, IEnumerable<EntryBase> entries);
 
@@ -26,9 +26,9 @@ abstract class DmsImportTask : DmsFileListingSource
     /// </summary>
     protected Dictionary<string, FileHandle> knownItems = new Dictionary<string, FileHandle>();
 
-    internal DmsImportTask(ConnectionTokens tokens)
+    internal DmsImportTask(RulesSource rulesSource)
     {
-        this.tokens = tokens;
+        this.rulesSource = rulesSource;
     }
 
     public override bool Configure(IConfig config, EvaluationVars vars)
@@ -68,7 +68,7 @@ abstract class DmsImportTask : DmsFileListingSource
 
             try
             {
-                runner = new PacImporter(settings, tokens);
+                runner = new PacImporter(settings, rulesSource);
                 runner.CreatePac();
                 CollectEntries(results, entries);
                 runner.SaveTo(tempFile);

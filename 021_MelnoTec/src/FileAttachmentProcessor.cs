@@ -33,9 +33,9 @@ sealed class FileAttachmentProcessor : CredentialImportBase
     /// Returns exit code 4 and no processor when configuration fails, otherwise 0 and the
     /// processor.
     /// </summary>
-    protected override (int, IImportProcessor) ExecuteCore(IImportSource source, EvaluationVars evalVars, ConnectionTokens tokens)
+    protected override (int, IImportProcessor) ExecuteCore(IImportSource source, EvaluationVars evalVars, RulesSource rulesSource)
     {
-        MailImportProcessor processor = new MailImportProcessor(tokens);
+        MailImportProcessor processor = new MailImportProcessor(rulesSource);
         if (!processor.Configure(Config, evalVars))
         {
             return (4, null);

@@ -14,7 +14,7 @@ internal sealed class FileImportTask : DmsImportTask
     IFileLock usesLockProvider;
     bool useFileDateOverrides;
 
-    internal FileImportTask(IFileLock usesLockProvider, ConnectionTokens logExtension = null, bool useFileDateOverrides = false) : base(logExtension)
+    internal FileImportTask(IFileLock usesLockProvider, RulesSource rulesSource = null, bool useFileDateOverrides = false) : base(rulesSource)
     {
         this.usesLockProvider = usesLockProvider;
         this.useFileDateOverrides = useFileDateOverrides;

@@ -12,8 +12,8 @@ internal sealed class MailImportProcessor : DmsImportTask
     ThreadDispatcher tdReceiver = new ThreadDispatcher();
     // This processor's settings (each job has its own caption).
     readonly ConfigStore ConfigStore = new ConfigStore();
-    internal MailImportProcessor(ConnectionTokens tokens)
-        : base(tokens)
+    internal MailImportProcessor(RulesSource rulesSource)
+        : base(rulesSource)
     {
 
     }

@@ -28,13 +28,13 @@ internal sealed class MimeImportHandler : CredentialImportBase
         return validationStep;
     }
 
-    protected override (int, IImportProcessor) ExecuteCore(IImportSource source, EvaluationVars vars, ConnectionTokens tokens)
+    protected override (int, IImportProcessor) ExecuteCore(IImportSource source, EvaluationVars vars, RulesSource rulesSource)
     {
         // The same boolean setting is read again in Classify; it selects both the processor here
         // and how each file is parsed there.
         if (Config.GetBoolSetting(StringTable.Get(-1086276902), false))
         {
-            var mailProcessor = new MailImportProcessor(tokens);
+            var mailProcessor = new MailImportProcessor(rulesSource);
             if (!mailProcessor.Configure(Config, vars))
             {
                 return (4, null);
@@ -44,7 +44,7 @@ internal sealed class MimeImportHandler : CredentialImportBase
 
         // The file lock is shared with the source so that Classify opens files through the same
         // lock.
-        var fileTask = new FileImportTask(source.GetFileLock(), tokens, false);
+        var fileTask = new FileImportTask(source.GetFileLock(), rulesSource, false);
         if (!fileTask.Configure(Config, vars))
         {
             return (4, null);

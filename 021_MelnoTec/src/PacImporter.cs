@@ -38,7 +38,7 @@ internal sealed class PacImporter : IDisposable
     private Dictionary<string, FileImportDate> _importDates = new Dictionary<string, FileImportDate>();
     private Dictionary<string, string> _erpMetadata = new Dictionary<string, string>();
     private readonly ImportSettings _config;
-    private readonly ConnectionTokens _rulesConfig;
+    private readonly RulesSource _rulesConfig;
     private string _rulesFieldId;
     private string _pacFieldGroupId;
     private string _pacRootFolderIdBase = PacImportDescription.DataDirectory;
@@ -48,7 +48,7 @@ internal sealed class PacImporter : IDisposable
     /// </summary>
     private string _pacRootFolderId;
 
-    public PacImporter(ImportSettings config, ConnectionTokens rulesConfig = null)
+    public PacImporter(ImportSettings config, RulesSource rulesConfig = null)
     {
         _config = config;
         _rulesConfig = rulesConfig;
@@ -96,8 +96,8 @@ internal sealed class PacImporter : IDisposable
         // were being created.
         if (_rulesConfig != null && !string.IsNullOrEmpty(_rulesFieldId))
         {
-            pacImportDescription.RulesSourceName = _rulesConfig.GetPrimary();
-            pacImportDescription.RulesSourceDisplayName = _rulesConfig.GetSecondary();
+            pacImportDescription.RulesSourceName = _rulesConfig.GetName();
+            pacImportDescription.RulesSourceDisplayName = _rulesConfig.GetDisplayName();
             pacImportDescription.RulesFieldId = _rulesFieldId;
         }
 
@@ -389,7 +389,7 @@ internal sealed class PacImporter : IDisposable
                 _pacMetadata.Add(entry.Key, fieldId);
 
                 // Only the first field whose key equals the rules key becomes the rules field.
-                if (_rulesConfig != null && string.IsNullOrEmpty(_rulesFieldId) && entry.Key == _rulesConfig.GetTertiary())
+                if (_rulesConfig != null && string.IsNullOrEmpty(_rulesFieldId) && entry.Key == _rulesConfig.GetUsersFieldKey())
                 {
                     _rulesFieldId = fieldId;
                 }
