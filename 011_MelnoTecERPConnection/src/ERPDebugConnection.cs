@@ -26,7 +26,7 @@ namespace MelnoTec.ERP.Connection
         /// Some kind of error, but execution can still continue
         /// </summary>
         Error,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Information = Info, Warn = Warning, Fatal = 4, Trace = 5,
     }
 

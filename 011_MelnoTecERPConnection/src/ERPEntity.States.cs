@@ -31,7 +31,7 @@ namespace MelnoTec.ERP.Connection
         /// The entry is archived by the server
         /// </summary>
         Archive,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Existing = Unchanged, None = Unchanged, Unedited = Unchanged, Inserted = Create, New = Create, Changed = Edit,
         Dirty = Edit, Edited = Edit, Modified = Edit, Updated = Edit, Deleted = Delete, View = 8, Readonly = 9,
         Archived = 6,
@@ -53,7 +53,7 @@ namespace MelnoTec.ERP.Connection
         /// Reference is unset and needs to be forwarded to the server.
         /// </summary>
         Unset,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Selected = Set, Deleted = Unset, Changed = 3,
     }
     /// <summary>

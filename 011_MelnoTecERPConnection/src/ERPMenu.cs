@@ -176,7 +176,7 @@ namespace MelnoTec.ERP.Connection
         /// </summary>
         [EnumMember]
         ActionItem = 3,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Item = ViewItem, Group = GroupItem, MenuGroup = GroupItem, Reference = RefItem, AppMenu = RefItem, Unknown = 5,
         TableView = ViewItem, MenuView = 7,
     }

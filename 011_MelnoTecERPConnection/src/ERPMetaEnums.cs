@@ -32,7 +32,7 @@ namespace MelnoTec.ERP.Connection
         /// The element is an interface
         /// </summary>
         Interface = 0x40,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Tables = Table, Views = 128, Applications = 256,
     }
 
@@ -53,7 +53,7 @@ namespace MelnoTec.ERP.Connection
         /// An evaluated expression
         /// </summary>
         Expression,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         TableColumn = Column, ColumnPath = 3,
     }
 
@@ -70,7 +70,7 @@ namespace MelnoTec.ERP.Connection
         /// Interface is used as an external reference
         /// </summary>
         ExtReference = 1,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Normal = Reference, ExternalReference = ExtReference, EnumKeyInterface = 2, Import = 3, Export = 4,
     }
 
@@ -122,7 +122,7 @@ namespace MelnoTec.ERP.Connection
         /// Delete an existing element
         /// </summary>
         Delete,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Neutral = Unchanged, NoChanges = Unchanged, NONE = Unchanged, None = Unchanged, Original = Unchanged,
         Synchron = Unchanged, UNCHANGED = Unchanged, Unmodified = Unchanged, Add = Create, Added = Create,
         CREATED = Create, Created = Create, Insert = Create, MGMT_ADDED = Create, New = Create, Changed = Edit,
@@ -155,10 +155,10 @@ namespace MelnoTec.ERP.Connection
         /// Entity from an evaluated field expression
         /// </summary>
         VirtualGroupExpr = 4,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         DMSKey = 5, PAVKey = 6, Parameter = 7, PAV = 8, Boolean = 9, Credential = 10, FileExpression = 11,
         DocumentTypeExpression = 12, FolderExpression = 13, VirtualGroup = 14,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         TableQuery = 15, StoredProcedure = 16, Expression = 17, Entity = 18,
     }
 
@@ -185,7 +185,7 @@ namespace MelnoTec.ERP.Connection
         /// Execute action once in one transaction for all matching entries
         /// </summary>
         SingleTransaction = 4,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Transaction = SingleTransaction, WhenIdle = 8, Immediately = 16, PollInterval = 32, Unified = 64,
     }
 
@@ -223,7 +223,7 @@ namespace MelnoTec.ERP.Connection
         /// Every X of the year
         /// </summary>
         Year = 5,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Disabled = Inactive, Never = Inactive, Minute = IntervalMinutes, Minutes = IntervalMinutes, Date = 6,
         Hours = 7,
     }
@@ -270,7 +270,7 @@ namespace MelnoTec.ERP.Connection
         /// Script is executed after the completion after an application data export.
         /// </summary>
         PostOperationExport,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Exported = ExportedToClient, Create = PostOperationCreate, Edit = PostOperationEdit,
         Delete = PostOperationDelete, Destroy = PostOperationDestroy, Export = PostOperationExport, API_Startup = 9,
         SchedulerAction = 10, PreSaveValidator = 11, BindingSourceSave = 12, DocumentGenerate = 13, Other = 14,

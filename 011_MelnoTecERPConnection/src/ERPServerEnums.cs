@@ -42,7 +42,7 @@ namespace MelnoTec.ERP.Connection
         /// The column is internal and should not be used by any client
         /// </summary>
         Internal = 0x04,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Unmodified = None, Visible = None, Embedded = 8,
     }
 
@@ -59,7 +59,7 @@ namespace MelnoTec.ERP.Connection
         Create,
         Edit,
         Delete,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Added = Create, New = Create, Modified = Edit, Removed = Delete,
     }
 
@@ -76,7 +76,7 @@ namespace MelnoTec.ERP.Connection
         User,
         Group,
         VirtualGroup,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         GROUP = Group, UserGroup = Group, Index = 4, Function = 5, LoginRoot = 6, Entity = 7, System = 8,
         LogonDefinition = 9, OperatingRole = 10, Definition = 11, Authority = 12, WindowsGroup = 13, WindowsUser = 14,
         CategoryOR = 15,
@@ -123,7 +123,7 @@ namespace MelnoTec.ERP.Connection
         ModifyFolder = 0x40000,
         ImpersonateUser = 0x80000,
         Destroy = 0x100000,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         UpdateFile = Write, UploadFile = Create, DeleteFile = Delete, UploadNewVersion = Version,
         CreateFolder = 2097152, DeleteFolder = 4194304, MoveFolder = 8388608, AddReference = 16777216,
         BindFile = 33554432, UnbindFile = 67108864,
@@ -169,7 +169,7 @@ namespace MelnoTec.ERP.Connection
         ScanImport = Scan,
         POST_MAIL = Import,
         A_VIEW_ACTION = View,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         None = Unknown, CREATE = Create, CreateEntity = Create, ActionEdit = Edit, AT_Edit = Edit, EDIT = Edit,
         EditEntity = Edit, AT_Delete = Delete, DELETE = Delete, DeleteEntity = Delete, AT_Import = Import,
         IMPORT = Import, VIEW_EXPORT = ViewExport, AT_Export = Export, EXPORT = Export,
@@ -248,7 +248,7 @@ namespace MelnoTec.ERP.Connection
         DateType = 14,
         DisplayType = 15,
         ExtractionConfig = 16,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         String = Text, STRING = Text, StringValue = Text, Int = Number, DECIMAL = DecimalNumber,
         DecimalValue = DecimalNumber, BOOL = Bool, Boolean = Bool, BOOLEAN = Bool, StringArray = StringList,
         ExpressionDataType = ExprDataType, ExpressionDateType = DateType, ExpressionDisplayType = DisplayType,
@@ -298,7 +298,7 @@ namespace MelnoTec.ERP.Connection
         Integer = IntNumber,
         String = TextLine,
         Enumeration = Enum,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         BIGSTRING_ERP = Text, ERPMemo = Text, FREE_TEXT = Text, LARGE_TEXT = Text, long_text = Text, MemoText = Text,
         MultilineText = Text, TEXT = Text, INT = IntNumber, Int = IntNumber, Int32 = IntNumber, INTEGER = IntNumber,
         IntegerValue = IntNumber, LONG = IntNumber, DATE = Date, DateOnly = Date, DateValue = Date,
@@ -363,7 +363,7 @@ namespace MelnoTec.ERP.Connection
         Blob = 7,
         // Name the importers use for the member above
         None = Undefined,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Unknown = Undefined, Text = String, Varchar = String, Int = Integer, Date = DateTime, Timestamp = DateTime,
         Double = Decimal, Bool = Boolean, Reference = Entity, XML = 8, Guid = 9, Pict = 10, NotStored = 11,
         External = 12, Float = 13, Original = 14, Processed = String, OCR = Integer, Thumb = DateTime, Scan = Decimal, Import = Boolean,
@@ -382,7 +382,7 @@ namespace MelnoTec.ERP.Connection
         Overwrite,
         Ignore,
         Cancel,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Skip = Ignore, MarkAsConflict = 4, MarkAndUpdate = 5, DatabaseAndFile = 6, DatabaseOnly = 7, FileOnly = 8,
     }
 
@@ -397,7 +397,7 @@ namespace MelnoTec.ERP.Connection
         None = 0,
         First,
         Cancel,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         Update = 3, Insert = 4, File = 5, Directory = 6,
     }
 
@@ -413,7 +413,7 @@ namespace MelnoTec.ERP.Connection
         ODataV4,
         ODataV4Ex,
         RemoteLinq,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         WCF = ODataV3, Odata = ODataV4, ODataWebApi = ODataV4Ex,
     }
 
@@ -425,7 +425,7 @@ namespace MelnoTec.ERP.Connection
         Global = 0,
         Application = 1,
         View = 2,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Root = Global, Applications = Application, Views = View,
     }
 }

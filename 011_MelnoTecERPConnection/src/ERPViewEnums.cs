@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection
         ///Row n+1 is not placed after row n
         ///</summary>
         Descending,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         NONE = None, Undefined = None, Unspecified = None, ASC = Ascending, Asc = Ascending,
     }
 
@@ -68,7 +68,7 @@ namespace MelnoTec.ERP.Connection
         /// Write view configuration changes to the config table
         /// </summary>
         ConfView = 0x1,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         Hidden = 2, HideInClient = 4,
     }
 
@@ -85,7 +85,7 @@ namespace MelnoTec.ERP.Connection
         /// Evaluated expression
         /// </summary>
         Expression,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         Server = 2,
     };
 }

@@ -153,7 +153,7 @@ namespace MelnoTec.ERP.Connection
         /// User configuration was changed
         /// </summary>
         UserConfigChanged = 33,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         AppChange = ApplicationChanged, AppModified = ApplicationChanged, ViewGroupCreated = ViewGroupAdded,
         ViewGroupChange = ViewGroupChanged, ViewGroupUpdate = ViewGroupChanged, ViewGroupUpdated = ViewGroupChanged,
         ViewGroupDeleted = ViewGroupRemoved, ViewChange = ViewChanged, ViewUpdate = ViewChanged,

@@ -363,7 +363,7 @@ namespace MelnoTec.ERP.Connection
         /// This User Account needs a second Factor
         /// </summary>
         SecondFactorRequired,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         LockFailed = AlreadyLocked, ENTRY_LOCKED = ItemLocked, EntityId = 71, LockExceeded = 72,
         TransactionExists = 73, OpenDialogLockFailed = 74, ViewNotLockable = 75, Unknown = 76, ValidationError = 77,
     }

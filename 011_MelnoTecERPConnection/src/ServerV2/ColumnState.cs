@@ -29,7 +29,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// The column is internal and should not be used by any client (like: watched table rows)
         /// </summary>
         Internal = 0x04,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Unmodified = None, Visible = None, Embedded = 8,
     }
 }

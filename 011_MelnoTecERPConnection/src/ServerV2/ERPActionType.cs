@@ -43,7 +43,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         ScanImport = Scan,
         POST_MAIL = Import,
         A_VIEW_ACTION = View,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         None = Unknown, CREATE = Create, CreateEntity = Create, ActionEdit = Edit, AT_Edit = Edit, EDIT = Edit,
         EditEntity = Edit, AT_Delete = Delete, DELETE = Delete, DeleteEntity = Delete, AT_Import = Import,
         IMPORT = Import, VIEW_EXPORT = ViewExport, AT_Export = Export, EXPORT = Export,

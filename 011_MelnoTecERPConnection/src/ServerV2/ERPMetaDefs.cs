@@ -45,7 +45,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Integer = IntNumber,
         String = TextLine,
         Enumeration = Enum,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         BIGSTRING_ERP = Text, ERPMemo = Text, FREE_TEXT = Text, LARGE_TEXT = Text, long_text = Text, MemoText = Text,
         MultilineText = Text, TEXT = Text, INT = IntNumber, Int = IntNumber, Int32 = IntNumber, INTEGER = IntNumber,
         IntegerValue = IntNumber, LONG = IntNumber, DATE = Date, DateOnly = Date, DateValue = Date,
@@ -119,7 +119,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         DateType = 14,
         DisplayType = 15,
         ExtractionConfig = 16,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         String = Text, STRING = Text, StringValue = Text, Int = Number, DECIMAL = DecimalNumber,
         DecimalValue = DecimalNumber, BOOL = Bool, Boolean = Bool, BOOLEAN = Bool, StringArray = StringList,
         ExpressionDataType = ExprDataType, ExpressionDateType = DateType, ExpressionDisplayType = DisplayType,
@@ -148,7 +148,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Blob = 7,
         // Name the importers use for the member above
         None = Undefined,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Unknown = Undefined, Text = String, Varchar = String, Int = Integer, Date = DateTime, Timestamp = DateTime,
         Double = Decimal, Bool = Boolean, Reference = Entity, XML = 8, Guid = 9, Pict = 10, NotStored = 11,
         External = 12, Float = 13, Original = 14, Processed = String, OCR = Integer, Thumb = DateTime, Scan = Decimal, Import = Boolean,

@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Create,
         Edit,
         Delete,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Added = Create, New = Create, Modified = Edit, Removed = Delete,
     }
 
@@ -36,7 +36,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         User,
         Group,
         VirtualGroup,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         GROUP = Group, UserGroup = Group, Index = 4, Function = 5, LoginRoot = 6, Entity = 7, System = 8,
         LogonDefinition = 9, OperatingRole = 10, Definition = 11, Authority = 12, WindowsGroup = 13, WindowsUser = 14,
         CategoryOR = 15,

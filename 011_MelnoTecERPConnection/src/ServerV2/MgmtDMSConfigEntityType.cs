@@ -14,10 +14,10 @@ namespace MelnoTec.ERP.Connection.ServerV2
         UserExpr = 2,
         GroupExpr = 3,
         VirtualGroupExpr = 4,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         DMSKey = 5, PAVKey = 6, Parameter = 7, PAV = 8, Boolean = 9, Credential = 10, FileExpression = 11,
         DocumentTypeExpression = 12, FolderExpression = 13, VirtualGroup = 14,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         TableQuery = 15, StoredProcedure = 16, Expression = 17, Entity = 18,
     }
 }

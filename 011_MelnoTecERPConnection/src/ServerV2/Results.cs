@@ -108,7 +108,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         InvalidExtendedServiceKey = 68,
         MailDeliveryFailed = 69,
         SecondFactorRequired = 70,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         LockFailed = AlreadyLocked, ENTRY_LOCKED = ItemLocked, EntityId = 71, LockExceeded = 72,
         TransactionExists = 73, OpenDialogLockFailed = 74, ViewNotLockable = 75, Unknown = 76, ValidationError = 77,
     }
@@ -123,7 +123,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         None = 0,
         Ascending = 1,
         Descending = 2,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         NONE = None, Undefined = None, Unspecified = None, ASC = Ascending, Asc = Ascending,
     }
 
@@ -138,7 +138,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Create = 1,
         Edit = 2,
         Delete = 3,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Neutral = Unchanged, NoChanges = Unchanged, NONE = Unchanged, None = Unchanged, Original = Unchanged,
         Synchron = Unchanged, UNCHANGED = Unchanged, Unmodified = Unchanged, Add = Create, Added = Create,
         CREATED = Create, Created = Create, Insert = Create, MGMT_ADDED = Create, New = Create, Changed = Edit,
@@ -152,7 +152,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
     {
         Regular = 0,
         Expression = 1,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         Server = 2,
     }
 }

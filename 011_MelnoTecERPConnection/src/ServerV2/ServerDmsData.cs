@@ -48,7 +48,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// Entity has expired
         /// </summary>
         Expired,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Existing = Unchanged, None = Unchanged, Unedited = Unchanged, Inserted = Create, New = Create, Changed = Edit,
         Dirty = Edit, Edited = Edit, Modified = Edit, Updated = Edit, Deleted = Delete, View = 8, Readonly = 9,
     }
@@ -73,7 +73,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// Reference is reset. No values are available
         /// </summary>
         Unset,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Selected = Set, Deleted = Unset, Changed = 3,
     }
 
@@ -145,7 +145,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         /// with the same bit.
         /// </summary>
         Destroy = 0x100000,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         UpdateFile = Write, UploadFile = Create, DeleteFile = Delete, UploadNewVersion = Version,
         CreateFolder = 2097152, DeleteFolder = 4194304, MoveFolder = 8388608, AddReference = 16777216,
         BindFile = 33554432, UnbindFile = 67108864,

@@ -19,7 +19,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         ApplicationImport_AfterImport = 6,
         PostOperationDestroy = 7,
         PostOperationExport = 8,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Exported = ExportedToClient, Create = PostOperationCreate, Edit = PostOperationEdit,
         Delete = PostOperationDelete, Destroy = PostOperationDestroy, Export = PostOperationExport, API_Startup = 9,
         SchedulerAction = 10, PreSaveValidator = 11, BindingSourceSave = 12, DocumentGenerate = 13, Other = 14,
@@ -40,7 +40,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         OnlyNew = 0b00000001,
         AllMissed = 0b00000010,
         SingleTransaction = 0b00000100,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Transaction = SingleTransaction, WhenIdle = 8, Immediately = 16, PollInterval = 32, Unified = 64,
     }
 
@@ -57,7 +57,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Week = 3,
         Month = 4,
         Year = 5,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Disabled = Inactive, Never = Inactive, Minute = IntervalMinutes, Minutes = IntervalMinutes, Date = 6,
         Hours = 7,
     };
@@ -68,7 +68,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
     {
         Reference = 0,
         ExtReference = 1,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Normal = Reference, ExternalReference = ExtReference, EnumKeyInterface = 2, Import = 3, Export = 4,
     }
 
@@ -80,7 +80,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         GroupItem = 1,
         RefItem = 2,
         ActionItem = 3,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Item = ViewItem, Group = GroupItem, MenuGroup = GroupItem, Reference = RefItem, AppMenu = RefItem, Unknown = 5,
         TableView = ViewItem, MenuView = 7,
     }

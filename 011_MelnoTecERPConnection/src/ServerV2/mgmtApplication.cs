@@ -26,7 +26,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
     {
         None = 0,
         ConfView = 0b00000001,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         Hidden = 2, HideInClient = 4,
     }
 
@@ -37,7 +37,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         None = 0,
         Column = 1,
         Expression = 2,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         TableColumn = Column, ColumnPath = 3,
     }
 
@@ -62,7 +62,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Global = 0,
         Application = 1,
         View = 2,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Root = Global, Applications = Application, Views = View,
     }
 
@@ -86,7 +86,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Counter = 0b00010000,
         RootProperties = 0b000100000,
         Interface = 0b001000000,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Tables = Table, Views = 128, Applications = 256,
     }
 
@@ -97,7 +97,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         None = 0,
         First = 1,
         Cancel = 2,
-        // Names the ERP plug-in (026) uses
+        // Names the ERP plug-in uses
         Update = 3, Insert = 4, File = 5, Directory = 6,
     }
 
@@ -113,7 +113,7 @@ namespace MelnoTec.ERP.Connection.ServerV2
         Overwrite = 1,
         Ignore = 2,
         Cancel = 3,
-        // Names the ERP plug-in (026) uses (the same as the members above, then new ones)
+        // Names the ERP plug-in uses (the same as the members above, then new ones)
         Skip = Ignore, MarkAsConflict = 4, MarkAndUpdate = 5, DatabaseAndFile = 6, DatabaseOnly = 7, FileOnly = 8,
     }
 }

@@ -3,7 +3,7 @@ using System.Resources;
 namespace MelnoTec.ERP.Util
 {
     /// <summary>
-    /// The texts of the import results (Strings.resx), as the import robot (021) reports them.
+    /// The texts of the import results (Strings.resx), as the import robot reports them.
     /// </summary>
     public static class Strings
     {

@@ -1,7 +1,7 @@
 namespace MelnoTec.ERP.Util.vCard {
 	/// <summary>
 	/// The TYPE of a vCard address, e-mail or telephone entry; OTHER where the card names none of
-	/// the others. The second names are the ones the vCard export (026) uses.
+	/// the others. The second names are the ones the vCard export of the ERP plug-in uses.
 	/// </summary>
 	public enum VSCType {
 		OTHER,
