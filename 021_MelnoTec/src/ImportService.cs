@@ -141,7 +141,7 @@ internal sealed class ResXImportProcessor : IImportProcessor
                 var notSentResult = new ExecutionRecord();
                 notSentResult.SetFile(jobRequest.GetFile());
                 notSentResult.SetStatusCode(3);
-                notSentResult.SetText(string.Format("ERPToDMSImport.ImportResult.TransactionWasNotSent", new object[0]));
+                notSentResult.SetText(string.Format("ERPToDMSImport.ImportResult.TransactionWasNotSent"));
                 notSentResult.SetStatus(ResultStatus.Error);
                 results.Add(notSentResult);
                 continue;
@@ -164,7 +164,7 @@ internal sealed class ResXImportProcessor : IImportProcessor
                 var noResult = new ExecutionRecord();
                 noResult.SetFile(jobRequest.GetFile());
                 noResult.SetStatusCode(3);
-                noResult.SetText(string.Format("ERPToDMSImport.ImportResult.RequestDidNotHaveAResult", new object[0]));
+                noResult.SetText(string.Format("ERPToDMSImport.ImportResult.RequestDidNotHaveAResult"));
                 noResult.SetStatus(ResultStatus.Error);
                 results.Add(noResult);
             }
@@ -173,7 +173,7 @@ internal sealed class ResXImportProcessor : IImportProcessor
                 var successResult = new ExecutionRecord();
                 successResult.SetFile(jobRequest.GetFile());
                 successResult.SetStatusCode(0);
-                successResult.SetText(string.Format("ERPToDMSImport.ImportResult.RequestIsExecuted", new object[0]));
+                successResult.SetText(string.Format("ERPToDMSImport.ImportResult.RequestIsExecuted"));
                 successResult.SetStatus(ResultStatus.Ok);
                 results.Add(successResult);
             }

@@ -60,7 +60,7 @@ internal sealed class MimeImportHandler : CredentialImportBase
         {
             return;
         }
-        Logging.WriteInfo(Constants.LOG_PROCESS_FILE, new object[] { attachment.FileName() });
+        Logging.WriteInfo(Constants.LOG_PROCESS_FILE, attachment.FileName());
 
         if (File.Exists(attachment.FileName()))
         {

@@ -37,10 +37,7 @@ internal abstract class ResXImportHandlerBase : ErpJobBase
         result = null;
         if (!(file is MailAttachmentContext xEntity))
             return;
-        Logging.WriteInfo(Constants.LOG_PROCESS_FILE, new object[]
-            {
-                xEntity.FileName()
-            });
+        Logging.WriteInfo(Constants.LOG_PROCESS_FILE, xEntity.FileName());
 
         if (File.Exists(xEntity.FileName()))
         {
