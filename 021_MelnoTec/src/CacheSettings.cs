@@ -144,7 +144,7 @@ internal sealed class CacheSettings
 		// The trimmed, lowercased input is what gets stored. The entries of PageKinds must
 		// therefore be lowercase to ever match, since Matches is a case-sensitive equality.
 		matcher.Value = matcher.Value.Trim().ToLower();
-		if (System.Linq.Enumerable.Any<string>((System.Collections.Generic.IEnumerable<string>)PageKinds, new System.Func<string, bool>(matcher.Matches)))
+		if (System.Linq.Enumerable.Any<string>(PageKinds, new System.Func<string, bool>(matcher.Matches)))
 		{
 			return matcher.Value;
 		}

@@ -64,7 +64,7 @@ abstract class CredentialImportBase : MappedImportBase
       accessPermissions = IConfigExt.GetStringSetting(Config, "erp.cloudapi.permissions", "*");
       LoadIdsJson();
     }
-    else if (!string.IsNullOrEmpty(IConfigExt.GetStringSetting(Config, "erp.cloudapi.permissions", (string)null)))
+    else if (!string.IsNullOrEmpty(IConfigExt.GetStringSetting(Config, "erp.cloudapi.permissions", null)))
     {
       Logging.WriteError("Credentials to DMS are not sufficient to set permissions on imported documents.");
       return (4, null);

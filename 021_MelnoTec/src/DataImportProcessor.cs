@@ -29,7 +29,7 @@ internal sealed class DataImportProcessor : IImportProcessor
       try
       {
         // Wait blocks until the import finishes, so a failure surfaces here as an exception.
-        Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetCurrentErpConnection().ImportData(payload.GetFileConfig().Name, payload.GetHeaderRowCount(), payload.GetFields().Select(field => field.InternalName).ToArray(), payload.GetRows(), (IProgressStatus) null).Wait();
+        Singleton<DmsSessionManager, DmsSessionManager>.Instance.GetCurrentErpConnection().ImportData(payload.GetFileConfig().Name, payload.GetHeaderRowCount(), payload.GetFields().Select(field => field.InternalName).ToArray(), payload.GetRows(), null).Wait();
         ExecutionRecord record = new ExecutionRecord();
         record.SetFile(payload.GetFile());
         record.SetStatusCode(0);

@@ -334,7 +334,7 @@ internal class FileArchiver : IImportSource
     this.handledFiles.Clear();
     try
     {
-      IDisposable disposable = (IDisposable)this.fileLock;
+      IDisposable disposable = this.fileLock;
       disposable?.Dispose();
     }
     catch (Exception ex)
@@ -390,7 +390,7 @@ internal class FileArchiver : IImportSource
           // Compares calendar days only. With retentionDays 7, a folder dated seven days before
           // today is deleted.
           TimeSpan age = DateTime.Now.Date - folderDate;
-          if (age.TotalDays >= (double)this.retentionDays)
+          if (age.TotalDays >= this.retentionDays)
           {
             try
             {

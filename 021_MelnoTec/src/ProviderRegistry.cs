@@ -21,53 +21,53 @@ internal sealed class ProviderRegistry : PollingWorker
     documentEntry.SetKey(StringTable.yf(-1086278516));
     documentEntry.SetDescription(StringTable.yf(-1086278498));
     // The first two keys both create DocumentFileImporter.
-    documentEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new DocumentFileImporter(name, section)));
+    documentEntry.SetFactory((string name, IConfig section) => new DocumentFileImporter(name, section));
     this.factories.Add(documentEntry);
     FactoryEntry documentEntry2 = new FactoryEntry();
     documentEntry2.SetKey(StringTable.yf(-1086278479));
     documentEntry2.SetDescription(StringTable.yf(-1086278468));
-    documentEntry2.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new DocumentFileImporter(name, section)));
+    documentEntry2.SetFactory((string name, IConfig section) => new DocumentFileImporter(name, section));
     this.factories.Add(documentEntry2);
     FactoryEntry mimeEntry = new FactoryEntry();
     mimeEntry.SetKey(StringTable.yf(-1086278584));
     mimeEntry.SetDescription(StringTable.yf(-1086278565));
-    mimeEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new MimeImportHandler(name, section)));
+    mimeEntry.SetFactory((string name, IConfig section) => new MimeImportHandler(name, section));
     this.factories.Add(mimeEntry);
     FactoryEntry attachmentEntry = new FactoryEntry();
     attachmentEntry.SetKey(StringTable.yf(-1086278549));
     attachmentEntry.SetDescription(StringTable.yf(-1086278654));
-    attachmentEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new FileAttachmentProcessor(name, section)));
+    attachmentEntry.SetFactory((string name, IConfig section) => new FileAttachmentProcessor(name, section));
     this.factories.Add(attachmentEntry);
     FactoryEntry credentialEntry = new FactoryEntry();
     credentialEntry.SetKey(StringTable.yf(-1086278630));
     credentialEntry.SetDescription(StringTable.yf(-1086278612));
-    credentialEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new ConfigurableCredentialStep(name, section)));
+    credentialEntry.SetFactory((string name, IConfig section) => new ConfigurableCredentialStep(name, section));
     this.factories.Add(credentialEntry);
     FactoryEntry pdfEntry = new FactoryEntry();
     pdfEntry.SetKey(StringTable.yf(-1086278593));
     // Shares its description string with the credential entry.
     pdfEntry.SetDescription(StringTable.yf(-1086278612));
-    pdfEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new PdfScanImporter(name, section)));
+    pdfEntry.SetFactory((string name, IConfig section) => new PdfScanImporter(name, section));
     this.factories.Add(pdfEntry);
     FactoryEntry xmlTaskEntry = new FactoryEntry();
     xmlTaskEntry.SetKey(StringTable.yf(-1086278185));
     xmlTaskEntry.SetDescription(StringTable.yf(-1086278170));
-    xmlTaskEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new XmlImportTask(name, section)));
+    xmlTaskEntry.SetFactory((string name, IConfig section) => new XmlImportTask(name, section));
     this.factories.Add(xmlTaskEntry);
     FactoryEntry xmlFileEntry = new FactoryEntry();
     xmlFileEntry.SetKey(StringTable.yf(-1086278154));
     xmlFileEntry.SetDescription(StringTable.yf(-1086278255));
-    xmlFileEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new XmlFileImporter(name, section)));
+    xmlFileEntry.SetFactory((string name, IConfig section) => new XmlFileImporter(name, section));
     this.factories.Add(xmlFileEntry);
     FactoryEntry erpEntry = new FactoryEntry();
     erpEntry.SetKey(StringTable.yf(-1086278231));
     erpEntry.SetDescription(StringTable.yf(-1086278213));
-    erpEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new ErpFileImportTask(name, section)));
+    erpEntry.SetFactory((string name, IConfig section) => new ErpFileImportTask(name, section));
     this.factories.Add(erpEntry);
     FactoryEntry bafEntry = new FactoryEntry();
     bafEntry.SetKey(StringTable.yf(-1086278326));
     bafEntry.SetDescription(StringTable.yf(-1086278307));
-    bafEntry.SetFactory((FactoryEntry.ItemFactory) ((string name, IConfig section) => (Schedule) new BafImportHandler(name, section)));
+    bafEntry.SetFactory((string name, IConfig section) => new BafImportHandler(name, section));
     this.factories.Add(bafEntry);
   }
 
@@ -80,7 +80,7 @@ internal sealed class ProviderRegistry : PollingWorker
     Dictionary<string, Schedule> providers = new Dictionary<string, Schedule>();
     foreach (FactoryEntry entry in this.factories)
     {
-      if (!this.AddProviders(entry, (IDictionary<string, Schedule>) providers))
+      if (!this.AddProviders(entry, providers))
         return false;
     }
     if (!this.SyncItems(providers.Values))
@@ -93,7 +93,7 @@ internal sealed class ProviderRegistry : PollingWorker
     string description = entry.Description();
     string key = entry.Key();
     // Defaults come from a root section and an optional per-key section.
-    IConfig rootDefaults = (IConfig) null;
+    IConfig rootDefaults = null;
     if (this.config.HasSection(StringTable.yf(-1086278291)))
     {
       rootDefaults = this.config.GetSection(StringTable.yf(-1086278291));
@@ -101,7 +101,7 @@ internal sealed class ProviderRegistry : PollingWorker
     }
     if (this.config.HasSection(key))
     {
-      IConfig sectionDefaults = (IConfig) null;
+      IConfig sectionDefaults = null;
       if (this.config.GetSection(key).HasSection(StringTable.yf(-1086278291)))
       {
         sectionDefaults = this.config.GetSection(key).GetSection(StringTable.yf(-1086278291));
@@ -119,9 +119,9 @@ internal sealed class ProviderRegistry : PollingWorker
         if (rootDefaults == null)
           mergedConfig = sectionDefaults != null ? (IConfig) new MelnoTec.Common.MergedConfig(listSetting[index], sectionDefaults) : listSetting[index];
         else if (sectionDefaults == null)
-          mergedConfig = (IConfig) new MelnoTec.Common.MergedConfig(listSetting[index], rootDefaults);
+          mergedConfig = new MelnoTec.Common.MergedConfig(listSetting[index], rootDefaults);
         else
-          mergedConfig = (IConfig) new MelnoTec.Common.MergedConfig(listSetting[index], (IConfig) new MelnoTec.Common.MergedConfig(sectionDefaults, rootDefaults));
+          mergedConfig = new MelnoTec.Common.MergedConfig(listSetting[index], new MelnoTec.Common.MergedConfig(sectionDefaults, rootDefaults));
         try
         {
           // A duplicate name is caught by ValidateName first, so Add does not throw on it here.

@@ -35,7 +35,7 @@ internal sealed class XmlLoader : IGroupResolver
         while (xpathNodeIterator.MoveNext())
         {
           XPathNavigator navigator = xpathNodeIterator.Current.Clone();
-          EvaluationVars variables = new EvaluationVars((IDictionary<string, object>)keyValuePair.Value);
+          EvaluationVars variables = new EvaluationVars(keyValuePair.Value);
           variables.Add(StringTable.yf(-1086288689), new XMLWrapper(navigator));
           string stringSetting = config.GetStringSetting(StringTable.yf(-1086284026));
           string path = ExpressionProcessing.Process(stringSetting, variables);
