@@ -179,7 +179,7 @@ namespace MelnoTec.ERP.Connection.ServerREST
 
 			// Turned into a percentage, for example 25 of 200 gives 12.5; if the maximum is zero
 			// or less the result is -1.
-			var p = maxProg > 0 ? (double)prog * 100.0 / maxProg : -1.0;
+			var p = maxProg > 0 ? prog * 100.0 / maxProg : -1.0;
 			// Subclasses may return up to two status lines; null or missing entries become empty
 			// strings.
 			var lines = GetProgressLines(action, dict);
