@@ -31,7 +31,7 @@ sealed class ForEachStatement : Directive
 		// A non-enumerable value raises an error.
 		if (!(value is System.Collections.IEnumerable))
 		{
-			throw new ExpressionContextException(header, StringDecoder.Decode(1594855198), (MelnoTec.Common.Expression.Expression)null, expression.Center);
+			throw new ExpressionContextException(header, StringDecoder.Decode(1594855198), null, expression.Center);
 		}
 		foreach (var item in (System.Collections.IEnumerable)value)
 		{
