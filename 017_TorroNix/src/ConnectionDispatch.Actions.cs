@@ -23,13 +23,13 @@ namespace TorroNix
     partial class ConnectionDispatch
     {
         /// <summary>The server asks for a second factor: the plug-in answers code and cancel.</summary>
-        private void dbg(object sender, SecondFactorEventArgs e)
+        private void OnSecondFactorRequired(object sender, SecondFactorEventArgs e)
         {
             var answer = RaiseCallback<SerializedSecondFactorEventArgs>("EventSecondFactorRequired", new SerializedSecondFactorEventArgs { IsInitial = e.IsInitial, Cancel = e.Cancel, Code = e.Code });
             if (answer != null) { e.Cancel = answer.Cancel; e.Code = answer.Code; }
         }
 
-        private string dbm<T1, T2, T3, T4, T5>(string[] parameters, Func<T1, T2, T3, T4, T5, object> f)
+        private string InvokeFunction<T1, T2, T3, T4, T5>(string[] parameters, Func<T1, T2, T3, T4, T5, object> f)
         {
             // strings pass through Serialize unchanged, so results serialized by the caller stay as they are
             return ConnectAPI.Serialize(f(GetParameter<T1>(parameters, 0), GetParameter<T2>(parameters, 1), GetParameter<T3>(parameters, 2), GetParameter<T4>(parameters, 3), GetParameter<T5>(parameters, 4)));
@@ -70,7 +70,7 @@ namespace TorroNix
             return id != null && !id.Contains("?") && !string.IsNullOrEmpty(args["version"]) ? id + "?" + args["version"] : id;
         }
 
-        private string dbj(ConnectionActionRequest request, out Stream data)
+        private string DispatchAction(ConnectionActionRequest request, out Stream data)
         {
             data = Stream.Null;
             var p = request.SerializedParameters ?? new string[0];
@@ -161,8 +161,8 @@ namespace TorroNix
                     var main = Singleton<WindowManager>.Instance.GetOrStartDMSWindow();
                     ((IParentWindow)main.Window).InvokeAsync(() => main.GotoPath(new GotoPath { Server = systemConnection, StructurePath = structure, ContentPath = content }));
                 });
-                case "GenerateLink": return dbm<string, string, int, bool, bool>(p, (id, v, f, ro, prefix) => LinkHelper.Instance.GenerateDMSLink(systemConnection, id, v, (LinkFlags)f, ro, prefix));
-                case "CreatePluginLink": return dbm<string, string, string, int, bool>(p, (addon, handle, q, f, b64) => LinkHelper.Instance.GeneratePluginLink(systemConnection, addon, handle, (LinkFlags)f, q, b64, GetParameter<bool>(p, 5)));
+                case "GenerateLink": return InvokeFunction<string, string, int, bool, bool>(p, (id, v, f, ro, prefix) => LinkHelper.Instance.GenerateDMSLink(systemConnection, id, v, (LinkFlags)f, ro, prefix));
+                case "CreatePluginLink": return InvokeFunction<string, string, string, int, bool>(p, (addon, handle, q, f, b64) => LinkHelper.Instance.GeneratePluginLink(systemConnection, addon, handle, (LinkFlags)f, q, b64, GetParameter<bool>(p, 5)));
                 case "SplitLink": return InvokeFunction<string>(p, SplitLink);
                 case "StopCheckout": return InvokeAction<string>(p, id => CheckoutManager.FindCheckout(systemConnection, id)?.Stop(null));
                 case "HasCheckout": return InvokeFunction<string>(p, id => CheckoutManager.FindCheckout(systemConnection, id) != null);

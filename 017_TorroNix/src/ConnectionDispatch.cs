@@ -47,7 +47,7 @@ namespace TorroNix
                 this.connection.ItemCredentialsChanged += OnItemCredentialsChanged;
                 this.connection.ItemLockChanged += OnItemLockChanged;
                 this.connection.ItemRemoved += OnItemRemoved;
-                this.connection.SecondFactorRequired += dbg;
+                this.connection.SecondFactorRequired += OnSecondFactorRequired;
                 this.connection.CustomNotification += OnCustomNotification;
             }
             // Registration happens last, so a dispatch whose connection could not be created is
@@ -153,7 +153,7 @@ namespace TorroNix
                         connection.ItemCredentialsChanged -= OnItemCredentialsChanged;
                         connection.ItemLockChanged -= OnItemLockChanged;
                         connection.ItemRemoved -= OnItemRemoved;
-                        connection.SecondFactorRequired -= dbg;
+                        connection.SecondFactorRequired -= OnSecondFactorRequired;
                         connection.CustomNotification -= OnCustomNotification;
                         bool doDisconnect = false;
                         lock (sharedConnections)
@@ -252,7 +252,7 @@ namespace TorroNix
             var result = new ConnectionActionResult();
             try
             {
-                result.SerializedReturn = dbj(request, out result.Data);
+                result.SerializedReturn = DispatchAction(request, out result.Data);
             }
             catch (LoginException lex)
             {
@@ -379,7 +379,7 @@ namespace TorroNix
         }
         private string InvokeAction<T1, T2, T3, T4, T5>(string[] parameters, Action<T1, T2, T3, T4, T5> action)
         {
-            return dbm<T1, T2, T3, T4, T5>(parameters, (p1, p2, p3, p4, p5) =>
+            return InvokeFunction<T1, T2, T3, T4, T5>(parameters, (p1, p2, p3, p4, p5) =>
             {
                 action(p1, p2, p3, p4, p5);
                 return null;
@@ -390,23 +390,23 @@ namespace TorroNix
         {
             // These one- and zero-argument variants serialize func's result here; the wider
             // variants pass func's object through as it is.
-            return dbm<Unused, Unused, Unused, Unused, Unused>(parameters, (_, __, ___, ____, _____) => ConnectAPI.Serialize(func()));
+            return InvokeFunction<Unused, Unused, Unused, Unused, Unused>(parameters, (_, __, ___, ____, _____) => ConnectAPI.Serialize(func()));
         }
         private string InvokeFunction<T1>(string[] parameters, Func<T1, object> func)
         {
-            return dbm<T1, Unused, Unused, Unused, Unused>(parameters, (p1, _, __, ___, ____) => ConnectAPI.Serialize(func(p1)));
+            return InvokeFunction<T1, Unused, Unused, Unused, Unused>(parameters, (p1, _, __, ___, ____) => ConnectAPI.Serialize(func(p1)));
         }
         private string InvokeFunction<T1, T2>(string[] parameters, Func<T1, T2, object> func)
         {
-            return dbm<T1, T2, Unused, Unused, Unused>(parameters, (p1, p2, _, __, ___) => func(p1, p2));
+            return InvokeFunction<T1, T2, Unused, Unused, Unused>(parameters, (p1, p2, _, __, ___) => func(p1, p2));
         }
         private string InvokeFunction<T1, T2, T3>(string[] parameters, Func<T1, T2, T3, object> func)
         {
-            return dbm<T1, T2, T3, Unused, Unused>(parameters, (p1, p2, p3, _, __) => func(p1, p2, p3));
+            return InvokeFunction<T1, T2, T3, Unused, Unused>(parameters, (p1, p2, p3, _, __) => func(p1, p2, p3));
         }
         private string InvokeFunction<T1, T2, T3, T4>(string[] parameters, Func<T1, T2, T3, T4, object> func)
         {
-            return dbm<T1, T2, T3, T4, Unused>(parameters, (p1, p2, p3, p4, _) => func(p1, p2, p3, p4));
+            return InvokeFunction<T1, T2, T3, T4, Unused>(parameters, (p1, p2, p3, p4, _) => func(p1, p2, p3, p4));
         }
 
         /// <summary>
