@@ -267,26 +267,26 @@ internal static class Helper
 		try
 		{
 			string[] files = Directory.GetFiles(fromDir, wildcard, SearchOption.TopDirectoryOnly);
-			foreach (string text in files)
+			foreach (string file in files)
 			{
 				try
 				{
-					string fileName = Path.GetFileName(text);
-					if (new FileInfo(text).Length > 0L)
+					string fileName = Path.GetFileName(file);
+					if (new FileInfo(file).Length > 0L)
 					{
-						File.Copy(text, UtilityFunctions.PathFileCombine(toDir, fileName), overwrite: true);
+						File.Copy(file, UtilityFunctions.PathFileCombine(toDir, fileName), overwrite: true);
 					}
 				}
 				catch (Exception exception)
 				{
-					Logging.WriteError(string.Format("Could not copy file '{0}' into directory '{1}'", text, toDir));
+					Logging.WriteError(string.Format("Could not copy file '{0}' into directory '{1}'", file, toDir));
 					Logging.WriteException(exception);
 				}
 			}
 		}
-		catch (Exception exception2)
+		catch (Exception exception)
 		{
-			Logging.WriteException(exception2);
+			Logging.WriteException(exception);
 		}
 	}
 
@@ -620,23 +620,23 @@ internal static class Helper
 
 	public static string GetAsMetafieldDisplayText(string rawText, MetaField metaField)
 	{
-		string text = rawText;
+		string displayText = rawText;
 		if (metaField?.Type == MetaField.TYPE_BOOLEAN)
 		{
-			text = TranslateBoolMetafield(rawText);
+			displayText = TranslateBoolMetafield(rawText);
 		}
 		if (metaField?.Type == MetaField.TYPE_DATE_DMY || metaField?.Type == MetaField.TYPE_DATE_MDY)
 		{
-			if (DateTime.TryParseExact(rawText, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var result))
+			if (DateTime.TryParseExact(rawText, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
 			{
-				text = result.ToString("d");
+				displayText = date.ToString("d");
 			}
-			else if (DateTime.TryParseExact(rawText, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var result2))
+			else if (DateTime.TryParseExact(rawText, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime))
 			{
-				text = result2.ToString("g");
+				displayText = dateTime.ToString("g");
 			}
 		}
-		return text;
+		return displayText;
 	}
 
 	public static string TranslateBoolMetafield(string text)
@@ -781,9 +781,9 @@ internal static class Helper
 			return false;
 		}
 		string[] permissions = conf.Permissions;
-		foreach (string text in permissions)
+		foreach (string granted in permissions)
 		{
-			if (permission.Equals(text, StringComparison.InvariantCultureIgnoreCase))
+			if (permission.Equals(granted, StringComparison.InvariantCultureIgnoreCase))
 			{
 				return true;
 			}
@@ -937,12 +937,12 @@ internal static class Helper
 	/// </summary>
 	private static string GetFileExtension(string fileName)
 	{
-		string text = Path.GetExtension(fileName);
-		if (string.IsNullOrEmpty(text))
+		string extension = Path.GetExtension(fileName);
+		if (string.IsNullOrEmpty(extension))
 		{
-			text = ".";
+			extension = ".";
 		}
-		return text;
+		return extension;
 	}
 
 	/// <summary>
@@ -1107,21 +1107,21 @@ internal static class Helper
 
 	public static void InitLog()
 	{
-		string text = Path.GetDirectoryName(new IniSettingsProviderEx().GetSettingsPath(true, true));
-		if (Directory.Exists(text))
+		string logDirectory = Path.GetDirectoryName(new IniSettingsProviderEx().GetSettingsPath(true, true));
+		if (Directory.Exists(logDirectory))
 		{
 			// The main logs are named yyyy-MM-dd_<assembly>.log (CKTraceListener's default name),
 			// the DATEV logs yyyy-MM-dd.<assembly>.datev.HH-mm-ss.log.
-			List<string> logs = new List<string>(Directory.GetFiles(text, "*_" + Assembly.GetExecutingAssembly().GetName().Name + ".log"));
-			List<string> logs2 = new List<string>(Directory.GetFiles(text, "*." + Assembly.GetExecutingAssembly().GetName().Name + ".datev.*.log"));
+			List<string> logs = new List<string>(Directory.GetFiles(logDirectory, "*_" + Assembly.GetExecutingAssembly().GetName().Name + ".log"));
+			List<string> datevLogs = new List<string>(Directory.GetFiles(logDirectory, "*." + Assembly.GetExecutingAssembly().GetName().Name + ".datev.*.log"));
 			LimitLogs(logs);
-			LimitLogs(logs2);
+			LimitLogs(datevLogs);
 		}
 		// This listener takes everything except event id 1000 and the DATEV source. Its level
 		// follows ExtendedLogging: Information normally, All when extended logging is on.
 		_AppTraceListener = new AppTraceListener
 		{
-			LogPath = text,
+			LogPath = logDirectory,
 			UserLogfile = false
 		};
 		_AppTraceFilter = new CKTraceFilter();
@@ -1131,7 +1131,7 @@ internal static class Helper
 		_AppTraceFilter.DeniedSources.Add(DATEV_SOURCE);
 		DatevTraceListener datevTraceListener = new DatevTraceListener
 		{
-			LogPath = text,
+			LogPath = logDirectory,
 			UserLogfile = false
 		};
 		CKTraceFilter cKTraceFilter = new CKTraceFilter();
@@ -1149,7 +1149,7 @@ internal static class Helper
 		// rejects.
 		AppTraceListener appTraceListener = new AppTraceListener
 		{
-			LogPath = text,
+			LogPath = logDirectory,
 			UserLogfile = false
 		};
 		CKTraceFilter cKTraceFilter2 = new CKTraceFilter();
@@ -1175,11 +1175,11 @@ internal static class Helper
 		logs.Sort();
 		while (logs.Count > 10)
 		{
-			string text = logs[0];
+			string oldestLog = logs[0];
 			logs.RemoveAt(0);
 			try
 			{
-				File.Delete(text);
+				File.Delete(oldestLog);
 			}
 			catch
 			{
@@ -1263,29 +1263,29 @@ internal static class Helper
 	/// </summary>
 	public static string PathCombine(string srcA, string srcB)
 	{
-		string text = srcA;
-		if (!text.EndsWith(Path.DirectorySeparatorChar.ToString() ?? ""))
+		string path = srcA;
+		if (!path.EndsWith(Path.DirectorySeparatorChar.ToString() ?? ""))
 		{
-			text = srcA;
-			srcA = text + Path.DirectorySeparatorChar;
+			path = srcA;
+			srcA = path + Path.DirectorySeparatorChar;
 		}
-		string text2 = Path.Combine(srcA, srcB);
-		text = text2;
-		if (!text.EndsWith(Path.DirectorySeparatorChar.ToString() ?? ""))
+		string combined = Path.Combine(srcA, srcB);
+		path = combined;
+		if (!path.EndsWith(Path.DirectorySeparatorChar.ToString() ?? ""))
 		{
-			text = text2;
-			text2 = text + Path.DirectorySeparatorChar;
+			path = combined;
+			combined = path + Path.DirectorySeparatorChar;
 		}
-		return text2;
+		return combined;
 	}
 
 	public static string PathFileCombine(string srcA, string srcB)
 	{
-		string text = srcA;
-		if (!text.EndsWith(Path.DirectorySeparatorChar.ToString() ?? ""))
+		string path = srcA;
+		if (!path.EndsWith(Path.DirectorySeparatorChar.ToString() ?? ""))
 		{
-			text = srcA;
-			srcA = text + Path.DirectorySeparatorChar;
+			path = srcA;
+			srcA = path + Path.DirectorySeparatorChar;
 		}
 		return Path.Combine(srcA, srcB);
 	}
@@ -1539,23 +1539,23 @@ internal static class Helper
 	public static U AllOrDefault<T, U>(this IEnumerable<T> source, U def, Func<T, U> func)
 	{
 		bool first = true;
-		U val = default(U);
+		U firstValue = default(U);
 		foreach (T current in source)
 		{
 			if (first)
 			{
-				val = func(current);
+				firstValue = func(current);
 			}
 			// The first element is compared with itself, so only the later elements can fail the
 			// test.
 			first = false;
-			U val2 = func(current);
-			if (!val2.Equals(val))
+			U currentValue = func(current);
+			if (!currentValue.Equals(firstValue))
 			{
 				return def;
 			}
 		}
-		return val;
+		return firstValue;
 	}
 
 	/// <summary>
@@ -1564,15 +1564,15 @@ internal static class Helper
 	public static bool AllEqual<T, U>(this IEnumerable<T> source, Func<T, U> func)
 	{
 		bool first = true;
-		U val = default(U);
+		U firstValue = default(U);
 		foreach (T current in source)
 		{
 			if (first)
 			{
-				val = func(current);
+				firstValue = func(current);
 			}
 			first = false;
-			if (!func(current).Equals(val))
+			if (!func(current).Equals(firstValue))
 			{
 				return false;
 			}
@@ -1727,15 +1727,14 @@ internal static class Helper
 		{
 			_WarningsToIgnore = new HashSet<string>();
 			// The list is separated by semicolons, and empty entries are skipped.
-			string[] array = TorroNix.Properties.Settings.Default.IgnoredWarnings?.Split(new char[1] { ';' });
-			if (array != null)
+			string[] entries = TorroNix.Properties.Settings.Default.IgnoredWarnings?.Split(new char[1] { ';' });
+			if (entries != null)
 			{
-				string[] array2 = array;
-				foreach (string text in array2)
+				foreach (string entry in entries)
 				{
-					if (!string.IsNullOrEmpty(text))
+					if (!string.IsNullOrEmpty(entry))
 					{
-						_WarningsToIgnore.Add(text);
+						_WarningsToIgnore.Add(entry);
 					}
 				}
 			}
@@ -1806,8 +1805,8 @@ internal static class Helper
 	{
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary["hardcoded.redirect.url"] = "hardcoded.redirect.url.TEST";
-		string text = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath) + ".redirect.ini";
-		foreach (IniConfig.ConfigSection section in new IniConfig(text).Sections)
+		string redirectIniPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath) + ".redirect.ini";
+		foreach (IniConfig.ConfigSection section in new IniConfig(redirectIniPath).Sections)
 		{
 			if (section.Name.StartsWith("Redirect", StringComparison.CurrentCultureIgnoreCase) && !string.IsNullOrEmpty(section["from"].Value) && !string.IsNullOrEmpty(section["to"].Value))
 			{
@@ -1882,23 +1881,23 @@ internal static class Helper
 		{
 			o[j] = -1;
 		}
-		int num = 0;
+		int position = 0;
 		int k = wnds.Length;
-		// num counts every window visited, so the positions can be compared with each other but
+		// position counts every window visited, so the positions can be compared with each other but
 		// are not dense.
 		EnumChildWindows(IntPtr.Zero, delegate(IntPtr a)
 		{
-			int num2 = Array.IndexOf(wnds, a);
-			if (num2 != -1)
+			int index = Array.IndexOf(wnds, a);
+			if (index != -1)
 			{
-				o[num2] = num;
+				o[index] = position;
 				k--;
 				if (k == 0)
 				{
 					return false;
 				}
 			}
-			num++;
+			position++;
 			return true;
 		});
 		return o;
@@ -1952,7 +1951,7 @@ internal static class Helper
 	{
 		MelnoTec.DMS.Connection.Types.LanguageSettings languageSettings = new MelnoTec.DMS.Connection.Types.LanguageSettings();
 		Config.LanguageSettings value = Singleton<ConfigManager, ConfigManager>.Instance.General.Languages.Value;
-		string text = Singleton<ConfigManager, ConfigManager>.Instance.General.LocalLanguage?.Value;
+		string localLanguage = Singleton<ConfigManager, ConfigManager>.Instance.General.LocalLanguage?.Value;
 		if (value != null)
 		{
 			string pushedClientLanguage = value.PushedClientLanguage;
@@ -1961,9 +1960,9 @@ internal static class Helper
 			// Otherwise the pushed language is used. Blank values become AutoSelectLanguage.
 			if (string.IsNullOrWhiteSpace(pushedClientLanguage) || pushedClientLanguage.Equals(TranslationManager.AutoSelectLanguage))
 			{
-				if (!string.IsNullOrWhiteSpace(text))
+				if (!string.IsNullOrWhiteSpace(localLanguage))
 				{
-					languageSettings.ClientLanguage = text;
+					languageSettings.ClientLanguage = localLanguage;
 				}
 				else
 				{
@@ -1976,9 +1975,9 @@ internal static class Helper
 			}
 			languageSettings.ApplicationLanguage = (string.IsNullOrWhiteSpace(applicationLanguage) ? TranslationManager.AutoSelectLanguage : applicationLanguage);
 		}
-		else if (!string.IsNullOrWhiteSpace(text))
+		else if (!string.IsNullOrWhiteSpace(localLanguage))
 		{
-			languageSettings.ClientLanguage = text;
+			languageSettings.ClientLanguage = localLanguage;
 		}
 		return languageSettings;
 	}
@@ -2196,7 +2195,7 @@ internal static class Helper
 	{
 		try
 		{
-			string text = "/Ressources/" + name;
+			string resourcePath = "/Ressources/" + name;
 			StreamResourceInfo streamResourceInfo = null;
 			if (!string.IsNullOrWhiteSpace(language))
 			{
@@ -2214,7 +2213,7 @@ internal static class Helper
 				if (!cultureInfo.Equals(CultureInfo.GetCultureInfo(fallbackLanguageName)) && !cultureInfo.Parent.Equals(CultureInfo.GetCultureInfo(fallbackLanguageName)) && !cultureInfo.Equals(CultureInfo.InvariantCulture))
 				{
 					// For "/Ressources/a.html" and "de-DE" this gives "/Ressources/a_de-DE.html".
-					string suffixedFileName = GetSuffixedFileName(text, language, '_');
+					string suffixedFileName = GetSuffixedFileName(resourcePath, language, '_');
 					if (_InitializeResourceFileAssemblyList().Contains(suffixedFileName))
 					{
 						try
@@ -2233,21 +2232,21 @@ internal static class Helper
 						_InitializeResourceFileAssemblyList().Remove(suffixedFileName);
 					}
 					List<Uri> list = new List<Uri>();
-					list.Add(new Uri(GetSuffixedFileName(text, cultureInfo.Name, '_'), UriKind.Relative));
+					list.Add(new Uri(GetSuffixedFileName(resourcePath, cultureInfo.Name, '_'), UriKind.Relative));
 					CultureInfo[] cultures2 = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
 					CultureInfo[] cultures3 = CultureInfo.GetCultures(CultureTypes.NeutralCultures);
 					if (cultures2.Contains(cultureInfo))
 					{
-						string suffixedFileName2 = GetSuffixedFileName(text, cultureInfo.Parent.Name, '_');
-						if (_InitializeResourceFileAssemblyList().Contains(suffixedFileName2))
+						string parentSuffixedFileName = GetSuffixedFileName(resourcePath, cultureInfo.Parent.Name, '_');
+						if (_InitializeResourceFileAssemblyList().Contains(parentSuffixedFileName))
 						{
-							list.Add(new Uri(suffixedFileName2, UriKind.Relative));
+							list.Add(new Uri(parentSuffixedFileName, UriKind.Relative));
 						}
 					}
 					else if (cultures3.Contains(cultureInfo))
 					{
 						IEnumerable<Uri> enumerable = from x in from x in cultures2.Where((CultureInfo x) => x.Parent.Equals(cultureInfo))
-								select GetSuffixedFileName(text, x.Name, '_')
+								select GetSuffixedFileName(resourcePath, x.Name, '_')
 							where _InitializeResourceFileAssemblyList().Contains(x)
 							select new Uri(x, UriKind.Relative);
 						if (enumerable != null && enumerable.Any())
@@ -2277,7 +2276,7 @@ internal static class Helper
 			}
 			// If the resource is missing, the fallback returns null or throws IOException. Both
 			// paths end in a null result.
-			Uri uri = new Uri(text, UriKind.Relative);
+			Uri uri = new Uri(resourcePath, UriKind.Relative);
 			try
 			{
 				return Application.GetResourceStream(uri);
@@ -2308,10 +2307,10 @@ internal static class Helper
 		{
 			return fileName;
 		}
-		int num = fileName.LastIndexOf('.');
-		string text = ((num >= 0) ? fileName.Substring(0, num) : fileName);
-		string text2 = ((num >= 0) ? fileName.Substring(num) : string.Empty);
-		return text + sep + suffix + text2;
+		int dotIndex = fileName.LastIndexOf('.');
+		string baseName = ((dotIndex >= 0) ? fileName.Substring(0, dotIndex) : fileName);
+		string extension = ((dotIndex >= 0) ? fileName.Substring(dotIndex) : string.Empty);
+		return baseName + sep + suffix + extension;
 	}
 
 	/// <summary>
@@ -2322,8 +2321,8 @@ internal static class Helper
 	{
 		try
 		{
-			bool flag = HasWebView();
-			if (!flag)
+			bool hasWebView = HasWebView();
+			if (!hasWebView)
 			{
 				string detailInfo = GetDialogInfoText();
 				string message = getFormattedInfoText();
@@ -2340,7 +2339,7 @@ internal static class Helper
 				};
 				parent.HostDialog(simpleTaskDialog);
 			}
-			return flag;
+			return hasWebView;
 		}
 		catch (Exception exception)
 		{
@@ -2364,11 +2363,11 @@ internal static class Helper
 		{
 			return tr._("Info: Auf Ihrem Rechner ist die Laufzeitkomponente <a href=\"https://developer.microsoft.com/en-us/microsoft-edge/webview2/\">Microsoft Edge WebView2 Runtime</a> <b>nicht</b> in der erforderlichen Version installiert.") + "<br/><br/>" + tr._("Mit dem Installieren dieser Komponente erhalten Sie alle Funktionen der FileBoss Plugins in Ihrer Software-Anwendung.<br/><br/>Lassen Sie sich die aktuelle Microsoft Edge WebView2 Runtime von unserem BOSS Support per Teamviewer auf Ihren Rechner installieren oder bestellen Sie die Installationsdatei des {0}", "<a href=\"https://support.example\">BOSS Supports</a>");
 		}
-		string text = tr._("Info: Auf Ihrem Rechner ist die Laufzeitkomponente <a href=\"https://developer.microsoft.com/en-us/microsoft-edge/webview2/\">Microsoft Edge WebView2 Runtime</a> <b>nicht</b> in der erforderlichen Version installiert.");
-		text = text + "<br/><br/>" + tr._("Installierte Version") + " : " + _Wv2GivenVersion;
-		text = text + "<br/>" + tr._("Erforderliche Version") + " : " + _Wv2ExpectedVersion;
-		text = text + "<br/><br/>" + tr._("Führen Sie das Microsoft Edge WebView2 Runtime Installer Paket aus, um die aktuelle Laufzeitkomponente zu installieren. Danach wird die fehlende Microsoft Edge WebView2 Runtime in der aktuellen Version mit den passenden Update-Dateien installiert.<br/><br/>Lassen Sie sich die aktuelle Microsoft Edge WebView2 Runtime von unserem BOSS Support per Teamviewer auf Ihren Rechner installieren oder bestellen Sie die Installationsdatei des {0}", "<a href=\"https://support.example\">BOSS Supports</a>");
-		return text;
+		string message = tr._("Info: Auf Ihrem Rechner ist die Laufzeitkomponente <a href=\"https://developer.microsoft.com/en-us/microsoft-edge/webview2/\">Microsoft Edge WebView2 Runtime</a> <b>nicht</b> in der erforderlichen Version installiert.");
+		message = message + "<br/><br/>" + tr._("Installierte Version") + " : " + _Wv2GivenVersion;
+		message = message + "<br/>" + tr._("Erforderliche Version") + " : " + _Wv2ExpectedVersion;
+		message = message + "<br/><br/>" + tr._("Führen Sie das Microsoft Edge WebView2 Runtime Installer Paket aus, um die aktuelle Laufzeitkomponente zu installieren. Danach wird die fehlende Microsoft Edge WebView2 Runtime in der aktuellen Version mit den passenden Update-Dateien installiert.<br/><br/>Lassen Sie sich die aktuelle Microsoft Edge WebView2 Runtime von unserem BOSS Support per Teamviewer auf Ihren Rechner installieren oder bestellen Sie die Installationsdatei des {0}", "<a href=\"https://support.example\">BOSS Supports</a>");
+		return message;
 	}
 
 	/// <summary>
@@ -2399,17 +2398,17 @@ internal static class Helper
 	{
 		try
 		{
-			string text = _WVGetRegistryEntry(Registry.CurrentUser);
-			if (string.IsNullOrEmpty(text))
+			string registryVersion = _WVGetRegistryEntry(Registry.CurrentUser);
+			if (string.IsNullOrEmpty(registryVersion))
 			{
-				text = _WVGetRegistryEntry(Registry.LocalMachine);
+				registryVersion = _WVGetRegistryEntry(Registry.LocalMachine);
 			}
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(registryVersion))
 			{
-				_Wv2GivenVersion = text;
-				Logging.WriteInfo("Windows Registry gibt aus, dass die Anwendung Microsoft.Web.WebView2.Wpf auf dem Rechner in folgender Version installiert sein sollte: " + text);
+				_Wv2GivenVersion = registryVersion;
+				Logging.WriteInfo("Windows Registry gibt aus, dass die Anwendung Microsoft.Web.WebView2.Wpf auf dem Rechner in folgender Version installiert sein sollte: " + registryVersion);
 				Logging.WriteInfo("WebView2 Anforderungsversion: " + _Wv2ExpectedVersion);
-				CKVersion cKVersion = new CKVersion(text);
+				CKVersion cKVersion = new CKVersion(registryVersion);
 				CKVersion cKVersion2 = new CKVersion(_Wv2ExpectedVersion);
 				if (cKVersion.IsHigher(cKVersion2))
 				{
