@@ -37,7 +37,7 @@ namespace TorroNix
 			foreach (Assembly reference in References)
 			{
 				Type type = reference.GetType(typeName, throwOnError: false, ignoreCase: true);
-				if (type != (Type)null)
+				if (type != null)
 				{
 					return type;
 				}
@@ -57,7 +57,7 @@ namespace TorroNix
 					src = src.Substring(0, src.LastIndexOf('?'));
 				}
 				Type type = ResolveType(src.Substring(7), out member);
-				if (type == (Type)null)
+				if (type == null)
 				{
 					return null;
 				}
@@ -78,13 +78,13 @@ namespace TorroNix
 			}
 			if (src.StartsWith("member:", StringComparison.CurrentCultureIgnoreCase))
 			{
-				string member2 = string.Empty;
-				Type type2 = ResolveType(src.Substring(7), out member2);
-				if (type2 == (Type)null)
+				string member = string.Empty;
+				Type type = ResolveType(src.Substring(7), out member);
+				if (type == null)
 				{
 					return null;
 				}
-				return type2.GetProperty(member2).GetValue(null, null);
+				return type.GetProperty(member).GetValue(null, null);
 			}
 			return null;
 		}
