@@ -137,13 +137,13 @@ namespace TorroNix
                 #region Close application if wrong framework version is installed
                 if (!FrameworkCheck.RunningFullTrust)
                 {
-                    MessageBox.Show((string)tr.
+                    MessageBox.Show(tr.
                             _("Set the AppSettings setting \"legacyCasPolicy\" to \"true\" or remove it from your app.config, or use the generated app.manifest file to restore full-trust mode."));
                     return;
                 }
                 else if (!FrameworkCheck.HasFrameworkVersion(FrameworkVersion.Net48))
                 {
-                    MessageBox.Show((string)tr._("The ‎.NET Framework 4.8 is required for running DMS."));
+                    MessageBox.Show(tr._("The ‎.NET Framework 4.8 is required for running DMS."));
                     return;
                 }
                 #endregion
@@ -229,18 +229,18 @@ namespace TorroNix
                     {
                         if (PACConnection.VerifyJournal(CommandLineHelper.GetValue(LaunchOptions.PacVerifyProo)))
                         {
-                            Message.Info(null, (string)tr.
+                            Message.Info(null, tr.
                                 _("The Job Protokoll is confirmed as genuine"));
                         }
                         else
                         {
-                            Message.Info(null, (string)tr.
+                            Message.Info(null, tr.
                                 _("The Job Protokoll is not confirmed as genuine"));
                         }
                     }
                     catch (Exception e)
                     {
-                        Message.ErrorBox(null, (string)tr.
+                        Message.ErrorBox(null, tr.
                             _("Error during protocol check: {0}", e.Unwrap().Message));
                     }
 
@@ -255,18 +255,18 @@ namespace TorroNix
                     {
                         if (ExportReport.VerifyHash(CommandLineHelper.GetValue(LaunchOptions.PacVerifyHash)))
                         {
-                            Message.Info(null, (string)tr.
+                            Message.Info(null, tr.
                                 _("The Job Protokoll is confirmed as genuine"));
                         }
                         else
                         {
-                            Message.Info(null, (string)tr.
+                            Message.Info(null, tr.
                                 _("The Job Protokoll is not confirmed as genuine"));
                         }
                     }
                     catch (Exception e)
                     {
-                        Message.ErrorBox(null, (string)tr.
+                        Message.ErrorBox(null, tr.
                             _("Error during protocol check: {0}", e.Unwrap().Message));
                     }
 
@@ -338,7 +338,7 @@ namespace TorroNix
             var startupMutex = new Mutex(false, AppMetaData.IpcChannelName);
             if (!startupMutex.WaitOne(5000))
             {
-                Message.Error(null, 86, null, null, (string)tr
+                Message.Error(null, 86, null, null, tr
                     ._("Timeout while waiting for another DMS instance."));
                 Logging.WriteInfo("- Program end (Timeout) -");
                 return;
@@ -390,7 +390,7 @@ namespace TorroNix
                 // The mutex timed out or there was another error
                 // Ask the user to close the instance or kill the process manually.
                 Message.Error(null, 56, ex, null,
-                        (string)tr._("Unable to connect to end the previous DMS session. Error Message: {0}", ex.Unwrap().Message));
+                        tr._("Unable to connect to end the previous DMS session. Error Message: {0}", ex.Unwrap().Message));
 
                 Logging.WriteInfo("- Program end (Error 1) -");
                 return;
@@ -405,14 +405,14 @@ namespace TorroNix
             {
                 if (CommandLineHelper.IsDefined(LaunchOptions.UrlOption) || CommandLineHelper.HasWrappedValue(LaunchOptions.UrlOption))
                 {
-                    if (Message.Question((IParentWindow)null, (string)tr
+                    if (Message.Question(null, tr
                         ._("The link could not be passed to the running DMS instance. Do you want to start a new instance?")) != MessageBoxResult.Yes)
                     {
                         Logging.WriteInfo("- Program end (Cancelled) -");
                         return;
                     }
                 }
-                else if (Message.Question((IParentWindow)null, (string)tr
+                else if (Message.Question(null, tr
                     ._("The running DMS instance could not be contacted. Do you want to start a new instance?")) != MessageBoxResult.Yes)
                 {
                     Logging.WriteInfo("- Program end (Cancelled) -");
@@ -437,7 +437,7 @@ namespace TorroNix
                 }
                 catch
                 {
-                    Message.ErrorBox(null, (string)tr
+                    Message.ErrorBox(null, tr
                         ._("The checkout path '{0}' could not be created.", Helper.GlobalCheckoutPath));
                     Logging.WriteInfo("- Program end (Error 2) -");
                     return;
@@ -473,7 +473,7 @@ namespace TorroNix
             {
                 SplashScreen.Hide();
                 Logging.WriteException(ex);
-                Message.Error(Singleton<WindowManager, WindowManager>.Instance.GetAppWindow(), 72, ex, null, (string)tr
+                Message.Error(Singleton<WindowManager, WindowManager>.Instance.GetAppWindow(), 72, ex, null, tr
                     ._("General fault. Error Message: {0}", ex.Unwrap().Message));
             }
 
@@ -538,7 +538,7 @@ namespace TorroNix
             {
                 if (!Uri.IsWellFormedUriString(CommandLineHelper.GetValue(LaunchOptions.ConnectOption), UriKind.Absolute))
                 {
-                    Message.Error(SplashScreen.Window, 103, null, null, (string)tr
+                    Message.Error(SplashScreen.Window, 103, null, null, tr
                         ._("The server address on the command line is invalid."));
                     return;
                 }
@@ -546,12 +546,12 @@ namespace TorroNix
                 var connection = ConnectionManager.ConnectionForUri(new Uri(CommandLineHelper.GetValue(LaunchOptions.ConnectOption)), out string error);
                 if (connection == null)
                 {
-                    Message.Error(SplashScreen.Window, 104, null, null, (string)tr
+                    Message.Error(SplashScreen.Window, 104, null, null, tr
                         ._("No connection was found for the server address on the command line."));
                     return;
                 }
 
-                SplashScreen.Status.Status(-1d, (string)tr._("Connecting to {0}...", connection.Name));
+                SplashScreen.Status.Status(-1d, tr._("Connecting to {0}...", connection.Name));
                 if (!connection.Connect(SplashScreen.Window, false, false, false))
                 {
                     return;
@@ -567,7 +567,7 @@ namespace TorroNix
                 {
                     if (!connection.Connected)
                     {
-                        SplashScreen.Status.Status(-1d, (string)tr._("Connecting to {0}...", connection.Name));
+                        SplashScreen.Status.Status(-1d, tr._("Connecting to {0}...", connection.Name));
                         if (connection.Connect(SplashScreen.Window, false, true, false))
                         {
                             connected.Add(connection);
@@ -590,18 +590,18 @@ namespace TorroNix
             var homeViewModel = new HomeViewModel();
             if (connected.Count > 0)
             {
-                SplashScreen.Status.Status(-1d, (string)tr._("Loading plugins..."));
+                SplashScreen.Status.Status(-1d, tr._("Loading plugins..."));
                 Task[] pluginTasks = connected.Select(c => c.PluginLoadingTask).ToArray();
                 Task.WaitAll(pluginTasks);
                 homeViewModel.SelectedConnection?.Connection.PluginLoadingTask.Wait();
 
-                SplashScreen.Status.Status(-1d, (string)tr._("Loading data..."));
+                SplashScreen.Status.Status(-1d, tr._("Loading data..."));
                 Task.WaitAll(homeViewModel.Servers.Where(s => s.Connection.Connected).Select(s => s.LoadingTask).ToArray());
             }
 
             homeViewModel.EnsureSelection(true);
 
-            SplashScreen.Status.Status(-1d, (string)tr._("Preparing documentation..."));
+            SplashScreen.Status.Status(-1d, tr._("Preparing documentation..."));
             ExtractDocumentation();
             try
             {
@@ -614,7 +614,7 @@ namespace TorroNix
             {
             }
 
-            SplashScreen.Status.Status(-1d, (string)tr._("Starting..."));
+            SplashScreen.Status.Status(-1d, tr._("Starting..."));
             Singleton<WindowManager, WindowManager>.Instance.RunHomeView(connected, homeViewModel, () => new HomeViewModel());
         }
 
@@ -677,7 +677,7 @@ namespace TorroNix
                 if (createNew == false)
                 {
                     Logging.WriteError("NotificationCenter Instanz existiert bereits");
-                    Message.ErrorBox(null, (string)tr
+                    Message.ErrorBox(null, tr
                         ._("NotificationCenter Instanz existiert bereits"));
                     return;
                 }
@@ -720,7 +720,7 @@ namespace TorroNix
                 {
                     // The mutex timed out or there was another error
                     // Ask the user to close the instance or kill the process manually.
-                    Message.Error(null, 56, ex, null, (string)tr
+                    Message.Error(null, 56, ex, null, tr
                         ._("Unable to connect to end the previous DMS session. Error Message: {0}",
                        ex.Unwrap().Message));
 
@@ -755,7 +755,7 @@ namespace TorroNix
                         m_TrayItem.Exit();
                     }
 
-                    Message.Error(null, 72, ex, null, (string)tr
+                    Message.Error(null, 72, ex, null, tr
                         ._("General fault. Error Message: {0}", ex.Unwrap().Message));
                 }
 
@@ -885,7 +885,7 @@ namespace TorroNix
                 // The mutex timed out or there was another error
                 // Ask the user to close the instance or kill the process manually.
                 Message.Error(null, 56, ex, null, 
-                        (string)tr._("Unable to connect to end the previous DMS session. Error Message: {0}", ex.Unwrap().Message));
+                        tr._("Unable to connect to end the previous DMS session. Error Message: {0}", ex.Unwrap().Message));
 
                 Logging.WriteInfo("- Program end (Error 1) -");
                 return;
@@ -948,12 +948,12 @@ namespace TorroNix
                 }
 
                 Message.Error(Singleton<WindowManager, WindowManager>.Instance.GetAppWindow(), 77,
-                    ex, null, (string)tr._("General fault. Error Message: {0}", ex.Unwrap().Message));
+                    ex, null, tr._("General fault. Error Message: {0}", ex.Unwrap().Message));
             }
             else
             {
                 Message.Error(Singleton<WindowManager, WindowManager>.Instance.GetAppWindow(), 78,
-                    null, null, (string)tr._("General fault. Error Message: {0}", e.ExceptionObject));
+                    null, null, tr._("General fault. Error Message: {0}", e.ExceptionObject));
             }
         }
 
@@ -1101,14 +1101,14 @@ namespace TorroNix
                 newInstance = new Process { StartInfo = startInfo };
                 if (newInstance.Start() == false)
                 {
-                    Message.Error(null, 57, null, null, (string)tr
+                    Message.Error(null, 57, null, null, tr
                         ._("Unable to start another DMS instance is a subprocess."));
                     return null;
                 }
             }
             catch (Exception ex)
             {
-                Message.Error(null, 58, ex, null, (string)tr
+                Message.Error(null, 58, ex, null, tr
                     ._("Unable to start another DMS instance in a subprocess. Error Message: {0}",
                     ex.Unwrap().Message));
             }
@@ -1148,7 +1148,7 @@ namespace TorroNix
                     var newInstance = new Process { StartInfo = startInfo };
                     if (newInstance.Start() == false)
                     {
-                        Message.Error(pwin, 57, null, null, (string)tr
+                        Message.Error(pwin, 57, null, null, tr
                             ._("Unable to start another DMS instance."));
                         return;
                     }
@@ -1157,7 +1157,7 @@ namespace TorroNix
                 }
                 catch (Exception ex)
                 {
-                    Message.Error(pwin, 58, ex, null, (string)tr
+                    Message.Error(pwin, 58, ex, null, tr
                         ._("Unable to start another DMS instance. Error Message: {0}",
                         ex.Unwrap().Message));
                 }
@@ -1172,7 +1172,7 @@ namespace TorroNix
             }
             catch (Exception ex)
             {
-                Message.Error(pwin, 59, ex, null, (string)tr
+                Message.Error(pwin, 59, ex, null, tr
                     ._("Unable to update registry. Error Message: {0}",
                     ex.Unwrap().Message));
             }
