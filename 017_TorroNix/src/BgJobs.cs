@@ -2284,7 +2284,7 @@ namespace TorroNix
                 {
                     var uRange = pwin.Progress.GetProgressRange(i * s, (i + 1) * s);
 
-                    var obj = items[i] as IActionItem;
+                    var actionItem = items[i] as IActionItem;
                     string f = null;
                     var dRange = pwin.Progress.GetProgressRange(0, 30);
                     var checkout = CheckoutManager.FindCheckout(items[i]);
@@ -2317,7 +2317,7 @@ namespace TorroNix
                     var entry = new UploadFile
                     {
                         FullPath = outFilename,
-                        FileName = Path.GetFileNameWithoutExtension((obj is VersionItem) ? ((VersionItem)obj).FileNameWithVersion : obj.FileName) + ".pdf",
+                        FileName = Path.GetFileNameWithoutExtension((actionItem is VersionItem) ? ((VersionItem)actionItem).FileNameWithVersion : actionItem.FileName) + ".pdf",
                     };
                     files.Add(entry);
                 }
@@ -2378,7 +2378,7 @@ namespace TorroNix
             // has that name.
             do
             {
-                newTemp = templeOrig + versionSegment + "_" + string.Format("{0:X4}", new Random().Next(0, 65535)) + extension;
+                newTemp = templeOrig + versionSegment + "_" + string.Format("{0:X4}", new Random().Next(0, UInt16.MaxValue)) + extension;
             } while (File.Exists(Path.GetTempPath() + newTemp));
             path = Path.GetTempPath() + newTemp;
             try
@@ -2431,12 +2431,12 @@ namespace TorroNix
         {
             opened = false;
             filename = null;
-            var obj = item as IActionItem;
-            if ((obj == null) || !obj.CanOpen)
+            var actionItem = item as IActionItem;
+            if ((actionItem == null) || !actionItem.CanOpen)
             {
                 return null;
             }
-            filename = obj.FileName;
+            filename = actionItem.FileName;
 
             var extension = Path.GetExtension(filename);
 
@@ -2458,29 +2458,29 @@ namespace TorroNix
             {
                 path = ((CheckoutGroupVersionItem)item).LocalFile;
             }
-            else if (obj.HasFileDeps(false))
+            else if (actionItem.HasFileDeps(false))
             {
                 // A dependency file cannot be unpacked while one of its parts is checked out.
-                if (CheckoutManager.Connections.Values.SelectMany(x => x.Checkouts).Any(a => a.Value.Id == obj.FileId))
+                if (CheckoutManager.Connections.Values.SelectMany(x => x.Checkouts).Any(a => a.Value.Id == actionItem.FileId))
                 {
                     Message.ErrorBox(progress, tr._("Die Datei '{0}' ist als Versions-Datei zusammengesetzt und enthält gerade gesperrte (ausgecheckte) Abhängigkeiten. Dadurch kann diese Datei nicht reanimiert werden.\n\nBitte checken sie die Abhängigkeiten ein, und fügen sie die Datei abhängigkeitsfrei zu den Versionen hinzu, um danach fortfahren zu können.", filename));
                     return null;
                 }
                 // Dots in the file name are replaced to name the folder, so the folder name
                 // differs from the file inside it.
-                path = UtilityFunctions.PathFileCombine(CheckoutManager.CheckoutPath, obj.FileName.Replace('.', '_'));
+                path = UtilityFunctions.PathFileCombine(CheckoutManager.CheckoutPath, actionItem.FileName.Replace('.', '_'));
                 try
                 {
-                    if (!obj.GetDeps(false).ExtractTo(progress, progress.Progress, path, true, true))
+                    if (!actionItem.GetDeps(false).ExtractTo(progress, progress.Progress, path, true, true))
                         return null;
                 }
                 catch (Exception ex)
                 {
-                    Message.Error(progress, 90, ex, null, tr._("Die Datei '{0}' konnte nicht geöffnet werden: {1}", obj.FileName, ex.Unwrap().Message));
+                    Message.Error(progress, 90, ex, null, tr._("Die Datei '{0}' konnte nicht geöffnet werden: {1}", actionItem.FileName, ex.Unwrap().Message));
                     return null;
                 }
                 Program.TempPaths.Add(path);
-                path = UtilityFunctions.PathFileCombine(path, obj.FileName);
+                path = UtilityFunctions.PathFileCombine(path, actionItem.FileName);
             }
             else
             {
@@ -2489,13 +2489,13 @@ namespace TorroNix
                 var versionSegment = String.Empty;
                 // The version number goes into the temp name, so several versions of one file do
                 // not get similar names.
-                if (obj.IsVersion)
+                if (actionItem.IsVersion)
                 {
-                    versionSegment = "_" + obj.Version.ToString(1, item.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
+                    versionSegment = "_" + actionItem.Version.ToString(1, item.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
                 }
                 do
                 {
-                    newTemp = templeOrig + versionSegment + "_" + string.Format("{0:X4}", new Random().Next(0, 65535)) + extension;
+                    newTemp = templeOrig + versionSegment + "_" + string.Format("{0:X4}", new Random().Next(0, UInt16.MaxValue)) + extension;
                 } while (File.Exists(Path.GetTempPath() + newTemp));
                 path = Path.GetTempPath() + newTemp;
                 try
@@ -2669,10 +2669,10 @@ namespace TorroNix
                 var tempFilePath = string.Empty;
                 var origFilename = actionItem.FileName;
 
-                var endg = String.Empty;
+                var versionSegment = String.Empty;
                 if (actionItem.IsVersion)
                 {
-                    endg = "_" + actionItem.Version.ToString(1, item.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
+                    versionSegment = "_" + actionItem.Version.ToString(1, item.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
                 }
 
                 try
@@ -2687,7 +2687,7 @@ namespace TorroNix
 
                 do
                 {
-                    tempFilePath = fname + endg + "_" + string.Format("{0:X4}", new Random().Next(0, 65535)) + ext;
+                    tempFilePath = fname + versionSegment + "_" + string.Format("{0:X4}", new Random().Next(0, UInt16.MaxValue)) + ext;
                 } while (File.Exists(Path.GetTempPath() + tempFilePath));
                 var path = Path.GetTempPath() + tempFilePath;
 
@@ -2767,8 +2767,8 @@ namespace TorroNix
         /// </summary>
         private static string GetItemForMail(IParentWindow pwin, IProgressStatus progress, BaseItem item)
         {
-            var obj = item as IActionItem;
-            if ((obj == null) || !obj.CanOpen)
+            var actionItem = item as IActionItem;
+            if ((actionItem == null) || !actionItem.CanOpen)
             {
                 return null;
             }
@@ -2776,12 +2776,12 @@ namespace TorroNix
             var ext = string.Empty;
             var fname = string.Empty;
             var tempFilePath = string.Empty;
-            var origFilename = obj.FileName;
+            var origFilename = actionItem.FileName;
 
-            var endg = String.Empty;
-            if (obj.IsVersion)
+            var versionSegment = String.Empty;
+            if (actionItem.IsVersion)
             {
-                endg = "_" + obj.Version.ToString(1, item.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
+                versionSegment = "_" + actionItem.Version.ToString(1, item.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
             }
 
             try
@@ -2796,7 +2796,7 @@ namespace TorroNix
 
             do
             {
-                tempFilePath = fname + endg + "_" + string.Format("{0:X4}", new Random().Next(0, 65535)) + ext;
+                tempFilePath = fname + versionSegment + "_" + string.Format("{0:X4}", new Random().Next(0, UInt16.MaxValue)) + ext;
             } while (File.Exists(Path.GetTempPath() + tempFilePath));
             var path = Path.GetTempPath() + tempFilePath;
 
@@ -2832,8 +2832,8 @@ namespace TorroNix
         {
             foreach (var item in items)
             {
-                var obj = item as IActionItem;
-                if ((obj == null) || !obj.CanOpen)
+                var actionItem = item as IActionItem;
+                if ((actionItem == null) || !actionItem.CanOpen)
                 {
                     return;
                 }
@@ -2884,10 +2884,10 @@ namespace TorroNix
                     var actionItem = path.Value as IActionItem;
                     var origFilename = actionItem.FileName;
 
-                    var endg = String.Empty;
+                    var versionSegment = String.Empty;
                     if (actionItem.IsVersion)
                     {
-                        endg = "_" + actionItem.Version.ToString(1, path.Value.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
+                        versionSegment = "_" + actionItem.Version.ToString(1, path.Value.Connection.Configuration.DisplayedVersionFields).Replace(".", "_");
                     }
 
                     try
@@ -2902,7 +2902,7 @@ namespace TorroNix
 
                     // The attachment keeps the readable name with its version, not the random temp
                     // name.
-                    mail.AddAttachment(path.Key, fname + endg + ext);
+                    mail.AddAttachment(path.Key, fname + versionSegment + ext);
                 }
 
                 pwin.Progress.Status(-1, tr._("Initialisiere Mailversand"), true);
@@ -2965,7 +2965,7 @@ namespace TorroNix
             var newTemp = string.Empty;
             do
             {
-                newTemp = Constants.TempInviteFilename + string.Format(Constants.TempFileNumberPattern, new Random().Next(0, 65535)) + ".html";
+                newTemp = Constants.TempInviteFilename + string.Format(Constants.TempFileNumberPattern, new Random().Next(0, UInt16.MaxValue)) + ".html";
             } while (File.Exists(Path.GetTempPath() + newTemp));
             var path = Path.GetTempPath() + newTemp;
             using (FileStream fs = new FileStream(path, FileMode.Create))

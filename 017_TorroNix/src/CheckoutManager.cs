@@ -510,7 +510,7 @@ namespace TorroNix
                 // are passed in.
                 foreach (var checkout in closecheckouts)
                     if (!string.IsNullOrEmpty(checkout.GroupId))
-                        foreach (var t0 in checkout.Parent.Checkouts.Values.Where(a => a.GroupId == checkout.GroupId)) gettodo.Add(t0);
+                        foreach (var groupCheckout in checkout.Parent.Checkouts.Values.Where(a => a.GroupId == checkout.GroupId)) gettodo.Add(groupCheckout);
                     else gettodo.Add(checkout);
 
                 // get todo list
@@ -1381,22 +1381,22 @@ namespace TorroNix
                 {
                     if (!File.Exists(checkout.LocalFile))
                     {
-                        var result2 = SimpleTaskResult.Cancel;
+                        var sessionResult = SimpleTaskResult.Cancel;
 
                         Action<IParentWindow> askMissingFile = (owner =>
                         {
-                            var task2 = new SimpleTaskDialogModel(tr._("Bearbeiten-Sitzung"))
+                            var sessionTask = new SimpleTaskDialogModel(tr._("Bearbeiten-Sitzung"))
                             {
                                 CheckBoxVisible = false
                             };
 
-                            task2.AddControl(new SimpleTaskLabel
+                            sessionTask.AddControl(new SimpleTaskLabel
                             {
                                 Text = tr._("Bearbeiten-Sitzung ist fehlerhaft."),
                                 Description = tr._("Die zu Grunde liegende Datei fehlt. Eine Sicherung ist auf dem Server oder im Cache vorhanden.")
                             });
 
-                            task2.AddControl(new SimpleTaskInfoButton
+                            sessionTask.AddControl(new SimpleTaskInfoButton
                             {
                                 Text = tr._("Aktion beenden"),
                                 Description = tr._("Parallele, nicht freigegebene Änderungen bestehen an der Datei {0}. Beenden Sie diese Aktion."),
@@ -1404,14 +1404,14 @@ namespace TorroNix
                                 Result = SimpleTaskResult.OK
                             });
 
-                            task2.AddControl(new SimpleTaskButton
+                            sessionTask.AddControl(new SimpleTaskButton
                             {
                                 Text = tr._("Dokument aus MelveVo kopieren..."),
                                 Description = tr._("Parallele, nicht freigegebene Änderungen bestehen an der Datei {0}."),
                                 Result = SimpleTaskResult.Ignore
                             });
 
-                            task2.AddControl(new SimpleTaskInfoButton()
+                            sessionTask.AddControl(new SimpleTaskInfoButton()
                             {
                                 Text = tr._("Alte Sitzung neu starten..."),
                                 Description = tr._(@"Es besteht die Möglichkeit, parallele nicht freigegebene Änderungen an der Datei {0} noch zu speichern, um diese zu behalten.
@@ -1420,16 +1420,16 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
                                 Result = SimpleTaskResult.Retry
                             });
 
-                            var dlg2 = new SimpleTaskDialog { DataContext = task2 };
+                            var sessionDialog = new SimpleTaskDialog { DataContext = sessionTask };
                             if (owner == null)
                             {
-                                dlg2.ShowInTaskbar = true;
-                                dlg2.ShowDialog();
+                                sessionDialog.ShowInTaskbar = true;
+                                sessionDialog.ShowDialog();
                             }
                             else
-                                owner.HostDialog(dlg2);
+                                owner.HostDialog(sessionDialog);
 
-                            result2 = task2.Result;
+                            sessionResult = sessionTask.Result;
                         });
 
                         if (pwin != null && pwin.InvokeRequired)
@@ -1437,17 +1437,17 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
                         else
                             askMissingFile(null);
 
-                        if (result2 == SimpleTaskResult.OK)
+                        if (sessionResult == SimpleTaskResult.OK)
                         {
                             whetherToStop.Add(checkout);
                             continue;
                         }
 
                         // Ignore leaves the broken checkout in place and does not open it.
-                        if (result2 == SimpleTaskResult.Ignore)
+                        if (sessionResult == SimpleTaskResult.Ignore)
                             continue;
 
-                        if (result2 == SimpleTaskResult.Retry)
+                        if (sessionResult == SimpleTaskResult.Retry)
                         {
                             var createOptions = OpenCreateOptions.Open;
                             // Retry re-extracts into the existing checkout, keeping its
@@ -1565,20 +1565,20 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
                     }
                     else
                     {
-                        string ext = string.Empty, name0 = string.Empty;
+                        string ext = string.Empty, baseName = string.Empty;
                         fullPath = localFile;
                         name = aitem.FileName;
 
                         try
                         {
                             ext = Path.GetExtension(name);
-                            name0 = Path.GetFileNameWithoutExtension(name);
+                            baseName = Path.GetFileNameWithoutExtension(name);
                         }
                         catch (Exception)
                         {
                             // A file name that Path rejects falls back to this base name with an
                             // empty extension.
-                            name0 = "TMP";
+                            baseName = "TMP";
                         }
 
                         // A file name is generated in the checkout folder from the base name, "_",
@@ -1592,7 +1592,7 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
                             do
                             {
                                 // Same unique-name rule applies when no local file is given.
-                                fullPath = CheckoutPath + name0 + "_" + string.Format("{0:X4}", new Random().Next(0, 65535)) + ext;
+                                fullPath = CheckoutPath + baseName + "_" + string.Format("{0:X4}", new Random().Next(0, UInt16.MaxValue)) + ext;
                             } while (File.Exists(fullPath));
                         }
                     }
