@@ -312,9 +312,9 @@ namespace TorroNix
         // folder stays on disk.
         Connection.AcquirePermanentLock (groupId, lockList.ToArray (), Settings.Default.MachineId, null);
         new Checkout (this, item.Id, item, UtilityFunctions.PathFileCombine (localFile, deps.ParentFile.FileName), groupId);
-        foreach(var a1 in deps.Where (a => a.Data.Flags.HasFlag (SubfileFlags.SPECIAL)))
+        foreach(var specialDep in deps.Where (a => a.Data.Flags.HasFlag (SubfileFlags.SPECIAL)))
         {
-          new Checkout (this, a1.Data.SubfileId, a1.FileItem, UtilityFunctions.PathFileCombine (localFile, a1.FileName), groupId);
+          new Checkout (this, specialDep.Data.SubfileId, specialDep.FileItem, UtilityFunctions.PathFileCombine (localFile, specialDep.FileName), groupId);
         }
         var group = new CheckoutGroup (this, groupId, localFile, deps);
         // The folder is removed from Program.TempPaths; Stop adds it back when the group ends.

@@ -741,22 +741,22 @@ namespace TorroNix
 
                 var part1 = tr._("{0} Elemente löschen?" +
                     "\nFalls dabei Ordner gelöscht werden, so werden alle enthaltenen Dokumente und Ordner unwiederruflich gelöscht.", items.Count);
-                var text2 = string.Empty;
+                var detailText = string.Empty;
                 if (archive && history)
                 {
-                    text2 = tr._("Eine archivierte Datei kann nicht mehr weiter bearbeitet werden.\nDer gesamte Versionsverlauf der Dateien wird gelöscht.");
+                    detailText = tr._("Eine archivierte Datei kann nicht mehr weiter bearbeitet werden.\nDer gesamte Versionsverlauf der Dateien wird gelöscht.");
                 }
                 else if(archive)
                 {
-                    text2 = tr._("Der gesamte Versionsverlauf der Dateien wird gelöscht.");
+                    detailText = tr._("Der gesamte Versionsverlauf der Dateien wird gelöscht.");
                 }
                 else if(history)
                 {
-                    text2 = tr._("Eine archivierte Datei kann nicht mehr weiter bearbeitet werden.");
+                    detailText = tr._("Eine archivierte Datei kann nicht mehr weiter bearbeitet werden.");
                 }
 
-                var finalText = string.IsNullOrWhiteSpace(text2) ? part1 :
-                    string.Concat(part1, "\n", text2);
+                var finalText = string.IsNullOrWhiteSpace(detailText) ? part1 :
+                    string.Concat(part1, "\n", detailText);
                 if (Message.Question(pwin, MessageBoxImage.Exclamation, finalText) != MessageBoxResult.Yes) return;
             }
 
@@ -1791,11 +1791,11 @@ namespace TorroNix
 
                     string dir = Path.GetDirectoryName(fileName);
 
-                    IActionItem item2 = item as IActionItem;
+                    IActionItem actionItem = item as IActionItem;
                     // If the user agrees, the file is placed as a checkout and no download is
                     // started, so null is returned. Otherwise the download runs in the background,
                     // and the folder is returned before it finishes.
-                    if (askCheckout && item2 != null && item2.CanCheckout &&
+                    if (askCheckout && actionItem != null && actionItem.CanCheckout &&
                         Message.Question(window, tr._("Möchten Sie die Datei im Auscheck Ordner ablegen?")) == MessageBoxResult.Yes)
                     {
                         CheckoutManager.CreateItemCheckout(window, item, fileName);

@@ -47,8 +47,8 @@ namespace TorroNix
 				do
 				{
 					assumed = handler;
-					EventHandler value2 = (EventHandler) Delegate.Combine(assumed, value);
-					handler = Interlocked.CompareExchange(ref m_EvLanguageChanged, value2, assumed);
+					EventHandler combined = (EventHandler) Delegate.Combine(assumed, value);
+					handler = Interlocked.CompareExchange(ref m_EvLanguageChanged, combined, assumed);
 				} while (handler != assumed);
 			}
 			remove
@@ -59,8 +59,8 @@ namespace TorroNix
 				do
 				{
 					assumed = handler;
-					EventHandler value2 = (EventHandler) Delegate.Remove(assumed, value);
-					handler = Interlocked.CompareExchange(ref m_EvLanguageChanged, value2, assumed);
+					EventHandler remaining = (EventHandler) Delegate.Remove(assumed, value);
+					handler = Interlocked.CompareExchange(ref m_EvLanguageChanged, remaining, assumed);
 				} while (handler != assumed);
 			}
 		}

@@ -219,8 +219,8 @@ namespace TorroNix
 
 				Logging.WriteInfo("Old config saved to " + oldName);
 
-				var ex = new Regex("^-?(110|11\\d|11|1\\d|\\d|\\d.\\d)(.\\d+)?$");
-				var sec = new Regex("^\\[(.+)\\]$");
+				var numericLine = new Regex("^-?(110|11\\d|11|1\\d|\\d|\\d.\\d)(.\\d+)?$");
+				var sectionHeader = new Regex("^\\[(.+)\\]$");
 
 				using (StreamReader rd = new StreamReader(oldName, Encoding.Default))
 				{
@@ -236,12 +236,12 @@ namespace TorroNix
 							// kept.
 							if (inExcempt)
 							{
-								if (ex.IsMatch(line))
+								if (numericLine.IsMatch(line))
 								{
 									inExcempt = false;
 								}
 							}
-							else if (sec.IsMatch(line))
+							else if (sectionHeader.IsMatch(line))
 							{
 								inExcempt = true;
 							}
@@ -260,9 +260,9 @@ namespace TorroNix
 				// rewrite loop.
 				_updateExistingConfiguration(false);
 			}
-			catch (Exception ex1)
+			catch (Exception ex)
 			{
-				Logging.WriteException(ex1);
+				Logging.WriteException(ex);
 			}
 		}
 

@@ -126,26 +126,25 @@ namespace TorroNix.Config
 		protected string CreateDisplayName()
 		{
 			string displayName = this.DefaultDisplayName;
-			int num = 1;
+			int number = 1;
 			for (;;)
 			{
 				MailSettingsModel parent = this.Parent;
-				bool? flag;
+				bool? nameTaken;
 				if (parent == null)
 				{
-					flag = null;
+					nameTaken = null;
 				}
 				else
 				{
 					ObservableCollection<MailServerSettings> mailServers = parent.MailServers;
-					flag = ((mailServers != null) ? new bool?(mailServers.Any((MailServerSettings a) => a != this && string.Equals(a.DisplayName, displayName))) : null);
+					nameTaken = ((mailServers != null) ? new bool?(mailServers.Any((MailServerSettings a) => a != this && string.Equals(a.DisplayName, displayName))) : null);
 				}
-				bool? flag2 = flag;
-				if (!flag2.GetValueOrDefault())
+				if (!nameTaken.GetValueOrDefault())
 				{
 					break;
 				}
-				displayName = string.Format("{0} ({1})", this.DefaultDisplayName, ++num);
+				displayName = string.Format("{0} ({1})", this.DefaultDisplayName, ++number);
 			}
 			return displayName;
 		}

@@ -111,8 +111,8 @@ namespace TorroNix.Config
             if (!selItem.IsNewPolicy)
             {
                 string	 info = tr._("Sollen die Passworteigenschaften \"{0}\" unwiderruflich gelöscht werden?", SelectedPolicy.Name);
-                var p1 = Message.Question(m_parent.Window, MessageBoxImage.Exclamation, info);
-                if (p1 != MessageBoxResult.Yes)
+                var answer = Message.Question(m_parent.Window, MessageBoxImage.Exclamation, info);
+                if (answer != MessageBoxResult.Yes)
                     return;
                 try
                 {

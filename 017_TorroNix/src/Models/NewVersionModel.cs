@@ -593,10 +593,10 @@ namespace TorroNix.Models
                 using (IProgressStatusRange uploadRange = a.Progress.GetProgressRange(documentUpdatePercent, 100.0))
                 {
                     // With an empty m_data the count is zero and the loop does not run.
-                    double percentage2 = 100.0 / (double)versions.Count;
+                    double versionPercentage = 100.0 / versions.Count;
                     for (int j = 0; j < versions.Count; j++)
                     {
-                        ProgressStatusExt.Status(uploadRange, percentage2 * (double)j, tr._("{0} wird aktualisiert", filenames[versions[j].Id]), false);
+                        ProgressStatusExt.Status(uploadRange, versionPercentage * j, tr._("{0} wird aktualisiert", filenames[versions[j].Id]), false);
                         // The callbacks run on the progress job, around each single version, in
                         // the same order as the list.
                         if (BevoreVersionAction != null)
@@ -618,7 +618,7 @@ namespace TorroNix.Models
             };
             // Closes with success unless an error other than a lost session happened; a lost
             // session returns without closing the dialog.
-            bool flag = true;
+            bool success = true;
             try
             {
                 IParentWindow progressParent = m_parentWindow;
@@ -633,10 +633,10 @@ namespace TorroNix.Models
 
                 Logging.WriteError(errorSourceString + ": " + ex.Message);
                 Message.ErrorBox(m_parentWindow, errorSourceString + "\n" + ExceptionExtensions.Unwrap(ex).Message);
-                flag = false;
+                success = false;
             }
 
-            Close(flag);
+            Close(success);
         }
 
         public bool CanSave()

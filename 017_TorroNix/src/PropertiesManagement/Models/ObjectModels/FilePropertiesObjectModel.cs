@@ -167,15 +167,15 @@ internal class FilePropertiesObjectModel : PropertiesObjectModelBase, IFileSyste
                 // Each returned field is matched back to its folder entry by id to read that
                 // entry's flags. If the folder lists the same field id twice, only the first
                 // entry's flags are used.
-                var temp2 = folderFields.Where(a => a.FieldId == field.Id).First();
-                var data = FileInfo.FieldData?.Where(a => a.FieldId == temp2.FieldId).FirstOrDefault();
+                var folderField = folderFields.Where(a => a.FieldId == field.Id).First();
+                var data = FileInfo.FieldData?.Where(a => a.FieldId == folderField.FieldId).FirstOrDefault();
                 // A field is read-only when the file is archived, when the model cannot save, or
                 // when the folder marks the field read-only.
-                var mw = MetadataWrapper.Create(FileInfo.Id, field, data?.Data, isArchivedOrReadOnly || temp2.Flags.HasFlag(FieldFlags.SystemReadOnly));
-                mw.IsOptional = temp2.Flags.HasFlag(FieldFlags.Optional);
+                var mw = MetadataWrapper.Create(FileInfo.Id, field, data?.Data, isArchivedOrReadOnly || folderField.Flags.HasFlag(FieldFlags.SystemReadOnly));
+                mw.IsOptional = folderField.Flags.HasFlag(FieldFlags.Optional);
                 mw.IsDeleted = false;
                 // The folder's DoNotAdoptValue flag turns off Continue for this field.
-                mw.Continue = !temp2.Flags.HasFlag(FieldFlags.NoContinue);
+                mw.Continue = !folderField.Flags.HasFlag(FieldFlags.NoContinue);
                 if (!done.ContainsKey(mw.Field.Id))
                 {
                     done.Add(mw.Field.Id, null);
