@@ -160,8 +160,7 @@ namespace TorroNix
 
                 // This copies only the struct. Its string pointers still point into native memory
                 // that the handle frees, so read them before disposing.
-                CREDENTIAL cred = (CREDENTIAL)Marshal.PtrToStructure(handle, typeof(CREDENTIAL));
-                return cred;
+                return (CREDENTIAL)Marshal.PtrToStructure(handle, typeof(CREDENTIAL));
             }
         }
 

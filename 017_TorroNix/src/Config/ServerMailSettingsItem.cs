@@ -147,9 +147,9 @@ namespace TorroNix.Config
                     PerformReleaseLock();
                     // An existing entry means another session already holds this lock; its
                     // sub-message is shown.
-                    if (ex is DMSException { Type: RequestResultType.EntryAlreadyExists } ex2)
+                    if (ex is DMSException { Type: RequestResultType.EntryAlreadyExists } dmsException)
                     {
-                        ShowError(tr._("Sperre existiert bereits. {0}", ex2.SubMessage));
+                        ShowError(tr._("Sperre existiert bereits. {0}", dmsException.SubMessage));
                     }
                     else
                     {
@@ -219,9 +219,8 @@ namespace TorroNix.Config
                     Criteria = (string s, System.Collections.Generic.IEnumerable<string> o) => !string.IsNullOrWhiteSpace(s) && !s.Any((char c) => char.IsWhiteSpace(c) && c != ' ')
                 }
             };
-            QueryStringDialog queryStringDialog2 = queryStringDialog;
             // Only an explicit OK proceeds; cancel or a closed dialog returns null.
-            if (HelperService.HostDialog(queryStringDialog2) != true)
+            if (HelperService.HostDialog(queryStringDialog) != true)
             {
                 return;
             }
@@ -229,14 +228,14 @@ namespace TorroNix.Config
             {
                 // Recipient and subject come from the dialog in field order, and the mail uses the
                 // current UI language.
-                m_connection.SendSystemMail(queryStringDialog2.Values[0].NewValue, queryStringDialog2.Values[1].NewValue, profile, null, null, TranslationManager.CurrentLanguage);
+                m_connection.SendSystemMail(queryStringDialog.Values[0].NewValue, queryStringDialog.Values[1].NewValue, profile, null, null, TranslationManager.CurrentLanguage);
             }
             catch (Exception ex)
             {
                 Logging.WriteException(ex);
-                if (ex is DMSException ex2)
+                if (ex is DMSException dmsException)
                 {
-                    ShowError(tr._("Verbindungsfehler beim Versand.\n{0} {1}", ex2.Message, ex2.SubMessage));
+                    ShowError(tr._("Verbindungsfehler beim Versand.\n{0} {1}", dmsException.Message, dmsException.SubMessage));
                 }
                 else
                 {

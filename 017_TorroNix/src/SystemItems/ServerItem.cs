@@ -439,8 +439,7 @@ namespace TorroNix.SystemItems
             if (mode == ViewMode.ActionStructure)
             {
                 // When loading the hierarchy for action pick, only load Folders
-                var folders = await Connection.GetItems(this, new Type[] { typeof(FolderItem) }, false);
-                return folders;
+                return await Connection.GetItems(this, new Type[] { typeof(FolderItem) }, false);
             }
 
             // A snapshot of the cache taken here lets each returned collection release exactly the

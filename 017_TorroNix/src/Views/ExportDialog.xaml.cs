@@ -296,11 +296,10 @@ namespace TorroNix.Views
         /// </summary>
         public void ShowError(string message)
         {
-            string s = message;
             Action action = () =>
             {
-                AddMessage(s);
-                Message.ErrorBox(GetParentWindow(), s);
+                AddMessage(message);
+                Message.ErrorBox(GetParentWindow(), message);
             };
             CheckDispatcher(this, action, false);
         }
@@ -406,15 +405,15 @@ namespace TorroNix.Views
         /// </summary>
         private string GetFullDirectoryName()
         {
-            string s = "/" + m_Connection.Name;
+            string directoryName = "/" + m_Connection.Name;
 
             if (string.Compare(m_Root, "/") != 0)
             {
                 FolderInfo folderInfo = m_Connection.GetFolder(m_Root);
-                s += folderInfo.Path + "/" + folderInfo.Name;
+                directoryName += folderInfo.Path + "/" + folderInfo.Name;
             }
 
-            return s;
+            return directoryName;
         }
         #endregion Helper
     }

@@ -1939,8 +1939,7 @@ namespace TorroNix.FileView.Models
             { 
                 var root = FileViewModel?.RootItem;
                 // Changing the global definition needs folder write permission on the parent.
-                var ret = root != null && root is ICredentialItem && (root as ICredentialItem).ParentCredentials.Contains(DMSConnection.CRED_FOLDER_WRITE);
-                return ret;
+                return root != null && root is ICredentialItem && (root as ICredentialItem).ParentCredentials.Contains(DMSConnection.CRED_FOLDER_WRITE);
             }
         }
 
