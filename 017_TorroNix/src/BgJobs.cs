@@ -508,7 +508,7 @@ namespace TorroNix
                             // offers "all 2".
                             lockedFolderCount--;
 
-                            var r = SimpleTaskResult.Cancel;
+                            var answer = SimpleTaskResult.Cancel;
                             Action askFolder = delegate
                             {
                                 var model = new SimpleTaskDialogModel(tr._("Ordner kann nicht verschoben werden"));
@@ -549,7 +549,7 @@ namespace TorroNix
                                     DataContext = model
                                 };
                                 progress.HostDialog(dlg);
-                                r = model.Result;
+                                answer = model.Result;
                                 ignoreAllFolders = model.CheckBoxChecked;
                             };
                             // The dialog must run on the UI thread. When called from a worker, it
@@ -561,7 +561,7 @@ namespace TorroNix
 
                             // Skipping a folder drops it from the result. Any other answer except
                             // Cancel does the same, because folders have no rename option here.
-                            if (r != SimpleTaskResult.Cancel)
+                            if (answer != SimpleTaskResult.Cancel)
                             {
                                 continue;
                             }
@@ -1287,9 +1287,9 @@ namespace TorroNix
                 // file.OwnLock is passed as the suppress flag. When the user already holds the
                 // lock, a failed acquire returns null and the update goes ahead under the existing
                 // lock.
-                using (var l = file.Connection.AcquireLock(file.Id, file.OwnLock))
+                using (var entryLock = file.Connection.AcquireLock(file.Id, file.OwnLock))
                 {
-                    if ((l != null) || file.OwnLock)
+                    if ((entryLock != null) || file.OwnLock)
                     {
                         file.Connection.UpdateFile(pwin.Progress, file.Id, filename, opt);
                     }
@@ -1312,9 +1312,9 @@ namespace TorroNix
         {
             try
             {
-                using (var l = file.Connection.AcquireLock(file.Id, file.OwnLock))
+                using (var entryLock = file.Connection.AcquireLock(file.Id, file.OwnLock))
                 {
-                    if ((l != null) || file.OwnLock)
+                    if ((entryLock != null) || file.OwnLock)
                     {
                         file.Connection.UpdateFile(pwin.Progress, file.Id, filename, opt);
                     }
@@ -2285,22 +2285,22 @@ namespace TorroNix
                     var uRange = pwin.Progress.GetProgressRange(i * s, (i + 1) * s);
 
                     var actionItem = items[i] as IActionItem;
-                    string f = null;
+                    string sourceFile = null;
                     var dRange = pwin.Progress.GetProgressRange(0, 30);
                     var checkout = CheckoutManager.FindCheckout(items[i]);
                     if (checkout != null)
                     {
-                        f = checkout.LocalFile;
+                        sourceFile = checkout.LocalFile;
                     }
                     else
                     {
-                        f = DownloadManager.Instance.DownloadFile(uRange, items[i], () => { return pwin.Progress.Cancel; }, false);
+                        sourceFile = DownloadManager.Instance.DownloadFile(uRange, items[i], () => { return pwin.Progress.Cancel; }, false);
                     }
 
                     // A cancel during the download stops at once, and nothing is uploaded.
                     if (pwin.Progress.Cancel) return;
 
-                    if (String.IsNullOrEmpty(f))
+                    if (String.IsNullOrEmpty(sourceFile))
                     {
                         string name = items[i]?.DisplayName;
                         if (String.IsNullOrEmpty(name))
@@ -2312,7 +2312,7 @@ namespace TorroNix
 
                     uRange.Status(30, tr._("Konvertiere Datei '{0}'...", items[i].Name));
 
-                    var outFilename = OfficeHelper.ConvertToPdf(pwin, f);
+                    var outFilename = OfficeHelper.ConvertToPdf(pwin, sourceFile);
                     uRange.Status(100, tr._("Bearbeitung abgeschlossen"));
                     var entry = new UploadFile
                     {
@@ -3337,7 +3337,7 @@ namespace TorroNix
 
             for (var i = 0; i < versionedItem.Count; ++i)
             {
-                string e = null;
+                string errorText = null;
 
                 // Progress is reported before each file, counting it as already done. With 4
                 // files, the first reports 25.
@@ -3358,28 +3358,28 @@ namespace TorroNix
                     // Handle all OCR-Exceptions with care
                     if (ex.Code < 0)
                     {
-                        e = tr._("OCR war nicht erfolgreich. Vermutlich ist die Datei ist nicht lesbar, geschützt (verschlüsselt) oder enthält keine sichtbaren Zeichen: Angehalten.");
+                        errorText = tr._("OCR war nicht erfolgreich. Vermutlich ist die Datei ist nicht lesbar, geschützt (verschlüsselt) oder enthält keine sichtbaren Zeichen: Angehalten.");
                     }
                     else
                     {
-                        e = tr._("OCR war nicht erfolgreich. Vermutlich ist die Datei schon OCR gescannt. Angehalten.");
+                        errorText = tr._("OCR war nicht erfolgreich. Vermutlich ist die Datei schon OCR gescannt. Angehalten.");
                     }
                 }
                 catch (Exception ex)
                 {
                     Logging.WriteException(ex);
-                    e = tr._("OCR-Analyse war nicht erfolgreich: {0}", ex.Message);
+                    errorText = tr._("OCR-Analyse war nicht erfolgreich: {0}", ex.Message);
                 }
 
                 // Once the user chose to hide further errors, or when running silently, failed
                 // files are skipped without a dialog.
-                if (!String.IsNullOrEmpty(e) && !(error | silent))
+                if (!String.IsNullOrEmpty(errorText) && !(error | silent))
                 {
                     var res = SimpleTaskResult.Cancel;
                     Action askError = delegate
                     {
                         var model = new SimpleTaskDialogModel(tr._("Aktuelle_Datei_OCR_defekt"));
-                        model.AddControl(new SimpleTaskLabel() { Text = tr._("OCR_Folgender Fehler ist aufgetreten:"), Description = e });
+                        model.AddControl(new SimpleTaskLabel() { Text = tr._("OCR_Folgender Fehler ist aufgetreten:"), Description = errorText });
                         model.AddControl(new SimpleTaskInfoButton()
                         {
                             Text = tr._("Weitere Dokumente verarbeiten"),

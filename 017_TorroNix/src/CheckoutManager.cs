@@ -1525,8 +1525,7 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
             if (Dispatcher.InvokeRequired)
                 return (Checkout)Dispatcher.Invoke(new Func<Checkout>(() =>
                 {
-                    var retval = CreateCheckout(pwin, progress, item, localFile, reextract);
-                    return retval;
+                    return CreateCheckout(pwin, progress, item, localFile, reextract);
                 }));
             if (TorroNix.SystemItems.FileLinkItem.IsFileItem(item))
             {
