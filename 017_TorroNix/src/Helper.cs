@@ -353,19 +353,19 @@ internal static class Helper
 	{
 		try
 		{
-			NewConfigPath(local: true, out var path, out var fn);
-			NewConfigPath(local: false, out var path2, out var fn2);
-			if (!File.Exists(fn2) && File.Exists(fn))
+			NewConfigPath(local: true, out var localConfigDir, out var localConfigFile);
+			NewConfigPath(local: false, out var roamingConfigDir, out var roamingConfigFile);
+			if (!File.Exists(roamingConfigFile) && File.Exists(localConfigFile))
 			{
-				if (!Directory.Exists(path2))
+				if (!Directory.Exists(roamingConfigDir))
 				{
-					Directory.CreateDirectory(path2);
+					Directory.CreateDirectory(roamingConfigDir);
 				}
-				CopyFilesFromTo(path, path2, "FileBoss7.config*");
-				CopyFilesFromTo(path, path2, "FileBoss*.log");
-				if (File.Exists(fn2))
+				CopyFilesFromTo(localConfigDir, roamingConfigDir, "FileBoss7.config*");
+				CopyFilesFromTo(localConfigDir, roamingConfigDir, "FileBoss*.log");
+				if (File.Exists(roamingConfigFile))
 				{
-					Directory.Move(path, path + "_old_" + DateTime.Now.ToString("yyyyMMdd"));
+					Directory.Move(localConfigDir, localConfigDir + "_old_" + DateTime.Now.ToString("yyyyMMdd"));
 				}
 			}
 		}

@@ -79,21 +79,21 @@ namespace TorroNix.Config {
 
                 }
 
-                var foundItem2 = item as ConfigTreeItemBase;
-                if( foundItem2 == null ) {
+                var treeItem = item as ConfigTreeItemBase;
+                if( treeItem == null ) {
                     return;
                 }
 
                 if( !Dispatcher.CheckAccess() ) {
                     Dispatcher.BeginInvoke( new Action( () => {
-                        m_ViewModel.SelectedTreeItem = foundItem2;
-                        foundItem2.IsExpanded = true;
+                        m_ViewModel.SelectedTreeItem = treeItem;
+                        treeItem.IsExpanded = true;
                     } ) );
                     return;
                 }
 
-                m_ViewModel.SelectedTreeItem = foundItem2;
-                foundItem2.IsExpanded = true;
+                m_ViewModel.SelectedTreeItem = treeItem;
+                treeItem.IsExpanded = true;
             }
         }
 

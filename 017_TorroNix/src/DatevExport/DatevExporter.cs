@@ -286,11 +286,11 @@ namespace TorroNix.DatevExport
             info.Version = v.ToString();
             // Works on a copy of the list, but an existing entry's Data is changed on the shared
             // FieldData object itself.
-            var results2 = item.DataInfo.FieldData.ToList();
+            var fieldData = item.DataInfo.FieldData.ToList();
             var date = DateTime.Now.ToString("dd.MM.yyyy", DatevExporter.Culture);
-            if (results2.Any(w => w.FieldId == "Datev.Exported.At"))
+            if (fieldData.Any(w => w.FieldId == "Datev.Exported.At"))
             {
-                results2.First(w => w.FieldId == "Datev.Exported.At").Data = date;
+                fieldData.First(w => w.FieldId == "Datev.Exported.At").Data = date;
             }
             else
             {
@@ -301,10 +301,10 @@ namespace TorroNix.DatevExport
                     FileId = item.Id,
                     Version = info.Version
                 };
-                results2.Add(result);
+                fieldData.Add(result);
             }
 
-            info.FieldData = results2.ToArray();
+            info.FieldData = fieldData.ToArray();
             return info;
         }
 
@@ -558,12 +558,12 @@ namespace TorroNix.DatevExport
                     dlg.AddExtension = true;
                     if (dlg.ShowDialog(pWin) == DialogResult.OK)
                     {
-                        var folder2 = Path.GetDirectoryName(dlg.FileName);
+                        var chosenFolder = Path.GetDirectoryName(dlg.FileName);
                         // The chosen folder is remembered for the next export. This changes the
                         // setting in memory only and does not save it.
-                        if (folder2 != null && folder2 != folder)
+                        if (chosenFolder != null && chosenFolder != folder)
                         {
-                            Settings.Default.Datev_Path = folder2;
+                            Settings.Default.Datev_Path = chosenFolder;
                         }
                         SetVersion(itemVersion);
                         zip.Save(dlg.FileName);

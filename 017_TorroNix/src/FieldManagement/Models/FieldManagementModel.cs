@@ -779,8 +779,8 @@ namespace TorroNix.FieldManagement.Models
         /// <returns>The edit object.</returns>
         private IEditObject CreateEditObject(BaseItem item)
         {
-            if (item is FieldGroupItem i1) return new FieldGroupEditModel(Window, i1);
-            if (item is FieldItem i2) return new FieldEditModel(Window, i2);
+            if (item is FieldGroupItem groupItem) return new FieldGroupEditModel(Window, groupItem);
+            if (item is FieldItem fieldItem) return new FieldEditModel(Window, fieldItem);
             return null;
         }
 

@@ -1111,12 +1111,12 @@ namespace TorroNix.FileView.Models
             // now that we now which char is a match we can highlight the string
             StringBuilder _actual = new StringBuilder(actual.Length);
             StringBuilder _normalized = new StringBuilder(actual.Length);
-            bool found2 = false;
+            bool inHighlight = false;
             for (int i = 0; i < actual.Length; i++)
             {
-                if (found2 != textMask[i])
+                if (inHighlight != textMask[i])
                 {
-                    if (found2)
+                    if (inHighlight)
                     {
                         _actual.Append("</e>");
                         _normalized.Append("</e>");
@@ -1127,14 +1127,14 @@ namespace TorroNix.FileView.Models
                         _normalized.Append("<e>");
                     }
 
-                    found2 = !found2;
+                    inHighlight = !inHighlight;
                 }
 
                 _actual.Append(actual[i]);
                 _normalized.Append(normalized[i]);
             }
 
-            if (found2)
+            if (inHighlight)
             {
                 _actual.Append("</e>");
                 _normalized.Append("</e>");
@@ -1289,27 +1289,27 @@ namespace TorroNix.FileView.Models
             foreach (string key in variable.Keys)
             {
                 int found = 0;
-                int found2 = 0;
-                while (found2 >= 0)
+                int matchIndex = 0;
+                while (matchIndex >= 0)
                 {
-                    found2 = indexString.IndexOf(key.Trim(new char[] {'*'}), found, StringComparison.CurrentCultureIgnoreCase);
-                    if (found2 == -1)
+                    matchIndex = indexString.IndexOf(key.Trim(new char[] {'*'}), found, StringComparison.CurrentCultureIgnoreCase);
+                    if (matchIndex == -1)
                     {
                         if (found == 0)
                         {
                             msw = false;
                         }
                     }
-                    else if (pos.ContainsKey(found2))
+                    else if (pos.ContainsKey(matchIndex))
                     {
-                        pos[found2] = Math.Max(pos[found2], key.Trim(new char[] {'*'}).Length);
+                        pos[matchIndex] = Math.Max(pos[matchIndex], key.Trim(new char[] {'*'}).Length);
                     }
                     else
                     {
-                        pos[found2] = key.Trim(new char[] {'*'}).Length;
+                        pos[matchIndex] = key.Trim(new char[] {'*'}).Length;
                     }
 
-                    found = found2 + 1;
+                    found = matchIndex + 1;
                 }
             }
 
