@@ -201,11 +201,11 @@ namespace TorroNix
 					if (!flags.HasFlag(LinkFlags.LeaveSearch))
 					{
 						//Browse-View öffnen und Ziel anzeigen
-						var f = this.fw;
-						if (f == null)
-							f = Singleton<WindowManager>.Instance.GetOrStartDMSWindow();
-						f.Window?.Activate();
-						f.GotoPath(gotoPath);
+						var view = this.fw;
+						if (view == null)
+							view = Singleton<WindowManager>.Instance.GetOrStartDMSWindow();
+						view.Window?.Activate();
+						view.GotoPath(gotoPath);
 					}
 
 					if (type != LinkOpenType.Normal)

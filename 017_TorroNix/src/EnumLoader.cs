@@ -18,18 +18,18 @@ namespace TorroNix
         /// </summary>
         public static T[] GetEnumSorted<T>()
         {
-            Type t = typeof(T);
-            var l = new List<Tuple<string, T, int>>();
-            foreach (T e in Enum.GetValues(t).Cast<T>())
+            Type enumType = typeof(T);
+            var entries = new List<Tuple<string, T, int>>();
+            foreach (T e in Enum.GetValues(enumType).Cast<T>())
             {
-                string name = Enum.GetName(t, e);
-                OrderAttribute attribute = (OrderAttribute)(t.GetField(name).GetCustomAttributes(typeof(OrderAttribute), false).FirstOrDefault());
+                string name = Enum.GetName(enumType, e);
+                OrderAttribute attribute = (OrderAttribute)(enumType.GetField(name).GetCustomAttributes(typeof(OrderAttribute), false).FirstOrDefault());
                 if (attribute != null && attribute.Order >= 0)
-                    l.Add(new Tuple<string, T, int>(name, e, attribute.Order));
+                    entries.Add(new Tuple<string, T, int>(name, e, attribute.Order));
             }
             // orderby is a stable sort, so members with equal Order keep their declaration order.
-            var c = from x in l orderby x.Item3 select x.Item2;
-            return c.ToArray();
+            var sorted = from x in entries orderby x.Item3 select x.Item2;
+            return sorted.ToArray();
         }
         #endregion
     }

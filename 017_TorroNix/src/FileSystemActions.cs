@@ -1163,8 +1163,8 @@ namespace TorroNix
                             var gdata = groupFile.GroupData.Where((g) => (g.Flags & SubfileFlags.AddGroup) != 0).ToArray();
                             foreach (var group in gdata)
                             {
-                                var l = items[0].Connection.AcquireLock(group.SubfileId, true);
-                                if (l == null)
+                                var entryLock = items[0].Connection.AcquireLock(group.SubfileId, true);
+                                if (entryLock == null)
                                 {
                                     FileDataInfo info = null;
                                     try
@@ -1194,7 +1194,7 @@ namespace TorroNix
                                 }
                                 // Sub-file locks go into altLocks so that the finally block
                                 // releases them along with the document locks.
-                                altLocks[group.SubfileId] = l;
+                                altLocks[group.SubfileId] = entryLock;
 
                                 var child = items[0].Connection.GetItem(group.SubfileId) as FileItem;
                                 if (child == null)
@@ -1952,18 +1952,18 @@ namespace TorroNix
 
                 // The desktop name is tried bare first, then with the suffixes " (2)" to " (9)".
                 // The counter starts at 1 and is raised before each retry, so the first suffixed
-                // name is " (2)". When f reaches 10, the user has had nine names taken and the
+                // name is " (2)". When suffixNumber reaches 10, the user has had nine names taken and the
                 // method gives up without writing anything.
-                int f = 1;
+                int suffixNumber = 1;
                 while (System.IO.File.Exists(shortcutPath))
                 {
-                    f++;
-                    if (f == 10)
+                    suffixNumber++;
+                    if (suffixNumber == 10)
                     {
                         Message.ErrorBox(view.Window, tr._("Desktop-Verknüpfung wurde nicht erstellt da bereits zu viele vorhanden sind."));
                         return;
                     }
-                    shortcutPath = UtilityFunctions.PathFileCombine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), strLnk + string.Format(" ({0}).lnk", f));
+                    shortcutPath = UtilityFunctions.PathFileCombine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), strLnk + string.Format(" ({0}).lnk", suffixNumber));
                 }
 
                 // The shell object is created late-bound from its class id, and the result is cast
@@ -2407,25 +2407,25 @@ namespace TorroNix
 
             if (dlg.ShowDialog() != true) return;
 
-            string f = dlg.FileName;
+            string fileName = dlg.FileName;
             ProcessStartInfo procInfo = null;
 
             try
             {
                 Progress.ProgressWrapper.RunJob(view.Window, tr._("Journal wird gespeichert..."),
-                    (o) => parent.Connection.SaveJournalEntries(f),
+                    (o) => parent.Connection.SaveJournalEntries(fileName),
                     Progress.ProgressWindow.Options.CancelAllowed);
             }
             catch (Exception ex)
             {
-                Message.Error(view.Window, 79, ex, null, tr._("{0} kann nicht geöffnet werden.\nGrund: {1}", Path.GetFileName(f), ex.Unwrap().Message));
+                Message.Error(view.Window, 79, ex, null, tr._("{0} kann nicht geöffnet werden.\nGrund: {1}", Path.GetFileName(fileName), ex.Unwrap().Message));
                 return;
             }
 
-            if (Message.Question(view.Window, MessageBoxImage.Asterisk, tr._("Datei \"{0}\" wurde abgelegt.\nJetzt öffnen?", f)) != MessageBoxResult.Yes)
+            if (Message.Question(view.Window, MessageBoxImage.Asterisk, tr._("Datei \"{0}\" wurde abgelegt.\nJetzt öffnen?", fileName)) != MessageBoxResult.Yes)
                 return;
 
-            procInfo = new ProcessStartInfo(f);
+            procInfo = new ProcessStartInfo(fileName);
             procInfo.UseShellExecute = true;
 
             // The saved file is opened on a pool thread so that the UI does not wait for the
@@ -2439,7 +2439,7 @@ namespace TorroNix
                 }
                 catch (Exception ex)
                 {
-                    Message.Error(view.Window, 20, ex, null, tr._("{0} kann nicht geöffnet werden.\nGrund: {1}", Path.GetFileName(f), ex.Unwrap().Message));
+                    Message.Error(view.Window, 20, ex, null, tr._("{0} kann nicht geöffnet werden.\nGrund: {1}", Path.GetFileName(fileName), ex.Unwrap().Message));
                 }
             });
         }

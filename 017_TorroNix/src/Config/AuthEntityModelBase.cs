@@ -206,9 +206,9 @@ namespace TorroNix.Config {
         public void RemoveParent() {
             // Selection is cleared before removal so bound views never point at an item that is no
             // longer in the list.
-            var p = SelectedParent;
+            var parent = SelectedParent;
             SelectedParent = null;
-            ParentGroups.Remove(p);
+            ParentGroups.Remove(parent);
             SelectedParent = ParentGroups.FirstOrDefault();
         }
         public bool CanRemoveParent() {
@@ -349,38 +349,38 @@ namespace TorroNix.Config {
         protected virtual void PropagateChanges(UserManagementEntity newEntity) {
             // update parent objects that were added
             foreach (var parent in (newEntity.ParentGroups ?? new string[] { }).Except(Entity?.ParentGroups ?? new string[] { })) {
-                var g = GetSibling(parent)?.Entity as UserManagementGroup;
-                if (g == null)
+                var parentGroup = GetSibling(parent)?.Entity as UserManagementGroup;
+                if (parentGroup == null)
                     continue;
                 if (newEntity is UserManagementUser) {
-                    var l = g.ChildUsers.ToList();
-                    l.Add(newEntity.Id);
+                    var children = parentGroup.ChildUsers.ToList();
+                    children.Add(newEntity.Id);
                     // Child arrays are replaced, not changed in place, so the new array is
                     // assigned back.
-                    g.ChildUsers = l.ToArray();
+                    parentGroup.ChildUsers = children.ToArray();
                 } else if (newEntity is UserManagementGroup) {
-                    var l = g.ChildGroups.ToList();
-                    l.Add(newEntity.Id);
-                    g.ChildGroups = l.ToArray();
+                    var children = parentGroup.ChildGroups.ToList();
+                    children.Add(newEntity.Id);
+                    parentGroup.ChildGroups = children.ToArray();
                 } else
                     Logging.WriteError("New entity type not supported for ID {0}", newEntity.Id);
             }
             // update parent objects that were removed
             if (!IsNewEntity) {
                 foreach (var parent in (Entity.ParentGroups ?? new string[] { }).Except(newEntity.ParentGroups ?? new string[] { })) {
-                    var g = GetSibling(parent)?.Entity as UserManagementGroup;
-                    if (g == null)
+                    var parentGroup = GetSibling(parent)?.Entity as UserManagementGroup;
+                    if (parentGroup == null)
                         continue;
                     // Removal happens only when the child is actually listed; otherwise this
                     // branch only logs an error.
-                    if (Entity is UserManagementUser && g.ChildUsers?.Contains(Entity.Id) == true) {
-                        var l = g.ChildUsers.ToList();
-                        l.Remove(Entity.Id);
-                        g.ChildUsers = l.ToArray();
-                    } else if (Entity is UserManagementGroup && g.ChildGroups?.Contains(Entity.Id) == true) {
-                        var l = g.ChildGroups.ToList();
-                        l.Remove(Entity.Id);
-                        g.ChildGroups = l.ToArray();
+                    if (Entity is UserManagementUser && parentGroup.ChildUsers?.Contains(Entity.Id) == true) {
+                        var children = parentGroup.ChildUsers.ToList();
+                        children.Remove(Entity.Id);
+                        parentGroup.ChildUsers = children.ToArray();
+                    } else if (Entity is UserManagementGroup && parentGroup.ChildGroups?.Contains(Entity.Id) == true) {
+                        var children = parentGroup.ChildGroups.ToList();
+                        children.Remove(Entity.Id);
+                        parentGroup.ChildGroups = children.ToArray();
                     } else
                         Logging.WriteError("Removed entity type not supported for ID {0}", Entity.Id);
                 }

@@ -515,26 +515,26 @@ namespace TorroNix.Config
 
         internal MelnoTec.DMS.OfficeActionLinkModel GetActionLinkModel()
         {
-            var m = new MelnoTec.DMS.OfficeActionLinkModel();
-            m.Name = Name;
-            m.PlugInName = MelveVoPlugin.PluginName.Name;
-            m.FileName = FileName;
-            m.FieldData.Clear();
+            var linkModel = new MelnoTec.DMS.OfficeActionLinkModel();
+            linkModel.Name = Name;
+            linkModel.PlugInName = MelveVoPlugin.PluginName.Name;
+            linkModel.FileName = FileName;
+            linkModel.FieldData.Clear();
             // Starts with no application flags set, then adds one flag for each checked
             // application.
-            m.Application = (MelnoTec.DMS.OfficeApplication)0;
+            linkModel.Application = (MelnoTec.DMS.OfficeApplication)0;
             if (ApplyToWord)
-                m.Application |= MelnoTec.DMS.OfficeApplication.Word;
+                linkModel.Application |= MelnoTec.DMS.OfficeApplication.Word;
             if (ApplyToExcel)
-                m.Application |= MelnoTec.DMS.OfficeApplication.Excel;
+                linkModel.Application |= MelnoTec.DMS.OfficeApplication.Excel;
             if (ApplyToPowerPoint)
-                m.Application |= MelnoTec.DMS.OfficeApplication.PowerPoint;
-            m.CreateCheckout = CreateCheckout;
+                linkModel.Application |= MelnoTec.DMS.OfficeApplication.PowerPoint;
+            linkModel.CreateCheckout = CreateCheckout;
             // FieldData is copied as it stands. SaveFields must have run beforehand for edited
             // mappings to be included.
             foreach (var item in FieldData)
-                m.FieldData[item.Key] = item.Value;
-            return m;
+                linkModel.FieldData[item.Key] = item.Value;
+            return linkModel;
         }
 
         /// <summary>

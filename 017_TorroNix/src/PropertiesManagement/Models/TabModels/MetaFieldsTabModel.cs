@@ -492,14 +492,14 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 		[Command]
 		public void AddFields()
 		{
-			var w = new FieldManagement.Views.FieldManagement();
-			var model = new FieldManagementModel(new WpfParentWindow(w), Connection, FieldManagementModel.ManagementViewMode.MultiSelection)
+			var dialog = new FieldManagement.Views.FieldManagement();
+			var model = new FieldManagementModel(new WpfParentWindow(dialog), Connection, FieldManagementModel.ManagementViewMode.MultiSelection)
 			{
 				BlockedForSelection = Fields.Select(f => f.MetadataField.Id).ToArray()
 			};
-			w.DataContext = model;
+			dialog.DataContext = model;
 
-			m_ParentWindow.HostDialog(w);
+			m_ParentWindow.HostDialog(dialog);
 
 			if (model.SelectedResult)
 			{

@@ -255,26 +255,26 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
         [Command()]
         public void AddTimespan()
         {
-            var t = new PacArchiveTimespan();
-            t.Name = tr._("Neuer Zeitraum");
-            t.Years = 1;
-            t.Months = 0;
-            t.Days = 0;
-            var n = 0;
+            var timespan = new PacArchiveTimespan();
+            timespan.Name = tr._("Neuer Zeitraum");
+            timespan.Years = 1;
+            timespan.Months = 0;
+            timespan.Days = 0;
+            var counter = 0;
             // New period: "Neuer Zeitraum" for one year. If that name is taken (any case), a
             // counter is added until the name is free, e.g. "Neuer Zeitraum 2" when the plain name
             // and 1 exist.
             lock (ArchiveTimeSpans)
             {
                 var items = ArchiveTimeSpans.Select(span => span.TimeSpan).ToArray();
-                while (items.Any(item => t.Name.Equals(item.Name, StringComparison.CurrentCultureIgnoreCase)))
+                while (items.Any(item => timespan.Name.Equals(item.Name, StringComparison.CurrentCultureIgnoreCase)))
                 {
-                    n++;
-                    t.Name = tr._("Neuer Zeitraum {0}", n);
+                    counter++;
+                    timespan.Name = tr._("Neuer Zeitraum {0}", counter);
                 }
 
                 // Index -1 marks a period that was not loaded from the file.
-                var ts = new ArchiveTimeSpan(ArchiveTimeSpans, t, -1);
+                var ts = new ArchiveTimeSpan(ArchiveTimeSpans, timespan, -1);
                 ArchiveTimeSpans.Add(ts);
                 SelectedArchiveTimeSpans.Clear();
                 SelectedArchiveTimeSpans.Add(ts);

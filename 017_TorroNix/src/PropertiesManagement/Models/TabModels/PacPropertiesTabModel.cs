@@ -133,11 +133,11 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
                 var basePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 if (string.IsNullOrEmpty(basePath))
                     basePath = System.IO.Path.GetTempPath();
-                var n = 1;
-                while (File.Exists(Helper.PathFileCombine(basePath, tr._("Projekt_{0}.pac", n))))
-                    n++;
-                FileName = Helper.PathFileCombine(basePath, tr._("Projekt_{0}.pac", n));
-                ProjectName = tr._("Projekt {0}", n);
+                var projectNumber = 1;
+                while (File.Exists(Helper.PathFileCombine(basePath, tr._("Projekt_{0}.pac", projectNumber))))
+                    projectNumber++;
+                FileName = Helper.PathFileCombine(basePath, tr._("Projekt_{0}.pac", projectNumber));
+                ProjectName = tr._("Projekt {0}", projectNumber);
 
                 // Null starting values keep HasChanges true for the new defaults as well.
                 m_InitialFileName = null;
@@ -289,14 +289,14 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
         public void SelectRepository()
         {
             // No overwrite prompt here; CommitData asks about overwriting instead.
-            var o = new Microsoft.Win32.SaveFileDialog();
-            o.Filter = tr._("PAC-Dateien|*.pac");
-            o.ValidateNames = true;
-            o.CheckFileExists = false;
-            o.CheckPathExists = true;
-            o.AddExtension = true;
-            o.DefaultExt = tr._("PAC");
-            o.OverwritePrompt = false;
+            var saveDialog = new Microsoft.Win32.SaveFileDialog();
+            saveDialog.Filter = tr._("PAC-Dateien|*.pac");
+            saveDialog.ValidateNames = true;
+            saveDialog.CheckFileExists = false;
+            saveDialog.CheckPathExists = true;
+            saveDialog.AddExtension = true;
+            saveDialog.DefaultExt = tr._("PAC");
+            saveDialog.OverwritePrompt = false;
             try
             {
                 // An unusable path falls back to its file name alone, or to a folder plus a name
@@ -307,27 +307,27 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
                     || !UtilityFunctions.ValidFileSystemName(System.IO.Path.GetFileName(FileName)))
                 {
                     if (UtilityFunctions.ValidFileSystemName(System.IO.Path.GetFileName(FileName)))
-                        o.FileName = System.IO.Path.GetFileName(FileName);
+                        saveDialog.FileName = System.IO.Path.GetFileName(FileName);
                     else
                     {
                         if (System.IO.Directory.Exists(FileName))
-                            o.InitialDirectory = FileName;
+                            saveDialog.InitialDirectory = FileName;
                         if (!string.IsNullOrEmpty(ProjectName))
-                            o.FileName = saveFileName(ProjectName) + tr._("PAC");
+                            saveDialog.FileName = saveFileName(ProjectName) + tr._("PAC");
                     }
                 }
                 else
-                    o.FileName = FileName;
+                    saveDialog.FileName = FileName;
             }
             catch (Exception e)
             {
                 Logging.WriteException(e);
             }
-            var r = o.ShowDialog();
-            if (!r.GetValueOrDefault())
+            var dialogResult = saveDialog.ShowDialog();
+            if (!dialogResult.GetValueOrDefault())
                 return;
 
-            FileName = o.FileName;
+            FileName = saveDialog.FileName;
         }
 
         public bool CanSelectRepository()
@@ -347,13 +347,13 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
             // prepare coverage check for whole "system invalid" chars
             if (m_invalidFileSystemChars == null)
             {
-                var x = new Dictionary<char, object>();
+                var invalidChars = new Dictionary<char, object>();
                 foreach (var c in System.IO.Path.GetInvalidFileNameChars())
-                    x[c] = null;
+                    invalidChars[c] = null;
                 foreach (var c in System.IO.Path.GetInvalidPathChars())
-                    x[c] = null;
-                m_invalidFileSystemChars = new char[x.Keys.Count];
-                x.Keys.CopyTo(m_invalidFileSystemChars, 0);
+                    invalidChars[c] = null;
+                m_invalidFileSystemChars = new char[invalidChars.Keys.Count];
+                invalidChars.Keys.CopyTo(m_invalidFileSystemChars, 0);
             }
 
             var sRet = string.Empty;
