@@ -16,7 +16,7 @@ using SecondFactorEventArgs = MelnoTec.DMS.App.Connect.SecondFactorEventArgs;
 namespace TorroNix
 {
     /// <summary>
-    /// The actions a plug-in's MelveVoConnection (012) sends by name: the server calls go to the
+    /// The actions a plug-in's MelveVoConnection (MelnoTec.DMS.ClientPlugin.Base) sends by name: the server calls go to the
     /// wrapped connection, the client calls (edit, save, open, print, go to, links, checkouts) to
     /// the desktop client; UI calls run modal to the plug-in's window.
     /// </summary>

@@ -34,7 +34,7 @@ namespace TorroNix
     {
         public const string IpcChannelName = "CPKDMS-";
         public const string IpcMutexID = "CPKDMS-Notify";
-        /// <summary>The Office add-in's (010) names: mutex OfficeIpcName + pid, pipe net.pipe://localhost/OfficeIpcName + pid/MainService.</summary>
+        /// <summary>The Office add-in's (BriveNor) names: mutex OfficeIpcName + pid, pipe net.pipe://localhost/OfficeIpcName + pid/MainService.</summary>
         public const string OfficeIpcName = "com.melnotec.melvevo-ipc-";
     }
 }
