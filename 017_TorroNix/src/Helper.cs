@@ -1134,10 +1134,10 @@ internal static class Helper
 			LogPath = logDirectory,
 			UserLogfile = false
 		};
-		CKTraceFilter cKTraceFilter = new CKTraceFilter();
-		datevTraceListener.Filter = cKTraceFilter;
-		cKTraceFilter.AndAboveEventMask = SourceLevels.All;
-		cKTraceFilter.AllowedSources.Add(DATEV_SOURCE);
+		CKTraceFilter datevTraceFilter = new CKTraceFilter();
+		datevTraceListener.Filter = datevTraceFilter;
+		datevTraceFilter.AndAboveEventMask = SourceLevels.All;
+		datevTraceFilter.AllowedSources.Add(DATEV_SOURCE);
 		datevTraceListener.FileName = datevTraceListener.GetLogFileName(DateTime.Now);
 		// Only the main listener's filter is changed later. The DATEV listener and the id-1000
 		// listener always log at All.
@@ -1152,10 +1152,10 @@ internal static class Helper
 			LogPath = logDirectory,
 			UserLogfile = false
 		};
-		CKTraceFilter cKTraceFilter2 = new CKTraceFilter();
-		appTraceListener.Filter = cKTraceFilter2;
-		cKTraceFilter2.AndAboveEventMask = SourceLevels.All;
-		cKTraceFilter2.AllowedIds.Add(1000);
+		CKTraceFilter idTraceFilter = new CKTraceFilter();
+		appTraceListener.Filter = idTraceFilter;
+		idTraceFilter.AndAboveEventMask = SourceLevels.All;
+		idTraceFilter.AllowedIds.Add(1000);
 		Logging.Listeners.Add(_AppTraceListener);
 		Logging.Listeners.Add(appTraceListener);
 		Logging.Listeners.Add(datevTraceListener);
@@ -2408,9 +2408,9 @@ internal static class Helper
 				_Wv2GivenVersion = registryVersion;
 				Logging.WriteInfo("Windows Registry gibt aus, dass die Anwendung Microsoft.Web.WebView2.Wpf auf dem Rechner in folgender Version installiert sein sollte: " + registryVersion);
 				Logging.WriteInfo("WebView2 Anforderungsversion: " + _Wv2ExpectedVersion);
-				CKVersion cKVersion = new CKVersion(registryVersion);
-				CKVersion cKVersion2 = new CKVersion(_Wv2ExpectedVersion);
-				if (cKVersion.IsHigher(cKVersion2))
+				CKVersion installedVersion = new CKVersion(registryVersion);
+				CKVersion expectedVersion = new CKVersion(_Wv2ExpectedVersion);
+				if (installedVersion.IsHigher(expectedVersion))
 				{
 					return true;
 				}

@@ -30,22 +30,22 @@ internal static class IPCHelper
         }
         else if (ex is MelnoTec.DMS.Connection.DMSException)
         {
-            MelnoTec.DMS.Connection.DMSException dMSException = (MelnoTec.DMS.Connection.DMSException)ex;
-            switch (dMSException.Type)
+            MelnoTec.DMS.Connection.DMSException dmsException = (MelnoTec.DMS.Connection.DMSException)ex;
+            switch (dmsException.Type)
             {
                 case MelnoTec.DMS.Connection.Types.RequestResultType.NotSupported:
                     r.Type = RequestResultType.NotSupported;
-                    r.Code = dMSException.Code;
+                    r.Code = dmsException.Code;
                     r.Message = ex.Message;
                     break;
                 case MelnoTec.DMS.Connection.Types.RequestResultType.InvalidRequest:
                     r.Type = RequestResultType.InvalidRequest;
-                    r.Code = dMSException.Code;
+                    r.Code = dmsException.Code;
                     r.Message = ex.Message;
                     break;
                 default:
                     r.Type = RequestResultType.Failed;
-                    r.Code = (int)dMSException.Type;
+                    r.Code = (int)dmsException.Type;
                     r.Message = ex.Message;
                     break;
             }

@@ -36,25 +36,25 @@ internal class TrimmingFadingBorder : Border
 
 	protected override Size MeasureOverride(Size avSize)
 	{
-		UIElement uIElement = ((VisualTreeHelper.GetChildrenCount(this) <= 0) ? null : (VisualTreeHelper.GetChild(this, 0) as UIElement));
-		if (uIElement == null)
+		UIElement child = ((VisualTreeHelper.GetChildrenCount(this) <= 0) ? null : (VisualTreeHelper.GetChild(this, 0) as UIElement));
+		if (child == null)
 		{
 			return default(Size);
 		}
 		Size availableSize = avSize;
 		availableSize.Width = double.PositiveInfinity;
-		uIElement.Measure(availableSize);
-		Size result = uIElement.DesiredSize;
-		Size desiredSize = uIElement.DesiredSize;
+		child.Measure(availableSize);
+		Size result = child.DesiredSize;
+		Size desiredSize = child.DesiredSize;
 		result.Width = System.Math.Min(desiredSize.Width, avSize.Width);
 		return result;
 	}
 
 	protected override Size ArrangeOverride(Size avSize)
 	{
-		UIElement uIElement = ((VisualTreeHelper.GetChildrenCount(this) <= 0) ? null : (VisualTreeHelper.GetChild(this, 0) as UIElement));
+		UIElement child = ((VisualTreeHelper.GetChildrenCount(this) <= 0) ? null : (VisualTreeHelper.GetChild(this, 0) as UIElement));
 		Size result = base.ArrangeOverride(avSize);
-		UpdateDisplayWidth(uIElement as FrameworkElement, result.Width);
+		UpdateDisplayWidth(child as FrameworkElement, result.Width);
 		return result;
 	}
 
