@@ -514,7 +514,7 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
 				SelectedFields.Clear();
 				foreach (var field in model.SelectedItems.Select(id => Connection.GetField(id)))
 				{
-					var metaField = new MetaFieldModel(this, field, (FieldFlags)0, null, true);
+					var metaField = new MetaFieldModel(this, field, FieldFlags.None, null, true);
 					// Inserting after the last item is the same as appending, so Add is used to
 					// keep the index in range.
 					if (pos == -1 || pos >= Fields.Count - 1)
