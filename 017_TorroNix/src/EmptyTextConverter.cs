@@ -14,10 +14,10 @@ namespace TorroNix
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string val = value as string;
-            if (val != null)
-                val = val.Trim();
-            return !string.IsNullOrEmpty(val);
+            string text = value as string;
+            if (text != null)
+                text = text.Trim();
+            return !string.IsNullOrEmpty(text);
         }
 
         /// <summary>

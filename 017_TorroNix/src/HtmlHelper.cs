@@ -25,14 +25,14 @@ namespace TorroNix
 
 		private static Type ResolveType(string name, out string member)
 		{
-			int num = name.LastIndexOf('.');
-			if (num < 0)
+			int lastDot = name.LastIndexOf('.');
+			if (lastDot < 0)
 			{
 				member = null;
 				return null;
 			}
-			string typeName = name.Substring(0, num);
-			member = name.Substring(num + 1);
+			string typeName = name.Substring(0, lastDot);
+			member = name.Substring(lastDot + 1);
 			member = member.Replace("()", string.Empty).Replace("{}", string.Empty);
 			foreach (Assembly reference in References)
 			{
@@ -91,10 +91,10 @@ namespace TorroNix
 
 		public static void HtmlStylesheetLoad(object sender, HtmlStylesheetLoadEventArgs e)
 		{
-			object obj = ResolveUrl(e.Src);
-			if (obj != null && obj is string)
+			object resolved = ResolveUrl(e.Src);
+			if (resolved != null && resolved is string)
 			{
-				e.SetStyleSheet = obj.ToString();
+				e.SetStyleSheet = resolved.ToString();
 			}
 		}
 

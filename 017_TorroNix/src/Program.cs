@@ -72,12 +72,12 @@ namespace TorroNix
             {
                 if (!m_notifcationDialogProcess.IsRunning())
                 {
-                    bool flag;
-                    using (new Mutex(true, AppMetaData.IpcMutexID + "_NotifyGui", out flag))
+                    bool createdNew;
+                    using (new Mutex(true, AppMetaData.IpcMutexID + "_NotifyGui", out createdNew))
                     {
                     }
 
-                    if (flag)
+                    if (createdNew)
                     {
                         m_notifcationDialogProcess = OpenDMSInstance(LaunchOptions.NotifyOption);
                     }

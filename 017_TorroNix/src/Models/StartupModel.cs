@@ -134,12 +134,12 @@ namespace TorroNix.Models
         [Command]
         public void Copy()
         {
-            string val = this.SelectedText;
+            string selectedText = this.SelectedText;
 
             DataObject dobjData = new DataObject();
 
-            dobjData.SetData(DataFormats.Text, val);
-            dobjData.SetData(DataFormats.UnicodeText, val);
+            dobjData.SetData(DataFormats.Text, selectedText);
+            dobjData.SetData(DataFormats.UnicodeText, selectedText);
 
             // The data is put on the clipboard in both text formats, and the true flag keeps it
             // there after the application exits.

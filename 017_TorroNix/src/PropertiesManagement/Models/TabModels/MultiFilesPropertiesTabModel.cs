@@ -44,9 +44,9 @@ namespace TorroNix.PropertiesManagement.Models.TabModels
                 // each item's own links.
                 if (m_Files.Length == 1 || FileGroupEditModel.ChangeEnabled)
                 {
-                    foreach (var obj in m_Files)
+                    foreach (var fileModel in m_Files)
                     {
-                        obj.FileInfo.GroupData = this.FileGroupEditModel.Data;
+                        fileModel.FileInfo.GroupData = this.FileGroupEditModel.Data;
                     }
                 }                
             }
