@@ -371,21 +371,21 @@ namespace TorroNix
         /// </summary>
         private static void ConnectionItemNotifications(SystemConnection conn, FileSystemEntry li, DMSItemNotification noti)
         {
-            var conn_oo = m_conns[conn];
-            lock (conn_oo)
+            var checkoutConnection = m_conns[conn];
+            lock (checkoutConnection)
             {
                 // The HostId differs from this machine's id: the lock change came from another
                 // workstation of the same user.
                 if (!Properties.Settings.Default.MachineId.Equals(noti["HostId"], StringComparison.InvariantCultureIgnoreCase))
                 {
-                    if (conn_oo.RemoteCheckouts.Any(a => a.Id == noti.ItemId))
+                    if (checkoutConnection.RemoteCheckouts.Any(a => a.Id == noti.ItemId))
                     {
                         // A null entry means GetEntries returned no entry for this id, and it is
                         // treated like an unlocked item, so the remote checkout is dropped.
                         if (li == null || li.Lock == null || (li.Lock.Flags & LockFlags.AccessModeExclusive) == 0)
                         {
-                            var checkout = conn_oo.RemoteCheckouts.First(x => x.Id == noti.ItemId);
-                            conn_oo.RemoteCheckouts.Remove(checkout);
+                            var checkout = checkoutConnection.RemoteCheckouts.First(x => x.Id == noti.ItemId);
+                            checkoutConnection.RemoteCheckouts.Remove(checkout);
                             conn.CheckoutsRootItem.OnStructureChanged();
                             return;
                         }
@@ -397,20 +397,20 @@ namespace TorroNix
                         if (li != null && li.Lock != null && (li.Lock.Flags & LockFlags.AccessModeExclusive) != 0
                                 && (li.Lock.Flags & LockFlags.TypeLatestVersion) != 0 && !Properties.Settings.Default.MachineId.Equals(li.Lock.LockId, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            if (!(conn.GetItem(noti.ItemId) is FileSystemEntryItem item1))
+                            if (!(conn.GetItem(noti.ItemId) is FileSystemEntryItem entryItem))
                                 return;
 
-                            conn_oo.RemoteCheckouts.Add(item1);
+                            checkoutConnection.RemoteCheckouts.Add(entryItem);
                             conn.CheckoutsRootItem.OnStructureChanged();
                             return;
                         }
                     }
                 }
 
-                if (conn_oo.Checkouts.ContainsKey(noti.ItemId))
+                if (checkoutConnection.Checkouts.ContainsKey(noti.ItemId))
                 {
                     // checkout of this item
-                    var co = conn_oo.Checkouts[noti.ItemId];
+                    var co = checkoutConnection.Checkouts[noti.ItemId];
                     // The local checkout lost its exclusive lock, for example because it was
                     // unlocked on the server. The checkout is stopped and any pending timer upload
                     // for it is discarded, under the m_fileUpdates monitor so the timer cannot
@@ -435,17 +435,17 @@ namespace TorroNix
                     if (li != null && li.Lock != null && (li.Lock.Flags & LockFlags.AccessModeExclusive) != 0
                                     && (li.Lock.Flags & LockFlags.TypeLatestVersion) != 0 && Properties.Settings.Default.MachineId.Equals(li.Lock.LockId, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        if (!(conn.GetItem(noti.ItemId) is FileSystemEntryItem item1))
+                        if (!(conn.GetItem(noti.ItemId) is FileSystemEntryItem entryItem))
                             return;
 
                         // The group must exist before its member is created. The constructor
                         // result is discarded, so CheckoutGroup and Checkout evidently register
-                        // themselves with conn_oo.
-                        if (!string.IsNullOrEmpty(li.Lock.LockGroup) && !conn_oo.CheckoutGroups.ContainsKey(li.Lock.LockGroup))
-                            new CheckoutGroup(conn_oo, li.Lock.LockGroup);
+                        // themselves with checkoutConnection.
+                        if (!string.IsNullOrEmpty(li.Lock.LockGroup) && !checkoutConnection.CheckoutGroups.ContainsKey(li.Lock.LockGroup))
+                            new CheckoutGroup(checkoutConnection, li.Lock.LockGroup);
 
                         // create checkout
-                        new Checkout(conn_oo, li.Id, item1);
+                        new Checkout(checkoutConnection, li.Id, entryItem);
                         return;
                     }
                 }
@@ -1206,13 +1206,13 @@ namespace TorroNix
             if (string.IsNullOrEmpty(id))
                 return null;
 
-            CheckoutConnection conn_o;
+            CheckoutConnection checkoutConnection;
             if (m_conns.ContainsKey(conn))
-                conn_o = m_conns[conn];
+                checkoutConnection = m_conns[conn];
             else return null;
 
-            if (conn_o.Checkouts.ContainsKey(id))
-                return conn_o.Checkouts[id];
+            if (checkoutConnection.Checkouts.ContainsKey(id))
+                return checkoutConnection.Checkouts[id];
             return null;
         }
 
