@@ -725,32 +725,30 @@ namespace TorroNix
             }
             else
             {
-                bool archive = false;
-                bool history = false;
+                bool hasVersionHistory = false;
+                bool hasArchived = false;
 
                 var files = items.OfType<FileItem>();
                 if (files != null && files.Any())
                 {
                     var infos = files.First().Connection.GetFiles(files.Select((f) => f.Id).ToArray());
-                    // The flags are named the other way round: archive marks version history on
-                    // files that are not archived, and history marks archived files. The texts
-                    // below match this.
-                    archive = infos.Any((i) => i.Archived == null && new CKVersion(i.MaxVersion) != CKVersion.Zero);
-                    history = infos.Any((i) => i.Archived != null);
+                    // Version history counts only on files that are not archived.
+                    hasVersionHistory = infos.Any((i) => i.Archived == null && new CKVersion(i.MaxVersion) != CKVersion.Zero);
+                    hasArchived = infos.Any((i) => i.Archived != null);
                 }
 
                 var part1 = tr._("{0} Elemente löschen?" +
                     "\nFalls dabei Ordner gelöscht werden, so werden alle enthaltenen Dokumente und Ordner unwiederruflich gelöscht.", items.Count);
                 var detailText = string.Empty;
-                if (archive && history)
+                if (hasVersionHistory && hasArchived)
                 {
                     detailText = tr._("Eine archivierte Datei kann nicht mehr weiter bearbeitet werden.\nDer gesamte Versionsverlauf der Dateien wird gelöscht.");
                 }
-                else if(archive)
+                else if(hasVersionHistory)
                 {
                     detailText = tr._("Der gesamte Versionsverlauf der Dateien wird gelöscht.");
                 }
-                else if(history)
+                else if(hasArchived)
                 {
                     detailText = tr._("Eine archivierte Datei kann nicht mehr weiter bearbeitet werden.");
                 }

@@ -957,12 +957,11 @@ namespace TorroNix.Models
                         FolderField folderField = file.Parent.Fields.Where(a => a.FieldId.Equals(field.Id)).FirstOrDefault();
                         if (folderField != null)
                         {
-                            // The variable names are crossed: "mandatory" holds the Optional flag
-                            // (it becomes IsOptional) and "optional" is Continue (NoContinue not
-                            // set). The assignments below follow these values as they are.
+                            // The folder field's Optional flag becomes IsOptional, and Continue holds unless
+                            // NoContinue is set.
                             bool read_only = (folderField.Flags & FieldFlags.SystemReadOnly) > 0;
-                            bool mandatory = (folderField.Flags & FieldFlags.Optional) > 0;
-                            bool optional = (folderField.Flags & FieldFlags.NoContinue) == 0;
+                            bool isOptional = (folderField.Flags & FieldFlags.Optional) > 0;
+                            bool continues = (folderField.Flags & FieldFlags.NoContinue) == 0;
                             FieldData fData = null;
                             var kvp = additionalMetadata?.Where(a => a.Key.Equals(field.Id))?.FirstOrDefault();
                             // A non-empty value given by the caller overrides the stored field
@@ -986,8 +985,8 @@ namespace TorroNix.Models
                             {
                                 metaItem = MetadataWrapper.Create(file.File.Id, field, fData?.Data, read_only);
                                 metaItem.IsDeleted = false;
-                                metaItem.IsOptional = mandatory;
-                                metaItem.Continue = optional;
+                                metaItem.IsOptional = isOptional;
+                                metaItem.Continue = continues;
                                 metaItem.ArchiveMode = true;
 
                                 metadata.Add(metaItem);
