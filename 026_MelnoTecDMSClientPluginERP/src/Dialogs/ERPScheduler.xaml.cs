@@ -31,7 +31,7 @@ internal partial class ERPScheduler : UserControl
 {
   public static readonly DependencyProperty ModelProperty = DependencyProperty.Register(Translator.Instance.Translate(-643500842), typeof (TableViewModel), typeof (ERPScheduler), new PropertyMetadata(new PropertyChangedCallback(ERPScheduler.OnModelChanged)));
   private SchedulerControl? scheduler;
-  public static readonly DependencyProperty ShowWaitPanelProperty = DependencyProperty.Register(Translator.Instance.Translate(-643545837), typeof (bool), typeof (ERPScheduler), new PropertyMetadata((object) true));
+  public static readonly DependencyProperty ShowWaitPanelProperty = DependencyProperty.Register(Translator.Instance.Translate(-643545837), typeof (bool), typeof (ERPScheduler), new PropertyMetadata(true));
   public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(Translator.Instance.Translate(-643545221), typeof (IList), typeof (ERPScheduler), new PropertyMetadata((object) null));
   public static uint AppointmentColourVersion = 1;
   private List<SolidColorBrush>? colorPalette;
@@ -49,7 +49,7 @@ internal partial class ERPScheduler : UserControl
   public TableViewModel Model
   {
     get => (TableViewModel) this.GetValue(ERPScheduler.ModelProperty);
-    set => this.SetValue(ERPScheduler.ModelProperty, (object) value);
+    set => this.SetValue(ERPScheduler.ModelProperty, value);
   }
 
   private SchedulerControl GetScheduler() => this.scheduler!;
@@ -59,7 +59,7 @@ internal partial class ERPScheduler : UserControl
   public IList SelectedItems
   {
     get => (IList) this.GetValue(ERPScheduler.SelectedItemsProperty);
-    set => this.SetValue(ERPScheduler.SelectedItemsProperty, (object) value);
+    set => this.SetValue(ERPScheduler.SelectedItemsProperty, value);
   }
 
   private void OnSelectedAppointmentsChanged(object? sender, NotifyCollectionChangedEventArgs e) => this.UpdateSelectedItems();
@@ -67,7 +67,7 @@ internal partial class ERPScheduler : UserControl
   public bool ShowWaitPanel
   {
     get => (bool) this.GetValue(ERPScheduler.ShowWaitPanelProperty);
-    set => this.SetValue(ERPScheduler.ShowWaitPanelProperty, (object) value);
+    set => this.SetValue(ERPScheduler.ShowWaitPanelProperty, value);
   }
 
   /// <summary>
@@ -86,12 +86,12 @@ internal partial class ERPScheduler : UserControl
     IEnumerable<int> ids = this.GetScheduler().SelectedAppointments.Select<AppointmentItem, object>(x => x.Id).OfType<int>();
     if (ids != null && ids.Any<int>())
     {
-      foreach (int num in ids)
+      foreach (int appointmentId in ids)
       {
-        int id = num;
+        int id = appointmentId;
         ERPViewEntity? erpViewEntity = this.Model.SchedulerDataSource?.Where<ERPViewEntity>(y => y.__Id == id).FirstOrDefault<ERPViewEntity>();
         if (erpViewEntity != null)
-          this.SelectedItems.Add((object) erpViewEntity);
+          this.SelectedItems.Add(erpViewEntity);
       }
     }
     this.Model?.OnGridSelectionChanged();
@@ -156,17 +156,17 @@ internal partial class ERPScheduler : UserControl
       control.WorkTime = new TimeSpanRange(new TimeSpan(8, 0, 0), new TimeSpan(17, 0, 0));
       control.VisibleIntervalsChanged += new VisibleIntervalsChangedEventHandler(this.OnVisibleIntervalsChanged);
       Binding binding1 = new Binding(Translator.Instance.Translate(-643546378));
-      control.SetBinding(SchedulerControl.ActiveViewIndexProperty, (BindingBase) binding1);
+      control.SetBinding(SchedulerControl.ActiveViewIndexProperty, binding1);
       Binding binding2 = new Binding(Translator.Instance.Translate(-643546409));
       // SelectedInterval only flows to the view model through this binding, so the model never
       // moves the scheduler's selection.
       binding2.Mode = BindingMode.OneWayToSource;
       binding2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-      control.SetBinding(SchedulerControl.SelectedIntervalProperty, (BindingBase) binding2);
+      control.SetBinding(SchedulerControl.SelectedIntervalProperty, binding2);
       control.CustomAppointmentBackground += new CustomAppointmentBackgroundEventHandler(this.OnCustomAppointmentBackground);
       control.OptionsWindows.GotoDateWindowType = typeof (CustomGotoDateWindow);
       this.SetScheduler(control);
-      this.ctrl.Content = (object) this.GetScheduler();
+      this.ctrl.Content = this.GetScheduler();
     }
     catch (Exception ex)
     {
@@ -183,31 +183,31 @@ internal partial class ERPScheduler : UserControl
   /// </summary>
   private void OnCustomAppointmentBackground(object? sender, CustomAppointmentBackgroundEventArgs e)
   {
-    string? str = e.AppointmentItem.LabelId?.ToString();
+    string? labelKey = e.AppointmentItem.LabelId?.ToString();
     Dictionary<string, SolidColorBrush> schedulerColorDict = this.Model.SchedulerColorDict;
     // A null or empty LabelId falls back to a fixed key, so all unlabelled appointments share a
     // single colour entry.
-    if (string.IsNullOrEmpty(str))
-      str = Translator.Instance.Translate(-643512435);
-    if (schedulerColorDict.ContainsKey(str))
+    if (string.IsNullOrEmpty(labelKey))
+      labelKey = Translator.Instance.Translate(-643512435);
+    if (schedulerColorDict.ContainsKey(labelKey))
     {
-      e.Background = (Brush) schedulerColorDict[str];
+      e.Background = schedulerColorDict[labelKey];
     }
     else
     {
       SolidColorBrush colorBrush = this.GetColorPalette().First<SolidColorBrush>();
-      int val1 = int.MaxValue;
+      int leastUseCount = int.MaxValue;
       foreach (SolidColorBrush solidColorBrush in this.GetColorPalette())
       {
-        int num = schedulerColorDict.Where<KeyValuePair<string, SolidColorBrush>>((Func<KeyValuePair<string, SolidColorBrush>, bool>) (x => x.Value.ToString() == solidColorBrush.ToString())).Count<KeyValuePair<string, SolidColorBrush>>();
-        if (num < val1)
+        int useCount = schedulerColorDict.Where<KeyValuePair<string, SolidColorBrush>>(x => x.Value.ToString() == solidColorBrush.ToString()).Count<KeyValuePair<string, SolidColorBrush>>();
+        if (useCount < leastUseCount)
         {
-          val1 = num;
+          leastUseCount = useCount;
           colorBrush = solidColorBrush;
         }
       }
-      schedulerColorDict[str] = colorBrush;
-      e.Background = (Brush) colorBrush;
+      schedulerColorDict[labelKey] = colorBrush;
+      e.Background = colorBrush;
     }
   }
 
@@ -257,12 +257,12 @@ internal partial class ERPScheduler : UserControl
     DevExpress.Xpf.Scheduling.DataSource dataSource = this.GetScheduler().DataSource;
     if (dataSource == null || string.IsNullOrEmpty(dataSource.AppointmentMappings.Start?.FieldName))
       return;
-    DateTime val1 = e.VisibleDates.Min<DateTime>();
-    DateTime dateTime = e.VisibleIntervals.Select<DateTimeRange, DateTime>(x => x.Start).Min<DateTime>();
-    DateTime val2 = e.VisibleDates.Max<DateTime>();
-    DateTime val3 = e.VisibleIntervals.Select<DateTimeRange, DateTime>(x => x.End).Max<DateTime>();
-    DateTime start = dateTime < val1 ? dateTime : val1;
-    DateTime end = val3 > val2 ? val3 : val2;
+    DateTime firstVisibleDate = e.VisibleDates.Min<DateTime>();
+    DateTime firstIntervalStart = e.VisibleIntervals.Select<DateTimeRange, DateTime>(x => x.Start).Min<DateTime>();
+    DateTime lastVisibleDate = e.VisibleDates.Max<DateTime>();
+    DateTime lastIntervalEnd = e.VisibleIntervals.Select<DateTimeRange, DateTime>(x => x.End).Max<DateTime>();
+    DateTime start = firstIntervalStart < firstVisibleDate ? firstIntervalStart : firstVisibleDate;
+    DateTime end = lastIntervalEnd > lastVisibleDate ? lastIntervalEnd : lastVisibleDate;
     await this.dateCache!.UpdateData(start, end);
   }
 
@@ -276,12 +276,12 @@ internal partial class ERPScheduler : UserControl
     Window window = e.Window;
     if (window != null)
     {
-      bool? nullable = ((IParentWindow) this.Model.HelperService).HostDialog(window);
-      if (nullable.HasValue && nullable.GetValueOrDefault())
+      bool? dialogResult = ((IParentWindow) this.Model.HelperService).HostDialog(window);
+      if (dialogResult.HasValue && dialogResult.GetValueOrDefault())
         this.GetScheduler().Start = e.ViewModel.Date;
     }
-    ((CancelRoutedEventArgs) e).Cancel = true;
-    ((RoutedEventArgs) e).Handled = true;
+    e.Cancel = true;
+    e.Handled = true;
   }
 
   private void OnNavigateBackward(object? sender, EventArgs e)
@@ -337,7 +337,7 @@ internal partial class ERPScheduler : UserControl
   {
     if (this.scheduler == null)
       return;
-    this.scheduler.Dispatcher.BeginInvoke((Delegate) new Action(this.RunUpdateDataSource));
+    this.scheduler.Dispatcher.BeginInvoke(new Action(this.RunUpdateDataSource));
   }
 
   /// <summary>
@@ -368,9 +368,9 @@ internal partial class ERPScheduler : UserControl
     // Label mappings are set only when at least one label exists. With a null or empty label array
     // the scheduler gets no label source, and OnCustomAppointmentBackground supplies the colours
     // instead.
-    if (label != null && ((IEnumerable<CustomLabel>) label).Any<CustomLabel>())
+    if (label != null && label.Any<CustomLabel>())
     {
-      dataSource.AppointmentLabelsSource = (object) schedulerInformation.Label;
+      dataSource.AppointmentLabelsSource = schedulerInformation.Label;
       dataSource.AppointmentLabelMappings = new AppointmentLabelMappings();
       dataSource.AppointmentLabelMappings.Color = this.GetMapping(Translator.Instance.Translate(-643545809));
       dataSource.AppointmentLabelMappings.Id = this.GetMapping(Translator.Instance.Translate(-643504303));
@@ -380,11 +380,11 @@ internal partial class ERPScheduler : UserControl
     // calls change what is shown without a new DataSource.
     this.dateCache = new EntityDateCache(model.SchedulerDataSource, schedulerInformation.Start.ViewColumnName);
     this.dateCache.Filter = this.Model?.FilterCriteria;
-    dataSource.AppointmentsSource = (object) this.dateCache.Data;
+    dataSource.AppointmentsSource = this.dateCache.Data;
     await this.ReloadData();
     this.ShowWaitPanel = false;
     this.GetScheduler().DataSource = dataSource;
-    this.DataSourceLoaded?.Invoke((object) this, EventArgs.Empty);
+    this.DataSourceLoaded?.Invoke(this, EventArgs.Empty);
   }
 
   /// <summary>
@@ -440,9 +440,9 @@ internal partial class ERPScheduler : UserControl
   /// </summary>
   private void OnAppointmentWindowShowing(object? sender, AppointmentWindowShowingEventArgs e)
   {
-    e.Window = (Window?) null;
-    ((CancelRoutedEventArgs) e).Cancel = true;
-    ((RoutedEventArgs) e).Handled = true;
+    e.Window = null;
+    e.Cancel = true;
+    e.Handled = true;
     if (this.Model == null)
       return;
     object id = e.Appointment.Id;
@@ -452,8 +452,8 @@ internal partial class ERPScheduler : UserControl
     }
     else if (id is int)
     {
-      int interface_id = (int) id;
-      ERPViewEntity? erpViewEntity = this.Model.SchedulerDataSource?.Where<ERPViewEntity>(y => y.__Id == interface_id).FirstOrDefault<ERPViewEntity>();
+      int entityId = (int) id;
+      ERPViewEntity? erpViewEntity = this.Model.SchedulerDataSource?.Where<ERPViewEntity>(y => y.__Id == entityId).FirstOrDefault<ERPViewEntity>();
       if (erpViewEntity == null)
         return;
       ERPViewEntity[] entities = new ERPViewEntity[1]
@@ -476,88 +476,88 @@ internal partial class ERPScheduler : UserControl
       menu.Items.Clear();
       if (e.MenuType == ContextMenuType.CellContextMenu)
       {
-        foreach (IBarItem barItem in (Collection<IBarItem>) this.customCellMenu.Items)
+        foreach (IBarItem barItem in this.customCellMenu.Items)
           menu.Items.Add(barItem);
       }
       else
       {
-        foreach (IBarItem barItem in (Collection<IBarItem>) this.contextMenu.Items)
+        foreach (IBarItem barItem in this.contextMenu.Items)
           menu.Items.Add(barItem);
       }
       if (this.Model != null)
       {
         if (menu.Items.Any<IBarItem>())
-          menu.Items.Add((IBarItem) new BarItemLinkSeparator());
-        menu.Items.Add((IBarItem) new IconBarButtonItem()
+          menu.Items.Add(new BarItemLinkSeparator());
+        menu.Items.Add(new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643543552),
+          Content = Translator.Instance.Translate(-643543552),
           IconName = Translator.Instance.Translate(-643543049),
-          Command = (ICommand) new DelegateCommand(new Action(this.Model.SchedulerMoveBack))
+          Command = new DelegateCommand(new Action(this.Model.SchedulerMoveBack))
         });
-        menu.Items.Add((IBarItem) new IconBarButtonItem()
+        menu.Items.Add(new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546292),
+          Content = Translator.Instance.Translate(-643546292),
           IconName = Translator.Instance.Translate(-643543080),
-          Command = (ICommand) new DelegateCommand(new Action(this.Model.SchedulerMoveFore))
+          Command = new DelegateCommand(new Action(this.Model.SchedulerMoveFore))
         });
         // Each view entry maps to the model's view index 0 to 4, and its CanExecute asks the model
         // whether that index is allowed.
         IconBarSubItem iconBarSubItem = new IconBarSubItem()
         {
-          Content = (object) Translator.Instance.Translate(-643500158),
+          Content = Translator.Instance.Translate(-643500158),
           IconName = Translator.Instance.Translate(-643546314)
         };
-        IBarItem iconBarButtonItem1 = (IBarItem) new IconBarButtonItem()
+        IBarItem iconBarButtonItem1 = new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546321),
+          Content = Translator.Instance.Translate(-643546321),
           IconName = Translator.Instance.Translate(-643546314),
-          Command = (ICommand) new DelegateCommand(new Action(this.SetViewIndex0), new Func<bool>(this.CanSetViewIndex0))
+          Command = new DelegateCommand(new Action(this.SetViewIndex0), new Func<bool>(this.CanSetViewIndex0))
         };
-        ((Collection<IBarItem>) iconBarSubItem.Items).Add(iconBarButtonItem1);
-        IBarItem iconBarButtonItem2 = (IBarItem) new IconBarButtonItem()
+        iconBarSubItem.Items.Add(iconBarButtonItem1);
+        IBarItem iconBarButtonItem2 = new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546344),
+          Content = Translator.Instance.Translate(-643546344),
           IconName = Translator.Instance.Translate(-643546314),
-          Command = (ICommand) new DelegateCommand((Action) (() => this.Model.SetViewIndex(1)), new Func<bool>(this.CanSetViewIndex1))
+          Command = new DelegateCommand(() => this.Model.SetViewIndex(1), new Func<bool>(this.CanSetViewIndex1))
         };
-        ((Collection<IBarItem>) iconBarSubItem.Items).Add(iconBarButtonItem2);
-        IBarItem iconBarButtonItem3 = (IBarItem) new IconBarButtonItem()
+        iconBarSubItem.Items.Add(iconBarButtonItem2);
+        IBarItem iconBarButtonItem3 = new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546891),
+          Content = Translator.Instance.Translate(-643546891),
           IconName = Translator.Instance.Translate(-643546314),
-          Command = (ICommand) new DelegateCommand(new Action(this.SetViewIndex2), new Func<bool>(this.CanSetViewIndex2))
+          Command = new DelegateCommand(new Action(this.SetViewIndex2), new Func<bool>(this.CanSetViewIndex2))
         };
-        ((Collection<IBarItem>) iconBarSubItem.Items).Add(iconBarButtonItem3);
-        IBarItem iconBarButtonItem4 = (IBarItem) new IconBarButtonItem()
+        iconBarSubItem.Items.Add(iconBarButtonItem3);
+        IBarItem iconBarButtonItem4 = new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546887),
+          Content = Translator.Instance.Translate(-643546887),
           IconName = Translator.Instance.Translate(-643546314),
-          Command = (ICommand) new DelegateCommand(new Action(this.SetViewIndex3), (Func<bool>) (() => this.Model.CanSetViewIndex(3)))
+          Command = new DelegateCommand(new Action(this.SetViewIndex3), () => this.Model.CanSetViewIndex(3))
         };
-        ((Collection<IBarItem>) iconBarSubItem.Items).Add(iconBarButtonItem4);
-        IBarItem iconBarButtonItem5 = (IBarItem) new IconBarButtonItem()
+        iconBarSubItem.Items.Add(iconBarButtonItem4);
+        IBarItem iconBarButtonItem5 = new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546899),
+          Content = Translator.Instance.Translate(-643546899),
           IconName = Translator.Instance.Translate(-643546314),
-          Command = (ICommand) new DelegateCommand(new Action(this.SetViewIndex4), new Func<bool>(this.CanSetViewIndex4))
+          Command = new DelegateCommand(new Action(this.SetViewIndex4), new Func<bool>(this.CanSetViewIndex4))
         };
-        ((Collection<IBarItem>) iconBarSubItem.Items).Add(iconBarButtonItem5);
-        menu.Items.Add((IBarItem) iconBarSubItem);
-        menu.Items.Add((IBarItem) new IconBarButtonItem()
+        iconBarSubItem.Items.Add(iconBarButtonItem5);
+        menu.Items.Add(iconBarSubItem);
+        menu.Items.Add(new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546916),
+          Content = Translator.Instance.Translate(-643546916),
           IconName = Translator.Instance.Translate(-643546944),
-          Command = (ICommand) new DelegateCommand(new Action(this.Model.GoToToday))
+          Command = new DelegateCommand(new Action(this.Model.GoToToday))
         });
-        menu.Items.Add((IBarItem) new IconBarButtonItem()
+        menu.Items.Add(new IconBarButtonItem()
         {
-          Content = (object) Translator.Instance.Translate(-643546960),
+          Content = Translator.Instance.Translate(-643546960),
           IconName = Translator.Instance.Translate(-643546944),
-          Command = (ICommand) new DelegateCommand(new Action(this.Model.GoToDate))
+          Command = new DelegateCommand(new Action(this.Model.GoToDate))
         });
       }
     }
-    ((RoutedEventArgs) e).Handled = true;
+    e.Handled = true;
   }
 
   /// <summary>
@@ -569,7 +569,7 @@ internal partial class ERPScheduler : UserControl
     ERPGridModelBase? erpGridModelBase = this.Model ?? this.DataContext as ERPGridModelBase;
     if (erpGridModelBase == null)
       return;
-    this.Dispatcher.BeginInvoke((Delegate) new Action(() => erpGridModelBase?.OnGridLoaded()));
+    this.Dispatcher.BeginInvoke(new Action(() => erpGridModelBase?.OnGridLoaded()));
   }
 
   /// <summary>
@@ -581,7 +581,7 @@ internal partial class ERPScheduler : UserControl
     ERPGridModelBase? erpGridModelBase = this.Model ?? this.DataContext as ERPGridModelBase;
     if (erpGridModelBase == null)
       return;
-    this.Dispatcher.BeginInvoke((Delegate) new Action(() => erpGridModelBase?.OnGridUnloaded()));
+    this.Dispatcher.BeginInvoke(new Action(() => erpGridModelBase?.OnGridUnloaded()));
   }
 
   private void RunUpdateDataSource() => this.UpdateDataSource();
