@@ -308,12 +308,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         SaveFileDialog saveFileDialog = new SaveFileDialog();
                         saveFileDialog.FileName = this.FileName;
                         saveFileDialog.Filter = tr._("All files") + "|*.*";
-                        string text = this.Parent.Addon.Connection.URI.ToString();
+                        string connectionUri = this.Parent.Addon.Connection.URI.ToString();
                         string key = this.Parent.Model.SourceId.ToString() + "_SaveDialogPath";
-                        string text2 = ConfigHelper.GetConfiguration(text, key);
-                        saveFileDialog.InitialDirectory = text2;
-                        bool? flag = saveFileDialog.ShowDialog();
-                        if (flag.GetValueOrDefault())
+                        string saveFolder = ConfigHelper.GetConfiguration(connectionUri, key);
+                        saveFileDialog.InitialDirectory = saveFolder;
+                        bool? dialogResult = saveFileDialog.ShowDialog();
+                        if (dialogResult.GetValueOrDefault())
                         {
                             // The target file is created before the DMS lookup. If the file is not
                             // found, an empty file stays behind at the chosen path.
@@ -333,8 +333,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                                 {
                                     this.Parent.Addon.Connection.DownloadToStream(fileDataInfo, fileStream);
                                     // The folder is stored only after a successful download.
-                                    text2 = Path.GetDirectoryName(saveFileDialog.FileName);
-                                    ConfigHelper.SetConfiguration(text, key, text2);
+                                    saveFolder = Path.GetDirectoryName(saveFileDialog.FileName);
+                                    ConfigHelper.SetConfiguration(connectionUri, key, saveFolder);
                                 }
                             }
                             this.HelperService.ShowMessage(tr._("Die Datei wurde erfolgreich gespeichert."), tr._("Information"), MessageButton.OK, MessageIcon.Asterisk);
@@ -343,10 +343,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 return;
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                Logging.WriteException(e2);
-                this.HelperService.ShowMessage(string.Format(tr._("Beim Speichern der Datei ist ein Fehler aufgetreten.{0}{0}Das Speichern der Datei wurde abgebrochen."), e2.Unwrap().Message), tr._("Fehler"), MessageButton.OK, MessageIcon.Hand);
+                Logging.WriteException(ex);
+                this.HelperService.ShowMessage(string.Format(tr._("Beim Speichern der Datei ist ein Fehler aufgetreten.{0}{0}Das Speichern der Datei wurde abgebrochen."), ex.Unwrap().Message), tr._("Fehler"), MessageButton.OK, MessageIcon.Hand);
             }
         }
 
@@ -594,10 +594,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         {
                             rootDir = this.GetRootDir();
                         }
-                        catch (Exception e2)
+                        catch (Exception ex)
                         {
-                            e2 = e2.Unwrap();
-                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during drag & drop upload.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                            ex = ex.Unwrap();
+                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during drag & drop upload.{0}{0}{1}"), Environment.NewLine, ex.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                             return;
                         }
                         var initName = this.GetInitFilename(Path.GetFileNameWithoutExtension(uploadFileName), Path.GetExtension(uploadFileName));
@@ -619,11 +619,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                             this.Value = targetId;
                             this.Parent.LockDict.SwitchLock(oldValue, this.Value);
                         }
-                        catch (Exception e2)
+                        catch (Exception ex)
                         {
-                            e2 = e2.Unwrap();
+                            ex = ex.Unwrap();
                             this.Value = oldValue;
-                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during copy file item.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                            this.HelperService.ShowMessage(string.Format(tr._("An error occured during copy file item.{0}{0}{1}"), Environment.NewLine, ex.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                         }
                     }
                 }
@@ -980,9 +980,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 string rootDir;
                 try {
                     rootDir = this.GetRootDir();
-                } catch (Exception e2) {
-                    e2 = e2.Unwrap();
-                    this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                } catch (Exception ex) {
+                    ex = ex.Unwrap();
+                    this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), Environment.NewLine, ex.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                     return;
                 }
                 var initName = this.GetInitFilename(Path.GetFileNameWithoutExtension(uploadFileName), Path.GetExtension(uploadFileName));
@@ -1011,11 +1011,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         this.Parent.LockDict.SwitchLock(oldValue, this.Value);
                         this.CreateVersion = this.UpdateFile = false;
                     }
-                    catch (Exception e2)
+                    catch (Exception ex)
                     {
-                        e2 = e2.Unwrap();
+                        ex = ex.Unwrap();
                         this.Value = oldValue;
-                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during upload.{0}{0}{1}"), Environment.NewLine, ex.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                     }
                 }
         }
@@ -1125,11 +1125,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         this.CreateVersion = this.UpdateFile = false;
                         this.IsTempFile = false;
                     }
-                    catch (Exception e2)
+                    catch (Exception ex)
                     {
-                        e2 = e2.Unwrap();
+                        ex = ex.Unwrap();
                         this.Value = oldValue;
-                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during selecting file.{0}{0}{1}"), Environment.NewLine, e2.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
+                        this.HelperService.ShowMessage(string.Format(tr._("An error occured during selecting file.{0}{0}{1}"), Environment.NewLine, ex.Message), tr._("Error"), MessageButton.OK, MessageIcon.Hand);
                     }
                 }
             }
