@@ -28,11 +28,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 
         protected override FilterColumn GetFilterColumnFromGridColumn(ColumnBase column, bool getUniqueColumnValues = true, bool useFilterClauseHelper = true, bool ignoreColumnFilterMode = false)
         {
-            var column1 = base.GetFilterColumnFromGridColumn(column, getUniqueColumnValues, useFilterClauseHelper, ignoreColumnFilterMode);
+            var filterColumn = base.GetFilterColumnFromGridColumn(column, getUniqueColumnValues, useFilterClauseHelper, ignoreColumnFilterMode);
             // The header template is cleared, so filter columns fall back to the default header.
-            if (column1 != null)
-                column1.HeaderTemplate = null;
-            return column1;
+            if (filterColumn != null)
+                filterColumn.HeaderTemplate = null;
+            return filterColumn;
         }
 
 		protected override void UpdateRowCore(int controllerRowHandle)

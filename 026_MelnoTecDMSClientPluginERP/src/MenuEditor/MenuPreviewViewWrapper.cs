@@ -136,26 +136,26 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
             add
             {
                 EventHandler handler = this.SelectionChangedInternal;
-                EventHandler handler2;
+                EventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.SelectionChangedInternal, value2, handler2);
+                    expected = handler;
+                    EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.SelectionChangedInternal, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
             remove
             {
                 EventHandler handler = this.SelectionChangedInternal;
-                EventHandler handler2;
+                EventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.SelectionChangedInternal, value2, handler2);
+                    expected = handler;
+                    EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.SelectionChangedInternal, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
         }
         /// <summary>
@@ -166,26 +166,26 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
             add
             {
                 System.ComponentModel.PropertyChangedEventHandler handler = this.PropertyChangedInternal;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
+                System.ComponentModel.PropertyChangedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler value2 = (System.ComponentModel.PropertyChangedEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.PropertyChangedInternal, value2, handler2);
+                    expected = handler;
+                    System.ComponentModel.PropertyChangedEventHandler updated = (System.ComponentModel.PropertyChangedEventHandler)Delegate.Combine(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.PropertyChangedInternal, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
             remove
             {
                 System.ComponentModel.PropertyChangedEventHandler handler = this.PropertyChangedInternal;
-                System.ComponentModel.PropertyChangedEventHandler handler2;
+                System.ComponentModel.PropertyChangedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    System.ComponentModel.PropertyChangedEventHandler value2 = (System.ComponentModel.PropertyChangedEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.PropertyChangedInternal, value2, handler2);
+                    expected = handler;
+                    System.ComponentModel.PropertyChangedEventHandler updated = (System.ComponentModel.PropertyChangedEventHandler)Delegate.Remove(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this.PropertyChangedInternal, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
         }
 

@@ -562,24 +562,24 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
         public void AddGroupMainItem()
         {
             Connection.IERPMenu m = new ERPMenu();
-            string str = Common.tr._($"Neue Gruppe");
+            string tileName = Common.tr._($"Neue Gruppe");
             int i = 1;
-            while (Items.Any(a => a.TileName == str))
+            while (Items.Any(a => a.TileName == tileName))
             {
-                str = Common.tr._($"Neue Gruppe_{++i}");
+                tileName = Common.tr._($"Neue Gruppe_{++i}");
             }
 
-            string str2 = Common.tr._($"Neues Hauptmenü");
+            string menuName = Common.tr._($"Neues Hauptmenü");
             i = 1;
-            while (Items.Any(a => a.Name == str2))
+            while (Items.Any(a => a.Name == menuName))
             {
-                str2 = Common.tr._($"Neues Hauptmenü_{++i}");
+                menuName = Common.tr._($"Neues Hauptmenü_{++i}");
             }
 
             m.Type = MenuConfigType.Item;
-            m.TileName = str;
-            m.Name = str2;
-            m.ActionName = Common.tr._($"{str2} anzeigen");
+            m.TileName = tileName;
+            m.Name = menuName;
+            m.ActionName = Common.tr._($"{menuName} anzeigen");
             m.Icon = "MenuItemIcon";
             m.AppName = DefaultAppName;
             m.ViewName = DefaultViewName;

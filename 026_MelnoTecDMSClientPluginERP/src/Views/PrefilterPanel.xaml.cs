@@ -133,12 +133,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
                                     col.DataType == ERPDataType.ForeignKeyComboBox ||
                                     col.DataType == ERPDataType.ForeignKeyLookUp)
                                 {
-                                    string f1, f2;
+                                    string linkName, dmsLink;
                                     // For foreign key columns the first link part is shown; when
                                     // it comes back null the raw stored value is used instead.
-                                    DMSHelper.GetLinkParts(model.Parent.Addon.Connection, cValue?.ToString(), out f1,
-                                        out f2);
-                                    lines.Add(f1 ?? cValue?.ToString() ?? string.Empty);
+                                    DMSHelper.GetLinkParts(model.Parent.Addon.Connection, cValue?.ToString(), out linkName,
+                                        out dmsLink);
+                                    lines.Add(linkName ?? cValue?.ToString() ?? string.Empty);
                                 }
                                 else if (col.DataType == ERPDataType.Enum)
                                 {

@@ -398,11 +398,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             foreach (var item in Parent.Field.ViewInfo.ViewColumns)
             {
                 var currVal = GetValue(e, item.FieldName);
-                if (values.TryGetValue(item.FieldName, out var val2))
+                if (values.TryGetValue(item.FieldName, out var existingValue))
                 {
                     // A value is skipped only when both sides are non-null and equal. A new value
                     // of null is always written.
-                    if (currVal?.Equals(val2) ?? false)
+                    if (currVal?.Equals(existingValue) ?? false)
                     {
                         continue;
                     }

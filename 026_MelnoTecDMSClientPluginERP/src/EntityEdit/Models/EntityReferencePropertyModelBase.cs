@@ -678,10 +678,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 					if (parentContol.Tag?.ToString() == ERPControlExtension.DetailEditorControlTag)
 						do
 						{
-							var t2 = MelnoTec.Common.WPF.HelperServiceExt.GetParentOfType<System.Windows.Documents.AdornerDecorator>(parentContol);
-							if (t2 == null)
+							var decorator = MelnoTec.Common.WPF.HelperServiceExt.GetParentOfType<System.Windows.Documents.AdornerDecorator>(parentContol);
+							if (decorator == null)
 								break;
-							parentContol = t2;
+							parentContol = decorator;
 						}
 						while (parentContol.Tag?.ToString() == ERPControlExtension.DetailEditorControlTag);
 				}

@@ -222,9 +222,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 foreach (var item in ChangesContainer.Queryable.Where(field, value))
                 {
                     // Only ERPViewEntity results can supply an id; other items are skipped.
-                    if (item is ERPViewEntity item1)
+                    if (item is ERPViewEntity viewEntity)
                     {
-                        Value = item1.__Id;
+                        Value = viewEntity.__Id;
                         return true;
                     }
                 }

@@ -151,14 +151,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 			}
 			else if (action.ActionType == ERPActionType.ActionForeignCreate)
 			{
-				int? num = null;
+				int? sourceEntityId = null;
 				// Only a single id is passed as the source for a foreign create; several ids pass
 				// null.
 				if (entityIds?.Length == 1)
 				{
-					num = entityIds[0];
+					sourceEntityId = entityIds[0];
 				}
-				container = new CreateForeignEntityContainer(parent.ChangesContainer.Parent.Addon, null, null, action, num);
+				container = new CreateForeignEntityContainer(parent.ChangesContainer.Parent.Addon, null, null, action, sourceEntityId);
 				loadEntities = () => ((CreateForeignEntityContainer)container).GetEntites(action, entityIds);
 			}
 			else if (action.ActionType == ERPActionType.ActionRefEditField)

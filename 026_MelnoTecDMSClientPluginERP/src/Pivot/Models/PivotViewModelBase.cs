@@ -243,36 +243,36 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
         PivotGridControl.Fields.Clear();
 
         foreach (var field in State.Fields) {
-          var ff = new PivotGridFieldEx(PivotGridControl, field);
-          PivotGridControl.Fields.Add(ff);
-          ff.LoadAreaIndex();
+          var gridField = new PivotGridFieldEx(PivotGridControl, field);
+          PivotGridControl.Fields.Add(gridField);
+          gridField.LoadAreaIndex();
         }
 
         foreach (var field in State.Fields) {
-          var f = PivotGridControl.Fields.FirstOrDefault(a => a.Name == field.Id);
-          if (f == null) {
+          var gridField = PivotGridControl.Fields.FirstOrDefault(a => a.Name == field.Id);
+          if (gridField == null) {
             Logging.WriteError("Feld " + field.Id + " wurde im PivotGrid nicht gefunden!");
             continue;
           }
 
           if (!string.IsNullOrEmpty(field.SortByFieldId)) {
-            var f2 = PivotGridControl.Fields.FirstOrDefault(a => a.Name == field.SortByFieldId);
+            var sortByField = PivotGridControl.Fields.FirstOrDefault(a => a.Name == field.SortByFieldId);
             // An id that is not found sets SortByField to null rather than keeping the previous
             // field.
-            f.SortByField = f2;
+            gridField.SortByField = sortByField;
           }
 
-          f.SortByConditions.Clear();
+          gridField.SortByConditions.Clear();
           if (field.SortByConditions != null) {
             foreach (var sbf in field.SortByConditions) {
-              var f2 = PivotGridControl.Fields.FirstOrDefault(a => a.Name == sbf.FieldId);
-              if (f2 == null) {
+              var sortByField = PivotGridControl.Fields.FirstOrDefault(a => a.Name == sbf.FieldId);
+              if (sortByField == null) {
                 Logging.WriteError("Feld " + sbf.FieldId + " wurde im PivotGrid nicht gefunden!");
                 continue;
               }
               // Conditions referring to missing fields are logged and skipped, so a stored layout
               // with stale ids still loads.
-              f.SortByConditions.Add(new DevExpress.Xpf.PivotGrid.SortByCondition(f2, sbf.Value));
+              gridField.SortByConditions.Add(new DevExpress.Xpf.PivotGrid.SortByCondition(sortByField, sbf.Value));
             }
           }
         }
