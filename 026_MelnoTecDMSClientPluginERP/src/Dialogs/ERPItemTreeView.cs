@@ -9,7 +9,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
     static ERPItemTreeView()
     {
       // Default focused handle becomes int.MinValue.
-      DataViewBase.FocusedRowHandleProperty.OverrideMetadata(typeof (ERPItemTreeView), (PropertyMetadata) new FrameworkPropertyMetadata((object) int.MinValue, (PropertyChangedCallback) null, (CoerceValueCallback) ((element, baseValue) => (object) ((ERPItemTreeView) element).CoerceFocusedRowHandle((int) baseValue))));
+      DataViewBase.FocusedRowHandleProperty.OverrideMetadata(typeof (ERPItemTreeView), new FrameworkPropertyMetadata(int.MinValue, (PropertyChangedCallback) null, (CoerceValueCallback) ((element, baseValue) => ((ERPItemTreeView) element).CoerceFocusedRowHandle((int) baseValue))));
     }
 
     public event EventHandler<CanceledEventArgs> FocusedRowChanging;
@@ -22,15 +22,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
     {
       // No event before the view is loaded or when the same row is focused again.
       if (this.FocusedRowHandle == value || !this.IsLoaded)
-        return (object) value;
+        return value;
       if (this.FocusedRowChanging != null)
       {
         CanceledEventArgs args = new CanceledEventArgs(this.FocusedRowHandle, value);
-        this.FocusedRowChanging((object) this, args);
+        this.FocusedRowChanging(this, args);
         if (args.Cancel)
-          return (object) this.FocusedRowHandle;
+          return this.FocusedRowHandle;
       }
-      return (object) value;
+      return value;
     }
   }
 }

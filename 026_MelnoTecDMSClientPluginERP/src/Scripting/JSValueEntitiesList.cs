@@ -127,7 +127,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             // An empty list turns into null rather than "[0 Elements]".
             if (this.Count == 0)
                 return null;
-            return string.Format("[{0} Elements]", (object)this.Count);
+            return string.Format("[{0} Elements]", this.Count);
         }
 
         [Microsoft.ClearScript.ScriptMember("forEach")]
