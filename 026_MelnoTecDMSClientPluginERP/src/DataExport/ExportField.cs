@@ -30,7 +30,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 		/// </summary>
 		public MgmtExportField ToConfig(string parentDMSField = null)
 		{
-			var field = new MgmtExportField
+			return new MgmtExportField
 			{
 				DMSField = DMSField ?? parentDMSField,
 				Expression = null,
@@ -46,8 +46,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 				ShowInDialog = ShowInDialog,
 				SubFields = Fields?.Select(a => a.ToConfig(DMSField ?? parentDMSField)).ToArray()
 			};
-
-			return field;
 		}
 
 		#endregion Methods

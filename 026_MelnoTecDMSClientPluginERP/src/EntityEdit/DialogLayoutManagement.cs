@@ -68,13 +68,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit
             // Simply add all fields, in supplied order
             table.Content.AddRange(fields.Select(name =>
             {
-                var cell = new LayoutTableCell
+                return new LayoutTableCell
                 {
                     Row = curRow++, // Position
                     Content = new LayoutField { FieldName = name }
                 };
-
-                return cell;
             }));
 
             dialog.Content = table;

@@ -112,8 +112,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.ExternalActions
         public IExtActionMainFileDataReturn[] PerformFileAction(IParentWindow pwin, IExtActionMainFileData[] files)
         {
             Logging.WriteInfo("PerformFileAction start in " + this.connectionAddon.Connection.ConnectionName + " ...");
-            IExtActionMainFileDataReturn[] ret = this.PerformFileActionInt(pwin, files);
-            return ret;
+            return this.PerformFileActionInt(pwin, files);
         }
         #endregion
 

@@ -230,8 +230,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                     d[pair.Key] = value;
             }
 
-            string json = JsonConvert.SerializeObject(o, Formatting.Indented);
-            return json;
+            return JsonConvert.SerializeObject(o, Formatting.Indented);
         }
 
         [Obsolete]

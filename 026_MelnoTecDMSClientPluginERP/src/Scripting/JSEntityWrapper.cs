@@ -326,8 +326,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                 }
             }
 
-            string str = JsonConvert.SerializeObject(tmp, Formatting.Indented);
-            return str;
+            return JsonConvert.SerializeObject(tmp, Formatting.Indented);
         }
 
         [Obsolete]

@@ -339,7 +339,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevGP
 		/// </summary>
 		public static ExportTypeDefinition Create()
 		{
-			var exportType = new ExportTypeDefinition
+			return new ExportTypeDefinition
 			{
 				DisplayName = "Datev GP Adressen (PRO)",
 				InternalName = EXPORT_TYPE_NAME,
@@ -352,8 +352,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevGP
 				ActionName = "Adresse Datev GP (PRO)",
 				IconName = "DatevGP"
 			};
-
-			return exportType;
 		}
 
 		#endregion

@@ -69,8 +69,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Views
         {
             lock (s_currentWindows)
             {
-                var model = s_currentWindows.FirstOrDefault(a => (object)a.Addon == addon && a.RestoreId == restoreId);
-                return model;
+                return s_currentWindows.FirstOrDefault(a => (object)a.Addon == addon && a.RestoreId == restoreId);
             }
         }
 

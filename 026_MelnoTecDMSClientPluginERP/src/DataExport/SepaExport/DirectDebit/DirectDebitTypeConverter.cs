@@ -30,7 +30,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport.DirectDebit
 
         private static PaymentInstruction29 ToExportType(this SepaGroup a)
         {
-            var pmtInfo = new PaymentInstruction29
+            return new PaymentInstruction29
             {
                 PmtInfId = Guid.NewGuid().ToString().Substring(0, 35),
                 PmtMtd = PaymentMethod2Code.DD,
@@ -92,8 +92,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport.DirectDebit
                 ChrgBr = ChargeBearerType1Code.SLEV,
                 DrctDbtTxInf = a.Transactions.Select(s => s.ToExportType()).ToArray()
             };
-
-            return pmtInfo;
         }
 
         private static DirectDebitTransactionInformation23 ToExportType(this SepaTransaction a)
