@@ -221,21 +221,21 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
         {
             if (grid.IsLoaded)
             {
-                var v = Model.ViewConfiguration;
-                if (v == null)
+                var viewConfig = Model.ViewConfiguration;
+                if (viewConfig == null)
                 {
                     // ReSharper disable once RedundantJumpStatement
                     return;
                 }
 
-                var c = v.Configuration;
-                if (c == null)
+                var config = viewConfig.Configuration;
+                if (config == null)
                 {
                     // ReSharper disable once RedundantJumpStatement
                     return;
                 }
 
-                ViewConfigurationDevexpressHelper.RestoreViewConfiguration(c, grid, Model);
+                ViewConfigurationDevexpressHelper.RestoreViewConfiguration(config, grid, Model);
             }
         }
         catch (Exception ex)
@@ -1067,11 +1067,11 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
         var model = Model ?? DataContext as ERPGridModelBase;
         if (model != null)
         {
-            var v = model.ViewConfiguration;
-            var c = v?.Configuration;
-            if (c != null)
+            var viewConfig = model.ViewConfiguration;
+            var config = viewConfig?.Configuration;
+            if (config != null)
             {
-                ViewConfigurationDevexpressHelper.RestoreViewConfiguration(c, erpGrid.grid, model);
+                ViewConfigurationDevexpressHelper.RestoreViewConfiguration(config, erpGrid.grid, model);
             }
         }
 

@@ -762,17 +762,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
                 for(int j = 0; j < cols; j++) {
                     if(removeColumns[j])
                         continue;
-                    var c = tableInfo.Tables[i, j];
-                    if(c.Control != null) {
-                        Grid.SetRow(c.Control, gridRow);
-                        Grid.SetRowSpan(c.Control, c.RowSpan);
-                        Grid.SetColumn(c.Control, gridColumn);
-                        Grid.SetColumnSpan(c.Control, c.ColumnSpan);
+                    var cell = tableInfo.Tables[i, j];
+                    if(cell.Control != null) {
+                        Grid.SetRow(cell.Control, gridRow);
+                        Grid.SetRowSpan(cell.Control, cell.RowSpan);
+                        Grid.SetColumn(cell.Control, gridColumn);
+                        Grid.SetColumnSpan(cell.Control, cell.ColumnSpan);
 
                         // A stretched control (row span over 4 slots) sets its last spanned row to
                         // zero height, so that slot row adds no extra height.
-                        if(c.RowSpan > 1 && c.Stretched) {
-                            tableInfo.Grid.RowDefinitions[gridRow + c.RowSpan - 1].Height = new GridLength(0, GridUnitType.Pixel);
+                        if(cell.RowSpan > 1 && cell.Stretched) {
+                            tableInfo.Grid.RowDefinitions[gridRow + cell.RowSpan - 1].Height = new GridLength(0, GridUnitType.Pixel);
                         }
                     }
 

@@ -331,12 +331,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
         private object? GetValue(object entity, string field)
         {            
-            var p = entity.GetType().GetProperty(field);
-            if (p == null)
+            var propertyInfo = entity.GetType().GetProperty(field);
+            if (propertyInfo == null)
             {
                 return null;
             }
-            return p.GetValue(entity);
+            return propertyInfo.GetValue(entity);
         }
         /// <summary>
         /// simple work around for the annoiness of the GetValue method
@@ -369,14 +369,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
             else
             {
-                var p = entity.GetType().GetProperty(field);
-                if (p == null)
+                var propertyInfo = entity.GetType().GetProperty(field);
+                if (propertyInfo == null)
                 {
                     // Plain objects must have the property; only expandos return the default value
                     // for a missing field.
                     throw new Exception("No property" + field + " Found on entity " + entity.GetType().Name + ".");
                 }
-                return (T)p.GetValue(entity)!;
+                return (T)propertyInfo.GetValue(entity)!;
             }
             
         }

@@ -326,7 +326,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             base.Value = value;
             ValidationNeeded?.Invoke(this, EventArgs.Empty);
             RaisePropertyChanged(nameof(FolderName));
-            var t = Task.Run(async () =>
+            var updateTask = Task.Run(async () =>
             {
                 await UpdateFolderName();
             });
@@ -334,7 +334,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             {
                 // This blocks the caller until the folder lookup finishes; called on the UI
                 // thread, it stalls the UI for as long as that takes.
-                t.Wait();
+                updateTask.Wait();
             }
         }
 
@@ -442,8 +442,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             var folder = Parent.Addon.Connection.GetChildEntries(parent, FileSystemEntryType.Folder).Entries.FirstOrDefault(a => a.Name.ToLower() == name.ToLower());
             if (folder == null)
             {
-                var f = new FolderInfo() { Name = name };
-                return Parent.Addon.Connection.CreateFolder(parent, f);
+                var folderInfo = new FolderInfo() { Name = name };
+                return Parent.Addon.Connection.CreateFolder(parent, folderInfo);
             }
             return folder.Id;
         }
@@ -477,16 +477,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 
                 if (path != null)
                 {
-                    var f = await Task.Run(() =>
+                    var folder = await Task.Run(() =>
                     {
                         return DMSHelper.GetFolderFromDMSLink(Parent.Addon.Connection, path);
                     });
-                    if (f != null)
+                    if (folder != null)
                     {
-                        FolderId = f.Id;
+                        FolderId = folder.Id;
                         // Builds the full path from the folder's parent path and its own name
                         // before the configured root part is removed.
-                        var dirPath = f.Path + System.IO.Path.DirectorySeparatorChar + f.Name;
+                        var dirPath = folder.Path + System.IO.Path.DirectorySeparatorChar + folder.Name;
                         var entity = Parent.ApplyChanges(true).FirstOrDefault();
                         var rootPath = await Task.Run(() =>
                         {
@@ -500,7 +500,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                             return null;
                         });
 
-                        dirPath = DMSHelper.RemoveBaseDir(rootPath, f.GuidPath, dirPath);
+                        dirPath = DMSHelper.RemoveBaseDir(rootPath, folder.GuidPath, dirPath);
 
                         // When the shortened path differs from the stored name, the link is
                         // rebuilt from the folder id and written straight to the backing value,
@@ -508,7 +508,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         if (dirPath != FolderName && Value == val)
                         {
                             FolderName = dirPath;
-                            var dmsLink = DMSHelper.CreateDMSLink(Parent.Addon.Connection, f.Id, f.Name, false);
+                            var dmsLink = DMSHelper.CreateDMSLink(Parent.Addon.Connection, folder.Id, folder.Name, false);
                             SetValue(dmsLink, nameof(Value));
                         }
                     }

@@ -325,13 +325,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     bcc = dict.GetStringValue("initialBlindCarbonCopies");
                 }
 
-                Stream o = Stream.Null;
+                Stream templateStream = Stream.Null;
                 try
                 {
-                    // The template is fetched off the UI thread while the wait window blocks; o
-                    // stays Stream.Null if the fetch yields nothing.
-                    var t = Task.Run(() => { o = Parent.Addon.ERPConnection.GetMailTemplate(refPath, Field.FieldName, mailEntity); });
-                    WaitWindow.Show(tr._("Please wait"), t, HelperService);
+                    // The template is fetched off the UI thread while the wait window blocks;
+                    // templateStream stays Stream.Null if the fetch yields nothing.
+                    var fetchTask = Task.Run(() => { templateStream = Parent.Addon.ERPConnection.GetMailTemplate(refPath, Field.FieldName, mailEntity); });
+                    WaitWindow.Show(tr._("Please wait"), fetchTask, HelperService);
 
                     var mv = new MailMessageViewModel();
                     mv.ExtAttachments = extAttachments;
@@ -348,14 +348,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
                     win.DataContext = mv;
 
-                    win.LoadDocument(o);
+                    win.LoadDocument(templateStream);
                     // Modal; DoSend is called back through SendModel while this dialog is open, so
                     // the temporary attachments must still exist until it returns.
                     WPFExtensions.ShowDialog(win, HelperService.CurrentWindow);
                 }
                 finally
                 {
-                    o.Dispose();
+                    templateStream.Dispose();
                 }
             }
             finally

@@ -95,10 +95,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             {
                 // The lookup service must be destroyed on the dispatcher thread. From any other
                 // thread it is queued there instead.
-                var d = Dispatcher;
-                if (d?.CheckAccess() == false)
+                var dispatcher = Dispatcher;
+                if (dispatcher?.CheckAccess() == false)
                 {
-                    d.BeginInvoke(() =>
+                    dispatcher.BeginInvoke(() =>
                     {
                         LookUpService?.Destroy();
                     });
@@ -123,9 +123,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         {
             get
             {
-                var e = Parent.Model; if (e == null) return null;
-                var h = e.HelperService; if (h == null) return null;
-                return h.ThreadDispatcher;
+                var model = Parent.Model; if (model == null) return null;
+                var helperService = model.HelperService; if (helperService == null) return null;
+                return helperService.ThreadDispatcher;
             }
         }
 
@@ -172,12 +172,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             // When no ids are given, the current selection is kept so it survives the refresh.
             toSelect = toSelect ?? SelectedItemIds.Cast<object>().ToArray();
 
-            var d = Dispatcher;
-            if (d?.CheckAccess() == false)
+            var dispatcher = Dispatcher;
+            if (dispatcher?.CheckAccess() == false)
             {
                 // The call is re-queued on the dispatcher thread with the same ids, then this call
                 // returns.
-                d.BeginInvoke(() => { ReloadDataSource(toSelect); });
+                dispatcher.BeginInvoke(() => { ReloadDataSource(toSelect); });
                 return;
             }
 
@@ -248,8 +248,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         if (m_dataSource == null)
                         {
-                            var d = Parent.Addon.ERPConnection.GetViewQuerable(Field.ViewInfo, ViewActions.ViewRef, null, true);
-                            m_dataSource = DataSourceHelpers.GetDataSource(d);
+                            var viewSource = Parent.Addon.ERPConnection.GetViewQuerable(Field.ViewInfo, ViewActions.ViewRef, null, true);
+                            m_dataSource = DataSourceHelpers.GetDataSource(viewSource);
                         }
                         return m_dataSource.Data;
                     }
@@ -263,33 +263,33 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 return base.GetVisibleItems();
             else
             {
-                var d = Parent.Addon.ERPConnection.GetViewQuerable(Field.ViewInfo, ViewActions.ViewRef, null, true);
-                IQueryable<ERPViewEntity> q = d.Queryable;
+                var viewSource = Parent.Addon.ERPConnection.GetViewQuerable(Field.ViewInfo, ViewActions.ViewRef, null, true);
+                IQueryable<ERPViewEntity> query = viewSource.Queryable;
 
                 // Only the first sorted column is passed to the server as the order.
                 IColumnInfo orderInfo = GridModel.GridColumns.FirstOrDefault(i => i.ColumnState.SortOrder != ColumnSortOrder.None);
 
                 if (GridModel.FilterCriteria != null || orderInfo != null)
                 {
-                    dynamic s = DataSourceHelpers.GetDataServiceWrapper(d);
+                    dynamic dataService = DataSourceHelpers.GetDataServiceWrapper(viewSource);
 
                     if (GridModel.FilterCriteria != null)
                     {
-                        s = s.Where(GridModel.FilterCriteria);
+                        dataService = dataService.Where(GridModel.FilterCriteria);
                     }
 
                     ServerModeOrderDescriptor[] serverModeOrderDescriptors = null;
 
                     if (orderInfo != null)
                     {
-                        var c = new ServerModeOrderDescriptor(new OperandProperty(orderInfo.FieldName), orderInfo.ColumnState.SortOrder == ColumnSortOrder.Descending);
-                        serverModeOrderDescriptors = new[] { c };
+                        var orderDescriptor = new ServerModeOrderDescriptor(new OperandProperty(orderInfo.FieldName), orderInfo.ColumnState.SortOrder == ColumnSortOrder.Descending);
+                        serverModeOrderDescriptors = new[] { orderDescriptor };
                     }
 
-                    q = DataSourceHelpers.GetFilteredDataService(d, GridModel.FilterCriteria, serverModeOrderDescriptors);
+                    query = DataSourceHelpers.GetFilteredDataService(viewSource, GridModel.FilterCriteria, serverModeOrderDescriptors);
                 }
 
-                return ToExpando(q);
+                return ToExpando(query);
             }
         }
 
@@ -301,15 +301,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
         }
 
-        private bool CompareValues(ExpandoObject exp, string field, object value, Type t)
+        private bool CompareValues(ExpandoObject exp, string field, object value, Type valueType)
         {
-            var l = GetValue<Object>(exp, field);
-            if (l == null)
+            var storedValue = GetValue<Object>(exp, field);
+            if (storedValue == null)
                 return false;
             // The stored value is converted to the type of the searched value before comparing, so
             // for example a string "5" can match an int 5. A null stored value never matches.
-            var v = Convert.ChangeType(l, t);
-            return v.Equals(value);
+            var convertedValue = Convert.ChangeType(storedValue, valueType);
+            return convertedValue.Equals(value);
         }
 
         //
@@ -502,21 +502,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     }
                 }
 
-                var a = m_values.FirstOrDefault();
+                var firstValue = m_values.FirstOrDefault();
                 
 
                 // The model is forced read only when there are no records or any record's value is
                 // invalid. This also forces HasEqualValues to false, which makes ValueId return
                 // null.
                 m_alwaysReadOnly = m_values.Length == 0 || !m_values.All(v => v.IsValid);
-                // HasEqualValues is evaluated only when at least one valid record exists, so a is
+                // HasEqualValues is evaluated only when at least one valid record exists, so firstValue is
                 // never null here. Example: three records all pointing to id 7 give true, while 7,
                 // 7, 9 gives false.
-                HasEqualValues = !m_alwaysReadOnly && m_values.All(v => v.Value.Equals(a.Value));
+                HasEqualValues = !m_alwaysReadOnly && m_values.All(v => v.Value.Equals(firstValue.Value));
 
-                if (HasEqualValues == true && a.Entity != null && a.ContainsRefEntities == true)
+                if (HasEqualValues == true && firstValue.Entity != null && firstValue.ContainsRefEntities == true)
                 {
-                    m_valueObject = ChangesContainer.ConvertToExpando(a.Entity);
+                    m_valueObject = ChangesContainer.ConvertToExpando(firstValue.Entity);
                 }
 
                 ExcludeSelectionFromClientFilter();
@@ -535,7 +535,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 else
                     MultiSet = false;
 
-                if (a?.IsValid != true)
+                if (firstValue?.IsValid != true)
                 {
                     IsVisibleServer = false;
 
@@ -544,19 +544,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 else
                 {
-                    SetViewActions(a.ViewActions);
+                    SetViewActions(firstValue.ViewActions);
                     // The previous notification lock is kept until the new one is requested, so
                     // notifications keep arriving for the view during the switch.
-                    var w = m_viewChangeLock;
+                    var previousLock = m_viewChangeLock;
                     if (ViewActions.CacheInfo != null)
                     {
-                        m_viewChangeLock = Parent.Addon.ERPConnection.RequestViewNotifications(a.ViewActions.ViewRef, a.ViewActions.CacheInfo.CacheRefId);
+                        m_viewChangeLock = Parent.Addon.ERPConnection.RequestViewNotifications(firstValue.ViewActions.ViewRef, firstValue.ViewActions.CacheInfo.CacheRefId);
                     }
                     else
                     {
-                        m_viewChangeLock = Parent.Addon.ERPConnection.RequestViewNotifications(a.ViewActions.ViewRef);
+                        m_viewChangeLock = Parent.Addon.ERPConnection.RequestViewNotifications(firstValue.ViewActions.ViewRef);
                     }
-                    w?.Dispose();
+                    previousLock?.Dispose();
 
                     // The server-backed mode is used only for direct-edit views without cache
                     // info. Every other view loads its items into the local changes container.
@@ -594,12 +594,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         {
                             m_dataSource = null;
                             RaisePropertyChanged(nameof(DataSource));
-                            var d = Dispatcher;
-                            if (d?.CheckAccess() == false)
+                            var dispatcher = Dispatcher;
+                            if (dispatcher?.CheckAccess() == false)
                             {
                                 // The lookup service is destroyed synchronously on the dispatcher
                                 // thread, so it is gone before the update continues.
-                                d.Invoke(() => { LookUpService?.Destroy(); });
+                                dispatcher.Invoke(() => { LookUpService?.Destroy(); });
                             }
                             else
                             {
@@ -710,8 +710,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 // updates the multi-set state on its own.
                 if (m_inValueSet == false)
                 {
-                    var a = m_values.FirstOrDefault();
-                    HasEqualValues = !m_alwaysReadOnly && m_values.All(i => i.Value.Equals(a.Value));
+                    var firstValue = m_values.FirstOrDefault();
+                    HasEqualValues = !m_alwaysReadOnly && m_values.All(i => i.Value.Equals(firstValue.Value));
                     ExcludeSelectionFromClientFilter();
                     if (m_values.Any(i => i.HasChanges))
                     {
@@ -873,10 +873,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         //Invalidate the current required state of the commands, most interesting for some commands which are disabled while this task is running.
         private void InvalidateRequerySuggested()
         {
-            var d = Dispatcher;
-            if (d?.CheckAccess() == false)
+            var dispatcher = Dispatcher;
+            if (dispatcher?.CheckAccess() == false)
             {
-                d.BeginInvoke(() => CommandManager.InvalidateRequerySuggested());
+                dispatcher.BeginInvoke(() => CommandManager.InvalidateRequerySuggested());
                 return;
             }
             CommandManager.InvalidateRequerySuggested();
@@ -890,11 +890,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 {
                     if (ValueId.HasValue)
                     {
-                        var d = Dispatcher;
+                        var dispatcher = Dispatcher;
                         // The server is queried in server mode and also on the dispatcher thread
                         // while the local load is still running, so the UI thread never blocks on
                         // the load task.
-                        if (IsLocalMode == false || (m_updateTask?.IsCompleted == false && d?.CheckAccess() == true))
+                        if (IsLocalMode == false || (m_updateTask?.IsCompleted == false && dispatcher?.CheckAccess() == true))
                         {
                             if (ValueId.HasValue)
                             {
@@ -902,8 +902,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                                 {
                                     if (entity is ERPViewEntity)
                                     {
-                                        ERPViewEntity e = entity as ERPViewEntity;
-                                        m_valueObject = ChangesContainer.ConvertToExpando(e);
+                                        ERPViewEntity viewEntity = entity as ERPViewEntity;
+                                        m_valueObject = ChangesContainer.ConvertToExpando(viewEntity);
                                         break;
                                     }
                                 }

@@ -550,9 +550,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 			EntityEditModel model = null;
 			try
 			{
-				var m = Parent.Model;
-				while (m.ParentModel != null)
-					m = m.ParentModel;
+				var rootModel = Parent.Model;
+				while (rootModel.ParentModel != null)
+					rootModel = rootModel.ParentModel;
 
 				Parent.Model.InEdit = true;
 				bool showEditDialog;
@@ -560,7 +560,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				List<string> files = new List<string>();
 				if (action.ActionType == ERPActionType.AddFile)
 				{
-					if (!ViewActionHelper.QueryFilesToAdd(action, null, Parent.Addon, m.HelperService.ThreadDispatcher, m.HelperService.CurrentWindow, files, out showEditDialog, out toCreate))
+					if (!ViewActionHelper.QueryFilesToAdd(action, null, Parent.Addon, rootModel.HelperService.ThreadDispatcher, rootModel.HelperService.CurrentWindow, files, out showEditDialog, out toCreate))
 						return false;
 					if (files.Count == 0)
 						return false;
@@ -578,7 +578,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				// Model creation runs off the UI thread while the wait window is shown. Each file
 				// gets its own temporary model, disposed in the finally block, and only the
 				// created entities are kept.
-				var t = Task.Run(() =>
+				var loadTask = Task.Run(() =>
 				 {
 					 if (!string.IsNullOrEmpty(toCreate))
 					 {
@@ -625,7 +625,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 					 else
 						 model = GetModel(action, isCreate, false, actionParam);
 				 });
-				WaitWindow.Show(progressWindowMessage, t, Parent.Model.HelperService);
+				WaitWindow.Show(progressWindowMessage, loadTask, Parent.Model.HelperService);
 				if (showEditDialog)
 				{
 					await ShowEditDialog(model);
@@ -665,12 +665,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 		}
 		internal async Task ShowEditDialog(EntityEditModel model)
 		{
-			var m = Parent.Model;
-			while (m.ParentModel != null)
-				m = m.ParentModel;
+			var rootModel = Parent.Model;
+			while (rootModel.ParentModel != null)
+				rootModel = rootModel.ParentModel;
 			if (Parent.Model.EmbeddedDialog != null)
 			{
-				var parentContol = m.HelperService.GetParentOfType<AdornerDecorator>();
+				var parentContol = rootModel.HelperService.GetParentOfType<AdornerDecorator>();
 				if (parentContol != null)
 				{
 					// Walks up past nested detail-editor decorators so the embedded dialog is
@@ -690,7 +690,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				// An existing embedded dialog hands out its child dialog for reuse; a new one is
 				// detached afterwards only when there was no parent embedded dialog.
 				dialog ??= new EmbeddedEntityEditDialog();
-				dialog.Owner = m.HelperService.CurrentWindow;
+				dialog.Owner = rootModel.HelperService.CurrentWindow;
 				dialog.DataContext = model;
 				try
 				{
@@ -699,12 +699,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				catch (Exception exx)
 				{
 					MelnoTec.Common.Logging.WriteException(exx);
-					m.HelperService.ShowMessage(tr._(@"Die Konfiguration des Formularlayouts konnte nicht geladen werden."), tr._("ERP"));
+					rootModel.HelperService.ShowMessage(tr._(@"Die Konfiguration des Formularlayouts konnte nicht geladen werden."), tr._("ERP"));
 					// Without a layout the dialog is not shown at all, and the user only sees the
 					// message.
 					return;
 				}
-				model.InitPreviewController(m.HelperService);
+				model.InitPreviewController(rootModel.HelperService);
 				model.EmbeddedDialog = dialog;
 				await dialog.ShowDialog(Parent.Model.EmbeddedDialog, parentContol);
 				dialog.DataContext = null;
@@ -713,7 +713,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 			}
 			else
 			{
-				EntityEditDialog dialog = new EntityEditDialog(m.HelperService, model);
+				EntityEditDialog dialog = new EntityEditDialog(rootModel.HelperService, model);
 				model.InitPreviewController(new WpfParentWindow(dialog, false));
 				WPFExtensions.ShowDialog(dialog, (Parent.Model.HelperService)?.CurrentWindow);
 			}

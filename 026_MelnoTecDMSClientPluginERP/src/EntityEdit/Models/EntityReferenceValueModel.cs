@@ -182,7 +182,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             ((IDictionary<string, object>)dst)[Field.FieldName] = new JSEntityExpandoWrapper(this, ValueObject, true);
         }
 
-        private bool CompareValues(ExpandoObject exp, string field, object value, Type t)
+        private bool CompareValues(ExpandoObject exp, string field, object value, Type valueType)
         {
             // A missing or null field value never matches.
             var val = exp.GetValue<object>(field);
@@ -193,7 +193,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             // The stored value is converted to the type of the search value before comparing, so a
             // stored string "5" matches an int 5; a failed conversion throws.
-            return Convert.ChangeType(val, t).Equals(value);
+            return Convert.ChangeType(val, valueType).Equals(value);
         }
 
         public bool SetFieldValue(string field, object value)
@@ -207,13 +207,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             if (ChangesContainer.IsLocalMode)
             {
-                var t = value.GetType();
-                var obj = ChangesContainer.ItemList.FirstOrDefault(a => CompareValues(a, field, value, t));
-                if (obj != null)
+                var valueType = value.GetType();
+                var matchingItem = ChangesContainer.ItemList.FirstOrDefault(a => CompareValues(a, field, value, valueType));
+                if (matchingItem != null)
                 {
                     // In local mode the first list item whose field matches gives the id, read
                     // from its "__EntityId" entry.
-                    Value = obj.GetValue<int>("__EntityId");
+                    Value = matchingItem.GetValue<int>("__EntityId");
                     return true;
                 }
             }
