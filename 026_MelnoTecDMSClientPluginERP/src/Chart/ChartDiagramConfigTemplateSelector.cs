@@ -13,10 +13,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart {
             // The diagram part is the enum name before the first underscore, e.g. "Xy_Line" gives
             // key "XyConfigDataTemplate". A name with no underscore, or one that starts with one,
             // is used whole.
-            string typeStr = ((ChartType)((IChartDiagramModel)item).Type).ToString();
-            int i = typeStr.IndexOf('_');
-            if (i > 0)
-                typeStr = typeStr.Substring(0, i);
+            string typeStr = ((IChartDiagramModel)item).Type.ToString();
+            int separatorIndex = typeStr.IndexOf('_');
+            if (separatorIndex > 0)
+                typeStr = typeStr.Substring(0, separatorIndex);
             // Gives null when no resource has that key.
             return ChartTemplates.Resources[typeStr + "ConfigDataTemplate"] as DataTemplate;
         }

@@ -12,10 +12,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart {
                 return null;
             var type = (ChartType)value;
 
-            string typeStr = ((ChartType)type).ToString();
-            int i = typeStr.IndexOf('_');
-            if (i > 0)
-                typeStr = typeStr.Substring(0, i);
+            string typeStr = type.ToString();
+            int separatorIndex = typeStr.IndexOf('_');
+            if (separatorIndex > 0)
+                typeStr = typeStr.Substring(0, separatorIndex);
             // Unlike the selector, this looks up the bare diagram name with no
             // "ConfigDataTemplate" suffix.
             var template = ChartTemplates.Resources[typeStr] as DataTemplate;

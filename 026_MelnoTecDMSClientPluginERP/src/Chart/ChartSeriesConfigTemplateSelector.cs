@@ -10,13 +10,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart {
             if (!(item is IChartDiagramModel))
                 return null;
             
-            string typeStr = ((ChartType)((IChartDiagramModel)item).Type).ToString();
-            int i = typeStr.IndexOf('_');
+            string typeStr = ((IChartDiagramModel)item).Type.ToString();
+            int separatorIndex = typeStr.IndexOf('_');
             // The series part is the text after the first underscore; a name with no underscore,
             // or ending in one, gives no template. Example: "Xy_Line" gives
             // "LineConfigDataTemplate".
-            if (i > 0 && i + 1 < typeStr.Length)
-                typeStr = typeStr.Substring(i + 1);
+            if (separatorIndex > 0 && separatorIndex + 1 < typeStr.Length)
+                typeStr = typeStr.Substring(separatorIndex + 1);
             else return null;
             return ChartTemplates.Resources[typeStr + "ConfigDataTemplate"] as DataTemplate;
         }

@@ -11,12 +11,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart {
                 return null;
             var type = (ChartType)value;
 
-            string typeStr = ((ChartType)type).ToString();
-            int i = typeStr.IndexOf('_');
+            string typeStr = type.ToString();
+            int separatorIndex = typeStr.IndexOf('_');
             // Same split as the series selector, but the key has no suffix, e.g. "Xy_Line" gives
             // "Line".
-            if (i > 0 && i + 1 < typeStr.Length)
-                typeStr = typeStr.Substring(i + 1);
+            if (separatorIndex > 0 && separatorIndex + 1 < typeStr.Length)
+                typeStr = typeStr.Substring(separatorIndex + 1);
             else return null;
             var template = ChartTemplates.Resources[typeStr] as DataTemplate;
             if (template != null)
