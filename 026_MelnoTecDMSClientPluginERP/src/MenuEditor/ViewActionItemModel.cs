@@ -179,9 +179,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
                 // view and action.
                 if(value != null && SetValue(value))
                 {
-                    var v = MenuItemFactory.ResolveViewGroup(ElementCache, value);
-                    Application = v.Item1;
-                    View = v.Item3;
+                    var resolved = MenuItemFactory.ResolveViewGroup(ElementCache, value);
+                    Application = resolved.Item1;
+                    View = resolved.Item3;
 
                     // A new filter panel replaces the old one, so any filter written against the
                     // previous view's columns is discarded. It starts with the panel's default

@@ -21,8 +21,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
 			// runtime type, so derived classes expose their own marked members.
 			m_properties = new Dictionary<string, IPropertyBagObject>();
 
-			var t = GetType();
-			var properties = t.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.FlattenHierarchy);
+			var runtimeType = GetType();
+			var properties = runtimeType.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.FlattenHierarchy);
 			foreach (var property in properties) {
 				var attr = property.GetCustomAttributes(true).OfType<ScriptMemberAttribute>().FirstOrDefault();
 				if (attr == null)
@@ -35,7 +35,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
 					m_properties[attr.Name] = new PropertyInfoPropertyBagObject(property, this);
 			}
 			var methodNames = new HashSet<string>();
-			var methods = t.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.FlattenHierarchy);
+			var methods = runtimeType.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.FlattenHierarchy);
 			foreach (var method in methods) {
 				var attr = method.GetCustomAttributes(true).OfType<ScriptMemberAttribute>().FirstOrDefault();
 				if (attr == null)

@@ -165,13 +165,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                     {
                         // Reads go through GetPropertyValue on every access, so a script always
                         // sees the current field value and never a copy made at construction.
-                        object v = p.GetPropertyValue();
+                        object fieldValue = p.GetPropertyValue();
 
                         // converts DateTime and DateTime? to JS Date if necessary
-                        if ((v is DateTime || v is DateTime?) && m_model.ScriptContext != null)
-                            v = m_model.ScriptContext.ConvertToJSDate(v as DateTime?);
+                        if ((fieldValue is DateTime || fieldValue is DateTime?) && m_model.ScriptContext != null)
+                            fieldValue = m_model.ScriptContext.ConvertToJSDate(fieldValue as DateTime?);
 
-                        return v;
+                        return fieldValue;
                     },
                     (a, b) =>
                     {
@@ -218,19 +218,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         {
             UpdateCache();
 
-            dynamic o = new ExpandoObject();
+            dynamic jsonObject = new ExpandoObject();
 
-            var d = (IDictionary<string, object>)o;
+            var fieldValues = (IDictionary<string, object>)jsonObject;
             foreach (var pair in Entity.Values)
             {
                 object value;
                 // Only keys that TryGetValue resolves are written, so the JSON holds the values as
                 // scripts see them.
                 if (TryGetValue(pair.Key, out value))
-                    d[pair.Key] = value;
+                    fieldValues[pair.Key] = value;
             }
 
-            return JsonConvert.SerializeObject(o, Formatting.Indented);
+            return JsonConvert.SerializeObject(jsonObject, Formatting.Indented);
         }
 
         [Obsolete]

@@ -637,16 +637,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         {
             if (rv != null)
             {
-                var t = rv.GetType();
+                var valueType = rv.GetType();
                 Nullable<long> ticks = null;
 
-                if (typeof(DateTime).IsAssignableFrom(t))
+                if (typeof(DateTime).IsAssignableFrom(valueType))
                     return (DateTime)rv;
-                if (typeof(long).IsAssignableFrom(t))
+                if (typeof(long).IsAssignableFrom(valueType))
                 {
                     ticks = (long)rv;
                 }
-                else if (typeof(int).IsAssignableFrom(t))
+                else if (typeof(int).IsAssignableFrom(valueType))
                 {
                     ticks = (long)(int)rv;
                 }

@@ -51,9 +51,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 
 		void AddTab(IDialogModel model, LayoutTab tab)
 		{
-			var t = new JSTabWrapper(this, model, tab.LayoutElementName, tab.Header);
+			var tabWrapper = new JSTabWrapper(this, model, tab.LayoutElementName, tab.Header);
 			// A tab with a layout name that is already present replaces the earlier entry.
-			Tabs.SetPropertyNoCheck(tab.LayoutElementName, t);
+			Tabs.SetPropertyNoCheck(tab.LayoutElementName, tabWrapper);
 		}
 
 		public JSTabWrapper GetTab(string name)

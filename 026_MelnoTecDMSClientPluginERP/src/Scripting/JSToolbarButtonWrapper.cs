@@ -110,17 +110,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             set
             {
                 // The value is copied into a local before the dispatcher lambda captures it.
-                var v = value;
+                var visible = value;
                 if (Dispatcher?.CheckAccess() == false)
                 {
                     Dispatcher.BeginInvoke(new System.Action(() =>
                     {
-                        SetIsVisible(v);
+                        SetIsVisible(visible);
                     }));
                 }
                 else
                 {
-                    SetIsVisible(v);
+                    SetIsVisible(visible);
                 }
             }
         }
@@ -164,17 +164,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             [ScriptMember]
             set
             {
-                var v = value;
+                var text = value;
                 if (Dispatcher?.CheckAccess() == false)
                 {
                     Dispatcher.BeginInvoke(new System.Action(() =>
                     {
-                        SetText(v);
+                        SetText(text);
                     }));
                 }
                 else
                 {
-                    SetText(v);
+                    SetText(text);
                 }
             }
         }

@@ -37,17 +37,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             [ScriptMember]
             set
             {
-                var v = value;
+                var allowFilter = value;
                 if (Parent.Model.Dispatcher?.CheckAccess() == false)
                 {
                     Parent.Model.Dispatcher.BeginInvoke(new System.Action(() =>
                     {
-                        m_window.Model.AllowFilter = v;
+                        m_window.Model.AllowFilter = allowFilter;
                     }));
                 }
                 else
                 {
-                    m_window.Model.AllowFilter = v;
+                    m_window.Model.AllowFilter = allowFilter;
                 }
                 
             }
@@ -69,7 +69,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             {
                 // Parsing runs on the calling thread, so an invalid filter string throws to the
                 // script before anything is changed.
-                var v = DevExpress.Data.Filtering.CriteriaOperator.Parse(value);
+                var criteria = DevExpress.Data.Filtering.CriteriaOperator.Parse(value);
                 // Set before the criteria change so the scripted filter is not persisted as the
                 // user's view setting.
                 m_window.Model.DoNotSaveViewChanges = true;
@@ -77,12 +77,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                 {
                     Parent.Model.Dispatcher.BeginInvoke(new System.Action(() =>
                     {
-                        m_window.Model.FilterCriteria = v;
+                        m_window.Model.FilterCriteria = criteria;
                     }));
                 }
                 else
                 {
-                    m_window.Model.FilterCriteria = v;
+                    m_window.Model.FilterCriteria = criteria;
                 }                
             }
         }

@@ -481,12 +481,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                     // The first ":line:column" pair in the top stack frame is read. Its line
                     // number is used as a 1-based index into m_script, and numbers past the end
                     // are skipped.
-                    var m = Regex.Match(st.Split('\n').FirstOrDefault(), @":(\d+):(\d+)");
-                    if (m != null)
+                    var match = Regex.Match(st.Split('\n').FirstOrDefault(), @":(\d+):(\d+)");
+                    if (match != null)
                     {
-                        if (int.TryParse(m.Groups[1].Value, out var parseInt) && parseInt <= m_script.Length)
+                        if (int.TryParse(match.Groups[1].Value, out var parseInt) && parseInt <= m_script.Length)
                         {
-                            message += "\n[Line: " + m.Groups[1].Value + ":" + m.Groups[2].Value + "] " + m_script[parseInt - 1];
+                            message += "\n[Line: " + match.Groups[1].Value + ":" + match.Groups[2].Value + "] " + m_script[parseInt - 1];
                         }
                     }
                 }
@@ -525,9 +525,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             {
                 // This blocks until the server answers. Failures are logged and returned as an
                 // empty string, the same result as an empty reply.
-                var t = connection.CallScript(refId, actionName, entities, para, null);
-                t.Wait();
-                return t.Result ?? string.Empty;
+                var callTask = connection.CallScript(refId, actionName, entities, para, null);
+                callTask.Wait();
+                return callTask.Result ?? string.Empty;
             }
             catch (Exception e)
             {

@@ -68,9 +68,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         {
             // The log file gets the raw text without formatting. Only the client debug channel
             // receives the text formatted by GetString with the arguments.
-            var s = o?.ToString() ?? string.Empty;
+            var text = o?.ToString() ?? string.Empty;
 
-            Logging.WriteDebug(s);
+            Logging.WriteDebug(text);
 
             // The debug output may be absent, and then only the log file is written.
             var debug = m_model.Addon.Debug;
@@ -84,9 +84,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         [ScriptMember("info")]
         public void Info(object o, params object[] args)
         {
-            var s = o?.ToString() ?? string.Empty;
+            var text = o?.ToString() ?? string.Empty;
 
-            Logging.WriteInfo(s);
+            Logging.WriteInfo(text);
 
             var debug = m_model.Addon.Debug;
 
@@ -99,9 +99,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         [ScriptMember("warning")]
         public void Warning(object o, params object[] args)
         {
-            var s = o?.ToString() ?? string.Empty;
+            var text = o?.ToString() ?? string.Empty;
 
-            Logging.WriteWarn(s);
+            Logging.WriteWarn(text);
 
             var debug = m_model.Addon.Debug;
 
@@ -114,9 +114,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         [ScriptMember("error")]
         public void Error(object o, params object[] args)
         {
-            var s = o?.ToString() ?? string.Empty;
+            var text = o?.ToString() ?? string.Empty;
 
-            Logging.WriteError(s);
+            Logging.WriteError(text);
 
             var debug = m_model.Addon.Debug;
 
@@ -138,10 +138,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
         /// </summary>
         string GetString(object o, params object[] args)
         {
-            var s = o?.ToString() ?? string.Empty;
-            if (args != null && args.Any() && !string.IsNullOrEmpty(s))
-                return string.Format(s, args);
-            return s;
+            var text = o?.ToString() ?? string.Empty;
+            if (args != null && args.Any() && !string.IsNullOrEmpty(text))
+                return string.Format(text, args);
+            return text;
         }
 
 

@@ -1007,11 +1007,11 @@ internal class PivotWindowModel : ViewModelBase
         vm.DateTimeMeasureUnit = m_model.PivotGridControl.DateTimeMeasureUnit;
         vm.DataSource = m_model.PivotGridControl.ChartDataSource;
 
-        var w = new Chart.Models.ChartWindowModel();
-        w.Model = vm;
-        w.HasSelection = !m_model.PivotGridControl.Selection.IsEmpty;
+        var chartWindowModel = new Chart.Models.ChartWindowModel();
+        chartWindowModel.Model = vm;
+        chartWindowModel.HasSelection = !m_model.PivotGridControl.Selection.IsEmpty;
 
-        m_model.BindProperty(nameof(PivotWindowViewModel.HasSelectionEffective), w, nameof(Chart.Models.ChartWindowModel.HasSelection));
+        m_model.BindProperty(nameof(PivotWindowViewModel.HasSelectionEffective), chartWindowModel, nameof(Chart.Models.ChartWindowModel.HasSelection));
         var dialog = new Chart.Views.ChartWindow();
 
         try
@@ -1024,7 +1024,7 @@ internal class PivotWindowModel : ViewModelBase
             return;
         }
 
-        dialog.DataContext = w;
+        dialog.DataContext = chartWindowModel;
         System.Windows.Documents.AdornerDecorator adorner = HelperService.GetParentOfType<System.Windows.Documents.AdornerDecorator>();
 
         // Climbs through directly nested decorators tagged "SMEWindowAdorners" and stops at the
@@ -1054,7 +1054,7 @@ internal class PivotWindowModel : ViewModelBase
 
         dialog.DataContext = null;
 
-        m_model.UnbindProperty(nameof(PivotWindowViewModel.HasSelectionEffective), w);
+        m_model.UnbindProperty(nameof(PivotWindowViewModel.HasSelectionEffective), chartWindowModel);
     }
 
     /// <summary>

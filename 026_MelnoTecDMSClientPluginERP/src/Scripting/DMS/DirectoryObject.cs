@@ -372,9 +372,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
             // caller gets the same type as when an existing folder is found.
             if( dir == null && createIfNotExists )
             {                
-                var f = new FolderInfo() { Name = name }; 
+                var folderInfo = new FolderInfo() { Name = name }; 
 
-                var id = this.ScriptContext.Addon.Connection.CreateFolder( parent.Id , f );
+                var id = this.ScriptContext.Addon.Connection.CreateFolder( parent.Id , folderInfo );
                 return this.ScriptContext.Addon.Connection.GetEntries( new string[] { id } ).FirstOrDefault();
             }
             return dir ;            
