@@ -113,8 +113,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
                 return expr;
             }
 
-            string tmp1 = expr.Substring(1);
-            return tmp1.Substring(0, tmp1.Length - 1);
+            string withoutOpening = expr.Substring(1);
+            return withoutOpening.Substring(0, withoutOpening.Length - 1);
         }
     }
 }

@@ -974,10 +974,10 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
     /// </summary>
     private static void OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var _this = (ERPGrid) d;
-        if (_this != null && e.Property == SelectedItemsProperty)
+        var changedGrid = (ERPGrid) d;
+        if (changedGrid != null && e.Property == SelectedItemsProperty)
         {
-            _this.m_selectedItemsType = typeof(object);
+            changedGrid.m_selectedItemsType = typeof(object);
             if (e.NewValue != null)
             {
                 var ifaceTypes = e.NewValue.GetType().GetInterfaces().Where(a => a.IsGenericType).ToArray();
@@ -985,7 +985,7 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
                 {
                     if (ifaceType.GetGenericTypeDefinition() == typeof(IList<>))
                     {
-                        _this.m_selectedItemsType = ifaceType.GetGenericArguments()[0];
+                        changedGrid.m_selectedItemsType = ifaceType.GetGenericArguments()[0];
                     }
                 }
             }

@@ -175,15 +175,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
             // section.
             if (sucessCount > 0)
             {
-                foreach (var str in result.Sucessfull.OrderBy(o => o.Name))
+                foreach (var entry in result.Sucessfull.OrderBy(o => o.Name))
                 {
-                    if (str.Count == 0)
+                    if (entry.Count == 0)
                     {
-                        messageTexts.Add(tr._("Es wurden keine Scans des Typ {0} erfolgreich verarbeitet.", new object[] { str.Name }));
+                        messageTexts.Add(tr._("Es wurden keine Scans des Typ {0} erfolgreich verarbeitet.", new object[] { entry.Name }));
                     }
                     else
                     {
-                        messageTexts.Add(tr.P_("Es wurden {1} Scans des Typ {0} erfolgreich verarbeitet", "Es wurden {1} Scans des Typ {0} erfolgreich verarbeitet", str.Count, new object[] { str.Name, str.Count }));
+                        messageTexts.Add(tr.P_("Es wurden {1} Scans des Typ {0} erfolgreich verarbeitet", "Es wurden {1} Scans des Typ {0} erfolgreich verarbeitet", entry.Count, new object[] { entry.Name, entry.Count }));
                     }                    
                 }
 
@@ -195,15 +195,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
                 messageTexts.Add(tr._("Die unten aufgeführten Scans wurden wegen folgender Fehler nicht verarbeitet: \n"));
                 // An entry with count 0 is reported by name and detail only. Otherwise its count
                 // is shown and selects the plural form.
-                foreach (var str in result.Failed.OrderBy(o => o.Name))
+                foreach (var entry in result.Failed.OrderBy(o => o.Name))
                 {
-                    if (str.Count == 0)
+                    if (entry.Count == 0)
                     {
-                        messageTexts.Add(tr._("{0} wegen folgendem Fehler: {1}", new object[] { str.Name, str.Detail ?? string.Empty }));
+                        messageTexts.Add(tr._("{0} wegen folgendem Fehler: {1}", new object[] { entry.Name, entry.Detail ?? string.Empty }));
                     }
                     else
                     {
-                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", str.Count, new object[] { str.Name, str.Detail ?? string.Empty, str.Count, str.Count }));
+                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", entry.Count, new object[] { entry.Name, entry.Detail ?? string.Empty, entry.Count, entry.Count }));
                     }
                     
                 }
@@ -214,15 +214,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
                 messageTexts.Add(tr._("\nFolgende Scans sind vorhanden, werden aber nicht importiert, da keine Zuordnung in den Profil vorliegt und keine Fallbacks vorhanden waren:\n"));
                 // Invalid entries are scans that have no profile mapping and no fallback. Those
                 // with count 0 show only name and detail.
-                foreach (var str in result.Invalid.OrderBy(o => o.Name))
+                foreach (var entry in result.Invalid.OrderBy(o => o.Name))
                 {
-                    if (str.Count == 0)
+                    if (entry.Count == 0)
                     {
-                        messageTexts.Add(tr._("{0} ({1})", new object[] { str.Name, str.Detail ?? string.Empty }));
+                        messageTexts.Add(tr._("{0} ({1})", new object[] { entry.Name, entry.Detail ?? string.Empty }));
                     }
                     else
                     {
-                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", str.Count, new object[] { str.Name, str.Detail ?? string.Empty, str.Count, str.Count }));
+                        messageTexts.Add(tr.P_("Von Typ {0} konnte {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", "Von Typ {0} konnten {3} nicht verarbeitet werden, da folgender Fehler auftrat: {1}", entry.Count, new object[] { entry.Name, entry.Detail ?? string.Empty, entry.Count, entry.Count }));
                     }
                 }
 

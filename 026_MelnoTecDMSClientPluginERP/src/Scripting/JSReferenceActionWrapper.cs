@@ -55,16 +55,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
             }
             set {
                 // The value is copied to a local that the queued delegate captures.
-                var tmp = value;
+                var visible = value;
                 if (Dispatcher?.CheckAccess() == false) {
                     // Writes from another thread are queued with BeginInvoke and return at once,
                     // so an immediate read from script may still see the old value.
                     Dispatcher.BeginInvoke((System.Action)(() => {
-                        Action.IsVisible = tmp;
+                        Action.IsVisible = visible;
                     }));
                     return;
                 }
-                Action.IsVisible = tmp;
+                Action.IsVisible = visible;
             }
         }
 
@@ -81,14 +81,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
                 return Action.IsEnabled;
             }
             set {
-                var tmp = value;
+                var enabled = value;
                 if (Dispatcher?.CheckAccess() == false) {
                     Dispatcher.BeginInvoke((System.Action)(() => {
-                        Action.IsEnabled = tmp;
+                        Action.IsEnabled = enabled;
                     }));
                     return;
                 }
-                Action.IsEnabled = tmp;
+                Action.IsEnabled = enabled;
             }
         }
 

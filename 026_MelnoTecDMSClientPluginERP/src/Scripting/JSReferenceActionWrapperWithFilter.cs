@@ -41,16 +41,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
                 return m_parent?.ReferenceModel?.GetActionFilter(m_selectAction);
             }
             set {
-                var tmp = value;
+                var filter = value;
                 if (Dispatcher?.CheckAccess() == false) {
                     // Setting the filter from another thread is queued, and a missing parent or
                     // model makes the change a no-op.
                     Dispatcher.BeginInvoke((Action)(() => {
-                        m_parent?.ReferenceModel?.SetActionFilter(m_selectAction, tmp);
+                        m_parent?.ReferenceModel?.SetActionFilter(m_selectAction, filter);
                     }));
                     return;
                 }
-                m_parent?.ReferenceModel?.SetActionFilter(m_selectAction, tmp);
+                m_parent?.ReferenceModel?.SetActionFilter(m_selectAction, filter);
             }
         }
     }

@@ -92,14 +92,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
 
         private static void OnSelectedItemNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            NoShrinkTabControl _this = ((NoShrinkTabControl)d);
+            NoShrinkTabControl tabControl = ((NoShrinkTabControl)d);
 
             // Select the tab with the given name unless the change came from the tab selection itself
-            if (!string.IsNullOrEmpty(e.NewValue as string) && !_this._indexChangeByNamePropChange)
+            if (!string.IsNullOrEmpty(e.NewValue as string) && !tabControl._indexChangeByNamePropChange)
             {
                 // If no tab has this name, FirstOrDefault gives null, and that null is passed to
                 // SelectItem.
-                _this.SelectItem(_this.Items.Cast<object>().FirstOrDefault(x => _this.GetTabItem(x).Name == (string)e.NewValue));
+                tabControl.SelectItem(tabControl.Items.Cast<object>().FirstOrDefault(x => tabControl.GetTabItem(x).Name == (string)e.NewValue));
             }
         }
 

@@ -417,8 +417,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 }
                 catch (Exception ex)
                 {
-                    if (ex is Microsoft.ClearScript.ScriptEngineException exx)
-                        Addon.Debug?.ClientDebugMessage(DebugMessageLevel.Error, "ClientScript", this.Title, exx.ErrorDetails);
+                    if (ex is Microsoft.ClearScript.ScriptEngineException scriptException)
+                        Addon.Debug?.ClientDebugMessage(DebugMessageLevel.Error, "ClientScript", this.Title, scriptException.ErrorDetails);
                     else
                         Addon.Debug?.ClientDebugMessage(DebugMessageLevel.Error, "ClientScript", this.Title, "Unknown exception occured: " + ex.Message);
                     // Script errors go to the client debug channel and are then rethrown. The

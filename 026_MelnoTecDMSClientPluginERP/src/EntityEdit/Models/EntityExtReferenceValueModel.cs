@@ -38,10 +38,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         {
             if (IsValid && !IsReadOnly)
             {
-                var tmp = entity.GetProperties<ERPEntityEntityProperty>(Field.FieldName).First();
+                var entityProperty = entity.GetProperties<ERPEntityEntityProperty>(Field.FieldName).First();
                 // The property is replaced with the full set of pending actions, not merged with
                 // what it held before.
-                tmp.Entities = new(ChangesContainer.EntityActions);
+                entityProperty.Entities = new(ChangesContainer.EntityActions);
 
                 // An entity that is already Changed, New or Deleted keeps its state; only
                 // Unchanged is raised to Changed, and only when there are pending actions.

@@ -583,21 +583,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 					 if (!string.IsNullOrEmpty(toCreate))
 					 {
 						 var newEntities = new List<ERPEntity>();
-						 foreach (var fle in files)
+						 foreach (var file in files)
 						 {
-							 if (string.IsNullOrEmpty(fle))
+							 if (string.IsNullOrEmpty(file))
 								 continue;
 							 try
 							 {
 								 model = GetModel(action, isCreate, false, actionParam);
-								 var dpm = model.FieldList.FirstOrDefault(a => a.FieldName == toCreate) as EntityDocumentPropertymodel;
-								 if (dpm != null)
+								 var documentProperty = model.FieldList.FirstOrDefault(a => a.FieldName == toCreate) as EntityDocumentPropertymodel;
+								 if (documentProperty != null)
 								 {
-									 using (var str = new System.IO.FileStream(fle, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+									 using (var fileStream = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 									 {
 										 // The third argument is passed as true; the file stream
 										 // stays open only while the upload call runs.
-										 dpm.UploadFileInternal(System.IO.Path.GetFileName(fle), str, true);
+										 documentProperty.UploadFileInternal(System.IO.Path.GetFileName(file), fileStream, true);
 									 }
 								 }
 								 newEntities.AddRange(model.GetCurrentEntities(true));
@@ -640,10 +640,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				}
 				return m_changed || model?.HasSaved == true;
 			}
-			catch (Exception exx)
+			catch (Exception ex)
 			{
-				Logging.WriteException(exx);
-				ShowError(exx.Unwrap().Message);
+				Logging.WriteException(ex);
+				ShowError(ex.Unwrap().Message);
 				return false;
 			}
 			finally
@@ -696,9 +696,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 				{
 					model?.InitLayoutCtrl();
 				}
-				catch (Exception exx)
+				catch (Exception ex)
 				{
-					MelnoTec.Common.Logging.WriteException(exx);
+					MelnoTec.Common.Logging.WriteException(ex);
 					rootModel.HelperService.ShowMessage(tr._(@"Die Konfiguration des Formularlayouts konnte nicht geladen werden."), tr._("ERP"));
 					// Without a layout the dialog is not shown at all, and the user only sees the
 					// message.
