@@ -124,18 +124,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Debugging
 
 					foreach (DebugScriptModelBase item in Items.Where(i => i.IsReadyForDebug))
 					{
-						InspectorTarget t = new InspectorTarget();
-						t.Id = item.Id;
-						t.Type = "node";
-						t.Title = item.Title;
+						InspectorTarget target = new InspectorTarget();
+						target.Id = item.Id;
+						target.Type = "node";
+						target.Title = item.Title;
 						if (!String.IsNullOrEmpty(item.IconFile))
 						{
-							t.FaviconUrl = $"http://localhost:{DebugPort}" + item.IconFile;
+							target.FaviconUrl = $"http://localhost:{DebugPort}" + item.IconFile;
 						}
-						t.DevtoolsFrontendUrl = $"devtools://devtools/bundled/inspector.html?ws=localhost:{DebugPort}/{item.Id}";
-						t.WebSocketDebuggerUrl = $"ws://localhost:{DebugPort}/{item.Id}";
+						target.DevtoolsFrontendUrl = $"devtools://devtools/bundled/inspector.html?ws=localhost:{DebugPort}/{item.Id}";
+						target.WebSocketDebuggerUrl = $"ws://localhost:{DebugPort}/{item.Id}";
 
-						targets.Add(t);
+						targets.Add(target);
 					}
 
 					var json = JsonConvert.SerializeObject(targets.ToArray());
