@@ -35,38 +35,38 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         /// </summary>
         internal static AppMenuWindowModel CreateMenuWindow(ConnectionAddon addon, ERPViewStructure ctx, AppMenuParams para, IAppParentWindow pwin)
         {
-            AppMenuWindow vis = new AppMenuWindow(addon);
-            vis.ParentWindow = pwin;
+            AppMenuWindow window = new AppMenuWindow(addon);
+            window.ParentWindow = pwin;
 
-            AppMenuWindowModel rest = new AppMenuWindowModel(addon, ctx, vis, pwin, para);
+            AppMenuWindowModel model = new AppMenuWindowModel(addon, ctx, window, pwin, para);
 
             // Locked because windows may be added and removed from more than one thread.
             lock (openWindows)
-                openWindows.Add(rest);
+                openWindows.Add(model);
 
-            pwin.IconName = rest.Icon;
+            pwin.IconName = model.Icon;
 
-            vis.DataContext = rest;
-            vis.Title = para.Menu.Name;
+            window.DataContext = model;
+            window.Title = para.Menu.Name;
             // The handler is static, so it holds no reference to this window.
-            vis.Closed += Vis_Closed;
-            return rest;
+            window.Closed += Window_Closed;
+            return model;
         }
 
-        private static void Vis_Closed(object sender, EventArgs e)
+        private static void Window_Closed(object sender, EventArgs e)
         {
-            AppMenuWindow a = sender as AppMenuWindow;
+            AppMenuWindow window = sender as AppMenuWindow;
             // Detaching the handler stops the static delegate from keeping a closed window alive.
-            a.Closed -= Vis_Closed;
-            if (a != null)
+            window.Closed -= Window_Closed;
+            if (window != null)
             {
                 // The model is found through DataContext, so DataContext must still hold the
                 // registered model when the window closes.
-                AppMenuWindowModel awm = a?.DataContext as AppMenuWindowModel;
-                if (awm != null)
+                AppMenuWindowModel model = window?.DataContext as AppMenuWindowModel;
+                if (model != null)
                 {
                     lock (openWindows)
-                        openWindows.Remove(awm);
+                        openWindows.Remove(model);
                 }
             }
         }

@@ -20,38 +20,38 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs {
         public IEnumerable SelectChildren(object item) {
             try {
                 if (item is MgmtTableColumnSelectorColumn column) {
-                    MgmtTableColumnSelectorColumn stolpec = item as MgmtTableColumnSelectorColumn;
+                    MgmtTableColumnSelectorColumn selectedColumn = item as MgmtTableColumnSelectorColumn;
 
-                    MgmtTableWrapperBase tabela = null;
+                    MgmtTableWrapperBase childTable = null;
                     List<MgmtTableColumnSelectorColumn> fieldData = null;
                     bool showSystemColumnGroup = false;
 
                     // Systemfelder hinzufügen
-                    if (stolpec.IsSystemGroup) {
+                    if (selectedColumn.IsSystemGroup) {
                         // nur ausgewählte Felder
-                        if (stolpec.Table != null)
-                            fieldData = stolpec.Table.Fields.Where(a => a.Type != ERPDataType.long_text && a.IsSystemField).Select(a => new MgmtTableColumnSelectorColumn(stolpec, a)).ToList();
+                        if (selectedColumn.Table != null)
+                            fieldData = selectedColumn.Table.Fields.Where(a => a.Type != ERPDataType.long_text && a.IsSystemField).Select(a => new MgmtTableColumnSelectorColumn(selectedColumn, a)).ToList();
                     } else {
                         // A table root lists its non-system fields. The system group is appended
                         // only if the table has system fields.
-                        if (stolpec.Column == null && stolpec.Table != null) {
-                            tabela = stolpec.Table;
-                            fieldData = stolpec.Table.Fields
+                        if (selectedColumn.Column == null && selectedColumn.Table != null) {
+                            childTable = selectedColumn.Table;
+                            fieldData = selectedColumn.Table.Fields
                                 .Where(a => a.Type != ERPDataType.long_text && !a.IsSystemField)
-                                .Select(a => new MgmtTableColumnSelectorColumn(stolpec, a)).ToList();
-                            showSystemColumnGroup = stolpec.Table.Fields.Any(a => a.Type != ERPDataType.long_text && a.IsSystemField);
+                                .Select(a => new MgmtTableColumnSelectorColumn(selectedColumn, a)).ToList();
+                            showSystemColumnGroup = selectedColumn.Table.Fields.Any(a => a.Type != ERPDataType.long_text && a.IsSystemField);
                         } else {
                             // A table link loads the referenced table on a worker task while a
                             // wait window is shown. NumInPath(a) < 2 caps how often a field may
                             // repeat along the path.
-                            if (stolpec.Column.Type == ERPDataType.table_link) {
+                            if (selectedColumn.Column.Type == ERPDataType.table_link) {
                                 var task = System.Threading.Tasks.Task.Run(() => {
-                                    tabela = stolpec.Column.ReferencedTable;
-                                    fieldData = tabela.Fields.Where(a => a.Type != ERPDataType.long_text && stolpec.NumInPath(a) < 2 && !a.IsSystemField).Select(a => new MgmtTableColumnSelectorColumn(stolpec, a)).ToList();
-                                    showSystemColumnGroup = tabela.Fields.Any(a => a.Type != ERPDataType.long_text && a.IsSystemField);
+                                    childTable = selectedColumn.Column.ReferencedTable;
+                                    fieldData = childTable.Fields.Where(a => a.Type != ERPDataType.long_text && selectedColumn.NumInPath(a) < 2 && !a.IsSystemField).Select(a => new MgmtTableColumnSelectorColumn(selectedColumn, a)).ToList();
+                                    showSystemColumnGroup = childTable.Fields.Any(a => a.Type != ERPDataType.long_text && a.IsSystemField);
                                 });
                                 try {
-                                    WaitWindow.Show(tr._("Retrieving data"), task, stolpec.HelperService);
+                                    WaitWindow.Show(tr._("Retrieving data"), task, selectedColumn.HelperService);
                                 } catch (Exception e) {
                                     Logging.WriteException(e);
                                 }
@@ -60,9 +60,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs {
                     }
 
                     // The system group is added only for table roots and links, never inside a
-                    // system group, because tabela stays null there.
-                    if (fieldData != null && showSystemColumnGroup && tabela != null)
-                        fieldData.Add(MgmtTableColumnSelectorColumn.GetSystemColumnGroup(stolpec, tabela));
+                    // system group, because childTable stays null there.
+                    if (fieldData != null && showSystemColumnGroup && childTable != null)
+                        fieldData.Add(MgmtTableColumnSelectorColumn.GetSystemColumnGroup(selectedColumn, childTable));
 
                     return fieldData;
                 } else if (item is TableColumnWithMetaField) {

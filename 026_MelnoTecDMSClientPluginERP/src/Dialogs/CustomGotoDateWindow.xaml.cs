@@ -31,9 +31,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 
                 if (source != null)
                 {
-                    var itemsPresenter = LayoutHelper.FindParentObject<DateNavigatorCalendarCellButton>(source);
+                    var dayCell = LayoutHelper.FindParentObject<DateNavigatorCalendarCellButton>(source);
 
-                    if (itemsPresenter != null)
+                    if (dayCell != null)
                         DialogResult = true;
                 }
             }

@@ -28,7 +28,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
         private ScanWindowModel _scanWindowModel;
         private ScanWindow _scanWindow;
         private DocumentImportHelper _helper;
-        private WaitWindowStatus _wws = new WaitWindowStatus();
+        private WaitWindowStatus _waitStatus = new WaitWindowStatus();
         private bool _modal;
         private bool _blurWall;
         private bool _finalized;
@@ -50,7 +50,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
             
         }
 
-        public IProgressStatus ProgressStatus => new WaitWindowProgressModel(_wws, _wndParent);
+        public IProgressStatus ProgressStatus => new WaitWindowProgressModel(_waitStatus, _wndParent);
 
         public IConfig Config
         {
@@ -69,11 +69,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import
 
         public void SetWaitMessage(string message)
         {
-            _wws.WaitMessage = message;
+            _waitStatus.WaitMessage = message;
         }
         public void SetWaitSubMessage(string message)
         {
-            _wws.WaitSubMessage = message;
+            _waitStatus.WaitSubMessage = message;
         }
 
         private void SessionLost(object sender, EventArgs e)

@@ -273,9 +273,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     int refPath = m_values.FirstOrDefault().RefPath;
                     var printModel = new PrintBarcodeModel(Parent.Addon, barcodeScanProfiles, refPath, true,
                         Parent.Model.Entities.FirstOrDefault(), Field.FieldName);
-                    PrintBarcodeDlg dialogModel = new PrintBarcodeDlg();
-                    dialogModel.DataContext = printModel;
-                    HelperService.HostDialog(dialogModel);
+                    PrintBarcodeDlg dialog = new PrintBarcodeDlg();
+                    dialog.DataContext = printModel;
+                    HelperService.HostDialog(dialog);
                 }
             }
             catch (Exception ex)
