@@ -126,38 +126,38 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
 
 
                 //Übersetzungen anzeigen
-                var tab2 = new DXTabItem();
-                tab2.Header = MelnoTec.Common.tr._("Dialog.Translations");
-                tabControl.Items.Add(tab2);
+                var translationsTab = new DXTabItem();
+                translationsTab.Header = MelnoTec.Common.tr._("Dialog.Translations");
+                tabControl.Items.Add(translationsTab);
 
                 var translations = new EntityEditTranslations();
                 // The record dialog's translation grid works on its field list's translation model.
                 translations.SetBinding(FrameworkElement.DataContextProperty, new Binding("FieldList.TranslationModel") { });
-                var scroll2 = new ScrollViewer();
-                tab2.Content = scroll2;
-                scroll2.Content = translations;
+                var translationsScroll = new ScrollViewer();
+                translationsTab.Content = translationsScroll;
+                translationsScroll.Content = translations;
 
-                Binding b = new Binding();
-                b.Path = new PropertyPath("HasTranslations");
-                b.Converter = new BooleanToVisibilityConverter();
-                tab2.SetBinding(FrameworkElement.VisibilityProperty, b);
+                Binding translationsVisibility = new Binding();
+                translationsVisibility.Path = new PropertyPath("HasTranslations");
+                translationsVisibility.Converter = new BooleanToVisibilityConverter();
+                translationsTab.SetBinding(FrameworkElement.VisibilityProperty, translationsVisibility);
 
 
                 //Systemfelder anzeigen
-                var tab3 = new DXTabItem();
-                tab3.Header = MelnoTec.Common.tr._("ErpAddressSystem.SystemFields");
-                tabControl.Items.Add(tab3);
+                var systemFieldsTab = new DXTabItem();
+                systemFieldsTab.Header = MelnoTec.Common.tr._("ErpAddressSystem.SystemFields");
+                tabControl.Items.Add(systemFieldsTab);
 
                 var systemFieldsUC = new EntityEditSystemFields();
-                var scroll3 = new ScrollViewer();
-                tab3.Content = scroll3;
-                scroll3.Content = systemFieldsUC;
+                var systemFieldsScroll = new ScrollViewer();
+                systemFieldsTab.Content = systemFieldsScroll;
+                systemFieldsScroll.Content = systemFieldsUC;
 
-                Binding b2 = new Binding();
+                Binding systemFieldsVisibility = new Binding();
                 // Shown as the dialog is configured in the designer (its "show system fields" setting).
-                b2.Path = new PropertyPath("DialogConfig.ShowSystemFields");
-                b2.Converter = new BooleanToVisibilityConverter();
-                tab3.SetBinding(FrameworkElement.VisibilityProperty, b2);
+                systemFieldsVisibility.Path = new PropertyPath("DialogConfig.ShowSystemFields");
+                systemFieldsVisibility.Converter = new BooleanToVisibilityConverter();
+                systemFieldsTab.SetBinding(FrameworkElement.VisibilityProperty, systemFieldsVisibility);
 
                 //Alle Tabs mit ScrollViewer umschließen
                 foreach(var tab in tabControl.Items.OfType<DXTabItem>()) {
@@ -270,30 +270,30 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
                 if(!configInfo.Config.Fields.ContainsKey(layoutLabel.FieldName) || configInfo.Config.IsPreview)
                     return null;
 
-                Binding b1 = new Binding();
-                b1.Path = new PropertyPath("DisplayName");
-                b1.Source = configInfo.GetFieldProxy(layoutLabel.FieldName);
+                Binding contentBinding = new Binding();
+                contentBinding.Path = new PropertyPath("DisplayName");
+                contentBinding.Source = configInfo.GetFieldProxy(layoutLabel.FieldName);
                 // The layout text is shown while the field proxy has no DisplayName.
-                b1.TargetNullValue = layoutLabel.Text;
-                label.SetBinding(Label.ContentProperty, b1);
+                contentBinding.TargetNullValue = layoutLabel.Text;
+                label.SetBinding(Label.ContentProperty, contentBinding);
             } else {
                 label.Content = layoutLabel.Text;
             }
 
-            Binding b2 = new Binding();
-            b2.Path = new PropertyPath("Foreground");
-            b2.Source = configInfo.GetControlProxy(layoutLabel.LayoutElementName);
-            b2.Converter = new StringToBrushConverter();
+            Binding foregroundBinding = new Binding();
+            foregroundBinding.Path = new PropertyPath("Foreground");
+            foregroundBinding.Source = configInfo.GetControlProxy(layoutLabel.LayoutElementName);
+            foregroundBinding.Converter = new StringToBrushConverter();
             // Colours fall back to the theme colours when the proxy returns no value.
-            b2.TargetNullValue = new ColorHelper().Foreground;
-            label.SetBinding(Label.ForegroundProperty, b2);
+            foregroundBinding.TargetNullValue = new ColorHelper().Foreground;
+            label.SetBinding(Label.ForegroundProperty, foregroundBinding);
 
-            Binding b3 = new Binding();
-            b3.Path = new PropertyPath("Background");
-            b3.Source = configInfo.GetControlProxy(layoutLabel.LayoutElementName);
-            b3.Converter = new StringToBrushConverter();
-            b3.TargetNullValue = new ColorHelper().Background;
-            label.SetBinding(Label.BackgroundProperty, b3);
+            Binding backgroundBinding = new Binding();
+            backgroundBinding.Path = new PropertyPath("Background");
+            backgroundBinding.Source = configInfo.GetControlProxy(layoutLabel.LayoutElementName);
+            backgroundBinding.Converter = new StringToBrushConverter();
+            backgroundBinding.TargetNullValue = new ColorHelper().Background;
+            label.SetBinding(Label.BackgroundProperty, backgroundBinding);
 
             info.Control = label;
 
@@ -319,27 +319,27 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
                 btn.CommandParameter = button.OnClick;
             }
 
-            Binding b1 = new Binding();
-            b1.Path = new PropertyPath("Readonly");
-            b1.Source = configInfo.GetControlProxy(button.LayoutElementName);
-            b1.Converter = new BooleanNegationConverter();
-            btn.SetBinding(FrameworkElement.IsEnabledProperty, b1);
+            Binding readonlyBinding = new Binding();
+            readonlyBinding.Path = new PropertyPath("Readonly");
+            readonlyBinding.Source = configInfo.GetControlProxy(button.LayoutElementName);
+            readonlyBinding.Converter = new BooleanNegationConverter();
+            btn.SetBinding(FrameworkElement.IsEnabledProperty, readonlyBinding);
 
             // This multi-binding replaces the single Readonly binding set just above on IsEnabled;
             // only this one takes effect.
-            MultiBinding b2 = new MultiBinding();
-            b2.Converter = new BooleanAndConverter();
-            b2.Bindings.Add(new Binding() { Path = new PropertyPath("EnableButtons") });
-            b2.Bindings.Add(new Binding() { Path = new PropertyPath("Readonly"), Source = configInfo.GetControlProxy(button.LayoutElementName), Converter = new BooleanNegationConverter() });
-            b2.NotifyOnSourceUpdated = true;
+            MultiBinding enabledBinding = new MultiBinding();
+            enabledBinding.Converter = new BooleanAndConverter();
+            enabledBinding.Bindings.Add(new Binding() { Path = new PropertyPath("EnableButtons") });
+            enabledBinding.Bindings.Add(new Binding() { Path = new PropertyPath("Readonly"), Source = configInfo.GetControlProxy(button.LayoutElementName), Converter = new BooleanNegationConverter() });
+            enabledBinding.NotifyOnSourceUpdated = true;
 
-            btn.SetBinding(FrameworkElement.IsEnabledProperty, b2);
+            btn.SetBinding(FrameworkElement.IsEnabledProperty, enabledBinding);
 
-            Binding b3 = new Binding();
-            b3.Path = new PropertyPath("Visibility");
-            b3.Source = configInfo.GetControlProxy(button.LayoutElementName);
-            b3.Converter = new BooleanToVisibilityConverter();
-            btn.SetBinding(FrameworkElement.VisibilityProperty, b3);
+            Binding visibilityBinding = new Binding();
+            visibilityBinding.Path = new PropertyPath("Visibility");
+            visibilityBinding.Source = configInfo.GetControlProxy(button.LayoutElementName);
+            visibilityBinding.Converter = new BooleanToVisibilityConverter();
+            btn.SetBinding(FrameworkElement.VisibilityProperty, visibilityBinding);
 
 
             info.Control = btn;
@@ -371,10 +371,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
             // DataContext is the field proxy, bound below.
             var control = new EditFieldTemplateSelector().SelectTemplate(config, null).LoadContent() as FrameworkElement;
 
-            Binding b2 = new Binding();
+            Binding valueBinding = new Binding();
 
-            b2.Path = new PropertyPath("Value");
-            b2.Source = configInfo.GetFieldProxy(field.FieldName);
+            valueBinding.Path = new PropertyPath("Value");
+            valueBinding.Source = configInfo.GetFieldProxy(field.FieldName);
 
             // Height from the layout applies only to text fields and only when positive.
             if(isTextType(config.DataType) && field.Height>0) {
@@ -391,8 +391,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
                 // In multi-edit mode a disabled hint box and the editor share one grid cell;
                 // EnableMultiEdit shows one and hides the other.
                 if(configInfo.Config.MultiEdit) {
-                    Binding eneabledMulti = new Binding("EnableMultiEdit") { Converter = new BooleanToVisibilityConverter() };
-                    control.SetBinding(FrameworkElement.VisibilityProperty, eneabledMulti);
+                    Binding multiEditVisibility = new Binding("EnableMultiEdit") { Converter = new BooleanToVisibilityConverter() };
+                    control.SetBinding(FrameworkElement.VisibilityProperty, multiEditVisibility);
 
                     var lbl = new TextEdit();
                     lbl.IsTabStop = false;
@@ -422,20 +422,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
                     var grid = new Grid();
                     grid.Children.Add(lbl);
                     grid.Children.Add(control);
-                    grid.SetBinding(FrameworkElement.DataContextProperty, b2);
+                    grid.SetBinding(FrameworkElement.DataContextProperty, valueBinding);
                     grid.SetBinding(FrameworkElement.VisibilityProperty, visibilityBinding);
 
                     animInfo.Control = grid;
 
                 }
                 else {
-                    control.SetBinding(FrameworkElement.DataContextProperty, b2);
+                    control.SetBinding(FrameworkElement.DataContextProperty, valueBinding);
                     control.SetBinding(FrameworkElement.VisibilityProperty, visibilityBinding);
 
                     animInfo.Control = control;
                 }
             } else {
-                control.SetBinding(FrameworkElement.DataContextProperty, b2);
+                control.SetBinding(FrameworkElement.DataContextProperty, valueBinding);
                 animInfo.Control = control;
             }
 
@@ -445,10 +445,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
             //Label
             if(field.LabelPosition != LabelPosition.None) {
                 var lbl = new Label();
-                lbl.SetBinding(FrameworkElement.DataContextProperty, b2);
-                Binding b1 = new Binding();
-                b1.Path = new PropertyPath("DisplayName");
-                lbl.SetBinding(Label.ContentProperty, b1);
+                lbl.SetBinding(FrameworkElement.DataContextProperty, valueBinding);
+                Binding displayNameBinding = new Binding();
+                displayNameBinding.Path = new PropertyPath("DisplayName");
+                lbl.SetBinding(Label.ContentProperty, displayNameBinding);
                 lbl.ContentStringFormat = "{0}";
                 lbl.VerticalAlignment = VerticalAlignment.Top;
                 lbl.HorizontalAlignment = HorizontalAlignment.Left;
@@ -464,9 +464,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit {
             // the field is Enabled or buttons are off.
             if(!configInfo.Config.IsPreview && configInfo.Config.MultiEdit) {
                 var multiChk = new CheckBox();
-                multiChk.SetBinding(FrameworkElement.DataContextProperty, b2);
-                Binding b2chk = new Binding { Path = new PropertyPath("EnableMultiEdit") };
-                multiChk.SetBinding(ToggleButton.IsCheckedProperty, b2chk);
+                multiChk.SetBinding(FrameworkElement.DataContextProperty, valueBinding);
+                Binding multiEditBinding = new Binding { Path = new PropertyPath("EnableMultiEdit") };
+                multiChk.SetBinding(ToggleButton.IsCheckedProperty, multiEditBinding);
                 MultiBinding multiVisibilityBnd = new MultiBinding {
                     Converter = new BooleanAndConverter(Visibility.Visible, Visibility.Collapsed)
                 };
