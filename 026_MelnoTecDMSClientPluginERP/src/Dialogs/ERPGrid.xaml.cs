@@ -337,10 +337,10 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
         }
 
         #pragma warning disable VSTHRD103
-        var task1 = Task.WhenAll(values.Select(a => grid.FindRowByValueAsync(key, a)));
+        var rowHandlesTask = Task.WhenAll(values.Select(a => grid.FindRowByValueAsync(key, a)));
         #pragma warning restore VSTHRD103
         #pragma warning disable VSTHRD103
-        return task1.ContinueWith(async a =>
+        return rowHandlesTask.ContinueWith(async a =>
         {
             // int.MinValue marks a value with no matching row; if none were found the selection is
             // left unchanged and an empty array is returned.
@@ -367,13 +367,13 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
 
             // Kept in the order of the full result set so the returned array lines up index by
             // index with the input values.
-            var task2 = Task.WhenAll(a.Result.Select(b => b == int.MinValue
+            var rowsTask = Task.WhenAll(a.Result.Select(b => b == int.MinValue
                 ? Task.FromResult((object) null)
                 : grid.GetRowAsync(b)));
 
-            await task2;
+            await rowsTask;
 
-            return task2.Result;
+            return rowsTask.Result;
         }).Unwrap();
         #pragma warning restore VSTHRD103
     }

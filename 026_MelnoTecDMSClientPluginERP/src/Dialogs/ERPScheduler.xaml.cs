@@ -155,14 +155,14 @@ internal partial class ERPScheduler : UserControl
       control.AllowAppointmentDragBetweenResources = false;
       control.WorkTime = new TimeSpanRange(new TimeSpan(8, 0, 0), new TimeSpan(17, 0, 0));
       control.VisibleIntervalsChanged += new VisibleIntervalsChangedEventHandler(this.OnVisibleIntervalsChanged);
-      Binding binding1 = new Binding(Translator.Instance.Translate(-643546378));
-      control.SetBinding(SchedulerControl.ActiveViewIndexProperty, binding1);
-      Binding binding2 = new Binding(Translator.Instance.Translate(-643546409));
+      Binding activeViewIndexBinding = new Binding(Translator.Instance.Translate(-643546378));
+      control.SetBinding(SchedulerControl.ActiveViewIndexProperty, activeViewIndexBinding);
+      Binding selectedIntervalBinding = new Binding(Translator.Instance.Translate(-643546409));
       // SelectedInterval only flows to the view model through this binding, so the model never
       // moves the scheduler's selection.
-      binding2.Mode = BindingMode.OneWayToSource;
-      binding2.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-      control.SetBinding(SchedulerControl.SelectedIntervalProperty, binding2);
+      selectedIntervalBinding.Mode = BindingMode.OneWayToSource;
+      selectedIntervalBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+      control.SetBinding(SchedulerControl.SelectedIntervalProperty, selectedIntervalBinding);
       control.CustomAppointmentBackground += new CustomAppointmentBackgroundEventHandler(this.OnCustomAppointmentBackground);
       control.OptionsWindows.GotoDateWindowType = typeof (CustomGotoDateWindow);
       this.SetScheduler(control);
@@ -507,41 +507,41 @@ internal partial class ERPScheduler : UserControl
           Content = Translator.Instance.Translate(-643500158),
           IconName = Translator.Instance.Translate(-643546314)
         };
-        IBarItem iconBarButtonItem1 = new IconBarButtonItem()
+        IBarItem viewIndex0Item = new IconBarButtonItem()
         {
           Content = Translator.Instance.Translate(-643546321),
           IconName = Translator.Instance.Translate(-643546314),
           Command = new DelegateCommand(new Action(this.SetViewIndex0), new Func<bool>(this.CanSetViewIndex0))
         };
-        iconBarSubItem.Items.Add(iconBarButtonItem1);
-        IBarItem iconBarButtonItem2 = new IconBarButtonItem()
+        iconBarSubItem.Items.Add(viewIndex0Item);
+        IBarItem viewIndex1Item = new IconBarButtonItem()
         {
           Content = Translator.Instance.Translate(-643546344),
           IconName = Translator.Instance.Translate(-643546314),
           Command = new DelegateCommand(() => this.Model.SetViewIndex(1), new Func<bool>(this.CanSetViewIndex1))
         };
-        iconBarSubItem.Items.Add(iconBarButtonItem2);
-        IBarItem iconBarButtonItem3 = new IconBarButtonItem()
+        iconBarSubItem.Items.Add(viewIndex1Item);
+        IBarItem viewIndex2Item = new IconBarButtonItem()
         {
           Content = Translator.Instance.Translate(-643546891),
           IconName = Translator.Instance.Translate(-643546314),
           Command = new DelegateCommand(new Action(this.SetViewIndex2), new Func<bool>(this.CanSetViewIndex2))
         };
-        iconBarSubItem.Items.Add(iconBarButtonItem3);
-        IBarItem iconBarButtonItem4 = new IconBarButtonItem()
+        iconBarSubItem.Items.Add(viewIndex2Item);
+        IBarItem viewIndex3Item = new IconBarButtonItem()
         {
           Content = Translator.Instance.Translate(-643546887),
           IconName = Translator.Instance.Translate(-643546314),
           Command = new DelegateCommand(new Action(this.SetViewIndex3), () => this.Model.CanSetViewIndex(3))
         };
-        iconBarSubItem.Items.Add(iconBarButtonItem4);
-        IBarItem iconBarButtonItem5 = new IconBarButtonItem()
+        iconBarSubItem.Items.Add(viewIndex3Item);
+        IBarItem viewIndex4Item = new IconBarButtonItem()
         {
           Content = Translator.Instance.Translate(-643546899),
           IconName = Translator.Instance.Translate(-643546314),
           Command = new DelegateCommand(new Action(this.SetViewIndex4), new Func<bool>(this.CanSetViewIndex4))
         };
-        iconBarSubItem.Items.Add(iconBarButtonItem5);
+        iconBarSubItem.Items.Add(viewIndex4Item);
         menu.Items.Add(iconBarSubItem);
         menu.Items.Add(new IconBarButtonItem()
         {

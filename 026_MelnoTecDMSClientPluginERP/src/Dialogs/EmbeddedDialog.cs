@@ -103,27 +103,27 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
       {
          add
          {
-            EventHandler eventHandler1 = ShowDialogActivated;
-            EventHandler comparand1;
+            EventHandler current = ShowDialogActivated;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Combine(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref ShowDialogActivated, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref ShowDialogActivated, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
          remove
          {
-            EventHandler eventHandler1 = ShowDialogActivated;
-            EventHandler comparand1;
+            EventHandler current = ShowDialogActivated;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Remove(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref ShowDialogActivated, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref ShowDialogActivated, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
       }
 
@@ -543,27 +543,27 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
       {
          add
          {
-            EventHandler eventHandler1 = ActivatedCore;
-            EventHandler comparand1;
+            EventHandler current = ActivatedCore;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Combine(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref ActivatedCore, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref ActivatedCore, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
          remove
          {
-            EventHandler eventHandler1 = ActivatedCore;
-            EventHandler comparand1;
+            EventHandler current = ActivatedCore;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Remove(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref ActivatedCore, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref ActivatedCore, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
       }
 
@@ -571,27 +571,27 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
       {
          add
          {
-            EventHandler eventHandler1 = DeactivatedCore;
-            EventHandler comparand1;
+            EventHandler current = DeactivatedCore;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Combine(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref DeactivatedCore, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref DeactivatedCore, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
          remove
          {
-            EventHandler eventHandler1 = DeactivatedCore;
-            EventHandler comparand1;
+            EventHandler current = DeactivatedCore;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Remove(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref DeactivatedCore, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref DeactivatedCore, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
       }
 
@@ -606,27 +606,27 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
       {
          add
          {
-            EventHandler eventHandler1 = ClosedCore;
-            EventHandler comparand1;
+            EventHandler current = ClosedCore;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Combine(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref ClosedCore, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref ClosedCore, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
          remove
          {
-            EventHandler eventHandler1 = ClosedCore;
-            EventHandler comparand1;
+            EventHandler current = ClosedCore;
+            EventHandler expected;
             do
             {
-               comparand1 = eventHandler1;
-               EventHandler eventHandler2 = (EventHandler)Delegate.Remove(comparand1, value);
-               eventHandler1 = Interlocked.CompareExchange<EventHandler>(ref ClosedCore, eventHandler2, comparand1);
+               expected = current;
+               EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+               current = Interlocked.CompareExchange<EventHandler>(ref ClosedCore, updated, expected);
             }
-            while (eventHandler1 != comparand1);
+            while (current != expected);
          }
       }
 
