@@ -216,12 +216,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
                     // The document keeps its own extension, so a non-PDF is saved as such when no
                     // PDF attachment was found.
                     string extension = Path.GetExtension(file.Name);
-                    string filePath2 = expotFilePath + extension;
+                    string documentFilePath = expotFilePath + extension;
                     // FileMode.Create truncates an existing file with the same name.
-                    using (FileStream str = File.Open(filePath2, FileMode.Create))
+                    using (FileStream fileStream = File.Open(documentFilePath, FileMode.Create))
                     {
-                        ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).DownloadToStream(file, str);
-                        outputFilePath = filePath2;
+                        ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).DownloadToStream(file, fileStream);
+                        outputFilePath = documentFilePath;
                     }
                 }
 

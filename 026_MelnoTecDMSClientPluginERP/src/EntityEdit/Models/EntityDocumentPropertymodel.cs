@@ -461,8 +461,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 {
                     // The plural form is picked from the number of entities, with 1 used when
                     // m_values is null.
-                    string message1 = tr.P_("Das Feld '{1}' ist ein Pflichtfeld.", "Die folgenden Felder sind Pflichtfelder:\n\t{1}", m_values?.Count() ?? 1, this.DisplayName);
-                    message = message1;
+                    message = tr.P_("Das Feld '{1}' ist ein Pflichtfeld.", "Die folgenden Felder sind Pflichtfelder:\n\t{1}", m_values?.Count() ?? 1, this.DisplayName);
                     isValid = false;
                 }
             }

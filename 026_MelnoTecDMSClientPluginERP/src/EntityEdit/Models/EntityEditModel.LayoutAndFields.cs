@@ -477,8 +477,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     // days.
                     var min = this.Entities.Min(a => (a.ExpirationDate.Value - a.Archived.Value).TotalDays);
                     var max = this.Entities.Max(a => (a.ExpirationDate.Value - a.Archived.Value).TotalDays);
-                    var time1 = tr._("The Entity is stored between {0}.", CalcTime(min, max));
-                    var time2 = String.Empty;
+                    var storageText = tr._("The Entity is stored between {0}.", CalcTime(min, max));
+                    var destructionText = String.Empty;
                     min = this.Entities.Min(a => (a.ExpirationDate.Value - DateTime.Now).TotalDays);
                     max = this.Entities.Max(a => (a.ExpirationDate.Value - DateTime.Now).TotalDays);
                     // If some entities are already past their expiration and others are not, the
@@ -487,17 +487,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     if (min <= 0)
                     {
                         if (max > 0)
-                            time2 = tr.C_("Neutral", "The Entity can be destroyed within {0}.", CalcTime(max));
+                            destructionText = tr.C_("Neutral", "The Entity can be destroyed within {0}.", CalcTime(max));
                         else
-                            time2 = tr.C_("Neutral", "The Entity can be destroyed.");
+                            destructionText = tr.C_("Neutral", "The Entity can be destroyed.");
                     }
                     else
                     {
-                       time2 = tr.C_("Neuter", "The Entity may be destroyed between {0}.", CalcTime(min, max));
+                       destructionText = tr.C_("Neuter", "The Entity may be destroyed between {0}.", CalcTime(min, max));
                     }
                     // The two sentences are joined with a comma even though each one ends with a
                     // period.
-                    this.ExpirationDurationText = time1 + ", " + time2;
+                    this.ExpirationDurationText = storageText + ", " + destructionText;
                     this.ArchivedText = this.GetCommonDate(this.Entities, a => a.Archived.Value);
                     this.ArchivedByText = this.GetCommonString(this.Entities, a => a.ArchivedByDisplay, tr._("Unknown"));
                     this.ArchivedOnBehalfText = this.GetCommonString(this.Entities, a =>

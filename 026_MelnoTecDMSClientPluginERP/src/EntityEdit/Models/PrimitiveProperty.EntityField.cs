@@ -119,12 +119,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     }
                 }
 
-                var value0 = m_values.FirstOrDefault();
+                var firstValue = m_values.FirstOrDefault();
                 // With no values, or any invalid value, the property stays read-only.
-                // HasEqualValues is then false and the next line short-circuits, so a null value0
+                // HasEqualValues is then false and the next line short-circuits, so a null firstValue
                 // is never dereferenced.
                 m_alwaysReadOnly = m_values.Length == 0 || !m_values.All(a => a.IsValid);
-                HasEqualValues = !m_alwaysReadOnly && m_values.All(a => a.IsSameValue(value0.Value));
+                HasEqualValues = !m_alwaysReadOnly && m_values.All(a => a.IsSameValue(firstValue.Value));
                 // MultiSet is three-state: true when changed and all equal, null when changed but
                 // differing, false when nothing changed.
                 if (m_values.Any(a => a.HasChanges))
@@ -165,8 +165,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         {
             if (e.PropertyName == nameof(EntityPrimitiveValue<T, U>.Value))
             {
-                var val0 = m_values.FirstOrDefault();
-                HasEqualValues = !m_alwaysReadOnly && m_values.All(a => a.IsSameValue(val0.Value));
+                var firstValue = m_values.FirstOrDefault();
+                HasEqualValues = !m_alwaysReadOnly && m_values.All(a => a.IsSameValue(firstValue.Value));
 
                 if (m_values.Any(a => a.HasChanges))
                 {
