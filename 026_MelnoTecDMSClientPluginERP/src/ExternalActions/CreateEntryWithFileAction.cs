@@ -415,9 +415,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.ExternalActions
                     int? id = null;
                     // When the action creates by container, the id to link comes from the
                     // referenced entity, not from the entity that was just edited.
-                    if (createAction.ActionType == ERPActionType.CreateByContainer && container is CreateForeignEntityContainer createForeignEntity1)
+                    if (createAction.ActionType == ERPActionType.CreateByContainer && container is CreateForeignEntityContainer foreignContainer)
                     {
-                        id = createForeignEntity1.GetRefEntityId();
+                        id = foreignContainer.GetRefEntityId();
                     }
                     else
                     {

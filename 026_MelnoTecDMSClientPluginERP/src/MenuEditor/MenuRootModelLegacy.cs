@@ -127,19 +127,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 			// as the number of its sub items, or as 1 if it has no ItemCollection. For example,
 			// with Items [A with 3 sub items, B with none], inserting at index 2 starts at preview
 			// index 3 + 1 = 4.
-			var idx2 = Items.Take(idx).Sum(a => a.ItemCollection == null ? 1 : a.ItemCollection.Count);
+			var previewIndex = Items.Take(idx).Sum(a => a.ItemCollection == null ? 1 : a.ItemCollection.Count);
 			foreach (var item in items)
 			{
 				if (item.ItemCollection != null)
 				{
 					foreach (var subItem in item.ItemCollection)
 					{
-						m_previewCollection.Insert(idx2++, subItem);
+						m_previewCollection.Insert(previewIndex++, subItem);
 					}
 				}
 				else
 				{
-					m_previewCollection.Insert(idx2++, item);
+					m_previewCollection.Insert(previewIndex++, item);
 				}
 			}
 		}

@@ -200,10 +200,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
             if (application == null)
                 return null;
 
-            var config2 = application.ExtendedConfiguration?.ToJObject().SelectToken("dmsplugin.menu");
+            var menuToken = application.ExtendedConfiguration?.ToJObject().SelectToken("dmsplugin.menu");
             // Without a menu on the application or a "dmsplugin.menu" token in its extended
             // configuration there is nothing to embed.
-            if (application.Menu == null && config2 == null)
+            if (application.Menu == null && menuToken == null)
                 return null;
            
             return new RefMainItemModel(parent, cache, cacheItem, application);

@@ -79,11 +79,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.Invoke(() => m_prop.EditStateClient = value2 ? EntityReferencePropertyModelBase.EditState.IsReadOnly : EntityReferencePropertyModelBase.EditState.AllowRefSelection);
+					Dispatcher.Invoke(() => m_prop.EditStateClient = newValue ? EntityReferencePropertyModelBase.EditState.IsReadOnly : EntityReferencePropertyModelBase.EditState.AllowRefSelection);
 				else
-					m_prop.EditStateClient = value2 ? EntityReferencePropertyModelBase.EditState.IsReadOnly : EntityReferencePropertyModelBase.EditState.AllowRefSelection;
+					m_prop.EditStateClient = newValue ? EntityReferencePropertyModelBase.EditState.IsReadOnly : EntityReferencePropertyModelBase.EditState.AllowRefSelection;
 			}
 		}
 
@@ -103,16 +103,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			[ScriptMember]
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				Action<bool> action = (a) =>
 				{
 					m_prop.EditStateClient = a ? EntityReferencePropertyModelBase.EditState.AllowRefEdit : EntityReferencePropertyModelBase.EditState.AllowRefSelection;
 				};
 				// Writes use BeginInvoke, so the script continues before the change is applied.
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new Action(() => action(value2)));
+					Dispatcher.BeginInvoke(new Action(() => action(newValue)));
 				else
-					action(value2);
+					action(newValue);
 			}
 		}
 

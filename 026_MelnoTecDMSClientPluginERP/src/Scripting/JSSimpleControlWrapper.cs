@@ -48,13 +48,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			[ScriptMember]
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				// Calls from other threads are queued on the UI thread, because bound controls
 				// react to the change notification.
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new Action(() => SetReadonly(value2)));
+					Dispatcher.BeginInvoke(new Action(() => SetReadonly(newValue)));
 				else
-					SetReadonly(value2);
+					SetReadonly(newValue);
 			}
 		}
 		private void SetReadonly(bool value)
@@ -78,11 +78,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			[ScriptMember]
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new Action(() => SetIsVisible(value2)));
+					Dispatcher.BeginInvoke(new Action(() => SetIsVisible(newValue)));
 				else
-					SetIsVisible(value2);
+					SetIsVisible(newValue);
 			}
 		}
 		private void SetIsVisible(bool value)
@@ -103,11 +103,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			[ScriptMember]
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new Action(() => SetIsMandatory(value2)));
+					Dispatcher.BeginInvoke(new Action(() => SetIsMandatory(newValue)));
 				else
-					SetIsMandatory(value2);
+					SetIsMandatory(newValue);
 			}
 		}
 		private void SetIsMandatory(bool value)
@@ -128,11 +128,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			[ScriptMember]
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new Action(() => SetBackground(value2)));
+					Dispatcher.BeginInvoke(new Action(() => SetBackground(newValue)));
 				else
-					SetBackground(value2);
+					SetBackground(newValue);
 			}
 		}
 		private void SetBackground(string value)
@@ -153,11 +153,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			[ScriptMember]
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new Action(() => SetForeground(value2)));
+					Dispatcher.BeginInvoke(new Action(() => SetForeground(newValue)));
 				else
-					SetForeground(value2);
+					SetForeground(newValue);
 			}
 		}
 		private void SetForeground(string value)

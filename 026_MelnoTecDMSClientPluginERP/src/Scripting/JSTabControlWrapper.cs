@@ -41,11 +41,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			get => m_selected;
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new System.Action(() => SelectTab(value2)));
+					Dispatcher.BeginInvoke(new System.Action(() => SelectTab(newValue)));
 				else
-					SelectTab(value2);
+					SelectTab(newValue);
 			}
 		}
 

@@ -34,11 +34,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 			get { return m_header; }
 			set
 			{
-				var value2 = value;
+				var newValue = value;
 				if (Dispatcher?.CheckAccess() == false)
-					Dispatcher.BeginInvoke(new Action(() => SetHeader(value2)));
+					Dispatcher.BeginInvoke(new Action(() => SetHeader(newValue)));
 				else
-					SetHeader(value2);
+					SetHeader(newValue);
 			}
 		}
 		private void SetHeader(string value)

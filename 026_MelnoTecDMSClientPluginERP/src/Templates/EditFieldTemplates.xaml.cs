@@ -226,8 +226,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Templates {
 
                 value = Helper.RemoveDate(value);
 
-                var dateEdit2 = sender as DateEdit;
-                if (dateEdit2.Tag is IDictionary<string, object> tag) {
+                if (dateEdit.Tag is IDictionary<string, object> tag) {
                     var min = new DateTime(2000, 1, 1);
                     var max = new DateTime(2000, 1, 2);
 

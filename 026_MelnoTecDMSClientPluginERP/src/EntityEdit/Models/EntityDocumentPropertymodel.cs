@@ -540,13 +540,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             }
             if (!string.IsNullOrWhiteSpace(format))
             {
-                var outlookData2 = new OutlookDataObjectWpf(e.Data);
-                var outlookFiles = (OutlookDataFile[])outlookData2.GetData(format);
+                var outlookData = new OutlookDataObjectWpf(e.Data);
+                var outlookFiles = (OutlookDataFile[])outlookData.GetData(format);
                 if (outlookFiles != null && outlookFiles.Length == 1)
                 {
                     try
                     {
-                        stream = new OutlookStreamProvider(outlookData2, 0, outlookFiles.FirstOrDefault());
+                        stream = new OutlookStreamProvider(outlookData, 0, outlookFiles.FirstOrDefault());
                     }
                     catch (Exception ex)
                     {

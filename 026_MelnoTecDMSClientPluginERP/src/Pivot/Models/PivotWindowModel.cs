@@ -773,7 +773,7 @@ internal class PivotWindowModel : ViewModelBase
                         }
                 }
 
-                String filename2;
+                String tempFileName;
 
                 int tries = 0;
 
@@ -783,12 +783,12 @@ internal class PivotWindowModel : ViewModelBase
                 {
                     // The "{1}" is literal text, not a format placeholder. The number is 00000 to
                     // 65534, zero-padded to five digits, for example "Sales.{1}(01234).xlsx".
-                    filename2 = dispName + ".{1}(" + string.Format("{0, 5:D5}", new Random().Next(0, 65535)) + ")" + suffix;
+                    tempFileName = dispName + ".{1}(" + string.Format("{0, 5:D5}", new Random().Next(0, 65535)) + ")" + suffix;
                     tries++;
                 }
-                while (System.IO.File.Exists(Path.GetTempPath() + filename2) && tries < 10000);
+                while (System.IO.File.Exists(Path.GetTempPath() + tempFileName) && tries < 10000);
 
-                filename = Path.GetTempPath() + filename2;
+                filename = Path.GetTempPath() + tempFileName;
                 // Registers the file as a temporary file.
                 Helper.MelveVo.AddTempFile(filename);
             }

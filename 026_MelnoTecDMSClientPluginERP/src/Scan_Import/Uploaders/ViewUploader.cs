@@ -405,23 +405,23 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scan_Import.Uploaders
 			List<IScanDataDefinition> profile_list = [];
 			foreach (ERPScanProfile direct_profile in profiles)
 			{
-				DirectScanProfile sd2 = new(direct_profile, true);
+				DirectScanProfile scanProfile = new(direct_profile, true);
 				// Profiles that add to an existing entry allow neither siblings nor single export,
 				// because all pages go into the one entry.
-				sd2.NoSameSibling = direct_profile.AddToExistingEntry;
-				sd2.NoSiblings = direct_profile.AddToExistingEntry;
-				sd2.AllowSingleExport = !direct_profile.AddToExistingEntry;
+				scanProfile.NoSameSibling = direct_profile.AddToExistingEntry;
+				scanProfile.NoSiblings = direct_profile.AddToExistingEntry;
+				scanProfile.AllowSingleExport = !direct_profile.AddToExistingEntry;
 
 				// add sub-profile as needed
-				if (sd2.Subdefinitions.Count() is 1)
+				if (scanProfile.Subdefinitions.Count() is 1)
 				{
-					IScanDataDefinition single = sd2.Subdefinitions.First();
+					IScanDataDefinition single = scanProfile.Subdefinitions.First();
 					(single as DirectScanConfig)?.SetParamsToParent();
 					profile_list.Add(single);
 				}
-				else if (sd2.Subdefinitions.Count() > 1)
+				else if (scanProfile.Subdefinitions.Count() > 1)
 				{
-					profile_list.Add(sd2);
+					profile_list.Add(scanProfile);
 				}
 			}
 
