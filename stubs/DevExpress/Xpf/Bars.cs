@@ -24,7 +24,7 @@ namespace DevExpress.Xpf.Bars
     public abstract class BarItem : FrameworkContentElement, IBarItem
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(BarItem));
-        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register("Glyph", typeof(ImageSource), typeof(BarItem));
         public ImageSource Glyph { get => (ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
         public static readonly DependencyProperty LargeGlyphProperty = DependencyProperty.Register("LargeGlyph", typeof(ImageSource), typeof(BarItem));
@@ -41,7 +41,7 @@ namespace DevExpress.Xpf.Bars
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(BarItem));
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(BarItem));
-        public object CommandParameter { get => (object)GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
     }
 
     public class BarButtonItem : BarItem
@@ -209,14 +209,14 @@ namespace DevExpress.Xpf.Docking
         public static readonly DependencyProperty ShowCaptionProperty = DependencyProperty.Register("ShowCaption", typeof(bool), typeof(BaseLayoutItem), new PropertyMetadata(true));
         public bool ShowCaption { get => (bool)GetValue(ShowCaptionProperty); set => SetValue(ShowCaptionProperty, value); }
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(BaseLayoutItem));
-        public object Caption { get => (object)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
+        public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
     }
 
     [System.Windows.Markup.ContentProperty("Content")]
     public class LayoutPanel : BaseLayoutItem
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(LayoutPanel));
-        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
     [System.Windows.Markup.ContentProperty("Items")]
@@ -290,7 +290,7 @@ namespace DevExpress.Xpf.Controls
         public static readonly DependencyProperty AllowCancelProperty = DependencyProperty.Register("AllowCancel", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));
         public bool AllowCancel { get => (bool)GetValue(AllowCancelProperty); set => SetValue(AllowCancelProperty, value); }
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(WizardPage));
-        public object Header { get => (object)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(WizardPage));
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public static readonly DependencyProperty ShowBackProperty = DependencyProperty.Register("ShowBack", typeof(bool), typeof(WizardPage), new PropertyMetadata(true));

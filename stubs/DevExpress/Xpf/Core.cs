@@ -52,7 +52,7 @@ namespace DevExpress.Xpf.Core
     public class LoadingDecorator : Decorator
     {
         public static readonly DependencyProperty SplashScreenDataContextProperty = DependencyProperty.Register("SplashScreenDataContext", typeof(object), typeof(LoadingDecorator));
-        public object SplashScreenDataContext { get => (object)GetValue(SplashScreenDataContextProperty); set => SetValue(SplashScreenDataContextProperty, value); }
+        public object SplashScreenDataContext { get => GetValue(SplashScreenDataContextProperty); set => SetValue(SplashScreenDataContextProperty, value); }
         public static readonly DependencyProperty IsSplashScreenShownProperty = DependencyProperty.Register("IsSplashScreenShown", typeof(bool?), typeof(LoadingDecorator));
         public bool? IsSplashScreenShown { get => (bool?)GetValue(IsSplashScreenShownProperty); set => SetValue(IsSplashScreenShownProperty, value); }
     }

@@ -53,7 +53,7 @@ namespace DevExpress.Xpf.Editors
     public abstract class BaseEdit : Control, IBaseEdit
     {
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register("EditValue", typeof(object), typeof(BaseEdit));
-        public object EditValue { get => (object)GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
+        public object EditValue { get => GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(BaseEdit));
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public static readonly DependencyProperty DisplayFormatStringProperty = DependencyProperty.Register("DisplayFormatString", typeof(string), typeof(BaseEdit));
@@ -132,7 +132,7 @@ namespace DevExpress.Xpf.Editors
     {
         public void RefreshData() { }
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(LookUpEditBase));
-        public object ItemsSource { get => (object)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public static readonly DependencyProperty DisplayMemberProperty = DependencyProperty.Register("DisplayMember", typeof(string), typeof(LookUpEditBase));
         public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
         public static readonly DependencyProperty ValueMemberProperty = DependencyProperty.Register("ValueMember", typeof(string), typeof(LookUpEditBase));
@@ -199,7 +199,7 @@ namespace DevExpress.Xpf.Editors
     public class CheckEdit : BaseEdit
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(CheckEdit));
-        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(CheckEdit), new PropertyMetadata(false));
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public static readonly DependencyProperty IsThreeStateProperty = DependencyProperty.Register("IsThreeState", typeof(bool), typeof(CheckEdit));
@@ -211,7 +211,7 @@ namespace DevExpress.Xpf.Editors
     public class SearchControl : ButtonEdit
     {
         public static readonly DependencyProperty ColumnProviderProperty = DependencyProperty.Register("ColumnProvider", typeof(object), typeof(SearchControl));
-        public object ColumnProvider { get => (object)GetValue(ColumnProviderProperty); set => SetValue(ColumnProviderProperty, value); }
+        public object ColumnProvider { get => GetValue(ColumnProviderProperty); set => SetValue(ColumnProviderProperty, value); }
         public static readonly DependencyProperty FilterConditionProperty = DependencyProperty.Register("FilterCondition", typeof(DevExpress.Data.FilterCondition), typeof(SearchControl));
         public DevExpress.Data.FilterCondition FilterCondition { get => (DevExpress.Data.FilterCondition)GetValue(FilterConditionProperty); set => SetValue(FilterConditionProperty, value); }
         public static readonly DependencyProperty ParseModeProperty = DependencyProperty.Register("ParseMode", typeof(DevExpress.Data.SearchPanelParseMode), typeof(SearchControl));
@@ -241,7 +241,7 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(ButtonInfo));
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonInfo));
-        public object CommandParameter { get => (object)GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public static readonly DependencyProperty GlyphKindProperty = DependencyProperty.Register("GlyphKind", typeof(GlyphKind), typeof(ButtonInfo));
         public GlyphKind GlyphKind { get => (GlyphKind)GetValue(GlyphKindProperty); set => SetValue(GlyphKindProperty, value); }
         public event RoutedEventHandler Click;
@@ -523,7 +523,7 @@ namespace DevExpress.Xpf.Editors.ExpressionEditor
     {
         protected virtual void InitializeContent() { }
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ExpressionEditorContainer));
-        public object Content { get => (object)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 }
 

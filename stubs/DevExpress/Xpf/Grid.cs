@@ -57,15 +57,15 @@ namespace DevExpress.Xpf.Grid
     public abstract class DataControlBase : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(DataControlBase));
-        public object ItemsSource { get => (object)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register("FilterCriteria", typeof(CriteriaOperator), typeof(DataControlBase));
         public CriteriaOperator FilterCriteria { get => (CriteriaOperator)GetValue(FilterCriteriaProperty); set => SetValue(FilterCriteriaProperty, value); }
         public static readonly DependencyProperty FilterStringProperty = DependencyProperty.Register("FilterString", typeof(string), typeof(DataControlBase));
         public string FilterString { get => (string)GetValue(FilterStringProperty); set => SetValue(FilterStringProperty, value); }
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(DataControlBase));
-        public object SelectedItem { get => (object)GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register("CurrentItem", typeof(object), typeof(DataControlBase));
-        public object CurrentItem { get => (object)GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
+        public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
         public static readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register("AutoGenerateColumns", typeof(bool), typeof(DataControlBase));
         public bool AutoGenerateColumns { get => (bool)GetValue(AutoGenerateColumnsProperty); set => SetValue(AutoGenerateColumnsProperty, value); }
         public event ItemsSourceChangedEventHandler ItemsSourceChanged;
@@ -271,7 +271,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register("FieldName", typeof(string), typeof(ColumnBase));
         public string FieldName { get => (string)GetValue(FieldNameProperty); set => SetValue(FieldNameProperty, value); }
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ColumnBase));
-        public object Header { get => (object)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public static readonly DependencyProperty HeaderCaptionProperty = DependencyProperty.Register("HeaderCaption", typeof(string), typeof(ColumnBase));
         public string HeaderCaption { get => (string)GetValue(HeaderCaptionProperty); set => SetValue(HeaderCaptionProperty, value); }
         public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(ColumnBase));
@@ -428,7 +428,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty ShowInColumnProperty = DependencyProperty.Register("ShowInColumn", typeof(string), typeof(SummaryItemBase));
         public string ShowInColumn { get => (string)GetValue(ShowInColumnProperty); set => SetValue(ShowInColumnProperty, value); }
         public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(SummaryItemBase));
-        public object Tag { get => (object)GetValue(TagProperty); set => SetValue(TagProperty, value); }
+        public object Tag { get => GetValue(TagProperty); set => SetValue(TagProperty, value); }
     }
 
     public class GridSummaryItem : SummaryItemBase
@@ -595,9 +595,9 @@ namespace DevExpress.Xpf.Grid
     public class FormatCondition : ExpressionConditionBase
     {
         public static readonly DependencyProperty Value1Property = DependencyProperty.Register("Value1", typeof(object), typeof(FormatCondition));
-        public object Value1 { get => (object)GetValue(Value1Property); set => SetValue(Value1Property, value); }
+        public object Value1 { get => GetValue(Value1Property); set => SetValue(Value1Property, value); }
         public static readonly DependencyProperty Value2Property = DependencyProperty.Register("Value2", typeof(object), typeof(FormatCondition));
-        public object Value2 { get => (object)GetValue(Value2Property); set => SetValue(Value2Property, value); }
+        public object Value2 { get => GetValue(Value2Property); set => SetValue(Value2Property, value); }
         public static readonly DependencyProperty ValueRuleProperty = DependencyProperty.Register("ValueRule", typeof(ConditionRule), typeof(FormatCondition));
         public ConditionRule ValueRule { get => (ConditionRule)GetValue(ValueRuleProperty); set => SetValue(ValueRuleProperty, value); }
     }
@@ -605,9 +605,9 @@ namespace DevExpress.Xpf.Grid
     public abstract class IndicatorFormatConditionBase : FormatConditionBase
     {
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(object), typeof(IndicatorFormatConditionBase));
-        public object MaxValue { get => (object)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
+        public object MaxValue { get => GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue", typeof(object), typeof(IndicatorFormatConditionBase));
-        public object MinValue { get => (object)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
+        public object MinValue { get => GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
         public static readonly DependencyProperty SelectiveExpressionProperty = DependencyProperty.Register("SelectiveExpression", typeof(string), typeof(IndicatorFormatConditionBase));
         public string SelectiveExpression { get => (string)GetValue(SelectiveExpressionProperty); set => SetValue(SelectiveExpressionProperty, value); }
     }

@@ -68,7 +68,7 @@ namespace DevExpress.Xpf.PivotGrid
         protected void RaisePropertyChanged(DependencyPropertyChangedEventArgs e, object sender) => PropertyChanged?.Invoke(sender, new PropertyChangedEventArgs(e.Property.Name));
         public event EventHandler<PivotCellEventArgs> CellDoubleClick;
         public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register("DataSource", typeof(object), typeof(PivotGridControl));
-        public object DataSource { get => (object)GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
+        public object DataSource { get => GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
     }
 
     public class PivotGridField : FrameworkContentElement
@@ -628,7 +628,7 @@ namespace DevExpress.Xpf.Map
     public class ListSourceDataAdapter : MapDataAdapterBase
     {
         public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register("DataSource", typeof(object), typeof(ListSourceDataAdapter));
-        public object DataSource { get => (object)GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
+        public object DataSource { get => GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
         public static readonly DependencyProperty MappingsProperty = DependencyProperty.Register("Mappings", typeof(MapItemMappingInfo), typeof(ListSourceDataAdapter));
         public MapItemMappingInfo Mappings { get => (MapItemMappingInfo)GetValue(MappingsProperty); set => SetValue(MappingsProperty, value); }
         public static readonly DependencyProperty ItemSettingsProperty = DependencyProperty.Register("ItemSettings", typeof(MapItemSettingsBase), typeof(ListSourceDataAdapter));
@@ -782,7 +782,7 @@ namespace DevExpress.Xpf.Core.ServerMode
         public string KeyExpressionField { get; set; }
         protected static string[] CreateKeyExpressionArray(string keyExpression) => (keyExpression ?? string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(k => k.Trim()).ToArray();
         public static readonly DependencyProperty DataServiceContextProperty = DependencyProperty.Register("DataServiceContext", typeof(object), typeof(ODataInstantFeedbackDataSource));
-        public object DataServiceContext { get => (object)GetValue(DataServiceContextProperty); set => SetValue(DataServiceContextProperty, value); }
+        public object DataServiceContext { get => GetValue(DataServiceContextProperty); set => SetValue(DataServiceContextProperty, value); }
         public static readonly DependencyProperty QueryProperty = DependencyProperty.Register("Query", typeof(IQueryable), typeof(ODataInstantFeedbackDataSource));
         public IQueryable Query { get => (IQueryable)GetValue(QueryProperty); set => SetValue(QueryProperty, value); }
     }
@@ -790,7 +790,7 @@ namespace DevExpress.Xpf.Core.ServerMode
     public class WcfInstantFeedbackDataSource : DevExpress.Xpf.Core.DataSources.ListSourceDataSourceBase
     {
         public static readonly DependencyProperty DataServiceContextProperty = DependencyProperty.Register("DataServiceContext", typeof(object), typeof(WcfInstantFeedbackDataSource));
-        public object DataServiceContext { get => (object)GetValue(DataServiceContextProperty); set => SetValue(DataServiceContextProperty, value); }
+        public object DataServiceContext { get => GetValue(DataServiceContextProperty); set => SetValue(DataServiceContextProperty, value); }
         public static readonly DependencyProperty QueryProperty = DependencyProperty.Register("Query", typeof(IQueryable), typeof(WcfInstantFeedbackDataSource));
         public IQueryable Query { get => (IQueryable)GetValue(QueryProperty); set => SetValue(QueryProperty, value); }
         public static readonly DependencyProperty UseExtendedDataQueryProperty = DependencyProperty.Register("UseExtendedDataQuery", typeof(bool), typeof(WcfInstantFeedbackDataSource));
@@ -825,7 +825,7 @@ namespace DevExpress.Xpf.ExpressionEditor.Native
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(ItemInfoBase), typeof(DocumentationControl));
         public ItemInfoBase SelectedItem { get => (ItemInfoBase)GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public static readonly DependencyProperty SelectedOperatorInfoProperty = DependencyProperty.Register("SelectedOperatorInfo", typeof(object), typeof(DocumentationControl));
-        public object SelectedOperatorInfo { get => (object)GetValue(SelectedOperatorInfoProperty); set => SetValue(SelectedOperatorInfoProperty, value); }
+        public object SelectedOperatorInfo { get => GetValue(SelectedOperatorInfoProperty); set => SetValue(SelectedOperatorInfoProperty, value); }
     }
 
     public class ItemInfoBase
