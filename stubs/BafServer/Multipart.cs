@@ -58,9 +58,9 @@ namespace BafServer
                 return null;
             foreach (var p in header.Split(';').Skip(1))
             {
-                int e = p.IndexOf('=');
-                if (e > 0 && p.Substring(0, e).Trim().Equals(name, StringComparison.OrdinalIgnoreCase))
-                    return p.Substring(e + 1).Trim().Trim('"');
+                int equalsAt = p.IndexOf('=');
+                if (equalsAt > 0 && p.Substring(0, equalsAt).Trim().Equals(name, StringComparison.OrdinalIgnoreCase))
+                    return p.Substring(equalsAt + 1).Trim().Trim('"');
             }
             return null;
         }

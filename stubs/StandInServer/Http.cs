@@ -70,15 +70,15 @@ namespace StandInServer
         /// <summary>Segments after the pattern's fixed ones ('*' matches one), or null.</summary>
         public string[] Match(string method, string pattern)
         {
-            var p = pattern.Split('/');
-            if (Method != method || Segments.Length != p.Length)
+            var parts = pattern.Split('/');
+            if (Method != method || Segments.Length != parts.Length)
                 return null;
             var args = new List<string>();
-            for (int i = 0; i < p.Length; i++)
+            for (int i = 0; i < parts.Length; i++)
             {
-                if (p[i] == "*")
+                if (parts[i] == "*")
                     args.Add(Segments[i]);
-                else if (!string.Equals(p[i], Segments[i], StringComparison.OrdinalIgnoreCase))
+                else if (!string.Equals(parts[i], Segments[i], StringComparison.OrdinalIgnoreCase))
                     return null;
             }
             return args.ToArray();
@@ -93,22 +93,22 @@ namespace StandInServer
             var parts = line.Split(' ');
             var req = new Request { Method = parts[0] };
             string target = parts[1];
-            int q = target.IndexOf('?');
-            string path = q < 0 ? target : target.Substring(0, q);
+            int queryStart = target.IndexOf('?');
+            string path = queryStart < 0 ? target : target.Substring(0, queryStart);
             req.Segments = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(WebUtility.UrlDecode).ToArray();
-            if (q >= 0)
+            if (queryStart >= 0)
             {
-                foreach (var kv in target.Substring(q + 1).Split('&').Where(s => s.Length > 0))
+                foreach (var kv in target.Substring(queryStart + 1).Split('&').Where(s => s.Length > 0))
                 {
-                    int e = kv.IndexOf('=');
-                    req.Query[WebUtility.UrlDecode(e < 0 ? kv : kv.Substring(0, e))] = e < 0 ? "" : WebUtility.UrlDecode(kv.Substring(e + 1));
+                    int equalsAt = kv.IndexOf('=');
+                    req.Query[WebUtility.UrlDecode(equalsAt < 0 ? kv : kv.Substring(0, equalsAt))] = equalsAt < 0 ? "" : WebUtility.UrlDecode(kv.Substring(equalsAt + 1));
                 }
             }
             while (!string.IsNullOrEmpty(line = reader.ReadLine()))
             {
-                int c = line.IndexOf(':');
-                if (c > 0)
-                    req.Headers[line.Substring(0, c).Trim()] = line.Substring(c + 1).Trim();
+                int colonAt = line.IndexOf(':');
+                if (colonAt > 0)
+                    req.Headers[line.Substring(0, colonAt).Trim()] = line.Substring(colonAt + 1).Trim();
             }
 
             if (string.Equals(req.Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase))
