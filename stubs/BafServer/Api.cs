@@ -24,13 +24,13 @@ namespace BafServer
         /// <summary>Runs a background job over the socket the client opened for it.</summary>
         public bool TryServeSocket(Request req, Stream stream, ConnectionReader reader)
         {
-            var a = req.Match("GET", "app/core/socket/*/*");
-            if (a == null || !WebSocketChannel.IsUpgrade(req))
+            var args = req.Match("GET", "app/core/socket/*/*");
+            if (args == null || !WebSocketChannel.IsUpgrade(req))
                 return false;
             BackgroundJob job;
             lock (m_store.SyncRoot)
             {
-                if (!m_store.Jobs.TryGetValue(a[1], out job) || job.SessionId != a[0] || job.Running)
+                if (!m_store.Jobs.TryGetValue(args[1], out job) || job.SessionId != args[0] || job.Running)
                 {
                     new Reply { Status = 404, Type = ResultType.InvalidId }.Write(stream);
                     return true;
@@ -53,7 +53,7 @@ namespace BafServer
         {
             lock (m_store.SyncRoot)
             {
-                string[] a;
+                string[] args;
                 var auth = req.Header("Authorization");
                 var token = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
                 var session = m_store.Sessions.FirstOrDefault(s => s.Token == token);
@@ -73,32 +73,32 @@ namespace BafServer
                     return ExecuteAction(req);
                 if (req.Match("GET", "app/core/imports") != null)
                     return Reply.Ok(new { imports = m_store.ActiveApplications.SelectMany(app => app.Imports.Select(x => { x.ApplicationId = app.Id.ToString(); x.ApplicationName = app.DisplayName; return x; })).ToArray() });
-                if ((a = req.Match("POST", "app/core/import/*/*")) != null)
-                    return PerformImport(req, session, a[0], a[1]);
+                if ((args = req.Match("POST", "app/core/import/*/*")) != null)
+                    return PerformImport(req, session, args[0], args[1]);
                 if (req.Match("GET", "app/config") != null)
                     return Reply.Ok(new { applications = m_store.Applications.Select(ToConf).ToArray() });
                 if (req.Match("POST", "app/config/save") != null)
                     return SaveConfigurations(req);
-                if ((a = req.Match("GET", "app/core/acquirelock/*")) != null)
-                    return AcquireLock(session, a[0], req.Query.TryGetValue("exclusive", out var ex) && ex == "true");
-                if ((a = req.Match("GET", "app/core/releaselock/*")) != null)
-                    return ReleaseLock(session, a[0]);
+                if ((args = req.Match("GET", "app/core/acquirelock/*")) != null)
+                    return AcquireLock(session, args[0], req.Query.TryGetValue("exclusive", out var ex) && ex == "true");
+                if ((args = req.Match("GET", "app/core/releaselock/*")) != null)
+                    return ReleaseLock(session, args[0]);
                 if (req.Match("POST", "app/core/credrules/get") != null)
                     return GetCredRules(Json.Deserialize<CredRulesRequest>(req.BodyText));
                 if (req.Match("POST", "app/core/credrules/set") != null)
                     return SetCredRules(Json.Deserialize<CredRulesRequest>(req.BodyText));
                 if (req.Match("GET", "app/apps/list") != null)
                     return Reply.Ok(new { applications = m_store.Applications.ToArray() });
-                if ((a = req.Match("GET", "app/apps/*/*")) != null)
-                    return ChangeApplication(a[0], a[1]);
+                if ((args = req.Match("GET", "app/apps/*/*")) != null)
+                    return ChangeApplication(args[0], args[1]);
                 if (req.Match("PUT", "app/apps") != null)
                     return SaveApplication(Json.Deserialize<ApplicationRequest>(req.BodyText).Application);
-                if ((a = req.Match("DELETE", "app/apps/*")) != null)
-                    return DeleteApplication(session, a[0]);
-                if ((a = req.Match("GET", "app/apps/package/validate/*")) != null)
-                    return Reply.Ok(Validate(a[0], out _));
-                if ((a = req.Match("GET", "app/apps/package/install/*")) != null)
-                    return InstallPackage(session, a[0], req.Query.TryGetValue("rootDir", out var dir) ? dir : null);
+                if ((args = req.Match("DELETE", "app/apps/*")) != null)
+                    return DeleteApplication(session, args[0]);
+                if ((args = req.Match("GET", "app/apps/package/validate/*")) != null)
+                    return Reply.Ok(Validate(args[0], out _));
+                if ((args = req.Match("GET", "app/apps/package/install/*")) != null)
+                    return InstallPackage(session, args[0], req.Query.TryGetValue("rootDir", out var dir) ? dir : null);
 
                 return new Reply { Status = 404, Type = ResultType.InvalidResource };
             }
@@ -113,9 +113,9 @@ namespace BafServer
                     return Reply.Error(ResultType.SecondFactorRequired, 0, code == null ? null : "invalid code");
                 session.SecondFactorPassed = true;
             }
-            var r = Json.Deserialize<InitializeRequest>(req.BodyText);
-            uint version = Math.Min(r.MaxServerApi, m_store.MaxApi);
-            if (version < Math.Max(r.MinServerApi, m_store.MinApi))
+            var initializeRequest = Json.Deserialize<InitializeRequest>(req.BodyText);
+            uint version = Math.Min(initializeRequest.MaxServerApi, m_store.MaxApi);
+            if (version < Math.Max(initializeRequest.MinServerApi, m_store.MinApi))
                 return Reply.Error(ResultType.InitializeError, 0, null, new InitializeResult { Result = InitializeResultType.InvalidClientVersion });
             session.Initialized = true;
             session.ApiVersion = version;
@@ -142,9 +142,9 @@ namespace BafServer
             var requestPart = parts.FirstOrDefault(p => p.Name == "request");
             if (requestPart == null)
                 return Reply.Error(ResultType.InvalidData);
-            var r = Json.Deserialize<ExtActionRequest>(requestPart.Text);
-            var app = FindActive(r.ApplicationId);
-            var action = app?.Actions.FirstOrDefault(x => x.ActionId == r.ActionId);
+            var actionRequest = Json.Deserialize<ExtActionRequest>(requestPart.Text);
+            var app = FindActive(actionRequest.ApplicationId);
+            var action = app?.Actions.FirstOrDefault(x => x.ActionId == actionRequest.ActionId);
             if (action == null)
                 return Reply.Error(ResultType.InvalidId);
 
@@ -166,7 +166,7 @@ namespace BafServer
 
             try
             {
-                return Reply.Ok(new ExtActionResult { ActionLink = action.Url, Files = (r.Files ?? new ExtActionFile[0]).Select(Store).ToArray() });
+                return Reply.Ok(new ExtActionResult { ActionLink = action.Url, Files = (actionRequest.Files ?? new ExtActionFile[0]).Select(Store).ToArray() });
             }
             catch (InvalidDataException e)
             {
@@ -249,24 +249,24 @@ namespace BafServer
 
         private Reply AcquireLock(Session session, string name, bool exclusive)
         {
-            if (m_store.Locks.TryGetValue(name, out var l))
+            if (m_store.Locks.TryGetValue(name, out var lockState))
             {
-                var other = l.Holders.FirstOrDefault(h => h != session.Id);
-                if (other != null && (l.Exclusive || exclusive))
+                var other = lockState.Holders.FirstOrDefault(h => h != session.Id);
+                if (other != null && (lockState.Exclusive || exclusive))
                     return Reply.Error(ResultType.ItemLocked, 0, m_store.Sessions.FirstOrDefault(s => s.Id == other)?.UserName);
-                l.Exclusive |= exclusive;
+                lockState.Exclusive |= exclusive;
             }
             else
-                m_store.Locks[name] = l = new LockState { Exclusive = exclusive };
-            l.Holders.Add(session.Id);
+                m_store.Locks[name] = lockState = new LockState { Exclusive = exclusive };
+            lockState.Holders.Add(session.Id);
             return Reply.Ok();
         }
 
         private Reply ReleaseLock(Session session, string name)
         {
-            if (!m_store.Locks.TryGetValue(name, out var l) || !l.Holders.Remove(session.Id))
+            if (!m_store.Locks.TryGetValue(name, out var lockState) || !lockState.Holders.Remove(session.Id))
                 return Reply.Error(ResultType.NotLocked);
-            if (l.Holders.Count == 0)
+            if (lockState.Holders.Count == 0)
                 m_store.Locks.Remove(name);
             return Reply.Ok();
         }
@@ -278,12 +278,12 @@ namespace BafServer
         private static Func<string, bool> InPermissions(string[] permissions) =>
             p => permissions == null || permissions.Length == 0 || permissions.Contains(p);
 
-        private Reply GetCredRules(CredRulesRequest r)
+        private Reply GetCredRules(CredRulesRequest request)
         {
-            if (!IsResource(r.Resource))
+            if (!IsResource(request.Resource))
                 return Reply.Error(ResultType.InvalidResource);
-            var inPermissions = InPermissions(r.Permissions);
-            var rules = m_store.Rules.TryGetValue(r.Resource, out var dict) ? dict.Values : Enumerable.Empty<CredRule>();
+            var inPermissions = InPermissions(request.Permissions);
+            var rules = m_store.Rules.TryGetValue(request.Resource, out var dict) ? dict.Values : Enumerable.Empty<CredRule>();
             return Reply.Ok(new
             {
                 rules = rules.Select(x => new CredRule
@@ -298,19 +298,19 @@ namespace BafServer
         }
 
         /// <summary>The given rules replace the ones held for the named permissions.</summary>
-        private Reply SetCredRules(CredRulesRequest r)
+        private Reply SetCredRules(CredRulesRequest request)
         {
-            if (!IsResource(r.Resource))
+            if (!IsResource(request.Resource))
                 return Reply.Error(ResultType.InvalidResource);
-            var inPermissions = InPermissions(r.Permissions);
-            if (!m_store.Rules.TryGetValue(r.Resource, out var dict))
-                m_store.Rules[r.Resource] = dict = new Dictionary<string, CredRule>();
+            var inPermissions = InPermissions(request.Permissions);
+            if (!m_store.Rules.TryGetValue(request.Resource, out var dict))
+                m_store.Rules[request.Resource] = dict = new Dictionary<string, CredRule>();
             foreach (var x in dict.Values)
             {
                 x.Allowed = x.Allowed.Where(p => !inPermissions(p)).ToArray();
                 x.Denied = x.Denied.Where(p => !inPermissions(p)).ToArray();
             }
-            foreach (var rule in r.Rules ?? new CredRule[0])
+            foreach (var rule in request.Rules ?? new CredRule[0])
             {
                 if (!dict.TryGetValue(rule.Object.Id, out var x))
                     dict[rule.Object.Id] = x = new CredRule { Object = rule.Object, Allowed = new string[0], Denied = new string[0] };
@@ -388,27 +388,27 @@ namespace BafServer
         {
             if (!m_store.Packages.TryGetValue(fileId, out package))
                 return new ValidateImportResult { Error = new ImportError { Type = ImportErrorType.PackageFileMissing } };
-            var p = package.Application;
-            var current = m_store.FindApplication(p.Id);
+            var packaged = package.Application;
+            var current = m_store.FindApplication(packaged.Id);
             var result = new ValidateImportResult
             {
-                ApplicationId = p.Id.ToString(),
-                Name = p.Name,
-                DisplayName = p.DisplayName,
-                Changelog = p.Changelog,
-                Description = p.Description,
-                Copyright = p.Copyright,
-                Version = p.Version,
-                Variant = p.Variant,
+                ApplicationId = packaged.Id.ToString(),
+                Name = packaged.Name,
+                DisplayName = packaged.DisplayName,
+                Changelog = packaged.Changelog,
+                Description = packaged.Description,
+                Copyright = packaged.Copyright,
+                Version = packaged.Version,
+                Variant = packaged.Variant,
                 RootDirSuggestion = package.RootDirSuggestion,
                 CurrentInstallation = current,
             };
-            int cmp = current == null ? -1 : new Version(current.Version).CompareTo(new Version(p.Version));
+            int cmp = current == null ? -1 : new Version(current.Version).CompareTo(new Version(packaged.Version));
             if (cmp >= 0)
                 result.Error = new ImportError
                 {
                     Type = cmp == 0 ? ImportErrorType.CurrentVersionInstalled : ImportErrorType.NewerVersionInstalled,
-                    Params = { ["app"] = p.DisplayName },
+                    Params = { ["app"] = packaged.DisplayName },
                 };
             return result;
         }
@@ -449,14 +449,14 @@ namespace BafServer
                 job.Progress(50, "Installing");
                 lock (m_store.SyncRoot)
                 {
-                    var p = package.Application;
+                    var packaged = package.Application;
                     var app = new Application
                     {
-                        Id = p.Id, Name = p.Name, DisplayName = p.DisplayName, Description = p.Description, Copyright = p.Copyright,
-                        Changelog = p.Changelog, Version = p.Version, Variant = p.Variant, RootDir = rootDir,
+                        Id = packaged.Id, Name = packaged.Name, DisplayName = packaged.DisplayName, Description = packaged.Description, Copyright = packaged.Copyright,
+                        Changelog = packaged.Changelog, Version = packaged.Version, Variant = packaged.Variant, RootDir = rootDir,
                         State = current?.State ?? ProcessState.Stopped, Disabled = current?.Disabled ?? false,
-                        Menu = p.Menu.ToList(), Actions = p.Actions.ToList(), Imports = p.Imports.ToList(),
-                        VirtualGroups = current?.VirtualGroups ?? p.VirtualGroups.ToList(),
+                        Menu = packaged.Menu.ToList(), Actions = packaged.Actions.ToList(), Imports = packaged.Imports.ToList(),
+                        VirtualGroups = current?.VirtualGroups ?? packaged.VirtualGroups.ToList(),
                     };
                     if (current != null)
                         m_store.Applications.Remove(current);
