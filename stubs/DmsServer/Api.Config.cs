@@ -13,32 +13,32 @@ namespace DmsServer
 {
     internal partial class Api
     {
-        private Reply HandleConfig(Request req, JsonElement body, Session s)
+        private Reply HandleConfig(Request req, JsonElement body, Session session)
         {
             if (req.Match("POST", "dms/Credentials/GetObjects") != null)
                 return GetObjects(body);
             if (req.Match("GET", "dms/Credentials/GetServerRules") != null)
                 return Reply.Ok(new { stopInheritance = false, rules = m_store.ServerRules.Select(r => ToCredRule(r, null, false)).ToArray() });
             if (req.Match("POST", "dms/Credentials/SaveServerRules") != null)
-                return SaveServerRules(s, body);
+                return SaveServerRules(session, body);
             if (req.Match("POST", "dms/Core/GetConfigurationParts") != null)
                 return GetConfigurationParts(body);
             if (req.Match("POST", "dms/Core/SetConfigurationParts") != null)
                 return SetConfigurationParts(body);
             if (req.Match("POST", "dms/Core/ModifyDmsParameters") != null)
-                return ModifyDmsParameters(s, body);
+                return ModifyDmsParameters(session, body);
             if (req.Match("GET", "dms/Core/GetMailConfiguration") != null)
                 return Reply.Ok(new { configuration = OutgoingMail() });
             if (req.Match("POST", "dms/Core/SetMailConfiguration") != null)
                 return SetMailConfiguration(body);
             if (req.Match("GET", "dms/Core/GetSavedLogins") != null)
-                return Reply.Ok(new { logins = m_store.Keys.Where(k => k.Value.User == s.User).Select(k => new { id = k.Key }).ToArray() });
+                return Reply.Ok(new { logins = m_store.Keys.Where(k => k.Value.User == session.User).Select(k => new { id = k.Key }).ToArray() });
             if (req.Match("POST", "dms/Core/AcquireNamedLock") != null)
-                return AcquireName(s, m_store.NamedLocks, body.Str("name"));
+                return AcquireName(session, m_store.NamedLocks, body.Str("name"));
             if (req.Match("POST", "dms/Core/ReleaseNamedLock") != null)
-                return ReleaseName(s, m_store.NamedLocks, body.Str("name"), false);
+                return ReleaseName(session, m_store.NamedLocks, body.Str("name"), false);
             if (req.Match(req.Method, "dms/UserManagement/*") is string[] um)
-                return UserManagement(s, req.Method, um[0], body);
+                return UserManagement(session, req.Method, um[0], body);
             return null;
         }
 
@@ -71,9 +71,9 @@ namespace DmsServer
         }
 
         /// <summary>The server's own rules are replaced by those sent; each must name a known user or group.</summary>
-        private Reply SaveServerRules(Session s, JsonElement body)
+        private Reply SaveServerRules(Session session, JsonElement body)
         {
-            if (!m_store.ServerRight(s.User, Credential.ChangeServerCredentials))
+            if (!m_store.ServerRight(session.User, Credential.ChangeServerCredentials))
                 return Reply.Error(RequestResultType.PermissionDenied);
             var rules = Json.Deserialize<CredRule[]>(body.Get("rules")) ?? new CredRule[0];
             if (rules.Any(r => r.Object?.Id == null || (m_store.Users.All(u => u.Id != r.Object.Id) && m_store.Groups.All(g => g.Id != r.Object.Id))))
@@ -122,9 +122,9 @@ namespace DmsServer
             return Reply.Ok();
         }
 
-        private Reply ModifyDmsParameters(Session s, JsonElement body)
+        private Reply ModifyDmsParameters(Session session, JsonElement body)
         {
-            if (!m_store.ServerRight(s.User, Credential.ChangeDMSParameters))
+            if (!m_store.ServerRight(session.User, Credential.ChangeDMSParameters))
                 return Reply.Error(RequestResultType.PermissionDenied);
             var increment = body.Str("defaultVersionIncrement");
             var fields = (int)body.Num("displayedVersionFields");
@@ -193,22 +193,22 @@ namespace DmsServer
 
         #region Named locks
 
-        private Reply AcquireName(Session s, Dictionary<string, LockInfo> locks, string name)
+        private Reply AcquireName(Session session, Dictionary<string, LockInfo> locks, string name)
         {
             if (string.IsNullOrEmpty(name))
                 return Reply.Error(RequestResultType.InvalidId);
-            if (locks.TryGetValue(name, out var held) && held.SessionId != s.Id)
+            if (locks.TryGetValue(name, out var held) && held.SessionId != session.Id)
                 return Reply.Error(RequestResultType.AlreadyLocked, 0, held.LockedBy);
-            locks[name] = new LockInfo { LockedBy = s.User.Name, LockId = s.Id, Flags = LockFlags.SessionLock, LockTimestamp = DateTime.Now, SessionId = s.Id };
+            locks[name] = new LockInfo { LockedBy = session.User.Name, LockId = session.Id, Flags = LockFlags.SessionLock, LockTimestamp = DateTime.Now, SessionId = session.Id };
             return Reply.Ok();
         }
 
         /// <summary>Releases a name this session holds (or, with drop, anyone's).</summary>
-        private Reply ReleaseName(Session s, Dictionary<string, LockInfo> locks, string name, bool drop)
+        private Reply ReleaseName(Session session, Dictionary<string, LockInfo> locks, string name, bool drop)
         {
             if (name == null || !locks.TryGetValue(name, out var held))
                 return Reply.Error(RequestResultType.NotLocked);
-            if (held.SessionId != s.Id && !drop)
+            if (held.SessionId != session.Id && !drop)
                 return Reply.Error(RequestResultType.NotOwnLock, 0, held.LockedBy);
             locks.Remove(name);
             return Reply.Ok();
@@ -218,9 +218,9 @@ namespace DmsServer
 
         #region User management
 
-        private Reply UserManagement(Session s, string method, string call, JsonElement body)
+        private Reply UserManagement(Session session, string method, string call, JsonElement body)
         {
-            if (!m_store.ServerRight(s.User, Credential.UserManagement))
+            if (!m_store.ServerRight(session.User, Credential.UserManagement))
                 return Reply.Error(RequestResultType.PermissionDenied);
             var user = Json.Deserialize<UserManagementUser>(body.Get("user"));
             var group = Json.Deserialize<UserManagementGroup>(body.Get("group"));

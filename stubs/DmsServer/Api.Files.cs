@@ -21,121 +21,121 @@ namespace DmsServer
     {
         private static readonly char[] InvalidNameChars = @"\/:*?""<>|".ToCharArray();
 
-        private Reply HandleFiles(Request req, JsonElement body, Session s)
+        private Reply HandleFiles(Request req, JsonElement body, Session session)
         {
             if (req.Match("POST", "dms/FileBrowser/GetChildEntries") != null)
-                return GetChildEntries(s, body);
+                return GetChildEntries(session, body);
             if (req.Match("POST", "dms/FileBrowser/GetEntries") != null)
-                return Entries(body.Strs("ids"), e => Deny(s, e, ReadRight(e)), e => ToEntry(e), "entries");
+                return Entries(body.Strs("ids"), e => Deny(session, e, ReadRight(e)), e => ToEntry(e), "entries");
             if (req.Match("POST", "dms/FileBrowser/CreateFolder") != null)
-                return CreateFolder(s, body);
+                return CreateFolder(session, body);
             if (req.Match("POST", "dms/FileBrowser/GetFolders") != null)
-                return Entries(body.Strs("ids"), e => e.Type != EntryType.Folder ? Reply.Error(RequestResultType.InvalidId) : Deny(s, e, Credential.ReadFolder), e => ToFolder(s, e), "info");
+                return Entries(body.Strs("ids"), e => e.Type != EntryType.Folder ? Reply.Error(RequestResultType.InvalidId) : Deny(session, e, Credential.ReadFolder), e => ToFolder(session, e), "info");
             if (req.Match("POST", "dms/FileBrowser/GetFiles") != null)
-                return Entries(body.Strs("ids"), e => e.Type != EntryType.File ? Reply.Error(RequestResultType.InvalidId) : Deny(s, e, Credential.Read), e => ToFile(s, e), "info");
+                return Entries(body.Strs("ids"), e => e.Type != EntryType.File ? Reply.Error(RequestResultType.InvalidId) : Deny(session, e, Credential.Read), e => ToFile(session, e), "info");
             if (req.Match("POST", "dms/FileBrowser/ModifyFile") != null)
-                return ModifyFile(s, body);
+                return ModifyFile(session, body);
             if (req.Match("PUT", "dms/File") != null)
-                return CreateFile(s, req);
+                return CreateFile(session, req);
             if (req.Match("POST", "dms/File") != null)
-                return UpdateFile(s, req);
+                return UpdateFile(session, req);
             if (req.Match("GET", "dms/File") != null)
-                return Download(s, req);
+                return Download(session, req);
             if (req.Match("POST", "dms/File/Download") != null)
-                return DownloadMulti(s, body.Strs("ids"));
+                return DownloadMulti(session, body.Strs("ids"));
             if (req.Match("POST", "dms/File/Import") != null)
-                return Import(s, req);
+                return Import(session, req);
             if (req.Match("GET", "dms/File/Ocr") != null)
                 return Reply.Error(RequestResultType.NotSupported, 0, "No text recognition on this server");
             if (req.Match("POST", "dms/FileBrowser/ModifyFolder") != null)
-                return ModifyFolder(s, body);
+                return ModifyFolder(session, body);
             if (req.Match("POST", "dms/FileBrowser/RevertToVersion") != null)
-                return RevertToVersion(s, body);
+                return RevertToVersion(session, body);
             if (req.Match("POST", "dms/FileBrowser/ArchiveFile") != null)
-                return ArchiveFile(s, body);
+                return ArchiveFile(session, body);
             if (req.Match("POST", "dms/FileBrowser/DestroyEntries") != null)
-                return Delete(s, body.Strs("ids"), EntryType.File | EntryType.Folder | EntryType.Link, false, Credential.Destroy);
+                return Delete(session, body.Strs("ids"), EntryType.File | EntryType.Folder | EntryType.Link, false, Credential.Destroy);
             if (req.Match("POST", "dms/FileBrowser/CreateLink") != null)
-                return CreateLink(s, body);
+                return CreateLink(session, body);
             if (req.Match("POST", "dms/FileBrowser/RemoveLink") != null)
-                return Delete(s, new[] { body.Str("id") }, EntryType.Link, false);
+                return Delete(session, new[] { body.Str("id") }, EntryType.Link, false);
             if (req.Match("POST", "dms/FileBrowser/GetLockedEntries") != null)
-                return Reply.Ok(new { entries = m_store.Entries.Values.Where(e => (e.Type & (EntryType)body.Num("types")) != 0 && ActiveLock(e)?.LockedBy == s.User.Name).Select(ToEntry).ToArray() });
+                return Reply.Ok(new { entries = m_store.Entries.Values.Where(e => (e.Type & (EntryType)body.Num("types")) != 0 && ActiveLock(e)?.LockedBy == session.User.Name).Select(ToEntry).ToArray() });
             if (req.Match("POST", "dms/FileBrowser/GetVersions") != null)
-                return GetVersions(s, body);
+                return GetVersions(session, body);
             if (req.Match("POST", "dms/FileBrowser/GetVersion") != null)
-                return GetVersion(s, body);
+                return GetVersion(session, body);
             if (req.Match("POST", "dms/FileBrowser/CreateVersion") != null)
-                return CreateVersion(s, body);
+                return CreateVersion(session, body);
             if (req.Match("POST", "dms/FileBrowser/MoveEntry") != null)
-                return MoveEntry(s, body);
+                return MoveEntry(session, body);
             if (req.Match("POST", "dms/FileBrowser/RenameEntry") != null)
-                return RenameEntry(s, body);
+                return RenameEntry(session, body);
             if (req.Match("POST", "dms/FileBrowser/CopyEntries") != null)
-                return CopyEntries(s, body);
+                return CopyEntries(session, body);
             if (req.Match("POST", "dms/FileBrowser/DeleteEntries") != null)
-                return Delete(s, body.Strs("ids"), EntryType.File | EntryType.Folder, false);
+                return Delete(session, body.Strs("ids"), EntryType.File | EntryType.Folder, false);
             if (req.Match("POST", "dms/FileBrowser/RemoveFile") != null)
-                return Delete(s, new[] { body.Str("id") }, EntryType.File, false);
+                return Delete(session, new[] { body.Str("id") }, EntryType.File, false);
             if (req.Match("POST", "dms/FileBrowser/RemoveFolder") != null)
-                return Delete(s, new[] { body.Str("id") }, EntryType.Folder, true);
+                return Delete(session, new[] { body.Str("id") }, EntryType.Folder, true);
             if (req.Match("POST", "dms/FileBrowser/AcquireLock") != null)
-                return AcquireLock(s, body);
+                return AcquireLock(session, body);
             if (req.Match("POST", "dms/FileBrowser/ReleaseLock") != null)
-                return ReleaseLock(s, body);
+                return ReleaseLock(session, body);
             if (req.Match("POST", "dms/Metadata/CreateFieldGroup") != null)
-                return CreateField(s, body.Str("parent"), new MetaField { Name = body.Str("name") }, EntryType.FieldGroup);
+                return CreateField(session, body.Str("parent"), new MetaField { Name = body.Str("name") }, EntryType.FieldGroup);
             if (req.Match("POST", "dms/Metadata/CreateField") != null)
-                return CreateField(s, body.Str("parent"), Json.Deserialize<MetaField>(body.Get("field")), EntryType.Field);
+                return CreateField(session, body.Str("parent"), Json.Deserialize<MetaField>(body.Get("field")), EntryType.Field);
             if (req.Match("POST", "dms/Metadata/GetFieldData") != null)
                 return Entries(body.Strs("ids"), e => e.Type != EntryType.Field ? Reply.Error(RequestResultType.FieldNotExists) : null, ToField, "entries", RequestResultType.FieldNotExists);
             if (req.Match("POST", "dms/Metadata/UpdateFieldData") != null)
-                return UpdateField(s, Json.Deserialize<MetaField>(body.Get("data")));
+                return UpdateField(session, Json.Deserialize<MetaField>(body.Get("data")));
             if (req.Match("POST", "dms/Metadata/RemoveField") != null)
-                return RemoveField(s, body.Str("id"), EntryType.Field);
+                return RemoveField(session, body.Str("id"), EntryType.Field);
             if (req.Match("POST", "dms/Metadata/RemoveFieldGroup") != null)
-                return RemoveField(s, body.Str("id"), EntryType.FieldGroup);
+                return RemoveField(session, body.Str("id"), EntryType.FieldGroup);
             if (req.Match("POST", "dms/Metadata/GetFoldersWithField") != null)
-                return Reply.Ok(new { info = m_store.Entries.Values.Where(e => e.Type == EntryType.Folder && e.Fields.Any(f => f.FieldId == body.Str("field")) && Deny(s, e, Credential.ReadFolder) == null).Select(e => ToFolder(s, e)).ToArray() });
+                return Reply.Ok(new { info = m_store.Entries.Values.Where(e => e.Type == EntryType.Folder && e.Fields.Any(f => f.FieldId == body.Str("field")) && Deny(session, e, Credential.ReadFolder) == null).Select(e => ToFolder(session, e)).ToArray() });
             if (req.Match("POST", "dms/Credentials/GetCredentials") != null)
-                return Entries(new[] { body.Str("id") }, e => null, e => Store.Split(m_store.Effective(s.User, e)), "credentials", single: true);
+                return Entries(new[] { body.Str("id") }, e => null, e => Store.Split(m_store.Effective(session.User, e)), "credentials", single: true);
             if (req.Match("POST", "dms/Credentials/GetRules") != null)
-                return GetRules(s, body.Str("id"));
+                return GetRules(session, body.Str("id"));
             if (req.Match("POST", "dms/Search/AdvancedSearchQuery") != null)
-                return Search(s, body.Str("query"));
+                return Search(session, body.Str("query"));
             return null;
         }
 
         #region Helpers
 
-        private Reply Deny(Session s, Entry e, Credential needed) =>
-            (m_store.Effective(s.User, e) & needed) == needed ? null : Reply.Error(RequestResultType.PermissionDenied);
+        private Reply Deny(Session session, Entry entry, Credential needed) =>
+            (m_store.Effective(session.User, entry) & needed) == needed ? null : Reply.Error(RequestResultType.PermissionDenied);
 
         /// <summary>Links are read and changed as folders are.</summary>
-        private static Credential ReadRight(Entry e) => (e.Type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ReadFolder : e.Type == EntryType.File ? Credential.Read : 0;
+        private static Credential ReadRight(Entry entry) => (entry.Type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ReadFolder : entry.Type == EntryType.File ? Credential.Read : 0;
 
         /// <summary>What changing, moving away or deleting an entry needs.</summary>
-        private static Credential ChangeRight(Entry e, bool delete = false) =>
-            (e.Type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ModifyFolder : e.Type == EntryType.File ? (delete ? Credential.Delete : Credential.Write) : Credential.ModifyFields;
+        private static Credential ChangeRight(Entry entry, bool delete = false) =>
+            (entry.Type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ModifyFolder : entry.Type == EntryType.File ? (delete ? Credential.Delete : Credential.Write) : Credential.ModifyFields;
 
         /// <summary>An archived file is kept as it is.</summary>
-        private static Reply Archived(Entry e) => e.Archived != null ? Reply.Error(RequestResultType.FileIsArchived) : null;
+        private static Reply Archived(Entry entry) => entry.Archived != null ? Reply.Error(RequestResultType.FileIsArchived) : null;
 
         /// <summary>What adding an entry of a type into a container needs.</summary>
         private static Credential CreateRight(EntryType type) =>
             (type & (EntryType.Folder | EntryType.Link)) != 0 ? Credential.ModifyFolder : type == EntryType.File ? Credential.Create : Credential.ModifyFields;
 
-        private static LockInfo ActiveLock(Entry e) => e.Lock != null && (e.Lock.Expires == null || e.Lock.Expires > DateTime.Now) ? e.Lock : null;
+        private static LockInfo ActiveLock(Entry entry) => entry.Lock != null && (entry.Lock.Expires == null || entry.Lock.Expires > DateTime.Now) ? entry.Lock : null;
 
         /// <summary>A session lock belongs to its session, a permanent lock to its user.</summary>
-        private static bool HeldByOther(Session s, Entry e)
+        private static bool HeldByOther(Session session, Entry entry)
         {
-            var l = ActiveLock(e);
-            return l != null && (l.Flags.HasFlag(LockFlags.SessionLock) ? l.SessionId != s.Id : l.LockedBy != s.User.Name);
+            var activeLock = ActiveLock(entry);
+            return activeLock != null && (activeLock.Flags.HasFlag(LockFlags.SessionLock) ? activeLock.SessionId != session.Id : activeLock.LockedBy != session.User.Name);
         }
 
         /// <summary>A lock conflict names the holder in its message (the client shows it as who holds the lock).</summary>
-        private static Reply Locked(Session s, Entry e) => HeldByOther(s, e) ? Reply.Error(RequestResultType.AlreadyLocked, 0, e.Lock.LockedBy) : null;
+        private static Reply Locked(Session session, Entry entry) => HeldByOther(session, entry) ? Reply.Error(RequestResultType.AlreadyLocked, 0, entry.Lock.LockedBy) : null;
 
         /// <summary>A valid name that no other entry beside it carries (names compare without case).</summary>
         private Reply CheckName(string parentId, string name, Entry self, EntryType type)
@@ -158,18 +158,18 @@ namespace DmsServer
         private Reply CheckFields(IEnumerable<FieldData> fields) =>
             fields != null && fields.Any(f => m_store.Find(f.FieldId)?.Type != EntryType.Field) ? Reply.Error(RequestResultType.FieldNotExists) : null;
 
-        private Entry NewEntry(Session s, Entry parent, string name, EntryType type)
+        private Entry NewEntry(Session session, Entry parent, string name, EntryType type)
         {
             var now = DateTime.Now;
-            var e = new Entry { Id = Guid.NewGuid().ToString(), Parent = parent.Id, Name = name, Type = type, Created = now, CreatedBy = s.User.Name, Timestamp = now };
-            m_store.Entries[e.Id] = e;
-            return e;
+            var entry = new Entry { Id = Guid.NewGuid().ToString(), Parent = parent.Id, Name = name, Type = type, Created = now, CreatedBy = session.User.Name, Timestamp = now };
+            m_store.Entries[entry.Id] = entry;
+            return entry;
         }
 
-        private static void Touch(Session s, Entry e)
+        private static void Touch(Session session, Entry entry)
         {
-            e.Modified = e.Timestamp = DateTime.Now;
-            e.ModifiedBy = s.User.Name;
+            entry.Modified = entry.Timestamp = DateTime.Now;
+            entry.ModifiedBy = session.User.Name;
         }
 
         /// <summary>
@@ -182,13 +182,13 @@ namespace DmsServer
             var result = new List<T>();
             foreach (var id in ids)
             {
-                var e = m_store.Find(id);
-                if (e == null)
+                var entry = m_store.Find(id);
+                if (entry == null)
                     return Reply.Error(missing);
-                var refused = check(e);
+                var refused = check(entry);
                 if (refused != null)
                     return refused;
-                result.Add(convert(e));
+                result.Add(convert(entry));
             }
             return Reply.Ok(new Dictionary<string, object> { { name, single ? (object)result.Single() : result.ToArray() } });
         }
@@ -197,14 +197,14 @@ namespace DmsServer
         /// Tells the sessions that may see the entry's parent that an entry was added, removed,
         /// changed or (un)locked there.
         /// </summary>
-        private void Notify(NotificationType type, Entry e, string parentId = null)
+        private void Notify(NotificationType type, Entry entry, string parentId = null)
         {
-            parentId = parentId ?? e.Parent;
+            parentId = parentId ?? entry.Parent;
             var parent = m_store.Find(parentId);
             var text = Json.Serialize(new SocketMessage
             {
                 Type = "Notification",
-                Data = new Notification { Type = type, Values = new Dictionary<string, string> { { "parent", parentId }, { "item", e.Id } } },
+                Data = new Notification { Type = type, Values = new Dictionary<string, string> { { "parent", parentId }, { "item", entry.Id } } },
             });
             foreach (var s in m_store.Sessions.Where(x => x.Notifications != null))
             {
@@ -225,62 +225,62 @@ namespace DmsServer
 
         #region Conversions
 
-        private FileSystemEntry ToEntry(Entry e)
+        private FileSystemEntry ToEntry(Entry entry)
         {
-            var children = m_store.Children(e.Id).ToList();
-            bool container = (e.Type & EntryType.Container) != 0;
+            var children = m_store.Children(entry.Id).ToList();
+            bool container = (entry.Type & EntryType.Container) != 0;
             return new FileSystemEntry
             {
-                Id = e.Id,
-                Name = e.Name,
-                Parent = e.Parent,
-                LinkTo = e.LinkTo,
-                Type = e.Type,
-                Timestamp = e.Timestamp,
-                Lock = ActiveLock(e),
-                NumChildren = container ? (uint)children.Count(c => (c.Type & EntryType.Container) == 0) : (uint)e.Versions.Count,
+                Id = entry.Id,
+                Name = entry.Name,
+                Parent = entry.Parent,
+                LinkTo = entry.LinkTo,
+                Type = entry.Type,
+                Timestamp = entry.Timestamp,
+                Lock = ActiveLock(entry),
+                NumChildren = container ? (uint)children.Count(c => (c.Type & EntryType.Container) == 0) : (uint)entry.Versions.Count,
                 NumContainers = container ? (uint)children.Count(c => (c.Type & EntryType.Container) != 0) : 0,
             };
         }
 
-        private FolderInfo ToFolder(Session s, Entry e)
+        private FolderInfo ToFolder(Session session, Entry entry)
         {
-            m_store.Paths(e, out var path, out var guidPath);
-            var children = m_store.Children(e.Id).ToList();
+            m_store.Paths(entry, out var path, out var guidPath);
+            var children = m_store.Children(entry.Id).ToList();
             return new FolderInfo
             {
-                Name = e.Name, Id = e.Id, Created = e.Created, CreatedBy = e.CreatedBy, Modified = e.Modified, ModifiedBy = e.ModifiedBy,
-                StopInheritance = e.StopInheritance, Path = path, GuidPath = guidPath,
+                Name = entry.Name, Id = entry.Id, Created = entry.Created, CreatedBy = entry.CreatedBy, Modified = entry.Modified, ModifiedBy = entry.ModifiedBy,
+                StopInheritance = entry.StopInheritance, Path = path, GuidPath = guidPath,
                 NumFiles = children.Count(c => c.Type == EntryType.File), NumFolders = children.Count(c => c.Type == EntryType.Folder),
-                Lock = ActiveLock(e), Fields = e.Fields, Configuration = e.Configuration, Credentials = Store.Split(m_store.Effective(s.User, e)),
+                Lock = ActiveLock(entry), Fields = entry.Fields, Configuration = entry.Configuration, Credentials = Store.Split(m_store.Effective(session.User, entry)),
             };
         }
 
-        private static FieldData[] ToFieldData(Entry e, string version, Dictionary<string, string> values) =>
-            values.Select(kv => new FieldData { FileId = e.Id, Version = version, FieldId = kv.Key, Data = kv.Value }).ToArray();
+        private static FieldData[] ToFieldData(Entry entry, string version, Dictionary<string, string> values) =>
+            values.Select(kv => new FieldData { FileId = entry.Id, Version = version, FieldId = kv.Key, Data = kv.Value }).ToArray();
 
-        private FileDataInfo ToFile(Session s, Entry e)
+        private FileDataInfo ToFile(Session session, Entry entry)
         {
-            m_store.Paths(e, out var path, out var guidPath);
+            m_store.Paths(entry, out var path, out var guidPath);
             return new FileDataInfo
             {
-                Name = e.Name, Id = e.Id, Created = e.Created, CreatedBy = e.CreatedBy, Modified = e.Modified, ModifiedBy = e.ModifiedBy,
-                Size = e.Content.LongLength, MaxVersion = e.MaxVersion, Hash = e.Hash, Path = path, GuidPath = guidPath,
-                FieldData = ToFieldData(e, Versions.Zero, e.FieldValues), Lock = ActiveLock(e), OnLastVersion = e.OnLastVersion,
-                BinaryVersion = "", Credentials = Store.Split(m_store.Effective(s.User, e)), Archived = e.Archived, ExpirationDate = e.ExpirationDate,
+                Name = entry.Name, Id = entry.Id, Created = entry.Created, CreatedBy = entry.CreatedBy, Modified = entry.Modified, ModifiedBy = entry.ModifiedBy,
+                Size = entry.Content.LongLength, MaxVersion = entry.MaxVersion, Hash = entry.Hash, Path = path, GuidPath = guidPath,
+                FieldData = ToFieldData(entry, Versions.Zero, entry.FieldValues), Lock = ActiveLock(entry), OnLastVersion = entry.OnLastVersion,
+                BinaryVersion = "", Credentials = Store.Split(m_store.Effective(session.User, entry)), Archived = entry.Archived, ExpirationDate = entry.ExpirationDate,
             };
         }
 
-        private static VersionInfo ToVersion(Entry e, FileVersion v) => new VersionInfo
+        private static VersionInfo ToVersion(Entry entry, FileVersion v) => new VersionInfo
         {
-            Id = e.Id, Version = v.Version, Created = v.Created, CreatedBy = v.CreatedBy, Size = v.Content.LongLength, Hash = v.Hash,
-            FieldData = ToFieldData(e, v.Version, v.FieldValues), BinaryVersion = v.Version,
+            Id = entry.Id, Version = v.Version, Created = v.Created, CreatedBy = v.CreatedBy, Size = v.Content.LongLength, Hash = v.Hash,
+            FieldData = ToFieldData(entry, v.Version, v.FieldValues), BinaryVersion = v.Version,
         };
 
-        private MetaField ToField(Entry e) => new MetaField
+        private MetaField ToField(Entry entry) => new MetaField
         {
-            Id = e.Id, Name = e.Name, Type = e.FieldType, Config = e.Config, ReadOnly = e.ReadOnly,
-            Num = m_store.Children(e.Parent).OrderBy(c => c.Created).ToList().IndexOf(e),
+            Id = entry.Id, Name = entry.Name, Type = entry.FieldType, Config = entry.Config, ReadOnly = entry.ReadOnly,
+            Num = m_store.Children(entry.Parent).OrderBy(c => c.Created).ToList().IndexOf(entry),
         };
 
         #endregion
@@ -288,80 +288,80 @@ namespace DmsServer
         #region Folders and entries
 
         /// <summary>The entries of the types in a container; without a parent, those anywhere (e.g. all metadata fields) the user may read.</summary>
-        private Reply GetChildEntries(Session s, JsonElement body)
+        private Reply GetChildEntries(Session session, JsonElement body)
         {
             var types = (EntryType)body.Num("types");
             if (body.Str("parent") == null)
                 return Reply.Ok(new
                 {
-                    credentials = Store.Split(m_store.Effective(s.User, m_store.Find(Store.RootFolderId))),
-                    entries = m_store.Entries.Values.Where(c => c.Parent != null && (c.Type & types) != 0 && Deny(s, c, ReadRight(c)) == null).OrderBy(c => c.Name).Select(ToEntry).ToArray(),
+                    credentials = Store.Split(m_store.Effective(session.User, m_store.Find(Store.RootFolderId))),
+                    entries = m_store.Entries.Values.Where(c => c.Parent != null && (c.Type & types) != 0 && Deny(session, c, ReadRight(c)) == null).OrderBy(c => c.Name).Select(ToEntry).ToArray(),
                 });
             var parent = m_store.Find(body.Str("parent"));
             if (parent == null || (parent.Type & EntryType.Container) == 0)
                 return Reply.Error(RequestResultType.InvalidParent);
-            var refused = Deny(s, parent, ReadRight(parent));
+            var refused = Deny(session, parent, ReadRight(parent));
             if (refused != null)
                 return refused;
             return Reply.Ok(new
             {
-                credentials = Store.Split(m_store.Effective(s.User, parent)),
+                credentials = Store.Split(m_store.Effective(session.User, parent)),
                 entries = m_store.Children(parent.Id).Where(c => (c.Type & types) != 0).OrderBy(c => c.Name).Select(ToEntry).ToArray(),
             });
         }
 
-        private Reply CreateFolder(Session s, JsonElement body)
+        private Reply CreateFolder(Session session, JsonElement body)
         {
             var parent = m_store.Find(body.Str("parent") ?? Store.RootFolderId);
             if (!Holds(parent, EntryType.Folder))
                 return Reply.Error(RequestResultType.InvalidParent);
             var name = Json.Deserialize<FolderInfo>(body.Get("info"))?.Name;
-            var refused = Deny(s, parent, CreateRight(EntryType.Folder)) ?? CheckName(parent.Id, name, null, EntryType.Folder);
+            var refused = Deny(session, parent, CreateRight(EntryType.Folder)) ?? CheckName(parent.Id, name, null, EntryType.Folder);
             if (refused != null)
                 return refused;
-            var e = NewEntry(s, parent, name, EntryType.Folder);
-            Notify(NotificationType.FSEntryAdded, e);
-            return Reply.Ok(new { id = e.Id });
+            var entry = NewEntry(session, parent, name, EntryType.Folder);
+            Notify(NotificationType.FSEntryAdded, entry);
+            return Reply.Ok(new { id = entry.Id });
         }
 
-        private Reply MoveEntry(Session s, JsonElement body)
+        private Reply MoveEntry(Session session, JsonElement body)
         {
-            var e = m_store.Find(body.Str("id"));
-            if (e == null || e.Parent == null)
+            var entry = m_store.Find(body.Str("id"));
+            if (entry == null || entry.Parent == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var target = m_store.Find(body.Str("newParent") ?? e.Parent);
-            if (!Holds(target, e.Type) || m_store.IsBelow(target, e.Id))
+            var target = m_store.Find(body.Str("newParent") ?? entry.Parent);
+            if (!Holds(target, entry.Type) || m_store.IsBelow(target, entry.Id))
                 return Reply.Error(RequestResultType.InvalidParent);
-            var name = body.Str("newName") ?? e.Name;
-            var refused = Deny(s, e, ChangeRight(e, true)) ?? Deny(s, target, CreateRight(e.Type)) ?? Locked(s, e) ?? CheckName(target.Id, name, e, e.Type);
+            var name = body.Str("newName") ?? entry.Name;
+            var refused = Deny(session, entry, ChangeRight(entry, true)) ?? Deny(session, target, CreateRight(entry.Type)) ?? Locked(session, entry) ?? CheckName(target.Id, name, entry, entry.Type);
             if (refused != null)
                 return refused;
-            var old = e.Parent;
-            e.Parent = target.Id;
-            e.Name = name;
-            e.Timestamp = DateTime.Now;
-            Notify(NotificationType.FSEntryRemoved, e, old);
-            Notify(NotificationType.FSEntryAdded, e);
+            var old = entry.Parent;
+            entry.Parent = target.Id;
+            entry.Name = name;
+            entry.Timestamp = DateTime.Now;
+            Notify(NotificationType.FSEntryRemoved, entry, old);
+            Notify(NotificationType.FSEntryAdded, entry);
             return Reply.Ok();
         }
 
-        private Reply RenameEntry(Session s, JsonElement body)
+        private Reply RenameEntry(Session session, JsonElement body)
         {
-            var e = m_store.Find(body.Str("id"));
-            if (e == null || e.Parent == null)
+            var entry = m_store.Find(body.Str("id"));
+            if (entry == null || entry.Parent == null)
                 return Reply.Error(RequestResultType.NotExists);
             var name = body.Str("newName");
-            var refused = Deny(s, e, ChangeRight(e)) ?? Locked(s, e) ?? CheckName(e.Parent, name, e, e.Type);
+            var refused = Deny(session, entry, ChangeRight(entry)) ?? Locked(session, entry) ?? CheckName(entry.Parent, name, entry, entry.Type);
             if (refused != null)
                 return refused;
-            e.Name = name;
-            Touch(s, e);
-            Notify(NotificationType.FSEntryChanged, e);
+            entry.Name = name;
+            Touch(session, entry);
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
         /// <summary>Copies files and folders (with all they hold) into a folder under their names.</summary>
-        private Reply CopyEntries(Session s, JsonElement body)
+        private Reply CopyEntries(Session session, JsonElement body)
         {
             var target = m_store.Find(body.Str("destination"));
             if (target?.Type != EntryType.Folder)
@@ -373,36 +373,36 @@ namespace DmsServer
                     return Reply.Error(RequestResultType.NotExists);
                 if (m_store.IsBelow(target, e.Id))
                     return Reply.Error(RequestResultType.InvalidParent);
-                var refused = Deny(s, e, ReadRight(e)) ?? Deny(s, target, CreateRight(e.Type)) ?? CheckName(target.Id, e.Name, null, e.Type);
+                var refused = Deny(session, e, ReadRight(e)) ?? Deny(session, target, CreateRight(e.Type)) ?? CheckName(target.Id, e.Name, null, e.Type);
                 if (refused != null)
                     return refused;
             }
             foreach (var e in sources)
-                Notify(NotificationType.FSEntryAdded, Copy(s, e, target));
+                Notify(NotificationType.FSEntryAdded, Copy(session, e, target));
             return Reply.Ok();
         }
 
-        private Entry Copy(Session s, Entry e, Entry target)
+        private Entry Copy(Session session, Entry entry, Entry target)
         {
-            var c = NewEntry(s, target, e.Name, e.Type);
-            c.Content = e.Content;
-            c.Hash = e.Hash;
-            c.LinkTo = e.LinkTo;
-            c.MaxVersion = e.MaxVersion;
-            c.OnLastVersion = e.OnLastVersion;
-            foreach (var kv in e.FieldValues)
-                c.FieldValues[kv.Key] = kv.Value;
-            c.Versions.AddRange(e.Versions.Select(v => new FileVersion { Version = v.Version, Content = v.Content, Hash = v.Hash, Created = v.Created, CreatedBy = v.CreatedBy, FieldValues = new Dictionary<string, string>(v.FieldValues) }));
-            foreach (var child in m_store.Children(e.Id).ToList())
-                Copy(s, child, c);
-            return c;
+            var copy = NewEntry(session, target, entry.Name, entry.Type);
+            copy.Content = entry.Content;
+            copy.Hash = entry.Hash;
+            copy.LinkTo = entry.LinkTo;
+            copy.MaxVersion = entry.MaxVersion;
+            copy.OnLastVersion = entry.OnLastVersion;
+            foreach (var kv in entry.FieldValues)
+                copy.FieldValues[kv.Key] = kv.Value;
+            copy.Versions.AddRange(entry.Versions.Select(v => new FileVersion { Version = v.Version, Content = v.Content, Hash = v.Hash, Created = v.Created, CreatedBy = v.CreatedBy, FieldValues = new Dictionary<string, string>(v.FieldValues) }));
+            foreach (var child in m_store.Children(entry.Id).ToList())
+                Copy(session, child, copy);
+            return copy;
         }
 
         /// <summary>
         /// Deletes entries with all they hold (and the links to them); an empty folder only, where
         /// asked. Destroying needs its own right instead of the one to delete.
         /// </summary>
-        private Reply Delete(Session s, string[] ids, EntryType types, bool onlyEmpty, Credential? right = null)
+        private Reply Delete(Session session, string[] ids, EntryType types, bool onlyEmpty, Credential? right = null)
         {
             var entries = ids.Select(m_store.Find).ToList();
             foreach (var e in entries)
@@ -413,7 +413,7 @@ namespace DmsServer
                     return Reply.Error(RequestResultType.InvalidId);
                 if (onlyEmpty && m_store.Children(e.Id).Any())
                     return Reply.Error(RequestResultType.NotEmpty);
-                var refused = Deny(s, e, right ?? ChangeRight(e, true)) ?? m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).Select(x => Locked(s, x)).FirstOrDefault(r => r != null);
+                var refused = Deny(session, e, right ?? ChangeRight(e, true)) ?? m_store.Entries.Values.Where(x => m_store.IsBelow(x, e.Id)).Select(x => Locked(session, x)).FirstOrDefault(r => r != null);
                 if (refused != null)
                     return refused;
             }
@@ -432,29 +432,29 @@ namespace DmsServer
         }
 
         /// <summary>A folder's fields, settings and inheritance; a new name must be free.</summary>
-        private Reply ModifyFolder(Session s, JsonElement body)
+        private Reply ModifyFolder(Session session, JsonElement body)
         {
             var info = Json.Deserialize<FolderInfo>(body.Get("info"));
-            var e = m_store.Find(info?.Id);
-            if (e?.Type != EntryType.Folder)
+            var entry = m_store.Find(info?.Id);
+            if (entry?.Type != EntryType.Folder)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.ModifyFolder) ?? Locked(s, e) ?? CheckFields((info.Fields ?? new FolderField[0]).Select(f => new FieldData { FieldId = f.FieldId }))
-                ?? (info.Name != null && e.Parent != null ? CheckName(e.Parent, info.Name, e, e.Type) : null);
+            var refused = Deny(session, entry, Credential.ModifyFolder) ?? Locked(session, entry) ?? CheckFields((info.Fields ?? new FolderField[0]).Select(f => new FieldData { FieldId = f.FieldId }))
+                ?? (info.Name != null && entry.Parent != null ? CheckName(entry.Parent, info.Name, entry, entry.Type) : null);
             if (refused != null)
                 return refused;
-            if (info.StopInheritance != e.StopInheritance && Deny(s, e, Credential.ChangePermissions) != null)
+            if (info.StopInheritance != entry.StopInheritance && Deny(session, entry, Credential.ChangePermissions) != null)
                 return Reply.Error(RequestResultType.PermissionDenied);
-            e.Name = e.Parent != null ? info.Name ?? e.Name : e.Name;
-            e.Fields = info.Fields ?? new FolderField[0];
-            e.Configuration = info.Configuration ?? new Dictionary<string, string>();
-            e.StopInheritance = info.StopInheritance;
-            Touch(s, e);
-            Notify(NotificationType.FSEntryChanged, e);
+            entry.Name = entry.Parent != null ? info.Name ?? entry.Name : entry.Name;
+            entry.Fields = info.Fields ?? new FolderField[0];
+            entry.Configuration = info.Configuration ?? new Dictionary<string, string>();
+            entry.StopInheritance = info.StopInheritance;
+            Touch(session, entry);
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
         /// <summary>A link in a folder to a file or folder; its type follows the target's.</summary>
-        private Reply CreateLink(Session s, JsonElement body)
+        private Reply CreateLink(Session session, JsonElement body)
         {
             var parent = m_store.Find(body.Str("parent"));
             var target = m_store.Find(body.Str("source"));
@@ -464,40 +464,40 @@ namespace DmsServer
                 return Reply.Error(RequestResultType.NotExists);
             var type = target.Type == EntryType.File ? EntryType.FileLink : EntryType.FolderLink;
             var name = body.Str("name") ?? target.Name;
-            var refused = Deny(s, parent, CreateRight(type)) ?? Deny(s, target, ReadRight(target)) ?? CheckName(parent.Id, name, null, type);
+            var refused = Deny(session, parent, CreateRight(type)) ?? Deny(session, target, ReadRight(target)) ?? CheckName(parent.Id, name, null, type);
             if (refused != null)
                 return refused;
-            var e = NewEntry(s, parent, name, type);
-            e.LinkTo = target.Id;
-            Notify(NotificationType.FSEntryAdded, e);
-            return Reply.Ok(new { id = e.Id });
+            var entry = NewEntry(session, parent, name, type);
+            entry.LinkTo = target.Id;
+            Notify(NotificationType.FSEntryAdded, entry);
+            return Reply.Ok(new { id = entry.Id });
         }
 
         #endregion
 
         #region Files and versions
 
-        private Entry FindFile(string id) => m_store.Find(id) is Entry e && e.Type == EntryType.File ? e : null;
+        private Entry FindFile(string id) => m_store.Find(id) is Entry entry && entry.Type == EntryType.File ? entry : null;
 
-        private Reply ModifyFile(Session s, JsonElement body)
+        private Reply ModifyFile(Session session, JsonElement body)
         {
             var info = Json.Deserialize<FileDataInfo>(body.Get("info"));
-            var e = FindFile(info?.Id);
-            if (e == null)
+            var entry = FindFile(info?.Id);
+            if (entry == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? Archived(e) ?? CheckFields(info.FieldData)
-                ?? (info.Name != null ? CheckName(e.Parent, info.Name, e, e.Type) : null);
+            var refused = Deny(session, entry, Credential.Write) ?? Locked(session, entry) ?? Archived(entry) ?? CheckFields(info.FieldData)
+                ?? (info.Name != null ? CheckName(entry.Parent, info.Name, entry, entry.Type) : null);
             if (refused != null)
                 return refused;
-            e.Name = info.Name ?? e.Name;
+            entry.Name = info.Name ?? entry.Name;
             if (info.FieldData != null)
             {
-                e.FieldValues.Clear();
+                entry.FieldValues.Clear();
                 foreach (var f in info.FieldData)
-                    e.FieldValues[f.FieldId] = f.Data;
+                    entry.FieldValues[f.FieldId] = f.Data;
             }
-            Touch(s, e);
-            Notify(NotificationType.FSEntryChanged, e);
+            Touch(session, entry);
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
@@ -516,7 +516,7 @@ namespace DmsServer
                 return md5.ComputeHash(data).SequenceEqual(req.Body.Skip(data.Length)) ? data : null;
         }
 
-        private Reply CreateFile(Session s, Request req)
+        private Reply CreateFile(Session session, Request req)
         {
             req.Query.TryGetValue("parent", out var parentId);
             req.Query.TryGetValue("name", out var name);
@@ -525,39 +525,39 @@ namespace DmsServer
                 return Reply.Error(RequestResultType.InvalidParent);
             var metadata = req.Header("metadata");
             var fields = metadata == null ? null : Json.Deserialize<FieldData[]>(Uri.UnescapeDataString(metadata));
-            var refused = Deny(s, parent, CreateRight(EntryType.File)) ?? CheckName(parent.Id, name, null, EntryType.File) ?? CheckFields(fields);
+            var refused = Deny(session, parent, CreateRight(EntryType.File)) ?? CheckName(parent.Id, name, null, EntryType.File) ?? CheckFields(fields);
             if (refused != null)
                 return refused;
             var data = Upload(req);
             if (data == null)
                 return Reply.Error(RequestResultType.DataCorrupted);
-            var e = NewEntry(s, parent, name, EntryType.File);
-            e.Content = data;
-            e.Hash = Store.Md5Hex(data);
+            var entry = NewEntry(session, parent, name, EntryType.File);
+            entry.Content = data;
+            entry.Hash = Store.Md5Hex(data);
             foreach (var f in fields ?? new FieldData[0])
-                e.FieldValues[f.FieldId] = f.Data;
-            Notify(NotificationType.FSEntryAdded, e);
-            return Reply.Ok(new { id = e.Id });
+                entry.FieldValues[f.FieldId] = f.Data;
+            Notify(NotificationType.FSEntryAdded, entry);
+            return Reply.Ok(new { id = entry.Id });
         }
 
         /// <summary>New content for a file; it is no longer on its last version until one is made.</summary>
-        private Reply UpdateFile(Session s, Request req)
+        private Reply UpdateFile(Session session, Request req)
         {
             req.Query.TryGetValue("id", out var id);
-            var e = FindFile(id);
-            if (e == null)
+            var entry = FindFile(id);
+            if (entry == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? Archived(e);
+            var refused = Deny(session, entry, Credential.Write) ?? Locked(session, entry) ?? Archived(entry);
             if (refused != null)
                 return refused;
             var data = Upload(req);
             if (data == null)
                 return Reply.Error(RequestResultType.DataCorrupted);
-            e.Content = data;
-            e.Hash = Store.Md5Hex(data);
-            e.OnLastVersion = false;
-            Touch(s, e);
-            Notify(NotificationType.FSEntryChanged, e);
+            entry.Content = data;
+            entry.Hash = Store.Md5Hex(data);
+            entry.OnLastVersion = false;
+            Touch(session, entry);
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
@@ -565,18 +565,18 @@ namespace DmsServer
         /// The content of a file (the working content for no version, "active" or the zero
         /// version), with its MD5 appended when the client asks withHash; its length in size.
         /// </summary>
-        private Reply Download(Session s, Request req)
+        private Reply Download(Session session, Request req)
         {
             req.Query.TryGetValue("id", out var id);
             req.Query.TryGetValue("version", out var version);
-            var e = FindFile(id);
-            if (e == null)
+            var entry = FindFile(id);
+            if (entry == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Read);
+            var refused = Deny(session, entry, Credential.Read);
             if (refused != null)
                 return refused;
-            var data = version == null || version == "active" || Versions.IsZero(version) ? e.Content
-                : FindVersion(e, version)?.Content;
+            var data = version == null || version == "active" || Versions.IsZero(version) ? entry.Content
+                : FindVersion(entry, version)?.Content;
             if (data == null)
                 return Reply.Error(RequestResultType.NotExists);
             var reply = new Reply { RawBody = data, ContentType = "application/octet-stream" };
@@ -590,106 +590,106 @@ namespace DmsServer
         }
 
         /// <summary>A file's version (null without the file or the version).</summary>
-        private static FileVersion FindVersion(Entry e, string version) => e?.Versions.FirstOrDefault(v => Versions.Compare(v.Version, version) == 0);
+        private static FileVersion FindVersion(Entry entry, string version) => entry?.Versions.FirstOrDefault(v => Versions.Compare(v.Version, version) == 0);
 
         /// <summary>The file of "id" or "id@version" if the user may read it, and the version named (null for none).</summary>
-        private Reply ReadableFile(Session s, string id, out Entry e, out string version)
+        private Reply ReadableFile(Session session, string id, out Entry entry, out string version)
         {
             int at = id.IndexOf('@');
             version = at < 0 ? null : id.Substring(at + 1);
-            e = FindFile(at < 0 ? id : id.Substring(0, at));
-            return e == null ? Reply.Error(RequestResultType.NotExists) : Deny(s, e, Credential.Read);
+            entry = FindFile(at < 0 ? id : id.Substring(0, at));
+            return entry == null ? Reply.Error(RequestResultType.NotExists) : Deny(session, entry, Credential.Read);
         }
 
         /// <summary>Versions of files, by file id ("id") or of one version ("id@version").</summary>
-        private Reply GetVersions(Session s, JsonElement body)
+        private Reply GetVersions(Session session, JsonElement body)
         {
             var result = new List<VersionInfo>();
             foreach (var id in body.Strs("ids"))
             {
-                var refused = ReadableFile(s, id, out var e, out var version);
+                var refused = ReadableFile(session, id, out var entry, out var version);
                 if (refused != null)
                     return refused;
-                result.AddRange(e.Versions.Where(v => version == null || Versions.Compare(v.Version, version) == 0).Select(v => ToVersion(e, v)));
+                result.AddRange(entry.Versions.Where(v => version == null || Versions.Compare(v.Version, version) == 0).Select(v => ToVersion(entry, v)));
             }
             return Reply.Ok(new { versions = result.ToArray() });
         }
 
-        private Reply GetVersion(Session s, JsonElement body)
+        private Reply GetVersion(Session session, JsonElement body)
         {
-            var e = FindFile(body.Str("id"));
-            var v = FindVersion(e, body.Str("version"));
-            if (v == null)
+            var entry = FindFile(body.Str("id"));
+            var version = FindVersion(entry, body.Str("version"));
+            if (version == null)
                 return Reply.Error(RequestResultType.NotExists);
-            return Deny(s, e, Credential.Read) ?? Reply.Ok(new { version = ToVersion(e, v) });
+            return Deny(session, entry, Credential.Read) ?? Reply.Ok(new { version = ToVersion(entry, version) });
         }
 
         /// <summary>
         /// Keeps the file's current content as a new version, which must be higher than the last;
         /// the field values given become the file's.
         /// </summary>
-        private Reply CreateVersion(Session s, JsonElement body)
+        private Reply CreateVersion(Session session, JsonElement body)
         {
             var info = Json.Deserialize<VersionInfo>(body.Get("info"));
-            var e = FindFile(info?.Id);
-            if (e == null)
+            var entry = FindFile(info?.Id);
+            if (entry == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Version) ?? Locked(s, e) ?? Archived(e) ?? CheckFields(info.FieldData);
+            var refused = Deny(session, entry, Credential.Version) ?? Locked(session, entry) ?? Archived(entry) ?? CheckFields(info.FieldData);
             if (refused != null)
                 return refused;
-            if (Versions.IsZero(info.Version) || Versions.Compare(info.Version, e.MaxVersion) <= 0)
+            if (Versions.IsZero(info.Version) || Versions.Compare(info.Version, entry.MaxVersion) <= 0)
                 return Reply.Error(RequestResultType.InvalidVersion);
             if (info.FieldData != null)
             {
-                e.FieldValues.Clear();
+                entry.FieldValues.Clear();
                 foreach (var f in info.FieldData)
-                    e.FieldValues[f.FieldId] = f.Data;
+                    entry.FieldValues[f.FieldId] = f.Data;
             }
             var version = Versions.Format(info.Version);
-            e.Versions.Add(new FileVersion { Version = version, Content = e.Content, Hash = e.Hash, Created = DateTime.Now, CreatedBy = s.User.Name, FieldValues = new Dictionary<string, string>(e.FieldValues) });
-            e.MaxVersion = version;
-            e.OnLastVersion = true;
-            e.Timestamp = DateTime.Now;
-            Notify(NotificationType.FSEntryChanged, e);
+            entry.Versions.Add(new FileVersion { Version = version, Content = entry.Content, Hash = entry.Hash, Created = DateTime.Now, CreatedBy = session.User.Name, FieldValues = new Dictionary<string, string>(entry.FieldValues) });
+            entry.MaxVersion = version;
+            entry.OnLastVersion = true;
+            entry.Timestamp = DateTime.Now;
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
         /// <summary>The file's content and field values become those of one of its versions.</summary>
-        private Reply RevertToVersion(Session s, JsonElement body)
+        private Reply RevertToVersion(Session session, JsonElement body)
         {
-            var e = FindFile(body.Str("id"));
-            var v = FindVersion(e, body.Str("version"));
-            if (v == null)
-                return Reply.Error(e == null ? RequestResultType.NotExists : RequestResultType.InvalidVersion);
-            var refused = Deny(s, e, Credential.Write) ?? Locked(s, e) ?? Archived(e);
+            var entry = FindFile(body.Str("id"));
+            var version = FindVersion(entry, body.Str("version"));
+            if (version == null)
+                return Reply.Error(entry == null ? RequestResultType.NotExists : RequestResultType.InvalidVersion);
+            var refused = Deny(session, entry, Credential.Write) ?? Locked(session, entry) ?? Archived(entry);
             if (refused != null)
                 return refused;
-            e.Content = v.Content;
-            e.Hash = v.Hash;
-            e.FieldValues.Clear();
-            foreach (var kv in v.FieldValues)
-                e.FieldValues[kv.Key] = kv.Value;
-            e.OnLastVersion = Versions.Compare(v.Version, e.MaxVersion) == 0;
-            Touch(s, e);
-            Notify(NotificationType.FSEntryChanged, e);
+            entry.Content = version.Content;
+            entry.Hash = version.Hash;
+            entry.FieldValues.Clear();
+            foreach (var kv in version.FieldValues)
+                entry.FieldValues[kv.Key] = kv.Value;
+            entry.OnLastVersion = Versions.Compare(version.Version, entry.MaxVersion) == 0;
+            Touch(session, entry);
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
         /// <summary>Archives a file until its expiration date; from then on it is not changed.</summary>
-        private Reply ArchiveFile(Session s, JsonElement body)
+        private Reply ArchiveFile(Session session, JsonElement body)
         {
-            var e = FindFile(body.Str("id"));
-            if (e == null)
+            var entry = FindFile(body.Str("id"));
+            if (entry == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.Archive) ?? Locked(s, e) ?? Archived(e);
+            var refused = Deny(session, entry, Credential.Archive) ?? Locked(session, entry) ?? Archived(entry);
             if (refused != null)
                 return refused;
             var expires = body.Get("expirationDate");
-            e.Archived = DateTime.Now;
-            e.ExpirationDate = expires.ValueKind == JsonValueKind.String ? expires.GetDateTime() : (DateTime?)null;
+            entry.Archived = DateTime.Now;
+            entry.ExpirationDate = expires.ValueKind == JsonValueKind.String ? expires.GetDateTime() : (DateTime?)null;
             if (!body.Bool("keepDate"))
-                Touch(s, e);
-            Notify(NotificationType.FSEntryChanged, e);
+                Touch(session, entry);
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
@@ -732,16 +732,16 @@ namespace DmsServer
         /// as a header (its magic, length and that name), the content and a footer; rawSize is the
         /// contents' length together.
         /// </summary>
-        private Reply DownloadMulti(Session s, string[] ids)
+        private Reply DownloadMulti(Session session, string[] ids)
         {
             var body = new MemoryStream();
             long raw = 0;
             foreach (var id in ids)
             {
-                var refused = ReadableFile(s, id, out var e, out var version);
+                var refused = ReadableFile(session, id, out var entry, out var version);
                 if (refused != null)
                     return refused;
-                var data = version == null ? e.Content : FindVersion(e, version)?.Content;
+                var data = version == null ? entry.Content : FindVersion(entry, version)?.Content;
                 if (data == null)
                     return Reply.Error(RequestResultType.InvalidVersion);
                 var header = Bytes(new MultiFileHeader { Id = 0x44414548, Size = data.Length, Name = id });
@@ -761,21 +761,21 @@ namespace DmsServer
         #region Metadata fields and archive import
 
         /// <summary>Removes a field (its values go from the files and folders) or an empty field group.</summary>
-        private Reply RemoveField(Session s, string id, EntryType type)
+        private Reply RemoveField(Session session, string id, EntryType type)
         {
-            var e = m_store.Find(id);
-            if (e?.Type != type || e.Parent == null)
+            var entry = m_store.Find(id);
+            if (entry?.Type != type || entry.Parent == null)
                 return Reply.Error(type == EntryType.Field ? RequestResultType.FieldNotExists : RequestResultType.NotExists);
-            var refused = Deny(s, e, Credential.ModifyFields) ?? (m_store.Children(e.Id).Any() ? Reply.Error(RequestResultType.NotEmpty) : null);
+            var refused = Deny(session, entry, Credential.ModifyFields) ?? (m_store.Children(entry.Id).Any() ? Reply.Error(RequestResultType.NotEmpty) : null);
             if (refused != null)
                 return refused;
-            m_store.Entries.Remove(e.Id);
+            m_store.Entries.Remove(entry.Id);
             foreach (var x in m_store.Entries.Values)
             {
-                x.FieldValues.Remove(e.Id);
-                x.Fields = x.Fields.Where(f => f.FieldId != e.Id).ToArray();
+                x.FieldValues.Remove(entry.Id);
+                x.Fields = x.Fields.Where(f => f.FieldId != entry.Id).ToArray();
             }
-            Notify(NotificationType.FSEntryRemoved, e);
+            Notify(NotificationType.FSEntryRemoved, entry);
             return Reply.Ok();
         }
 
@@ -785,12 +785,12 @@ namespace DmsServer
         /// same name, its files come with their versions and field values, its links to what it
         /// holds. A file whose name is taken refuses the whole import.
         /// </summary>
-        private Reply Import(Session s, Request req)
+        private Reply Import(Session session, Request req)
         {
             var parent = m_store.Find(Uri.UnescapeDataString(req.Header("parentId") ?? Store.RootFolderId));
             if (parent?.Type != EntryType.Folder)
                 return Reply.Error(RequestResultType.InvalidParent);
-            var refused = Deny(s, parent, Credential.ModifyFolder | Credential.Create) ?? Deny(s, m_store.Find(Store.RootFieldGroupId), Credential.ModifyFields);
+            var refused = Deny(session, parent, Credential.ModifyFolder | Credential.Create) ?? Deny(session, m_store.Find(Store.RootFieldGroupId), Credential.ModifyFields);
             if (refused != null)
                 return refused;
             PACFile pac;
@@ -805,16 +805,16 @@ namespace DmsServer
             using (pac)
             {
                 var ids = new Dictionary<string, string> { { PacRoot, parent.Id }, { Store.RootFieldGroupId, Store.RootFieldGroupId } };
-                var conflict = ImportFolder(s, pac, PacRoot, parent, ids, false);
+                var conflict = ImportFolder(session, pac, PacRoot, parent, ids, false);
                 if (conflict != null)
                     return conflict;
-                ImportFields(s, pac, Store.RootFieldGroupId, ids);
-                ImportFolder(s, pac, PacRoot, parent, ids, true);
+                ImportFields(session, pac, Store.RootFieldGroupId, ids);
+                ImportFolder(session, pac, PacRoot, parent, ids, true);
                 foreach (var link in pac.GetEntries(null, PacFSEntryType.FileLink | PacFSEntryType.FolderLink).Where(l => ids.ContainsKey(l.Parent) && ids.ContainsKey(l.LinkTo ?? "")))
                 {
-                    var e = NewEntry(s, m_store.Find(ids[link.Parent]), link.Name, (link.Type & PacFSEntryType.FileLink) != 0 ? EntryType.FileLink : EntryType.FolderLink);
-                    e.LinkTo = ids[link.LinkTo];
-                    Notify(NotificationType.FSEntryAdded, e);
+                    var entry = NewEntry(session, m_store.Find(ids[link.Parent]), link.Name, (link.Type & PacFSEntryType.FileLink) != 0 ? EntryType.FileLink : EntryType.FolderLink);
+                    entry.LinkTo = ids[link.LinkTo];
+                    Notify(NotificationType.FSEntryAdded, entry);
                 }
             }
             return Reply.Ok();
@@ -822,23 +822,23 @@ namespace DmsServer
 
         private const string PacRoot = "00000000-0000-4000-a000-000000000000";
 
-        private void ImportFields(Session s, PACFile pac, string group, Dictionary<string, string> ids)
+        private void ImportFields(Session session, PACFile pac, string group, Dictionary<string, string> ids)
         {
             foreach (var f in pac.GetEntries(null, PacFSEntryType.FieldGroup | PacFSEntryType.Field).Where(f => f.Parent == group))
             {
                 var type = (f.Type & PacFSEntryType.FieldGroup) != 0 ? EntryType.FieldGroup : EntryType.Field;
                 var field = pac.GetField(f.Id);
-                var e = m_store.Children(ids[group]).FirstOrDefault(c => c.Type == type && string.Equals(c.Name, f.Name, StringComparison.OrdinalIgnoreCase));
-                if (e == null)
+                var entry = m_store.Children(ids[group]).FirstOrDefault(c => c.Type == type && string.Equals(c.Name, f.Name, StringComparison.OrdinalIgnoreCase));
+                if (entry == null)
                 {
-                    e = NewEntry(s, m_store.Find(ids[group]), f.Name, type);
-                    e.FieldType = field?.Type;
-                    e.Config = field?.Config;
-                    Notify(NotificationType.FSEntryAdded, e);
+                    entry = NewEntry(session, m_store.Find(ids[group]), f.Name, type);
+                    entry.FieldType = field?.Type;
+                    entry.Config = field?.Config;
+                    Notify(NotificationType.FSEntryAdded, entry);
                 }
-                ids[f.Id] = e.Id;
+                ids[f.Id] = entry.Id;
                 if (type == EntryType.FieldGroup)
-                    ImportFields(s, pac, f.Id, ids);
+                    ImportFields(session, pac, f.Id, ids);
             }
         }
 
@@ -846,7 +846,7 @@ namespace DmsServer
             (data ?? new PacFieldData[0]).Where(d => ids.ContainsKey(d.FieldId)).GroupBy(d => ids[d.FieldId]).ToDictionary(g => g.Key, g => g.Last().Data);
 
         /// <summary>Checks (apply false: a file name taken, null if none) or copies a folder's content.</summary>
-        private Reply ImportFolder(Session s, PACFile pac, string pacFolder, Entry target, Dictionary<string, string> ids, bool apply)
+        private Reply ImportFolder(Session session, PACFile pac, string pacFolder, Entry target, Dictionary<string, string> ids, bool apply)
         {
             foreach (var child in pac.GetEntries(pacFolder, PacFSEntryType.Folder | PacFSEntryType.File))
             {
@@ -857,12 +857,12 @@ namespace DmsServer
                         return Reply.Error(RequestResultType.FileExists, 0, child.Name);
                     if (apply && existing == null)
                     {
-                        existing = NewEntry(s, target, child.Name, EntryType.Folder);
+                        existing = NewEntry(session, target, child.Name, EntryType.Folder);
                         Notify(NotificationType.FSEntryAdded, existing);
                     }
                     if (apply)
                         ids[child.Id] = existing.Id;
-                    var refused = ImportFolder(s, pac, child.Id, existing, ids, apply);
+                    var refused = ImportFolder(session, pac, child.Id, existing, ids, apply);
                     if (refused != null)
                         return refused;
                     continue;
@@ -872,20 +872,20 @@ namespace DmsServer
                 if (!apply)
                     continue;
                 var info = pac.GetFile(child.Id);
-                var e = NewEntry(s, target, child.Name, EntryType.File);
+                var entry = NewEntry(session, target, child.Name, EntryType.File);
                 foreach (var v in info.Versions ?? new PacVersionInfo[0])
                 {
                     var data = Extract(pac, child.Id, v.Version);
-                    e.Versions.Add(new FileVersion { Version = Versions.Format(v.Version), Content = data, Hash = Store.Md5Hex(data), Created = v.Created, CreatedBy = v.CreatedBy, FieldValues = FieldValues(v.FieldData, ids) });
+                    entry.Versions.Add(new FileVersion { Version = Versions.Format(v.Version), Content = data, Hash = Store.Md5Hex(data), Created = v.Created, CreatedBy = v.CreatedBy, FieldValues = FieldValues(v.FieldData, ids) });
                 }
-                e.Content = Extract(pac, child.Id, null);
-                e.Hash = Store.Md5Hex(e.Content);
+                entry.Content = Extract(pac, child.Id, null);
+                entry.Hash = Store.Md5Hex(entry.Content);
                 foreach (var kv in FieldValues(info.FieldData, ids))
-                    e.FieldValues[kv.Key] = kv.Value;
-                e.MaxVersion = e.Versions.LastOrDefault()?.Version ?? "";
-                e.OnLastVersion = e.Versions.Count > 0 && e.Versions.Last().Hash == e.Hash;
-                ids[child.Id] = e.Id;
-                Notify(NotificationType.FSEntryAdded, e);
+                    entry.FieldValues[kv.Key] = kv.Value;
+                entry.MaxVersion = entry.Versions.LastOrDefault()?.Version ?? "";
+                entry.OnLastVersion = entry.Versions.Count > 0 && entry.Versions.Last().Hash == entry.Hash;
+                ids[child.Id] = entry.Id;
+                Notify(NotificationType.FSEntryAdded, entry);
             }
             return null;
         }
@@ -901,18 +901,18 @@ namespace DmsServer
 
         #region Locks
 
-        private Reply AcquireLock(Session s, JsonElement body)
+        private Reply AcquireLock(Session session, JsonElement body)
         {
             var flags = (LockFlags)body.Num("flags");
             if (body.Bool("customEntry"))
-                return AcquireNames(s, body.Strs("ids"), flags);
+                return AcquireNames(session, body.Strs("ids"), flags);
             var entries = body.Strs("ids").Select(m_store.Find).ToList();
             if (entries.Any(e => e == null))
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = entries.Select(e => Deny(s, e, ChangeRight(e))).FirstOrDefault(r => r != null);
+            var refused = entries.Select(e => Deny(session, e, ChangeRight(e))).FirstOrDefault(r => r != null);
             if (refused != null)
                 return refused;
-            var failed = entries.Where(e => HeldByOther(s, e)).ToList();
+            var failed = entries.Where(e => HeldByOther(session, e)).ToList();
             var failedEntries = failed.Select(ToEntry).ToArray();
             if (failed.Count > 0 && !flags.HasFlag(LockFlags.AllowPartial))
                 return Reply.Error(RequestResultType.AlreadyLocked, 0, failed[0].Lock.LockedBy, new { successed = new object[0], failed = failedEntries });
@@ -921,9 +921,9 @@ namespace DmsServer
             {
                 e.Lock = new LockInfo
                 {
-                    LockedBy = s.User.Name, LockId = body.Str("lockId") ?? s.Id, Flags = flags & (LockFlags.SessionLock | LockFlags.PermanentLock),
+                    LockedBy = session.User.Name, LockId = body.Str("lockId") ?? session.Id, Flags = flags & (LockFlags.SessionLock | LockFlags.PermanentLock),
                     Expires = expires.ValueKind == JsonValueKind.String ? expires.GetDateTime() : (DateTime?)null,
-                    LockTimestamp = DateTime.Now, LockGroup = body.Str("lockGroup"), SessionId = s.Id,
+                    LockTimestamp = DateTime.Now, LockGroup = body.Str("lockGroup"), SessionId = session.Id,
                 };
                 Notify(NotificationType.FSEntryLockChanged, e);
             }
@@ -931,13 +931,13 @@ namespace DmsServer
         }
 
         /// <summary>Locks on names that are no entries (e.g. "UserManagement"): all of them, or with AllowPartial those free.</summary>
-        private Reply AcquireNames(Session s, string[] names, LockFlags flags)
+        private Reply AcquireNames(Session session, string[] names, LockFlags flags)
         {
-            var held = names.Where(n => m_store.CustomLocks.TryGetValue(n, out var l) && l.SessionId != s.Id).ToList();
+            var held = names.Where(n => m_store.CustomLocks.TryGetValue(n, out var l) && l.SessionId != session.Id).ToList();
             if (held.Count > 0 && !flags.HasFlag(LockFlags.AllowPartial))
                 return Reply.Error(RequestResultType.AlreadyLocked, 0, m_store.CustomLocks[held[0]].LockedBy);
             foreach (var n in names.Except(held))
-                AcquireName(s, m_store.CustomLocks, n);
+                AcquireName(session, m_store.CustomLocks, n);
             return Reply.Ok();
         }
 
@@ -945,11 +945,11 @@ namespace DmsServer
         /// Releases this session's session locks, this user's permanent locks of the lock group,
         /// or - with DropLock and the right to - anyone's lock.
         /// </summary>
-        private Reply ReleaseLock(Session s, JsonElement body)
+        private Reply ReleaseLock(Session session, JsonElement body)
         {
             var flags = (LockFlags)body.Num("flags");
             if (body.Bool("customEntry"))
-                return body.Strs("ids").Select(n => ReleaseName(s, m_store.CustomLocks, n, flags.HasFlag(LockFlags.DropLock) && m_store.ServerRight(s.User, Credential.DropLocks)))
+                return body.Strs("ids").Select(n => ReleaseName(session, m_store.CustomLocks, n, flags.HasFlag(LockFlags.DropLock) && m_store.ServerRight(session.User, Credential.DropLocks)))
                     .FirstOrDefault(r => r.Type != RequestResultType.Ok) ?? Reply.Ok();
             var group = body.Str("lockGroup");
             var entries = body.Strs("ids").Select(m_store.Find).ToList();
@@ -957,13 +957,13 @@ namespace DmsServer
                 return Reply.Error(RequestResultType.NotExists);
             if (flags.HasFlag(LockFlags.DropLock))
             {
-                var refused = entries.Select(e => Deny(s, e, Credential.DropLocks)).FirstOrDefault(r => r != null);
+                var refused = entries.Select(e => Deny(session, e, Credential.DropLocks)).FirstOrDefault(r => r != null);
                 if (refused != null)
                     return refused;
             }
             var released = entries.Where(e => ActiveLock(e) is LockInfo l && (flags.HasFlag(LockFlags.DropLock)
-                || (l.Flags.HasFlag(LockFlags.SessionLock) ? flags.HasFlag(LockFlags.SessionLock) && l.SessionId == s.Id
-                    : flags.HasFlag(LockFlags.PermanentLock) && l.LockedBy == s.User.Name && l.LockGroup == group))).ToList();
+                || (l.Flags.HasFlag(LockFlags.SessionLock) ? flags.HasFlag(LockFlags.SessionLock) && l.SessionId == session.Id
+                    : flags.HasFlag(LockFlags.PermanentLock) && l.LockedBy == session.User.Name && l.LockGroup == group))).ToList();
             foreach (var e in released)
             {
                 e.Lock = null;
@@ -980,34 +980,34 @@ namespace DmsServer
 
         #region Metadata fields
 
-        private Reply CreateField(Session s, string parentId, MetaField field, EntryType type)
+        private Reply CreateField(Session session, string parentId, MetaField field, EntryType type)
         {
             var parent = m_store.Find(parentId ?? Store.RootFieldGroupId);
             if (!Holds(parent, type))
                 return Reply.Error(RequestResultType.InvalidParent);
-            var refused = Deny(s, parent, Credential.ModifyFields) ?? CheckName(parent.Id, field?.Name, null, type);
+            var refused = Deny(session, parent, Credential.ModifyFields) ?? CheckName(parent.Id, field?.Name, null, type);
             if (refused != null)
                 return refused;
-            var e = NewEntry(s, parent, field.Name, type);
-            e.FieldType = field.Type;
-            e.Config = field.Config;
-            Notify(NotificationType.FSEntryAdded, e);
-            return Reply.Ok(new { id = e.Id });
+            var entry = NewEntry(session, parent, field.Name, type);
+            entry.FieldType = field.Type;
+            entry.Config = field.Config;
+            Notify(NotificationType.FSEntryAdded, entry);
+            return Reply.Ok(new { id = entry.Id });
         }
 
-        private Reply UpdateField(Session s, MetaField field)
+        private Reply UpdateField(Session session, MetaField field)
         {
-            var e = m_store.Find(field?.Id);
-            if (e?.Type != EntryType.Field)
+            var entry = m_store.Find(field?.Id);
+            if (entry?.Type != EntryType.Field)
                 return Reply.Error(RequestResultType.FieldNotExists);
-            var refused = Deny(s, e, Credential.ModifyFields) ?? (field.Name != null ? CheckName(e.Parent, field.Name, e, e.Type) : null);
+            var refused = Deny(session, entry, Credential.ModifyFields) ?? (field.Name != null ? CheckName(entry.Parent, field.Name, entry, entry.Type) : null);
             if (refused != null)
                 return refused;
-            e.Name = field.Name ?? e.Name;
-            e.FieldType = field.Type ?? e.FieldType;
-            e.Config = field.Config;
-            Touch(s, e);
-            Notify(NotificationType.FSEntryChanged, e);
+            entry.Name = field.Name ?? entry.Name;
+            entry.FieldType = field.Type ?? entry.FieldType;
+            entry.Config = field.Config;
+            Touch(session, entry);
+            Notify(NotificationType.FSEntryChanged, entry);
             return Reply.Ok();
         }
 
@@ -1019,12 +1019,12 @@ namespace DmsServer
         /// The rules on an entry and, marked inherited, the inheritable rules of its parents up to
         /// one that stops inheritance.
         /// </summary>
-        private Reply GetRules(Session s, string id)
+        private Reply GetRules(Session session, string id)
         {
             var entry = m_store.Find(id);
             if (entry == null)
                 return Reply.Error(RequestResultType.NotExists);
-            var refused = Deny(s, entry, ReadRight(entry));
+            var refused = Deny(session, entry, ReadRight(entry));
             if (refused != null)
                 return refused;
             var rules = new List<CredRule>();
@@ -1039,19 +1039,19 @@ namespace DmsServer
         /// Files the user may read whose name or field values hold every word of the query (a
         /// quoted phrase counts as one word), case ignored.
         /// </summary>
-        private Reply Search(Session s, string query)
+        private Reply Search(Session session, string query)
         {
             var terms = Regex.Matches(query ?? "", "\"([^\"]*)\"|(\\S+)").Cast<Match>()
                 .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).Where(t => t.Length > 0).ToList();
             if (terms.Count == 0)
                 return Reply.Error(RequestResultType.InvalidQuery);
             var hits = m_store.Entries.Values
-                .Where(e => e.Type == EntryType.File && (m_store.Effective(s.User, e) & Credential.Read) != 0)
+                .Where(e => e.Type == EntryType.File && (m_store.Effective(session.User, e) & Credential.Read) != 0)
                 .Where(e => terms.All(t => new[] { e.Name }.Concat(e.FieldValues.Values).Any(v => v != null && v.IndexOf(t, StringComparison.OrdinalIgnoreCase) >= 0)))
                 .OrderBy(e => e.Name)
                 .Select(e => new FileQueryResult
                 {
-                    File = ToFile(s, e),
+                    File = ToFile(session, e),
                     Versions = new[] { new FileVersionQueryResult { Version = e.OnLastVersion ? ToVersion(e, e.Versions.Last()) : null, Highlight = new Dictionary<string, string>() } },
                 }).ToArray();
             return Reply.Ok(new { data = new { hits } });

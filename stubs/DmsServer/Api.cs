@@ -28,12 +28,12 @@ namespace DmsServer
         /// </summary>
         public bool TryServeSocket(Request req, Stream stream, ConnectionReader reader)
         {
-            var a = req.Match("GET", "dms/core/socket/*/notifications");
-            if (a == null || !WebSocketChannel.IsUpgrade(req))
+            var args = req.Match("GET", "dms/core/socket/*/notifications");
+            if (args == null || !WebSocketChannel.IsUpgrade(req))
                 return false;
             Session session;
             lock (m_store.SyncRoot)
-                session = m_store.Sessions.FirstOrDefault(s => s.Id == a[0]);
+                session = m_store.Sessions.FirstOrDefault(s => s.Id == args[0]);
             if (session == null)
             {
                 new Reply { Status = 401, Type = RequestResultType.NotAuthenticated }.Write(stream);
