@@ -36,21 +36,21 @@ namespace ErpServer
         {
             try
             {
-                var s = req.Segments;
-                if (s.Length < 3 || s[0] != "sme")
+                var segments = req.Segments;
+                if (segments.Length < 3 || segments[0] != "sme")
                     return new Reply { Status = 404, ResultType = null };
                 if (req.Header("SessionID") != m_store.SessionId || req.Header("Authorization") != "Bearer " + m_store.Token)
                     return Reply.Error("NotAuthenticated");
-                if (s[1] == "Data" && s.Length >= 6 && s[4] == "odata")
-                    return ServeRows(req, s);
-                if (s[1] + "/" + s[2] == "Core/ImportEntities")
+                if (segments[1] == "Data" && segments.Length >= 6 && segments[4] == "odata")
+                    return ServeRows(req, segments);
+                if (segments[1] + "/" + segments[2] == "Core/ImportEntities")
                     return ImportEntities(req.Body);
 
                 var body = req.Body.Length > 0 ? JsonNode.Parse(req.Body) as JsonObject : null;
                 body = body ?? new JsonObject();
                 lock (m_store.Sync)
                 {
-                    switch (s[1] + "/" + s[2])
+                    switch (segments[1] + "/" + segments[2])
                     {
                         case "Core/Initialize": return Initialize(body);
                         case "Core/GetApplications": return Json(new JsonObject { ["applications"] = Array(m_store.Applications.Where(a => Selected(body, a.Id)).Select(ApplicationJson)) });
@@ -77,7 +77,7 @@ namespace ErpServer
                         case "Core/RequestViewNotifications": case "Core/DismissViewNotifications": return Json(new JsonObject());
                     }
                 }
-                return Reply.Error("InvalidAction", s[1] + "/" + s[2]);
+                return Reply.Error("InvalidAction", segments[1] + "/" + segments[2]);
             }
             catch (Exception ex)
             {
@@ -128,10 +128,10 @@ namespace ErpServer
         /// <summary>The session's socket: kept until the client closes it; messages go out through Send.</summary>
         public void ServeSocket(Request req, WebSocketChannel socket)
         {
-            var s = req.Segments;
-            if (s.Length < 5 || s[3] != m_store.SessionId)
+            var segments = req.Segments;
+            if (segments.Length < 5 || segments[3] != m_store.SessionId)
                 return;
-            m_sockets[socket] = s[4];
+            m_sockets[socket] = segments[4];
             try
             {
                 string text;
@@ -578,10 +578,10 @@ namespace ErpServer
                 var value = new JsonArray();
                 foreach (var row in ODataQuery.Apply(rows, options))
                 {
-                    var o = new JsonObject { ["__Id"] = row.Id, ["__PermissionDenied"] = false };
+                    var rowJson = new JsonObject { ["__Id"] = row.Id, ["__PermissionDenied"] = false };
                     foreach (var c in table.Columns)
-                        o[c.FieldName] = JsonValue(row.Get(c.FieldName));
-                    value.Add(o);
+                        rowJson[c.FieldName] = JsonValue(row.Get(c.FieldName));
+                    value.Add(rowJson);
                 }
                 return new Reply { ResultType = null, Body = Encoding.UTF8.GetBytes(new JsonObject { ["@odata.context"] = "$metadata#Entities", ["value"] = value }.ToJsonString()) };
             }

@@ -86,10 +86,10 @@ namespace ErpServer
 
             public Func<Row, object> ParseAll()
             {
-                var e = ParseOr();
+                var parsed = ParseOr();
                 if (m_pos != m_tokens.Count)
                     throw new FormatException("Unexpected '" + m_tokens[m_pos] + "' in the query.");
-                return e;
+                return parsed;
             }
 
             private string Peek => m_pos < m_tokens.Count ? m_tokens[m_pos] : null;
@@ -188,37 +188,37 @@ namespace ErpServer
 
             private Func<Row, object> ParsePrimary()
             {
-                var t = Peek ?? throw new FormatException("The query ends too early.");
+                var token = Peek ?? throw new FormatException("The query ends too early.");
                 m_pos++;
-                if (t == "(")
+                if (token == "(")
                 {
                     var inner = ParseOr();
                     Expect(")");
                     return inner;
                 }
-                if (t.StartsWith("'"))
+                if (token.StartsWith("'"))
                 {
-                    var s = t.Substring(1, t.Length - 2).Replace("''", "'");
-                    return row => s;
+                    var text = token.Substring(1, token.Length - 2).Replace("''", "'");
+                    return row => text;
                 }
-                if (t == "null") return row => null;
-                if (t == "true") return row => true;
-                if (t == "false") return row => false;
-                if (char.IsDigit(t[0]) || t[0] == '-')
+                if (token == "null") return row => null;
+                if (token == "true") return row => true;
+                if (token == "false") return row => false;
+                if (char.IsDigit(token[0]) || token[0] == '-')
                 {
                     object value;
-                    if (t.Length > 10 && t[4] == '-' && t.Contains("T"))
-                        value = DateTimeOffset.Parse(t, CultureInfo.InvariantCulture).UtcDateTime;
-                    else if (Guid.TryParse(t, out var g))
-                        value = g.ToString();
+                    if (token.Length > 10 && token[4] == '-' && token.Contains("T"))
+                        value = DateTimeOffset.Parse(token, CultureInfo.InvariantCulture).UtcDateTime;
+                    else if (Guid.TryParse(token, out var guid))
+                        value = guid.ToString();
                     else
-                        value = decimal.Parse(t, NumberStyles.Float, CultureInfo.InvariantCulture);
+                        value = decimal.Parse(token, NumberStyles.Float, CultureInfo.InvariantCulture);
                     return row => value;
                 }
                 if (Accept("("))
-                    return ParseFunction(t);
+                    return ParseFunction(token);
                 // A property, or a path of them; only the first step names a field here.
-                var name = t;
+                var name = token;
                 while (Accept("/"))
                     m_pos++;
                 return row => row.Get(name);
