@@ -42,13 +42,13 @@ namespace Microsoft.OData.Client
 
             // The operators are applied from the source outwards, so the chain is unrolled first.
             var calls = new List<MethodCallExpression>();
-            var e = expression;
-            while (e is MethodCallExpression mc && (mc.Method.DeclaringType == typeof(Queryable) || mc.Method.DeclaringType == typeof(Enumerable)))
+            var node = expression;
+            while (node is MethodCallExpression mc && (mc.Method.DeclaringType == typeof(Queryable) || mc.Method.DeclaringType == typeof(Enumerable)))
             {
                 calls.Insert(0, mc);
-                e = mc.Arguments[0];
+                node = mc.Arguments[0];
             }
-            if (!(e is ConstantExpression root) || !(root.Value is DataServiceQuery source))
+            if (!(node is ConstantExpression root) || !(root.Value is DataServiceQuery source))
                 throw new NotSupportedException("The query must start at a DataServiceQuery.");
             query.ElementType = source.ElementType;
 
@@ -73,8 +73,8 @@ namespace Microsoft.OData.Client
                         skip = (skip ?? 0) + (int)Evaluate(call.Arguments[1]);
                         break;
                     case "Take":
-                        var t = (int)Evaluate(call.Arguments[1]);
-                        top = top.HasValue ? Math.Min(top.Value, t) : t;
+                        var count = (int)Evaluate(call.Arguments[1]);
+                        top = top.HasValue ? Math.Min(top.Value, count) : count;
                         break;
                     case "Select":
                         query.Projection = GetLambda(call.Arguments[1]).Compile();
@@ -126,24 +126,24 @@ namespace Microsoft.OData.Client
             return query;
         }
 
-        private static LambdaExpression GetLambda(Expression e)
+        private static LambdaExpression GetLambda(Expression expression)
         {
-            while (e.NodeType == ExpressionType.Quote)
-                e = ((UnaryExpression)e).Operand;
-            return (LambdaExpression)e;
+            while (expression.NodeType == ExpressionType.Quote)
+                expression = ((UnaryExpression)expression).Operand;
+            return (LambdaExpression)expression;
         }
 
-        private static object Evaluate(Expression e)
+        private static object Evaluate(Expression expression)
         {
-            if (e is ConstantExpression c)
-                return c.Value;
-            return Expression.Lambda(e).Compile().DynamicInvoke();
+            if (expression is ConstantExpression constant)
+                return constant.Value;
+            return Expression.Lambda(expression).Compile().DynamicInvoke();
         }
 
-        private static bool UsesParameter(Expression e)
+        private static bool UsesParameter(Expression expression)
         {
             var finder = new ParameterFinder();
-            finder.Visit(e);
+            finder.Visit(expression);
             return finder.Found;
         }
 
@@ -169,12 +169,12 @@ namespace Microsoft.OData.Client
             { ExpressionType.Multiply, "mul" }, { ExpressionType.Divide, "div" }, { ExpressionType.Modulo, "mod" },
         };
 
-        private string WriteFilter(Expression e)
+        private string WriteFilter(Expression expression)
         {
-            if (!UsesParameter(e))
-                return WriteLiteral(Evaluate(e));
+            if (!UsesParameter(expression))
+                return WriteLiteral(Evaluate(expression));
 
-            switch (e)
+            switch (expression)
             {
                 case BinaryExpression b when s_binaryOperators.ContainsKey(b.NodeType):
                     // string.Compare(a, b) op 0 is written as a op b.
@@ -193,43 +193,43 @@ namespace Microsoft.OData.Client
                 case MethodCallExpression mc:
                     return WriteMethod(mc);
             }
-            throw new NotSupportedException($"The expression '{e}' cannot be written as an OData filter.");
+            throw new NotSupportedException($"The expression '{expression}' cannot be written as an OData filter.");
         }
 
-        private string WriteMember(MemberExpression m)
+        private string WriteMember(MemberExpression member)
         {
             // A member of the row, also when the row is first cast to its actual type.
-            var target = m.Expression;
+            var target = member.Expression;
             while (target is UnaryExpression u && (u.NodeType == ExpressionType.Convert || u.NodeType == ExpressionType.TypeAs))
                 target = u.Operand;
             if (target is ParameterExpression)
-                return m.Member.Name;
-            if (m.Member.DeclaringType == typeof(string) && m.Member.Name == nameof(string.Length))
-                return "length(" + WriteFilter(m.Expression) + ")";
-            if (m.Member.DeclaringType == typeof(DateTime) || m.Member.DeclaringType == typeof(DateTimeOffset))
+                return member.Member.Name;
+            if (member.Member.DeclaringType == typeof(string) && member.Member.Name == nameof(string.Length))
+                return "length(" + WriteFilter(member.Expression) + ")";
+            if (member.Member.DeclaringType == typeof(DateTime) || member.Member.DeclaringType == typeof(DateTimeOffset))
             {
-                switch (m.Member.Name)
+                switch (member.Member.Name)
                 {
                     case "Year": case "Month": case "Day": case "Hour": case "Minute": case "Second":
-                        return m.Member.Name.ToLowerInvariant() + "(" + WriteFilter(m.Expression) + ")";
+                        return member.Member.Name.ToLowerInvariant() + "(" + WriteFilter(member.Expression) + ")";
                     case "Date":
-                        return "date(" + WriteFilter(m.Expression) + ")";
+                        return "date(" + WriteFilter(member.Expression) + ")";
                 }
             }
-            if (Nullable.GetUnderlyingType(m.Expression.Type) != null && m.Member.Name == "Value")
-                return WriteFilter(m.Expression);
-            if (Nullable.GetUnderlyingType(m.Expression.Type) != null && m.Member.Name == "HasValue")
-                return "(" + WriteFilter(m.Expression) + " ne null)";
+            if (Nullable.GetUnderlyingType(member.Expression.Type) != null && member.Member.Name == "Value")
+                return WriteFilter(member.Expression);
+            if (Nullable.GetUnderlyingType(member.Expression.Type) != null && member.Member.Name == "HasValue")
+                return "(" + WriteFilter(member.Expression) + " ne null)";
             // A property of a property is an OData path.
-            return WriteFilter(m.Expression) + "/" + m.Member.Name;
+            return WriteFilter(member.Expression) + "/" + member.Member.Name;
         }
 
         private string WriteMethod(MethodCallExpression mc)
         {
-            var m = mc.Method;
-            if (m.DeclaringType == typeof(string))
+            var method = mc.Method;
+            if (method.DeclaringType == typeof(string))
             {
-                switch (m.Name)
+                switch (method.Name)
                 {
                     case "Contains": return "contains(" + WriteFilter(mc.Object) + "," + WriteFilter(mc.Arguments[0]) + ")";
                     case "StartsWith": return "startswith(" + WriteFilter(mc.Object) + "," + WriteFilter(mc.Arguments[0]) + ")";
@@ -243,23 +243,23 @@ namespace Microsoft.OData.Client
                     case "Concat" when mc.Arguments.Count == 2:
                         return "concat(" + WriteFilter(mc.Arguments[0]) + "," + WriteFilter(mc.Arguments[1]) + ")";
                     case "IsNullOrEmpty":
-                        var s = WriteFilter(mc.Arguments[0]);
-                        return "(" + s + " eq null or " + s + " eq '')";
+                        var operand = WriteFilter(mc.Arguments[0]);
+                        return "(" + operand + " eq null or " + operand + " eq '')";
                     case "Equals" when mc.Object != null:
                         return "(" + WriteFilter(mc.Object) + " eq " + WriteFilter(mc.Arguments[0]) + ")";
                 }
             }
-            if (m.Name == "Equals" && mc.Object != null && mc.Arguments.Count == 1)
+            if (method.Name == "Equals" && mc.Object != null && mc.Arguments.Count == 1)
                 return "(" + WriteFilter(mc.Object) + " eq " + WriteFilter(mc.Arguments[0]) + ")";
             // list.Contains(x.Field) is written as an or-chain of equalities.
-            if (m.Name == "Contains" && !UsesParameter(mc.Object ?? mc.Arguments[0]))
+            if (method.Name == "Contains" && !UsesParameter(mc.Object ?? mc.Arguments[0]))
             {
                 var list = (IEnumerable)Evaluate(mc.Object ?? mc.Arguments[0]);
                 var item = WriteFilter(mc.Object == null ? mc.Arguments[1] : mc.Arguments[0]);
                 var parts = list.Cast<object>().Select(v => item + " eq " + WriteLiteral(v)).ToList();
                 return parts.Count == 0 ? "false" : "(" + string.Join(" or ", parts) + ")";
             }
-            throw new NotSupportedException($"The method '{m.Name}' cannot be written as an OData filter.");
+            throw new NotSupportedException($"The method '{method.Name}' cannot be written as an OData filter.");
         }
 
         internal static string WriteLiteral(object value)
