@@ -43,9 +43,9 @@ namespace NetOffice.OfficeApi
 
         public DocumentProperty Add(string Name, bool LinkToContent, object Type = null, object Value = null)
         {
-            var p = new DocumentProperty(Name, Value);
-            m_items.Add(p);
-            return p;
+            var property = new DocumentProperty(Name, Value);
+            m_items.Add(property);
+            return property;
         }
 
         public IEnumerator<DocumentProperty> GetEnumerator() { return m_items.GetEnumerator(); }

@@ -171,9 +171,9 @@ namespace NetOffice.OutlookApi
 
         public MAPIFolder AddFolder(string name, string entryId, string storeId)
         {
-            var f = new MAPIFolder(name, entryId, storeId);
-            m_folders.Add(f);
-            return f;
+            var folder = new MAPIFolder(name, entryId, storeId);
+            m_folders.Add(folder);
+            return folder;
         }
 
         /// <summary>The folder with the ids; Outlook fails for an unknown one.</summary>
@@ -220,10 +220,10 @@ namespace NetOffice.OutlookApi
 
         public object GetProperty(string SchemaName)
         {
-            object v;
-            if (!m_values.TryGetValue(SchemaName, out v))
+            object value;
+            if (!m_values.TryGetValue(SchemaName, out value))
                 throw new COMException("The property is not found: " + SchemaName, unchecked((int)0x8004010F));
-            return v;
+            return value;
         }
 
         public void SetProperty(string SchemaName, object Value) { m_values[SchemaName] = Value; }
@@ -293,9 +293,9 @@ namespace NetOffice.OutlookApi
 
         public Recipient Add(string Name)
         {
-            var r = new Recipient { Name = Name, Address = Name, Type = (int)OlMailRecipientType.olTo };
-            m_items.Add(r);
-            return r;
+            var recipient = new Recipient { Name = Name, Address = Name, Type = (int)OlMailRecipientType.olTo };
+            m_items.Add(recipient);
+            return recipient;
         }
 
         public IEnumerator<Recipient> GetEnumerator() { return m_items.GetEnumerator(); }
@@ -341,9 +341,9 @@ namespace NetOffice.OutlookApi
         /// <summary>Attaches a copy of the file (by value).</summary>
         public Attachment Add(string Source)
         {
-            var a = new Attachment(m_parent, Source, m_items.Count + 1);
-            m_items.Add(a);
-            return a;
+            var attachment = new Attachment(m_parent, Source, m_items.Count + 1);
+            m_items.Add(attachment);
+            return attachment;
         }
 
         public IEnumerator<Attachment> GetEnumerator() { return m_items.GetEnumerator(); }
