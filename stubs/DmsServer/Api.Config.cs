@@ -46,17 +46,17 @@ namespace DmsServer
 
         private CredObject ToCredObject(User u) => new CredObject { Id = u.Id, Type = CredObjectType.User, Name = u.DisplayName, Login = u.Name, Description = u.Description };
 
-        private static CredObject ToCredObject(Group g) => new CredObject { Id = g.Id, Type = CredObjectType.Group, Name = g.Name, Description = g.Description };
+        private static CredObject ToCredObject(Group group) => new CredObject { Id = group.Id, Type = CredObjectType.Group, Name = group.Name, Description = group.Description };
 
-        private CredRule ToCredRule(Rule r, string resourceId, bool inherited)
+        private CredRule ToCredRule(Rule rule, string resourceId, bool inherited)
         {
-            var user = m_store.Users.FirstOrDefault(u => u.Id == r.ObjectId);
-            var group = m_store.Groups.FirstOrDefault(g => g.Id == r.ObjectId);
+            var user = m_store.Users.FirstOrDefault(u => u.Id == rule.ObjectId);
+            var group = m_store.Groups.FirstOrDefault(g => g.Id == rule.ObjectId);
             return new CredRule
             {
                 ResourceId = resourceId,
-                Object = user != null ? ToCredObject(user) : group != null ? ToCredObject(group) : new CredObject { Id = r.ObjectId, Type = CredObjectType.Unknown },
-                Allowed = Store.Split(r.Allowed), Denied = Store.Split(r.Denied), Inherited = inherited, Inheritable = r.Inheritable,
+                Object = user != null ? ToCredObject(user) : group != null ? ToCredObject(group) : new CredObject { Id = rule.ObjectId, Type = CredObjectType.Unknown },
+                Allowed = Store.Split(rule.Allowed), Denied = Store.Split(rule.Denied), Inherited = inherited, Inheritable = rule.Inheritable,
             };
         }
 
@@ -179,14 +179,14 @@ namespace DmsServer
         /// </summary>
         private static void Secret(JsonObject owner, string section, string key, string flag, JsonObject keep)
         {
-            if (!(owner?[section] is JsonObject o))
+            if (!(owner?[section] is JsonObject sectionObject))
                 return;
-            var value = (string)o[key];
+            var value = (string)sectionObject[key];
             if (keep != null && string.IsNullOrEmpty(value))
-                o[key] = value = (string)keep[key];
-            o[flag] = !string.IsNullOrEmpty(value);
+                sectionObject[key] = value = (string)keep[key];
+            sectionObject[flag] = !string.IsNullOrEmpty(value);
             if (keep == null)
-                o.Remove(key);
+                sectionObject.Remove(key);
         }
 
         #endregion
@@ -366,11 +366,11 @@ namespace DmsServer
             var todo = new Stack<string>(members);
             while (todo.Count > 0)
             {
-                var m = todo.Pop();
-                if (m == id)
+                var member = todo.Pop();
+                if (member == id)
                     return true;
-                if (seen.Add(m))
-                    foreach (var x in m_store.Groups.FirstOrDefault(g => g.Id == m)?.Members ?? new List<string>())
+                if (seen.Add(member))
+                    foreach (var x in m_store.Groups.FirstOrDefault(g => g.Id == member)?.Members ?? new List<string>())
                         todo.Push(x);
             }
             return false;
