@@ -113,18 +113,18 @@ namespace DevExpress.CodeParser.JavaScript
                 if (c == '}') { depth--; continue; }
                 if (depth == 0 && IsWordAt(source, i, "function"))
                 {
-                    int p = i + 8;
-                    while (p < source.Length && char.IsWhiteSpace(source[p])) p++;
-                    int nameStart = p;
-                    while (p < source.Length && (char.IsLetterOrDigit(source[p]) || source[p] == '_' || source[p] == '$')) p++;
-                    var name = source.Substring(nameStart, p - nameStart);
-                    while (p < source.Length && char.IsWhiteSpace(source[p])) p++;
-                    if (name.Length == 0 || p >= source.Length || source[p] != '(')
+                    int pos = i + 8;
+                    while (pos < source.Length && char.IsWhiteSpace(source[pos])) pos++;
+                    int nameStart = pos;
+                    while (pos < source.Length && (char.IsLetterOrDigit(source[pos]) || source[pos] == '_' || source[pos] == '$')) pos++;
+                    var name = source.Substring(nameStart, pos - nameStart);
+                    while (pos < source.Length && char.IsWhiteSpace(source[pos])) pos++;
+                    if (name.Length == 0 || pos >= source.Length || source[pos] != '(')
                         continue;
-                    int close = source.IndexOf(')', p);
+                    int close = source.IndexOf(')', pos);
                     if (close < 0)
                         break;
-                    var parameters = source.Substring(p + 1, close - p - 1).Trim();
+                    var parameters = source.Substring(pos + 1, close - pos - 1).Trim();
                     var method = new Method { Name = name, ParameterCount = parameters.Length == 0 ? 0 : parameters.Split(',').Length };
                     if (first == null) first = method; else last.NextSibling = method;
                     last = method;

@@ -197,13 +197,13 @@ namespace DevExpress.Mvvm
             return new DelegateCommand<object>(execute, canExecute, UseCommandManager);
         }
 
-        object ConvertParameter(object p)
+        object ConvertParameter(object parameter)
         {
             var type = Method.GetParameters()[0].ParameterType;
-            if (p == null || type.IsInstanceOfType(p))
-                return p;
+            if (parameter == null || type.IsInstanceOfType(parameter))
+                return parameter;
             var converter = TypeDescriptor.GetConverter(type);
-            return converter.CanConvertFrom(p.GetType()) ? converter.ConvertFrom(p) : Convert.ChangeType(p, type);
+            return converter.CanConvertFrom(parameter.GetType()) ? converter.ConvertFrom(parameter) : Convert.ChangeType(parameter, type);
         }
     }
 }
