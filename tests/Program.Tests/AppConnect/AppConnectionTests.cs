@@ -38,10 +38,10 @@ namespace Program.Tests.AppConnect
 
         private Connection LoggedIn(string user)
         {
-            var c = Connection.CreateServerConnection("Archive", m_server.BaseUri.ToString());
-            m_connections.Add(c);
-            c.Login(user, user + "-pw");
-            return c;
+            var connection = Connection.CreateServerConnection("Archive", m_server.BaseUri.ToString());
+            m_connections.Add(connection);
+            connection.Login(user, user + "-pw");
+            return connection;
         }
 
         /// <summary>Whether every session has its notification socket open on the stand-in.</summary>
@@ -54,28 +54,28 @@ namespace Program.Tests.AppConnect
         [Fact]
         public void Login_ThenStoreAndReadAFile()
         {
-            var c = LoggedIn("alice");
-            var folder = c.CreateFolder(Root, new FolderInfo { Name = "Reports" });
+            var connection = LoggedIn("alice");
+            var folder = connection.CreateFolder(Root, new FolderInfo { Name = "Reports" });
 
-            var id = c.CreateFile(folder, "q1.txt", new MemoryStream(Encoding.UTF8.GetBytes("figures")));
+            var id = connection.CreateFile(folder, "q1.txt", new MemoryStream(Encoding.UTF8.GetBytes("figures")));
 
-            Assert.Equal(ConnectionStatus.Connected, c.Status);
-            Assert.Equal("Alice Meier", c.UserDisplayName);
-            Assert.Equal(new[] { "q1.txt" }, c.GetChildEntries(folder, FileSystemEntryType.File).Entries.Select(e => e.Name).ToArray());
-            var file = c.GetFiles(new[] { id }).Single();
+            Assert.Equal(ConnectionStatus.Connected, connection.Status);
+            Assert.Equal("Alice Meier", connection.UserDisplayName);
+            Assert.Equal(new[] { "q1.txt" }, connection.GetChildEntries(folder, FileSystemEntryType.File).Entries.Select(e => e.Name).ToArray());
+            var file = connection.GetFiles(new[] { id }).Single();
             Assert.Equal(new[] { folder }, file.GuidPath);
             var ms = new MemoryStream();
-            c.DownloadToStream(file, ms);
+            connection.DownloadToStream(file, ms);
             Assert.Equal("figures", Encoding.UTF8.GetString(ms.ToArray()));
         }
 
         [Fact]
         public void Login_WithWrongPassword_GivesLoginException()
         {
-            var c = Connection.CreateServerConnection("Archive", m_server.BaseUri.ToString());
-            m_connections.Add(c);
+            var connection = Connection.CreateServerConnection("Archive", m_server.BaseUri.ToString());
+            m_connections.Add(connection);
 
-            var ex = Assert.Throws<LoginException>(() => c.Login("alice", "wrong"));
+            var ex = Assert.Throws<LoginException>(() => connection.Login("alice", "wrong"));
 
             Assert.Equal(LoginErrorType.WrongUsernameOrPassword, ex.Type);
         }

@@ -60,25 +60,25 @@ namespace Program.Tests.BAF
 
         private BAFServerRESTConnection Connect(string session = "s1", string token = "t1")
         {
-            var c = new BAFServerRESTConnection(m_server.BaseUri.ToString(), session, token);
-            m_connections.Add(c);
-            return c;
+            var connection = new BAFServerRESTConnection(m_server.BaseUri.ToString(), session, token);
+            m_connections.Add(connection);
+            return connection;
         }
 
         private async Task<BAFServerRESTConnection> Initialized(string session = "s1", string token = "t1")
         {
-            var c = Connect(session, token);
-            await c.InitializeSession();
-            return c;
+            var connection = Connect(session, token);
+            await connection.InitializeSession();
+            return connection;
         }
 
         [Fact]
         public async Task InitializeSession_AgreesOnApiVersion_AndRefusesAnUnsupportedOne()
         {
             Store.MaxApi = 5;
-            var c = await Initialized();
-            Assert.Equal(2u, c.ServerAPI);
-            Assert.Equal("bafhost", c.ServerConfiguration["serverName"]);
+            var connection = await Initialized();
+            Assert.Equal(2u, connection.ServerAPI);
+            Assert.Equal("bafhost", connection.ServerConfiguration["serverName"]);
 
             Store.MinApi = 3;
             var ex = await Assert.ThrowsAsync<BAFInitException>(() => Connect("s2", "t2").InitializeSession());
@@ -89,27 +89,27 @@ namespace Program.Tests.BAF
         [Fact]
         public async Task GetMenuItems_ReturnsMenusWithIndicators_OfRunningApplications()
         {
-            var c = await Initialized();
-            var menu = Assert.Single(await c.GetMenuItems());
+            var connection = await Initialized();
+            var menu = Assert.Single(await connection.GetMenuItems());
             Assert.Equal(("m1", "Customers", "sales", CrmId.ToString(), "CRM"), (menu.Id, menu.Name, menu.MergeGroup, menu.ApplicationId, menu.ApplicationName));
             Assert.Equal("/crm/customers/open", menu.MainAction.Url);
             IIndicatorItem item = Assert.Single(menu.Items);
             Assert.Equal(("open-tasks", "Open tasks", "/crm/tasks/count"), (item.IndicatorId, item.IndicatorName, item.IndicatorUrl));
 
-            await c.StopApplication(CrmId);
-            Assert.Empty(await c.GetMenuItems());
+            await connection.StopApplication(CrmId);
+            Assert.Empty(await connection.GetMenuItems());
         }
 
         [Fact]
         public async Task ExecuteExtAction_UploadsTheFilesAndReturnsTheirLinks()
         {
-            var c = await Initialized();
-            var action = Assert.Single(await c.GetExtActions());
+            var connection = await Initialized();
+            var action = Assert.Single(await connection.GetExtActions());
             Assert.Equal(("archive", "Archive mail", CrmId.ToString()), (action.ActionId, action.Name, action.ApplicationId));
             Assert.Equal(ActionApplication.Outlook, action.Application);
             Assert.Equal(ActionFlags.MultiFile | ActionFlags.SaveAttachments, action.Flags);
 
-            var result = await c.ExecuteExtAction(action.ApplicationId, action.ActionId, new[]
+            var result = await connection.ExecuteExtAction(action.ApplicationId, action.ActionId, new[]
             {
                 new ExtActionMainFileData
                 {
@@ -132,11 +132,11 @@ namespace Program.Tests.BAF
         [Fact]
         public async Task PerformImport_PostsDataAndFilesToTheListedImport()
         {
-            var c = await Initialized();
-            var import = Assert.Single(await c.GetImports());
+            var connection = await Initialized();
+            var import = Assert.Single(await connection.GetImports());
             Assert.Equal(("contacts", "Contacts", "CRM"), (import.Id, import.DisplayName, import.ApplicationName));
 
-            await c.PerformImport(import.ApplicationId, import.Id, new ImportBase[]
+            await connection.PerformImport(import.ApplicationId, import.Id, new ImportBase[]
             {
                 new ImportData { Key = "mode", Data = "merge" },
                 new ImportFile { Key = "file", Filename = "contacts.csv", Stream = new MemoryStream(Encoding.UTF8.GetBytes("name;mail")) },
@@ -151,8 +151,8 @@ namespace Program.Tests.BAF
         [Fact]
         public async Task SaveConfigurations_CreatesAndDeletesVirtualGroups()
         {
-            var c = await Initialized();
-            var app = Assert.Single(await c.GetConfigurations());
+            var connection = await Initialized();
+            var app = Assert.Single(await connection.GetConfigurations());
             Assert.Equal((CrmId, "crm"), (app.Id, app.Name));
             app.VirtualGroups = new[]
             {
@@ -163,16 +163,16 @@ namespace Program.Tests.BAF
                 }
             };
 
-            var saved = Assert.Single(await c.SaveConfigurations(new[] { app }));
+            var saved = Assert.Single(await connection.SaveConfigurations(new[] { app }));
             var group = Assert.Single(saved.VirtualGroups);
             Assert.NotEqual(0, group.Id);
             Assert.Equal(("sales", ConfChangeState.Unchanged), (group.Name, group.State));
             Assert.Equal(CredObjectType.User, Assert.Single(group.Members).Object.Type);
-            Assert.Equal(group.Id, Assert.Single(Assert.Single(await c.GetConfigurations()).VirtualGroups).Id);
+            Assert.Equal(group.Id, Assert.Single(Assert.Single(await connection.GetConfigurations()).VirtualGroups).Id);
 
             group.State = ConfChangeState.Delete;
-            await c.SaveConfigurations(new[] { saved });
-            Assert.Empty(Assert.Single(await c.GetConfigurations()).VirtualGroups);
+            await connection.SaveConfigurations(new[] { saved });
+            Assert.Empty(Assert.Single(await connection.GetConfigurations()).VirtualGroups);
         }
 
         [Fact]
@@ -195,44 +195,44 @@ namespace Program.Tests.BAF
         [Fact]
         public async Task SetCredRules_ReplacesTheRulesOfTheNamedPermissions()
         {
-            var c = await Initialized();
+            var connection = await Initialized();
             var alice = new BAFCredObject { Id = "u1", Type = CredObjectType.User, Name = "Alice" };
             var staff = new BAFCredObject { Id = "g1", Type = CredObjectType.Group, Name = "Staff" };
-            await c.SetCredRules(CrmId.ToString(), new[] { "read", "write" }, new[]
+            await connection.SetCredRules(CrmId.ToString(), new[] { "read", "write" }, new[]
             {
                 new BAFCredRule { Object = alice, Allowed = new HashSet<string> { "read", "write" }, Denied = new HashSet<string>() },
                 new BAFCredRule { Object = staff, Allowed = new HashSet<string> { "read" }, Denied = new HashSet<string> { "write" } },
             });
-            await c.SetCredRules(CrmId.ToString(), new[] { "write" }, new BAFCredRule[0]);
+            await connection.SetCredRules(CrmId.ToString(), new[] { "write" }, new BAFCredRule[0]);
 
-            var rules = (await c.GetCredRules(CrmId.ToString(), "read", "write")).ToDictionary(r => r.Object.Id);
+            var rules = (await connection.GetCredRules(CrmId.ToString(), "read", "write")).ToDictionary(r => r.Object.Id);
             Assert.Equal(new[] { "read" }, rules["u1"].Allowed);
             Assert.Equal(new[] { "read" }, rules["g1"].Allowed);
             Assert.Empty(rules["g1"].Denied);
             Assert.Equal(CredObjectType.Group, rules["g1"].Object.Type);
 
-            var ex = await Assert.ThrowsAsync<BAFException>(() => c.GetCredRules("no-such-app", "read"));
+            var ex = await Assert.ThrowsAsync<BAFException>(() => connection.GetCredRules("no-such-app", "read"));
             Assert.Equal(Lib.RequestResultType.InvalidResource, ex.Type);
         }
 
         [Fact]
         public async Task Applications_AreStoppedStartedDisabledEnabledSavedAndDeleted()
         {
-            var c = await Initialized();
-            Assert.Equal(Lib.ProcessState.Running, Assert.Single(await c.GetApplications()).State);
+            var connection = await Initialized();
+            Assert.Equal(Lib.ProcessState.Running, Assert.Single(await connection.GetApplications()).State);
 
-            await c.StopApplication(CrmId);
-            Assert.Equal(Lib.ProcessState.Stopped, Assert.Single(await c.GetApplications()).State);
-            await c.DisableApplication(CrmId);
-            Assert.True(Assert.Single(await c.GetApplications()).Disabled);
-            Assert.Equal(Lib.RequestResultType.InvalidState, (await Assert.ThrowsAsync<BAFException>(() => c.StartApplication(CrmId))).Type);
-            await c.EnableApplication(CrmId);
-            await c.StartApplication(CrmId);
-            Assert.Equal(Lib.ProcessState.Running, Assert.Single(await c.GetApplications()).State);
+            await connection.StopApplication(CrmId);
+            Assert.Equal(Lib.ProcessState.Stopped, Assert.Single(await connection.GetApplications()).State);
+            await connection.DisableApplication(CrmId);
+            Assert.True(Assert.Single(await connection.GetApplications()).Disabled);
+            Assert.Equal(Lib.RequestResultType.InvalidState, (await Assert.ThrowsAsync<BAFException>(() => connection.StartApplication(CrmId))).Type);
+            await connection.EnableApplication(CrmId);
+            await connection.StartApplication(CrmId);
+            Assert.Equal(Lib.ProcessState.Running, Assert.Single(await connection.GetApplications()).State);
 
-            var app = Assert.Single(await c.GetApplications());
+            var app = Assert.Single(await connection.GetApplications());
             app.RootDir = "/apps/crm";
-            Assert.Equal("/apps/crm", (await c.SaveApplication(app)).RootDir);
+            Assert.Equal("/apps/crm", (await connection.SaveApplication(app)).RootDir);
 
             var progress = new ConcurrentQueue<double>();
             BackgroundTask delete;
@@ -240,11 +240,11 @@ namespace Program.Tests.BAF
             // attached before the job's first message.
             lock (Store.SyncRoot)
             {
-                delete = c.DeleteApplication(CrmId);
+                delete = connection.DeleteApplication(CrmId);
                 delete.Progress += (s, e) => progress.Enqueue(e.Progress);
             }
             await delete;
-            Assert.Empty(await c.GetApplications());
+            Assert.Empty(await connection.GetApplications());
             Assert.Equal(100, progress.Last());
         }
 
@@ -253,8 +253,8 @@ namespace Program.Tests.BAF
         {
             Store.MaxApi = 1;
             Store.Applications[0].CanDelete = false;
-            var c = await Initialized();
-            Assert.True(Assert.Single(await c.GetApplications()).CanDelete);
+            var connection = await Initialized();
+            Assert.True(Assert.Single(await connection.GetApplications()).CanDelete);
         }
 
         private Guid AddPackage(string fileId, string version)
@@ -276,8 +276,8 @@ namespace Program.Tests.BAF
         public async Task InstallPackage_RunsAsBackgroundJob_WithProgressOutputAndAnsweredHalt()
         {
             var id = AddPackage("file-1", "2.0.0");
-            var c = await Initialized();
-            var check = await c.ValidatePackage("file-1");
+            var connection = await Initialized();
+            var check = await connection.ValidatePackage("file-1");
             Assert.Null(check.Error);
             Assert.Equal((id.ToString(), "Invoices", "/apps/invoices"), (check.ApplicationId, check.DisplayName, check.RootDirSuggestion));
 
@@ -287,7 +287,7 @@ namespace Program.Tests.BAF
             BackgroundTask install;
             lock (Store.SyncRoot)
             {
-                install = c.InstallPackage("file-1", null);
+                install = connection.InstallPackage("file-1", null);
                 install.Progress += (s, e) => progress.Enqueue(e.Progress + " " + e.Status);
                 install.Output += (s, e) => output.Enqueue(e.Message);
                 install.HaltHandler = question =>
@@ -301,7 +301,7 @@ namespace Program.Tests.BAF
             Assert.Equal("/apps/invoices", Assert.Single(halts)["suggestion"]);
             Assert.Equal(new[] { "0 Validating package", "50 Installing", "100 Installed" }, progress);
             Assert.Equal("Installing Invoices 2.0.0", Assert.Single(output));
-            var app = (await c.GetApplications()).Single(a => a.Id == id);
+            var app = (await connection.GetApplications()).Single(a => a.Id == id);
             Assert.Equal(("2.0.0", "/data/invoices", Lib.ProcessState.Stopped), (app.Version, app.RootDir, app.State));
         }
 
@@ -309,26 +309,26 @@ namespace Program.Tests.BAF
         public async Task InstallPackage_IsCanceled_WhenTheHaltIsNotAnswered()
         {
             AddPackage("file-1", "2.0.0");
-            var c = await Initialized();
-            var install = c.InstallPackage("file-1", "");
+            var connection = await Initialized();
+            var install = connection.InstallPackage("file-1", "");
             install.HaltHandler = question => Task.FromResult<Dictionary<string, string>>(null);
             // A failed background task reaches the awaiting caller wrapped, as the plug-in reads it (Unwrap).
             var ex = Assert.IsType<BAFException>((await Assert.ThrowsAnyAsync<Exception>(async () => await install)).Unwrap());
             Assert.Equal((Lib.RequestResultType.Failed, "Installation canceled"), (ex.Type, ex.SubMessage));
-            Assert.Single(await c.GetApplications());
+            Assert.Single(await connection.GetApplications());
         }
 
         [Fact]
         public async Task InitializeSession_AsksForTheSecondFactorUntilTheCodeIsRight_OrCanceled()
         {
             Store.Sessions[0].SecondFactorCode = "424242";
-            var c = Connect();
+            var connection = Connect();
             var prompts = new List<bool>();
             var codes = new Queue<string>(new[] { "111111", "424242" });
-            c.TwoFactorAuthRequired += (s, e) => { prompts.Add(e.IsInitial); e.Code = codes.Dequeue(); e.Cancel = false; };
-            await c.InitializeSession();
+            connection.TwoFactorAuthRequired += (s, e) => { prompts.Add(e.IsInitial); e.Code = codes.Dequeue(); e.Cancel = false; };
+            await connection.InitializeSession();
             Assert.Equal(new[] { true, false }, prompts);
-            Assert.NotEmpty(await c.GetMenuItems());
+            Assert.NotEmpty(await connection.GetMenuItems());
 
             Store.Sessions[1].SecondFactorCode = "424242";
             var canceled = Connect("s2", "t2");
@@ -344,16 +344,16 @@ namespace Program.Tests.BAF
             ex = await Assert.ThrowsAsync<BAFException>(() => Connect().GetMenuItems());
             Assert.Equal(Lib.RequestResultType.NotInitialized, ex.Type);
 
-            var c = await Initialized();
+            var connection = await Initialized();
             AddPackage("old", "1.0.0");
             Store.Packages["old"].Application.Id = CrmId;
             Store.Packages["old"].Application.DisplayName = "CRM";
-            var check = await c.ValidatePackage("old");
+            var check = await connection.ValidatePackage("old");
             Assert.Equal(Lib.ImportErrorType.NewerVersionInstalled, check.Error.Type);
             Assert.Equal(ImportErrorToStringHelper.ImportErrorToString("NewerVersionInstalled", new Dictionary<string, string> { ["app"] = "CRM" }), check.Error.ToString());
             Assert.Equal("Die Anwendung 'CRM' ist bereits in einer neueren Version installiert.", check.Error.ToString());
 
-            ex = Assert.IsType<BAFException>((await Assert.ThrowsAnyAsync<Exception>(async () => await c.InstallPackage("old", "/x"))).Unwrap());
+            ex = Assert.IsType<BAFException>((await Assert.ThrowsAnyAsync<Exception>(async () => await connection.InstallPackage("old", "/x"))).Unwrap());
             Assert.Equal((Lib.RequestResultType.InvalidApplicationPackage, (int)Lib.ImportErrorType.NewerVersionInstalled), (ex.Type, ex.Code));
         }
     }

@@ -37,10 +37,10 @@ namespace Program.Tests.Client
 
         private DMSConnection LoggedIn(string user)
         {
-            var c = DMSConnectionFactory.GetConnection(m_server.BaseUri.ToString(), "DMS", null, null);
-            m_connections.Add(c);
-            c.Login(DummyProgressStatus.Instance, user, user + "-pw", null);
-            return c;
+            var connection = DMSConnectionFactory.GetConnection(m_server.BaseUri.ToString(), "DMS", null, null);
+            m_connections.Add(connection);
+            connection.Login(DummyProgressStatus.Instance, user, user + "-pw", null);
+            return connection;
         }
 
         private static DMSException Refused(Action call)

@@ -43,10 +43,10 @@ namespace Program.Tests.Client
         // The client's connection builds its item tree from WPF types in its constructor: made here without it.
         private static SystemConnection Client(DMSConnection dms)
         {
-            var c = (SystemConnection)FormatterServices.GetUninitializedObject(typeof(SystemConnection));
+            var client = (SystemConnection)FormatterServices.GetUninitializedObject(typeof(SystemConnection));
             foreach (var (field, value) in new[] { ("<ContentConnection>k__BackingField", (object)dms), ("<Id>k__BackingField", Guid.NewGuid().ToString()) })
-                typeof(SystemConnection).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, value);
-            return c;
+                typeof(SystemConnection).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, value);
+            return client;
         }
 
         public PluginConnectionTests()

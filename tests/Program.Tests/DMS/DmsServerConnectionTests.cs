@@ -54,16 +54,16 @@ namespace Program.Tests.DMS
 
         private DMSConnection Connect()
         {
-            var c = DMSConnectionFactory.GetConnection(m_server.BaseUri.ToString(), "Archive", null, null);
-            m_connections.Add(c);
-            return c;
+            var connection = DMSConnectionFactory.GetConnection(m_server.BaseUri.ToString(), "Archive", null, null);
+            m_connections.Add(connection);
+            return connection;
         }
 
         private DMSConnection LoggedIn(string user = "alice")
         {
-            var c = Connect();
-            c.Login(Progress, user, user + "-pw", null);
-            return c;
+            var connection = Connect();
+            connection.Login(Progress, user, user + "-pw", null);
+            return connection;
         }
 
         /// <summary>The exception a call ends with, unwrapped from the task it ran in.</summary>
@@ -88,30 +88,30 @@ namespace Program.Tests.DMS
                 return md5.ComputeHash(data);
         }
 
-        private string Upload(DMSConnection c, string parent, string name, string text, FieldData[] metadata = null) =>
-            c.CreateFile(Progress, parent, name, new MemoryStream(Encoding.UTF8.GetBytes(text)), metadata ?? new FieldData[0]);
+        private string Upload(DMSConnection connection, string parent, string name, string text, FieldData[] metadata = null) =>
+            connection.CreateFile(Progress, parent, name, new MemoryStream(Encoding.UTF8.GetBytes(text)), metadata ?? new FieldData[0]);
 
-        private string Download(DMSConnection c, string id, string version = "000.000.000.000")
+        private string Download(DMSConnection connection, string id, string version = "000.000.000.000")
         {
-            var hash = version == "000.000.000.000" ? c.GetFile(id).Hash : c.GetVersions(new[] { id + "@" + version }).Single().Hash;
+            var hash = version == "000.000.000.000" ? connection.GetFile(id).Hash : connection.GetVersions(new[] { id + "@" + version }).Single().Hash;
             var ms = new MemoryStream();
-            c.DownloadToStream(Progress, id, version, ms, UtilityFunctions.FromHexString(hash));
+            connection.DownloadToStream(Progress, id, version, ms, UtilityFunctions.FromHexString(hash));
             return Encoding.UTF8.GetString(ms.ToArray());
         }
 
-        private string[] Names(DMSConnection c, string parent) =>
-            c.GetChildEntries(parent, FileSystemEntryType.Folder | FileSystemEntryType.File).Entries.Select(e => e.Name).OrderBy(n => n).ToArray();
+        private string[] Names(DMSConnection connection, string parent) =>
+            connection.GetChildEntries(parent, FileSystemEntryType.Folder | FileSystemEntryType.File).Entries.Select(e => e.Name).OrderBy(n => n).ToArray();
 
         [Fact]
         public void Login_ReadsServerAndSession()
         {
-            var c = LoggedIn();
+            var connection = LoggedIn();
 
-            Assert.True(c.Connected);
-            Assert.Equal(Store.ServerId, c.ConnectionId);
-            Assert.Equal("4.5.2.0", ((ServerConnection)c).ServerVersion);
-            Assert.Equal("Alice Meier", c.UserDisplayName);
-            var info = c.GetServerInformation();
+            Assert.True(connection.Connected);
+            Assert.Equal(Store.ServerId, connection.ConnectionId);
+            Assert.Equal("4.5.2.0", ((ServerConnection)connection).ServerVersion);
+            Assert.Equal("Alice Meier", connection.UserDisplayName);
+            var info = connection.GetServerInformation();
             Assert.Equal("3", info.InformationValues.Single(v => v.Name == "Users").CurrentValue);
             Assert.Equal("1", info.InformationValues.Single(v => v.Name == "Sessions").CurrentValue);
         }
@@ -119,37 +119,37 @@ namespace Program.Tests.DMS
         [Fact]
         public void Login_WithWrongPassword_IsRefused()
         {
-            var c = Connect();
+            var connection = Connect();
 
-            var ex = Fails<DMSLoginException>(() => c.Login(Progress, "alice", "wrong", null));
+            var ex = Fails<DMSLoginException>(() => connection.Login(Progress, "alice", "wrong", null));
 
             Assert.Equal(LoginResultType.WrongUsernameOrPassword, ex.Type);
-            Assert.False(c.Connected);
+            Assert.False(connection.Connected);
             Assert.Empty(Store.Sessions);
         }
 
         [Fact]
         public void Login_AsksForTheSecondFactor_WhereTheServerRequiresIt()
         {
-            var c = Connect();
+            var connection = Connect();
 
-            Assert.Equal(LoginResultType.SecondFactorRequired, Fails<DMSLoginException>(() => c.Login(Progress, "bob", "bob-pw", null)).Type);
-            Assert.Equal(LoginResultType.InvalidSecondFactor, Fails<DMSLoginException>(() => c.Login(Progress, "bob", "bob-pw", "000000x")).Type);
-            c.Login(Progress, "bob", "bob-pw", new Totp(Base32Encoding.ToBytes(BobKey)).ComputeTotp());
+            Assert.Equal(LoginResultType.SecondFactorRequired, Fails<DMSLoginException>(() => connection.Login(Progress, "bob", "bob-pw", null)).Type);
+            Assert.Equal(LoginResultType.InvalidSecondFactor, Fails<DMSLoginException>(() => connection.Login(Progress, "bob", "bob-pw", "000000x")).Type);
+            connection.Login(Progress, "bob", "bob-pw", new Totp(Base32Encoding.ToBytes(BobKey)).ComputeTotp());
 
-            Assert.True(c.Connected);
-            Assert.Equal("bob", c.UserName);
+            Assert.True(connection.Connected);
+            Assert.Equal("bob", connection.UserName);
         }
 
         [Fact]
         public void ChangePassword_TheNewOneLogsIn_TheOldOneNoLonger()
         {
-            var c = LoggedIn();
-            Assert.Equal(LoginResultType.PasswordTooShort, Fails<DMSLoginException>(() => c.ChangePassword("alice", "alice-pw", "x", null)).Type);
+            var connection = LoggedIn();
+            Assert.Equal(LoginResultType.PasswordTooShort, Fails<DMSLoginException>(() => connection.ChangePassword("alice", "alice-pw", "x", null)).Type);
 
-            c.ChangePassword("alice", "alice-pw", "secret-2", null);
+            connection.ChangePassword("alice", "alice-pw", "secret-2", null);
 
-            Assert.True(c.Connected);
+            Assert.True(connection.Connected);
             Assert.Single(Store.Sessions);
             Assert.Equal(LoginResultType.WrongUsernameOrPassword, Fails<DMSLoginException>(() => Connect().Login(Progress, "alice", "alice-pw", null)).Type);
             var again = Connect();
@@ -160,73 +160,73 @@ namespace Program.Tests.DMS
         [Fact]
         public void Disconnect_EndsTheSession()
         {
-            var c = LoggedIn();
+            var connection = LoggedIn();
 
-            c.Disconnect(false);
+            connection.Disconnect(false);
 
-            WaitFor(() => !c.Connected);
+            WaitFor(() => !connection.Connected);
             WaitFor(() => Store.Sessions.Count == 0);
         }
 
         [Fact]
         public void CreateFolder_AndListTheEntries()
         {
-            var c = LoggedIn();
+            var connection = LoggedIn();
 
-            var projects = c.CreateFolder(null, new FolderInfo { Name = "Projects" });
-            c.CreateFolder(projects, new FolderInfo { Name = "2024" });
-            Upload(c, projects, "plan.txt", "plan");
+            var projects = connection.CreateFolder(null, new FolderInfo { Name = "Projects" });
+            connection.CreateFolder(projects, new FolderInfo { Name = "2024" });
+            Upload(connection, projects, "plan.txt", "plan");
 
-            Assert.Equal(new[] { "2024", "plan.txt" }, Names(c, projects));
-            var folder = c.GetFolder(projects);
+            Assert.Equal(new[] { "2024", "plan.txt" }, Names(connection, projects));
+            var folder = connection.GetFolder(projects);
             Assert.Equal("Projects", folder.Name);
             Assert.Equal(1, folder.NumFolders);
             Assert.Equal(1, folder.NumFiles);
-            Assert.Equal(RequestResultType.FolderExists, Fails<DMSException>(() => c.CreateFolder(null, new FolderInfo { Name = "projects" })).Type);
+            Assert.Equal(RequestResultType.FolderExists, Fails<DMSException>(() => connection.CreateFolder(null, new FolderInfo { Name = "projects" })).Type);
         }
 
         [Fact]
         public void Upload_Download_Update_AndListTheVersions()
         {
-            var c = LoggedIn();
-            var folder = c.CreateFolder(null, new FolderInfo { Name = "Letters" });
+            var connection = LoggedIn();
+            var folder = connection.CreateFolder(null, new FolderInfo { Name = "Letters" });
 
-            var id = Upload(c, folder, "offer.txt", "first draft");
-            Assert.Equal("first draft", Download(c, id));
-            Assert.Equal(Md5(Encoding.UTF8.GetBytes("first draft")), UtilityFunctions.FromHexString(c.GetFile(id).Hash));
+            var id = Upload(connection, folder, "offer.txt", "first draft");
+            Assert.Equal("first draft", Download(connection, id));
+            Assert.Equal(Md5(Encoding.UTF8.GetBytes("first draft")), UtilityFunctions.FromHexString(connection.GetFile(id).Hash));
 
-            c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = new FieldData[0] });
-            c.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second draft")));
+            connection.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = new FieldData[0] });
+            connection.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second draft")));
 
-            Assert.Equal("second draft", Download(c, id));
-            var versions = c.GetVersions(new[] { id });
+            Assert.Equal("second draft", Download(connection, id));
+            var versions = connection.GetVersions(new[] { id });
             Assert.Equal("000.000.001.000", versions.Single().Version);
-            Assert.Equal("first draft", Download(c, id, "000.000.001.000"));
-            Assert.False(c.GetFile(id).OnLastVersion);
-            Assert.Equal(RequestResultType.InvalidVersion, Fails<DMSException>(() => c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = new FieldData[0] })).Type);
+            Assert.Equal("first draft", Download(connection, id, "000.000.001.000"));
+            Assert.False(connection.GetFile(id).OnLastVersion);
+            Assert.Equal(RequestResultType.InvalidVersion, Fails<DMSException>(() => connection.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = new FieldData[0] })).Type);
         }
 
         [Fact]
         public void Move_Rename_Copy_AndDelete()
         {
-            var c = LoggedIn();
-            var inbox = c.CreateFolder(null, new FolderInfo { Name = "Inbox" });
-            var done = c.CreateFolder(null, new FolderInfo { Name = "Done" });
-            var id = Upload(c, inbox, "scan.pdf", "pdf");
+            var connection = LoggedIn();
+            var inbox = connection.CreateFolder(null, new FolderInfo { Name = "Inbox" });
+            var done = connection.CreateFolder(null, new FolderInfo { Name = "Done" });
+            var id = Upload(connection, inbox, "scan.pdf", "pdf");
 
-            c.MoveEntry(id, null, done);
-            c.RenameEntry(id, "invoice.pdf");
-            c.CopyEntries(Progress, new[] { id }, inbox);
+            connection.MoveEntry(id, null, done);
+            connection.RenameEntry(id, "invoice.pdf");
+            connection.CopyEntries(Progress, new[] { id }, inbox);
 
-            Assert.Equal(new[] { "invoice.pdf" }, Names(c, inbox));
-            Assert.Equal(new[] { "invoice.pdf" }, Names(c, done));
-            Assert.Equal(RequestResultType.FileExists, Fails<DMSException>(() => c.MoveEntry(id, null, inbox)).Type);
+            Assert.Equal(new[] { "invoice.pdf" }, Names(connection, inbox));
+            Assert.Equal(new[] { "invoice.pdf" }, Names(connection, done));
+            Assert.Equal(RequestResultType.FileExists, Fails<DMSException>(() => connection.MoveEntry(id, null, inbox)).Type);
 
-            c.DeleteEntries(new[] { id });
+            connection.DeleteEntries(new[] { id });
 
-            Assert.Empty(Names(c, done));
-            var copy = c.GetChildEntries(inbox, FileSystemEntryType.File).Entries.Single();
-            Assert.Equal("pdf", Download(c, copy.Id));
+            Assert.Empty(Names(connection, done));
+            var copy = connection.GetChildEntries(inbox, FileSystemEntryType.File).Entries.Single();
+            Assert.Equal("pdf", Download(connection, copy.Id));
         }
 
         [Fact]
@@ -255,39 +255,39 @@ namespace Program.Tests.DMS
         [Fact]
         public void MetadataFields_AreWrittenAndRead()
         {
-            var c = LoggedIn();
-            var group = c.CreateFieldGroup("00000000-0000-4000-a000-000000000001", "Invoice");
-            var number = c.CreateField(group, new MetaField { Name = "Number", Type = "line", Config = "" });
+            var connection = LoggedIn();
+            var group = connection.CreateFieldGroup("00000000-0000-4000-a000-000000000001", "Invoice");
+            var number = connection.CreateField(group, new MetaField { Name = "Number", Type = "line", Config = "" });
 
-            c.UpdateFieldData(new MetaField { Id = number, Name = "Invoice number", Type = "line", Config = "max=20" });
-            var folder = c.CreateFolder(null, new FolderInfo { Name = "Invoices" });
-            var id = Upload(c, folder, "r-17.pdf", "pdf", new[] { new FieldData { FieldId = number, Data = "R-17" } });
-            var file = c.GetFile(id);
+            connection.UpdateFieldData(new MetaField { Id = number, Name = "Invoice number", Type = "line", Config = "max=20" });
+            var folder = connection.CreateFolder(null, new FolderInfo { Name = "Invoices" });
+            var id = Upload(connection, folder, "r-17.pdf", "pdf", new[] { new FieldData { FieldId = number, Data = "R-17" } });
+            var file = connection.GetFile(id);
             file.FieldData = new[] { new FieldData { FieldId = number, Data = "R-18" } };
-            c.ModifyFile(file);
+            connection.ModifyFile(file);
 
-            var field = c.GetFieldData(new[] { number }).Single();
+            var field = connection.GetFieldData(new[] { number }).Single();
             Assert.Equal("Invoice number", field.Name);
             Assert.Equal("max=20", field.Config);
-            Assert.Equal("R-18", c.GetFile(id).FieldData.Single(f => f.FieldId == number).Data);
-            Assert.Equal(RequestResultType.FieldNotExists, Fails<DMSException>(() => Upload(c, folder, "x.pdf", "x", new[] { new FieldData { FieldId = Guid.NewGuid().ToString(), Data = "1" } })).Type);
+            Assert.Equal("R-18", connection.GetFile(id).FieldData.Single(f => f.FieldId == number).Data);
+            Assert.Equal(RequestResultType.FieldNotExists, Fails<DMSException>(() => Upload(connection, folder, "x.pdf", "x", new[] { new FieldData { FieldId = Guid.NewGuid().ToString(), Data = "1" } })).Type);
         }
 
         [Fact]
         public void Search_FindsFilesByNameAndFieldValue()
         {
-            var c = LoggedIn();
-            var group = c.CreateFieldGroup("00000000-0000-4000-a000-000000000001", "Customer");
-            var name = c.CreateField(group, new MetaField { Name = "Name", Type = "line", Config = "" });
-            var folder = c.CreateFolder(null, new FolderInfo { Name = "Customers" });
-            Upload(c, folder, "letter.txt", "a", new[] { new FieldData { FieldId = name, Data = "Meier GmbH" } });
-            Upload(c, folder, "meier-offer.txt", "b");
-            Upload(c, folder, "other.txt", "c", new[] { new FieldData { FieldId = name, Data = "Schulz AG" } });
+            var connection = LoggedIn();
+            var group = connection.CreateFieldGroup("00000000-0000-4000-a000-000000000001", "Customer");
+            var name = connection.CreateField(group, new MetaField { Name = "Name", Type = "line", Config = "" });
+            var folder = connection.CreateFolder(null, new FolderInfo { Name = "Customers" });
+            Upload(connection, folder, "letter.txt", "a", new[] { new FieldData { FieldId = name, Data = "Meier GmbH" } });
+            Upload(connection, folder, "meier-offer.txt", "b");
+            Upload(connection, folder, "other.txt", "c", new[] { new FieldData { FieldId = name, Data = "Schulz AG" } });
 
-            var hits = c.PerformSearch("meier", new Dictionary<string, string>()).ToList();
+            var hits = connection.PerformSearch("meier", new Dictionary<string, string>()).ToList();
 
             Assert.Equal(new[] { "letter.txt", "meier-offer.txt" }, hits.Select(h => h.File.Name).OrderBy(n => n).ToArray());
-            Assert.Single(c.PerformSearch("\"schulz ag\" other", new Dictionary<string, string>()));
+            Assert.Single(connection.PerformSearch("\"schulz ag\" other", new Dictionary<string, string>()));
         }
 
         [Fact]
@@ -317,21 +317,21 @@ namespace Program.Tests.DMS
         [Fact]
         public void RevertToVersion_BringsBackTheVersionsContentAndFields()
         {
-            var c = LoggedIn();
-            var number = c.CreateField("00000000-0000-4000-a000-000000000001", new MetaField { Name = "Number", Type = "line", Config = "" });
-            var folder = c.CreateFolder(null, new FolderInfo { Name = "Offers" });
-            var id = Upload(c, folder, "offer.txt", "first", new[] { new FieldData { FieldId = number, Data = "A-1" } });
-            c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = c.GetFile(id).FieldData });
-            c.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second")));
-            var file = c.GetFile(id);
+            var connection = LoggedIn();
+            var number = connection.CreateField("00000000-0000-4000-a000-000000000001", new MetaField { Name = "Number", Type = "line", Config = "" });
+            var folder = connection.CreateFolder(null, new FolderInfo { Name = "Offers" });
+            var id = Upload(connection, folder, "offer.txt", "first", new[] { new FieldData { FieldId = number, Data = "A-1" } });
+            connection.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = connection.GetFile(id).FieldData });
+            connection.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second")));
+            var file = connection.GetFile(id);
             file.FieldData = new[] { new FieldData { FieldId = number, Data = "A-2" } };
-            c.ModifyFile(file);
+            connection.ModifyFile(file);
 
-            c.RevertToVersion(id, "000.000.001.000");
+            connection.RevertToVersion(id, "000.000.001.000");
 
-            Assert.Equal("first", Download(c, id));
-            Assert.Equal("A-1", c.GetFile(id).FieldData.Single().Data);
-            Assert.True(c.GetFile(id).OnLastVersion);
+            Assert.Equal("first", Download(connection, id));
+            Assert.Equal("A-1", connection.GetFile(id).FieldData.Single().Data);
+            Assert.True(connection.GetFile(id).OnLastVersion);
         }
 
         [Fact]
@@ -385,16 +385,16 @@ namespace Program.Tests.DMS
             pac.SaveTo(Progress, path);
             var archive = new MemoryStream(File.ReadAllBytes(path));
             File.Delete(path);
-            var c = LoggedIn();
-            var target = c.CreateFolder(null, new FolderInfo { Name = "Imported" });
+            var connection = LoggedIn();
+            var target = connection.CreateFolder(null, new FolderInfo { Name = "Imported" });
 
-            Assert.Equal(-1, c.DMSXImport(target, new MemoryStream(archive.ToArray()), "pw"));
+            Assert.Equal(-1, connection.DMSXImport(target, new MemoryStream(archive.ToArray()), "pw"));
 
-            var entries = c.GetChildEntries(target, FileSystemEntryType.Folder | FileSystemEntryType.FileLink).Entries;
-            var copy = c.GetChildEntries(entries.Single(e => e.Name == "Letters").Id, FileSystemEntryType.File).Entries.Single();
+            var entries = connection.GetChildEntries(target, FileSystemEntryType.Folder | FileSystemEntryType.FileLink).Entries;
+            var copy = connection.GetChildEntries(entries.Single(e => e.Name == "Letters").Id, FileSystemEntryType.File).Entries.Single();
             Assert.Equal(copy.Id, entries.Single(e => e.Name == "a-link.txt").LinkTo);
-            Assert.Equal("one", Download(c, copy.Id));
-            Assert.Equal("N-1", c.GetFile(copy.Id).FieldData.Single(f => c.GetFieldData(new[] { f.FieldId }).Single().Name == "Number").Data);
+            Assert.Equal("one", Download(connection, copy.Id));
+            Assert.Equal("N-1", connection.GetFile(copy.Id).FieldData.Single(f => connection.GetFieldData(new[] { f.FieldId }).Single().Name == "Number").Data);
         }
 
         private class Report : IExportHandler
@@ -413,21 +413,21 @@ namespace Program.Tests.DMS
         public void ServerExport_WritesFieldsFilesVersionsAndLinksIntoTheArchive()
         {
             Store.Permissions.Add("data_export");
-            var c = LoggedIn();
-            var group = c.CreateFieldGroup(Server.Store.RootFieldGroupId, "Invoice");
-            var number = c.CreateField(group, new MetaField { Name = "Number", Type = "line", Config = "" });
-            var top = c.CreateFolder(null, new FolderInfo { Name = "Archive" });
-            var letters = c.CreateFolder(top, new FolderInfo { Name = "Letters" });
-            var id = Upload(c, letters, "r-1.txt", "first", new[] { new FieldData { FieldId = number, Data = "R-1" } });
-            c.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = c.GetFile(id).FieldData });
-            c.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second")));
-            c.CreateLink(top, letters, "Letters-Link");
-            c.CreateLink(top, id, "r-1-link.txt");
+            var connection = LoggedIn();
+            var group = connection.CreateFieldGroup(Server.Store.RootFieldGroupId, "Invoice");
+            var number = connection.CreateField(group, new MetaField { Name = "Number", Type = "line", Config = "" });
+            var top = connection.CreateFolder(null, new FolderInfo { Name = "Archive" });
+            var letters = connection.CreateFolder(top, new FolderInfo { Name = "Letters" });
+            var id = Upload(connection, letters, "r-1.txt", "first", new[] { new FieldData { FieldId = number, Data = "R-1" } });
+            connection.CreateVersion(new VersionInfo { Id = id, Version = "0.0.1.0", FieldData = connection.GetFile(id).FieldData });
+            connection.UpdateFile(Progress, id, new MemoryStream(Encoding.UTF8.GetBytes("second")));
+            connection.CreateLink(top, letters, "Letters-Link");
+            connection.CreateLink(top, id, "r-1-link.txt");
             var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var report = new Report();
 
-            var export = new RepositoryExport(report, c, top, dir, "pw");
+            var export = new RepositoryExport(report, connection, top, dir, "pw");
             export.Export(Progress);
             Directory.Delete(dir, true);
 

@@ -57,10 +57,10 @@ namespace Program.Tests.ERP
 
         private ERPServerRESTConnection Connect()
         {
-            var c = new ERPServerRESTConnection(new ConnectionInfo { ConnectionUri = m_server.BaseUri.ToString().TrimEnd('/'), SessionID = "erp-session", Token = "erp-token" });
-            m_connections.Add(c);
-            c.InitializeSession();
-            return c;
+            var connection = new ERPServerRESTConnection(new ConnectionInfo { ConnectionUri = m_server.BaseUri.ToString().TrimEnd('/'), SessionID = "erp-session", Token = "erp-token" });
+            m_connections.Add(connection);
+            connection.InitializeSession();
+            return connection;
         }
 
         private class RecordingStatus : DummyProgressStatus
@@ -72,9 +72,9 @@ namespace Program.Tests.ERP
         [Fact]
         public void InitializeSession_ReadsTheServer_AndRefusesAWrongApiVersionOrKey()
         {
-            var c = Connect();
-            Assert.Equal(74u, c.ServerAPI);
-            Assert.Equal("ErpServer", c.ServerConfiguration["serverName"]);
+            var connection = Connect();
+            Assert.Equal(74u, connection.ServerAPI);
+            Assert.Equal("ErpServer", connection.ServerConfiguration["serverName"]);
 
             m_server.Store.ApiVersion = 70;
             var ex = Assert.Throws<ERPRESTInitException>(() => Connect());
@@ -88,32 +88,32 @@ namespace Program.Tests.ERP
         [Fact]
         public void Calls_WithAWrongToken_AreRefused()
         {
-            var c = new ERPServerRESTConnection(new ConnectionInfo { ConnectionUri = m_server.BaseUri.ToString(), SessionID = "erp-session", Token = "wrong" });
-            m_connections.Add(c);
-            var ex = Assert.ThrowsAny<ERPException>(() => c.InitializeSession());
+            var connection = new ERPServerRESTConnection(new ConnectionInfo { ConnectionUri = m_server.BaseUri.ToString(), SessionID = "erp-session", Token = "wrong" });
+            m_connections.Add(connection);
+            var ex = Assert.ThrowsAny<ERPException>(() => connection.InitializeSession());
             Assert.Equal(RequestResultType.NotAuthenticated, ex.Type);
         }
 
         [Fact]
         public void Navigation_GivesApplicationsViewGroupsViewsAndTheirStructure()
         {
-            var c = Connect();
-            var app = Assert.Single(c.GetApplications(null));
+            var connection = Connect();
+            var app = Assert.Single(connection.GetApplications(null));
             Assert.Equal("crm", app.Name);
 
-            var group = Assert.Single(c.GetChildViewGroups(10, null));
+            var group = Assert.Single(connection.GetChildViewGroups(10, null));
             Assert.Equal("Kontakte", group.DisplayName);
 
-            var view = Assert.Single(c.GetViews(group.ViewId.Value));
+            var view = Assert.Single(connection.GetViews(group.ViewId.Value));
             Assert.Equal(ContactsRef, view.Actions.ViewRef);
             Assert.Equal(new[] { "Name", "City", "Revenue", "Since", "Active" }, view.Info.ViewColumns.Select(col => col.FieldName));
             Assert.Equal(ERPStorageType.Decimal, view.Info.ViewColumns[2].StorageType);
 
-            var structure = c.GetViewStructure();
+            var structure = connection.GetViewStructure();
             Assert.Equal(2, structure.ViewGroups.Length);
             Assert.Equal("Kontakte", Assert.Single(structure.Views).Name);
 
-            var path = c.GetViewGroupPath(view.Id, out var pathApp);
+            var path = connection.GetViewGroupPath(view.Id, out var pathApp);
             Assert.Equal("crm", pathApp.Name);
             Assert.Equal("CRM", Assert.Single(path).DisplayName);
         }
@@ -121,17 +121,17 @@ namespace Program.Tests.ERP
         [Fact]
         public void GridRows_AreQueriedThroughTheQueryable()
         {
-            var c = Connect();
-            var view = c.GetViews(20).Single();
-            var result = c.GetViewQuerable(view.Info, view.Actions.ViewRef);
+            var connection = Connect();
+            var view = connection.GetViews(20).Single();
+            var result = connection.GetViewQuerable(view.Info, view.Actions.ViewRef);
             var rows = result.Queryable;
 
             Assert.Equal(3, rows.Count());
 
             var rowType = rows.ElementType;
-            var p = LinqExpression.Parameter(typeof(ERPViewEntity), "e");
+            var parameter = LinqExpression.Parameter(typeof(ERPViewEntity), "e");
             var cityIs = LinqExpression.Lambda<Func<ERPViewEntity, bool>>(
-                LinqExpression.Equal(LinqExpression.Property(LinqExpression.Convert(p, rowType), "City"), LinqExpression.Constant("Hamburg")), p);
+                LinqExpression.Equal(LinqExpression.Property(LinqExpression.Convert(parameter, rowType), "City"), LinqExpression.Constant("Hamburg")), parameter);
             var hamburg = Assert.Single(rows.Where(cityIs).ToList());
             Assert.Equal(2, hamburg.__Id);
             Assert.Equal(300m, rowType.GetProperty("Revenue").GetValue(hamburg));
@@ -142,16 +142,16 @@ namespace Program.Tests.ERP
 
             // A quote in a value survives the query string.
             var name = LinqExpression.Lambda<Func<ERPViewEntity, bool>>(
-                LinqExpression.Call(LinqExpression.Property(LinqExpression.Convert(p, rowType), "Name"), typeof(string).GetMethod("StartsWith", new[] { typeof(string) }), LinqExpression.Constant("O'B")), p);
+                LinqExpression.Call(LinqExpression.Property(LinqExpression.Convert(parameter, rowType), "Name"), typeof(string).GetMethod("StartsWith", new[] { typeof(string) }), LinqExpression.Constant("O'B")), parameter);
             Assert.Equal(3, Assert.Single(rows.Where(name).ToList()).__Id);
         }
 
         [Fact]
         public void Dialog_NewEntity_Save_AndRead()
         {
-            var c = Connect();
+            var connection = Connect();
             var notified = new ManualResetEventSlim();
-            c.Notifications += (s, e) =>
+            connection.Notifications += (s, e) =>
             {
                 // The names 026's list screen and pivot (ViewData), badges (EntryUpdate), look-up cache
                 // (DataInvalidation) and reference fields (SaveView) wait for, under their key "ViewRef".
@@ -160,28 +160,28 @@ namespace Program.Tests.ERP
                     notified.Set();
             };
 
-            var dialog = c.GetDialog(ContactsRef);
+            var dialog = connection.GetDialog(ContactsRef);
             Assert.Equal("Kontakte", dialog.Title);
             Assert.Equal(5, dialog.Fields.Length);
 
-            var entity = c.GetNewEntity(ContactsRef);
+            var entity = connection.GetNewEntity(ContactsRef);
             Assert.Equal(0, entity.Id);
             Assert.Equal("Berlin", entity.GetProperties<ERPEntityStringProperty>("City").Single().Value);
             Assert.True(entity.GetProperties<ERPEntityBooleanProperty>("Active").Single().Value);
             entity.GetProperties<ERPEntityStringProperty>("Name").Single().Value = "Neu AG";
             entity.GetProperties<ERPEntityDecimalProperty>("Revenue").Single().Value = 99.5m;
 
-            var saved = c.SaveEntities(ContactsRef, entity).Result.Single();
+            var saved = connection.SaveEntities(ContactsRef, entity).Result.Single();
             Assert.Equal(4, saved.Id);
             Assert.True(notified.Wait(5000));
 
-            var read = c.GetEntities(ContactsRef, saved.Id).Single();
+            var read = connection.GetEntities(ContactsRef, saved.Id).Single();
             Assert.Equal("Neu AG", read.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
             Assert.Equal(99.5m, read.GetProperties<ERPEntityDecimalProperty>("Revenue").Single().Value);
 
             read.GetProperties<ERPEntityStringProperty>("City").Single().Value = "Köln";
-            c.SaveEntities(ContactsRef, read).Wait();
-            Assert.Equal("Köln", c.GetEntities(ContactsRef, saved.Id).Single().GetProperties<ERPEntityStringProperty>("City").Single().Value);
+            connection.SaveEntities(ContactsRef, read).Wait();
+            Assert.Equal("Köln", connection.GetEntities(ContactsRef, saved.Id).Single().GetProperties<ERPEntityStringProperty>("City").Single().Value);
         }
 
         [Fact]
@@ -198,44 +198,44 @@ namespace Program.Tests.ERP
         }
 
         /// <summary>026's add-on with its ERP connection only (its constructor needs the host).</summary>
-        private static MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon Addon(ERPServerRESTConnection c)
+        private static MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon Addon(ERPServerRESTConnection connection)
         {
             var addon = (MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon)FormatterServices.GetUninitializedObject(typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon));
-            typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon).GetProperty("ERPConnection").SetValue(addon, c);
+            typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon).GetProperty("ERPConnection").SetValue(addon, connection);
             return addon;
         }
 
         [Fact]
         public void PlugInMenuCount_IsCountedAgain_OnItsViewsDataNotice()
         {
-            var c = Connect();
+            var connection = Connect();
             // 026's badge counter as its constructor sets it up; the notice subscription it makes through WPF's
             // WeakEventManager (not in Mono) is made here directly.
             var flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            var addon = Addon(c);
+            var addon = Addon(connection);
             var manager = (EntryCountManager)FormatterServices.GetUninitializedObject(typeof(EntryCountManager));
             typeof(EntryCountManager).GetProperty("Addon").SetValue(manager, addon);
             foreach (var field in new[] { "requests", "workQueue", "rnd" }.Select(n => typeof(EntryCountManager).GetField(n, flags)))
                 field.SetValue(manager, Activator.CreateInstance(field.FieldType));
             var handler = typeof(EntryCountManager).GetMethod("Instance_NotificationEvent", flags);
-            c.Notifications += (s, e) => handler.Invoke(manager, new object[] { s, e });
+            connection.Notifications += (s, e) => handler.Invoke(manager, new object[] { s, e });
 
             var count = manager.RequestEntryCount(20, null);
             Assert.True(SpinWait.SpinUntil(() => count.Value == 3, 15000));
 
             // The save's notice names the view by its table reference (100), not by its id (20).
-            var entity = c.GetNewEntity(ContactsRef);
+            var entity = connection.GetNewEntity(ContactsRef);
             entity.GetProperties<ERPEntityStringProperty>("Name").Single().Value = "Neu AG";
-            c.SaveEntities(ContactsRef, entity).Wait();
+            connection.SaveEntities(ContactsRef, entity).Wait();
             Assert.True(SpinWait.SpinUntil(() => count.Value == 4, 15000));
         }
 
         [Fact]
         public void ListScreenNew_GivesABlankRecord_WithOrWithoutASelectedRow()
         {
-            var c = Connect();
+            var connection = Connect();
             // 026's "New" action of a list screen (TableViewModel) as it sets up its record: the selected row's id, or none.
-            var addon = Addon(c);
+            var addon = Addon(connection);
             var action = new ERPViewAction { DialogRef = ContactsRef, ActionType = ERPActionType.New, ActionParameter = "Name" };
 
             foreach (var selectedRow in new int?[] { 2, null })
@@ -249,9 +249,9 @@ namespace Program.Tests.ERP
         [Fact]
         public void DialogFieldTypes_ReachTheNamesTheRecordDialogsEditorsAreChosenBy()
         {
-            var c = Connect();
+            var connection = Connect();
             // The server's decimal number field arrives as the type the field editor selector (026) names Double.
-            Assert.Equal(ERPDataType.Double, c.GetDialog(ContactsRef).Fields.Single(f => f.FieldName == "Revenue").DataType);
+            Assert.Equal(ERPDataType.Double, connection.GetDialog(ContactsRef).Fields.Single(f => f.FieldName == "Revenue").DataType);
 
             // Each of the selector's names is one of the server's types, on the wire and back (007 maps enums by name).
             var serverTypes = new Dictionary<ERPDataType, si::ERPDataType>
@@ -264,8 +264,8 @@ namespace Program.Tests.ERP
             };
             foreach (var type in serverTypes)
             {
-                Assert.Equal(type.Value, c.MapTo<ERPDataType, si::ERPDataType>(type.Key));
-                Assert.Equal(type.Key, c.MapTo<si::ERPDataType, ERPDataType>(type.Value));
+                Assert.Equal(type.Value, connection.MapTo<ERPDataType, si::ERPDataType>(type.Key));
+                Assert.Equal(type.Key, connection.MapTo<si::ERPDataType, ERPDataType>(type.Value));
             }
         }
 
@@ -291,43 +291,43 @@ namespace Program.Tests.ERP
         [Fact]
         public void NamedLock_ExcludesOthers_UntilItIsReleased()
         {
-            var c = Connect();
-            var held = c.AcquireNamedLock("export", exclusive: true);
+            var connection = Connect();
+            var held = connection.AcquireNamedLock("export", exclusive: true);
 
-            var ex = Assert.Throws<ERPException>(() => c.AcquireNamedLock("export"));
+            var ex = Assert.Throws<ERPException>(() => connection.AcquireNamedLock("export"));
             Assert.Equal(RequestResultType.AlreadyLocked, ex.Type);
 
             held.Dispose();
             EntryLock again = null;
             for (int i = 0; i < 50 && again == null; i++)
             {
-                try { again = c.AcquireNamedLock("export"); }
+                try { again = connection.AcquireNamedLock("export"); }
                 catch (ERPException) { Thread.Sleep(100); }
             }
             Assert.NotNull(again);
             // A shared lock admits a second shared holder.
-            c.AcquireNamedLock("export").Dispose();
+            connection.AcquireNamedLock("export").Dispose();
         }
 
         [Fact]
         public async Task ImportData_RunsAsABackgroundJob_WithProgress()
         {
-            var c = Connect();
+            var connection = Connect();
             var status = new RecordingStatus();
             // The table's import configuration and its Import action, found as 021's data file import finds them.
-            var root = c.GetRootProperties();
+            var root = connection.GetRootProperties();
             var config = root.ImportConfiguration.Single(t => t.Table == "contacts").ImportConfig.Single();
             var action = root.RootActions.Single(a => a.ActionType == ERPActionType.POST_MAIL && a.ActionName == "contacts" && a.ActionParameter == config.Name);
-            await c.ImportData(config.Name, action.DialogRef, new[] { "Name", "City", "Revenue" },
+            await connection.ImportData(config.Name, action.DialogRef, new[] { "Name", "City", "Revenue" },
                 new[] { new[] { "Alpha", "Bonn", "10.5" }, new[] { "Beta", "Kiel", "20" } }, status);
 
-            var view = c.GetViews(20).Single();
-            Assert.Equal(5, c.GetViewQuerable(view.Info, view.Actions.ViewRef).Queryable.Count());
+            var view = connection.GetViews(20).Single();
+            Assert.Equal(5, connection.GetViewQuerable(view.Info, view.Actions.ViewRef).Queryable.Count());
             // Each job message is handled on a task of its own (BgJobManager), so the last progress may come after the end.
             Assert.True(SpinWait.SpinUntil(() => status.Values.Contains(100.0), 5000));
 
             // A column the table lacks fails the job with the server's error.
-            var failing = c.ImportData(config.Name, ContactsRef, new[] { "Nope" }, new[] { new[] { "x" } });
+            var failing = connection.ImportData(config.Name, ContactsRef, new[] { "Nope" }, new[] { new[] { "x" } });
             var ex = await Assert.ThrowsAsync<ERPException>(() => failing);
             Assert.Equal(RequestResultType.InvalidImportData, ex.Type);
         }
@@ -335,7 +335,7 @@ namespace Program.Tests.ERP
         [Fact]
         public async Task ImportEntities_SendsAResXPackage_AndGetsAResultPerTransaction()
         {
-            var c = Connect();
+            var connection = Connect();
             var created = new ResXImportEntity { RefId = ContactsRef, CreateNewEntity = true };
             var scan = new ResXImportAssignDocumentAction { FieldName = "Scan", DefaultFileName = "brief", DefaultFileNameExtension = ".pdf" };
             created.Actions.AddRange(new ResXImportAction[]
@@ -363,7 +363,7 @@ namespace Program.Tests.ERP
             var status = new RecordingStatus();
             ResXImportResult[] results;
             using (var stream = new FileStream(package, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                results = await c.ImportEntities(stream, status);
+                results = await connection.ImportEntities(stream, status);
 
             Assert.Equal(RequestResultType.Success, results.Single(r => r.TransactionId == "t1").Type);
             var failed = results.Single(r => r.TransactionId == "t2");
@@ -371,20 +371,20 @@ namespace Program.Tests.ERP
             Assert.IsType<ERPException>(failed.Exception);
             Assert.True(SpinWait.SpinUntil(() => status.Values.Contains(100.0), 5000));
 
-            var gamma = c.GetEntities(ContactsRef, 4).Single();
+            var gamma = connection.GetEntities(ContactsRef, 4).Single();
             Assert.Equal("Gamma", gamma.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
             Assert.Equal(12.5m, gamma.GetProperties<ERPEntityDecimalProperty>("Revenue").Single().Value);
             var doc = m_server.Store.Documents.Single();
             Assert.Equal(new object[] { 4, "Scan", "brief.pdf" }, new object[] { doc.EntityId, doc.FieldName, doc.FileName });
             Assert.Equal(new byte[] { 37, 80, 68, 70 }, doc.Data);
             // A failed transaction changes nothing.
-            Assert.Equal("Berlin", c.GetEntities(ContactsRef, 1).Single().GetProperties<ERPEntityStringProperty>("City").Single().Value);
+            Assert.Equal("Berlin", connection.GetEntities(ContactsRef, 1).Single().GetProperties<ERPEntityStringProperty>("City").Single().Value);
         }
 
         [Fact]
         public void Mapping_ClientAndWireTypes_BothWays()
         {
-            var c = Connect();
+            var connection = Connect();
             var entity = new ERPEntity
             {
                 Id = 7,
@@ -396,11 +396,11 @@ namespace Program.Tests.ERP
                     new ERPEntityDateTimeProperty { FieldName = "Since", Type = ERPStorageType.DateTime, Value = new DateTime(2020, 2, 29) },
                 }
             };
-            var wire = c.MapTo<ERPEntity, si::ERPEntity>(entity);
+            var wire = connection.MapTo<ERPEntity, si::ERPEntity>(entity);
             Assert.Equal(7, wire.Id);
             Assert.Equal(si::EntityState.Edit, wire.State);
             Assert.Equal("3", wire.Properties.Single(p => p.FieldName == "Count").Value);
-            var back = c.MapTo<si::ERPEntity, ERPEntity>(wire);
+            var back = connection.MapTo<si::ERPEntity, ERPEntity>(wire);
             Assert.Equal(new DateTime(2020, 2, 29), back.GetProperties<ERPEntityDateTimeProperty>("Since").Single().Value);
             Assert.Equal("X", back.GetProperties<ERPEntityStringProperty>("Name").Single().Value);
 
@@ -409,9 +409,9 @@ namespace Program.Tests.ERP
                 Id = 3, Name = "ext", Type = MgmtInterfaceType.ExtReference, State = MgmtChangeState.Edit,
                 Fields = new[] { new MgmtInterfaceField { FieldName = "a", Type = ERPDataType.Text, StorageType = ERPStorageType.String, Mandatory = true } }
             };
-            var wireIface = c.MapTo<MgmtInterface, si::MgmtInterface>(iface);
+            var wireIface = connection.MapTo<MgmtInterface, si::MgmtInterface>(iface);
             Assert.Equal(si::MgmtChangeState.Edit, wireIface.State);
-            var backIface = c.MapTo<si::MgmtInterface, MgmtInterface>(wireIface);
+            var backIface = connection.MapTo<si::MgmtInterface, MgmtInterface>(wireIface);
             Assert.Equal("ext", backIface.Name);
             Assert.True(Assert.Single(backIface.Fields).Mandatory);
             Assert.Equal(ERPDataType.Text, backIface.Fields[0].Type);

@@ -138,17 +138,17 @@ namespace Program.Tests.ErpUtil
                 var transactions = read.EnumerateEntities().ToDictionary(t => t.Key, t => t.Value);
                 Assert.Equal(new[] { "t1", "t2" }, transactions.Keys.OrderBy(k => k));
 
-                ResXImportEntity e = transactions["t1"].Single();
-                Assert.Equal(7, e.RefId);
-                Assert.Equal("Meier GmbH", ((ResXImportAssignValueAction)e.Actions[0]).Value);
-                var doc = (ResXImportAssignDocumentAction)e.Actions[1];
+                ResXImportEntity first = transactions["t1"].Single();
+                Assert.Equal(7, first.RefId);
+                Assert.Equal("Meier GmbH", ((ResXImportAssignValueAction)first.Actions[0]).Value);
+                var doc = (ResXImportAssignDocumentAction)first.Actions[1];
                 Assert.Equal(new byte[] { 1, 2, 3 }, ((MemoryStream)read.ReadFileVerified(doc.FileId)).ToArray());
-                var subDoc = (ResXImportAddDocumentToDirectoryAction)((ResXImportAssignExtReferenceAction)e.Actions[2]).Entities.Single().Actions.Single();
+                var subDoc = (ResXImportAddDocumentToDirectoryAction)((ResXImportAssignExtReferenceAction)first.Actions[2]).Entities.Single().Actions.Single();
                 Assert.Equal("Hallo", Encoding.UTF8.GetString(((MemoryStream)read.ReadFileVerified(subDoc.FileId)).ToArray()));
 
-                ResXImportEntity x = transactions["t2"].Single();
-                Assert.Equal(42, x.EntityId);
-                Assert.Equal("now()", ((ResXImportAssignExpressionAction)x.Actions.Single()).Expression);
+                ResXImportEntity second = transactions["t2"].Single();
+                Assert.Equal(42, second.EntityId);
+                Assert.Equal("now()", ((ResXImportAssignExpressionAction)second.Actions.Single()).Expression);
             }
         }
 
