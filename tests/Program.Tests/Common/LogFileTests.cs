@@ -29,7 +29,7 @@ namespace Program.Tests.Common
         [Fact]
         public void AppTraceListenerWritesCsvLogReadableWithHeader()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "h009-log-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N"));
             var listener = new AppTraceListener("Test App.Log") { LogPath = dir };
             string marker = Guid.NewGuid().ToString("N");
             Logging.Listeners.Add(listener);
@@ -64,7 +64,7 @@ namespace Program.Tests.Common
         [Fact]
         public void FiltersRouteBySourceAndLevelAndLinesOfOneMessageShareTheirTag()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "h009-log-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N"));
             string marker = Guid.NewGuid().ToString("N");
             var main = new AppTraceListener("Main") { LogPath = dir, FileName = "main.log" };
             var mainFilter = new CKTraceFilter { AndAboveEventMask = SourceLevels.Information };
@@ -103,7 +103,7 @@ namespace Program.Tests.Common
         [Fact]
         public void TraceDataWithANullItemIsWrittenAndAnErrorIsLabelledError()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "h009-log-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N"));
             string marker = Guid.NewGuid().ToString("N");
             var listener = new AppTraceListener("Data") { LogPath = dir, FileName = "data.log" };
 

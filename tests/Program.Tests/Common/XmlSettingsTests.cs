@@ -14,7 +14,7 @@ namespace Program.Tests.Common
         [Fact]
         public void ReadingASettingStopsAtTheHiddenRootElementName()
         {
-            string file = Path.Combine(Path.GetTempPath(), "h009-settings-" + Guid.NewGuid().ToString("N") + ".xml");
+            string file = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N") + ".xml");
             File.WriteAllText(file, "<config><st name=\"a\" val=\"1\"/></config>");
             try
             {

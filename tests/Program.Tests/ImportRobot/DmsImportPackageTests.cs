@@ -20,7 +20,7 @@ namespace Program.Tests.ImportRobot
     [Collection("DmsSession")]
     public class DmsImportPackageTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "h021-" + Guid.NewGuid().ToString("N"));
+        readonly string dir = Path.Combine(Path.GetTempPath(), "import-robot-" + Guid.NewGuid().ToString("N"));
         readonly IProgressStatus progress = Singleton<DummyProgressStatus>.Instance;
 
         public DmsImportPackageTests()

@@ -18,7 +18,7 @@ namespace Program.Tests.ImportRobot
     [Collection("DmsSession")]
     public class ErpImportTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "h021-" + Guid.NewGuid().ToString("N"));
+        readonly string dir = Path.Combine(Path.GetTempPath(), "import-robot-" + Guid.NewGuid().ToString("N"));
         readonly ImportServers servers = new ImportServers();
 
         public ErpImportTests()

@@ -21,7 +21,7 @@ namespace Program.Tests.ImportRobot
     [Collection("DmsSession")]
     public class MailDocumentTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "h021-" + Guid.NewGuid().ToString("N"));
+        readonly string dir = Path.Combine(Path.GetTempPath(), "import-robot-" + Guid.NewGuid().ToString("N"));
         readonly IProgressStatus progress = Singleton<DummyProgressStatus>.Instance;
 
         public MailDocumentTests()

@@ -12,7 +12,7 @@ namespace Program.Tests.Preview
     /// </summary>
     public class MailPreviewTests : IDisposable
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "h014-" + Guid.NewGuid().ToString("N"));
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "mail-preview-" + Guid.NewGuid().ToString("N"));
 
         public MailPreviewTests()
         {

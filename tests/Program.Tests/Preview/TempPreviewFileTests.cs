@@ -13,7 +13,7 @@ namespace Program.Tests.Preview
         [Fact]
         public void ThePreviewedFileIsHandedOnUnderItsShownNameWhileTheViewerHoldsItOpen()
         {
-            string path = Path.Combine(Path.GetTempPath(), "h014-" + Guid.NewGuid().ToString("N") + ".tmp");
+            string path = Path.Combine(Path.GetTempPath(), "preview-" + Guid.NewGuid().ToString("N") + ".tmp");
             File.WriteAllText(path, "hello preview");
             try
             {

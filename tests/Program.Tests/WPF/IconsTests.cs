@@ -10,15 +10,15 @@ namespace Program.Tests.WPF
         {
             Assert.True(Icons.SystemIcons.ContainsKey(MelnoTec.SME.Icon.ExclamationMark));
 
-            var icon = new IconInfo("h018.test") { AlternativeNames = new[] { "h018.alias" }, Path = "M 0,0 L 1,1" };
+            var icon = new IconInfo("custom.test") { AlternativeNames = new[] { "custom.alias" }, Path = "M 0,0 L 1,1" };
             Icons.RegisterCustomIcon(icon);
-            Assert.Same(icon, Icons.CustomIcons["h018.test"]);
-            Assert.Same(icon, Icons.CustomIconsAlternativeName["h018.alias"]);
+            Assert.Same(icon, Icons.CustomIcons["custom.test"]);
+            Assert.Same(icon, Icons.CustomIconsAlternativeName["custom.alias"]);
 
             // A second icon under the same name replaces the first.
-            var replacement = new IconInfo("h018.test");
+            var replacement = new IconInfo("custom.test");
             Icons.RegisterCustomIcon(replacement);
-            Assert.Same(replacement, Icons.CustomIcons["h018.test"]);
+            Assert.Same(replacement, Icons.CustomIcons["custom.test"]);
         }
     }
 }
