@@ -188,15 +188,15 @@ namespace ErpServer
             ["hasChildViewGroups"] = m_store.ViewGroups.Any(c => c.ParentId == g.Id)
         };
 
-        private JsonObject ViewJson(View v)
+        private JsonObject ViewJson(View view)
         {
-            var table = m_store.Table(v.TableReference);
+            var table = m_store.Table(view.TableReference);
             return new JsonObject
             {
-                ["id"] = v.Id,
+                ["id"] = view.Id,
                 ["timestamp"] = DateTime.UtcNow,
-                ["applicationId"] = v.ApplicationId,
-                ["name"] = v.Name,
+                ["applicationId"] = view.ApplicationId,
+                ["name"] = view.Name,
                 ["actions"] = new JsonObject { ["viewRef"] = table.Reference, ["sourceId"] = table.Reference, ["sourceName"] = table.Name },
                 ["info"] = new JsonObject
                 {

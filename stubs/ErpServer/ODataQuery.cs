@@ -247,9 +247,9 @@ namespace ErpServer
                     case "substring":
                         return row =>
                         {
-                            var s = S(0)(row);
+                            var text = S(0)(row);
                             var start = Convert.ToInt32(args[1](row), CultureInfo.InvariantCulture);
-                            return s == null ? null : args.Count > 2 ? s.Substring(start, Convert.ToInt32(args[2](row), CultureInfo.InvariantCulture)) : s.Substring(start);
+                            return text == null ? null : args.Count > 2 ? text.Substring(start, Convert.ToInt32(args[2](row), CultureInfo.InvariantCulture)) : text.Substring(start);
                         };
                     case "year": return row => (args[0](row) as DateTime?)?.Year;
                     case "month": return row => (args[0](row) as DateTime?)?.Month;
