@@ -330,19 +330,19 @@ namespace DmsServer
     /// <summary>Reading values out of a request body.</summary>
     internal static class JsonExt
     {
-        public static JsonElement Get(this JsonElement e, string name) =>
-            e.ValueKind == JsonValueKind.Object && e.TryGetProperty(name, out var v) && v.ValueKind != JsonValueKind.Null ? v : default;
+        public static JsonElement Get(this JsonElement element, string name) =>
+            element.ValueKind == JsonValueKind.Object && element.TryGetProperty(name, out var value) && value.ValueKind != JsonValueKind.Null ? value : default;
 
-        public static string Str(this JsonElement e, string name) => e.Get(name) is var v && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
+        public static string Str(this JsonElement element, string name) => element.Get(name) is var value && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
 
-        public static long Num(this JsonElement e, string name) => e.Get(name) is var v && v.ValueKind == JsonValueKind.Number ? v.GetInt64() : 0;
+        public static long Num(this JsonElement element, string name) => element.Get(name) is var value && value.ValueKind == JsonValueKind.Number ? value.GetInt64() : 0;
 
-        public static bool Bool(this JsonElement e, string name) => e.Get(name).ValueKind == JsonValueKind.True;
+        public static bool Bool(this JsonElement element, string name) => element.Get(name).ValueKind == JsonValueKind.True;
 
-        public static byte[] Bytes(this JsonElement e, string name) => e.Str(name) is string s ? Convert.FromBase64String(s) : null;
+        public static byte[] Bytes(this JsonElement element, string name) => element.Str(name) is string text ? Convert.FromBase64String(text) : null;
 
-        public static string[] Strs(this JsonElement e, string name) =>
-            e.Get(name) is var v && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray().Select(x => x.GetString()).ToArray() : new string[0];
+        public static string[] Strs(this JsonElement element, string name) =>
+            element.Get(name) is var value && value.ValueKind == JsonValueKind.Array ? value.EnumerateArray().Select(x => x.GetString()).ToArray() : new string[0];
     }
 
     /// <summary>The RSA public key a client registers, PEM (SubjectPublicKeyInfo or PKCS#1).</summary>
@@ -373,9 +373,9 @@ namespace DmsServer
             int len = der[pos++];
             if ((len & 0x80) != 0)
             {
-                int n = len & 0x7F;
+                int lengthBytes = len & 0x7F;
                 len = 0;
-                for (int i = 0; i < n; i++)
+                for (int i = 0; i < lengthBytes; i++)
                     len = (len << 8) | der[pos++];
             }
             return len;
