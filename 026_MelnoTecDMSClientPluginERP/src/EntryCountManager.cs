@@ -251,20 +251,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     try
                     {
-                        var r = new CountRequests();
+                        var request = new CountRequests();
                         // Loading the view and subscribing to notifications run once per view id.
                         // Later requests for the same id share this task. The subscription it
                         // returns is disposed when the last request for the view goes away.
-                        r.LockTask = Task.Run(async () =>
+                        request.LockTask = Task.Run(async () =>
                         {
-                            r.View = view ?? (await Addon.ERPConnection.GetViewsAsync(viewId)).FirstOrDefault();
+                            request.View = view ?? (await Addon.ERPConnection.GetViewsAsync(viewId)).FirstOrDefault();
 
-                            if (r.View == null)
+                            if (request.View == null)
                                 return null;
 
-                            return await Addon.ERPConnection.RequestViewNotificationsAsync(r.View.Actions.ViewRef);
+                            return await Addon.ERPConnection.RequestViewNotificationsAsync(request.View.Actions.ViewRef);
                         });
-                        requests[viewId] = r;
+                        requests[viewId] = request;
                     }
                     catch (Exception ex)
                     {
@@ -495,17 +495,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// Runs the action right away on the UI thread, or posts it there otherwise. It is skipped
         /// when refObj is null, and exceptions are logged rather than thrown.
         /// </summary>
-        void UI_Invoke<T>(T refObj, Action<T> a)
+        void UI_Invoke<T>(T refObj, Action<T> action)
         {
-            var r = refObj;
-            var act = a;
-            var ui_act = new Action(() =>
+            var uiAction = new Action(() =>
             {
-                if (r != null)
+                if (refObj != null)
                 {
                     try
                     {
-                        act?.Invoke(r);
+                        action?.Invoke(refObj);
                     }
                     catch (Exception ex)
                     {
@@ -516,17 +514,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                ui_act();
+                uiAction();
             }
             else
             {
-                Application.Current.Dispatcher.BeginInvoke(ui_act);
+                Application.Current.Dispatcher.BeginInvoke(uiAction);
             }
         }
 
-        void Instance_NotificationEvent_Invoke(ERPConnection c)
+        void Instance_NotificationEvent_Invoke(ERPConnection connection)
         {
-            WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(c, nameof(ERPConnection.Notifications), Instance_NotificationEvent);
+            WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(connection, nameof(ERPConnection.Notifications), Instance_NotificationEvent);
         }
 
         int PerfTest1(CountRequest a)

@@ -501,14 +501,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		}
 		public static MgmtViewAction GetImportTemplateAction(this IEnumerable<MgmtViewAction> actions, MgmtImportConfiguration config)
 		{
-			var c = config;
-			if (c == null)
+			if (config == null)
 				return null;
 
 			if (actions == null)
 				return null;
 
-			return actions.FirstOrDefault(a => a.ActionType == ERPActionType.ImportTemplate && a.ActionParameter == c.InternalName);
+			return actions.FirstOrDefault(a => a.ActionType == ERPActionType.ImportTemplate && a.ActionParameter == config.InternalName);
 		}
 
 
@@ -862,7 +861,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			}
 		
 
-			var result2 = false;
+			var fileSelected = false;
 
 			dispatcher.Invoke(() =>
 			{
@@ -894,13 +893,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 					foreach (var f in openFileDialog.FileNames)
 						result.Add(f);
-					result2 = true;
+					fileSelected = true;
 
 					Logging.WriteInfo(bcm(-643492462), action.DisplayName, view?.Name ?? string.Empty, openFileDialog.FileNames.Length > 0 ? string.Join(bcm(-643500383), openFileDialog.FileNames) : bcm(-643505125));
 				}
 			});
 
-			return result2;
+			return fileSelected;
 		}
 		public static bool IsSelectAndCreateFilesAllowed(this ERPViewAction action, string[] fileNames)
 		{
