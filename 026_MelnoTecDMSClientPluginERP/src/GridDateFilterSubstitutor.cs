@@ -31,17 +31,17 @@ class GridDateFilterSubstitutor : ClientCriteriaVisitorBase
 	/// becomes 6.
 	/// </summary>
 	DateTime GetStartOfTheWeek() {
-		var issueAt = DateTime.Now.DayOfWeek;
+		var today = DateTime.Now.DayOfWeek;
 		var startAt = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
 
 		// DayOfWeek runs Sunday = 0 to Saturday = 6, so the difference can be negative and is
 		// wrapped into 0..6.
-		int num = (int)issueAt - (int)startAt;
-		if (num < 0) {
-			num = 7 + num;
+		int daysBack = (int)today - (int)startAt;
+		if (daysBack < 0) {
+			daysBack = 7 + daysBack;
 		}
 
-		return DateTime.Today.AddDays((double)-num);
+		return DateTime.Today.AddDays(-daysBack);
 	}
 
 	protected override CriteriaOperator Visit(InOperator theOperator)
