@@ -177,21 +177,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 
     private void OpenSettings(string parentId)
     {
-      string str1 = string.Empty;
+      string configPath = string.Empty;
       // The page's path in the host's configuration window, from the first segment of the addon id
       // (the connection): the plug-in's root and, with an AppId, the application's rights, e.g.
       // "<connection>/root/root.app_5/root.app_5.perm". With an empty first segment it stays empty.
-      string str2 = ((IEnumerable<string>) this.m_addon.AddonId.Split('/')).FirstOrDefault<string>();
-      if (!string.IsNullOrEmpty(str2))
+      string connectionId = this.m_addon.AddonId.Split('/').FirstOrDefault<string>();
+      if (!string.IsNullOrEmpty(connectionId))
       {
-        str1 = str2 + "/root";
+        configPath = connectionId + "/root";
         if (this.AppId.HasValue)
         {
-          str1 = str1 + "/root.app_" + this.AppId.ToString();
-          str1 = str1 + "/root.app_" + this.AppId.ToString() + ".perm";
+          configPath = configPath + "/root.app_" + this.AppId.ToString();
+          configPath = configPath + "/root.app_" + this.AppId.ToString() + ".perm";
         }
       }
-      Helper.MelveVo.OpenConfiguration(parentId, str1);
+      Helper.MelveVo.OpenConfiguration(parentId, configPath);
     }
 
     private void OpenUrl(string parentId)

@@ -255,9 +255,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 			}
 			catch (Exception ex)
 			{
-				Exception ex2 = ex;
-				_Model.HelperService.Show(ex2.Message, tr._("Tabelle hinzufügen"), MessageBoxButton.OK, MessageBoxImage.Hand);
-				Logging.WriteException(ex2);
+				_Model.HelperService.Show(ex.Message, tr._("Tabelle hinzufügen"), MessageBoxButton.OK, MessageBoxImage.Hand);
+				Logging.WriteException(ex);
 			}
 		}
 
