@@ -176,7 +176,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         private void Remove(ObsColInfo info)
             {
             int startIndex = this.GetStartIndex(info);
-            List<T> l = new List<T>();
+            List<T> removed = new List<T>();
             for (int i = startIndex; i < startIndex + info.Count; ++i)
                 {
                 // Compares startIndex rather than i; only an empty list or a start past the end
@@ -185,9 +185,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     {
                     break;
                     }
-                l.Add(this[i]);
+                removed.Add(this[i]);
                 };
-            foreach (var item in l)
+            foreach (var item in removed)
                 {
                 // Removes by value: with duplicates the first equal item in the whole list goes,
                 // which may belong to another block.

@@ -372,15 +372,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 ConfigHelper._viewConfig = (Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, MenuViewConfig>>>(stringSetting) ?? dictionary);
                                 // Removes entries whose value is null, so later lookups never
                                 // return a stored null config.
-                                foreach (Dictionary<string, MenuViewConfig> dictionary2 in ConfigHelper._viewConfig.Values)
+                                foreach (Dictionary<string, MenuViewConfig> viewConfigs in ConfigHelper._viewConfig.Values)
                                 {
                                     // The keys are snapshotted with ToArray first. Removing from a
                                     // Dictionary while enumerating it would throw.
-                                    foreach (string key in (from i in dictionary2.ToArray<KeyValuePair<string, MenuViewConfig>>()
+                                    foreach (string key in (from i in viewConfigs.ToArray<KeyValuePair<string, MenuViewConfig>>()
                                                             where i.Value == null || i.Value == null
                                                             select i.Key).ToArray<string>())
                                     {
-                                        dictionary2.Remove(key);
+                                        viewConfigs.Remove(key);
                                     }
                                 }
                             }
@@ -411,15 +411,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             if (!string.IsNullOrEmpty(stringSetting))
                             {
                                 ConfigHelper._views = (Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, ViewWrapper>>>(stringSetting) ?? dictionary);
-                                foreach (Dictionary<string, ViewWrapper> dictionary2 in ConfigHelper._views.Values)
+                                foreach (Dictionary<string, ViewWrapper> views in ConfigHelper._views.Values)
                                 {
                                     // Drops views lacking ViewConfig or its Configuration.
                                     // Consumers can then dereference those without null checks.
-                                    foreach (string key in (from i in dictionary2.ToArray<KeyValuePair<string, ViewWrapper>>()
+                                    foreach (string key in (from i in views.ToArray<KeyValuePair<string, ViewWrapper>>()
                                                             where i.Value == null || i.Value.ViewConfig == null || i.Value.ViewConfig.Configuration == null
                                                             select i.Key).ToArray<string>())
                                     {
-                                        dictionary2.Remove(key);
+                                        views.Remove(key);
                                     }
                                 }
                             }

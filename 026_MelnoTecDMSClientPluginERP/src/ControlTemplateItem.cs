@@ -84,20 +84,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         var controls = new List<ControlData>();
                         foreach(var ctype in childAttrs)
                         {
-                            var type2 = ctype.ChildType;
-                            if(type2 != null)
+                            var childType = ctype.ChildType;
+                            if(childType != null)
                             {
                                 var control = new ControlData();
-                                var attr = type2.GetCustomAttributes(true);
+                                var attr = childType.GetCustomAttributes(true);
                                 // A child with no DisplayNameAttribute gets an empty internal name
                                 // and shows its type name instead.
                                 control.InternalName = attr?.OfType<DisplayNameAttribute>()?.FirstOrDefault()?.DisplayName ?? string.Empty;
-                                control.DisplayName = !string.IsNullOrWhiteSpace(control.InternalName) ? control.InternalName : type2.Name;
+                                control.DisplayName = !string.IsNullOrWhiteSpace(control.InternalName) ? control.InternalName : childType.Name;
                                 control.TypeIdentifier = attr?.OfType<LayoutTypeAttribute>()?.FirstOrDefault()?.LayoutType ?? string.Empty;
                                 // A child attribute with a null icon falls back to the default
                                 // icon.
                                 control.IconName = ctype.IconName ?? DefaultIcon;
-                                control.TemplateType = type2;
+                                control.TemplateType = childType;
                                 control.ShowInTree = ctype.ShowInTree;
                                 controls.Add(control);
                             }

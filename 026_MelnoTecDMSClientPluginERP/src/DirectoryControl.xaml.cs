@@ -56,25 +56,25 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             add
             {
-                PropertyChangedEventHandler propertyChangedEventHandler = this._PropertyChanged;
-                PropertyChangedEventHandler propertyChangedEventHandler2;
+                PropertyChangedEventHandler current = this._PropertyChanged;
+                PropertyChangedEventHandler expected;
                 do
                 {
-                    propertyChangedEventHandler2 = propertyChangedEventHandler;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Combine(propertyChangedEventHandler2, value);
-                    propertyChangedEventHandler = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._PropertyChanged, value2, propertyChangedEventHandler2);
-                } while (propertyChangedEventHandler != propertyChangedEventHandler2);
+                    expected = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._PropertyChanged, updated, expected);
+                } while (current != expected);
             }
             remove
             {
-                PropertyChangedEventHandler propertyChangedEventHandler = this._PropertyChanged;
-                PropertyChangedEventHandler propertyChangedEventHandler2;
+                PropertyChangedEventHandler current = this._PropertyChanged;
+                PropertyChangedEventHandler expected;
                 do
                 {
-                    propertyChangedEventHandler2 = propertyChangedEventHandler;
-                    PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Remove(propertyChangedEventHandler2, value);
-                    propertyChangedEventHandler = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._PropertyChanged, value2, propertyChangedEventHandler2);
-                } while (propertyChangedEventHandler != propertyChangedEventHandler2);
+                    expected = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._PropertyChanged, updated, expected);
+                } while (current != expected);
             }
         }
 

@@ -223,15 +223,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             Item = item;
                     }
                 }
-                catch (Exception e2)
+                catch (Exception ex)
                 {
                     // Unwraps container, reflection and aggregate wrappers so the user sees the
                     // innermost message.
-                    while ((e2 is ContainerException || e2 is System.Reflection.TargetInvocationException || e2 is AggregateException) && e2.InnerException != null)
-                        e2 = e2.InnerException;
+                    while ((ex is ContainerException || ex is System.Reflection.TargetInvocationException || ex is AggregateException) && ex.InnerException != null)
+                        ex = ex.InnerException;
                     // A stale load's failure must not overwrite the state of a newer link.
                     if (_loadCounter == myLoadCounter)
-                        ErrorString = e2.Message;
+                        ErrorString = ex.Message;
                 }
             }
         }

@@ -631,18 +631,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
                     using (var fs = new FileStream(tmpFile, FileMode.Open))
                     {
-                        var result2 = await parent.Addon.ERPConnection.ImportEntities(fs, new WaitWindowProgressModel(results, parent.HelperService));
+                        var serverResults = await parent.Addon.ERPConnection.ImportEntities(fs, new WaitWindowProgressModel(results, parent.HelperService));
                         // A null or empty server result is reported, but the files are not added
                         // to the failure set, so the summary below can still end up showing
                         // nothing.
-                        if (result2 == null || !result2.Any())
+                        if (serverResults == null || !serverResults.Any())
                         {
                             Logging.WriteError("Empty result while importing from files");
                             parent.HelperService.ThreadDispatcher.Invoke(() => parent.HelperService.ShowMessage(tr._("DMS/ERP/Model - Error while importing from XML"), tr._("DMS/ERP/Model - Error"), MessageButton.OK, MessageIcon.Warning));
                         }
                         else
                         {
-                            foreach (var item in result2.Where(a => a.Type != 0))
+                            foreach (var item in serverResults.Where(a => a.Type != 0))
                             {
                                 // Add throws if a transaction id maps to a file that is already in
                                 // the dictionary. That exception is caught below and shown as a
@@ -688,10 +688,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     parent.HelperService.ThreadDispatcher.Invoke(() => parent.HelperService.ShowMessage(message, tr._("DMS/ERP/Model - Error"), MessageButton.OK, MessageIcon.Warning));
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Logging.WriteException(ex2);
-                parent.HelperService.ThreadDispatcher.Invoke(() => parent.HelperService.ShowMessage(tr._("DMS/ERP/Model - Error while importing: {0}", ex2.Message), tr._("DMS/ERP/Model - Error"), MessageButton.OK, MessageIcon.Warning));
+                Logging.WriteException(ex);
+                parent.HelperService.ThreadDispatcher.Invoke(() => parent.HelperService.ShowMessage(tr._("DMS/ERP/Model - Error while importing: {0}", ex.Message), tr._("DMS/ERP/Model - Error"), MessageButton.OK, MessageIcon.Warning));
             }
             finally
             {

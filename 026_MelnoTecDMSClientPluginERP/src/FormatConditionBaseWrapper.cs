@@ -136,12 +136,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             // Unknown covers null and any condition kind not listed. These yield null, and so does
             // the default branch below.
-            var t = GetType(cond);
-            if (t == FormatConditionType.Unknown) return null;
+            var conditionType = GetType(cond);
+            if (conditionType == FormatConditionType.Unknown) return null;
             // New wrappers are stamped with the current version, so field names are not rewritten
             // when they are loaded later.
-            var result = new FormatConditionBaseWrapper { ConditionType = t, Version = CurrentVersion };
-            switch (t)
+            var result = new FormatConditionBaseWrapper { ConditionType = conditionType, Version = CurrentVersion };
+            switch (conditionType)
             {
                 case FormatConditionType.FormatCondition:
                     result.WrapFormatCondition((FormatCondition)cond);

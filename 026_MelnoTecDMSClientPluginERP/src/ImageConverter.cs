@@ -123,10 +123,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			if (reader.TokenType == JsonToken.Null)
 				return null;
 
-			string s = reader.Value?.ToString();
-			if (!string.IsNullOrEmpty(s))
+			string name = reader.Value?.ToString();
+			if (!string.IsNullOrEmpty(name))
 			{
-				return new IconSetExtension() { Name = s }.ProvideValue(null);
+				return new IconSetExtension() { Name = name }.ProvideValue(null);
 			}
 
 			return null;

@@ -473,12 +473,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 // The save runs on a pool thread and replaces view with the server result.
                 // UpdateData below reads that result, so it must only run after the task has
                 // finished.
-                var t = Task.Run(async () =>
+                var saveTask = Task.Run(async () =>
                 {
                     view = await this.ElementCache.SaveView(view, new WaitWindowProgressModel(status, this.HelperService));
                 });
 
-                WaitWindow.Show(status, t, this.HelperService);
+                WaitWindow.Show(status, saveTask, this.HelperService);
 
                 // Reloading from the saved view resets every baseline, so HasChanges is false
                 // afterwards.

@@ -62,21 +62,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             WaitWindowStatus wws, ERPEntity entity, ERPScanConfig[] cfgs)
         {
             // Truncated like the per-config counts, so 3.7 becomes 3.
-            int c = (int)count;
-            using (Stream s = connection.CreateBarcodeReportLegacy(c, cfgs.Select(a => a.ScanRef).ToArray(),
+            int truncatedCount = (int)count;
+            using (Stream report = connection.CreateBarcodeReportLegacy(truncatedCount, cfgs.Select(a => a.ScanRef).ToArray(),
                 entity, reference))
             {
-                PrintFromStream(s, wws, settings);
+                PrintFromStream(report, wws, settings);
             }
         }
 
         private static void PrintControl(ERPConnection connection, ERPScanConfig[] cfgs, int[] counts, int reference, PrinterSettings settings,
             WaitWindowStatus wws, ERPEntity entity)
         {
-            using (Stream s = connection.CreateBarcodeReport(counts, cfgs.Select(a => a.ScanRef).ToArray(),
+            using (Stream report = connection.CreateBarcodeReport(counts, cfgs.Select(a => a.ScanRef).ToArray(),
                 entity, reference))
             {
-                PrintFromStream(s, wws, settings);
+                PrintFromStream(report, wws, settings);
             }
         }
 
@@ -84,14 +84,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// Copies the whole report stream into memory first, because the PDF processor loads from a
         /// seekable stream.
         /// </summary>
-        private static void PrintFromStream(Stream s, WaitWindowStatus wws, PrinterSettings settings)
+        private static void PrintFromStream(Stream report, WaitWindowStatus wws, PrinterSettings settings)
         {
             byte[] buffer = new byte[1024 * 16];
             using (MemoryStream ms = new MemoryStream())
             {
                 wws.WaitMessage = tr._("Daten werden heruntergeladen");
                 int read;
-                while ((read = s.Read(buffer, 0, buffer.Length)) > 0)
+                while ((read = report.Read(buffer, 0, buffer.Length)) > 0)
                     ms.Write(buffer, 0, read);
                 // Rewinds after copying; loading would otherwise start at the end and find no
                 // data.

@@ -384,15 +384,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 if (item.FieldOrder?.Any() == true)
                 {
                     var tmpList = new List<ScriptContainerTreeItem>();
-                    foreach (var f in item.FieldOrder)
+                    foreach (var fieldName in item.FieldOrder)
                     {
                         // The match is ordinal and case-sensitive on InternalName, and only the
                         // first match is moved.
-                        var i = childList.FirstOrDefault(a => string.Equals(a.InternalName, f));
-                        if (i != null)
+                        var child = childList.FirstOrDefault(a => string.Equals(a.InternalName, fieldName));
+                        if (child != null)
                         {
-                            childList.Remove(i);
-                            tmpList.Add(i);
+                            childList.Remove(child);
+                            tmpList.Add(child);
                         }
                     }
                     tmpList.AddRange(childList);

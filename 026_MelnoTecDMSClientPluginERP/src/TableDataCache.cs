@@ -77,8 +77,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			CacheData cache = GetCacheData(cacheInfo);
 
             var factory = DynamicTypeFactory.GetDynamicTypeFactory("CustomView");
-            DynamicClassInfo r = this.CreateResultTypeFromView(viewInfo.ViewColumns);
-			Type resultType = factory.CreateDynamicType(r);
+            DynamicClassInfo resultClassInfo = this.CreateResultTypeFromView(viewInfo.ViewColumns);
+			Type resultType = factory.CreateDynamicType(resultClassInfo);
 
 			ParameterExpression srcExpr = Expression.Parameter(cache.SourceType, "src");
 			List<MemberAssignment> mbs = new List<MemberAssignment>();

@@ -38,12 +38,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     CounterList.Add(new KeyValuePair<string, string>(item.Name, item.DisplayName));
                 }
 
-                foreach (MgmtCounter item2 in from a in mgmtCounters
+                foreach (MgmtCounter item in from a in mgmtCounters
                                               where a.ApplicationId.HasValue
                                               orderby a.DisplayName
                                               select a)
                 {
-                    CounterList.Add(new KeyValuePair<string, string>(item2.Name, item2.DisplayName));
+                    CounterList.Add(new KeyValuePair<string, string>(item.Name, item.DisplayName));
                 }
             }
             catch (Exception ex)

@@ -1021,11 +1021,11 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 				(forModel as DocumentConfigModelBase)?.EditTemplate();
 				return;
 			}
-			string text = DMSHelper.ToValidLink(Parent.ElementCache.DMSConnection, TemplateFile);
-			string text2 = EditTemplateInternal(text);
-			if (text2 != null && text2 != text)
+			string currentFile = DMSHelper.ToValidLink(Parent.ElementCache.DMSConnection, TemplateFile);
+			string editedFile = EditTemplateInternal(currentFile);
+			if (editedFile != null && editedFile != currentFile)
 			{
-				TemplateFile = text2;
+				TemplateFile = editedFile;
 				UpdateFile();
 				if (SelectedReportFileType == null)
 				{

@@ -75,23 +75,23 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       IEnumerable<ExportMetadataV1> list,
       IList<ImportDialogModel.ImportVersion> validList)
     {
-      HashSet<string> stringSet1 = new HashSet<string>();
+      HashSet<string> messages = new HashSet<string>();
       IEnumerable<ExportMetadataV1> source = list;
-      bool flag;
+      bool nothingToCheck;
       // A null or empty list skips the check and yields an empty message set, leaving validList
       // unchanged.
       if (source == null)
       {
-        flag = true;
+        nothingToCheck = true;
       }
       else
       {
-        flag = !source.Any<ExportMetadataV1>();
+        nothingToCheck = !source.Any<ExportMetadataV1>();
       }
 
-      if (flag)
+      if (nothingToCheck)
       {
-        return stringSet1;
+        return messages;
       }
 
       try
@@ -103,10 +103,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
           // The checked range spans the smallest to the largest listed version; the stream is
           // rewound because it may already have been read.
-          int num1 = list.Min<ExportMetadataV1>((Func<ExportMetadataV1, int>) (a => a.Version));
-          int num2 = list.Max<ExportMetadataV1>((Func<ExportMetadataV1, int>) (a => a.Version));
+          int minVersion = list.Min<ExportMetadataV1>((Func<ExportMetadataV1, int>) (a => a.Version));
+          int maxVersion = list.Max<ExportMetadataV1>((Func<ExportMetadataV1, int>) (a => a.Version));
           packStr.Seek(0L, SeekOrigin.Begin);
-          CheckImportResult[] checkImportResultArray = this.CheckInternal(packStr, list.FirstOrDefault<ExportMetadataV1>().ExportID, num1, num2);
+          CheckImportResult[] checkImportResultArray = this.CheckInternal(packStr, list.FirstOrDefault<ExportMetadataV1>().ExportID, minVersion, maxVersion);
           // The application id is taken from the first importable result in the order the check
           // returned, not from the highest version.
           appId = ((IEnumerable<CheckImportResult>) checkImportResultArray).FirstOrDefault<CheckImportResult>((Func<CheckImportResult, bool>) (a => a.CanImport))?.ApplicationId;
@@ -122,8 +122,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
               if (list.Any<ExportMetadataV1>((Func<ExportMetadataV1, bool>) (a => a.Version == cir.Version)))
                 exportMetadataV1List.Add(list.FirstOrDefault<ExportMetadataV1>((Func<ExportMetadataV1, bool>) (a => a.Version == cir.Version)));
             }
-            else if (!string.IsNullOrEmpty(cir.Message) && !stringSet1.Contains(cir.Message))
-              stringSet1.Add(cir.Message);
+            else if (!string.IsNullOrEmpty(cir.Message) && !messages.Contains(cir.Message))
+              messages.Add(cir.Message);
           }
         }));
         // WaitWindow.Show blocks until the task ends; the collected lists are only read after it,
@@ -143,13 +143,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           })).FirstOrDefault<MgmtApplication>()?.RootDir;
         }
 
-        return stringSet1;
+        return messages;
       }
       catch (Exception ex)
       {
         Logging.WriteException(ex);
         this.HelperService.ShowMessage(ex.Message, tr._("InternalError", Array.Empty<object>()), MessageButton.OK, MessageIcon.Error);
-        return stringSet1;
+        return messages;
       }
     }
 
@@ -832,14 +832,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       // not asked again for this dialog.
       if (this.m_rootDirWarnShown || string.IsNullOrEmpty(this.RootDir))
         return true;
-      bool flag = this.HelperService.ShowMessage(
+      bool confirmed = this.HelperService.ShowMessage(
                     tr._("ImportDialogModelRootDirWarning", Array.Empty<object>()),
                     tr._("ImportDialogModelRootDirTitle", Array.Empty<object>()), MessageButton.YesNo,
                     MessageIcon.Warning) ==
                   MessageResult.Yes;
-      if (flag)
+      if (confirmed)
         this.m_rootDirWarnShown = true;
-      return flag;
+      return confirmed;
     }
 
     private void UpdateFolder()

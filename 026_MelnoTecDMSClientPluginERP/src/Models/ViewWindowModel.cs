@@ -568,10 +568,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       // Leaf views are sorted before submenus, and within each kind items are sorted by name.
       source.Sort((Comparison<ToolbarItemModel>) ((a, b) =>
       {
-        int num1 = a.SubItems == null || !a.SubItems.Any<IToolbarItem>() ? 0 : 1;
-        int num2 = b.SubItems == null || !b.SubItems.Any<IToolbarItem>() ? 0 : 1;
-        if (num1 != num2)
-          return num1 == 0 ? -1 : 1;
+        int rankA = a.SubItems == null || !a.SubItems.Any<IToolbarItem>() ? 0 : 1;
+        int rankB = b.SubItems == null || !b.SubItems.Any<IToolbarItem>() ? 0 : 1;
+        if (rankA != rankB)
+          return rankA == 0 ? -1 : 1;
         return a.Name.CompareTo(b.Name);
       }));
       return (IEnumerable<ToolbarItemModel>) source;

@@ -133,21 +133,21 @@ internal class MgmtInterfaceRootItem : TreeItemBase, IApplicationItem
             {
                 dialog.Interface.MappingTableId = dialog.Table.TableId;
                 List<MgmtInterfaceField> list = new List<MgmtInterfaceField>();
-                foreach (MgmtFieldWrapperBase item2 in from a in dialog.Table.Fields
+                foreach (MgmtFieldWrapperBase tableField in from a in dialog.Table.Fields
                                                        where !a.IsSystemField
                                                        select a)
                 {
                     // Image, document and binary columns get no interface field.
-                    if (item2.Type == ERPDataType.Image || item2.Type == ERPDataType.Document || item2.Type == ERPDataType.Binary)
+                    if (tableField.Type == ERPDataType.Image || tableField.Type == ERPDataType.Document || tableField.Type == ERPDataType.Binary)
                     {
                         continue;
                     }
                     MgmtInterfaceField item = new MgmtInterfaceField
                     {
-                        DisplayName = item2.DisplayName,
+                        DisplayName = tableField.DisplayName,
                         MappingType = MgmtInterfaceFieldMappingType.TableColumn,
-                        Mapping = item2.ColumnName,
-                        Type = GetInterfaceFieldType(item2),
+                        Mapping = tableField.ColumnName,
+                        Type = GetInterfaceFieldType(tableField),
                         State = MgmtChangeState.New
                     };
                     list.Add(item);
