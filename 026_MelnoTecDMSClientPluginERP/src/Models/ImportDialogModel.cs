@@ -44,28 +44,28 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.PackageSelected = false;
       this.SelectRootDirCommand = new DelegateCommand(new Action(this.SelectFolder));
       this.ResetRootDirCommand = new DelegateCommand(new Action(this.ClearRootdir), (Func<bool>) (() => !string.IsNullOrEmpty(this.RootDir)));
-      WelcomeWizardPage welcomeWizardPage1 = new WelcomeWizardPage();
-      welcomeWizardPage1.Title = tr._("ImportDialogModelPageTitle1", Array.Empty<object>());
-      welcomeWizardPage1.Header = (object) tr._("ImportDialogModelPageHeader1", Array.Empty<object>());
-      welcomeWizardPage1.Content = (object) new ImportWizardPage()
+      WelcomeWizardPage welcomePage = new WelcomeWizardPage();
+      welcomePage.Title = tr._("ImportDialogModelPageTitle1", Array.Empty<object>());
+      welcomePage.Header = tr._("ImportDialogModelPageHeader1", Array.Empty<object>());
+      welcomePage.Content = new ImportWizardPage()
       {
-        DataContext = ((object) this)
+        DataContext = this
       };
-      welcomeWizardPage1.AllowNext = false;
-      this.StartPage = (WizardPage) welcomeWizardPage1;
-      WizardPage wizardPage1 = new WizardPage();
-      wizardPage1.Title = tr._("ImportDialogModelPageTitle1", Array.Empty<object>());
-      wizardPage1.Header = (object) tr._("ImportDialogModelPageHeader2", Array.Empty<object>());
-      wizardPage1.Content = (object) new ImportWizardPageProgress()
+      welcomePage.AllowNext = false;
+      this.StartPage = welcomePage;
+      WizardPage progressPage = new WizardPage();
+      progressPage.Title = tr._("ImportDialogModelPageTitle1", Array.Empty<object>());
+      progressPage.Header = tr._("ImportDialogModelPageHeader2", Array.Empty<object>());
+      progressPage.Content = new ImportWizardPageProgress()
       {
-        DataContext = ((object) this)
+        DataContext = this
       };
-      wizardPage1.ShowBack = false;
-      wizardPage1.ShowCancel = false;
-      wizardPage1.ShowFinish = true;
-      wizardPage1.AllowFinish = false;
-      wizardPage1.AllowNext = false;
-      this.ProgressPage = (WizardPage) wizardPage1;
+      progressPage.ShowBack = false;
+      progressPage.ShowCancel = false;
+      progressPage.ShowFinish = true;
+      progressPage.AllowFinish = false;
+      progressPage.AllowNext = false;
+      this.ProgressPage = progressPage;
       this.WizardPages.Add(this.StartPage);
       this.WizardPages.Add(this.ProgressPage);
     }
@@ -281,13 +281,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 MgmtEditInterfaceModel editModel = new MgmtEditInterfaceModel(this.ElementCache, this.m_parent, mgmtInterface, application, null, true);
                 WizardPage interfacePage = new WizardPage();
                 interfacePage.Title = tr._("ImportDialogModelInterfacePageTitle", new object[] { mgmtInterface.DisplayName });
-                interfacePage.Header = (object) tr._("ImportDialogModelInterfacePageHeader", new object[] { application?.DisplayName });
+                interfacePage.Header = tr._("ImportDialogModelInterfacePageHeader", new object[] { application?.DisplayName });
                 interfacePage.ShowCancel = false;
-                interfacePage.Content = (object) new EditInterfaceFieldsControl()
+                interfacePage.Content = new EditInterfaceFieldsControl()
                 {
                   Margin = new Thickness(12.0)
                 };
-                interfacePage.DataContext = (object) editModel;
+                interfacePage.DataContext = editModel;
                 interfacePage.ShowFinish = true;
                 interfacePage.AllowFinish = true;
                 interfacePage.AllowBack = pageIndex > 0;
@@ -333,7 +333,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           }
           finally
           {
-            this.TempFileId = (string) null;
+            this.TempFileId = null;
           }
         }
       }
@@ -638,7 +638,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         }
         finally
         {
-          this.TempFileId = (string) null;
+          this.TempFileId = null;
         }
       }
 
@@ -719,13 +719,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         else
           text = text + ":\n\n" + message;
         this.HelperService.ShowMessage(text, tr._("InternalError", Array.Empty<object>()), MessageButton.OK, MessageIcon.Warning);
-        this.ApplicationId = (string) null;
-        this.Filename = (string) null;
+        this.ApplicationId = null;
+        this.Filename = null;
         this.m_installedVersion = new int?();
         this.SelectedPackage = (ImportDialogModel.ImportVersion) null;
         this.NeedsRootDir = false;
-        this.RootDirSuggestion = (string) null;
-        this.PackageName = (string) null;
+        this.RootDirSuggestion = null;
+        this.PackageName = null;
       }
       else
       {
@@ -821,7 +821,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         .FileLink, this.ElementCache.Addon.ERPConnection);
       // Choosing the "MAIN" root itself is stored as no root folder.
       if (id == "MAIN")
-        id = (string) null;
+        id = null;
       this.RootDir = id;
       this.UpdateFolder();
     }
@@ -865,8 +865,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       if (!this.ShowWarnMessageRootDir())
         return;
 
-      this.RootDir = (string) null;
-      this.RootDirName = (string) null;
+      this.RootDir = null;
+      this.RootDirName = null;
     }
 
     /// <summary>
@@ -887,7 +887,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       }
       finally
       {
-        this.TempFileId = (string) null;
+        this.TempFileId = null;
       }
     }
 

@@ -387,7 +387,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         CredObjects = (IEnumerable<ICredentialObject>) ((IEnumerable<MgmtVirtualGroup>) app.VirtualGroups).Select<MgmtVirtualGroup, MgmtVirtualGroupCredentialObjectWrapper>((Func<MgmtVirtualGroup, MgmtVirtualGroupCredentialObjectWrapper>) (n => new MgmtVirtualGroupCredentialObjectWrapper(app, n))).ToArray<MgmtVirtualGroupCredentialObjectWrapper>(),
         MultiSelection = true
       };
-      entityPickerWindow.DataContext = (object) entityPickerModel;
+      entityPickerWindow.DataContext = entityPickerModel;
       entityPickerWindow.Owner = ((IHelperService) this.Parent.HelperService)?.CurrentWindow;
       // Shown through the host service when there is one, otherwise as a normal modal dialog. A
       // cancelled or null result leaves everything unchanged.

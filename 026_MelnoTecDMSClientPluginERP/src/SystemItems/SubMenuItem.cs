@@ -110,7 +110,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
     {
       get
       {
-        return (ICommand) this.m_command;
+        return this.m_command;
       }
     }
 
