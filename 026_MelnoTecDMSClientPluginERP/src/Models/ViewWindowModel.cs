@@ -47,25 +47,25 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     private FilterWarningStatusBarItem? m_filterWarning;
     private string m_displayName = string.Empty;
     private string m_iconName = string.Empty;
-    private string? m_actionName = (string) null;
+    private string? m_actionName = null;
     private bool m_DoSelection = false;
-    private string? m_actionParam = (string) null;
+    private string? m_actionParam = null;
     private bool m_selectEntites = false;
-    private string? m_selectionFilter = (string) null;
-    private Func<EntityEditModel, Task, WaitWindowStatus, bool>? m_callback = (Func<EntityEditModel, Task, WaitWindowStatus, bool>) null;
+    private string? m_selectionFilter = null;
+    private Func<EntityEditModel, Task, WaitWindowStatus, bool>? m_callback = null;
     private string m_filter = string.Empty;
     private bool? m_showFilter = new bool?();
     private bool? m_showPrefilter = new bool?();
     private bool m_saveView = false;
-    private ERPView? m_view = (ERPView) null;
+    private ERPView? m_view = null;
     private int? m_appId = new int?();
     private ConnectionAddon m_addon;
     private bool m_detached = false;
     private bool m_attached = false;
     private string m_id = Guid.NewGuid().ToString();
-    private string? m_restoreId = (string) null;
-    private string? m_restoreParam = (string) null;
-    private Dictionary<string, string>? m_prefilterState = (Dictionary<string, string>) null;
+    private string? m_restoreId = null;
+    private string? m_restoreParam = null;
+    private Dictionary<string, string>? m_prefilterState = null;
     private IAppParentWindow? m_parentWindow;
     private FavoriteAppWindow m_favWindow;
     private ConcurrentDictionary<string, ColumnPreviewWrapper> m_previewItems = new ConcurrentDictionary<string, ColumnPreviewWrapper>();
@@ -85,14 +85,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.ViewId = viewId;
       this.m_addon = addon;
       this.m_appId = appId;
-      BindingOperations.EnableCollectionSynchronization((IEnumerable) this.ToolbarItems, this.m_toolbarItemsLock);
+      BindingOperations.EnableCollectionSynchronization(this.ToolbarItems, this.m_toolbarItemsLock);
       WeakEventManager<ERPConnection, NotificationEventArgs>.AddHandler(this.m_addon.ERPConnection, w.bcm(-643554989), new EventHandler<NotificationEventArgs>(this.ERPConnectionNotifications));
       ToolbarItemModel model = new ToolbarItemModel()
       {
         Name = tr._(w.bcm(-643500158)),
         IconName = w.bcm(-643542397),
         IsPermanent = true,
-        SubItems = (IEnumerable<ToolbarItemModel>) new ToolbarItemModel[0],
+        SubItems = new ToolbarItemModel[0],
         IsVisible = false
       };
       this.m_changeViewItem = model;
@@ -111,13 +111,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         Name = tr._(w.bcm(-643454663)),
         IconName = w.bcm(-643473973),
         OrderIndex = 100,
-        SubItems = (IEnumerable<ToolbarItemModel>) new ToolbarItemModel[3]
+        SubItems = new ToolbarItemModel[3]
         {
           new ToolbarItemModel()
           {
             Name = tr._(w.bcm(-643473987)),
-            IconName = (string) null,
-            Command = (ICommand) new DelegateCommand((Action) (() =>
+            IconName = null,
+            Command = new DelegateCommand((Action) (() =>
             {
               this.PreviewMode = 2;
               this.SaveState();
@@ -126,8 +126,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           new ToolbarItemModel()
           {
             Name = tr._(w.bcm(-643474014)),
-            IconName = (string) null,
-            Command = (ICommand) new DelegateCommand((Action) (() =>
+            IconName = null,
+            Command = new DelegateCommand((Action) (() =>
             {
               this.PreviewMode = 1;
               this.SaveState();
@@ -136,8 +136,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           new ToolbarItemModel()
           {
             Name = tr._(w.bcm(-643474019)),
-            IconName = (string) null,
-            Command = (ICommand) new DelegateCommand((Action) (() =>
+            IconName = null,
+            Command = new DelegateCommand((Action) (() =>
             {
               this.PreviewMode = 0;
               this.SaveState();
@@ -304,7 +304,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             this.DestroyInternal();
             return;
           }
-          this.GridSelectionChanged((object) this, EventArgs.Empty);
+          this.GridSelectionChanged(this, EventArgs.Empty);
           if (this.m_detached)
           {
             this.DestroyInternal();
@@ -330,7 +330,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
     private void UpdateViewList()
     {
-      IEnumerable<ToolbarItemModel> toolbarItemModels = (IEnumerable<ToolbarItemModel>) null;
+      IEnumerable<ToolbarItemModel> toolbarItemModels = null;
       if (this.m_appId.HasValue)
       {
         ERPViewStructure erpViewStructure = this.Addon.RootItem.ViewStructure ?? this.Addon.ERPConnection.GetViewStructure();
@@ -453,7 +453,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           });
       }
       if (!source.Any<ToolbarItemModel>())
-        return (IEnumerable<ToolbarItemModel>) null;
+        return null;
       // When there is only one menu, its groups are shown directly, so the menu does not add an
       // extra submenu level.
       return source.Count != 1 ? (IEnumerable<ToolbarItemModel>) source : source[0].SubItems.OfType<ToolbarItemModel>();
@@ -476,8 +476,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           });
       }
       if (!source.Any<ToolbarItemModel>())
-        return (IEnumerable<ToolbarItemModel>) null;
-      return (IEnumerable<ToolbarItemModel>) source;
+        return null;
+      return source;
     }
 
     private IEnumerable<ToolbarItemModel> BuildMenuItemTree(
@@ -497,7 +497,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
               Name = viewItem.Name,
               IconName = viewItem.Icon,
-              Command = (ICommand) new DelegateCommand((Action) (() =>
+              Command = new DelegateCommand((Action) (() =>
               {
                 this.SaveState();
                 this.SwitchView(view.Id, new ViewWindowParams()
@@ -512,8 +512,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         }
       }
       if (!source.Any<ToolbarItemModel>())
-        return (IEnumerable<ToolbarItemModel>) null;
-      return (IEnumerable<ToolbarItemModel>) source;
+        return null;
+      return source;
     }
 
     private IEnumerable<ToolbarItemModel> BuildViewTree(
@@ -522,14 +522,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     {
       ERPViewGroup[] array = viewStruct?.ViewGroups.Where<ERPViewGroup>((Func<ERPViewGroup, bool>) (a => a.ParentId == parentId)).ToArray<ERPViewGroup>();
       if (array == null || array.Length == 0)
-        return (IEnumerable<ToolbarItemModel>) null;
+        return null;
       List<ToolbarItemModel> source = new List<ToolbarItemModel>();
       foreach (ERPViewGroup viewGroup in array)
       {
         int? viewId = viewGroup.ViewId;
-        int viewId1 = this.ViewId;
+        int currentViewId = this.ViewId;
         // The group for the view that is currently shown is skipped, and so are hidden groups.
-        if (!(viewId.GetValueOrDefault() == viewId1 & viewId.HasValue) && !viewGroup.Flags.HasFlag((Enum) ERPViewFlags.Hidden))
+        if (!(viewId.GetValueOrDefault() == currentViewId & viewId.HasValue) && !viewGroup.Flags.HasFlag((Enum) ERPViewFlags.Hidden))
         {
           viewId = viewGroup.ViewId;
           if (viewId.HasValue)
@@ -538,7 +538,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
               Name = viewGroup.DisplayName,
               IconName = w.bcm(-643542397),
-              Command = (ICommand) new DelegateCommand((Action) (() =>
+              Command = new DelegateCommand((Action) (() =>
               {
                 this.SaveState();
                 this.SwitchView(viewGroup.ViewId.Value, new ViewWindowParams()
@@ -564,7 +564,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         }
       }
       if (!source.Any<ToolbarItemModel>())
-        return (IEnumerable<ToolbarItemModel>) null;
+        return null;
       // Leaf views are sorted before submenus, and within each kind items are sorted by name.
       source.Sort((Comparison<ToolbarItemModel>) ((a, b) =>
       {
@@ -574,7 +574,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           return rankA == 0 ? -1 : 1;
         return a.Name.CompareTo(b.Name);
       }));
-      return (IEnumerable<ToolbarItemModel>) source;
+      return source;
     }
 
     private void SwitchView(int viewId, ViewWindowParams para)
@@ -610,8 +610,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       // it does not reopen this view.
       if (this.m_restoreId.StartsWith(w.bcm(-643474160)))
       {
-        this.m_favWindow.RestoreId = (string) null;
-        this.m_favWindow.RestoreParameters = (string) null;
+        this.m_favWindow.RestoreId = null;
+        this.m_favWindow.RestoreParameters = null;
       }
       else
       {
@@ -665,7 +665,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
           try
           {
-            e.Value = (object) Regex.Replace(input, w.bcm(-643546083), w.bcm(-643546109));
+            e.Value = Regex.Replace(input, w.bcm(-643546083), w.bcm(-643546109));
           }
           catch (Exception ex)
           {
@@ -805,16 +805,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           // The saved factor is clamped to the range 10..90 so neither pane can collapse. NaN goes
           // through Math.Min and Math.Max unchanged, so it needs its own check and falls back to
           // 40. For example, a stored 95 gives a 90* preview next to a 10* grid.
-          double val1 = Math.Max(10.0, Math.Min(90.0, viewConfig.PreviewWidthFactor));
-          if (double.IsNaN(val1))
-            val1 = 40.0;
-          this.ContentWidthFactor = new GridLength(100.0 - val1, GridUnitType.Star);
-          this.PreviewWidthFactor = new GridLength(val1, GridUnitType.Star);
-          double val2 = Math.Max(10.0, Math.Min(90.0, viewConfig.PreviewHeightFactor));
-          if (double.IsNaN(val2))
-            val2 = 40.0;
-          this.ContentHeightFactor = new GridLength(100.0 - val2, GridUnitType.Star);
-          this.PreviewHeightFactor = new GridLength(val2, GridUnitType.Star);
+          double widthFactor = Math.Max(10.0, Math.Min(90.0, viewConfig.PreviewWidthFactor));
+          if (double.IsNaN(widthFactor))
+            widthFactor = 40.0;
+          this.ContentWidthFactor = new GridLength(100.0 - widthFactor, GridUnitType.Star);
+          this.PreviewWidthFactor = new GridLength(widthFactor, GridUnitType.Star);
+          double heightFactor = Math.Max(10.0, Math.Min(90.0, viewConfig.PreviewHeightFactor));
+          if (double.IsNaN(heightFactor))
+            heightFactor = 40.0;
+          this.ContentHeightFactor = new GridLength(100.0 - heightFactor, GridUnitType.Star);
+          this.PreviewHeightFactor = new GridLength(heightFactor, GridUnitType.Star);
         }
         else
         {
@@ -851,7 +851,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         // When the filter is shown as a client filter, an empty server filter is passed, so the
         // criteria are not applied twice.
         this.m_model = new TableViewModel(this.m_addon, this.Control.Dispatcher, this.m_view, this.m_view.Name, showFilter ? string.Empty : this.m_filter, this.m_saveView, erpViewActions);
-        ((ISupportParentViewModel) this.m_model).ParentViewModel = (object) this;
+        ((ISupportParentViewModel) this.m_model).ParentViewModel = this;
         this.m_model.GridSelectionChanged += new EventHandler(this.GridSelectionChanged);
         if (this.m_showPrefilter.HasValue)
           this.m_model.ShowPrefilter = this.m_showPrefilter.Value;
@@ -877,7 +877,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           }
         }));
         this.UpdatePreviewState();
-        this.GridSelectionChanged((object) this, EventArgs.Empty);
+        this.GridSelectionChanged(this, EventArgs.Empty);
       }
       catch (Exception ex)
       {
@@ -1038,7 +1038,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
               }
             }
           }));
-        this.GridSelectionChanged((object) this, EventArgs.Empty);
+        this.GridSelectionChanged(this, EventArgs.Empty);
       }
     }
 
@@ -1126,13 +1126,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
     private void InitStatusbar()
     {
-      StatusBarItemCollection itemCollection1 = new StatusBarItemCollection();
-      this.StatusbarContent = (IStatusBarItem) itemCollection1;
-      StatusBarItemCollection itemCollection2 = itemCollection1;
+      StatusBarItemCollection statusBarItems = new StatusBarItemCollection();
+      this.StatusbarContent = statusBarItems;
       FilterWarningStatusBarItem warningStatusBarItem = new FilterWarningStatusBarItem();
       this.m_filterWarning = warningStatusBarItem;
-      itemCollection2.Add((IStatusBarItem) warningStatusBarItem);
-      itemCollection1.Add((IStatusBarItem) new ConnectionInfoStatusBarItem(this.m_addon.Connection));
+      statusBarItems.Add((IStatusBarItem) warningStatusBarItem);
+      statusBarItems.Add((IStatusBarItem) new ConnectionInfoStatusBarItem(this.m_addon.Connection));
     }
   }
 }
