@@ -31,22 +31,22 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <summary>
         /// Begins or ends a data update on a GridControl or LookUpEdit depending on the new value.
         /// </summary>
-        private static void OnDataUpdate(DependencyObject a, DependencyPropertyChangedEventArgs b)
+        private static void OnDataUpdate(DependencyObject element, DependencyPropertyChangedEventArgs e)
         {
             // Begin and end calls should be paired on the same element. Setting true twice nests
             // two begins, because the callback only runs when the value changes.
-            if (a is GridControl gc)
+            if (element is GridControl gc)
             {
-                if ((bool?)b.NewValue == true)
+                if ((bool?)e.NewValue == true)
                     gc.BeginDataUpdate();
-                else if ((bool?)b.NewValue == false)
+                else if ((bool?)e.NewValue == false)
                     gc.EndDataUpdate();
             }
-            else if (a is LookUpEdit le)
+            else if (element is LookUpEdit le)
             {
-                if ((bool?)b.NewValue == true)
+                if ((bool?)e.NewValue == true)
                     le.BeginDataUpdate();
-                else if((bool?)b.NewValue == false)
+                else if((bool?)e.NewValue == false)
                     le.EndDataUpdate();
             }
         }

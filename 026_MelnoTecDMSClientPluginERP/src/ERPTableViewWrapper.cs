@@ -191,14 +191,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <summary>
         /// Notification on visibility change, leaves the model when the home view becomes hidden
         /// </summary>
-        /// <param name="a">Sender</param>
-        /// <param name="b">EventArgs</param>
-        private void M_ViewLoadingContainer_IsVisibleChanged(object a, DependencyPropertyChangedEventArgs b)
+        /// <param name="sender">Sender</param>
+        /// <param name="e">EventArgs</param>
+        private void M_ViewLoadingContainer_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (IsHomeView)
             {
                 // Only a transition to hidden triggers OnLeaving. Becoming visible does nothing.
-                if (b.NewValue is bool isVisible && !isVisible)
+                if (e.NewValue is bool isVisible && !isVisible)
                 {
                     Model?.OnLeaving();
                 }
@@ -208,13 +208,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <summary>
         /// EventHandler for the AddOn's ViewChanged Event
         /// </summary>
-        /// <param name="a">Sender</param>
-        /// <param name="b">ErpViewId</param>
-        private void E_Addon_OnlineOfflineSwitch(object a, int b)
+        /// <param name="sender">Sender</param>
+        /// <param name="viewId">ErpViewId</param>
+        private void E_Addon_OnlineOfflineSwitch(object sender, int viewId)
         {
             // The addon raises this for every view. Only the notification carrying this view's id
             // reloads this wrapper.
-            if (b == m_Data.Id)
+            if (viewId == m_Data.Id)
             {
                 if (IsHomeView)
                 {
@@ -316,9 +316,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <summary>
         /// Notification for closed editor
         /// </summary>
-        /// <param name="a">Sender</param>
-        /// <param name="b">EventArgs</param>
-        private void M_Model_EditorClose(object a, EventArgs b)
+        /// <param name="sender">Sender</param>
+        /// <param name="e">EventArgs</param>
+        private void M_Model_EditorClose(object sender, EventArgs e)
         {
             DetachProc();
         }
@@ -413,9 +413,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <summary>
         /// Forwards the selection changed event
         /// </summary>
-        /// <param name="a">Sender</param>
-        /// <param name="b">EventArgs</param>
-        private void Model_GridSelectionChanged(object a, EventArgs b)
+        /// <param name="sender">Sender</param>
+        /// <param name="e">EventArgs</param>
+        private void Model_GridSelectionChanged(object sender, EventArgs e)
         {
             m_SelectionChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -468,9 +468,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <summary>
         /// Changes the view to the entity at position "pos" of the path
         /// </summary>
-        /// <param name="a">Full path to entity</param>
-        /// <param name="b">Depth</param>
-        private void Goto(string[] a, int b)
+        /// <param name="contentPath">Full path to entity</param>
+        /// <param name="depth">Depth</param>
+        private void Goto(string[] contentPath, int depth)
         {
             // The navigation waits first for the attach task and then for the data source to load.
             // It navigates only if loading reported success, and does nothing if no attach has
@@ -481,7 +481,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     if (d.Result)
                     {
-                        m_Model.Goto(a);
+                        m_Model.Goto(contentPath);
                     }
                 });
             });
@@ -538,20 +538,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// <summary>
         /// Creates an instance of an selection
         /// </summary>
-        /// <param name="a">ERP-View-Entity</param>
+        /// <param name="entity">ERP-View-Entity</param>
         /// <returns>Instance of ISelection</returns>
-        private ISelection SelectionFactory(ERPViewEntity a)
+        private ISelection SelectionFactory(ERPViewEntity entity)
         {
             var select = new Selection()
             {
-                Name = a.__Id.ToString()
+                Name = entity.__Id.ToString()
             };
             var list = new System.Collections.Generic.List<ISelectionInfo>();
             foreach (IColumnInfo i in m_Model.DocumentPreviewColumns)
             {
                 // The field value is read by reflection using the column's field name. Missing
                 // properties and non-string values give null.
-                var val = a.GetType().GetProperty(i.FieldName)?.GetValue(a) as string;
+                var val = entity.GetType().GetProperty(i.FieldName)?.GetValue(entity) as string;
                 if (i.DataType == ERPDataType.LinkFile || i.DataType == ERPDataType.LinkUrl)
                 {
                     list.Add(new FileSelectionInfo()
