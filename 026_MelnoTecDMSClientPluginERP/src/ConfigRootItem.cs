@@ -29,9 +29,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             );
         }
 
-        private ApplicationConfigurationItem _InternalCreateApplicationConfigItem(ConfApplication a)
+        private ApplicationConfigurationItem _InternalCreateApplicationConfigItem(ConfApplication application)
         {
-            return new ApplicationConfigurationItem(_mgr, _cache, a);
+            return new ApplicationConfigurationItem(_mgr, _cache, application);
         }
     }
 }

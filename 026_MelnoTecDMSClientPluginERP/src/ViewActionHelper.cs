@@ -226,39 +226,39 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			return actions?.ViewActions?.FirstOrDefault(a => a.ActionName == config.ActionName);
 		}
 
-		private static ERPViewAction GetDefaultWithType(this ERPViewActions a, ConnectionAddon b, ViewActionConfig c)
+		private static ERPViewAction GetDefaultWithType(this ERPViewActions actions, ConnectionAddon addon, ViewActionConfig config)
 		{
-			if (a?.ViewActions?.Any() != true)
+			if (actions?.ViewActions?.Any() != true)
 				return null;
 
-			foreach (var action in a.ViewActions)
+			foreach (var action in actions.ViewActions)
 			{
-				if (action.ActionType == c.ActionType
+				if (action.ActionType == config.ActionType
 					&& action.IsDefault)
 					return action;
 			}
 
-			foreach (var action in a.ViewActions)
+			foreach (var action in actions.ViewActions)
 			{
-				if (action.ActionType == c.ActionType)
+				if (action.ActionType == config.ActionType)
 					return action;
 			}
 
 			return null;
 		}
 
-		private static MgmtViewAction GetDefaultWithType(this MgmtViewAction[] a, ConnectionAddon b, ViewActionConfig c)
+		private static MgmtViewAction GetDefaultWithType(this MgmtViewAction[] actions, ConnectionAddon addon, ViewActionConfig config)
 		{
-			foreach (var action in a)
+			foreach (var action in actions)
 			{
-				if (action.ActionType == c.ActionType
+				if (action.ActionType == config.ActionType
 					&& action.IsDefault)
 					return action;
 			}
 
-			foreach (var action in a)
+			foreach (var action in actions)
 			{
-				if (action.ActionType == c.ActionType)
+				if (action.ActionType == config.ActionType)
 					return action;
 			}
 

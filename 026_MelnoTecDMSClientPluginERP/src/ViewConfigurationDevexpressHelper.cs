@@ -160,9 +160,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
         }
 
-        static DevExpress.Data.SummaryItemType ToDXSummaryItemType(this ERPViewSummaryType a)
+        static DevExpress.Data.SummaryItemType ToDXSummaryItemType(this ERPViewSummaryType summaryType)
         {
-            switch(a)
+            switch(summaryType)
             {
                 case ERPViewSummaryType.Average: return DevExpress.Data.SummaryItemType.Average;
                 case ERPViewSummaryType.Count: return DevExpress.Data.SummaryItemType.Count;

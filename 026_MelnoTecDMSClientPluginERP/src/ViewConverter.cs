@@ -29,38 +29,38 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             };
         }
 
-        static FormsColumnConfiguration ToForms(this ERPViewColumn a)
+        static FormsColumnConfiguration ToForms(this ERPViewColumn column)
         {
             return new FormsColumnConfiguration()
             {
-                ColumnName = a.FieldName,
-                DisplayName = a.DisplayName,           
-                Width = a.Width,
-                SortOrder = a.SortOrder,
-                Hidden = a.State == ColumnState.Hidden,
-                ShowMemo = a.ShowMemo
+                ColumnName = column.FieldName,
+                DisplayName = column.DisplayName,           
+                Width = column.Width,
+                SortOrder = column.SortOrder,
+                Hidden = column.State == ColumnState.Hidden,
+                ShowMemo = column.ShowMemo
             };
         }
 
-        static FormsColumnConfiguration ToForms(this IColumnInfo a)
+        static FormsColumnConfiguration ToForms(this IColumnInfo column)
         {
             var columnConfiguration = new FormsColumnConfiguration();
-            columnConfiguration.ColumnName = a.ColumnName;
-            columnConfiguration.DisplayName = a.DisplayName;
-            columnConfiguration.Width = a.ColumnState.Width.MapTo<GridColumnWidth, double>();
-            columnConfiguration.SortOrder = a.ColumnState.SortOrder.MapTo<DevExpress.Data.ColumnSortOrder, MelnoTec.ERP.Connection.SortOrder>();
-            columnConfiguration.ShowMemo = a.ColumnState.ShowMemo;
+            columnConfiguration.ColumnName = column.ColumnName;
+            columnConfiguration.DisplayName = column.DisplayName;
+            columnConfiguration.Width = column.ColumnState.Width.MapTo<GridColumnWidth, double>();
+            columnConfiguration.SortOrder = column.ColumnState.SortOrder.MapTo<DevExpress.Data.ColumnSortOrder, MelnoTec.ERP.Connection.SortOrder>();
+            columnConfiguration.ShowMemo = column.ColumnState.ShowMemo;
 
             // Only ColumnInfoMgmtWrapper columns keep their stored Hidden flag and availability
             // expression; other columns take Hidden from VisibleColumn and get no expression.
-            if (a is ColumnInfoMgmtWrapper)
+            if (column is ColumnInfoMgmtWrapper)
             {
-                columnConfiguration.Hidden = a.ColumnState.Hidden;
-                columnConfiguration.AvailableExpression = (a as ColumnInfoMgmtWrapper)?.AvailableExpression;
+                columnConfiguration.Hidden = column.ColumnState.Hidden;
+                columnConfiguration.AvailableExpression = (column as ColumnInfoMgmtWrapper)?.AvailableExpression;
             }
             else
             {
-                columnConfiguration.Hidden = !a.VisibleColumn;
+                columnConfiguration.Hidden = !column.VisibleColumn;
                 columnConfiguration.AvailableExpression = null;
             }
 

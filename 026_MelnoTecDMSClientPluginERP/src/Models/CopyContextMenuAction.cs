@@ -32,10 +32,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             m_command = new DelegateCommand<object>(ExecuteCopy, CanExecuteCopy);
         }
 
-        private bool CanExecuteCopy(object a)
+        private bool CanExecuteCopy(object parameter)
         {
             // When a field is required, an empty or non-string parameter disables the command.
-            if (m_withField && string.IsNullOrEmpty(a as string))
+            if (m_withField && string.IsNullOrEmpty(parameter as string))
             {
                 return false;
             }
@@ -43,9 +43,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             return m_model.SelectedItems != null && m_model.SelectedItems.Count > 0;
         }
 
-        private void ExecuteCopy(object a)
+        private void ExecuteCopy(object parameter)
         {
-            CopyToClipboard(a as string);
+            CopyToClipboard(parameter as string);
         }
 
         private void CopyToClipboard(string propName)

@@ -155,9 +155,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
             }; }
         }
 
-        private MgmtDialogItem CreateTableItem(MgmtDialog a)
+        private MgmtDialogItem CreateTableItem(MgmtDialog dialog)
         {
-            return new MgmtDialogItem(this, a, this.model);
+            return new MgmtDialogItem(this, dialog, this.model);
         }
     }
 }

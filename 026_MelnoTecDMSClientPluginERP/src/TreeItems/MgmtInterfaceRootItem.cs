@@ -179,13 +179,13 @@ internal class MgmtInterfaceRootItem : TreeItemBase, IApplicationItem
     /// <summary>
     /// Maps a column type to the field type used in an interface.
     /// </summary>
-    private ERPDataType GetInterfaceFieldType(MgmtFieldWrapperBase a)
+    private ERPDataType GetInterfaceFieldType(MgmtFieldWrapperBase field)
     {
-        if (a.Type == ERPDataType.Expression)
+        if (field.Type == ERPDataType.Expression)
         {
             // For expression columns the type comes from the column's expression result, falling back
             // to String for any other kind.
-            return ERPItemHelper.GetExpressionDataType(a) switch
+            return ERPItemHelper.GetExpressionDataType(field) switch
             {
                 ERPExpressionDataType.Boolean => ERPDataType.Boolean,
                 ERPExpressionDataType.Date => ERPDataType.DateTime,
@@ -195,15 +195,15 @@ internal class MgmtInterfaceRootItem : TreeItemBase, IApplicationItem
             };
         }
         // Pictures are carried as text.
-        if (a.Type == ERPDataType.Picture)
+        if (field.Type == ERPDataType.Picture)
         {
             return ERPDataType.String;
         }
-        return a.Type;
+        return field.Type;
     }
 
-    private MgmtInterfaceItem CreateChildItem(MgmtInterface a)
+    private MgmtInterfaceItem CreateChildItem(MgmtInterface mgmtInterface)
     {
-        return new MgmtInterfaceItem(this, a, appModel);
+        return new MgmtInterfaceItem(this, mgmtInterface, appModel);
     }
 }

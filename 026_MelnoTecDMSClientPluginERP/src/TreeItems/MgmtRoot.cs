@@ -267,7 +267,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 		/// <summary>
 		/// ViewModell für Editieren-Bereich setzen
 		/// </summary>
-		/// <param name="a"></param>
-		private void SetEditModel(MgmtEditRootPropertiesModel a) => editModel = a;
+		/// <param name="model"></param>
+		private void SetEditModel(MgmtEditRootPropertiesModel model) => editModel = model;
 	}
 }

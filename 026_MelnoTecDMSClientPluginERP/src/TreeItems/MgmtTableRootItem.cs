@@ -353,9 +353,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 			Reload();
 		}
 
-		private MgmtTableItem AddChild(MgmtTable a)
+		private MgmtTableItem AddChild(MgmtTable table)
 		{
-			return new MgmtTableItem(this, a, _Model);
+			return new MgmtTableItem(this, table, _Model);
 		}
 
 		private void OnAddTable()

@@ -261,9 +261,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 
         #region private helpers
 
-        private MgmtViewGroupItem GenerateItemFromValue(MgmtViewGroup a)
+        private MgmtViewGroupItem GenerateItemFromValue(MgmtViewGroup viewGroup)
         {
-            return new MgmtViewGroupItem(this, a, this.model);
+            return new MgmtViewGroupItem(this, viewGroup, this.model);
         }
 
         #endregion
