@@ -370,39 +370,38 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             // however many fields reference it.
             var sortedTypes = new Dictionary<string, MetadataType>();
             var mgmtList = new List<MetadataType>();
-            var m1 = CreateType(table);
+            var rootType = CreateType(table);
             // The type is registered before its fields are created, so a reference back to this
             // table reuses it instead of recursing without end.
-            sortedTypes[table.TableName] = m1;
-            CreateFields(m1, table.Fields);
+            sortedTypes[table.TableName] = rootType;
+            CreateFields(rootType, table.Fields);
             // The type list holds the table types first, followed by the shared image, multiline
             // and grouping types.
             return new MetadataV2()
             {
                 SourceName = ReportArgs.ERPReports + " " + table.DisplayName + " Report",
-                MainType = m1.Name,
+                MainType = rootType.Name,
                 Types = sortedTypes.Values.Concat(mgmtList).ToArray()
             }.CreateDataSource(null);
 
             // Creates a type without members.
-            MetadataType CreateType(MgmtTableWrapperBase b) => new MetadataType() { Name = b.TableName };
+            MetadataType CreateType(MgmtTableWrapperBase tableWrapper) => new MetadataType() { Name = tableWrapper.TableName };
             // Creates the members of a type.
-            void CreateFields(MetadataType a, IEnumerable<MgmtFieldWrapperBase> b)
+            void CreateFields(MetadataType ownerType, IEnumerable<MgmtFieldWrapperBase> fields)
             {
                 var properties = new List<MetadataProperty>();
                 var systemProperties = new List<MetadataProperty>();
                 // Iterate through all members of a type.
-                foreach (var field in b)
+                foreach (var field in fields)
                 {
-                    var v = field;
-                    var a1 = new MetadataProperty();
-                    a1.Name = v.ColumnName;
-                    a1.DisplayName = v.DisplayName;
+                    var property = new MetadataProperty();
+                    property.Name = field.ColumnName;
+                    property.DisplayName = field.DisplayName;
                     // Sable property.
-                    if (v.Type == ERPDataType.SableView)
+                    if (field.Type == ERPDataType.SableView)
                     {
                         // Get referenced table.
-                        var referencedTable = v.ReferencedTable;
+                        var referencedTable = field.ReferencedTable;
                         if (referencedTable != null)
                         {
                             // Create type if not created.
@@ -424,32 +423,32 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             // out entirely when that column does not exist.
                             if (referencedTable is MgmtInterfaceWrapper)
                             {
-                                a1.Type = PropertyType.Collection;
-                                a1.TypeName = metadataType.Name;
-                                properties.Add(a1);
+                                property.Type = PropertyType.Collection;
+                                property.TypeName = metadataType.Name;
+                                properties.Add(property);
                             }
                             else
                             {
                                 // Look for relation column.
-                                var relationColumn = referencedTable.Fields.FirstOrDefault(nn => nn.ColumnName == v.ReferencedColumnName);
+                                var relationColumn = referencedTable.Fields.FirstOrDefault(nn => nn.ColumnName == field.ReferencedColumnName);
                                 if (relationColumn != null)
                                 {
-                                    a1.Name = relationColumn.ReferenceName;
-                                    a1.Type = PropertyType.Collection;
-                                    a1.TypeName = metadataType.Name;
-                                    properties.Add(a1);
+                                    property.Name = relationColumn.ReferenceName;
+                                    property.Type = PropertyType.Collection;
+                                    property.TypeName = metadataType.Name;
+                                    properties.Add(property);
                                 }
                             }
                         }
                     }
-                    else if (v.Type == ERPDataType.MgmtTable) // Table property.
+                    else if (field.Type == ERPDataType.MgmtTable) // Table property.
                     {
                         // Table reference.
-                        var referencedTable = v.ReferencedTable;
+                        var referencedTable = field.ReferencedTable;
                         if (referencedTable != null)
                         {
                             MetadataType metadataType;
-                            if (!sortedTypes.ContainsKey(v.ReferencedTableName))
+                            if (!sortedTypes.ContainsKey(field.ReferencedTableName))
                             {
                                 if (referencedTable == null)
                                 {
@@ -461,71 +460,71 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                             }
                             else
                             {
-                                metadataType = sortedTypes[v.ReferencedTableName];
+                                metadataType = sortedTypes[field.ReferencedTableName];
                             }
-                            a1.Type = PropertyType.Relation;
-                            a1.TypeName = metadataType.Name;
-                            properties.Add(a1);
+                            property.Type = PropertyType.Relation;
+                            property.TypeName = metadataType.Name;
+                            properties.Add(property);
                         }
                     }
-                    else if (v.Type == ERPDataType.Enumeration)
+                    else if (field.Type == ERPDataType.Enumeration)
                     {
-                        var type = ERPItemHelper.ToExpressionType(v);
+                        var type = ERPItemHelper.ToExpressionType(field);
                         // A nullable enumeration type is unwrapped, so TypeName names the
                         // underlying type and the nullability is carried by NullableSimple.
                         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>))
                         {
                             type = type.GetGenericArguments()[0];
-                            a1.Type = PropertyType.NullableSimple;
+                            property.Type = PropertyType.NullableSimple;
                         }
                         else
                         {
-                            a1.Type = PropertyType.Simple;
+                            property.Type = PropertyType.Simple;
                         }
-                        a1.TypeName = type.FullName;
-                        properties.Add(a1);
+                        property.TypeName = type.FullName;
+                        properties.Add(property);
                     }
-                    else if (v.Type == ERPDataType.Image || v.Type == ERPDataType.CaptureImage) // Image property.
+                    else if (field.Type == ERPDataType.Image || field.Type == ERPDataType.CaptureImage) // Image property.
                     {
                         // Images become a relation to one shared image type, not a byte property,
                         // and they are flagged as embedded.
-                        a1.Type = PropertyType.Relation;
-                        a1.ImageType = FieldImageType.Embedded;
-                        a1.TypeName = CreateMgmtImageType().Name;
-                        properties.Add(a1);
+                        property.Type = PropertyType.Relation;
+                        property.ImageType = FieldImageType.Embedded;
+                        property.TypeName = CreateMgmtImageType().Name;
+                        properties.Add(property);
                     }
-                    else if (v.Type == ERPDataType.Multiline) // Multiline property.
+                    else if (field.Type == ERPDataType.Multiline) // Multiline property.
                     {
                         // Multiline texts become a relation to one shared multiline type that
                         // holds a row key and a column name.
-                        a1.Type = PropertyType.Relation;
-                        a1.ImageType = FieldImageType.Multiline;
-                        a1.TypeName = CreateMgmtMultilineType().Name;
-                        properties.Add(a1);
+                        property.Type = PropertyType.Relation;
+                        property.ImageType = FieldImageType.Multiline;
+                        property.TypeName = CreateMgmtMultilineType().Name;
+                        properties.Add(property);
                     }
-                    else if (v.Type != ERPDataType.Enumeration)
+                    else if (field.Type != ERPDataType.Enumeration)
                     {
                         // The same nullable unwrapping applies to all remaining simple types.
-                        var type = TypeHelpers.ToType(v.Type);
+                        var type = TypeHelpers.ToType(field.Type);
                         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>))
                         {
                             type = type.GetGenericArguments()[0];
-                            a1.Type = PropertyType.NullableSimple;
+                            property.Type = PropertyType.NullableSimple;
                         }
                         else
                         {
-                            a1.Type = PropertyType.Simple;
+                            property.Type = PropertyType.Simple;
                         }
-                        a1.TypeName = type.FullName;
+                        property.TypeName = type.FullName;
                         // System fields are held back and gathered under one "System Data"
                         // relation, not listed beside the regular fields.
-                        if (v.IsSystemField)
+                        if (field.IsSystemField)
                         {
-                            systemProperties.Add(a1);
+                            systemProperties.Add(property);
                         }
                         else
                         {
-                            properties.Add(a1);
+                            properties.Add(property);
                         }
                     }
                 }
@@ -542,7 +541,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         TypeName = systemProperty.Name
                     });
                 }
-                a.Properties = properties.ToArray();
+                ownerType.Properties = properties.ToArray();
             }
 
             // Creates a incomplete (metadata) type representing metadata for ERPMultilineText.
