@@ -32,10 +32,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     var selectedRows = Grid?.GetSelectedRowHandles();
                     if (selectedRows != null && selectedRows.Length == 1)
                     {
-                        var obj = Grid.GetRow(selectedRows.FirstOrDefault());
-                        if (obj != null)
+                        var row = Grid.GetRow(selectedRows.FirstOrDefault());
+                        if (row != null)
                         {
-                            ShouldOpenEditor?.Invoke(this, obj);
+                            ShouldOpenEditor?.Invoke(this, row);
                         }
 
                         // Still handled when the row object is null, so Enter does nothing in that

@@ -32,10 +32,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 // An id with no matching entry, or a null result, leaves the name empty rather
                 // than stale.
-                FileSystemEntry e = m_connection.GetEntries(new string[] { Id })?.FirstOrDefault();
-                if (e != null)
+                FileSystemEntry entry = m_connection.GetEntries(new string[] { Id })?.FirstOrDefault();
+                if (entry != null)
                 {
-                    Name = e.Name;
+                    Name = entry.Name;
                 }
                 else
                 {

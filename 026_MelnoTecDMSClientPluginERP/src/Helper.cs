@@ -325,7 +325,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
       if (provider == null)
         provider = CultureInfo.InvariantCulture;
 
-      object obj;
+      object result;
       
       if (value != null)
       {
@@ -334,22 +334,22 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         // using invariant culture unless another provider is given.
         if (type == value.GetType())
         {
-          obj = value;
+          result = value;
         }
         else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>))
         {
-          obj = Convert.ChangeType(value, type.GetGenericArguments()[0], provider);
+          result = Convert.ChangeType(value, type.GetGenericArguments()[0], provider);
         }
         else
         {
-          obj = Convert.ChangeType(value, type, provider);
+          result = Convert.ChangeType(value, type, provider);
         }
       }
       else
       {
-        obj = type.IsValueType ? Activator.CreateInstance(type) : null;
+        result = type.IsValueType ? Activator.CreateInstance(type) : null;
       }
-      return obj;
+      return result;
     }
 
     public static object EvaluateExpression(string expr, ExpandoObject obj, ConnectionAddon addon)

@@ -72,12 +72,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
             // HACK because TextEdit doesn't trigger OnValuesChanged on focus lost,
             // which is needed to update this. Revert back to correct value afterwards.
-            var temp = props.ExtendedConfiguration;
+            var savedExtendedConfiguration = props.ExtendedConfiguration;
             MenuModel.Update(props);
             // m_extConfig is the baseline HasChanges compares against; setting both here makes a
             // fresh load count as unchanged.
             m_extConfig = ExtConfiguration = props.ExtendedConfiguration;
-            props.ExtendedConfiguration = temp;
+            props.ExtendedConfiguration = savedExtendedConfiguration;
 
             CredModel.SetCredRules(props.CredRules);
         }

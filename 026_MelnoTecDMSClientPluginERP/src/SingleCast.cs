@@ -17,9 +17,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             if (value == null)
                 return src;
-            var r = new U();
-            r.Delegate = value;
-            return r;
+            var holder = new U();
+            holder.Delegate = value;
+            return holder;
         }
 
         /// <summary>

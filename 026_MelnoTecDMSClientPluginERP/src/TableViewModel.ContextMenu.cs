@@ -209,11 +209,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
               string file_type = s.SelectToken("Type")?.ToString();
               if (!string.IsNullOrWhiteSpace(fieldName) && GridColumns.Any(g => g.FieldName == fieldName))
               {
-                IColumnInfo c = GridColumns.First(g => g.FieldName == fieldName);
+                IColumnInfo column = GridColumns.First(g => g.FieldName == fieldName);
                 // Without a Type the column's display name is used as the preview label.
                 if (string.IsNullOrEmpty(file_type))
-                  file_type = c.DisplayName;
-                var proxy = new ProxyColumnInfo(c);
+                  file_type = column.DisplayName;
+                var proxy = new ProxyColumnInfo(column);
                 proxy.DisplayName = file_type;
                 // Configured preview columns are wrapped in a proxy typed as large text so the
                 // original column keeps its data type.
@@ -469,12 +469,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             // The group header is cloned here because the first pass already added sub items to
             // the original header object; adding them again would duplicate entries in
             // ContextMenuItems.
-            GroupContextMenuAction c = (visible[0] as GroupContextMenuAction).Clone();
+            GroupContextMenuAction groupHeader = (visible[0] as GroupContextMenuAction).Clone();
             foreach (ContextMenuAction i in visible.Skip(1))
             {
-              c.SubItems.Add(i);
+              groupHeader.SubItems.Add(i);
             }
-            list.Add(c);
+            list.Add(groupHeader);
           }
         }
         else

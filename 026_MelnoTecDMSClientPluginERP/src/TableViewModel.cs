@@ -604,21 +604,21 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
             foreach (var a in importActions)
             {
                 // Actions without a config of that type are skipped.
-                var c = View.ImportConfig.FirstOrDefault(cfg => cfg.Type == a.ActionParameter);
+                var importConfig = View.ImportConfig.FirstOrDefault(cfg => cfg.Type == a.ActionParameter);
 
-                if (c != null)
+                if (importConfig != null)
                 {
                     try
                     {
-                        var filenameRegex = c.FilenameRegex;
+                        var filenameRegex = importConfig.FilenameRegex;
 
                         if (string.IsNullOrEmpty(filenameRegex))
                         {
-                            var it = ImportModelFactory.GetImportType(c.Type);
+                            var importType = ImportModelFactory.GetImportType(importConfig.Type);
 
                             // An empty pattern is filled from the import type's default and
                             // written back into the config, so later checks reuse it.
-                            filenameRegex = c.FilenameRegex = it.FilenameRegex;
+                            filenameRegex = importConfig.FilenameRegex = importType.FilenameRegex;
                         }
 
                         // Matching ignores case.
@@ -627,7 +627,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
                         if (fileNames.All(fileName => regex.IsMatch(fileName)))
                         {
                             action = a;
-                            config = c;
+                            config = importConfig;
 
                             return true;
                         }

@@ -925,8 +925,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
 			if (parameters.AllowedFileExtensions?.Any() == true)
 			{
-				var tmp = fileNames.Select(f => Path.GetExtension(f));
-				if (tmp.Any(a => !parameters.AllowedFileExtensions.Any(b => string.Equals(a, b, StringComparison.InvariantCultureIgnoreCase))))
+				var extensions = fileNames.Select(f => Path.GetExtension(f));
+				if (extensions.Any(a => !parameters.AllowedFileExtensions.Any(b => string.Equals(a, b, StringComparison.InvariantCultureIgnoreCase))))
 				{
 					return false;
 				}

@@ -221,13 +221,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         /// Enum.Parse in InitFrom accepts either form. Formattable values use the invariant culture
         /// so that InitFrom can read them back.
         /// </summary>
-        private string GetString(Type t, object value)
+        private string GetString(Type type, object value)
         {
-            if (t.IsEnum)
+            if (type.IsEnum)
             {
-                return Enum.Format(t, value, "d");
+                return Enum.Format(type, value, "d");
             }
-            else if (value != null && typeof(IFormattable).IsAssignableFrom(t))
+            else if (value != null && typeof(IFormattable).IsAssignableFrom(type))
             {
                 return ((IFormattable)value).ToString(null, System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -273,18 +273,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                         object value = prop.GetValue(this);
                         if (value != null)
                         {
-                            Type t = value.GetType();
+                            Type valueType = value.GetType();
                             // A boxed nullable holds its inner type, so GetType never returns
                             // Nullable<> here; this branch does not run, and the else branch
                             // handles such values.
-                            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>))
+                            if (valueType.IsGenericType && valueType.GetGenericTypeDefinition() == typeof(Nullable<>))
                             {
-                                var itemType = t.GetGenericArguments()[0];
+                                var itemType = valueType.GetGenericArguments()[0];
                                 str = GetString(itemType, value);
                             }
                             else
                             {
-                                str = GetString(t, value);
+                                str = GetString(valueType, value);
                             }
                         }
 

@@ -207,26 +207,26 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 }
                 else
                 {
-                    var obj = Parent.Parent.ElementCache.Addon.GetCredObjects($"CK.DMS.ERP.App Id {Parent.Parent.Parent.App.Id}").FirstOrDefault(c => c.Id == Entity);
+                    var credObject = Parent.Parent.ElementCache.Addon.GetCredObjects($"CK.DMS.ERP.App Id {Parent.Parent.Parent.App.Id}").FirstOrDefault(c => c.Id == Entity);
 
                     // When the id is not a regular credential object, it is looked up among the
                     // virtual groups of the application.
-                    if (obj == null)
+                    if (credObject == null)
                     {
                         // Try non-CK.DMS.ERP credentials (i.e. virtual groups)
                         var app = Parent.Parent.Parent.ElementCache.GetMgmtApplications(Parent.Parent.Parent.App.Id).First();
                         var group = app.VirtualGroups.FirstOrDefault(v => v.EntityId == Entity);
                         if (group != null)
                         {
-                            obj = new MgmtVirtualGroupCredentialObjectWrapper(app, group);
+                            credObject = new MgmtVirtualGroupCredentialObjectWrapper(app, group);
                             // The credential object cache is reset after a virtual group is found.
                             Parent.Parent.ElementCache.Addon.ResetCredObjects();
                         }
                     }
 
-                    if (obj != null)
+                    if (credObject != null)
                     {
-                        switch (obj.Type)
+                        switch (credObject.Type)
                         {
                             case CredentialObjectType.Role:
                                 EntityIcon = "User_Position";
@@ -244,7 +244,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                                 EntityIcon = "Users_Group_Add_Outline";
                                 break;
                         }
-                        EntityValue = obj.Name;
+                        EntityValue = credObject.Name;
                     }
                     else
                     {

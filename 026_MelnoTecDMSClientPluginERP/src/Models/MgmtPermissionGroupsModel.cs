@@ -129,13 +129,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 			if (!this.HasChanges) { return; }
 			try
 			{
-				var tmp = Application.Clone(ElementCache.Addon.ERPConnection);
-				tmp.State = MgmtChangeState.Modified;
+				var application = Application.Clone(ElementCache.Addon.ERPConnection);
+				application.State = MgmtChangeState.Modified;
 				// Deleted groups go first, still marked Deleted, so the server receives removals
 				// alongside the current groups in one application save.
 				var groups = new List<MgmtPermissionGroup>(m_toDelete);
 				groups.AddRange(Groups.Collection.Select(a => a.ToGroup()));
-				tmp.PermissionGroups = groups.ToArray();
+				application.PermissionGroups = groups.ToArray();
 
 				WaitWindowStatus status = new WaitWindowStatus();
 				status.WaitMessage = tr._("Saving Permission Groups");
@@ -145,15 +145,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 				// shown for that job.
 				var job = Task.Run(async () =>
 				{
-					tmp = await ElementCache.SaveApplication(tmp, new WaitWindowProgressModel(status, m_appModel.HelperService));
+					application = await ElementCache.SaveApplication(application, new WaitWindowProgressModel(status, m_appModel.HelperService));
 				});
 
 				WaitWindow.Show(status, job, m_appModel.HelperService);
 
 				// Reloading from the saved result empties the deletion list and picks up server
 				// state, so HasChanges becomes false after a successful save.
-				Update(tmp);
-				m_treeItem.SetApplication(tmp);
+				Update(application);
+				m_treeItem.SetApplication(application);
 
 			}
 			catch (Exception e)
@@ -212,16 +212,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
 		private void AddNewGroup(MgmtTable table, bool forColumns)
 		{
-			var tmp = new MgmtPermissionGroup();
-			tmp.State = MgmtChangeState.Added;
-			tmp.TableId = table?.Id;
+			var newGroup = new MgmtPermissionGroup();
+			newGroup.State = MgmtChangeState.Added;
+			newGroup.TableId = table?.Id;
 			// Column groups carry an empty column array instead of null, and the two table menu
 			// entries are told apart by this alone.
-			if (forColumns) { tmp.TableColumns = Array.Empty<int>(); }
+			if (forColumns) { newGroup.TableColumns = Array.Empty<int>(); }
 			// New groups start with one default rule and no objects.
-			tmp.Rules = new MgmtPermissionRule[] { new MgmtPermissionRule() };
-			tmp.Objects = new ERPCredObject[] { };
-			var group = new MgmtPermissionGroupModel(this, tmp);
+			newGroup.Rules = new MgmtPermissionRule[] { new MgmtPermissionRule() };
+			newGroup.Objects = new ERPCredObject[] { };
+			var group = new MgmtPermissionGroupModel(this, newGroup);
 			Groups.Collection.Add(group);
 			SelectedGroup = group;
 		}
