@@ -250,136 +250,136 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
             // The matching stored action is cloned, so edits made here never touch the dialog's
             // own array. If no match is found, a default marked New is built instead.
-            var a = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgPrev)?.Clone(addon.ERPConnection);
-            if (a == null)
+            var action = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgPrev)?.Clone(addon.ERPConnection);
+            if (action == null)
             {
-                a = new MgmtDialogAction();
-                a.Name = DialogActionHelper.CommandDlgPrev;
-                a.DisplayName = "Vorherige";
-                a.IconName = "Previous16.png";
-                a.ShowInToolbar = true;
-                a.ExportAction = false;
-                a.ExportShowDialog = false;
-                a.CloseDialog = false;
-                a.Function = null;
-                a.State = MgmtChangeState.New;
+                action = new MgmtDialogAction();
+                action.Name = DialogActionHelper.CommandDlgPrev;
+                action.DisplayName = "Vorherige";
+                action.IconName = "Previous16.png";
+                action.ShowInToolbar = true;
+                action.ExportAction = false;
+                action.ExportShowDialog = false;
+                action.CloseDialog = false;
+                action.Function = null;
+                action.State = MgmtChangeState.New;
             }
-            return a;
+            return action;
         }
 
         public static MgmtDialogAction GetInitialNextAction(MgmtDialogAction[] actions, ConnectionAddon addon)
         {
-            var a = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgNext)?.Clone(addon.ERPConnection);
-            if (a == null)
+            var action = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgNext)?.Clone(addon.ERPConnection);
+            if (action == null)
             {
-                a = new MgmtDialogAction();
-                a.Name = DialogActionHelper.CommandDlgNext;
-                a.DisplayName = "NЖchste";
-                a.IconName = "Next16.png";
-                a.ShowInToolbar = true;
-                a.ExportAction = false;
-                a.ExportShowDialog = false;
-                a.CloseDialog = false;
-                a.Function = null;
-                a.State = MgmtChangeState.New;
+                action = new MgmtDialogAction();
+                action.Name = DialogActionHelper.CommandDlgNext;
+                action.DisplayName = "NЖchste";
+                action.IconName = "Next16.png";
+                action.ShowInToolbar = true;
+                action.ExportAction = false;
+                action.ExportShowDialog = false;
+                action.CloseDialog = false;
+                action.Function = null;
+                action.State = MgmtChangeState.New;
             }
-            return a;
+            return action;
         }
 
         public static MgmtDialogAction GetInitialNewAction(MgmtDialogAction[] actions, ConnectionAddon addon)
         {
-            var a = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgNewCurrent)?.Clone(addon.ERPConnection);
-            if (a == null)
+            var action = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgNewCurrent)?.Clone(addon.ERPConnection);
+            if (action == null)
             {
-                a = new MgmtDialogAction();
-                a.Name = DialogActionHelper.CommandDlgNewCurrent;
-                a.DisplayName = "Neu";
-                a.IconName = "New16.png";
-                a.ShowInToolbar = true;
-                a.ExportAction = false;
-                a.ExportShowDialog = false;
+                action = new MgmtDialogAction();
+                action.Name = DialogActionHelper.CommandDlgNewCurrent;
+                action.DisplayName = "Neu";
+                action.IconName = "New16.png";
+                action.ShowInToolbar = true;
+                action.ExportAction = false;
+                action.ExportShowDialog = false;
                 // This default closes the dialog, unlike the previous, next and save defaults.
-                a.CloseDialog = true;
-                a.Function = null;
-                a.State = MgmtChangeState.New;
+                action.CloseDialog = true;
+                action.Function = null;
+                action.State = MgmtChangeState.New;
             }
-            return a;
+            return action;
         }
 
         public static MgmtDialogAction GetInitialSaveAction(MgmtDialogAction[] actions, ConnectionAddon addon)
         {
-            var a = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgSaveCurrent)?.Clone(addon.ERPConnection);
-            if (a == null)
+            var action = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgSaveCurrent)?.Clone(addon.ERPConnection);
+            if (action == null)
             {
-                a = new MgmtDialogAction();
-                a.Name = DialogActionHelper.CommandDlgSaveCurrent;
-                a.DisplayName = "Speichern";
-                a.IconName = "Save16.png";
-                a.ShowInToolbar = true;
-                a.ExportShowDialog = false;
-                a.ExportAction = false;
-                a.CloseDialog = false;
-                a.Function = null;
-                a.State = MgmtChangeState.New;
+                action = new MgmtDialogAction();
+                action.Name = DialogActionHelper.CommandDlgSaveCurrent;
+                action.DisplayName = "Speichern";
+                action.IconName = "Save16.png";
+                action.ShowInToolbar = true;
+                action.ExportShowDialog = false;
+                action.ExportAction = false;
+                action.CloseDialog = false;
+                action.Function = null;
+                action.State = MgmtChangeState.New;
             }
-            return a;
+            return action;
         }
 
         public static MgmtDialogAction GetInitialSaveAndNewAction(MgmtDialogAction[] actions, ConnectionAddon addon)
         {
-            var a = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgSaveNew)?.Clone(addon.ERPConnection);
-            if (a == null)
+            var action = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgSaveNew)?.Clone(addon.ERPConnection);
+            if (action == null)
             {
-                a = new MgmtDialogAction();
-                a.Name = DialogActionHelper.CommandDlgSaveNew;
-                a.DisplayName = "Speichern und Neu";
-                a.IconName = "Save16.png";
-                a.ShowInToolbar = true;
-                a.ExportShowDialog = false;
-                a.ExportAction = false;
-                a.CloseDialog = false;
-                a.Function = null;
-                a.State = MgmtChangeState.New;
+                action = new MgmtDialogAction();
+                action.Name = DialogActionHelper.CommandDlgSaveNew;
+                action.DisplayName = "Speichern und Neu";
+                action.IconName = "Save16.png";
+                action.ShowInToolbar = true;
+                action.ExportShowDialog = false;
+                action.ExportAction = false;
+                action.CloseDialog = false;
+                action.Function = null;
+                action.State = MgmtChangeState.New;
             }
-            return a;
+            return action;
         }
 
         public static MgmtDialogAction GetInitialSaveAndCloseAction(MgmtDialogAction[] actions, ConnectionAddon addon)
         {
-            var a = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgSaveClose)?.Clone(addon.ERPConnection);
-            if (a == null)
+            var action = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgSaveClose)?.Clone(addon.ERPConnection);
+            if (action == null)
             {
-                a = new MgmtDialogAction();
-                a.Name = DialogActionHelper.CommandDlgSaveClose;
-                a.DisplayName = "Speichern und Schlie▀en";
-                a.IconName = "Save16.png";
-                a.ShowInToolbar = true;
-                a.ExportShowDialog = false;
-                a.ExportAction = false;
-                a.CloseDialog = true;
-                a.Function = null;
-                a.State = MgmtChangeState.New;
+                action = new MgmtDialogAction();
+                action.Name = DialogActionHelper.CommandDlgSaveClose;
+                action.DisplayName = "Speichern und Schlie▀en";
+                action.IconName = "Save16.png";
+                action.ShowInToolbar = true;
+                action.ExportShowDialog = false;
+                action.ExportAction = false;
+                action.CloseDialog = true;
+                action.Function = null;
+                action.State = MgmtChangeState.New;
             }
-            return a;
+            return action;
         }
 
         public static MgmtDialogAction GetInitialScanAction(MgmtDialogAction[] actions, ConnectionAddon addon)
         {
-            var a = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgScan)?.Clone(addon.ERPConnection);
-            if (a == null)
+            var action = actions?.FirstOrDefault(x => x.Name == DialogActionHelper.CommandDlgScan)?.Clone(addon.ERPConnection);
+            if (action == null)
             {
-                a = new MgmtDialogAction();
-                a.Name = DialogActionHelper.CommandDlgScan;
-                a.DisplayName = "Scannen";
-                a.IconName = "Scan16.png";
-                a.ShowInToolbar = true;
-                a.ExportShowDialog = false;
-                a.ExportAction = false;
-                a.CloseDialog = false;
-                a.Function = null;
-                a.State = MgmtChangeState.New;
+                action = new MgmtDialogAction();
+                action.Name = DialogActionHelper.CommandDlgScan;
+                action.DisplayName = "Scannen";
+                action.IconName = "Scan16.png";
+                action.ShowInToolbar = true;
+                action.ExportShowDialog = false;
+                action.ExportAction = false;
+                action.CloseDialog = false;
+                action.Function = null;
+                action.State = MgmtChangeState.New;
             }
-            return a;
+            return action;
         }
 
         bool CanEdit()
@@ -394,23 +394,23 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         void PerformNew()
         {
-            MgmtDialogAction a = new MgmtDialogAction();
-            a.State = MgmtChangeState.New;
-            a.ShowInToolbar = true;
-            a.IconName = "Unchained.png";
-            var aModel = new MgmtDialogActionModel(this, a);
+            MgmtDialogAction action = new MgmtDialogAction();
+            action.State = MgmtChangeState.New;
+            action.ShowInToolbar = true;
+            action.IconName = "Unchained.png";
+            var actionModel = new MgmtDialogActionModel(this, action);
 
             var dlg = new EditDialogAction();
-            dlg.DataContext = aModel;
+            dlg.DataContext = actionModel;
             // Nothing is added when the dialog is cancelled or returns null.
             if (Parent.HelperService.HostDialog(dlg) == true)
             {
                 // The name is derived from the display name only after the dialog is confirmed.
                 // The existing names are passed in so the result does not collide with actions
                 // already in the list.
-                aModel.Name = DBNameHelper.ConvertName(aModel.DisplayName, Actions.Select(x => x.Name).ToArray());
+                actionModel.Name = DBNameHelper.ConvertName(actionModel.DisplayName, Actions.Select(x => x.Name).ToArray());
 
-                Actions.Add(aModel);
+                Actions.Add(actionModel);
             }
         }
 
@@ -431,7 +431,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             // The action is captured before removal so that it can still be recorded as deleted
             // afterwards.
-            var a = SelectedAction.GetAction();
+            var action = SelectedAction.GetAction();
             var index = Actions.IndexOf(SelectedAction);
             Actions.RemoveAt(index);
 
@@ -444,11 +444,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             // An action that was never stored only needs to leave the list; there is nothing to
             // delete.
-            if (a.State == MgmtChangeState.New)
+            if (action.State == MgmtChangeState.New)
                 return;
 
-            a.State = MgmtChangeState.Deleted;
-            m_deletedActions.Add(a);
+            action.State = MgmtChangeState.Deleted;
+            m_deletedActions.Add(action);
         }
 
         public void ScriptChanged()
@@ -471,12 +471,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     try
                     {
                         List<string> functions = new List<string>();
-                        JavaScriptParser p = new JavaScriptParser();
+                        JavaScriptParser parser = new JavaScriptParser();
                         var reader = new SourceStringReader(script);
 
                         // Only direct children of the parse root are walked, so nested functions
                         // are not listed.
-                        var item = p.Parse(reader).FirstChild;
+                        var item = parser.Parse(reader).FirstChild;
                         while (item != null)
                         {
                             if (item is DevExpress.CodeParser.Method)
