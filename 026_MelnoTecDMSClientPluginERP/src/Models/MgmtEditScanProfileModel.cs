@@ -116,11 +116,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             foreach (var a in Parent.Table.TableColumns) {
                 if (TYPES_NOT_IMPORTED.Contains(a.Type) || a.IsSystemField) continue;
 
-                var m = new ScanFieldAssingmentConfigModel(this, a);
-                var c =  m_profile.FieldAssignment?.FirstOrDefault(a=>a.FieldName == m.Field.ColumnName);
-                if(c != null) m.DBCfg = c;  
+                var fieldModel = new ScanFieldAssingmentConfigModel(this, a);
+                var assignment =  m_profile.FieldAssignment?.FirstOrDefault(a=>a.FieldName == fieldModel.Field.ColumnName);
+                if(assignment != null) fieldModel.DBCfg = assignment;  
 
-                Fields.Add(m);
+                Fields.Add(fieldModel);
             }
         }
         public DevExpress.Data.Filtering.CustomFunctionCollection CustomFunctions
@@ -134,13 +134,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         }
 
         public ERPDataInfo GetDataInfo() {
-            var d = Parent.Parent.Parent.GetDataInfo(Parent.Table.ApplicationId);
-            List<string> l = GroupNames;
-            if(l.Any()) {
+            var dataInfo = Parent.Parent.Parent.GetDataInfo(Parent.Table.ApplicationId);
+            List<string> groupNames = GroupNames;
+            if(groupNames.Any()) {
 
-                ERPDataInfo.AddAdditionalFields(d, l, tr._("System"), "managemententry", tr._("System"));
+                ERPDataInfo.AddAdditionalFields(dataInfo, groupNames, tr._("System"), "managemententry", tr._("System"));
             }
-            return d;
+            return dataInfo;
         }
 
 
@@ -151,19 +151,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         /// </summary>
         private List<string> GroupNames {
             get {
-                var l = new List<string>();
+                var names = new List<string>();
                 if (Configs?.Any() ?? false) {
                     foreach (var c in Configs.Where(a => a.IsActive && !string.IsNullOrEmpty(a.BarcodeRegex)))
                     {
                         // Regex construction throws on an invalid pattern, so an invalid
                         // BarcodeRegex on an active config makes DataInfo throw.
-                        var g = new Regex(c.BarcodeRegex);
-                        foreach (var a in g.GetGroupNames()) {
-                            if(!l.Contains(a)) l.Add(a);                        
+                        var regex = new Regex(c.BarcodeRegex);
+                        foreach (var a in regex.GetGroupNames()) {
+                            if(!names.Contains(a)) names.Add(a);                        
                         }
                     }
                 }
-                return l;
+                return names;
             }
         }
 
@@ -185,7 +185,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         public MgmtScanProfile GetProfile()
         {
-            var p = new MgmtScanProfile()
+            var profile = new MgmtScanProfile()
             {
                 AddToExistingEntry = AddToExistingEntry,
                 Description = Description,
@@ -202,7 +202,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             };
             // Configs are always written as an array, never null, so the Any check below can run
             // without a null test.
-            p.Configs = this.Configs?.Select(a => a.GetConfig()).ToArray()??Array.Empty<MgmtScanConfig>();
+            profile.Configs = this.Configs?.Select(a => a.GetConfig()).ToArray()??Array.Empty<MgmtScanConfig>();
 
             List<MgmtScanProfileFieldAssignment> fieldAssignment = new List<MgmtScanProfileFieldAssignment>();
             // Only fields with a value or expression are stored. Clearing a field removes its
@@ -216,14 +216,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             }
 
-            p.FieldAssignment = fieldAssignment.ToArray();  
+            profile.FieldAssignment = fieldAssignment.ToArray();  
             // Only a neutral profile is promoted to Changed. Added or deleted states are kept as
             // they are, so a new profile stays Add even after edits.
-            if (m_profile.State == MgmtChangeState.Neutral  && (   HasChanged || p.Configs.Any(cfg=>cfg.State != MgmtChangeState.Neutral))) 
-                p.State = MgmtChangeState.Changed;
+            if (m_profile.State == MgmtChangeState.Neutral  && (   HasChanged || profile.Configs.Any(cfg=>cfg.State != MgmtChangeState.Neutral))) 
+                profile.State = MgmtChangeState.Changed;
             else
-                p.State = m_profile.State;
-            return p;
+                profile.State = m_profile.State;
+            return profile;
         }
 
 
@@ -426,24 +426,24 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 DMSHelper.ToValidLink(ElementCache.Addon.Connection, SelectedConfig.TemplateFile);
                 DevExpress.Xpf.Core.DXSplashScreen.Show(typeof(SplashScreenLoad), WindowStartupLocation.CenterOwner, new DevExpress.Xpf.Core.SplashScreenOwner(this.HelperService.CurrentWindow));
                 DevExpress.Xpf.Core.DXSplashScreen.SetState(tr._("Lade Erweiterung..."));
-                var a = new ReportObject() { DisplayName = DBNameHelper.ConvertName(SelectedConfig.FieldDisplayName, null) };
+                var report = new ReportObject() { DisplayName = DBNameHelper.ConvertName(SelectedConfig.FieldDisplayName, null) };
 
                 if (AddToExistingEntry)
                 {
-                    if (!ReportConversion.CreateReportMetadata(a, ElementCache, Parent.Parent.GetTableWrapper(true),Parent.Parent.HelperService))
+                    if (!ReportConversion.CreateReportMetadata(report, ElementCache, Parent.Parent.GetTableWrapper(true),Parent.Parent.HelperService))
                         return;
                 }
                 else {
                     // Without an existing entry there is no table metadata to bind, so the report
                     // starts with no data source.
-                    a.DataSource = null; 
+                    report.DataSource = null; 
                 }
 
-                BarcodeHelper.SetDummyParameter(a, this, SelectedConfig, Parent.Parent.App.DisplayName);
+                BarcodeHelper.SetDummyParameter(report, this, SelectedConfig, Parent.Parent.App.DisplayName);
                 ReportDesigner designer = new ReportDesigner();
                 designer.ReportStorage = new MelveVoReportStorage(Parent.Parent.Parent.HelperService, ElementCache.DMSConnection);
                 designer.ShowSaveAs = false;
-                designer.OpenReport(a);
+                designer.OpenReport(report);
                 // The splash closes as soon as the designer appears. The finally block also covers
                 // early returns and exceptions before that.
                 WeakEventManager<ReportDesigner, EventArgs>.AddHandler(designer, "Loaded", delegate { if (DevExpress.Xpf.Core.DXSplashScreen.IsActive) { DevExpress.Xpf.Core.DXSplashScreen.Close(); } });
@@ -451,8 +451,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 ((DMS.ClientPlugin.API.IParentWindow)HelperService).HostDialog(designer);
                 // SourceUrl is set only if the designer saved the report. Closing without saving
                 // leaves the config untouched.
-                if (a.SourceUrl != null) {
-                    SelectedConfig.TemplateFile = DMSHelper.LinkToId(ElementCache.DMSConnection, a.SourceUrl,ElementCache.Addon.ERPConnection);
+                if (report.SourceUrl != null) {
+                    SelectedConfig.TemplateFile = DMSHelper.LinkToId(ElementCache.DMSConnection, report.SourceUrl,ElementCache.Addon.ERPConnection);
                     UpdateFile();
                 }
             }
@@ -481,44 +481,44 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
                 DevExpress.Xpf.Core.DXSplashScreen.Show(typeof(SplashScreenLoad), WindowStartupLocation.CenterOwner, new DevExpress.Xpf.Core.SplashScreenOwner(this.HelperService.CurrentWindow));
                 DevExpress.Xpf.Core.DXSplashScreen.SetState(tr._("Lade Formular"));
-                var f = DMSHelper.GetFileFromDMSLink(ElementCache.DMSConnection, link);
+                var file = DMSHelper.GetFileFromDMSLink(ElementCache.DMSConnection, link);
 
-                if (f == null) throw new Exception(tr._("Formular konnte nicht geladen werden."));
+                if (file == null) throw new Exception(tr._("Formular konnte nicht geladen werden."));
                 // The template file stays locked until the designer closes, so the report is
                 // edited against a file nobody else changes meanwhile.
-                using (var locked = ElementCache.DMSConnection.AcquireLock(f.Id, false, false))
+                using (var locked = ElementCache.DMSConnection.AcquireLock(file.Id, false, false))
                 {
                     byte[] buffer;
                     using (var ms = new System.IO.MemoryStream())
                     {
-                        ElementCache.DMSConnection.DownloadToStream(f, ms);
+                        ElementCache.DMSConnection.DownloadToStream(file, ms);
                         buffer = ms.ToArray();
                     }
                     // The download is copied to a buffer first, so the report loads from a stream
                     // independent of the DMS connection.
-                    var r = ReportObject.Load(new System.IO.MemoryStream(buffer), true);
+                    var report = ReportObject.Load(new System.IO.MemoryStream(buffer), true);
                   
-                    r.SourceUrl = link;
-                    r.DisplayName = System.IO.Path.GetFileNameWithoutExtension(f.Name);
+                    report.SourceUrl = link;
+                    report.DisplayName = System.IO.Path.GetFileNameWithoutExtension(file.Name);
 
-                    if (AddToExistingEntry && !ReportConversion.CreateReportMetadata(r, ElementCache, this.Parent.Parent.GetTableWrapper(true), Parent.Parent.HelperService))
+                    if (AddToExistingEntry && !ReportConversion.CreateReportMetadata(report, ElementCache, this.Parent.Parent.GetTableWrapper(true), Parent.Parent.HelperService))
                         return;
 
-                    BarcodeHelper.SetDummyParameter(r, this, SelectedConfig,Parent.Parent.App.DisplayName);
+                    BarcodeHelper.SetDummyParameter(report, this, SelectedConfig,Parent.Parent.App.DisplayName);
 
                     DevExpress.Xpf.Core.DXSplashScreen.SetState(tr._("Lade Erweiterung..."));
 
                     ReportDesigner designer = new ReportDesigner();
                     designer.ReportStorage = new MelveVoReportStorage(Parent.Parent.Parent.HelperService, ElementCache.DMSConnection);
                     designer.ShowSaveAs = true;
-                    designer.OpenReport(r);
+                    designer.OpenReport(report);
                     WeakEventManager<ReportDesigner, EventArgs>.AddHandler(designer, "Loaded", delegate { if (DevExpress.Xpf.Core.DXSplashScreen.IsActive) { DevExpress.Xpf.Core.DXSplashScreen.Close(); } });
                     ((DMS.ClientPlugin.API.IParentWindow)HelperService).HostDialog(designer);
                     // The designer updates SourceUrl when the report is saved under another name.
                     // Only then does the config switch to the new file.
-                    if (r.SourceUrl != link)
+                    if (report.SourceUrl != link)
                     {
-                        SelectedConfig.TemplateFile = DMSHelper.LinkToId(ElementCache.DMSConnection, r.SourceUrl,ElementCache.Addon.ERPConnection);
+                        SelectedConfig.TemplateFile = DMSHelper.LinkToId(ElementCache.DMSConnection, report.SourceUrl,ElementCache.Addon.ERPConnection);
                         UpdateFile();
                     }
                 }
@@ -540,7 +540,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             var init = DMSHelper.ToValidLink(ElementCache.Addon.Connection, SelectedConfig?.TemplateFile);
        
 
-            var s = Helper.MelveVo.OpenFile(new OpenFileRequest()
+            var openFileResult = Helper.MelveVo.OpenFile(new OpenFileRequest()
             {
                 MultiSelection = false,
                 RootConnection = ElementCache.DMSConnection.URI.ToString(),
@@ -549,11 +549,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 SelectFolder = false,
                 ParentWindow = HelperService
             });
-            if (s.SelectedFiles != null)
+            if (openFileResult.SelectedFiles != null)
             {
                 // Only single selection is allowed, so the first selected file is the chosen
                 // template.
-                SelectedConfig.TemplateFile = DMSHelper.LinkToId(ElementCache.DMSConnection, s.SelectedFiles.FirstOrDefault().FileLink, ElementCache.Addon.ERPConnection);
+                SelectedConfig.TemplateFile = DMSHelper.LinkToId(ElementCache.DMSConnection, openFileResult.SelectedFiles.FirstOrDefault().FileLink, ElementCache.Addon.ERPConnection);
                 UpdateFile();
             }
         }
@@ -604,8 +604,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 return;
             }
 
-            var f = DMSHelper.GetFileFromDMSLink(ElementCache.DMSConnection, SelectedConfig.TemplateFile);
-            var name = f!=null? f.Path + @"\" + f.Name : "??" ; 
+            var file = DMSHelper.GetFileFromDMSLink(ElementCache.DMSConnection, SelectedConfig.TemplateFile);
+            var name = file!=null? file.Path + @"\" + file.Name : "??" ; 
             TemplateName = name;
             filenameCache[SelectedConfig.TemplateFile] = name;
 
