@@ -62,19 +62,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
             this.ExtractionConfigCommand = new DelegateCommand(() =>
             {
-                var w = new JsonEditorWindow();
+                var editorWindow = new JsonEditorWindow();
                 // When the type is locked the whole editor is disabled, so the JSON can be viewed
                 // but not changed.
-                w.IsEnabled = !this.IsReadOnly;
-                w.Value = this.ExtractionConfig;
-                w.Title = tr._("Extraktion Konfiguration bearbeiten");
-                w.Owner = this.Parent.HelperService.CurrentWindow;
+                editorWindow.IsEnabled = !this.IsReadOnly;
+                editorWindow.Value = this.ExtractionConfig;
+                editorWindow.Title = tr._("Extraktion Konfiguration bearbeiten");
+                editorWindow.Owner = this.Parent.HelperService.CurrentWindow;
 
                 // Only a true dialog result counts as confirmation; false or null (cancelled or
                 // closed) leaves ExtractionConfig unchanged, even when the window was read-only.
-                if (this.Parent.HelperService.HostDialog(w) == true)
+                if (this.Parent.HelperService.HostDialog(editorWindow) == true)
                 {
-                    this.ExtractionConfig = w.Value;
+                    this.ExtractionConfig = editorWindow.Value;
                 }
             });
         }

@@ -303,12 +303,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 		#region Methoden
 		protected override ConfigModelBase GetConfigModel()
 		{
-			InterfaceConfigModel m = new InterfaceConfigModel() { Parent = this };
+			InterfaceConfigModel configModel = new InterfaceConfigModel() { Parent = this };
 			// The stored extended configuration is handed over under the key ExtConfig, which
 			// InitFrom reads.
-			m.InitFrom(new Dictionary<string, string>() { { nameof(ConfigModelBase.ExtConfig), m_field.ExtendedConfiguration } });
-			m.PropertyChanged += Model_PropertyChanged;
-			return m;
+			configModel.InitFrom(new Dictionary<string, string>() { { nameof(ConfigModelBase.ExtConfig), m_field.ExtendedConfiguration } });
+			configModel.PropertyChanged += Model_PropertyChanged;
+			return configModel;
 		}
 
 		private void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -318,34 +318,34 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
 		public MgmtInterfaceField ToColumn()
 		{
-			var c = m_field.Clone(Parent.ElementCache.Addon.ERPConnection);
-			c.DisplayName = DisplayName;
-			c.Description = Description;
-			c.Mandatory = Mandatory;
+			var field = m_field.Clone(Parent.ElementCache.Addon.ERPConnection);
+			field.DisplayName = DisplayName;
+			field.Description = Description;
+			field.Mandatory = Mandatory;
 			// A field that is still New keeps that state. Only existing fields are marked Changed.
-			if (c.State != MgmtChangeState.New && HasChanges)
-				c.State = MgmtChangeState.Changed;
-			c.ExtendedConfiguration = ConfigModel.ExtConfig;
+			if (field.State != MgmtChangeState.New && HasChanges)
+				field.State = MgmtChangeState.Changed;
+			field.ExtendedConfiguration = ConfigModel.ExtConfig;
 
 			// An expression takes precedence over a column path. If both are set, only the
 			// expression is stored and the column path is dropped.
 			if (!string.IsNullOrEmpty(MappingExpression))
 			{
-				c.MappingType = MgmtInterfaceFieldMappingType.Expression;
-				c.Mapping = MappingExpression;
+				field.MappingType = MgmtInterfaceFieldMappingType.Expression;
+				field.Mapping = MappingExpression;
 			}
 			else if (!string.IsNullOrEmpty(MappingColumnPath))
 			{
-				c.MappingType = MgmtInterfaceFieldMappingType.Column;
-				c.Mapping = MappingColumnPath;
+				field.MappingType = MgmtInterfaceFieldMappingType.Column;
+				field.Mapping = MappingColumnPath;
 			}
 			else
 			{
-				c.MappingType = MgmtInterfaceFieldMappingType.None;
-				c.Mapping = null;
+				field.MappingType = MgmtInterfaceFieldMappingType.None;
+				field.Mapping = null;
 			}
 
-			return c;
+			return field;
 		}
 
 		private bool FilterField(MgmtFieldWrapperBase field)

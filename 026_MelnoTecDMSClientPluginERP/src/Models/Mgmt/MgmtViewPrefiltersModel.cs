@@ -214,10 +214,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                 {
                 };
             }
-            var f = new MgmtViewPrefilterModel(this, m_configParent, prefilter, column, IsReadOnly);
-            Filters.Add(f);
+            var filter = new MgmtViewPrefilterModel(this, m_configParent, prefilter, column, IsReadOnly);
+            Filters.Add(filter);
             FillAddFilters();
-            SelectedFilter = f;
+            SelectedFilter = filter;
         }
         #endregion
 
