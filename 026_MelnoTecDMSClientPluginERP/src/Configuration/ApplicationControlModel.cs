@@ -82,12 +82,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
 						{
 							// The application is reloaded from the server by id instead of using
 							// m_app, so its State is set on the current server copy.
-							var a = m_cache.Addon.ERPConnection.GetMgmtApplications(m_app.Id).FirstOrDefault();
-							if (a == null)
+							var application = m_cache.Addon.ERPConnection.GetMgmtApplications(m_app.Id).FirstOrDefault();
+							if (application == null)
 								throw new Exception(tr._("Die Anwendung konnte nicht geladen werden."));
 
-							a.State = MgmtChangeState.Deleted;
-							await m_cache.Addon.ERPConnection.SaveApplication(a, new WaitWindowProgressModel(status, HelperService));
+							application.State = MgmtChangeState.Deleted;
+							await m_cache.Addon.ERPConnection.SaveApplication(application, new WaitWindowProgressModel(status, HelperService));
 							// The view structure is only assigned once the save has finished
 							// without throwing; if anything fails it stays null and no reload
 							// happens.

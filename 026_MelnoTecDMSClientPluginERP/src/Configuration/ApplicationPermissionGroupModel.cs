@@ -480,11 +480,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             var wnd = new EntityPickerWindow();
             // The picker is limited to the scope named "Group_" plus the application id and allows
             // several objects at once.
-            var m = new ERP.EntityPickerModelEx(Parent.Cache.Addon, new[] { "Group_" + Parent.Application.Id.ToString() })
+            var pickerModel = new ERP.EntityPickerModelEx(Parent.Cache.Addon, new[] { "Group_" + Parent.Application.Id.ToString() })
             {
                 MultiSelection = true
             };
-            wnd.DataContext = m;
+            wnd.DataContext = pickerModel;
             wnd.Owner = Parent.HelperService?.CurrentWindow;
             bool? dialogResult;
             // The helper service hosts the dialog when present; otherwise it is shown as a plain
@@ -498,7 +498,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
                 // After picking, the picked entities become the selection so they are highlighted
                 // in the list.
                 SelectedEntities.Clear();
-                foreach (var entity in m.SelectedObjects)
+                foreach (var entity in pickerModel.SelectedObjects)
                 {
                     // Entities already in the list are reused instead of added again.
                     var oldEntity = Entities.FirstOrDefault(a => a.Id == entity.Id);

@@ -92,7 +92,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             {
                 // The wrapper is captured before m_wrapper is nulled, so the background Detached
                 // call still reaches the right instance.
-                Action a = () =>
+                Action detach = () =>
                 {
                     var wrapper = m_wrapper;
                     m_additionalToolbarItems.Clear();
@@ -100,10 +100,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
                 };
                 if (m_wrapper.Control != null)
                 {
-                    m_wrapper.Control.Dispatcher.Invoke(a);
+                    m_wrapper.Control.Dispatcher.Invoke(detach);
                 } else
                 {
-                    a();
+                    detach();
                 }
 
                 m_wrapper = null;

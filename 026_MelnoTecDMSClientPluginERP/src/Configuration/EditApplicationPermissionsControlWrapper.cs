@@ -66,18 +66,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             m_vm = new ApplicationPermissionsModel(m_cache, m_config);
             m_vm.IsEditable = this.IsEditable;
 
-            Control c = new EditApplicationPermissionsControl() { DataContext = m_vm };
+            Control control = new EditApplicationPermissionsControl() { DataContext = m_vm };
             // A weak reference, so this wrapper does not keep a discarded control alive.
-            m_control = new WeakReference<Control>(c);
-            return c;
+            m_control = new WeakReference<Control>(control);
+            return control;
         }
 
         private void RemoveControlRefs()
         {
-            Control c = null;
-            if (m_control?.TryGetTarget(out c) == true)
+            Control control = null;
+            if (m_control?.TryGetTarget(out control) == true)
             {
-                c.DataContext = null;
+                control.DataContext = null;
                 m_control = null;
             }
         }

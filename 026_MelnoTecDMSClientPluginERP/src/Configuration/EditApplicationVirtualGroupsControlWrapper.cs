@@ -67,17 +67,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             m_vm = new ApplicationVirtualGroupsModel(m_cache, m_config);
             m_vm.IsEditable = this.IsEditable;
 
-            Control c = new EditApplicationVirtualGroupsControl() { DataContext = m_vm };
-            m_control = new WeakReference<Control>(c);
-            return c;
+            Control control = new EditApplicationVirtualGroupsControl() { DataContext = m_vm };
+            m_control = new WeakReference<Control>(control);
+            return control;
         }
 
         private void RemoveControlRefs()
         {
-            Control c = null;
-            if (m_control?.TryGetTarget(out c) == true)
+            Control control = null;
+            if (m_control?.TryGetTarget(out control) == true)
             {
-                c.DataContext = null;
+                control.DataContext = null;
                 m_control = null;
             }
         }

@@ -82,16 +82,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Forms
 		/// </summary>
 		public static MgmtDialogField GetFieldConfiguration(this MgmtFieldWrapperBase column, bool isCreate = true)
 		{
-			var f = new MgmtDialogField();
-			f.DisplayName = column.DisplayName;
-			f.Name = column.ColumnName;
-			column.SetTabColumn(f);
+			var field = new MgmtDialogField();
+			field.DisplayName = column.DisplayName;
+			field.Name = column.ColumnName;
+			column.SetTabColumn(field);
 			// These run after SetTabColumn, so they override anything it assigns to the same
 			// properties.
-			f.IsReadOnlyExpr = "False";
-			f.IsVisibleExpr = isCreate ? "True" : "False";
-			f.State = MgmtChangeState.Insert;
-			return f;
+			field.IsReadOnlyExpr = "False";
+			field.IsVisibleExpr = isCreate ? "True" : "False";
+			field.State = MgmtChangeState.Insert;
+			return field;
 		}
 
 		/// <summary>

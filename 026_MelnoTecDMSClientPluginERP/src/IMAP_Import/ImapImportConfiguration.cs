@@ -119,8 +119,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
 			{
 				// The value is lower-cased before matching; anything unrecognised, including
 				// empty, means no post operation.
-				string s = _config.GetStringSetting(ImapHelper.POST_OPERATION, string.Empty).ToLower();
-				switch (s)
+				string postOperation = _config.GetStringSetting(ImapHelper.POST_OPERATION, string.Empty).ToLower();
+				switch (postOperation)
 				{
 					case "$OP_DELETE$":
 						return PostOperationType.Delete;

@@ -349,8 +349,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
                 }
 
                 mailContext.State = MelnoTec.ERP.Connection.EntityState.Changed;
-                ERPEntity[] save1 = await _erpConnection.SaveEntities(refPathEdit,  mailContext);
-                mailContext = save1.FirstOrDefault();
+                ERPEntity[] savedEntities = await _erpConnection.SaveEntities(refPathEdit,  mailContext);
+                mailContext = savedEntities.FirstOrDefault();
               }
               finally
               {

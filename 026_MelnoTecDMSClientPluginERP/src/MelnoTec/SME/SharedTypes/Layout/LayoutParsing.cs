@@ -73,11 +73,11 @@ namespace MelnoTec.SME.SharedTypes.Layout
                 writer.WriteValue(value.GetType().GetCustomAttribute<LayoutTypeAttribute>()?.LayoutType);
                 foreach (var prop in contract.Properties.Where(p => !p.Ignored && p.Readable))
                 {
-                    var v = prop.ValueProvider.GetValue(value);
-                    if (v == null && serializer.NullValueHandling == NullValueHandling.Ignore)
+                    var propertyValue = prop.ValueProvider.GetValue(value);
+                    if (propertyValue == null && serializer.NullValueHandling == NullValueHandling.Ignore)
                         continue;
                     writer.WritePropertyName(prop.PropertyName);
-                    serializer.Serialize(writer, v);
+                    serializer.Serialize(writer, propertyValue);
                 }
                 writer.WriteEndObject();
             }
