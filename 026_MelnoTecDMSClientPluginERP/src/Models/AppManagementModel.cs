@@ -74,18 +74,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 					// Collects the numeric "_ACTID_" values of all foreground task notifications.
 					// Entries without the key or with a non-numeric value are dropped, so "12",
 					// "x" and a missing key give [12].
-					var v = e.Notifications.Where(a => a.Type == NotificationType.ForegroundTaskChanged).Select(a => a.Values.ContainsKey("_ACTID_") ? int.TryParse(a.Values["_ACTID_"], out var x) ? (int?)x : null : null).Where(a => a != null).Select(a => a.Value).ToArray();
+					var activityIds = e.Notifications.Where(a => a.Type == NotificationType.ForegroundTaskChanged).Select(a => a.Values.ContainsKey("_ACTID_") ? int.TryParse(a.Values["_ACTID_"], out var x) ? (int?)x : null : null).Where(a => a != null).Select(a => a.Value).ToArray();
 					// When no usable id remains, nothing is refreshed for task changes.
-					if (v.Length > 0)
-						ElementCache.RefreshScheduledActions(v);
+					if (activityIds.Length > 0)
+						ElementCache.RefreshScheduledActions(activityIds);
 				}
 				else if (e.Notifications.Any(a => a.Type == NotificationType.WorkflowTypeChanged))
 				{
-					var v = e.Notifications.Where(a => a.Type == NotificationType.WorkflowTypeChanged).Select(a => a.Values.ContainsKey("_ACTID_") ? int.TryParse(a.Values["_ACTID_"], out var x) ? (int?)x : null : null).Where(a => a != null).Select(a => a.Value).ToArray();
+					var activityIds = e.Notifications.Where(a => a.Type == NotificationType.WorkflowTypeChanged).Select(a => a.Values.ContainsKey("_ACTID_") ? int.TryParse(a.Values["_ACTID_"], out var x) ? (int?)x : null : null).Where(a => a != null).Select(a => a.Value).ToArray();
 					// Unlike task changes, a workflow change without any usable id falls back to
 					// refreshing all counters instead of doing nothing.
-					if (v is not null && v.Any())
-						foreach (var id in v)
+					if (activityIds is not null && activityIds.Any())
+						foreach (var id in activityIds)
 							ElementCache.RefreshCounters(id);
 					else
 						ElementCache.RefreshCounters();
@@ -105,9 +105,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 						// Object ids are de-duplicated so one refresh covers repeated
 						// notifications for the same object. For example, "_OBJID_" values 5, 5
 						// and 7 give [5, 7].
-						var v = group.Select(a => a.Values.ContainsKey("_OBJID_") ? int.TryParse(a.Values["_OBJID_"], out var x) ? (int?)x : null : null).Where(a => a != null).Select(a => a.Value).Distinct().ToArray();
-						if (v.Length > 0)
-							ElementCache.RefreshUserConfiguration(confType, v);
+						var objectIds = group.Select(a => a.Values.ContainsKey("_OBJID_") ? int.TryParse(a.Values["_OBJID_"], out var x) ? (int?)x : null : null).Where(a => a != null).Select(a => a.Value).Distinct().ToArray();
+						if (objectIds.Length > 0)
+							ElementCache.RefreshUserConfiguration(confType, objectIds);
 					}
 				}
 			}

@@ -403,9 +403,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       else if (this.CurrentPage.DataContext is MgmtEditInterfaceModel dataContext &&
                dataContext.CanPerformSave())
       {
-        MgmtInterface i = dataContext.GetInterface();
-        this.m_changedInterfaces.RemoveAll((Predicate<MgmtInterface>) (a => a.Id == i.Id));
-        this.m_changedInterfaces.Add(i);
+        MgmtInterface mgmtInterface = dataContext.GetInterface();
+        this.m_changedInterfaces.RemoveAll((Predicate<MgmtInterface>) (a => a.Id == mgmtInterface.Id));
+        this.m_changedInterfaces.Add(mgmtInterface);
       }
     }
 
