@@ -428,8 +428,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 }
 
                 // Check for "New Sub Folder" rights before saving new file!
-                App.Connect.Credential[] cred2 = connection.GetCredentials(parentId);
-                if (!cred2.Contains(MelnoTec.DMS.App.Connect.Credential.NewSubFolder))
+                App.Connect.Credential[] parentCredentials = connection.GetCredentials(parentId);
+                if (!parentCredentials.Contains(MelnoTec.DMS.App.Connect.Credential.NewSubFolder))
                     throw new Exception("CredentialsNewSubfolderMissing");
 
                 // New files return "\\parentId|filename", so the caller can tell that the file has

@@ -147,32 +147,32 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             }
             // This is the fallback for Entity-style queryables: criteria are converted into
             // expressions using the provider's own type.
-            IQueryable query2 = query.Queryable;
+            IQueryable filteredQuery = query.Queryable;
             var criteriaConverter = new DevExpress.Data.Linq.CriteriaToEFExpressionConverter(query.Queryable.Provider.GetType());
             if (filter != null)
-                query2 = DevExpress.Data.Linq.Helpers.CriteriaToQueryableExtender.AppendWhere(query2, criteriaConverter, filter);
+                filteredQuery = DevExpress.Data.Linq.Helpers.CriteriaToQueryableExtender.AppendWhere(filteredQuery, criteriaConverter, filter);
             if (orderBy != null)
-                query2 = DevExpress.Data.Linq.Helpers.CriteriaToQueryableExtender.MakeOrderBy(query2, criteriaConverter, orderBy);
+                filteredQuery = DevExpress.Data.Linq.Helpers.CriteriaToQueryableExtender.MakeOrderBy(filteredQuery, criteriaConverter, orderBy);
             // When the extender already produced a typed queryable, it is returned directly with
             // no further wrapping.
-            if (query2 is IQueryable<ERPViewEntity> retVal)
+            if (filteredQuery is IQueryable<ERPViewEntity> retVal)
                 return retVal;
 
             // Otherwise the result is rebuilt from its provider and expression through
             // DevExpress's internal DXLinqQueryable. A null return means that type was not found
             // in the assembly.
-            var qType = query2.GetType().Assembly.GetType("DevExpress.Data.Linq.DXLinqQueryable`1");
+            var qType = filteredQuery.GetType().Assembly.GetType("DevExpress.Data.Linq.DXLinqQueryable`1");
 
             if (qType == null)
                 return null;
 
-            qType = qType.MakeGenericType(query2.ElementType);
+            qType = qType.MakeGenericType(filteredQuery.ElementType);
 
-            var okCons = query2.GetType().Assembly.GetType("DevExpress.Data.Linq.DXExpressionQueryOkSource");
+            var okCons = filteredQuery.GetType().Assembly.GetType("DevExpress.Data.Linq.DXExpressionQueryOkSource");
             // The constructor may be non-public and takes the provider as
             // DXExpressionQueryOkSource. The "as" cast yields null when the element type is not
             // ERPViewEntity.
-            return qType.GetConstructor(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { okCons, typeof(System.Linq.Expressions.Expression) }, null).Invoke(new object[] { query2.Provider, query2.Expression }) as IQueryable<ERPViewEntity>;
+            return qType.GetConstructor(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new Type[] { okCons, typeof(System.Linq.Expressions.Expression) }, null).Invoke(new object[] { filteredQuery.Provider, filteredQuery.Expression }) as IQueryable<ERPViewEntity>;
         }
     }
 }

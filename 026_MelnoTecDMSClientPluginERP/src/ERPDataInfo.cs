@@ -862,17 +862,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 var configTemplate = ERPConfigurationTemplate.Parse(application.ConfigurationTemplate);
 
-                var root2 = root.AddChild(ObjectType, tr._("ERP Konfiguration"), "ERPConfigurations");
-                root2.Category = tr._("ERP Konfiguration");
-                root2.IsGlobal = true;
-                root2.ConcatenateInternalNames = false;
-                root2.DisplayNameAppendix = string.Empty;
-                root2.CanCreateExpression = false;
-                root2.ExpandedOnStartup = true;
-                AddConfigurationInformation(configTemplate, root2);
+                var configRoot = root.AddChild(ObjectType, tr._("ERP Konfiguration"), "ERPConfigurations");
+                configRoot.Category = tr._("ERP Konfiguration");
+                configRoot.IsGlobal = true;
+                configRoot.ConcatenateInternalNames = false;
+                configRoot.DisplayNameAppendix = string.Empty;
+                configRoot.CanCreateExpression = false;
+                configRoot.ExpandedOnStartup = true;
+                AddConfigurationInformation(configTemplate, configRoot);
                 // An empty template leaves no visible node.
-                if (root2.Children.Count == 0)
-                    root.RemoveChild(root2);
+                if (configRoot.Children.Count == 0)
+                    root.RemoveChild(configRoot);
             }
             catch (Exception ex)
             {

@@ -247,13 +247,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 
                             viewActions.Add(a);
 
-                            var a1 = viewActions.GetOrCreateCSVExportAction();
+                            var csvExportAction = viewActions.GetOrCreateCSVExportAction();
 
-                            var a2 = viewActions.GetOrCreateXlsxExportAction();
+                            var xlsxExportAction = viewActions.GetOrCreateXlsxExportAction();
 
                             // The CSV, XLSX and Excel actions are grouped under the report
                             // action's name, so the report action must keep exactly this name.
-                            a2.GroupName = a1.GroupName = viewActions.GetOrCreateOpenExcelAction().GroupName = "#Action-File-Report-View";
+                            xlsxExportAction.GroupName = csvExportAction.GroupName = viewActions.GetOrCreateOpenExcelAction().GroupName = "#Action-File-Report-View";
                         }
 
                         nv.Actions = viewActions.ToArray();

@@ -76,8 +76,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				}
 				if (erpviewAction == ViewActionHelper.GetScanAction(view.Actions))
 				{
-					IEnumerable<ERPScanProfile> scanProfiles2 = ViewActionHelper.GetScanProfiles(view.Actions);
-					if (scanProfiles2 == null || !scanProfiles2.Any<ERPScanProfile>())
+					IEnumerable<ERPScanProfile> scanProfiles = ViewActionHelper.GetScanProfiles(view.Actions);
+					if (scanProfiles == null || !scanProfiles.Any<ERPScanProfile>())
 					{
 						return false;
 					}
@@ -85,8 +85,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				}
 				else if (erpviewAction == ViewActionHelper.GetDirectScanAction(view.Actions))
 				{
-					IEnumerable<ERPScanProfile> scanProfiles3 = ViewActionHelper.GetScanProfiles(view.Actions);
-					if (scanProfiles3 == null || !scanProfiles3.Any<ERPScanProfile>())
+					IEnumerable<ERPScanProfile> scanProfiles = ViewActionHelper.GetScanProfiles(view.Actions);
+					if (scanProfiles == null || !scanProfiles.Any<ERPScanProfile>())
 					{
 						return false;
 					}
@@ -225,17 +225,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 						IsSeparator = true
 					});
 				}
-				foreach (PivotViewConfiguration vc2 in pivotConfiguration.Views)
+				foreach (PivotViewConfiguration viewConfiguration in pivotConfiguration.Views)
 				{
-					this.m_availableAnalyseStateIds.Add(vc2.Id);
+					this.m_availableAnalyseStateIds.Add(viewConfiguration.Id);
 					list.Add(new ToolbarItemModel
 					{
-						Name = vc2.Name,
+						Name = viewConfiguration.Name,
 						IconName = IconHelper.App(PackIconApp2019Kind.People),
 						IsVisible = true,
 						Command = new DelegateCommand(delegate()
 						{
-							this.ShowAnalyzeWindow(vc2.Id);
+							this.ShowAnalyzeWindow(viewConfiguration.Id);
 						}, null, true)
 					});
 				}

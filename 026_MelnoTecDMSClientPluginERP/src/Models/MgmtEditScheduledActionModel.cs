@@ -125,14 +125,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 					this.Dates = action.ExecutionDays.OrderBy(a => a).Where(a => a >= 1 && a <= 365).Select(a => {
 						var date = DateTime.Now;
 						date = new DateTime(date.Year, 1, 1);
-						var date2 = date.AddDays(a - 1);
-						if (DateTime.IsLeapYear(date2.Year)) {
-							if (date2.Month >= 3 || (date2.Month == 2 && date2.Day == 29)) {
-								date2 = date2.AddDays(1);
+						var executionDate = date.AddDays(a - 1);
+						if (DateTime.IsLeapYear(executionDate.Year)) {
+							if (executionDate.Month >= 3 || (executionDate.Month == 2 && executionDate.Day == 29)) {
+								executionDate = executionDate.AddDays(1);
 							}
 						}
 
-						return new ComboItem<DateTime>() { Name = date2.ToString(w.bcm(-643467953)), Value = date2 };
+						return new ComboItem<DateTime>() { Name = executionDate.ToString(w.bcm(-643467953)), Value = executionDate };
 					}).ToList<object>();
 					break;
 			}

@@ -744,16 +744,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                             m_toDelete.Add(column.ColumnName);
 
                         // remove references
-                        foreach (var col2 in Columns.Where(a => a.Type == ERPDataType.MultiEntity).ToArray())
+                        foreach (var multiEntityColumn in Columns.Where(a => a.Type == ERPDataType.MultiEntity).ToArray())
                         {
-                            var column2 = col2.ToColumn();
-                            if (column2.ReferencedColumnName == column.ColumnName)
+                            var referencingColumn = multiEntityColumn.ToColumn();
+                            if (referencingColumn.ReferencedColumnName == column.ColumnName)
                             {
-                                if (column2.ReferencedTableId == Table.Id)
+                                if (referencingColumn.ReferencedTableId == Table.Id)
                                 {
-                                    Columns.Remove(col2);
-                                    if (column2.State != MgmtChangeState.Created)
-                                        m_toDelete.Add(column2.ColumnName);
+                                    Columns.Remove(multiEntityColumn);
+                                    if (referencingColumn.State != MgmtChangeState.Created)
+                                        m_toDelete.Add(referencingColumn.ColumnName);
                                 }
                             }
                         }

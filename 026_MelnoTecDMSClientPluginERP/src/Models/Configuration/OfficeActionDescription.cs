@@ -61,27 +61,27 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                 // Custom actions with confirmation are listed only when their ActionParameter
                 // names a column of the view's table; fields then come from the table that column
                 // references.
-                foreach (MgmtViewAction mgmtViewAction2 in from a in view.Actions
+                foreach (MgmtViewAction customAction in from a in view.Actions
                                                            where a.ActionType == ERPActionType.CustomActionWithConfirmation
                                                            select a)
                 {
-                    MgmtFieldWrapperBase mgmtFieldWrapperBase = view.GetTable(elementCache).Fields.FirstOrDefault((MgmtFieldWrapperBase a) => a.ColumnName == mgmtViewAction2.ActionParameter);
+                    MgmtFieldWrapperBase mgmtFieldWrapperBase = view.GetTable(elementCache).Fields.FirstOrDefault((MgmtFieldWrapperBase a) => a.ColumnName == customAction.ActionParameter);
                     if (mgmtFieldWrapperBase != null)
                     {
-                        List<OfficeFieldInfo> fields2 = new List<OfficeFieldInfo>();
-                        if (!mgmtViewAction2.DialogId.HasValue)
+                        List<OfficeFieldInfo> actionFields = new List<OfficeFieldInfo>();
+                        if (!customAction.DialogId.HasValue)
                         {
-                            AddTable(fields2, mgmtFieldWrapperBase.ReferencedTable, elementCache, true, allowReferenceFields);
+                            AddTable(actionFields, mgmtFieldWrapperBase.ReferencedTable, elementCache, true, allowReferenceFields);
                         }
                         else
                         {
-                            AddDialog(fields2, elementCache.GetDialogs(mgmtViewAction2.DialogId.Value).FirstOrDefault(), true, elementCache, allowReferenceFields);
+                            AddDialog(actionFields, elementCache.GetDialogs(customAction.DialogId.Value).FirstOrDefault(), true, elementCache, allowReferenceFields);
                         }
                         list.Add(new OfficeActionDescription
                         {
-                            DisplayName = mgmtViewAction2.DisplayName,
-                            MailFields = fields2.ToArray(),
-                            ActionName = mgmtViewAction2.ActionName
+                            DisplayName = customAction.DisplayName,
+                            MailFields = actionFields.ToArray(),
+                            ActionName = customAction.ActionName
                         });
                     }
                 }

@@ -81,9 +81,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                         {
                             Links.Add(erpOutlookActionLinkModel);
                         }
-                        foreach (ERPOutlookActionLinkModel erpOutlookActionLinkModel2 in outlookConfig.InValidActions)
+                        foreach (ERPOutlookActionLinkModel invalidLink in outlookConfig.InValidActions)
                         {
-                            m_InvalidLinks.Add(erpOutlookActionLinkModel2);
+                            m_InvalidLinks.Add(invalidLink);
                         }
                     }
                 }
@@ -104,9 +104,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                         {
                             Links.Add(erpOfficeActionLinkModel);
                         }
-                        foreach (ERPOfficeActionLinkModel erpOfficeActionLinkModel2 in officeConfig.InValidActions)
+                        foreach (ERPOfficeActionLinkModel invalidLink in officeConfig.InValidActions)
                         {
-                            m_InvalidLinks.Add(erpOfficeActionLinkModel2);
+                            m_InvalidLinks.Add(invalidLink);
                         }
                     }
                 }
@@ -162,7 +162,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
         internal OfficeConfiguration GetConfig(bool updateVersion)
         {
             OfficeConfiguration officeConfiguration = new OfficeConfiguration();
-            foreach (IERPOfficeActionLinkModel erpofficeActionLinkModel2 in Links)
+            foreach (IERPOfficeActionLinkModel link in Links)
             {
                 if (updateVersion)
                 {
@@ -170,18 +170,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                     // otherwise, both of which pass the Version <= 1 filter on the next load.
                     if (!m_allowReferencesFields)
                     {
-                        erpofficeActionLinkModel2.Version = 0;
+                        link.Version = 0;
                     }
-                    else if (erpofficeActionLinkModel2 is ERPOutlookActionLinkModel)
+                    else if (link is ERPOutlookActionLinkModel)
                     {
-                        erpofficeActionLinkModel2.Version = 1;
+                        link.Version = 1;
                     }
                     else
                     {
-                        erpofficeActionLinkModel2.Version = 1;
+                        link.Version = 1;
                     }
                 }
-                erpofficeActionLinkModel2.SaveFields();
+                link.SaveFields();
             }
             officeConfiguration.Outlook = new OutlookConfig();
             officeConfiguration.Outlook.Actions = Links.Concat(m_InvalidLinks).OfType<ERPOutlookActionLinkModel>().ToArray();
