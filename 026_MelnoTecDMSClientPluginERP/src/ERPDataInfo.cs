@@ -607,14 +607,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     if (!globalReferences.Tables.ContainsKey(item.ReferencedTable.UniqueId))
                         continue;
                     var refTable = globalReferences.Tables[item.ReferencedTable.UniqueId];
-                    MgmtFieldWrapperBase list = null;
+                    MgmtFieldWrapperBase referencedColumn = null;
 
-                    // An interface reference is listed through its own column name with list left
+                    // An interface reference is listed through its own column name with referencedColumn left
                     // null. The other branch uses the referenced column's ReferenceName and
                     // excludes that column inside the element.
                     if (item.ReferencedInterfaceId != null)
                     {
-                        yield return new ERPDataInfo(ListType, item.DisplayName, item.ColumnName) { DisplayNameAppendix = tr._("Liste"), Description = item.DisplayName + ", " + tr._("Liste aller Objekte ({0})", refTable.DisplayName), IconName = TypeHelpers.GetIconName(itemType), GetChildren = () => { return GetTableChildren(refTable.Fields.Where(a => !a.Equals(relativeField)), globalReferences, list, relativeSet, withExpressions, exculdedColumns); } };
+                        yield return new ERPDataInfo(ListType, item.DisplayName, item.ColumnName) { DisplayNameAppendix = tr._("Liste"), Description = item.DisplayName + ", " + tr._("Liste aller Objekte ({0})", refTable.DisplayName), IconName = TypeHelpers.GetIconName(itemType), GetChildren = () => { return GetTableChildren(refTable.Fields.Where(a => !a.Equals(relativeField)), globalReferences, referencedColumn, relativeSet, withExpressions, exculdedColumns); } };
                     }
                     else
                     {
@@ -623,9 +623,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         if (!refTable.Fields.Any(a => a.ColumnName == item.ReferencedColumnName))
                             continue;
 
-                        list = refTable.Fields.First(a => a.ColumnName == item.ReferencedColumnName);
+                        referencedColumn = refTable.Fields.First(a => a.ColumnName == item.ReferencedColumnName);
 
-                        yield return new ERPDataInfo(ListType, item.DisplayName, list.ReferenceName) { DisplayNameAppendix = tr._("Liste"), Description = item.DisplayName + ", " + tr._("Liste aller Objekte ({0})", refTable.DisplayName), IconName = TypeHelpers.GetIconName(itemType), GetChildren = () => { return GetTableChildren(refTable.Fields.Where(a => !a.Equals(relativeField)), globalReferences, list, relativeSet, withExpressions, exculdedColumns); } };
+                        yield return new ERPDataInfo(ListType, item.DisplayName, referencedColumn.ReferenceName) { DisplayNameAppendix = tr._("Liste"), Description = item.DisplayName + ", " + tr._("Liste aller Objekte ({0})", refTable.DisplayName), IconName = TypeHelpers.GetIconName(itemType), GetChildren = () => { return GetTableChildren(refTable.Fields.Where(a => !a.Equals(relativeField)), globalReferences, referencedColumn, relativeSet, withExpressions, exculdedColumns); } };
                     }
                     continue;
                 }
@@ -704,7 +704,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     if (!item.ReferencedTable.HasValue || !globalReferences.Tables.ContainsKey(GetGlobalReferenceKey(item.ReferencedTable.Value)))
                         continue;
                     var refTable = globalReferences.Tables[GetGlobalReferenceKey(item.ReferencedTable.Value)];
-                    ConfTableColumn list = null;
+                    ConfTableColumn referencedColumn = null;
                     ERPDataInfo loopInfo;
                     // A configuration reference uses ReferenceName as its path segment when set,
                     // otherwise the column name.
@@ -719,7 +719,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     loopInfo.DisplayNameAppendix = tr._("Liste");
                     loopInfo.Description = item.DisplayName + ", " + tr._("Liste aller Objekte ({0})", refTable.DisplayName);
                     loopInfo.IconName = TypeHelpers.GetIconName(item.Type);
-                    loopInfo.GetChildren = () => { return GetInternalTableChildren(refTable.TableColumns.Where(a => a.Id != relativeField?.Id), globalReferences, list, isFirstOrLast, withExpressions); };
+                    loopInfo.GetChildren = () => { return GetInternalTableChildren(refTable.TableColumns.Where(a => a.Id != relativeField?.Id), globalReferences, referencedColumn, isFirstOrLast, withExpressions); };
                     yield return loopInfo;
                     continue;
                 }
@@ -770,18 +770,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// </summary>
         private static void AddERPConfigurationTemplateInfos(ERPDataInfo root, ERPConnection connection)
         {
-            ERPDataInfo list = root.AddChild(ObjectType, tr._("ERP Konfiguration"), "ERPConfiguration");
-            list.Category = tr._("Systemfelder");
-            list.IsGlobal = true;
-            list.DisplayNameAppendix = string.Empty;
-            list.CanCreateExpression = false;
-            list.ExpandedOnStartup = true;
-            list.Description = tr._("ERP Konfiguration") + ", " + tr._("Systemfelder");
+            ERPDataInfo configInfo = root.AddChild(ObjectType, tr._("ERP Konfiguration"), "ERPConfiguration");
+            configInfo.Category = tr._("Systemfelder");
+            configInfo.IsGlobal = true;
+            configInfo.DisplayNameAppendix = string.Empty;
+            configInfo.CanCreateExpression = false;
+            configInfo.ExpandedOnStartup = true;
+            configInfo.Description = tr._("ERP Konfiguration") + ", " + tr._("Systemfelder");
 
-            AddERPConfigurationInformation(list, connection);
+            AddERPConfigurationInformation(configInfo, connection);
 
-            if (list.Children.Count == 0)
-                root.RemoveChild(list);
+            if (configInfo.Children.Count == 0)
+                root.RemoveChild(configInfo);
         }
 
         /// <summary>
