@@ -208,12 +208,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			return base.Visit(theOperand);
 		}
 
-		private ERPDataInfo[] findChild(ERPDataInfo a, string search, bool first)
+		private ERPDataInfo[] findChild(ERPDataInfo parent, string search, bool first)
 		{
 			if (first)
 			{
 				// Global infos are only searched for the first segment of a path.
-				var global = a.GlobalInfos?.FirstOrDefault(x => getCompareFieldName()(x) == search);
+				var global = parent.GlobalInfos?.FirstOrDefault(x => getCompareFieldName()(x) == search);
 				if (global != null)
 				{
 					return new[] { global };
@@ -221,22 +221,22 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			}
 
 			ERPDataInfo result = null;
-			if (a.ConcatenateInternalNames || fromEditor)
+			if (parent.ConcatenateInternalNames || fromEditor)
 			{
-				result = a.Children?.FirstOrDefault(x => getCompareFieldName()(x) == search);
+				result = parent.Children?.FirstOrDefault(x => getCompareFieldName()(x) == search);
 			}
 			else
 			{
 				// Without concatenated internal names, the child is looked up by its full dotted
 				// name below this level.
-				return a.FindChild(getCompareFieldName()(a) + "." + search, getCompareFieldName()).ToArray();
+				return parent.FindChild(getCompareFieldName()(parent) + "." + search, getCompareFieldName()).ToArray();
 			}
 
 			// A root container holds no fields itself, so the search continues in its first
 			// non-global child.
-			if (result == null && a.IsRootContainer)
+			if (result == null && parent.IsRootContainer)
 			{
-				var child = a.Children?.FirstOrDefault(c => !c.IsGlobal);
+				var child = parent.Children?.FirstOrDefault(c => !c.IsGlobal);
 				if (child != null)
 				{
 					return findChild(child, search, false);

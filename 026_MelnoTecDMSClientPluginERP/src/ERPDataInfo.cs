@@ -811,9 +811,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             info.IconName = iconName;
         }
 
-        private bool IsDirectChild(ERPDataInfo a)
+        private bool IsDirectChild(ERPDataInfo info)
         {
-            return !a.IsGlobal && a.Parent == this;
+            return !info.IsGlobal && info.Parent == this;
         }
 
         /// <summary>

@@ -156,13 +156,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		/// through its seven-parameter constructor. It passes the query, null criteria, three zero
 		/// ints and an empty string.
 		/// </summary>
-		private static object AssemblyWrapperDataServiceQuery(IQueryable c)
+		private static object AssemblyWrapperDataServiceQuery(IQueryable query)
         {
-            Type wrapperDataServiceQueryType = typeof(WrapperDataServiceQuery<>).MakeGenericType(c.ElementType);
+            Type wrapperDataServiceQueryType = typeof(WrapperDataServiceQuery<>).MakeGenericType(query.ElementType);
             
             var constructorInfoObj = wrapperDataServiceQueryType.GetConstructor(
-                new Type[] { typeof(object), typeof(IQueryable<>).MakeGenericType(c.ElementType), typeof(CriteriaOperator), typeof(int), typeof(int), typeof(int), typeof(string) }).Invoke(
-                    new object[] { null, c, null, 0, 0, 0, String.Empty });
+                new Type[] { typeof(object), typeof(IQueryable<>).MakeGenericType(query.ElementType), typeof(CriteriaOperator), typeof(int), typeof(int), typeof(int), typeof(string) }).Invoke(
+                    new object[] { null, query, null, 0, 0, 0, String.Empty });
 
             return constructorInfoObj;
         }

@@ -280,14 +280,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             Permissions = list.ToArray();
         }
 
-        private string GetCredName(DMSCredential c)
+        private string GetCredName(DMSCredential credential)
         {
             // A credential that has no known name is shown as hex. For example, the value 255
             // shows as "FF".
             if (Parent.ForFiles)
-                return CredHelper.FileCredentials.FirstOrDefault(kvp => kvp.Key == c).Value ?? c.ToString("X");
+                return CredHelper.FileCredentials.FirstOrDefault(kvp => kvp.Key == credential).Value ?? credential.ToString("X");
             else
-                return CredHelper.FolderCredentials.FirstOrDefault(kvp => kvp.Key == c).Value ?? c.ToString("X");
+                return CredHelper.FolderCredentials.FirstOrDefault(kvp => kvp.Key == credential).Value ?? credential.ToString("X");
         }
     }
 }

@@ -559,8 +559,8 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
         }
     }
 
-    private bool UseFormat(SummaryItemType t) {
-        switch (t) {
+    private bool UseFormat(SummaryItemType summaryType) {
+        switch (summaryType) {
             case SummaryItemType.Sum:
             case SummaryItemType.Min:
             case SummaryItemType.Max:
@@ -570,8 +570,8 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
                 return false;
         }
     }
-    private string GetPrefix(SummaryItemType t) {
-        switch (t) {
+    private string GetPrefix(SummaryItemType summaryType) {
+        switch (summaryType) {
             case SummaryItemType.Average: return "Mittel.Wert";
             case SummaryItemType.Sum: return "Summe";
             case SummaryItemType.Min: return "Minimum";

@@ -210,15 +210,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
         /// Prefers the table field's type over the interface field's type. Throws when neither is
         /// set, and AddFields catches this and skips the field.
         /// </summary>
-        private static ERPDataType GetDataType(MgmtDialogField f)
+        private static ERPDataType GetDataType(MgmtDialogField dialogField)
         {
-            if (f.Field is not null)
+            if (dialogField.Field is not null)
             {
-                return f.Field.Type;
+                return dialogField.Field.Type;
             }
-            if (f.InterfaceField is not null)
+            if (dialogField.InterfaceField is not null)
             {
-                return f.InterfaceField.Type;
+                return dialogField.InterfaceField.Type;
             }
             throw new Exception();
         }
@@ -227,40 +227,40 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
         /// lookup". When the field has a view, the view's columns are used instead of all table
         /// fields. Reference, Any and system columns are excluded in both cases.
         /// </summary>
-        private static OfficeLookupColumn[] GetTableColumns(MgmtDialogField f, MgmtCache elementCache)
+        private static OfficeLookupColumn[] GetTableColumns(MgmtDialogField dialogField, MgmtCache elementCache)
         {
-            MgmtTableWrapperBase table = GetTableWrapper(f, elementCache);
+            MgmtTableWrapperBase table = GetTableWrapper(dialogField, elementCache);
             if (table == null)
             {
                 return new OfficeLookupColumn[] { };
             }
 
-            if (table != null && f.View is not null)
+            if (table != null && dialogField.View is not null)
             {
-                return f.View.Columns.Where(a => a.TableColumn is not null && a.TableColumn.Type != ERPDataType.Reference && a.TableColumn.Type != ERPDataType.Any && !a.TableColumn.IsSystemField).Select(a => new OfficeLookupColumn(a.FieldName, a.DisplayName)).ToArray();
+                return dialogField.View.Columns.Where(a => a.TableColumn is not null && a.TableColumn.Type != ERPDataType.Reference && a.TableColumn.Type != ERPDataType.Any && !a.TableColumn.IsSystemField).Select(a => new OfficeLookupColumn(a.FieldName, a.DisplayName)).ToArray();
             }
             return table.Fields.Where(a => a.Type != ERPDataType.Reference && a.Type != ERPDataType.Any && !a.IsSystemField).Select(a => new OfficeLookupColumn(a.ColumnName, a.DisplayName)).ToArray();
         }
 
         /// <summary>
-        /// Resolves only through f.Field. A referenced table id takes precedence over a referenced
+        /// Resolves only through dialogField.Field. A referenced table id takes precedence over a referenced
         /// interface id, and null is returned when the id is not found in the cache.
         /// </summary>
-        private static MgmtTableWrapperBase GetTableWrapper(MgmtDialogField f, MgmtCache elementCache)
+        private static MgmtTableWrapperBase GetTableWrapper(MgmtDialogField dialogField, MgmtCache elementCache)
         {
-            if (f.Field is not null)
+            if (dialogField.Field is not null)
             {
-                if (f.Field.ReferencedTableId is not null)
+                if (dialogField.Field.ReferencedTableId is not null)
                 {
-                    MgmtTable table = elementCache.GetTables(f.Field.ReferencedTableId.Value).FirstOrDefault();
+                    MgmtTable table = elementCache.GetTables(dialogField.Field.ReferencedTableId.Value).FirstOrDefault();
                     if (table is not null)
                     {
                         return new MgmtTableWrapper(table, elementCache);
                     }
                 }
-                else if (f.Field.ReferencedInterfaceId is not null)
+                else if (dialogField.Field.ReferencedInterfaceId is not null)
                 {
-                    MgmtInterface inter = elementCache.GetInterfaces(f.Field.ReferencedInterfaceId.Value).FirstOrDefault();
+                    MgmtInterface inter = elementCache.GetInterfaces(dialogField.Field.ReferencedInterfaceId.Value).FirstOrDefault();
                     if (inter is not null)
                     {
                         return new MgmtInterfaceWrapper(inter, elementCache);
