@@ -138,8 +138,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 // if some child reports a change or an initial child is missing.
                 if (!IsNew)
                 {
-                    var t = ChildModels;
-                    if (t == null || !t.Any(a => a.HasChanged))
+                    var childModels = ChildModels;
+                    if (childModels == null || !childModels.Any(a => a.HasChanged))
                     {
                         return ChildRemoved;
                     }

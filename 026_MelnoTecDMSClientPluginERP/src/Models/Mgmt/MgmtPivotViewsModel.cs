@@ -147,21 +147,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 
         private void AddViewCopy(PivotViewConfiguration conf)
         {
-            var name = conf.Clone();
-            var newName = name.Name;
-            int c = 1;
-            // The first clash yields "(2)", then "(3)", because c is incremented before use; e.g.
+            var copy = conf.Clone();
+            var newName = copy.Name;
+            int counter = 1;
+            // The first clash yields "(2)", then "(3)", because counter is incremented before use; e.g.
             // "Sales" becomes "Sales (2)".
             while (Views.Any(a => a.Name == newName))
             {
-                newName = name.Name + $" ({c += 1})";
+                newName = copy.Name + $" ({counter += 1})";
             }
-            name.Name = newName;
+            copy.Name = newName;
             // The Id is derived from the source name and the Ids already present, so the copy gets
             // its own Id.
-            name.Id = DBNameHelper.ConvertName(conf.Name, Views.Select(a => a.Id).ToArray());
-            Views.Add(name);
-            SelectedView = name;
+            copy.Id = DBNameHelper.ConvertName(conf.Name, Views.Select(a => a.Id).ToArray());
+            Views.Add(copy);
+            SelectedView = copy;
         }
 
         [Command]
@@ -206,10 +206,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
         {
             var conf = new PivotViewConfiguration();
             var newName = tr._("Neuer Pivot");
-            int c = 1;
+            int counter = 1;
             while (Views.Any(a => a.Name == newName))
             {
-                newName = tr._("Neuer Pivot") + $" ({c += 1})";
+                newName = tr._("Neuer Pivot") + $" ({counter += 1})";
             }
             conf.Name = newName;
             var model = new MgmtEditPivotViewModel(Parent.Addon, Parent.HelperService.ThreadDispatcher, conf, Parent);
