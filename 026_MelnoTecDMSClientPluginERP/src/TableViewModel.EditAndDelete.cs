@@ -75,7 +75,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				SchedulerInformation = GetSchedulerInformation();
 
 				// The scheduler's default view type is applied only when no saved settings exist;
-				// a stored SchedulerViewIndex from line 70 takes precedence.
+				// a stored SchedulerViewIndex, applied above, takes precedence.
 				if (viewSettingsData == null && SchedulerInformation != null)
 				{
 					switch (SchedulerInformation.ViewType)
@@ -701,7 +701,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				return HasEntitites(true);
 			}
 			// Rows with a null parent id cannot be deleted. UseWholeView was already handled
-			// above, so line 599 is reached only when it is false.
+			// above, so the UseWholeView check below is reached only when it is false.
 			if (deleteAction == null || entities == null || entities.Length == 0 ||
 				entities.Any(it => it.GetValue("__IsParentIdNull") as bool? == true)) return false;
 			if (deleteAction.UseWholeView)
