@@ -365,25 +365,25 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             // IsValidCreateEntry is refreshed either way.
             if (e.NewIndex >= 0) {
                 try { 
-                var a = this.Configs[e.NewIndex];
-                if (a != null) {
-                    if (!a.IsActive && a.CreateEntry)
+                var changedConfig = this.Configs[e.NewIndex];
+                if (changedConfig != null) {
+                    if (!changedConfig.IsActive && changedConfig.CreateEntry)
                     {
-                        a.CreateEntry = false;
+                        changedConfig.CreateEntry = false;
                         if (!IsValidCreateEntry) {
-                            var nfirst = Configs.FirstOrDefault(a => a.IsActive);
-                            if (nfirst != null) nfirst.CreateEntry = true;    
+                            var firstActive = Configs.FirstOrDefault(a => a.IsActive);
+                            if (firstActive != null) firstActive.CreateEntry = true;    
                         }
                     }
 
                         
 
-                    if (a.CreateEntry) {
+                    if (changedConfig.CreateEntry) {
                         // Setting CreateEntry on the others raises ListChanged again and re-enters
                         // this handler. Their CreateEntry is then false, so the recursion stops
                         // after one level.
-                        foreach (var _ in Configs) {
-                            if (_ != a) _.CreateEntry = false; 
+                        foreach (var otherConfig in Configs) {
+                            if (otherConfig != changedConfig) otherConfig.CreateEntry = false; 
                         }
                     }
                 }
