@@ -397,14 +397,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.SelectedEntities.Clear();
       foreach (ICredentialObject credentialObject in entityPickerModel.SelectedObjects)
       {
-        ICredentialObject a = credentialObject;
         // Entities that are already assigned are reused, not added again, so picking them twice
         // makes no duplicate. Either way, they end up selected.
-        ERPCredObject erpCredObject = ((IEnumerable<ERPCredObject>) this.Entities).FirstOrDefault<ERPCredObject>((Func<ERPCredObject, bool>) (s => s.Id == a.Id));
+        ERPCredObject erpCredObject = ((IEnumerable<ERPCredObject>) this.Entities).FirstOrDefault<ERPCredObject>((Func<ERPCredObject, bool>) (s => s.Id == credentialObject.Id));
         if (erpCredObject == null)
         {
           // Assumes every picked object derives from CredentialObjectWrapperBase.
-          erpCredObject = (a as CredentialObjectWrapperBase).GetObject();
+          erpCredObject = (credentialObject as CredentialObjectWrapperBase).GetObject();
           this.Entities.Add(erpCredObject);
         }
         this.SelectedEntities.Add(erpCredObject);
