@@ -230,7 +230,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         // no columns.
                         if (calendarView == false)
                         {
-                            var a = new MgmtViewAction()
+                            var reportAction = new MgmtViewAction()
                             {
                                 ActionName = "#Action-File-Report-View",
                                 ActionType = ERPActionType.FreeReport,
@@ -245,7 +245,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 State = MgmtChangeState.New,
                             };
 
-                            viewActions.Add(a);
+                            viewActions.Add(reportAction);
 
                             var csvExportAction = viewActions.GetOrCreateCSVExportAction();
 

@@ -54,16 +54,16 @@ class GridDateFilterSubstitutor : ClientCriteriaVisitorBase
 			if (param is FunctionOperator && (param as FunctionOperator).OperatorType == FunctionOperatorType.Custom)
 			{
 				bool bIsKnown;
-				var l = this.GetDynamicValue(param as FunctionOperator, out bIsKnown);
+				var value = this.GetDynamicValue(param as FunctionOperator, out bIsKnown);
 				if (bIsKnown)
 				{
-					if (!(l is string) && l is IEnumerable)
+					if (!(value is string) && value is IEnumerable)
 					{
-						foreach (var v in l as IEnumerable)
+						foreach (var v in value as IEnumerable)
 							newInOperatorParameters.Add(new OperandValue(v));
 					}
 					else
-						newInOperatorParameters.Add(new OperandValue(l));
+						newInOperatorParameters.Add(new OperandValue(value));
 				}
 				else
 				{

@@ -176,10 +176,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 Entity = vgs.FirstOrDefault()?.Id
             };
 
-            var m = new MgmtEditDMSPermissionConfigModel(config, vgs);
+            var editModel = new MgmtEditDMSPermissionConfigModel(config, vgs);
             var dlg = new EditDMSPermissionConfigDlg
             {
-                DataContext = m
+                DataContext = editModel
             };
 
             // The rule is added only if the dialog returns true; a cancelled dialog leaves the
@@ -201,10 +201,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             MgmtApplication application = Parent.Parent.Parent.ElementCache.GetMgmtApplications(Parent.Parent.App.Id).First();
             var vgs = application.VirtualGroups.Select(a => new MgmtVirtualGroupCredentialObjectWrapper(application, a)).ToArray();
 
-            var m = new MgmtEditDMSPermissionConfigModel(this.SelectedConfig, vgs);
+            var editModel = new MgmtEditDMSPermissionConfigModel(this.SelectedConfig, vgs);
             var dlg = new EditDMSPermissionConfigDlg
             {
-                DataContext = m
+                DataContext = editModel
             };
             // The dialog result is ignored, so edits made on the rule before cancelling stay in
             // place.
@@ -222,9 +222,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             if (this.SelectedConfig.Id != null)
             {
-                var c = this.SelectedConfig.GetConfig();
-                c.State = MgmtChangeState.Deleted;
-                m_toDelete.Add(c);
+                var deletedConfig = this.SelectedConfig.GetConfig();
+                deletedConfig.State = MgmtChangeState.Deleted;
+                m_toDelete.Add(deletedConfig);
             }
 
             this.m_collection.Remove(this.SelectedConfig);

@@ -127,11 +127,11 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
         get { return GetValue<ObservableCollection<IColumnInfo>>(); }
         set {
             if (SetValue(value) && value != null) {
-                var s = value.Any(a => a.ColumnState.SortOrder != ColumnSortOrder.None);
-                if (!s) {
-                    var c = value.FirstOrDefault();
-                    if (c != null) {
-                        c.ColumnState.SortOrder = ColumnSortOrder.Ascending;
+                var anySorted = value.Any(a => a.ColumnState.SortOrder != ColumnSortOrder.None);
+                if (!anySorted) {
+                    var firstColumn = value.FirstOrDefault();
+                    if (firstColumn != null) {
+                        firstColumn.ColumnState.SortOrder = ColumnSortOrder.Ascending;
                     }
                 }
             }
@@ -549,9 +549,9 @@ internal abstract class ERPGridModelBase : ViewModelBase, IDisposable {
     public void PreprocessSummaryItem(GridSummaryItem gsi) {
         if (String.IsNullOrEmpty(gsi.DisplayFormat) && UseFormat(gsi.SummaryType) && String.IsNullOrEmpty(gsi.DisplayFormat)) {
             if (SummaryConfig == null || !SummaryConfig.Any(a => a.FieldName == gsi.FieldName && gsi.ShowInColumn == a.Column && a.Type == gsi.SummaryType.ToCommonType())) {
-                var c = GridColumns.FirstOrDefault(a => a.FieldName == gsi.FieldName);
-                if (c != null) {
-                    if (c.Config.TryGetValue("PrintFormat", out var format)) {
+                var column = GridColumns.FirstOrDefault(a => a.FieldName == gsi.FieldName);
+                if (column != null) {
+                    if (column.Config.TryGetValue("PrintFormat", out var format)) {
                         gsi.DisplayFormat = GetPrefix(gsi.SummaryType) + ": " + format + " €";
                     }
                 }

@@ -557,11 +557,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
             var nf = new ExportedFunction();
             nf.ActionType = actionType;
             var vm = new MgmtExportedFunctionModel(this, true, nf);
-            EditExportedFunction w = new EditExportedFunction();
-            w.DataContext = vm;
+            EditExportedFunction dialog = new EditExportedFunction();
+            dialog.DataContext = vm;
 
             // The new function is added only when the dialog returns true. Cancelling discards it.
-            if (HelperService.HostDialog(w) == true) {
+            if (HelperService.HostDialog(dialog) == true) {
                 ExportedFunctions.Add(nf);
             }
         }
@@ -588,10 +588,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
         private void DoEditExportedFunction() {
             var parent = new MgmtExportedFunctionModel(this, false, SelectedExportedFunction);
 
-            var w = new EditExportedFunction() {
+            var dialog = new EditExportedFunction() {
                 DataContext = parent
             };
-            HelperService.HostDialog(w);
+            HelperService.HostDialog(dialog);
         }
 
         private bool CanEditExportedFunction() {
@@ -627,15 +627,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
                 try {
                     var functions = new List<string>();
                     var parser = new JavaScriptParser();
-                    var r = new SourceStringReader(Script);
-                    var f = parser.Parse(r);
-                    var el = f.FirstChild;
+                    var reader = new SourceStringReader(Script);
+                    var root = parser.Parse(reader);
+                    var el = root.FirstChild;
                     while (el != null) {
                         if (el is Method) {
-                            var m = el as Method;
+                            var method = el as Method;
 
-                            if (m.ParameterCount >= minNumOfParameters && m.ParameterCount <= maxNumOfParameters) {
-                                functions.Add(m.Name);
+                            if (method.ParameterCount >= minNumOfParameters && method.ParameterCount <= maxNumOfParameters) {
+                                functions.Add(method.Name);
                             }
                         }
                         el = el.NextSibling;

@@ -197,8 +197,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
             // SingleOrDefault throws if two counters share the name. It also throws if m_counter
             // is already null.
-            MgmtCounter c = src.Where(cc => cc.Name?.Equals(m_counter.Name) ?? false).SingleOrDefault();
-            UpdateCounter(c);
+            MgmtCounter counter = src.Where(cc => cc.Name?.Equals(m_counter.Name) ?? false).SingleOrDefault();
+            UpdateCounter(counter);
         }
 
         private MgmtCounter GetCounterCopy(MgmtCounter src)

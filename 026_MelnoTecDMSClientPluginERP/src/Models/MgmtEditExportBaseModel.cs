@@ -287,7 +287,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
             if (values != null)
             {
-                var l = new HashSet<string>();
+                var seen = new HashSet<string>();
                 foreach (var s in values)
                 {
                     if (string.IsNullOrEmpty(s))
@@ -298,11 +298,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     // collide. A null or empty name fails at once, as does a null sequence of
                     // values, which counts as unique.
                     var name = s.ToLowerInvariant();
-                    if (l.Contains(name))
+                    if (seen.Contains(name))
                     {
                         return false;
                     }
-                    l.Add(name);
+                    seen.Add(name);
                 }
             }
             // This is reached for a null sequence or an empty one, so having no children passes

@@ -130,17 +130,17 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
             }
             var nlist = new List<MgmtExportField>();
             foreach (var field in dest) {
-                var o = source.FirstOrDefault(a => a.Name == field.Name);
-                if (o != null) {
+                var sourceField = source.FirstOrDefault(a => a.Name == field.Name);
+                if (sourceField != null) {
                     // The default field objects are changed in place and returned, not copied.
-                    field.Expression = o.Expression;
-                    field.TableColumnName = o.TableColumnName;
+                    field.Expression = sourceField.Expression;
+                    field.TableColumnName = sourceField.TableColumnName;
                 }
 
                 // Sub-fields merge recursively only when the saved field exists and the default
                 // has sub-fields.
-                if (o != null && field.SubFields != null) {
-                    field.SubFields = MergeFields(o.SubFields, field.SubFields);
+                if (sourceField != null && field.SubFields != null) {
+                    field.SubFields = MergeFields(sourceField.SubFields, field.SubFields);
                 }
 
                 nlist.Add(field);

@@ -223,7 +223,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                     }
 
                     IERPMenu[] menu = RootProps?.Menu;
-                    int c = _menuItems.Count;
+                    int countBefore = _menuItems.Count;
                     int pos = 0;
                     List<int> menus = new List<int>();
                     if (menu != null && menu.Any())
@@ -271,7 +271,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                         while (pos < _menuItems.Count)
                             _menuItems.RemoveAt(pos);
 
-                    if (c != _menuItems.Count)
+                    if (countBefore != _menuItems.Count)
                         RaisePropertiesChanged();
 
                     RefreshConfiguration(vs);
@@ -434,9 +434,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             get
             {
                 _initialized.WaitOne();
-                var i = _init ? _childItems?.Collection : null;
-                i?.All(x => x.HasChildItems(ItemVisibility.ConnectionProperty));
-                return i;
+                var children = _init ? _childItems?.Collection : null;
+                children?.All(x => x.HasChildItems(ItemVisibility.ConnectionProperty));
+                return children;
             }
         }
 

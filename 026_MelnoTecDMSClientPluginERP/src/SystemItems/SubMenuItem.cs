@@ -196,12 +196,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
 
     private void OpenUrl(string parentId)
     {
-      string s = this.m_config.ViewActionParameter;
+      string target = this.m_config.ViewActionParameter;
       try
       {
         // The parameter is handed to the shell as is, so it can be any target the shell can open.
         // A failure is logged and reported in the first window of the parent.
-        Process.Start(s);
+        Process.Start(target);
       }
       catch (Exception ex)
       {
