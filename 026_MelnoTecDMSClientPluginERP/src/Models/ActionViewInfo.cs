@@ -72,9 +72,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 if (count == 0)
                     return tr._("Für die angezeigten Elemente sind keine Aktionen vorhanden");
 
-                string r = count == 1 ? tr._("Für die angezeigten Elemente ist folgende Aktion vorhanden:") : tr._("Für die angezeigten Elemente sind folgende {0} Aktionen vorhanden:", count);
+                string text = count == 1 ? tr._("Für die angezeigten Elemente ist folgende Aktion vorhanden:") : tr._("Für die angezeigten Elemente sind folgende {0} Aktionen vorhanden:", count);
                 // \x0b is a vertical tab, which sets the header apart from the list.
-                r += "\x0b";
+                text += "\x0b";
                 var items = new List<string>();
 
                 foreach (var action in conf.Outlook.ValidActions)
@@ -105,9 +105,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     }
                 }
 
-                r += string.Join("\r\n", items);
+                text += string.Join("\r\n", items);
 
-                return r;
+                return text;
             }
 
             return string.Empty;

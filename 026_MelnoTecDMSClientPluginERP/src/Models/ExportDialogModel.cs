@@ -63,7 +63,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             try
             {
                 MgmtApplication[] apps = null;
-                Task t = Task.Run(() =>
+                Task loadTask = Task.Run(() =>
                 {
                     apps = ERPConnection.GetDependentApplications(appId);
                 });
@@ -72,7 +72,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
                 // Blocks until the lookup task ends, which is why apps can be read straight
                 // afterwards.
-                WaitWindow.Show(m_waitStatus, t, m_appModel.HelperService);
+                WaitWindow.Show(m_waitStatus, loadTask, m_appModel.HelperService);
 
                 // The first entry is taken as the schema itself and the rest as dependents, so any
                 // count above one blocks the export. An empty array makes First throw, which lands
@@ -151,7 +151,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     status.WaitMessage = tr._("Exportdefinition wird vorbereitet...");
                     var pwin = new WaitWindowProgressModel(status, this.HelperService);
 
-                    Task t = Task.Run(async () =>
+                    Task exportTask = Task.Run(async () =>
                     {
                         // Pending edits are saved and reloaded first, so the server exports what
                         // the dialog shows rather than an older stored state.
@@ -180,7 +180,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                         }
                     });
 
-                    WaitWindow.Show(status, t, this.HelperService);
+                    WaitWindow.Show(status, exportTask, this.HelperService);
 
                     // Runs after the wait window returns, even if the export failed, and the
                     // dialog is then closed with a true result.

@@ -250,8 +250,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 						if (this._model.HelperService != null) {
 							// The app is reloaded on a worker task behind a wait window; without a
 							// helper service the old app object is kept.
-							var t = Task.Run(() => this.LoadApplication());
-							WaitWindow.Show(tr._(w.bcm(-643531848)), t, this._model.HelperService);
+							var loadTask = Task.Run(() => this.LoadApplication());
+							WaitWindow.Show(tr._(w.bcm(-643531848)), loadTask, this._model.HelperService);
 						}
 						// Any previous edit model is disposed before the new one replaces it.
 						this._editModel?.Dispose();

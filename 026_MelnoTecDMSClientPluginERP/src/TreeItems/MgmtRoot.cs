@@ -146,14 +146,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 		{
 			get
 			{
-				MgmtEditRootProperties c = null;
+				MgmtEditRootProperties editControlInstance = null;
 				// The editor control is held only weakly, so once the view lets go of it the next
 				// access builds a fresh control and a fresh edit model.
-				if (!(editControl?.TryGetTarget(out c) == true))
+				if (!(editControl?.TryGetTarget(out editControlInstance) == true))
 				{
 					try
 					{
-						c = new MgmtEditRootProperties();
+						editControlInstance = new MgmtEditRootProperties();
 						var mrp = GetMgmtRootProperties();
 						// A failed or empty load returns null without caching anything, so the
 						// next access tries the load again.
@@ -165,9 +165,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 						// The edit model is replaced together with the control, so HasChanged,
 						// save and revert always act on the model bound to the current control.
 						SetEditModel(new MgmtEditRootPropertiesModel(appModel.ElementCache, mrp, appModel));
-						c.DataContext = GetEditModel();
+						editControlInstance.DataContext = GetEditModel();
 
-						editControl = new WeakReference<MgmtEditRootProperties>(c);
+						editControl = new WeakReference<MgmtEditRootProperties>(editControlInstance);
 					}
 					catch (Exception ex)
 					{
@@ -177,7 +177,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 					}
 				}
 
-				return c;
+				return editControlInstance;
 			}
 		}
 
@@ -195,12 +195,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 				{
 					// With a helper service the load runs on a worker thread while the wait window
 					// is shown; without one it runs on the calling thread.
-					Task t = Task.Run(() =>
+					Task loadTask = Task.Run(() =>
 					{
 						mrp = LoadMgmtRootProperties();
 					});
 
-					WaitWindow.Show(tr._("Fachanwendung wird geladen..."), t, appModel.HelperService);
+					WaitWindow.Show(tr._("Fachanwendung wird geladen..."), loadTask, appModel.HelperService);
 				}
 				else
 				{

@@ -120,7 +120,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 					try
 					{
 						MgmtTable tbl = null;
-						Task t = Task.Run(() =>
+						Task loadTask = Task.Run(() =>
 						{
 							// The editor gets a freshly loaded copy of the table by Id, not the
 							// instance held by this item; tbl stays null if the cache has no table
@@ -128,7 +128,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
 							tbl = appModel.ElementCache.GetTables(new int[] { Table.Id }).FirstOrDefault();
 						});
 
-						WaitWindow.Show(tr._("Fachanwendung wird geladen..."), t, appModel.HelperService);
+						WaitWindow.Show(tr._("Fachanwendung wird geladen..."), loadTask, appModel.HelperService);
 
 						editModel = new MgmtEditTableModel(appModel.ElementCache, appModel, tbl, parentItem.App, this);
 

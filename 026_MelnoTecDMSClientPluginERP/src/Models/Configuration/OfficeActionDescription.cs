@@ -156,10 +156,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                                 String json = configuration?.FirstOrDefault(a => a.Key == Strings.CustomConfig)?.Value;
                                 if (!String.IsNullOrEmpty(json))
                                 {
-                                    var o = Helper.ToJObject(json)?.SelectToken(Strings.DMSPlugin);
-                                    if (o != null)
+                                    var pluginConfig = Helper.ToJObject(json)?.SelectToken(Strings.DMSPlugin);
+                                    if (pluginConfig != null)
                                     {
-                                        if (!String.IsNullOrEmpty(o.SelectToken(Strings.MailSelectExpression)?.ToString()))
+                                        if (!String.IsNullOrEmpty(pluginConfig.SelectToken(Strings.MailSelectExpression)?.ToString()))
                                         {
                                             // allowReference is set only when the field is
                                             // actually added, so a duplicate name here can still
@@ -171,7 +171,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                                                 officeFieldInfo.InternalName = f.Name;
                                                 // The configured display name takes precedence over
                                                 // the field's own display name.
-                                                officeFieldInfo.DisplayName = (o.SelectToken(Strings.MailSelectDisplayName))?.ToString() ?? f.DisplayName;
+                                                officeFieldInfo.DisplayName = (pluginConfig.SelectToken(Strings.MailSelectDisplayName))?.ToString() ?? f.DisplayName;
                                                 officeFieldInfo.FieldType = dataType;
                                                 target.Add(officeFieldInfo);
                                                 allowReference = true;
