@@ -32,25 +32,25 @@ internal sealed class ExeActionConfig
 	}
 
 	/// <summary>
-	/// configPathParts are the node's path segments and actualTreePath is the configured path. With
+	/// nodePathParts are the node's path segments and configuredPath is the configured path. With
 	/// subdirs off, the segment counts must be equal. With it on, the configured path may be a
 	/// prefix of the node path: "A/B" matches node "A/B/C" but not "A".
 	/// </summary>
-	private bool PathMatches(string[] configPathParts, string actualTreePath, bool subdirs)
+	private bool PathMatches(string[] nodePathParts, string configuredPath, bool subdirs)
 	{
-		string[] array = actualTreePath.Split(new char[2] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
-		if (!subdirs && array.Length != configPathParts.Length)
+		string[] configuredParts = configuredPath.Split(new char[2] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+		if (!subdirs && configuredParts.Length != nodePathParts.Length)
 		{
 			return false;
 		}
-		if (array.Length > configPathParts.Length)
+		if (configuredParts.Length > nodePathParts.Length)
 		{
 			return false;
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < configuredParts.Length; i++)
 		{
 			// Compares case-insensitively, so "Docs" and "docs" match.
-			if (!configPathParts[i].Equals(array[i], StringComparison.InvariantCultureIgnoreCase))
+			if (!nodePathParts[i].Equals(configuredParts[i], StringComparison.InvariantCultureIgnoreCase))
 			{
 				return false;
 			}
@@ -66,37 +66,36 @@ internal sealed class ExeActionConfig
 	{
 		List<ExeAction> list = new List<ExeAction>();
 		IConfig[] listSetting = GetConfig().GetListSetting("ExeActions", "Exe");
-		string text = ((onKnoten != null) ? onKnoten.DisplayPath : null) ?? string.Empty;
-		string[] array = text.Split(new char[2] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
-		IConfig[] array2 = listSetting;
-		foreach (IConfig config in array2)
+		string nodePath = ((onKnoten != null) ? onKnoten.DisplayPath : null) ?? string.Empty;
+		string[] nodePathParts = nodePath.Split(new char[2] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+		foreach (IConfig config in listSetting)
 		{
-			string stringSetting = config.GetStringSetting("Path");
-			if (!string.IsNullOrEmpty(stringSetting))
+			string path = config.GetStringSetting("Path");
+			if (!string.IsNullOrEmpty(path))
 			{
-				bool boolSetting = config.GetBoolSetting("Subdirs", true);
-				if (!PathMatches(array, stringSetting, boolSetting))
+				bool subdirs = config.GetBoolSetting("Subdirs", true);
+				if (!PathMatches(nodePathParts, path, subdirs))
 				{
 					continue;
 				}
 			}
-			string stringSetting2 = config.GetStringSetting("Name");
-			string stringSetting3 = config.GetStringSetting("ExePath");
-			string stringSetting4 = config.GetStringSetting("Args");
-			bool boolSetting2 = config.GetBoolSetting("AddToContextMenu", true);
-			bool boolSetting3 = config.GetBoolSetting("IsDefault", false);
-			string stringSetting5 = config.GetStringSetting("EntryType");
+			string name = config.GetStringSetting("Name");
+			string exePath = config.GetStringSetting("ExePath");
+			string args = config.GetStringSetting("Args");
+			bool addToContextMenu = config.GetBoolSetting("AddToContextMenu", true);
+			bool isDefault = config.GetBoolSetting("IsDefault", false);
+			string entryType = config.GetStringSetting("EntryType");
 			// Entries without Name or ExePath are dropped without a message.
-			if (!string.IsNullOrEmpty(stringSetting2) && !string.IsNullOrEmpty(stringSetting3))
+			if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(exePath))
 			{
 				list.Add(new ExeAction
 				{
-					Name = stringSetting2,
-					Path = stringSetting3,
-					CommandLineArguments = stringSetting4,
-					AddToContextMenu = boolSetting2,
-					IsDefault = boolSetting3,
-					EntryType = ParseExeButtonEntryType(stringSetting5)
+					Name = name,
+					Path = exePath,
+					CommandLineArguments = args,
+					AddToContextMenu = addToContextMenu,
+					IsDefault = isDefault,
+					EntryType = ParseExeButtonEntryType(entryType)
 				});
 			}
 		}

@@ -122,14 +122,14 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 	public void AddFinishedHandler(EventHandler handler)
 	{
 		EventHandler eventHandler = _startCompleteEvent;
-		EventHandler eventHandler2;
+		EventHandler comparand;
 		do
 		{
-			eventHandler2 = eventHandler;
-			EventHandler value = (EventHandler)Delegate.Combine(eventHandler2, handler);
-			eventHandler = Interlocked.CompareExchange(ref _startCompleteEvent, value, eventHandler2);
+			comparand = eventHandler;
+			EventHandler value = (EventHandler)Delegate.Combine(comparand, handler);
+			eventHandler = Interlocked.CompareExchange(ref _startCompleteEvent, value, comparand);
 		}
-		while ((object)eventHandler != eventHandler2);
+		while ((object)eventHandler != comparand);
 	}
 
 	/// <summary>
@@ -138,14 +138,14 @@ internal sealed class ProcessRunner : INotifyPropertyChanged
 	public void RemoveFinishedHandler(EventHandler handler)
 	{
 		EventHandler eventHandler = _startCompleteEvent;
-		EventHandler eventHandler2;
+		EventHandler comparand;
 		do
 		{
-			eventHandler2 = eventHandler;
-			EventHandler value = (EventHandler)Delegate.Remove(eventHandler2, handler);
-			eventHandler = Interlocked.CompareExchange(ref _startCompleteEvent, value, eventHandler2);
+			comparand = eventHandler;
+			EventHandler value = (EventHandler)Delegate.Remove(comparand, handler);
+			eventHandler = Interlocked.CompareExchange(ref _startCompleteEvent, value, comparand);
 		}
-		while ((object)eventHandler != eventHandler2);
+		while ((object)eventHandler != comparand);
 	}
 
 	private void Run()
