@@ -64,34 +64,34 @@ internal sealed class DatevArchive : IDatevExportArchive, IDisposable
 	{
 		// Entries.First throws InvalidOperationException when no entry has the expected name, so
 		// an archive without its index file fails Load instead of yielding an empty ledger.
-		ZipArchiveEntry zipArchiveEntry = archive.Entries.First((ZipArchiveEntry e) => e.Name == StringResolver.GetString(-1710208775));
-		XmlDocument xmlDocument = new XmlDocument();
+		ZipArchiveEntry indexEntry = archive.Entries.First((ZipArchiveEntry e) => e.Name == StringResolver.GetString(-1710208775));
+		XmlDocument indexDocument = new XmlDocument();
 		// A null resolver keeps the XML loader from fetching external DTDs or entities named
 		// inside the archive.
-		xmlDocument.XmlResolver = null;
-		using (Stream stream6 = zipArchiveEntry.Open())
+		indexDocument.XmlResolver = null;
+		using (Stream indexStream = indexEntry.Open())
 		{
-			xmlDocument.Load(stream6);
+			indexDocument.Load(indexStream);
 		}
-		XmlNamespaceManager xmlNamespaceManager = new XmlNamespaceManager(xmlDocument.NameTable);
+		XmlNamespaceManager xmlNamespaceManager = new XmlNamespaceManager(indexDocument.NameTable);
 		// XPath cannot match a default namespace without a prefix, so the root element's namespace
 		// URI is bound to a prefix the queries can use.
-		xmlNamespaceManager.AddNamespace(StringResolver.GetString(-1710208790), xmlDocument.DocumentElement.NamespaceURI);
+		xmlNamespaceManager.AddNamespace(StringResolver.GetString(-1710208790), indexDocument.DocumentElement.NamespaceURI);
 		xmlNamespaceManager.AddNamespace(StringResolver.GetString(-1710208931), StringResolver.GetString(-1710208937));
-		foreach (XmlNode item in xmlDocument.SelectNodes(StringResolver.GetString(-1710208985), xmlNamespaceManager))
+		foreach (XmlNode item in indexDocument.SelectNodes(StringResolver.GetString(-1710208985), xmlNamespaceManager))
 		{
 			// Each selected node's text names another entry in the same archive; a missing entry
 			// throws here and stops the whole load, leaving the ledger partly filled.
-			ZipArchiveEntry zipArchiveEntry2 = archive.Entries.First((ZipArchiveEntry e) => e.Name == item.InnerText);
-			XmlDocument xmlDocument2 = new XmlDocument();
-			xmlDocument2.XmlResolver = null;
-			using (Stream stream7 = zipArchiveEntry2.Open())
+			ZipArchiveEntry ledgerFileEntry = archive.Entries.First((ZipArchiveEntry e) => e.Name == item.InnerText);
+			XmlDocument ledgerDocument = new XmlDocument();
+			ledgerDocument.XmlResolver = null;
+			using (Stream ledgerStream = ledgerFileEntry.Open())
 			{
-				xmlDocument2.Load(stream7);
+				ledgerDocument.Load(ledgerStream);
 			}
 			// Calling Load twice appends the same entries again, because the ledger list is never
 			// cleared.
-			ledger.Add(LedgerEntry.Parse(xmlDocument2));
+			ledger.Add(LedgerEntry.Parse(ledgerDocument));
 		}
 	}
 
@@ -191,11 +191,11 @@ internal sealed class DatevArchive : IDatevExportArchive, IDisposable
 			// The entry document gets its own namespace manager, bound to its own root namespace,
 			// since it may differ from the index document's.
 			xmlNamespaceManager.AddNamespace(StringResolver.GetString(-1710208790), xml.DocumentElement.NamespaceURI);
-			LedgerEntry obj = new LedgerEntry();
+			LedgerEntry entry = new LedgerEntry();
 			// A missing node yields a null id rather than an exception.
-			obj.SetInvoiceId(xml.SelectSingleNode(StringResolver.GetString(-1710208798), xmlNamespaceManager)?.InnerText);
-			obj.SetInternalInvoiceId(xml.SelectSingleNode(StringResolver.GetString(-1710208852), xmlNamespaceManager)?.InnerText);
-			return obj;
+			entry.SetInvoiceId(xml.SelectSingleNode(StringResolver.GetString(-1710208798), xmlNamespaceManager)?.InnerText);
+			entry.SetInternalInvoiceId(xml.SelectSingleNode(StringResolver.GetString(-1710208852), xmlNamespaceManager)?.InnerText);
+			return entry;
 		}
 	}
 }
@@ -308,30 +308,30 @@ internal sealed class ConfigurationPresenter : ControlWrapperBase, IDisposable
 		ReleaseLock();
 	}
 }
-internal abstract class BatchProcessor<T0, T1> where T0 : class
+internal abstract class BatchProcessor<TSource, TItem> where TSource : class
 {
-	protected Func<T0, T1> converter;
+	protected Func<TSource, TItem> converter;
 
 	protected object syncLock = new object();
 
-	public BatchProcessor(Func<T0, T1> itemConverter)
+	public BatchProcessor(Func<TSource, TItem> itemConverter)
 	{
 		converter = itemConverter;
 	}
 
-	protected abstract void HandleItem(T1 item);
+	protected abstract void HandleItem(TItem item);
 
-	protected abstract void ProcessBatch(IEnumerable<T0> items);
+	protected abstract void ProcessBatch(IEnumerable<TSource> items);
 
-	protected void ProcessItems(IEnumerable<T0> source)
+	protected void ProcessItems(IEnumerable<TSource> source)
 	{
-		foreach (T0 item in source)
+		foreach (TSource item in source)
 		{
 			HandleItem(converter(item));
 		}
 	}
 
-	public void Submit(IEnumerable<T0> source)
+	public void Submit(IEnumerable<TSource> source)
 	{
 		// One lock per processor instance serialises whole batches, so two Submit calls never run
 		// ProcessBatch at the same time.
@@ -410,13 +410,13 @@ internal sealed partial class KnownFolders
 		return SHGetKnownFolderPath(folderIds[kind], 0u, 0);
 	}
 }
-internal sealed class JsonContent<T0> : HttpContent
+internal sealed class JsonContent<T> : HttpContent
 {
-	private readonly T0 value;
+	private readonly T value;
 
 	private JsonSerializerOptions options;
 
-	public JsonContent(T0 value, JsonSerializerOptions options)
+	public JsonContent(T value, JsonSerializerOptions options)
 	{
 		this.value = value;
 		this.options = options;
