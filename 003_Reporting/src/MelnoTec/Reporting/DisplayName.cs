@@ -143,9 +143,9 @@ namespace MelnoTec.Reporting
             // DisplayNames stays null.
             if(ds is NamedDataSet)
             {
-                NamedDataSet ds2 = (NamedDataSet)ds;
-                meta.SourceName = ds2.GetDataSourceDisplayName();
-                meta.DisplayNames = ds2.FieldNames.Select(c => new DisplayName()
+                NamedDataSet namedDataSet = (NamedDataSet)ds;
+                meta.SourceName = namedDataSet.GetDataSourceDisplayName();
+                meta.DisplayNames = namedDataSet.FieldNames.Select(c => new DisplayName()
                 {
                     PathRegex = c.RegexStr,
                     Name = c.Name,

@@ -93,13 +93,13 @@ namespace MelnoTec.Reporting
                 }
                 else
                 {
-                    var type2 = Type.GetType(property.TypeName, false);
-                    if (type2 != null)
+                    var propertyType = Type.GetType(property.TypeName, false);
+                    if (propertyType != null)
                     {
                         if (property.Type == PropertyType.NullableBuildIn)
-                            type2 = typeof(Nullable<>).MakeGenericType(type2);
+                            propertyType = typeof(Nullable<>).MakeGenericType(propertyType);
 
-                        var dynamicProperty = new DynamicPropertyInfo(property.Name, type2);
+                        var dynamicProperty = new DynamicPropertyInfo(property.Name, propertyType);
 
                         if (!string.IsNullOrEmpty(property.DisplayName))
                         {
