@@ -117,12 +117,12 @@ internal sealed class FrameFormatter
 
 		methodName.Append('(');
 		ParameterInfo[] methodParameters = method.GetParameters();
-		bool firstIteration2 = true;
+		bool firstParameter = true;
 		for (int i = 0; i < methodParameters.Length; i++) {
-			if (!firstIteration2) {
+			if (!firstParameter) {
 				methodName.Append(", ");
 			} else {
-				firstIteration2 = false;
+				firstParameter = false;
 			}
 
 			string typeName = "<UnknownType>";

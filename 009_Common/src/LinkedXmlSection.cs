@@ -38,7 +38,7 @@ internal abstract class LinkedXmlSection : XmlSection
     protected XmlNode ResolveNode(XmlNode node, bool forceLinkDoc, ref XmlDocument doc)
     {
         // The caller's document is saved so it can be restored when the link resolves to nothing.
-        XmlDocument doc0 = doc;
+        XmlDocument callerDoc = doc;
         if (node != null)
         {
             string file = node.Attributes["file"]?.Value;
@@ -82,7 +82,7 @@ internal abstract class LinkedXmlSection : XmlSection
             {
                 // An unresolved xpath restores the caller's document, although xmlConfig may
                 // already point to the loaded file.
-                doc = doc0;
+                doc = callerDoc;
                 return node;
             }
             else
