@@ -281,10 +281,10 @@ namespace MelnoTec.Common.WPF.TreeView
                 case NotifyCollectionChangedAction.Replace:
                 case NotifyCollectionChangedAction.Move:
                     {
-                        var e2 = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems, e.OldStartingIndex);
-                        NodeSourceCollectionChanged(sender, e2);
-                        e2 = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems, e.NewStartingIndex);
-                        NodeSourceCollectionChanged(sender, e2);
+                        var stepArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems, e.OldStartingIndex);
+                        NodeSourceCollectionChanged(sender, stepArgs);
+                        stepArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems, e.NewStartingIndex);
+                        NodeSourceCollectionChanged(sender, stepArgs);
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
