@@ -219,13 +219,13 @@ namespace MelnoTec.SME.GUI
 
             sb.Append("(");
             System.Reflection.ParameterInfo[] pi = method.GetParameters();
-            bool fFirstParam2 = true;
+            bool fFirstMethodParam = true;
             for (int z = 0; z < pi.Length; z++)
             {
-                if (!fFirstParam2)
+                if (!fFirstMethodParam)
                     sb.Append(", ");
                 else
-                    fFirstParam2 = false;
+                    fFirstMethodParam = false;
 
                 String typeName = "<UnknownType>";
                 if (pi[z].ParameterType != null)
