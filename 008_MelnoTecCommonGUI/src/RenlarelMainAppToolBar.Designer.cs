@@ -34,8 +34,8 @@ namespace MelnoTec.Common.GUI
 				while (true)
 				{
 					EventHandler comparand = eh;
-					EventHandler eh2 = (EventHandler)Delegate.Combine(comparand, value);
-					eh = Interlocked.CompareExchange(ref itemsUpdated, eh2, comparand);
+					EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+					eh = Interlocked.CompareExchange(ref itemsUpdated, combined, comparand);
 					if (ReferenceEquals(eh, comparand))
 						break;
 				}
@@ -47,8 +47,8 @@ namespace MelnoTec.Common.GUI
 				while (true)
 				{
 					EventHandler comparand = eh;
-					EventHandler eh2 = (EventHandler)Delegate.Remove(comparand, value);
-					eh = Interlocked.CompareExchange(ref itemsUpdated, eh2, comparand);
+					EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+					eh = Interlocked.CompareExchange(ref itemsUpdated, remaining, comparand);
 					if (ReferenceEquals(eh, comparand))
 						break;
 				}

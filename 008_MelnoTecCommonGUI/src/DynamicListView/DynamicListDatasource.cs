@@ -24,8 +24,8 @@ namespace MelnoTec.Common.GUI.DynamicListView
 				while (true)
 				{
 					EventHandler comparand = eh;
-					EventHandler eh2 = (EventHandler)Delegate.Combine(comparand, value);
-					eh = System.Threading.Interlocked.CompareExchange(ref valuesChanged, eh2, comparand);
+					EventHandler combined = (EventHandler)Delegate.Combine(comparand, value);
+					eh = System.Threading.Interlocked.CompareExchange(ref valuesChanged, combined, comparand);
 					if (ReferenceEquals(eh, comparand))
 						break;
 				}
@@ -39,8 +39,8 @@ namespace MelnoTec.Common.GUI.DynamicListView
 				while (true)
 				{
 					EventHandler comparand = eh;
-					EventHandler eh2 = (EventHandler)Delegate.Remove(comparand, value);
-					eh = System.Threading.Interlocked.CompareExchange(ref valuesChanged, eh2, comparand);
+					EventHandler remaining = (EventHandler)Delegate.Remove(comparand, value);
+					eh = System.Threading.Interlocked.CompareExchange(ref valuesChanged, remaining, comparand);
 					if (ReferenceEquals(eh, comparand))
 						break;
 				}
