@@ -66,9 +66,9 @@ internal static class AttachmentDragDrop
         long? length = descriptors[0].Length;
         // 64 MiB, that is 67108864 = 64 × 1024 × 1024 bytes. Smaller files and files of unknown
         // length are copied with a progress dialog. Larger ones are streamed on demand.
-        long num = 67108864L;
-        bool flag = (length.GetValueOrDefault() < num & length != null) || (descriptors[0].Length == null);
-        if (flag)
+        long streamingThreshold = 67108864L;
+        bool copyWithProgress = (length.GetValueOrDefault() < streamingThreshold & length != null) || (descriptors[0].Length == null);
+        if (copyWithProgress)
         {
             descriptors[0].CopyToStream = delegate (Stream s)
             {
@@ -97,13 +97,13 @@ internal static class AttachmentDragDrop
         {
             descriptors[0].GetIStream = delegate
             {
-                Stream stream2 = provider.OpenStream();
+                Stream openedStream = provider.OpenStream();
                 lock (openStreams)
                 {
-                    openStreams.Add(stream2);
+                    openStreams.Add(openedStream);
                 }
                 // An unknown length is passed as 0.
-                return new StreamWrapper(stream2, descriptors[0].Length.HasValue ? descriptors[0].Length.Value : 0L);
+                return new StreamWrapper(openedStream, descriptors[0].Length.HasValue ? descriptors[0].Length.Value : 0L);
             };
         }
         virtualFileDataObject.SetData(descriptors);
