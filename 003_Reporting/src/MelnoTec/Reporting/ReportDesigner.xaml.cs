@@ -75,7 +75,7 @@ namespace MelnoTec.Reporting
                 var oldStorage = ReportStorage;
                 try
                 {
-                    reportDesigner.ReportStorage = new SingleReportStorage2(report);
+                    reportDesigner.ReportStorage = new SingleReportStorage(report);
                     document = reportDesigner.OpenDocument(report.SourceUrl);
                 }
                 finally
@@ -120,11 +120,11 @@ namespace MelnoTec.Reporting
                 return false;
             return reportDesigner.ReportStorage.CanCreateNew();
         }
-        private class SingleReportStorage2 : IReportStorage
+        private class SingleReportStorage : IReportStorage
         {
             private XtraReport _report;
 
-            public SingleReportStorage2(XtraReport report)
+            public SingleReportStorage(XtraReport report)
             {
                 _report = report;
             }
