@@ -372,8 +372,7 @@ namespace MelnoTec.Common
         /// <returns>Gibt die Versionsangaben in der Form 1.0.1.0 zurück.</returns>
         public override string ToString()
         {
-            string text = string.Concat(this._major, ".", this._minor, ".", this._patch, ".", this._build);
-            return text;
+            return string.Concat(this._major, ".", this._minor, ".", this._patch, ".", this._build);
         }
 
         /// <summary>
