@@ -82,8 +82,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models
         {
             public Stream GetStream(string uri)
             {
-                var stream = new MemoryStream();
-                return stream;
+                return new MemoryStream();
             }
         }
     }
