@@ -16,14 +16,14 @@ abstract class CredentialBase : CredentialObject
 }
 
 /// <summary>
-/// Configuration item whose children are synchronized from T0 source objects into T1 items through
+/// Configuration item whose children are synchronized from TSource objects into TItem items through
 /// the synchronizer.
 /// </summary>
-abstract class ConfigItemGroup<T0, T1> : ConfigurationItem
-    where T0 : class
-    where T1 : ConfigurationItem
+abstract class ConfigItemGroup<TSource, TItem> : ConfigurationItem
+    where TSource : class
+    where TItem : ConfigurationItem
 {
-    ConfigItemSynchronizer<T0, T1> ChildItemsCollectionWrapper;
+    ConfigItemSynchronizer<TSource, TItem> ChildItemsCollectionWrapper;
 
     public ConfigItemGroup() : base()
     {
@@ -32,11 +32,11 @@ abstract class ConfigItemGroup<T0, T1> : ConfigurationItem
         ChildItemsCollectionWrapper = CreateItems();
     }
 
-    protected abstract ConfigItemSynchronizer<T0, T1> CreateItems();
+    protected abstract ConfigItemSynchronizer<TSource, TItem> CreateItems();
 
     public override System.Collections.ObjectModel.ObservableCollection<IConfigItem> ChildItems => ChildItemsCollectionWrapper.GetItems();
 
-    public void AddItems(System.Collections.Generic.IEnumerable<T0> infos)
+    public void AddItems(System.Collections.Generic.IEnumerable<TSource> infos)
     {
         // Passes the source objects to the synchronizer, which maintains ChildItems.
         ChildItemsCollectionWrapper.Submit(infos);

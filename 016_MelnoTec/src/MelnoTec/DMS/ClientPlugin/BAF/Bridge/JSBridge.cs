@@ -139,8 +139,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
                             break;
                     }
 
-                    var path = Addon.DMSConnection.SaveFile(window, file, initPath, askCheckout);
-                    return path;
+                    return Addon.DMSConnection.SaveFile(window, file, initPath, askCheckout);
                 }
                 catch (Exception e)
                 {
