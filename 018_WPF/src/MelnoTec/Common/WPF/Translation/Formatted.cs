@@ -51,7 +51,7 @@ namespace MelnoTec.Common.WPF.Translation
         /// </summary>
         public object Content
         {
-            get { return (object)GetValue(ContentProperty); }
+            get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
         }
 
