@@ -16,13 +16,13 @@ internal sealed class ResourceHeaderIO
         {
             return null;
         }
-        byte[] array = new byte[8];
-        if (stream.Read(array, 0, 8) < 8)
+        byte[] headerBytes = new byte[8];
+        if (stream.Read(headerBytes, 0, 8) < 8)
         {
             return null;
         }
         FileHeader fileHeader = default(FileHeader);
-        FileHeader.Parse(ref fileHeader, array);
+        FileHeader.Parse(ref fileHeader, headerBytes);
         if (!fileHeader.IsValid())
         {
             return null;
@@ -40,15 +40,15 @@ internal sealed class ResourceHeaderIO
         {
             return null;
         }
-        return ResourceHeader.FromBytes(array);
+        return ResourceHeader.FromBytes(headerBytes);
     }
 
     public static bool WriteHeader(Stream stream, ResourceHeader header)
     {
-        byte[] array = new byte[8];
-        header.WriteTo(array);
+        byte[] headerBytes = new byte[8];
+        header.WriteTo(headerBytes);
         stream.Seek(0L, SeekOrigin.Begin);
-        stream.Write(array, 0, 8);
+        stream.Write(headerBytes, 0, 8);
         stream.Flush();
         return true;
     }
