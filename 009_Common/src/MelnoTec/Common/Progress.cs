@@ -589,10 +589,10 @@ namespace MelnoTec.Common
         {
             if (m_rangeStatusStack == null)
                 m_rangeStatusStack = new List<object[]>();
-            object[] obj = new object[5] { from, to, line1, line2, filter };
+            object[] rangeEntry = new object[5] { from, to, line1, line2, filter };
             lock (m_rangeStatusStack)
             {
-                m_rangeStatusStack.Add(obj);
+                m_rangeStatusStack.Add(rangeEntry);
             }
             return new Range(
                 delegate ()
@@ -607,9 +607,9 @@ namespace MelnoTec.Common
                         }
                         // Releasing a range also removes every range pushed after it that has not
                         // been released yet. Releasing a range that is already gone does nothing.
-                        if (m_rangeStatusStack.Contains(obj))
+                        if (m_rangeStatusStack.Contains(rangeEntry))
                         {
-                            while (m_rangeStatusStack[m_rangeStatusStack.Count - 1] != obj)
+                            while (m_rangeStatusStack[m_rangeStatusStack.Count - 1] != rangeEntry)
                             {
                                 m_rangeStatusStack.RemoveAt(m_rangeStatusStack.Count - 1);
                             }
