@@ -29,7 +29,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Views
 
 
 		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(AppWindow),
-																		new FrameworkPropertyMetadata((string)string.Empty, new PropertyChangedCallback(OnTitlePropertyChanged)));
+																		new FrameworkPropertyMetadata(string.Empty, new PropertyChangedCallback(OnTitlePropertyChanged)));
 
 		/// <summary>
 		/// Pushes title changes to the host only once a parent is attached; earlier titles are
