@@ -77,15 +77,15 @@ namespace MelnoTec.Reporting
         /// Chooses the column type and its sample value. A string column shows its own name, a
         /// value type gets its default (for example 0 for Int32), and other types get DBNull.
         /// </summary>
-        private static void GetColumnType(MetadataColumn c, out Type type, out object value)
+        private static void GetColumnType(MetadataColumn column, out Type type, out object value)
         {
             // Type.GetType with a full name without assembly resolves only types it can find
             // without an assembly name, such as core library types. Anything else yields null and
             // is handled below.
-            type = Type.GetType(c.Type, false);
+            type = Type.GetType(column.Type, false);
             if(type == typeof(string))
             {
-                value = c.Name;
+                value = column.Name;
                 return;
             }
 
@@ -157,10 +157,10 @@ namespace MelnoTec.Reporting
             return meta;
         }
 
-        private static MetadataColumn[] GetColumns(DataTable t)
+        private static MetadataColumn[] GetColumns(DataTable table)
         {
             List<MetadataColumn> cols = new List<MetadataColumn>();
-            foreach (DataColumn c in t.Columns.Cast<DataColumn>())
+            foreach (DataColumn c in table.Columns.Cast<DataColumn>())
             {
                 MetadataColumn metaCol = new MetadataColumn();
                 metaCol.Name = c.ColumnName;

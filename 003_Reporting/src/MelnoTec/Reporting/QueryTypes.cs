@@ -57,14 +57,14 @@ public class NamedDataSet : System.Data.DataSet, IDisplayNameProvider
         return _dict;
     }
 
-    private byte[] GeneratePadding(string p)
+    private byte[] GeneratePadding(string pattern)
     {
-        if (p.Length < 2)
+        if (pattern.Length < 2)
         {
-            p = p.PadLeft(2, '\0');
+            pattern = pattern.PadLeft(2, '\0');
         }
 
-        var data = p.Substring(p.Length - 2).Reverse().ToArray();
+        var data = pattern.Substring(pattern.Length - 2).Reverse().ToArray();
         return System.Text.Encoding.UTF8.GetBytes(data);
     }
 
