@@ -357,11 +357,11 @@ namespace MelnoTec.Common
             }
         }
 
-        private string GetFieldValue(Dictionary<string, string> a, string b)
+        private string GetFieldValue(Dictionary<string, string> fields, string key)
         {
-            if (a.TryGetValue(b, out var v))
+            if (fields.TryGetValue(key, out var value))
             {
-                return v;
+                return value;
             }
             return string.Empty;
         }

@@ -554,7 +554,7 @@ namespace MelnoTec.Common
                 m_hideTimer.Start();
             }
         }
-        static void Timer_Tick(object a, System.Timers.ElapsedEventArgs b)
+        static void Timer_Tick(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Skips the delayed update while jobs are pending or after the receiver was switched,
             // which cleared m_lastReceiver. The timer stops either way, making it one-shot.
@@ -748,7 +748,7 @@ namespace MelnoTec.Common
             catch (ThreadInterruptedException) { }
         }
 
-        static void HideTimer_Tick(object a, System.Timers.ElapsedEventArgs b)
+        static void HideTimer_Tick(object sender, System.Timers.ElapsedEventArgs e)
         {
             if (m_lastHideReceiver != null)
                 m_lastHideReceiver.HideProgress();
