@@ -12,7 +12,7 @@ internal class ConnectionAppWindow : AppWindow, IConnectionAppWindow
     {
     }
 
-    internal ConnectionAppWindow(ConnectionAddon addon, string e) : base(e)
+    internal ConnectionAppWindow(ConnectionAddon addon, string type) : base(type)
     {
         this.addon = addon;
     }
