@@ -107,18 +107,18 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 		public void SplitLink(string link, out string item, out string version)
 		{
 			item = version = null;
-			var it = Call<string>(nameof(SplitLink), link);
-			if (it.Contains("?"))
+			var joined = Call<string>(nameof(SplitLink), link);
+			if (joined.Contains("?"))
 			{
 				// Limiting the split to two parts keeps any later '?' inside the version text.
-				var v = it.Split(new[] { '?' }, 2);
-				item = v[0];
-				if (v.Length > 1)
-					version = v[1];
+				var parts = joined.Split(new[] { '?' }, 2);
+				item = parts[0];
+				if (parts.Length > 1)
+					version = parts[1];
 			}
 			else
 			{
-				item = it;
+				item = joined;
 			}
 		}
 
@@ -553,8 +553,8 @@ namespace MelnoTec.DMS.ClientPlugin.Base
 					// on the dispatcher, so its errors never reach the server.
 					m_dispatcher.BeginInvoke(new Action(() =>
 					{
-						var v = ConnectAPI.Deserialize<ItemNotificationEventArgs>(request.SerializedContent);
-						OnItemNotifications(request.Type, v);
+						var args = ConnectAPI.Deserialize<ItemNotificationEventArgs>(request.SerializedContent);
+						OnItemNotifications(request.Type, args);
 					}));
 					break;
 				case "EventConnectionStatusChanged":
