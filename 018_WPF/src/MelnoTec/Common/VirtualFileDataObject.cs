@@ -235,7 +235,7 @@ namespace MelnoTec.Common
                 cfFormat = g.Key,
                 dwAspect = DVASPECT.DVASPECT_CONTENT,
                 lindex = -1,
-                tymed = g.Aggregate((TYMED)0, (t, e) => t | e.Tymed)
+                tymed = g.Aggregate(TYMED.TYMED_NULL, (t, e) => t | e.Tymed)
             }).ToArray();
             return new FormatEnumerator(formats, 0);
         }
