@@ -38,12 +38,11 @@ namespace MelnoTec.DMS.Connection.Cloud
             {
                 try
                 {
-                    var v2Resp = await CloudConnectionHelper.PerformCloudRequest<
+                    return await CloudConnectionHelper.PerformCloudRequest<
                         CloudServerV2.GetDetailViewRequest, 
                         CloudServerV2.GetDetailViewResult>(
                         System.Net.Http.HttpMethod.Post,
                         "https://cloud.dms-hosting.example/Cloud", "GetDetailView", null, req);
-                    return v2Resp;
                 }
                 catch (REST.HttpStatusException e) when (e.StatusCode == System.Net.HttpStatusCode.Forbidden || e.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
@@ -169,11 +168,10 @@ namespace MelnoTec.DMS.Connection.Cloud
             {
                 try
                 {
-                    var v2Resp = await CloudConnectionHelper.PerformCloudRequest<
+                    return await CloudConnectionHelper.PerformCloudRequest<
                         CloudServerV2.SendRequestRequest, CloudServerV2.SendRequestResult>(
                         System.Net.Http.HttpMethod.Post,
                         "https://cloud.dms-hosting.example/Cloud", "SendRequest", null, req);
-                    return v2Resp;
                 }
                 catch (REST.HttpStatusException e) when (e.StatusCode == System.Net.HttpStatusCode.Forbidden || e.StatusCode == System.Net.HttpStatusCode.NotFound)
                 {
