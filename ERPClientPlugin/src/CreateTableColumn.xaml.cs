@@ -98,8 +98,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					.Select(i => new ERPTableColumPicker(i));
 				// A "Keine Referenzierung" entry is always last, so the list is never empty.
 				var noGo = (new[] { new ERPTableColumPicker(ST._("Keine Referenzierung"), null, "None") }); // always available
-				var list = tables.Concat(ifaces).Concat(noGo);
-				return list;
+				return tables.Concat(ifaces).Concat(noGo);
 			}
 		}
 		public ERPTableColumPicker? SelectedSubItem

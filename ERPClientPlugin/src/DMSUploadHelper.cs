@@ -322,8 +322,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             if (existingFolder == null && createIfNotExists)
             {
                 App.Connect.FolderInfo newFolder = new App.Connect.FolderInfo() { Name = folderName };
-                string resultId = connection.CreateFolder(baseDir, newFolder);
-                return resultId;
+                return connection.CreateFolder(baseDir, newFolder);
             }
             else
                 return existingFolder?.Id;

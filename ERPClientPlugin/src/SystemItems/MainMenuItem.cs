@@ -197,8 +197,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
                 // give a badge of 8.
                 this.IndicatorValue = this.m_subItems.Collection.ToArray().Where<IMenuItem>((Func<IMenuItem, bool>)(a => a.ShowIndicator && a.IndicatorValue > 0)).Sum<IMenuItem>((Func<IMenuItem, int>)(a =>
                 {
-                    int indicatorValue = a.IndicatorValue;
-                    return indicatorValue;
+                    return a.IndicatorValue;
                 }));
                 this.ShowIndicator = this.IndicatorValue > 0;
             }
