@@ -642,7 +642,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         }
                         else
                         {
-                            foreach (var item in serverResults.Where(a => a.Type != 0))
+                            foreach (var item in serverResults.Where(a => a.Type != RequestResultType.Ok))
                             {
                                 // Add throws if a transaction id maps to a file that is already in
                                 // the dictionary. That exception is caught below and shown as a

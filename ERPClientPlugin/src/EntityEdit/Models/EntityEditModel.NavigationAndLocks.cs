@@ -251,7 +251,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         NoEntityLock = true;
                     }
-                    catch (ERPException ex) when ((int)ex.Type == -1)
+                    catch (ERPException ex) when (ex.Type == RequestResultType.ItemOwnLocked)
                     {
                         NoEntityLock = true;
                         EntityOwnLock = true;
