@@ -89,7 +89,7 @@ internal class MgmtInterfaceItem : TreeItemBase
         get
         {
             string text = Interface.DisplayName;
-            if (Interface.Type == (MgmtInterfaceType)0)
+            if (Interface.Type == MgmtInterfaceType.Normal)
             {
                 text += tr.@_(w.bcm(-643491593));
             }
