@@ -38,20 +38,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         {
             // -1 marks the interface as not yet created; the table side is cleared as for real
             // interfaces.
-            view.InterfaceId = -1;
+            view.InterfaceId = ERPConnection.CreateNewInterfaceId;
             view.TableId = null;
         }
         public override void SetTable(MgmtDialog dialog)
         {
             // Unlike the real interface wrapper, no interface object is set, because none exists
             // yet.
-            dialog.InterfaceId = -1;
+            dialog.InterfaceId = ERPConnection.CreateNewInterfaceId;
             dialog.TableId = null;
             dialog.Table = null;
         }
         public override void SetRefTable(MgmtTableColumn column)
         {
-            column.ReferencedInterfaceId = -1;
+            column.ReferencedInterfaceId = ERPConnection.CreateNewInterfaceId;
             column.ReferencedTableId = null;
         }
 
