@@ -23,7 +23,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                 {
                     return new ERPOfficeActionLinkModel[0];
                 }
-                return Actions.Where(a => a.Version <= 1).ToArray();
+                return Actions.Where(a => a.Version <= ERPOfficeActionLinkModel.CurrentVersion).ToArray();
             }
         }
 
@@ -36,7 +36,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                 {
                     return new ERPOfficeActionLinkModel[0];
                 }
-                return Actions.Where(a => a.Version > 1).ToArray();
+                return Actions.Where(a => a.Version > ERPOfficeActionLinkModel.CurrentVersion).ToArray();
             }
         }
     }

@@ -174,11 +174,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                     }
                     else if (link is ERPOutlookActionLinkModel)
                     {
-                        link.Version = 1;
+                        link.Version = ERPOutlookActionLinkModel.CurrentVersion;
                     }
                     else
                     {
-                        link.Version = 1;
+                        link.Version = ERPOfficeActionLinkModel.CurrentVersion;
                     }
                 }
                 link.SaveFields();

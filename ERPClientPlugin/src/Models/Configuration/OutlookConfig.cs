@@ -22,7 +22,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                 }
                 // Only actions at version 1 or lower count as valid; a null array yields an empty
                 // one rather than null.
-                return Actions.Where(a => a.Version <= 1).ToArray();
+                return Actions.Where(a => a.Version <= ERPOutlookActionLinkModel.CurrentVersion).ToArray();
             }
         }
 
@@ -37,7 +37,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
                 }
                 // Complements ValidActions: every action above version 1 lands here, so the two
                 // sets never overlap.
-                return Actions.Where(a => a.Version > 1).ToArray();
+                return Actions.Where(a => a.Version > ERPOutlookActionLinkModel.CurrentVersion).ToArray();
             }
         }
     }
