@@ -47,12 +47,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         }
 
         /// <summary>
-        /// Missing keys give a preview type of 2 and showIfEmpty false.
+        /// Missing keys give PreviewType.PreferAttached and showIfEmpty false.
         /// </summary>
         public static PreviewConfig FromConfig(Dictionary<string, string> config)
         {
             var showIfEmpty = config.GetBoolValue("show_preview_if_empty", false);
-            var previewType = config.GetIntValue("preview_type", 2);
+            var previewType = config.GetIntValue("preview_type", (int)PreviewType.PreferAttached);
             // The stored integer is cast without range checking; out-of-range numbers take the
             // unlisted-type path.
             return new PreviewConfig((PreviewType)previewType, showIfEmpty);
