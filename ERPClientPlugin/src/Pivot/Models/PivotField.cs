@@ -68,16 +68,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
         [JsonIgnore]
         public bool Visible
         {
-            // The default area value means hidden. Showing a hidden field puts it in the filter
+            // The area None means hidden. Showing a hidden field puts it in the filter
             // area; hiding moves it to the field list. A field that is already visible keeps its
             // current area.
-            get => this.FieldArea != default(PivotFieldArea);
+            get => this.FieldArea != PivotFieldArea.None;
             set
             {
-                if (value && FieldArea == default(PivotFieldArea))
+                if (value && FieldArea == PivotFieldArea.None)
                     FieldArea = PivotFieldArea.FilterArea;
 
-                if (!value && FieldArea != default(PivotFieldArea))
+                if (!value && FieldArea != PivotFieldArea.None)
                     FieldArea = PivotFieldArea.FieldList;
             }
         }
