@@ -391,7 +391,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
             // an error.
             part.Amount = Amount.HasValue ? Amount.Value : 0;
             part.DeliveryDate = ExportHelper.GetValue<DateTime?>(recEntity, "dat_Delivery_date2");
-            part.BookingText = TrimString(ExportHelper.GetStringValue(recEntity, "att_Bookingtext"), 60, TrimMode.TrimEnd);
+            part.BookingText = TrimString(ExportHelper.GetStringValue(recEntity, "att_Bookingtext"), ExportLedgerPart.BookingTextMaxLength, TrimMode.TrimEnd);
 
             //entferne leere Buchungstexte
             if (part.BookingText == string.Empty)
