@@ -251,20 +251,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     try
                     {
-                        var request = new CountRequests();
+                        var viewRequests = new CountRequests();
                         // Loading the view and subscribing to notifications run once per view id.
                         // Later requests for the same id share this task. The subscription it
                         // returns is disposed when the last request for the view goes away.
-                        request.LockTask = Task.Run(async () =>
+                        viewRequests.LockTask = Task.Run(async () =>
                         {
-                            request.View = view ?? (await Addon.ERPConnection.GetViewsAsync(viewId)).FirstOrDefault();
+                            viewRequests.View = view ?? (await Addon.ERPConnection.GetViewsAsync(viewId)).FirstOrDefault();
 
-                            if (request.View == null)
+                            if (viewRequests.View == null)
                                 return null;
 
-                            return await Addon.ERPConnection.RequestViewNotificationsAsync(request.View.Actions.ViewRef);
+                            return await Addon.ERPConnection.RequestViewNotificationsAsync(viewRequests.View.Actions.ViewRef);
                         });
-                        requests[viewId] = request;
+                        requests[viewId] = viewRequests;
                     }
                     catch (Exception ex)
                     {
