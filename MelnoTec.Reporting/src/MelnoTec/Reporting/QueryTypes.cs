@@ -57,14 +57,14 @@ public class NamedDataSet : System.Data.DataSet, IDisplayNameProvider
         return _dict;
     }
 
-    private byte[] GeneratePadding(string pattern)
+    private byte[] GeneratePadding(string text)
     {
-        if (pattern.Length < 2)
+        if (text.Length < 2)
         {
-            pattern = pattern.PadLeft(2, '\0');
+            text = text.PadLeft(2, '\0');
         }
 
-        var data = pattern.Substring(pattern.Length - 2).Reverse().ToArray();
+        var data = text.Substring(text.Length - 2).Reverse().ToArray();
         return System.Text.Encoding.UTF8.GetBytes(data);
     }
 
