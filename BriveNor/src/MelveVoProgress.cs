@@ -74,7 +74,7 @@ namespace BriveNor
             if (!done.WaitOne(Math.Max(0, showDelay)))
             {
                 // The dialog closes itself once the job has ended.
-                Shown += (s, a) => ThreadPool.RegisterWaitForSingleObject(done, (o, t) => BeginInvoke((Action)Close), null, -1, true);
+                Shown += (s, a) => ThreadPool.RegisterWaitForSingleObject(done, (o, t) => BeginInvoke(Close), null, -1, true);
                 ShowDialog(owner);
             }
 
