@@ -109,7 +109,7 @@ internal sealed class ConnectionAddon : IConnectionAddon, IDisposable
         do
         {
             var dlg = new ExeActionsDlg(act);
-            repeat = dlg.ShowDialog(((System.Windows.Forms.IWin32Window)ResourceLoader.DmsApi.GetOrStartDMSWindow()).Handle);
+            repeat = dlg.ShowDialog(ResourceLoader.DmsApi.GetOrStartDMSWindow().Handle);
         }
         while (repeat == true);
     }
