@@ -269,7 +269,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 		{
 			// This is the position as a fraction of the whole range, 0..1. With mScrollMax at 0 it
 			// divides by zero and yields NaN or infinity.
-			return ((double)intScrollValue) / ((double)mScrollMax);
+			return ((double)intScrollValue) / mScrollMax;
 		}
 		private double GetScrollOffset()
 		{
@@ -716,7 +716,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 
 			System.Drawing.Drawing2D.GraphicsState state = g.Save();
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-			g.TranslateTransform((float)(r.Left + r.Width / 2), (float)(r.Top + r.Height / 2));
+			g.TranslateTransform(r.Left + r.Width / 2, r.Top + r.Height / 2);
 			// The radius is a third of the smaller side and never below 1 pixel.
 			float radius = Math.Max((Math.Min(r.Width,r.Height)/3f),1f);
 			for (int i = 0; i < 12; i++)
@@ -1062,7 +1062,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			// In the exact-height mode the scroll fraction maps onto the overflow height (total
 			// minus visible). The first item's top is then at 0 at the start, and the last item's
 			// bottom meets the window edge at the end.
-			double scrollMod = ((double)intScrollValue/(double)mScrollMax);
+			double scrollMod = ((double)intScrollValue/mScrollMax);
 
 			curypos = (mItemSizes[mNumItems-1]-clientArea.Height)*scrollMod;
 			vsbVisible = (mItemSizes[mNumItems-1] >= clientArea.Height);
@@ -1176,7 +1176,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 				}
 				// This clamps the stored position when the window grows, so it cannot point past
 				// the new end.
-				this.intScrollValue = Math.Min(this.intScrollValue, (long)((double)mScrollMax * lastModMax));
+				this.intScrollValue = Math.Min(this.intScrollValue, (long)(mScrollMax * lastModMax));
 
 
 
@@ -1196,31 +1196,31 @@ namespace MelnoTec.Common.GUI.DynamicListView
 		}
 		private void UpdateIntScrollValue()
 		{
-			double lastModMax = (double) mScrollMax;
+			double lastModMax = mScrollMax;
 			if (lastModMax == 0.0) 
 			{ 
 				lastModMax = 0.0; 
 			} 
 			else 
 			{
-				lastModMax = (double) intScrollValue / (double) mScrollMax; 
+				lastModMax = (double) intScrollValue / mScrollMax; 
 			}
 
 
 			// only recompute when the scrollbar position differs from the stored value
 			if((int)( (vScrollBar1.Maximum - vScrollBar1.LargeChange) * lastModMax) != vScrollBar1.Value)
 			{
-				lastModMax = (double) vScrollBar1.Value;
+				lastModMax = vScrollBar1.Value;
 				// Dividing by at least the current Value keeps the fraction at 1 or below when
 				// Value exceeds Maximum-LargeChange.
-				lastModMax = (double) lastModMax / (double) Math.Max(vScrollBar1.Maximum - vScrollBar1.LargeChange, vScrollBar1.Value);
+				lastModMax = (double) lastModMax / Math.Max(vScrollBar1.Maximum - vScrollBar1.LargeChange, vScrollBar1.Value);
 				intScrollValue = (long)(mScrollMax * lastModMax);
 			}
 		
 		}
 		private void UpdateVScrollBar()
 		{
-			double lastModMax = (double) intScrollValue / (double) mScrollMax;
+			double lastModMax = (double) intScrollValue / mScrollMax;
 			// The scrollbar's reachable maximum is Maximum-LargeChange+1, so the fraction is
 			// scaled on that span.
 			vScrollBar1.Value = (int) Math.Max((vScrollBar1.Maximum - vScrollBar1.LargeChange) * lastModMax, 0);
@@ -1247,7 +1247,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			{
 				double tv,currypos, psypos;
 				int sypos2;
-				double scrollMod2 = ((double)intScrollValue / (double)mScrollMax);
+				double scrollMod2 = ((double)intScrollValue / mScrollMax);
 				
 				int diff = mItemSizes[mNumItems-1]-clientArea.Height;
 				sypos2 = (int)(diff*scrollMod2);
@@ -1410,7 +1410,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			double scrollMod;
 			if (mItemSizes!=null)
 			{
-				double scrollMod2 = ((double)intScrollValue/(double)mScrollMax);
+				double scrollMod2 = ((double)intScrollValue/mScrollMax);
 				int diff = mItemSizes[mNumItems-1]-clientArea.Height;
 				int sypos2 = (int)(diff*scrollMod2);
 
@@ -1481,7 +1481,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			double scrollMod;
 			if (mItemSizes!=null)
 			{
-				double scrollMod2 = ((double)intScrollValue/(double)mScrollMax);
+				double scrollMod2 = ((double)intScrollValue/mScrollMax);
 				int diff = mItemSizes[mNumItems-1]-clientArea.Height;
 				int sypos2 = (int)(diff*scrollMod2);
 
@@ -1551,7 +1551,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			int sypos,currentHeight;
 			if (mItemSizes!=null)
 			{
-				double scrollMod2 = ((double)intScrollValue/(double)mScrollMax);
+				double scrollMod2 = ((double)intScrollValue/mScrollMax);
 				int diff = mItemSizes[mNumItems-1]-clientArea.Height;
 				int sypos2 = (int)(diff*scrollMod2);
 
@@ -1604,7 +1604,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			int eypos,currentHeight;
 			if (mItemSizes!=null)
 			{
-				double scrollMod2 = ((double)intScrollValue/(double)mScrollMax);
+				double scrollMod2 = ((double)intScrollValue/mScrollMax);
 				int diff = mItemSizes[mNumItems-1]-clientArea.Height;
 				int sypos2 = (int)(diff*scrollMod2);
 
@@ -1665,7 +1665,7 @@ namespace MelnoTec.Common.GUI.DynamicListView
 			double scrollMod;
 			if (mItemSizes!=null)
 			{
-				double scrollMod2 = ((double)intScrollValue/(double)mScrollMax);
+				double scrollMod2 = ((double)intScrollValue/mScrollMax);
 				symod = (int)((mItemSizes[mNumItems-1]-clientArea.Height)*scrollMod2);
 
 				for (item=0;item<mNumItems;item++)
