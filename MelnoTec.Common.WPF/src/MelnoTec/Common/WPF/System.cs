@@ -647,7 +647,7 @@ namespace MelnoTec.Common.WPF
         #region Dependency Properties
 
         public static readonly DependencyProperty GridControlProperty = DependencyProperty.Register(
-            "Grid", typeof(GridControl), typeof(GridExtensionService), new PropertyMetadata((System.Windows.PropertyChangedCallback)null));
+            "Grid", typeof(GridControl), typeof(GridExtensionService), new PropertyMetadata(null));
 
         public GridControl Grid
         {

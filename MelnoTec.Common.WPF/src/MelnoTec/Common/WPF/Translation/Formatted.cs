@@ -139,7 +139,7 @@ namespace MelnoTec.Common.WPF.Translation
 
                             // Only top-level hyperlinks get the handler; nested links inside other
                             // spans are not wired.
-                            RoutedEventHandler onLinkClicked = (RoutedEventHandler)GetLinkClick(d);
+                            RoutedEventHandler onLinkClicked = GetLinkClick(d);
                             if (onLinkClicked != null)
                             {
                                 // If the parsed root is not a Paragraph, par is null and this
