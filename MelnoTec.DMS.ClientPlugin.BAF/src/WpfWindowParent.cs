@@ -108,6 +108,6 @@ internal sealed class WpfWindowParent : WindowParent, IParentWindowEx
 
     public FrameworkElement GetWindowElement()
     {
-        return window as FrameworkElement;
+        return window;
     }
 }

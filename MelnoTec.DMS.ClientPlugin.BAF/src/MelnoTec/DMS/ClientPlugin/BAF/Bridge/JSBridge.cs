@@ -47,8 +47,8 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
         public string appId { get; }
         public string token => Addon.BearerToken;
         public string serverUserId => Addon.DMSConnection.ServerUserId;
-        public string sessionUserName => ((MelnoTec.DMS.App.Connect.Connection)Addon.DMSConnection).UserName;
-        public string sessionUserDisplayName => ((MelnoTec.DMS.App.Connect.Connection)Addon.DMSConnection).UserDisplayName;
+        public string sessionUserName => Addon.DMSConnection.UserName;
+        public string sessionUserDisplayName => Addon.DMSConnection.UserDisplayName;
         public string baseUri => Addon.RedirectURI;
 
         public string[] features
@@ -326,7 +326,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
                 ProgressWrapper.RunJob(window, tr._("Exportiere DATEV ..."), _ =>
                 {
                     var downloadDtos = archives.Select(a => a.FileId).ToArray();
-                    var downloadedFiles = ((MelnoTec.DMS.App.Connect.Connection)Addon.DMSConnection).GetFiles(downloadDtos).ToDictionary(a => a.Id);
+                    var downloadedFiles = Addon.DMSConnection.GetFiles(downloadDtos).ToDictionary(a => a.Id);
                     if (downloadedFiles.Count != archives.Length)
                     {
                         throw new Exception(tr._("Die angegebenen Datein wurden nicht gefunden."));
@@ -338,7 +338,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
 
                         var tempFile = System.IO.Path.GetTempFileName();
                         localArchives.Add((dto.Id, tempFile));
-                        ((MelnoTec.DMS.App.Connect.Connection)Addon.DMSConnection).DownloadToStream(dto, File.OpenWrite(tempFile));
+                        Addon.DMSConnection.DownloadToStream(dto, File.OpenWrite(tempFile));
                         var archive = new DatevArchive(fileInfo, tempFile);
                         archive.Load();
                         dtos.Add(archive);
@@ -409,7 +409,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
         {
             await Task.Run(() =>
             {
-                var fileInfos = ((MelnoTec.DMS.App.Connect.Connection)Addon.DMSConnection).GetFiles(new String[] { fileId });
+                var fileInfos = Addon.DMSConnection.GetFiles(new String[] { fileId });
                 MelnoTec.DMS.App.Connect.FileDataInfo fileInfo = fileInfos?.FirstOrDefault();
                 if (fileInfo == null)
                 {
@@ -419,7 +419,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Bridge
                 MemoryStream fileStream = new MemoryStream();
                 try
                 {
-                    ((MelnoTec.DMS.App.Connect.Connection)Addon.DMSConnection).DownloadToStream(fileInfo, fileStream);
+                    Addon.DMSConnection.DownloadToStream(fileInfo, fileStream);
                     fileStream = new MemoryStream(fileStream.ToArray());
                     PdfPrintManager.Instance.PrintPdf(fileStream, options != null ? PrintConversions.ToPdfPrintOptions(options) : null);
                 }

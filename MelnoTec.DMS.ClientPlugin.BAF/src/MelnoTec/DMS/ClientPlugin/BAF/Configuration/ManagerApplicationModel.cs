@@ -233,7 +233,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
             if (ShowWarnMessageRootDir()) {
                 var res = MelveVoHolder.GetMelveVo().OpenFile(new OpenFileRequest {
                     MultiSelection = false,
-                    RootConnection = ((App.Connect.Connection)Parent.Cache.Addon.DMSConnection).URI.ToString(),
+                    RootConnection = Parent.Cache.Addon.DMSConnection.URI.ToString(),
                     InitialDirectory = Application.RootDir,
                     SelectFolder = true,
                     ParentWindow = Parent.HelperService
@@ -271,7 +271,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
                 return;
             }
             // A start folder that cannot be found shows as "<unknown>" rather than being cleared.
-            var folder = ((App.Connect.Connection)Parent.Cache.Addon.DMSConnection).GetFolders(new[] { Application.RootDir }).FirstOrDefault();
+            var folder = Parent.Cache.Addon.DMSConnection.GetFolders(new[] { Application.RootDir }).FirstOrDefault();
             if (folder != null) {
                 // The displayed path is the folder's parent path joined with its own name by "/",
                 // e.g. "/Projects" and "Alpha" give "/Projects/Alpha".

@@ -34,11 +34,11 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.ExternalActions
             Application = OfficeApplication.None;
             // The action's application flags become OfficeApplication flags one by one; an action
             // for Word and Excel gets both.
-            if (((System.Enum)action.Application).HasFlag((System.Enum)ActionApplication.Word))
+            if (action.Application.HasFlag(ActionApplication.Word))
                 Application |= OfficeApplication.Word;
-            if (((System.Enum)action.Application).HasFlag((System.Enum)ActionApplication.Excel))
+            if (action.Application.HasFlag(ActionApplication.Excel))
                 Application |= OfficeApplication.Excel;
-            if (((System.Enum)action.Application).HasFlag((System.Enum)ActionApplication.PowerPoint))
+            if (action.Application.HasFlag(ActionApplication.PowerPoint))
                 Application |= OfficeApplication.PowerPoint;
             ActionData data = new ActionData();
             data.ApplicationId = action.ApplicationId;

@@ -31,11 +31,11 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.ExternalActions
             };
             // Each action flag becomes its own boolean, so any combination of mail, attachment,
             // msg and multi-file handling can be set.
-            ApplyToMail = ((System.Enum)action.Flags).HasFlag((System.Enum)ActionFlags.ApplyMail);
-            ApplyToAttachment = ((System.Enum)action.Flags).HasFlag((System.Enum)ActionFlags.ApplyAttachment);
-            SaveAsMsg = ((System.Enum)action.Flags).HasFlag((System.Enum)ActionFlags.SaveAsMsg);
-            SaveAttachments = ((System.Enum)action.Flags).HasFlag((System.Enum)ActionFlags.SaveAttachments);
-            MultiFile = ((System.Enum)action.Flags).HasFlag((System.Enum)ActionFlags.MultiFile);
+            ApplyToMail = action.Flags.HasFlag(ActionFlags.ApplyMail);
+            ApplyToAttachment = action.Flags.HasFlag(ActionFlags.ApplyAttachment);
+            SaveAsMsg = action.Flags.HasFlag(ActionFlags.SaveAsMsg);
+            SaveAttachments = action.Flags.HasFlag(ActionFlags.SaveAttachments);
+            MultiFile = action.Flags.HasFlag(ActionFlags.MultiFile);
             ActionData data = new ActionData();
             data.ApplicationId = action.ApplicationId;
             data.ApplicationName = action.ApplicationName;
