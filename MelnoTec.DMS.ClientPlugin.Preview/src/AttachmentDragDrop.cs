@@ -22,7 +22,7 @@ internal static class AttachmentDragDrop
             catch (Exception exception)
             {
                 Logging.WriteException(exception);
-                MelnoTec.Common.WPF.Message.ErrorBox((System.Windows.FrameworkElement)null, Translator.@_(StringTable.Lookup(680020808), new object[]
+                MelnoTec.Common.WPF.Message.ErrorBox(null, Translator.@_(StringTable.Lookup(680020808), new object[]
                 {
                         exception.Unwrap().Message
                 }));
@@ -73,7 +73,7 @@ internal static class AttachmentDragDrop
             descriptors[0].CopyToStream = delegate (Stream s)
             {
                 TaskCompletionSource<bool> taskCompletionSource = new TaskCompletionSource<bool>();
-                ProgressWrapper.RunBackgroundJob((IExtProgressStatus)null, parentWindow, delegate (IProgressParentWindow progressWindow)
+                ProgressWrapper.RunBackgroundJob(null, parentWindow, delegate (IProgressParentWindow progressWindow)
                 {
                     try
                     {

@@ -150,7 +150,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview;
             catch (Exception e)
             {
                 MelnoTec.Common.Logging.WriteException(e);
-                MelnoTec.Common.WPF.Message.ErrorBox(null, MelnoTec.Common.Translator.P_("Can't save attachment", "Can't save attachments", (long)(Attachments?.Count ?? 0)));
+                MelnoTec.Common.WPF.Message.ErrorBox(null, MelnoTec.Common.Translator.P_("Can't save attachment", "Can't save attachments", Attachments?.Count ?? 0));
             }
         }
 
