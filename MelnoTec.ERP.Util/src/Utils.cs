@@ -268,7 +268,7 @@ internal static class StringDecryptor
                 int position = id ^ 936384564 - baseKey + keyMask ^ key;
                 position ^= -969117119 + baseKey - keyMask;
                 // Each id maps to its own stream offset, so entries can be read in any order.
-                reader.GetStream().Position = (long)position;
+                reader.GetStream().Position = position;
                 if (keyBytes != null)
                 {
                     xorKey = keyBytes;
