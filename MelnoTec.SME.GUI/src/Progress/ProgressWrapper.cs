@@ -36,7 +36,7 @@ namespace MelnoTec.SME.GUI.Progress
             // for this reason, the forms need one seperated Dispatcher.
             // Extended forms, like SmeExplorer instances, can use the default SynchronizationContext instance.
 
-            s_dispatcher.BeginInvoke((Action)(() =>
+            s_dispatcher.BeginInvoke(() =>
             {
                 // Jobs are serialized by this lock in addition to the dispatcher queue.
                 lock (m_resetEvent)
@@ -94,7 +94,7 @@ namespace MelnoTec.SME.GUI.Progress
                             show();
                     }
                 }
-            }));
+            });
         }
 
         /// <summary>Start a new background job.</summary>
@@ -146,7 +146,7 @@ namespace MelnoTec.SME.GUI.Progress
             /// Requires the parent to also implement the Windows Forms window interface; otherwise
             /// the cast throws.
             /// </summary>
-            public IntPtr Handle => ((System.Windows.Forms.IWin32Window)m_parent).Handle;
+            public IntPtr Handle => m_parent.Handle;
 
             public bool InvokeRequired => m_parent.InvokeRequired;
 

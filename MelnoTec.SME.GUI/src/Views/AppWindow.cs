@@ -46,7 +46,7 @@ namespace MelnoTec.SME.GUI.Views
         /// </summary>
         public static IAppParentWindow GetParentWindow(UIElement element)
         {
-            var parent = HelperServiceExt.GetParentOfType<AppWindow>((DependencyObject)element);
+            var parent = HelperServiceExt.GetParentOfType<AppWindow>(element);
             return parent?.ParentWindow;
         }
 
@@ -89,18 +89,18 @@ namespace MelnoTec.SME.GUI.Views
                     // control.
                     if(parentWindow != null)
                     {
-                        ((IParentWindowEx)parentWindow).Activated -= ParentWindow_Activated;
-                        ((IParentWindowEx)parentWindow).Closed -= ParentWindow_Closed;
-                        ((IParentWindowEx)parentWindow).Closing -= ParentWindow_Closing;
+                        parentWindow.Activated -= ParentWindow_Activated;
+                        parentWindow.Closed -= ParentWindow_Closed;
+                        parentWindow.Closing -= ParentWindow_Closing;
                     }
 
                     parentWindow = value;
 
                     if (parentWindow != null)
                     {
-                        ((IParentWindowEx)parentWindow).Activated += ParentWindow_Activated;
-                        ((IParentWindowEx)parentWindow).Closed += ParentWindow_Closed;
-                        ((IParentWindowEx)parentWindow).Closing += ParentWindow_Closing;
+                        parentWindow.Activated += ParentWindow_Activated;
+                        parentWindow.Closed += ParentWindow_Closed;
+                        parentWindow.Closing += ParentWindow_Closing;
                         // Copy the current title on attach, since the change callback only fires
                         // on later changes.
                         parentWindow.Title = Title;
