@@ -1002,7 +1002,7 @@ namespace TorroNix
                     var entry = entries[i];
                     // The percentage uses integer division before the cast, so 1 of 3 files shows
                     // 33, not 33.3.
-                    pwin.Progress.Status((double)(i * 100 / entries.Count), tr._("Dateien werden heruntergeladen..."), tr._("Lade {0} herunter...", entry.Name), true);
+                    pwin.Progress.Status(i * 100 / entries.Count, tr._("Dateien werden heruntergeladen..."), tr._("Lade {0} herunter...", entry.Name), true);
                     if (pwin.Progress.Cancel)
                     {
                         return true;

@@ -158,12 +158,12 @@ namespace TorroNix
                 dialogModel.AddControl(new SimpleTaskButton { Text = tr._("Skip this folder"), Description = tr._("Don't change metadata of this folder and continue with next folder."), Result = SimpleTaskResult.Ignore });
 
                 SimpleTaskDialog dialog = new SimpleTaskDialog() { DataContext = dialogModel };
-                ((IParentWindow)this.ParentWindow).HostDialog(dialog);
+                this.ParentWindow.HostDialog(dialog);
                 dialogResult = dialogModel.Result;
                 checkBoxChecked = dialogModel.CheckBoxChecked;
             };
-            if (((IParentWindow)this.ParentWindow).InvokeRequired)
-                ((IParentWindow)this.ParentWindow).Invoke(dispatch);
+            if (this.ParentWindow.InvokeRequired)
+                this.ParentWindow.Invoke(dispatch);
             else
                 dispatch();
 
@@ -241,12 +241,12 @@ namespace TorroNix
                 dialogModel.AddControl(new SimpleTaskButton { Text = tr._("Skip this folder"), Description = tr._("Don't change metadata of this folder and continue with next folder."), Result = SimpleTaskResult.Ignore });
 
                 SimpleTaskDialog dialog = new SimpleTaskDialog() { DataContext = dialogModel };
-                ((IParentWindow)this.ParentWindow).HostDialog(dialog);
+                this.ParentWindow.HostDialog(dialog);
                 dialogResult = dialogModel.Result;
                 checkBoxChecked = dialogModel.CheckBoxChecked;
             };
-            if (((IParentWindow)this.ParentWindow).InvokeRequired)
-                ((IParentWindow)this.ParentWindow).Invoke(dispatch);
+            if (this.ParentWindow.InvokeRequired)
+                this.ParentWindow.Invoke(dispatch);
             else
                 dispatch();
 

@@ -1523,7 +1523,7 @@ Versuchen Sie Zugriff auf den Speicherplatz der Datei zu erhalten, um die Änder
         public static Checkout CreateCheckout(IParentWindow pwin, IProgressStatus progress, BaseItem item, string localFile, bool reextract)
         {
             if (Dispatcher.InvokeRequired)
-                return (Checkout)Dispatcher.Invoke(new Func<Checkout>(() =>
+                return Dispatcher.Invoke(new Func<Checkout>(() =>
                 {
                     return CreateCheckout(pwin, progress, item, localFile, reextract);
                 }));

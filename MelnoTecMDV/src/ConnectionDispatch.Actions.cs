@@ -159,7 +159,7 @@ namespace TorroNix
                 case "Goto": return InvokeAction<string[], string[]>(p, (structure, content) =>
                 {
                     var main = Singleton<WindowManager>.Instance.GetOrStartDMSWindow();
-                    ((IParentWindow)main.Window).InvokeAsync(() => main.GotoPath(new GotoPath { Server = systemConnection, StructurePath = structure, ContentPath = content }));
+                    main.Window.InvokeAsync(() => main.GotoPath(new GotoPath { Server = systemConnection, StructurePath = structure, ContentPath = content }));
                 });
                 case "GenerateLink": return InvokeFunction<string, string, int, bool, bool>(p, (id, v, f, ro, prefix) => LinkHelper.Instance.GenerateDMSLink(systemConnection, id, v, (LinkFlags)f, ro, prefix));
                 case "CreatePluginLink": return InvokeFunction<string, string, string, int, bool>(p, (addon, handle, q, f, b64) => LinkHelper.Instance.GeneratePluginLink(systemConnection, addon, handle, (LinkFlags)f, q, b64, GetParameter<bool>(p, 5)));

@@ -531,7 +531,7 @@ namespace TorroNix
                     else if (action == ConflictAction.Skip)
                     {
                         // A skipped file still adds its size so the progress total can reach 100%.
-                        Size += (long)src.Size;
+                        Size += src.Size;
                         UpdateProgress(src.FileName);
                         return null;
                     }

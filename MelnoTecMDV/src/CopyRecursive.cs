@@ -725,7 +725,7 @@ namespace TorroNix
                     if (action == ConflictAction.Update)
                     {
                         //update
-                        UpdateFile((FileItem)src, srcVersion, existingEntry, newName, opt);
+                        UpdateFile(src, srcVersion, existingEntry, newName, opt);
                         return;
                     }
 
@@ -751,7 +751,7 @@ namespace TorroNix
                 BaseItem versionItem = null;
                 if (srcVersion != CKVersion.Zero)
                 {
-                    var versions = src.Connection.GetVersions(src as BaseItem);
+                    var versions = src.Connection.GetVersions(src);
                     var versionInternal = versions.FirstOrDefault(a => a.Version == srcVersion);
                     if (versionInternal != null)
                     {

@@ -406,7 +406,7 @@ namespace TorroNix
             if (!ScanWindowModel.CanCreateModelPreview())
             {
                 ScanWindowModel.ShowCurrentScanWindow();
-                ((IDisposable)sourceModel).Dispose();
+                sourceModel.Dispose();
                 return;
             }
 
@@ -426,7 +426,7 @@ namespace TorroNix
             if (ctx == null)
             {
                 window = null;
-                ((IDisposable)sourceModel).Dispose();
+                sourceModel.Dispose();
                 return;
             }
 
@@ -565,7 +565,7 @@ namespace TorroNix
 
                     try { ctx?.CloseAndDiscard(reason); } catch (Exception ex) { Logging.WriteException(ex); }
                     try { ctx.Dispose(); } catch { }
-                    try { (sourceModel as IDisposable).Dispose(); } catch { }
+                    try { sourceModel.Dispose(); } catch { }
 
                     ctx = null;
                     window = null;
@@ -1660,7 +1660,7 @@ namespace TorroNix
                 // Dialogs must be shown on the UI thread, so a call from a worker is forwarded
                 // there through Invoke.
                 if (window?.InvokeRequired ?? false)
-                    return window.Invoke(() => SaveAsWindowMutli(window, items, initPath)) as string;
+                    return window.Invoke(() => SaveAsWindowMutli(window, items, initPath));
 
                 string path = string.Empty;
                 using (FolderBrowserDialog fileDialog = new FolderBrowserDialog())
@@ -1710,7 +1710,7 @@ namespace TorroNix
         public static string SaveAsWindow(IParentWindow window, BaseItem item, string initPath = null, bool askCheckout = true)
         {
             if (window?.InvokeRequired ?? false)
-                return window.Invoke(() => SaveAsWindow(window, item, initPath, askCheckout)) as string;
+                return window.Invoke(() => SaveAsWindow(window, item, initPath, askCheckout));
 
             if (!(item is IActionItem action)) return null;
 
@@ -2313,14 +2313,14 @@ namespace TorroNix
                                     Result = SimpleTaskResult.Yes
                                 });
                                 var wind = new MelnoTec.Common.WPF.SimpleTaskDialog() { DataContext = model };
-                                ((IParentWindow)o).HostDialog(wind);
+                                o.HostDialog(wind);
                                 var cResult = model.Result == SimpleTaskResult.Yes;
                                 applyAll = model.CheckBoxChecked;
                                 return Tuple.Create(cResult, applyAll);
                             };
                             Tuple<bool, bool> archaction = default;
-                            if (((IParentWindow)o).InvokeRequired)
-                                archaction = ((IParentWindow)o).Invoke(act);
+                            if (o.InvokeRequired)
+                                archaction = o.Invoke(act);
                             else
                                 archaction = act.Invoke();
                             if (!archaction.Item1)

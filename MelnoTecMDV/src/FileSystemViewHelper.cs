@@ -1336,7 +1336,7 @@ namespace TorroNix
                 // Check permissions (copy)
                 ICredentialItem iCredentialItem = null;
 
-                BaseItem testItem = item as BaseItem;
+                BaseItem testItem = item;
 
                 // A copy needs the Copy right, checked on the owning document for attachments and
                 // versions.
@@ -1523,7 +1523,7 @@ namespace TorroNix
                             return false;
 
                         // Check if copy into itself (on the same and different connections)
-                        BaseItem secondItem = selectedItem as BaseItem;
+                        BaseItem secondItem = selectedItem;
                         // Walks up from the target to the root; if a pasted item appears on that
                         // path, the paste would put a folder inside itself. Both Id and connection
                         // must match, because ids are only unique within one connection.
@@ -1545,7 +1545,7 @@ namespace TorroNix
                             {
                                 parentCredentialItem = null;
 
-                                BaseItem testBaseItem = item as BaseItem;
+                                BaseItem testBaseItem = item;
 
                                 // Attachments and versions take their Copy right from the document
                                 // that owns them, as in CanCutCopyData.
@@ -1866,7 +1866,7 @@ namespace TorroNix
             Action<VirtualFileDataObject> connectCallback = null;
             Action<VirtualFileDataObject> disconnectCallback = null;
             MainWindowModel mainWindow = Singleton<WindowManager, WindowManager>.Instance.GetDMSWindows().FirstOrDefault(
-                new Func<MainWindowModel, bool>(mw => ((System.Windows.Forms.IWin32Window)FileSystemView.Window).Handle == ((System.Windows.Forms.IWin32Window)mw.Window).Handle));
+                new Func<MainWindowModel, bool>(mw => FileSystemView.Window.Handle == mw.Window.Handle));
             // Runs when a paste target starts pulling data. It records that streams are in use, so
             // the cleanup after SetDataObject does not close them early.
             connectCallback = a =>

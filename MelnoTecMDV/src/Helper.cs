@@ -1938,7 +1938,7 @@ internal static class Helper
 		MainWindowModel mainWindowModel = null;
 		if (pwin != null)
 		{
-			mainWindowModel = Singleton<WindowManager, WindowManager>.Instance.GetDMSWindows().FirstOrDefault((MainWindowModel a) => ((IWin32Window)pwin).Handle == ((IWin32Window)a.Window).Handle);
+			mainWindowModel = Singleton<WindowManager, WindowManager>.Instance.GetDMSWindows().FirstOrDefault((MainWindowModel a) => pwin.Handle == a.Window.Handle);
 		}
 		if (mainWindowModel == null)
 		{

@@ -100,7 +100,7 @@ namespace TorroNix
 
 		public static void HtmlImageLoad(object sender, RoutedEvenArgs<HtmlImageLoadEventArgs> args)
         {
-            Image img = ResolveUrl((args.Data as HtmlImageLoadEventArgs).Src) as Image;
+            Image img = ResolveUrl(args.Data.Src) as Image;
             if (args.Data is HtmlImageLoadEventArgs htmlImageLoadEventArgs && img != null)
             {
                 htmlImageLoadEventArgs.Callback(ConvertImage(img));

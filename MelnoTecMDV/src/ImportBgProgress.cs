@@ -308,13 +308,13 @@ namespace TorroNix
 				dlgModel.AddControl(new SimpleTaskButton() { Text = tr._("Continue indexing"), Description = tr._("Continue with indexing, ignoring the reason why the import has been rejected."), Result = SimpleTaskResult.Ignore });
 
 				SimpleTaskDialog dialog = new SimpleTaskDialog() { DataContext = dlgModel };
-				((IParentWindow)this.ParentWindow).HostDialog(dialog);
+				this.ParentWindow.HostDialog(dialog);
 				result = dlgModel.Result;
 			};
 
 			// The dialog has to be built and shown on the UI thread; Invoke blocks, so result is
 			// set before it is read below.
-			IParentWindow parentWindow = (IParentWindow)this.ParentWindow;
+			IParentWindow parentWindow = this.ParentWindow;
 			if (parentWindow.InvokeRequired)
 				parentWindow.Invoke(showDialog);
 			else

@@ -259,7 +259,7 @@ namespace TorroNix
                             // minimized; otherwise the DMS window is brought to the front.
                             if (link != null && link.Flags.HasFlag(LinkFlags.LinkFlagNoOpen))
                             {
-                                initTab.Window.Dispatcher.BeginInvoke((Action)(() =>
+                                initTab.Window.Dispatcher.BeginInvoke(() =>
                                 {
                                     try
                                     {
@@ -269,12 +269,12 @@ namespace TorroNix
                                     {
                                         Logging.WriteException(ex);
                                     }
-                                }));
+                                });
                             }
                             else
                             {
                                 //Bring window to the front
-                                ((IParentWindow)win).InvokeAsync(() => mainWindow.Window.Activate());
+                                win.InvokeAsync(() => mainWindow.Window.Activate());
                             }
 
                             if (link != null)
@@ -283,7 +283,7 @@ namespace TorroNix
                                 // marshalled to the UI dispatcher when needed.
                                 if (dispatcher?.CheckAccess() == false)
                                 {
-                                    dispatcher.BeginInvoke((Action)(() => link.Process(win, LinkOpenType.LinkOpenInNew)));
+                                    dispatcher.BeginInvoke(() => link.Process(win, LinkOpenType.LinkOpenInNew));
                                 }
                                 else
                                 {
@@ -294,9 +294,9 @@ namespace TorroNix
                         else if (CommandLineHelper.IsDefined(Program.CLParamFiles))
                         {
                             //Bring window to the front
-                            ((IParentWindow)mainWindow.Window).InvokeAsync(() => mainWindow.Window.Activate());
+                            mainWindow.Window.InvokeAsync(() => mainWindow.Window.Activate());
 
-                            ((IParentWindow)mainWindow.Window).InvokeAsync(() =>
+                            mainWindow.Window.InvokeAsync(() =>
                             {
                                 mainWindow.GotoLink(MainActions.FilenameToPACLink(CommandLineHelper.GetValue(Program.CLParamFiles)),
                                     LinkOpenType.LinkOpenInNew, false);
@@ -326,9 +326,9 @@ namespace TorroNix
                                 mainWindow.GotoPath(gotoPath);
                             };
 
-                            if (((IParentWindow)mainWindow.Window).InvokeRequired)
+                            if (mainWindow.Window.InvokeRequired)
                             {
-                                ((IParentWindow)mainWindow.Window).InvokeAsync(gotoStart);
+                                mainWindow.Window.InvokeAsync(gotoStart);
                             }
                             else
                             {
@@ -930,7 +930,7 @@ namespace TorroNix
 
                 // Helper.GetZOrder gives one rank per handle. The smallest rank is taken as the
                 // topmost window.
-                var zOrder = Helper.GetZOrder(mainWindows.Select(win => ((IWin32Window)win.Window).Handle).ToArray());
+                var zOrder = Helper.GetZOrder(mainWindows.Select(win => win.Window.Handle).ToArray());
                 int minIndex = zOrder.Min();
                 for (int i = 0; i < zOrder.Length; ++i)
                 {
@@ -1013,7 +1013,7 @@ namespace TorroNix
 
                         createWindow = a =>
                         {
-                            var win = addon.Addon.RestoreWindow(a, item.RestoreId, item.RestoreParam) as IFavoriteAppWindow;
+                            var win = addon.Addon.RestoreWindow(a, item.RestoreId, item.RestoreParam);
 
                             // A plugin that can no longer restore the window gets its tab removed
                             // and its favourite deleted, so it isn't retried next start.
@@ -1131,7 +1131,7 @@ namespace TorroNix
                     if (win != null)
                     {
                         var tabs = new HashSet<string>(win.Model.Tabs.Select(b => b.Id));
-                        openWindows = mainWindows.Where(a => tabs.Contains(((IParentWindow)a.Window).Id)).ToList();
+                        openWindows = mainWindows.Where(a => tabs.Contains(a.Window.Id)).ToList();
                     }
                     else
                     {
@@ -1141,7 +1141,7 @@ namespace TorroNix
                 
                 if (openWindows != null && openWindows.Count > 0)
                 {
-                    var zOrder = Helper.GetZOrder(openWindows.Select(win => ((IWin32Window)win.Window).Handle).ToArray());
+                    var zOrder = Helper.GetZOrder(openWindows.Select(win => win.Window.Handle).ToArray());
                     int minIndex = zOrder.Min();
                     for (int i = 0; i < zOrder.Length; ++i)
                     {
@@ -1216,7 +1216,7 @@ namespace TorroNix
 	                    return tabWin.InitialWindow;
 
 	                // Expects a selected tab; a tab window with none selected throws here.
-	                var selectedWin = topWindows.FirstOrDefault(a => a.Type == type && ((IParentWindow) a).Id == tabWin.Model.SelectedTab.Id);
+	                var selectedWin = topWindows.FirstOrDefault(a => a.Type == type && a.Id == tabWin.Model.SelectedTab.Id);
 	                if (selectedWin != null)
 	                    return selectedWin;
 	            }
@@ -1227,7 +1227,7 @@ namespace TorroNix
 	            }
 
                 var tabs = new HashSet<string>(tabWin.Model.Tabs.Select(i => i.Id));
-	            return topWindows.FirstOrDefault(a => a.Type == type && tabs.Contains(((IParentWindow) a).Id));
+	            return topWindows.FirstOrDefault(a => a.Type == type && tabs.Contains(a.Id));
 	        }
 
 	        // With no type, the selected tab is preferred. When that tab has no tracked window,
@@ -1235,7 +1235,7 @@ namespace TorroNix
 	        if (tabWin.Model.SelectedTab == tabWin.InitialTab)
 	            return tabWin.InitialWindow;
 
-	        var selected = topWindows.FirstOrDefault(a => ((IParentWindow) a).Id == tabWin.Model.SelectedTab.Id);
+	        var selected = topWindows.FirstOrDefault(a => a.Id == tabWin.Model.SelectedTab.Id);
 	        if (selected != null)
 	            return selected;
 
@@ -1244,7 +1244,7 @@ namespace TorroNix
 	            return tabWin.InitialWindow;
 
 	        var tabIds = new HashSet<string>(tabWin.Model.Tabs.Select(i => i.Id));
-	        return topWindows.FirstOrDefault(a => tabIds.Contains(((IParentWindow) a).Id));
+	        return topWindows.FirstOrDefault(a => tabIds.Contains(a.Id));
 	    }
 
 	    private IParentWindowEx GetAppWindowInt(string parentId, string type)
@@ -1263,7 +1263,7 @@ namespace TorroNix
                 return null;
             }
 
-            var pIds = new HashSet<string>(topWindows.Select(a => ((IParentWindow) a).Id));
+            var pIds = new HashSet<string>(topWindows.Select(a => a.Id));
             // Candidates are tab windows with a matching initial tab, or ones holding a tracked
             // top window of the type. The topmost of them wins.
             var winz = tabWindows.Where(a =>
@@ -1370,7 +1370,7 @@ namespace TorroNix
 	            if (win != null)
 	            {
 	                var pIds = new HashSet<string>(win.Model.Tabs.Select(i => i.Id));
-	                return finalCloseList.Where(a => pIds.Contains(((IParentWindow)a).Id)).ToArray();
+	                return finalCloseList.Where(a => pIds.Contains(a.Id)).ToArray();
 	            }
 
                 return Array.Empty<ParentWindowEx>();
@@ -1424,7 +1424,7 @@ namespace TorroNix
 	        {
 	            // Tracked windows report focus themselves. Other handles are compared with the
 	            // Win32 focus of the calling thread.
-	            var win = topWindows.FirstOrDefault(a => handle == ((IWin32Window)a).Handle);
+	            var win = topWindows.FirstOrDefault(a => handle == a.Handle);
 	            if (win != null)
 	                return win.IsFocussed;
 	        }

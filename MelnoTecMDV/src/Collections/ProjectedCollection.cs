@@ -107,7 +107,7 @@ namespace TorroNix.Collections
 			if (m_dispatcher.CheckAccess())
 				Rebuild();
 			else
-				m_dispatcher.BeginInvoke((Action)Rebuild);
+				m_dispatcher.BeginInvoke(Rebuild);
 		}
 	}
 

@@ -126,14 +126,14 @@ namespace TorroNix.Config
                     // the old node no longer alter the menus.
                     if (this.m_LastSelectedItem != null)
                     {
-                        ((BindableBase)this.m_LastSelectedItem).PropertyChanged -= UpdateProperties;
+                        this.m_LastSelectedItem.PropertyChanged -= UpdateProperties;
                     }
 
                     this.m_LastSelectedItem = value;
 
                     if (this.m_LastSelectedItem != null)
                     {
-                        ((BindableBase)this.m_LastSelectedItem).PropertyChanged += UpdateProperties;
+                        this.m_LastSelectedItem.PropertyChanged += UpdateProperties;
                     }
 
                     // A pending wait indicator belongs to the previous editor and would otherwise

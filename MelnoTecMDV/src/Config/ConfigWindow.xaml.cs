@@ -231,11 +231,11 @@ namespace TorroNix.Config {
                     // press on eligible positions empty separators to avoid multiple or separator at starting point
                     if( item is DevExpress.Xpf.Bars.BarItemSeparator separator ) {
                         if( hasVisibleItems && currentVisibleSeparator != null ) {
-                            ( currentVisibleSeparator as DevExpress.Xpf.Bars.BarItem ).IsVisible = true;
+                            currentVisibleSeparator.IsVisible = true;
                             hasVisibleItems = false;
                         }
                         currentVisibleSeparator = item as DevExpress.Xpf.Bars.BarItemSeparator;
-                        ( currentVisibleSeparator as DevExpress.Xpf.Bars.BarItem ).IsVisible = false;
+                        currentVisibleSeparator.IsVisible = false;
                     }
                     else {
                         hasVisibleItems |= item.IsVisible;
@@ -244,7 +244,7 @@ namespace TorroNix.Config {
 
                 // if there is a visible separator left at the end of the list make it visible
                 if( hasVisibleItems && currentVisibleSeparator != null ) {
-                    ( currentVisibleSeparator as DevExpress.Xpf.Bars.BarItem ).IsVisible = true;
+                    currentVisibleSeparator.IsVisible = true;
                     hasVisibleItems = false;
                 }
                 return items;

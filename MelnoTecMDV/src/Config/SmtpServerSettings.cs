@@ -780,7 +780,7 @@ namespace TorroNix.Config
                 // Checked again because the file can disappear between the dialog and the read.
                 if (!File.Exists(filename))
                 {
-                    ((IParentWindow)HelperService).ShowMessage(
+                    HelperService.ShowMessage(
                         tr._("File does not exist."),
                         tr._(TranslationStrings.Error),
                         MessageBoxButton.OK,

@@ -61,7 +61,7 @@ namespace TorroNix.Dashboard
 
 			// The items source is bound later through the dispatcher, so loading the data waits
 			// until the layout restore above has finished.
-			grid.Dispatcher.BeginInvoke((Action)SetItemSource);
+			grid.Dispatcher.BeginInvoke(SetItemSource);
 		}
 
 		private void Grid_FilterChanged(object sender, System.Windows.RoutedEventArgs e)

@@ -48,12 +48,12 @@ namespace TorroNix.Dashboard
                 {
                     var tomorrow = DateTime.Today.AddDays(1);
                     var entries = m_connection.ContentConnection.GetDashboard().Queryable.Where(a => a.ShowFrom < tomorrow).ToArray();
-                    m_dispatcher.BeginInvoke((Action)(() =>
+                    m_dispatcher.BeginInvoke(() =>
                     {
                         Items.Clear();
                         foreach (var entry in entries)
                             Items.Add(entry);
-                    }));
+                    });
                 }
                 catch (Exception ex)
                 {

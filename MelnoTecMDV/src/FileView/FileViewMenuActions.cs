@@ -549,7 +549,7 @@ namespace TorroNix.FileView
             // actions, Items falls back to the base list.
             if (actions.AdditionalActions?.Count > 0)
             {
-                extendedItems = ((IEnumerable<BarItem>)items).ToList();
+                extendedItems = items.ToList();
                 // If the anchor item is not in the list, IndexOf gives -1 and plugin items are
                 // appended at the end. Otherwise they are inserted one after another behind the
                 // anchor, in their original order.

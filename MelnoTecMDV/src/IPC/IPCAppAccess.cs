@@ -61,7 +61,7 @@ namespace TorroNix.IPC
 
         public void Exit()
         {
-            Application.Current?.Dispatcher.BeginInvoke((Action)(() => Application.Current.Shutdown()));
+            Application.Current?.Dispatcher.BeginInvoke(() => Application.Current.Shutdown());
         }
 
         /// <summary>The asking program's window as the owner of the question.</summary>

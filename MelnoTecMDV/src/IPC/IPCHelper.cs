@@ -68,7 +68,7 @@ internal static class IPCHelper
 
     public static T OnReturn<T>(T r, bool noOutput = false) where T : RequestResult
     {
-        (r as RequestResult).CallId = (uint)(OperationContext.Current?.RequestContext?.RequestMessage?.GetHashCode() ?? 0);
+        r.CallId = (uint)(OperationContext.Current?.RequestContext?.RequestMessage?.GetHashCode() ?? 0);
         return r;
     }
 }

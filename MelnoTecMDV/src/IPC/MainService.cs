@@ -56,7 +56,7 @@ namespace TorroNix.IPC
             var window = WindowManager.Instance.GetOrStartDMSWindow();
             if (window == null)
                 return;
-            ((IParentWindow)window.Window).InvokeAsync(() =>
+            window.Window.InvokeAsync(() =>
             {
                 window.Window.Activate();
                 window.GotoLink(link, ToLinkOpenType(action));

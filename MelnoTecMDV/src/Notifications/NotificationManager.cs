@@ -34,7 +34,7 @@ namespace TorroNix.Notifications
         {
             if (!m_dispatcher.CheckAccess())
             {
-                m_dispatcher.BeginInvoke((Action)(() => Update(connectionUri, plugins)));
+                m_dispatcher.BeginInvoke(() => Update(connectionUri, plugins));
                 return;
             }
             foreach (var plugin in plugins ?? new IPCNotificationsWithPlugin[0])
@@ -62,7 +62,7 @@ namespace TorroNix.Notifications
         {
             if (!m_dispatcher.CheckAccess())
             {
-                m_dispatcher.BeginInvoke((Action)WakeUpNotify);
+                m_dispatcher.BeginInvoke(WakeUpNotify);
                 return;
             }
             foreach (var notification in DisplayNotifications.ToArray())

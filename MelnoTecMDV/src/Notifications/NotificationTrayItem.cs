@@ -25,7 +25,7 @@ namespace TorroNix
             m_manager = new NotificationManager();
             IPCNotificationInterface.Manager = m_manager;
             var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-            IPCNotificationInterface.CloseCenter = () => dispatcher.BeginInvoke((Action)Exit);
+            IPCNotificationInterface.CloseCenter = () => dispatcher.BeginInvoke(Exit);
 
             var menu = new ContextMenuStrip();
             menu.Items.Add(tr._("Show notifications"), null, (s, e) => m_manager.ShowAll());

@@ -60,11 +60,11 @@ namespace TorroNix.SystemItems
                         if (t.Status != TaskStatus.RanToCompletion || t.Result == null)
                             return;
                         var items = t.Result.ToArray();
-                        BaseItem.Dispatcher.BeginInvoke((Action)(() =>
+                        BaseItem.Dispatcher.BeginInvoke(() =>
                         {
                             foreach (var child in items)
                                 m_children.Add(child is PluginItem plugin ? plugin.Item : new SystemItemWrapper(child));
-                        }));
+                        });
                     });
                 }
                 return m_children;

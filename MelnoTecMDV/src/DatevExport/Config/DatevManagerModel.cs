@@ -223,11 +223,11 @@ namespace TorroNix.DatevExport.Config
             // here.
             if (HelperService != null)
             {
-                HelperService.ThreadDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
+                HelperService.ThreadDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, () =>
             {
                 Logging.WriteDebug(Vk64.jy);
                 RaisePropertiesChanged();
-            }));
+            });
             }
         }
 

@@ -459,7 +459,7 @@ namespace TorroNix.FieldManagement.Models
             m_IgnoreChanges = true;
             try
             {
-                BaseItem parent = SelectedItem.Parent as BaseItem;
+                BaseItem parent = SelectedItem.Parent;
                 BaseItem current = SelectedItem;
                 if (current is FieldItem field)
                 {

@@ -32,7 +32,7 @@ namespace TorroNix.FileView.Models
             m_parent = parent;
             RootItem = rootItem;
             m_filter = filter;
-            TreeColumn = (FileViewSystemTreeColumn)((FileViewSystemColumn)FileViewSystemColumn.SystemColumns[FileViewSystemColumn.ColumnType.Tree]).Clone(this);
+            TreeColumn = (FileViewSystemTreeColumn)FileViewSystemColumn.SystemColumns[FileViewSystemColumn.ColumnType.Tree].Clone(this);
             SystemColumns = FileViewSystemColumn.SystemColumns.Values.Where(a => a.Type != FileViewSystemColumn.ColumnType.Tree).Select(a => a.Clone(this)).ToArray();
             LoadingTask = LoadAsync();
             RestoreColumns(false);
@@ -42,7 +42,7 @@ namespace TorroNix.FileView.Models
         /// <summary>The folder's content changed (UpdateCache): the items are read again.</summary>
         private void RootItem_StructureChanged(object sender, EventArgs e)
         {
-            BaseItem.Dispatcher.BeginInvoke((Action)(() =>
+            BaseItem.Dispatcher.BeginInvoke(() =>
             {
                 if (m_disposed)
                     return;
@@ -50,7 +50,7 @@ namespace TorroNix.FileView.Models
                     m_source.CollectionChanged -= Source_CollectionChanged;
                 m_source = null;
                 _ = LoadAsync();
-            }));
+            });
         }
 
         public BaseItem RootItem { get; }
@@ -118,7 +118,7 @@ namespace TorroNix.FileView.Models
 
         private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            BaseItem.Dispatcher.BeginInvoke((Action)Refill);
+            BaseItem.Dispatcher.BeginInvoke(Refill);
         }
 
         private IEnumerable<BaseItem> Visible(IEnumerable<BaseItem> items, BaseItem folder) =>

@@ -167,7 +167,7 @@ namespace TorroNix.FileView.Models
         /// <summary>The item's children changed (UpdateCache): loaded sub folders are read again.</summary>
         private void Item_StructureChanged(object sender, EventArgs e)
         {
-            BaseItem.Dispatcher.BeginInvoke((Action)(() =>
+            BaseItem.Dispatcher.BeginInvoke(() =>
             {
                 if (!m_loaded)
                 {
@@ -180,7 +180,7 @@ namespace TorroNix.FileView.Models
                 m_source = null;
                 m_loaded = false;
                 _ = LoadAsync();
-            }));
+            });
         }
 
         private static readonly FolderNode Placeholder = new FolderNode();
@@ -270,7 +270,7 @@ namespace TorroNix.FileView.Models
 
         private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            BaseItem.Dispatcher.BeginInvoke((Action)Refill);
+            BaseItem.Dispatcher.BeginInvoke(Refill);
         }
 
         private void Refill()

@@ -63,8 +63,8 @@ namespace TorroNix.FileView.Models
 			ShowStatusbar = true;
 			m_progress = new MainWindowProgressModel(pwin);
 
-			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler((IParentWindowEx)pwin, ap.atn(56715554), UpdateToolbarActions);
-			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler((IParentWindowEx)pwin, ap.atn(56717010), UpdateToolbarActions);
+			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler(pwin, ap.atn(56715554), UpdateToolbarActions);
+			WeakEventManager<IParentWindowEx, EventArgs>.AddHandler(pwin, ap.atn(56717010), UpdateToolbarActions);
 
 			try
 			{

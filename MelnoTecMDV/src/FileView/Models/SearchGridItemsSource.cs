@@ -448,7 +448,7 @@ namespace TorroNix.FileView.Models
                 this.hasError = true;
                 if (this.Connection?.Connected == true)
                 {
-                    Message.Error(this.GetParentWindow(), 70, gdqex, null, tr._("Bei der Suche ist ein Fehler aufgetreten: " + Environment.NewLine + "{0}", (gdqex as Exception).Message));
+                    Message.Error(this.GetParentWindow(), 70, gdqex, null, tr._("Bei der Suche ist ein Fehler aufgetreten: " + Environment.NewLine + "{0}", gdqex.Message));
                 }
             }
             catch (Exception exc)

@@ -95,7 +95,7 @@ namespace TorroNix.FileView.Views
             fileList.Visibility = control != null ? Visibility.Collapsed : Visibility.Visible;
         }
 
-        private void FileView_ColumnsChanged(object sender, EventArgs e) => Dispatcher.BeginInvoke((Action)BuildColumns);
+        private void FileView_ColumnsChanged(object sender, EventArgs e) => Dispatcher.BeginInvoke(BuildColumns);
 
         /// <summary>The list's columns: the shown system and field columns in their order and width.</summary>
         private void BuildColumns()

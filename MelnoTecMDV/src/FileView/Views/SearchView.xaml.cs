@@ -79,7 +79,7 @@ namespace TorroNix.FileView.Views
         {
             if (e != null)
             {
-                var grid = (searchGrid.View as TableView);
+                var grid = searchGrid.View;
                 var hitInfo = grid.CalcHitInfo(e.GetPosition(searchGrid.View));
                 if (hitInfo.InRow)
                 {
@@ -311,7 +311,7 @@ namespace TorroNix.FileView.Views
                                     m_DragItems.Count == 1 &&
                                     m_DragItems[0].PdfAttachment != null)
                     {
-                        m_DragItems[0] = (BaseItem)m_DragItems[0].PdfAttachment;
+                        m_DragItems[0] = m_DragItems[0].PdfAttachment;
                     }
                 }
             }
@@ -364,7 +364,7 @@ namespace TorroNix.FileView.Views
                         e.Customizations.Add(new RemoveBarItemAndLinkAction() { ItemName = (string)p.GetValue(null) });
                     }
 
-                    var column = e.MenuInfo.Column as ColumnBase;
+                    var column = e.MenuInfo.Column;
                     var items = new List<BarItem>();
                     var subMenuItems = new List<BarSubItem>();
 
@@ -490,7 +490,7 @@ namespace TorroNix.FileView.Views
         {
             if (e != null)
             {
-                var view = searchGrid.View as TableView;
+                var view = searchGrid.View;
                 if (view != null)
                 {
                     var hitInfo = view.CalcHitInfo(e.OriginalSource as DependencyObject);
@@ -505,7 +505,7 @@ namespace TorroNix.FileView.Views
         {
             if (e != null)
             {
-                var view = searchGrid.View as TableView;
+                var view = searchGrid.View;
                 if (view != null)
                 {
                     var hitInfo = view.CalcHitInfo(e.OriginalSource as DependencyObject);

@@ -147,7 +147,7 @@ namespace TorroNix.HomeView.Models
                                     // is then neither activated nor focused.
                                     if (task.Result != null)
                                     {
-                                        ((IParentWindow)window.Window).InvokeAsync(() =>
+                                        window.Window.InvokeAsync(() =>
                                         {
                                             window.Window.Activate();
                                             if (window.FileViewModel != null)
@@ -685,7 +685,7 @@ namespace TorroNix.HomeView.Models
                             {
                                 if (task.Result != null)
                                 {
-                                    ((IParentWindow)window.Window).InvokeAsync(() =>
+                                    window.Window.InvokeAsync(() =>
                                     {
                                         window.Window.Activate();
                                         if (window.FileViewModel != null)
@@ -712,11 +712,11 @@ namespace TorroNix.HomeView.Models
                             {
                                 if (task.Result != null)
                                 {
-                                    ((IParentWindow)window.Window).InvokeAsync(() =>
+                                    window.Window.InvokeAsync(() =>
                                     {
                                         window.SelectedTab = 1;
                                         window.Window.Activate();
-                                        ((IParentWindow)window.Window).InvokeAsync(() =>
+                                        window.Window.InvokeAsync(() =>
                                         {
                                             window.SearchModel.QueryBoxFocussed = true;
                                         });
@@ -741,11 +741,11 @@ namespace TorroNix.HomeView.Models
                                 {
                                     if (task.Result != null)
                                     {
-                                        ((IParentWindow)window.Window).InvokeAsync(() =>
+                                        window.Window.InvokeAsync(() =>
                                         {
                                             window.SelectedTab = 0;
                                             window.Window.Activate();
-                                            ((IParentWindow)window.Window).InvokeAsync(() =>
+                                            window.Window.InvokeAsync(() =>
                                             {
                                                 if (window.FileViewModel != null)
                                                 {
@@ -784,11 +784,11 @@ namespace TorroNix.HomeView.Models
                             {
                                 if (task.Result != null)
                                 {
-                                    ((IParentWindow)window.Window).InvokeAsync(() =>
+                                    window.Window.InvokeAsync(() =>
                                     {
                                         window.SelectedTab = 0;
                                         window.Window.Activate();
-                                        ((IParentWindow)window.Window).InvokeAsync(() =>
+                                        window.Window.InvokeAsync(() =>
                                         {
                                             if (window.FileViewModel != null)
                                             {
@@ -824,7 +824,7 @@ namespace TorroNix.HomeView.Models
 
                         try
                         {
-                            ProgressWrapper.RunJob((IParentWindow)HelperService, tr._("Importing"), progress =>
+                            ProgressWrapper.RunJob(HelperService, tr._("Importing"), progress =>
                             {
                                 using (var stream = System.IO.File.OpenRead(fileName))
                                 {
@@ -842,13 +842,13 @@ namespace TorroNix.HomeView.Models
                             var message = GetResultMessage(result);
                             if (!String.IsNullOrEmpty(message))
                             {
-                                ((IParentWindow)HelperService).ShowMessage(message, tr._("MelveVo Manager"), MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None);
+                                HelperService.ShowMessage(message, tr._("MelveVo Manager"), MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None);
                             }
                         }
                         catch (Exception ex)
                         {
                             Logging.WriteException(ex);
-                            ((IParentWindow)HelperService).ShowMessage(tr._("Error during import:") + ex.Unwrap().Message, tr._("Error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None);
+                            HelperService.ShowMessage(tr._("Error during import:") + ex.Unwrap().Message, tr._("Error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None);
                         }
                     }
                 },
