@@ -490,7 +490,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Configuration
             // The helper service hosts the dialog when present; otherwise it is shown as a plain
             // modal window.
             if (Parent.HelperService != null)
-                dialogResult = ((IParentWindow)Parent.HelperService).HostDialog(wnd);
+                dialogResult = Parent.HelperService.HostDialog(wnd);
             else
                 dialogResult = wnd.ShowDialog();
             if (dialogResult == true)
