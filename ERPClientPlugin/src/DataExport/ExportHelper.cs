@@ -67,7 +67,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 
 			using var entityModel = new EntityEditModel(
 				model.Addon,
-				((IHelperService)model.HelperService).ThreadDispatcher,
+				model.HelperService.ThreadDispatcher,
 				lockService,
 				false,
 				exportSets.MainSet.ERPEntities,
@@ -100,7 +100,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 						// and no reload happens.
 						return new Tuple<bool, string>(false, error);
 					}
-					(model.HelperService as IHelperService).ThreadDispatcher.BeginInvoke(new Action(() => model.ReloadDataSource()));
+					model.HelperService.ThreadDispatcher.BeginInvoke(new Action(() => model.ReloadDataSource()));
 				}
 				return new Tuple<bool, string>(true, error);
 			}
@@ -136,7 +136,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport
 				// Without a helper service the wait window is parented to pwin instead.
 				if (model.HelperService != null)
 				{
-					WaitWindow.Show(status, doneTask, (IHelperService)model.HelperService);
+					WaitWindow.Show(status, doneTask, model.HelperService);
 				}
 				else
 				{

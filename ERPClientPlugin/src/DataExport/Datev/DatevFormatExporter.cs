@@ -521,7 +521,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
             }
 
             string outFolder = null;
-            ((IHelperService)HelperService).ThreadDispatcher.Invoke(new Func<string>(() => outFolder = SelectOutputDir()));
+            HelperService.ThreadDispatcher.Invoke(new Func<string>(() => outFolder = SelectOutputDir()));
             message = null;
 
             // A cancelled dialog returns false with a null message, after the exported date has
@@ -547,7 +547,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
                 {
                     using (var stream = File.Open(UtilityFunctions.PathFileCombine(dir, doc.FileName), FileMode.Create))
                     {
-                        ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).DownloadToStream(doc.File, stream);
+                        Addon.Connection.DownloadToStream(doc.File, stream);
                     }
                 }
             }
@@ -588,7 +588,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
                     fbd.SelectedPath = currentDir;
                 }
 
-                if (fbd.ShowDialog((IWin32Window)HelperService) == DialogResult.OK)
+                if (fbd.ShowDialog(HelperService) == DialogResult.OK)
                 {
                     if (fbd.SelectedPath != null)
                     {

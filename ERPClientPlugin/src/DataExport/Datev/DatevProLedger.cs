@@ -262,7 +262,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Datev
 
                             // Export stops unless the current user holds Read on the resolved
                             // file.
-                            if (((Connection)addon.Connection).GetCredentials(File.Id).Any(c => c == Credential.Read) == false)
+                            if (addon.Connection.GetCredentials(File.Id).Any(c => c == Credential.Read) == false)
                             {
                                 message = "Die Rechnung '" + File.Name + "' kann vom Benutzer nicht exportiert werden!    Der Export wird nicht durchgeführt!";
                                 return false;

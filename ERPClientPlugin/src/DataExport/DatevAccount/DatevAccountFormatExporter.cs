@@ -183,7 +183,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevAccount
 
             string exportPath = null;
 
-            ((IHelperService)HelperService).ThreadDispatcher.Invoke(() =>
+            HelperService.ThreadDispatcher.Invoke(() =>
             {
                 exportPath = GetOutputPathByPathSelection();
             });
@@ -237,7 +237,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevAccount
                     fbd.SelectedPath = path;
                 }
 
-                if (fbd.ShowDialog((System.Windows.Forms.IWin32Window)HelperService) == System.Windows.Forms.DialogResult.OK)
+                if (fbd.ShowDialog(HelperService) == System.Windows.Forms.DialogResult.OK)
                 {
                     if (fbd.SelectedPath != null)
                     {

@@ -547,7 +547,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevGP
 			}
 
 			string exportDir = null;
-			((IHelperService)HelperService).ThreadDispatcher.Invoke(() => exportDir = GetDirectory());
+			HelperService.ThreadDispatcher.Invoke(() => exportDir = GetDirectory());
 
 			message = null;
 			// A cancelled dialog returns false with a null message.
@@ -594,7 +594,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevGP
 					folderBrowserDialog.SelectedPath = initialOuputFolder;
 				}
 
-				if (folderBrowserDialog.ShowDialog((IWin32Window)this.HelperService) == DialogResult.OK)
+				if (folderBrowserDialog.ShowDialog(this.HelperService) == DialogResult.OK)
 				{
 					// The chosen folder is remembered as the starting path for the next export.
 					if (null != folderBrowserDialog.SelectedPath)

@@ -361,7 +361,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
             if ((firstRecord.BookingText == secondRecord.BookingText) &&
                 (firstRecord.AccountNo == secondRecord.AccountNo) &&
                 (firstRecord.DeliveryDate == secondRecord.DeliveryDate) &&
-                ((int?)firstRecord.BuCode == (int?)secondRecord.BuCode) &&
+                (firstRecord.BuCode == secondRecord.BuCode) &&
                 (firstRecord.Kost1 == secondRecord.Kost1) &&
                 (firstRecord.Kost2 == secondRecord.Kost2) &&
                 (firstRecord.KostAmount == secondRecord.KostAmount) &&
@@ -585,8 +585,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevOnlineExport
 
             // The connection is cast to the concrete Connection type to read the version settings.
             // Any other connection type will throw here.
-            var increment = new CKVersion(((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).Configuration.DefaultVersionIncrement);
-            int displayedFields = ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).Configuration.DisplayedVersionFields;
+            var increment = new CKVersion(Addon.Connection.Configuration.DefaultVersionIncrement);
+            int displayedFields = Addon.Connection.Configuration.DisplayedVersionFields;
 
             CKVersionHelper.Increment(max, increment, displayedFields);
 

@@ -466,7 +466,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Generic
                                 string pathname = Path.Combine(subpath, refpath.Trim('\\', '/'), fileName);
                                 using (MemoryStream ms = new MemoryStream())
                                 {
-                                    ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).DownloadToStream(fileDataInfo, ms);
+                                    Addon.Connection.DownloadToStream(fileDataInfo, ms);
                                     using (MemoryStream msNew = new MemoryStream(ms.ToArray()))
                                     {
                                         _WriteToDataDest(pathname, msNew, false);

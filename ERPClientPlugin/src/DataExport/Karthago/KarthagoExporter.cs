@@ -85,7 +85,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
                         var subFile = fileInfo.AttachmentData?.FirstOrDefault(a => a.Flags.HasFlag(SubfileFlags.Attachement));
                         if (subFile != null)
                         {
-                            var pdfFile = ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).GetFiles(new[] { subFile.SubfileId }).FirstOrDefault();
+                            var pdfFile = Addon.Connection.GetFiles(new[] { subFile.SubfileId }).FirstOrDefault();
                             if (pdfFile != null)
                             {
                                 fileInfo = pdfFile;
@@ -172,7 +172,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
 
             // The folder dialog is shown on the UI thread through the dispatcher, since this
             // method runs while a wait message is displayed.
-            selectedPath = ((MelnoTec.Common.WPF.IHelperService)HelperService).ThreadDispatcher.Invoke(() => selectedPath = SelectFolder());
+            selectedPath = HelperService.ThreadDispatcher.Invoke(() => selectedPath = SelectFolder());
             if (string.IsNullOrEmpty(selectedPath))
             {
                 return false;
@@ -220,7 +220,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
                     // FileMode.Create truncates an existing file with the same name.
                     using (FileStream fileStream = File.Open(documentFilePath, FileMode.Create))
                     {
-                        ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).DownloadToStream(file, fileStream);
+                        Addon.Connection.DownloadToStream(file, fileStream);
                         outputFilePath = documentFilePath;
                     }
                 }
@@ -249,7 +249,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.Karthago
                 {
                     fbd.SelectedPath = prevDialogPath;
                 }
-                if (fbd.ShowDialog((IWin32Window)HelperService) == DialogResult.OK)
+                if (fbd.ShowDialog(HelperService) == DialogResult.OK)
                 {
                     if (fbd.SelectedPath != null)
                     {

@@ -321,7 +321,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.SepaExport
             else
             {
                 export.Groups.AddRange(groupsNode);
-                exports.Add(Tuple.Create(ToExportType(export), (string)string.Empty));
+                exports.Add(Tuple.Create(ToExportType(export), string.Empty));
             }
 
 
