@@ -30,7 +30,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
             if (lhs.Object.Type != rhs.Object.Type)
             {
                 // The operands are swapped, so higher type values sort first.
-                e.Result = (int)rhs.Object.Type.CompareTo(lhs.Object.Type);
+                e.Result = rhs.Object.Type.CompareTo(lhs.Object.Type);
             }
             else if (lhs.Object.Type == CredObjectType.System
                      && (string.Equals(lhs.Object.Name, "Default", StringComparison.OrdinalIgnoreCase) || string.Equals(rhs.Object.Name, "Default", StringComparison.OrdinalIgnoreCase))

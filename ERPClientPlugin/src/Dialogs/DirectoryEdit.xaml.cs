@@ -43,7 +43,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
 
                 // Invoke runs synchronously on the UI thread, so the model subscription is in
                 // place before the base handler runs.
-                Dispatcher.Invoke((Action)OnDataContextChanged);
+                Dispatcher.Invoke(OnDataContextChanged);
             }
 
             base.OnPropertyChanged(e);

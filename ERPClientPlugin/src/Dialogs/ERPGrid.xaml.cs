@@ -1678,7 +1678,7 @@ public partial class ERPGrid : UserControl, IViewEntityContainer
     /// <param name="e">Sonstige Parameter.</param>
     private void grid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
     {
-        var tableView = grid.View as TableView;
+        var tableView = grid.View;
         var model     = DataModel;
         if (tableView != null && model != null)
         {

@@ -9,7 +9,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
     static ERPItemTreeView()
     {
       // Default focused handle becomes int.MinValue.
-      DataViewBase.FocusedRowHandleProperty.OverrideMetadata(typeof (ERPItemTreeView), new FrameworkPropertyMetadata(int.MinValue, (PropertyChangedCallback) null, (CoerceValueCallback) ((element, baseValue) => ((ERPItemTreeView) element).CoerceFocusedRowHandle((int) baseValue))));
+      DataViewBase.FocusedRowHandleProperty.OverrideMetadata(typeof (ERPItemTreeView), new FrameworkPropertyMetadata(int.MinValue, null, (element, baseValue) => ((ERPItemTreeView) element).CoerceFocusedRowHandle((int) baseValue)));
     }
 
     public event EventHandler<CanceledEventArgs> FocusedRowChanging;

@@ -276,7 +276,7 @@ internal partial class ERPScheduler : UserControl
     Window window = e.Window;
     if (window != null)
     {
-      bool? dialogResult = ((IParentWindow) this.Model.HelperService).HostDialog(window);
+      bool? dialogResult = this.Model.HelperService.HostDialog(window);
       if (dialogResult.HasValue && dialogResult.GetValueOrDefault())
         this.GetScheduler().Start = e.ViewModel.Date;
     }
@@ -286,17 +286,17 @@ internal partial class ERPScheduler : UserControl
 
   private void OnNavigateBackward(object? sender, EventArgs e)
   {
-    this.scheduler?.Commands.NavigateViewBackwardCommand?.Execute((object?) null);
+    this.scheduler?.Commands.NavigateViewBackwardCommand?.Execute(null);
   }
 
   private void OnNavigateForward(object? sender, EventArgs e)
   {
-    this.scheduler?.Commands.NavigateViewForwardCommand?.Execute((object?) null);
+    this.scheduler?.Commands.NavigateViewForwardCommand?.Execute(null);
   }
 
   private void OnGoToToday(object? sender, EventArgs e)
   {
-    this.scheduler?.Commands.GoToTodayCommand?.Execute((object?) null);
+    this.scheduler?.Commands.GoToTodayCommand?.Execute(null);
   }
 
   private void OnGoToDate(object? sender, EventArgs e)

@@ -487,7 +487,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
          WindowStartupLocation = WindowStartupLocation.Manual;
          // The window covers the owner's screen rectangle; a minimized owner has no usable bounds,
          // so a rectangle with no element is used instead.
-         var rect = (Owner != null && Owner.WindowState == WindowState.Minimized) ? LayoutHelper.GetScreenRect((FrameworkElement)null) : LayoutHelper.GetScreenRect(Owner);
+         var rect = (Owner != null && Owner.WindowState == WindowState.Minimized) ? LayoutHelper.GetScreenRect(null) : LayoutHelper.GetScreenRect(Owner);
          Left = rect.Left;
          Top = rect.Top;
          Width = rect.Width;

@@ -27,7 +27,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
             var model = gridControl?.DataContext as ERPGridModelBase;
             if(model != null)
             {
-              var tableView = gridControl.View as TableView;
+              var tableView = gridControl.View;
               if(tableView != null)
               {
                 if (model.ViewConfiguration?.Configuration != null)

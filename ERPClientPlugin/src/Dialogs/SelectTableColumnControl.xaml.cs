@@ -187,7 +187,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
             _updatingColumn = true;
             // Deferred to DataBind priority so that ColumnName, Table and ChildSelector set
             // together from bindings are all in place before the path is resolved.
-            Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Action)(() => SetColumn()));
+            Dispatcher.BeginInvoke(DispatcherPriority.DataBind, () => SetColumn());
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs
         {
             // Assumes the add-on's connection is the App.Connect Connection type; any other type
             // throws on the cast.
-            var window = new ViewWindow(addon, ((MelnoTec.DMS.App.Connect.Connection)addon.Connection).URI.ToString(), viewId.ToString());
+            var window = new ViewWindow(addon, addon.Connection.URI.ToString(), viewId.ToString());
             window.ParentWindow = pwin;
             var viewmodel = new ViewWindowModel(addon, window, pwin, appId, viewId, para);
 

@@ -81,10 +81,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Dialogs.Mgmt
       treeList.CurrentColumn = colFieldName;
       // Deferred to Render priority so the editor opens after the current column change has been
       // applied.
-      this.Dispatcher.BeginInvoke((Action)(() =>
+      this.Dispatcher.BeginInvoke(() =>
       {
         treeItems.ShowEditor(true);
-      }), System.Windows.Threading.DispatcherPriority.Render);
+      }, System.Windows.Threading.DispatcherPriority.Render);
     }
 
   }
