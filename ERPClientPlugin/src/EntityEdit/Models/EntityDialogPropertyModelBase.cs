@@ -124,7 +124,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         private static bool ValidateString(PrimitiveProperty<ERPEntityStringProperty, string?> model, out string? message)
         {
             message = null;
-            var stringvalue = model.Value as string;
+            var stringvalue = model.Value;
             // A value counts as missing only when it is null or empty, the field is mandatory, and
             // AllSet is false. With several entities selected the message says that one of them
             // lacks the value.

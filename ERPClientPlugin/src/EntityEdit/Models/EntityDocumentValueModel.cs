@@ -390,7 +390,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 m_item.Name != FileName)
             {
                 if (async)
-                    Parent?.Dispatcher.BeginInvoke((Action)(UpdateFileNameByItemInternal));
+                    Parent?.Dispatcher.BeginInvoke(UpdateFileNameByItemInternal);
                 else
                     UpdateFileNameByItemInternal();
             }
@@ -809,7 +809,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 return false;
             // Assumes the connection is the App.Connect Connection type; another type makes the
             // cast throw.
-            return ((MelnoTec.DMS.App.Connect.Connection)conn).Status == MelnoTec.DMS.App.Connect.ConnectionStatus.Connected;
+            return conn.Status == MelnoTec.DMS.App.Connect.ConnectionStatus.Connected;
         }
 
         public ICommand ScriptOpenFileCommand { get; private set; }

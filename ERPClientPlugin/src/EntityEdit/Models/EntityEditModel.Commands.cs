@@ -340,8 +340,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models {
 
                 storedEntities = this.EntityContainer.SaveEntities(this.m_refPath, entities, null);
                 DateTime modified = DateTime.Now;
-                string userLogin = ((MelnoTec.DMS.App.Connect.Connection)this.Addon.Connection).UserName;
-                string userDisplayName = ((MelnoTec.DMS.App.Connect.Connection)this.Addon.Connection).UserDisplayName;
+                string userLogin = this.Addon.Connection.UserName;
+                string userDisplayName = this.Addon.Connection.UserDisplayName;
                 foreach (var entity in storedEntities) {
                     // Only records that came back in view state get the local modification time
                     // and the current user. Records still in edit state keep their values.

@@ -662,7 +662,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
                 var itemForSetting = prop as EntityDocumentPropertymodel;
 
-                string documentId = ((ISystemItem)param.SelectedItems[0]).Id;
+                string documentId = param.SelectedItems[0].Id;
 
                 if (!string.IsNullOrEmpty(documentId))
                 {
@@ -673,7 +673,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         m_noSwitchPreview = true;
                         // Stored as "Name;Id"; a name containing ";" makes the split ambiguous for
                         // readers of this value.
-                        itemForSetting.SetPropertyValue($"{((ISystemItem)param.SelectedItems[0]).Name};{documentId}");
+                        itemForSetting.SetPropertyValue($"{param.SelectedItems[0].Name};{documentId}");
                     }
                     finally
                     {

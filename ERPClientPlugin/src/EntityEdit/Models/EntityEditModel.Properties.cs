@@ -521,7 +521,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     // work is marshalled there when needed.
                     if ((HelperService as IParentWindow)?.InvokeRequired == true)
                     {
-                        (HelperService as IParentWindow).Invoke(action);
+                        HelperService.Invoke(action);
                     }
                     else
                     {

@@ -163,7 +163,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 {
                     // The server-side data source is bound to the grid, so it is reloaded on the
                     // grid's dispatcher and not on the thread that raised the notification.
-                    GridModel.Dispatcher.BeginInvoke((Action)(() =>
+                    GridModel.Dispatcher.BeginInvoke(() =>
                     {
                         // Null selection keeps the rows that are currently selected.
                         ReloadDataSource(null);
@@ -172,7 +172,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         {
                             TagModel.UpdateMediator();
                         }
-                    }));
+                    });
                 }
             }
         }
@@ -810,7 +810,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                         };
 
                         if (Parent.Model.EmbeddedDialog != null
-                        ? ((IParentWindow)Parent.Model.HelperService).HostDialog(entityDlg).GetValueOrDefault()
+                        ? Parent.Model.HelperService.HostDialog(entityDlg).GetValueOrDefault()
                             : WPFExtensions.ShowDialog(entityDlg, Parent.Model.HelperService?.CurrentWindow).GetValueOrDefault())
                         {
                             var selectedIds = sm.SelectedIds;
@@ -1105,11 +1105,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             m_changed = true;
 
-            GridModel?.Dispatcher.BeginInvoke((Action)(() =>
+            GridModel?.Dispatcher.BeginInvoke(() =>
             {
                 // An empty array clears the selection once the rows are gone.
                 ReloadDataSource(Array.Empty<object>());
-            }));
+            });
 
 
             OnValueChanged();
@@ -1172,7 +1172,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             if (!CanExport(action, items))
                 return;
 
-            DataExport.ExportHelper.DoExport((IParentWindow)HelperService, null, action, SelectedItemIds, this);
+            DataExport.ExportHelper.DoExport(HelperService, null, action, SelectedItemIds, this);
         }
 
         public bool CanExport(ERPViewAction action, params ExpandoObject[] items)

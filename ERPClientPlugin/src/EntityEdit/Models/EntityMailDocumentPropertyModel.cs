@@ -120,7 +120,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                                 }
                                 using (var fs = File.OpenWrite(tmpFile))
                                 {
-                                    (Parent.Addon.Connection as App.Connect.Connection).DownloadToStream(fileInfo, fs);
+                                    Parent.Addon.Connection.DownloadToStream(fileInfo, fs);
                                 }
 
                                 attachments.Add(new ExtAttachmentInfo { FileName = fileInfo.Name, TmpFileName = tmpFile });

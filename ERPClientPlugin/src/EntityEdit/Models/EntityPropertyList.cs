@@ -266,7 +266,7 @@ internal class EntityPropertyList : ObservableCollection<EntityPropertyModelBase
                 {
                     // All document ids are locked in one call; if it fails, editing goes on
                     // without these locks.
-                    locks.Add(((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).AcquireLock(dmsIds.ToArray(), true));
+                    locks.Add(Addon.Connection.AcquireLock(dmsIds.ToArray(), true));
                 }
                 catch { }
             }
@@ -304,7 +304,7 @@ internal class EntityPropertyList : ObservableCollection<EntityPropertyModelBase
                 {
                     string value;
                     string bc;
-                    DMSHelper.SplitDMSLink(Addon.Connection, field.Config["DMSLink"] as string, out bc, out value);
+                    DMSHelper.SplitDMSLink(Addon.Connection, field.Config["DMSLink"], out bc, out value);
                     if (!string.IsNullOrEmpty(bc))
                     {
                         dmsIds.Add(bc);
@@ -343,7 +343,7 @@ internal class EntityPropertyList : ObservableCollection<EntityPropertyModelBase
             {
                 // The cache is keyed by file Id; this relies on the split barcode matching that Id
                 // for lookups in GetFileFromDMSLink.
-                m_fileCache = ((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).GetFiles(dmsIds.ToArray())?.ToDictionary(a => a.Id);
+                m_fileCache = Addon.Connection.GetFiles(dmsIds.ToArray())?.ToDictionary(a => a.Id);
             }
             catch { }
         }

@@ -463,7 +463,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         {
             // The preview is refreshed only if the preview bound to this field has no reference
             // item selected of its own.
-            var model = Parent?.Model?.PreviewModels.FirstOrDefault(pm => string.Equals(pm.PropertyModel?.FieldName, FieldName)) as PreviewModelBase;
+            var model = Parent?.Model?.PreviewModels.FirstOrDefault(pm => string.Equals(pm.PropertyModel?.FieldName, FieldName));
             if (model != null && model.ReferenceItemSelected == false)
                 model.Update();
         }

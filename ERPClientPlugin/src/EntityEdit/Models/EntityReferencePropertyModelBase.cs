@@ -470,7 +470,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 					return false;
 				// The action may be replaced by a variant that fits the selected entities. All
 				// later checks run against that replacement.
-				action = ((IReferenceValueModelBase)this).GetAction(action, SelectedItemIds);
+				action = this.GetAction(action, SelectedItemIds);
 				if (action == null)
 					return false;
 				if (action.SingleEntityOnly && SelectedItemIds.Length != 1)

@@ -67,7 +67,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                     {
                         // The count picks the plural form, and the fallback of 1 applies when
                         // there is no value array.
-                        message = tr.P_("tenor", "psch.entity.missing.value.multi.plural", (long)(m_values?.Count() ?? 1), DisplayName);
+                        message = tr.P_("tenor", "psch.entity.missing.value.multi.plural", m_values?.Count() ?? 1, DisplayName);
                         result = false;
                     }
                 }

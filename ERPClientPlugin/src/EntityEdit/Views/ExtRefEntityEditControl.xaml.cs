@@ -233,11 +233,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
                         }
                         HasSaved = this.EditModel?.HasSaved ?? false;
                         this.EditModel.Dispose();
-                        this.EditModel = (EntityEditModel)null;
+                        this.EditModel = null;
                     }
                     if (this.EditParent != null)
                     {
-                        this.EditParent.ChildModel = (EntityEditModel)null;
+                        this.EditParent.ChildModel = null;
                     }
                     return false;
                 }
