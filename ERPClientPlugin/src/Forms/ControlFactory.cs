@@ -534,9 +534,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Forms
                 window.Title = "Extraktionskonfiguration:";
                 // Both casts assume the parent's HelperService implements IHelperService and
                 // IParentWindow. If it does not, the click throws InvalidCastException.
-                window.Owner = ((MelnoTec.Common.WPF.IHelperService)model.Parent.HelperService).CurrentWindow;
+                window.Owner = model.Parent.HelperService.CurrentWindow;
                 // HostDialog returns a nullable bool, so only an explicit true counts as accepted.
-                if (((IParentWindow)model.Parent.HelperService).HostDialog(window) == true)
+                if (model.Parent.HelperService.HostDialog(window) == true)
                 {
                     button.Tag = window.Value;
                 }
