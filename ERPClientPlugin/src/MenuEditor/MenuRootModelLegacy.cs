@@ -631,7 +631,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.MenuEditor
 				// after the selected action.
 				if (SelectedItem != parent)
 				{
-					idx = parent.Items.IndexOf((IMenuItem)SelectedItem) + 1;
+					idx = parent.Items.IndexOf(SelectedItem) + 1;
 				}
 
 				parent.Items.Insert(idx, item);
