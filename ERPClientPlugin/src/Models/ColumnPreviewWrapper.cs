@@ -199,7 +199,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             else if (Column.DataType == ERPDataType.Folder)
             {
                 mainDocumentItem = GetPreviewController().CreateFolderPreview(this.Column.DisplayName);
-                (mainDocumentItem as IFolderPreviewItem).FSExtension = (IFSExtension)this.Parent.GetFSExtension(this.Column);
+                (mainDocumentItem as IFolderPreviewItem).FSExtension = this.Parent.GetFSExtension(this.Column);
             }
             else if (Column.DataType == ERPDataType.DMSLink)
             {
@@ -322,7 +322,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
                     // The return value checks for an empty link as well as a null link, which the
                     // branch above does not.
-                    return !string.IsNullOrEmpty((systemItem as IDMSSystemItem).PdfAttachmentLink);
+                    return !string.IsNullOrEmpty(systemItem.PdfAttachmentLink);
                 }
             }
             return false;

@@ -83,7 +83,7 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 		// dropped on save.
 		get
 		{
-			return Newtonsoft.Json.JsonConvert.SerializeObject(((IEnumerable<ColumnWithMetaField>)Fields).Where((ColumnWithMetaField a) => !string.IsNullOrEmpty(a.Field))).ToString();
+			return Newtonsoft.Json.JsonConvert.SerializeObject(Fields.Where((ColumnWithMetaField a) => !string.IsNullOrEmpty(a.Field))).ToString();
 		}
 		// A null or empty stored value gives an empty list rather than null, so bindings and
 		// MetafieldSelectionModel always get a collection.
@@ -749,7 +749,7 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 		OpenFileResult openFileResult = Helper.MelveVo.OpenFile(new OpenFileRequest
 		{
 			MultiSelection = false,
-			RootConnection = ((Connection)Parent.ElementCache.DMSConnection).URI.ToString(),
+			RootConnection = Parent.ElementCache.DMSConnection.URI.ToString(),
 			InitialDirectory = initialDirectory,
 			SelectFolder = true,
 			ParentWindow = Parent.HelperService
@@ -909,14 +909,14 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 			}
 			// The file stays locked in the DMS while the designer is open, so that others cannot
 			// change it at the same time.
-			using (((Connection)Parent.ElementCache.DMSConnection).AcquireLock(fileFromDMSLink.Id, false))
+			using (Parent.ElementCache.DMSConnection.AcquireLock(fileFromDMSLink.Id, false))
 			{
 				byte[] array;
 				// The download is copied into a byte array first, and the report is then loaded
 				// from a fresh stream positioned at its start.
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
-					((Connection)Parent.ElementCache.DMSConnection).DownloadToStream(fileFromDMSLink, memoryStream);
+					Parent.ElementCache.DMSConnection.DownloadToStream(fileFromDMSLink, memoryStream);
 					array = memoryStream.ToArray();
 				}
 				ReportObject reportObject = ReportObject.Load(new MemoryStream(array), loadEmptyParameters: true);
@@ -986,7 +986,7 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 			OpenFileResult openFileResult = Helper.MelveVo.OpenFile(new OpenFileRequest
 			{
 				MultiSelection = false,
-				RootConnection = ((Connection)Parent.ElementCache.DMSConnection).URI.ToString(),
+				RootConnection = Parent.ElementCache.DMSConnection.URI.ToString(),
 				InitialDirectory = initialDirectory,
 				SelectFolder = false,
 				ParentWindow = Parent.HelperService
@@ -1059,7 +1059,7 @@ internal partial class DocumentConfigModelBase : ConfigModelBase
 		OpenFileResult openFileResult = Helper.MelveVo.OpenFile(new OpenFileRequest
 		{
 			MultiSelection = false,
-			RootConnection = ((Connection)Parent.ElementCache.DMSConnection).URI.ToString(),
+			RootConnection = Parent.ElementCache.DMSConnection.URI.ToString(),
 			InitialDirectory = initialDirectory,
 			SelectFolder = false,
 			ParentWindow = Parent.HelperService

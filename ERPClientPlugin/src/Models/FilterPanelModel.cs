@@ -85,7 +85,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             // With a helper service the dialog is hosted by the parent window; otherwise it falls
             // back to a plain ShowDialog.
-            bool? result = m_helperService?.Invoke() != null ? (m_helperService.Invoke() as API.IParentWindow).HostDialog(filterWindow) : filterWindow.ShowDialog();
+            bool? result = m_helperService?.Invoke() != null ? m_helperService.Invoke().HostDialog(filterWindow) : filterWindow.ShowDialog();
             if (result.GetValueOrDefault())
             {
                 this.DataControl.FilterCriteria = filterWindow.Filter;

@@ -43,7 +43,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.SelectFileCommand = new DelegateCommand(new Action(this.SelectFile));
       this.PackageSelected = false;
       this.SelectRootDirCommand = new DelegateCommand(new Action(this.SelectFolder));
-      this.ResetRootDirCommand = new DelegateCommand(new Action(this.ClearRootdir), (Func<bool>) (() => !string.IsNullOrEmpty(this.RootDir)));
+      this.ResetRootDirCommand = new DelegateCommand(new Action(this.ClearRootdir), () => !string.IsNullOrEmpty(this.RootDir));
       WelcomeWizardPage welcomePage = new WelcomeWizardPage();
       welcomePage.Title = tr._("ImportDialogModelPageTitle1", Array.Empty<object>());
       welcomePage.Header = tr._("ImportDialogModelPageHeader1", Array.Empty<object>());
@@ -99,36 +99,36 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         List<ExportMetadataV1> exportMetadataV1List = new List<ExportMetadataV1>();
         bool rootDir = false;
         int? appId = new int?();
-        Task task = Task.Run((Action) (() =>
+        Task task = Task.Run(() =>
         {
           // The checked range spans the smallest to the largest listed version; the stream is
           // rewound because it may already have been read.
-          int minVersion = list.Min<ExportMetadataV1>((Func<ExportMetadataV1, int>) (a => a.Version));
-          int maxVersion = list.Max<ExportMetadataV1>((Func<ExportMetadataV1, int>) (a => a.Version));
+          int minVersion = list.Min<ExportMetadataV1>(a => a.Version);
+          int maxVersion = list.Max<ExportMetadataV1>(a => a.Version);
           packStr.Seek(0L, SeekOrigin.Begin);
           CheckImportResult[] checkImportResultArray = this.CheckInternal(packStr, list.FirstOrDefault<ExportMetadataV1>().ExportID, minVersion, maxVersion);
           // The application id is taken from the first importable result in the order the check
           // returned, not from the highest version.
-          appId = ((IEnumerable<CheckImportResult>) checkImportResultArray).FirstOrDefault<CheckImportResult>((Func<CheckImportResult, bool>) (a => a.CanImport))?.ApplicationId;
+          appId = checkImportResultArray.FirstOrDefault<CheckImportResult>(a => a.CanImport)?.ApplicationId;
           // Results are visited newest first, so validList gets versions in descending order; each
           // distinct non-empty message of a non-importable version is collected once. NeedsRootDir
           // becomes true if any version needs it.
-          foreach (CheckImportResult checkImportResult in ((IEnumerable<CheckImportResult>) checkImportResultArray).OrderByDescending<CheckImportResult, int>((Func<CheckImportResult, int>) (a => a.Version)))
+          foreach (CheckImportResult checkImportResult in checkImportResultArray.OrderByDescending<CheckImportResult, int>(a => a.Version))
           {
             CheckImportResult cir = checkImportResult;
             rootDir |= cir.NeedsRootDir;
             if (cir.CanImport)
             {
-              if (list.Any<ExportMetadataV1>((Func<ExportMetadataV1, bool>) (a => a.Version == cir.Version)))
-                exportMetadataV1List.Add(list.FirstOrDefault<ExportMetadataV1>((Func<ExportMetadataV1, bool>) (a => a.Version == cir.Version)));
+              if (list.Any<ExportMetadataV1>(a => a.Version == cir.Version))
+                exportMetadataV1List.Add(list.FirstOrDefault<ExportMetadataV1>(a => a.Version == cir.Version));
             }
             else if (!string.IsNullOrEmpty(cir.Message) && !messages.Contains(cir.Message))
               messages.Add(cir.Message);
           }
-        }));
+        });
         // WaitWindow.Show blocks until the task ends; the collected lists are only read after it,
         // so the worker's writes are complete.
-        WaitWindow.Show(tr._("ImportDialogModelImportWaitMessage", Array.Empty<object>()), task, (IHelperService) this.HelperService);
+        WaitWindow.Show(tr._("ImportDialogModelImportWaitMessage", Array.Empty<object>()), task, this.HelperService);
         foreach (ExportMetadataV1 exportMetadataV1 in exportMetadataV1List)
           validList.Add(this.ToImport(exportMetadataV1));
         this.NeedsRootDir = rootDir;
@@ -137,10 +137,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           int? nullable = appId;
 
           int applicationId = nullable.Value;
-          this.RootDir = ((IEnumerable<MgmtApplication>) this.ElementCache.GetMgmtApplications(new int[1]
+          this.RootDir = this.ElementCache.GetMgmtApplications(new int[1]
           {
             applicationId
-          })).FirstOrDefault<MgmtApplication>()?.RootDir;
+          }).FirstOrDefault<MgmtApplication>()?.RootDir;
         }
 
         return messages;
@@ -195,14 +195,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
           Logging.WriteException(ex);
           this.HelperService.ShowMessage(tr._("ImportDialogModelCreateRootDirError", new object[] { this.RootDirSuggestion }), tr._("InternalError", Array.Empty<object>()), MessageButton.OK, MessageIcon.Error);
-          this.HelperService.Invoke((Action) (() =>
+          this.HelperService.Invoke(() =>
           {
             this.ProgressValue = 0.0;
             this.ProgressMessage1 = tr._("ImportDialogModelImportFailed", Array.Empty<object>());
             this.ProgressMessage2 = string.Empty;
             this.ProgressPage.AllowFinish = true;
             this.ProgressPage.AllowNext = false;
-          }));
+          });
           return;
         }
       }
@@ -216,12 +216,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           // filename is set.
           if (!string.IsNullOrEmpty(this.TempFileId))
           {
-            await this.ElementCache.Addon.ERPConnection.ImportPackage(this.SelectedPackage.Version, this.WithData, this.m_basicMode, rootDir, this.TempFileId, (Stream) null, (IProgressStatus) this);
+            await this.ElementCache.Addon.ERPConnection.ImportPackage(this.SelectedPackage.Version, this.WithData, this.m_basicMode, rootDir, this.TempFileId, null, this);
           }
           else
           {
             using (Stream packageStream = this.GetPackageStream())
-              await this.ElementCache.Addon.ERPConnection.ImportPackage(this.SelectedPackage.Version, this.WithData, this.m_basicMode, rootDir, (string) null, packageStream, (IProgressStatus) this);
+              await this.ElementCache.Addon.ERPConnection.ImportPackage(this.SelectedPackage.Version, this.WithData, this.m_basicMode, rootDir, null, packageStream, this);
           }
 
           // The cache is refreshed before the imported application, its tables and interfaces are
@@ -236,7 +236,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             this.m_importedApp = this.ElementCache.GetMgmtApplication(this.ApplicationId);
             if (this.m_importedApp != null)
               interfaces.AddRange(this.ElementCache.GetApplicationInterfaces(this.m_importedApp.Id));
-            foreach (MgmtTable mgmtTable in this.ElementCache.GetApplicationTables(this.m_importedApp.Id).Where<MgmtTable>((Func<MgmtTable, bool>) (a => a.InterfaceMapping != null && a.InterfaceMapping.Any<MgmtInterfaceMapping>())))
+            foreach (MgmtTable mgmtTable in this.ElementCache.GetApplicationTables(this.m_importedApp.Id).Where<MgmtTable>(a => a.InterfaceMapping != null && a.InterfaceMapping.Any<MgmtInterfaceMapping>()))
             {
               foreach (MgmtInterfaceMapping mapping in mgmtTable.InterfaceMapping)
               {
@@ -245,34 +245,34 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 // offered, and each interface id is added once even when several tables map to it.
                 if (mgmtInterface != null && !mgmtInterface.MappingTableId.HasValue &&
                     !mgmtInterface.MappingTableColumnId.HasValue &&
-                    !interfaces.Any<MgmtInterface>((Func<MgmtInterface, bool>) (a => a.Id == mgmtInterface.Id)))
+                    !interfaces.Any<MgmtInterface>(a => a.Id == mgmtInterface.Id))
                   interfaces.Add(mgmtInterface);
               }
             }
 
             // Interfaces of other applications are included when their mapping points at the
             // imported application, so both directions of a link get an edit page.
-            foreach (MgmtInterface otherInterface in this.ElementCache.GetInterfaces().Where<MgmtInterface>((Func<MgmtInterface, bool>) (i => i.ApplicationId != this.m_importedApp.Id)))
+            foreach (MgmtInterface otherInterface in this.ElementCache.GetInterfaces().Where<MgmtInterface>(i => i.ApplicationId != this.m_importedApp.Id))
             {
               MgmtInterface mgmtInterface = otherInterface;
               if (mgmtInterface.InterfaceMapping != null && mgmtInterface.InterfaceMapping.ApplicationId == this.ApplicationId &&
                   !mgmtInterface.MappingTableId.HasValue && !mgmtInterface.MappingTableColumnId.HasValue &&
-                  !interfaces.Any<MgmtInterface>((Func<MgmtInterface, bool>) (a => a.Id == mgmtInterface.Id)))
+                  !interfaces.Any<MgmtInterface>(a => a.Id == mgmtInterface.Id))
                 interfaces.Add(mgmtInterface);
             }
           }
 
           // Pages and progress properties are changed through the helper service's Invoke because
           // this method runs on a worker thread started by OnNextPage.
-          this.HelperService.Invoke((Action) (() =>
+          this.HelperService.Invoke(() =>
           {
             if (!this.m_basicMode)
             {
               int pageIndex = 0;
               // Import interfaces come first, then export interfaces; Union also drops duplicates.
               // Back is allowed from every interface page except the first.
-              foreach (MgmtInterface mgmtInterface in interfaces.Where<MgmtInterface>((Func<MgmtInterface, bool>) (a => a.Type == MgmtInterfaceType.Import)).ToArray<MgmtInterface>()
-                         .Union<MgmtInterface>(interfaces.Where<MgmtInterface>((Func<MgmtInterface, bool>) (a => a.Type == MgmtInterfaceType.Export))))
+              foreach (MgmtInterface mgmtInterface in interfaces.Where<MgmtInterface>(a => a.Type == MgmtInterfaceType.Import).ToArray<MgmtInterface>()
+                         .Union<MgmtInterface>(interfaces.Where<MgmtInterface>(a => a.Type == MgmtInterfaceType.Export)))
               {
                 MgmtApplication application = this.ElementCache.GetMgmtApplications(new int[1]
                 {
@@ -302,19 +302,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             this.ProgressMessage2 = string.Empty;
             this.ProgressPage.AllowFinish = true;
             this.ProgressPage.AllowNext = true;
-          }));
+          });
         }
         catch (Exception ex)
         {
           this.HelperService.ShowMessage(ex.Unwrap().Message, tr._("InternalError", Array.Empty<object>()), MessageButton.OK, MessageIcon.Error);
-          this.HelperService.Invoke((Action) (() =>
+          this.HelperService.Invoke(() =>
           {
             this.ProgressValue = 0.0;
             this.ProgressMessage1 = tr._("ImportDialogModelImportFailed", Array.Empty<object>());
             this.ProgressMessage2 = string.Empty;
             this.ProgressPage.AllowFinish = true;
             this.ProgressPage.AllowNext = false;
-          }));
+          });
         }
       }
       finally
@@ -325,7 +325,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
           try
           {
-            ((Connection) this.Addon.Connection).RemoveFile(this.TempFileId, true);
+            this.Addon.Connection.RemoveFile(this.TempFileId, true);
           }
           catch (Exception ex)
           {
@@ -351,7 +351,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       // the reader sees a truncated stream.
       using (PipeStream outStream = new PipeStream())
       {
-        ThreadPool.QueueUserWorkItem((WaitCallback) (_ =>
+        ThreadPool.QueueUserWorkItem(_ =>
         {
           try
           {
@@ -365,13 +365,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           {
             outStream.Close();
           }
-        }));
+        });
         return this.Addon.ERPConnection.CheckImportPackage(exportId, minVersion, maxVersion,
           outStream);
       }
     }
 
-    public ConnectionAddon Addon => (ConnectionAddon) this.ElementCache.Addon;
+    public ConnectionAddon Addon => this.ElementCache.Addon;
 
     public MgmtCache ElementCache { get; }
 
@@ -404,7 +404,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                dataContext.CanPerformSave())
       {
         MgmtInterface mgmtInterface = dataContext.GetInterface();
-        this.m_changedInterfaces.RemoveAll((Predicate<MgmtInterface>) (a => a.Id == mgmtInterface.Id));
+        this.m_changedInterfaces.RemoveAll(a => a.Id == mgmtInterface.Id);
         this.m_changedInterfaces.Add(mgmtInterface);
       }
     }
@@ -422,7 +422,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           WaitMessage = tr._("ImportDialogModelSavingData", Array.Empty<object>())
         };
         Task task = Task.Run((Func<Task>) (async () => await this.ElementCache.SaveInterfaces(this.m_changedInterfaces.ToArray(), new WaitWindowProgressModel(status, this.HelperService))));
-        WaitWindow.Show(status, task, (IHelperService) this.HelperService);
+        WaitWindow.Show(status, task, this.HelperService);
       }
 
       this.m_parent?.ReloadTree();
@@ -616,7 +616,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
     private void SelectFile()
     {
-      if (!OpenFileDialogServiceExtensions.ShowDialog((IOpenDialogServiceBase) this.OpenFileDialog))
+      if (!OpenFileDialogServiceExtensions.ShowDialog(this.OpenFileDialog))
         return;
 
       // State from the previous package is reset, and any earlier temporary upload is removed,
@@ -624,13 +624,13 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.NeedsRootDir = false;
       this.AllowChangeRootDir = false;
       this.m_installedVersion = new int?();
-      this.SelectedPackage = (ImportDialogModel.ImportVersion) null;
+      this.SelectedPackage = null;
       this.m_filename = this.Filename = FileInfoExtensions.GetFullName(this.OpenFileDialog.File);
       if (!string.IsNullOrEmpty(this.TempFileId))
       {
         try
         {
-          ((Connection) this.Addon.Connection).RemoveFile(this.TempFileId, true);
+          this.Addon.Connection.RemoveFile(this.TempFileId, true);
         }
         catch (Exception ex)
         {
@@ -656,35 +656,35 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     private void Validate()
     {
       string message = string.Empty;
-      MgmtApplication mgmtApplication = (MgmtApplication) null;
-      ImportDialogModel.ImportVersion itemToImport = (ImportDialogModel.ImportVersion) null;
+      MgmtApplication mgmtApplication = null;
+      ImportDialogModel.ImportVersion itemToImport = null;
       try
       {
-        ValidateImportResult vir = (ValidateImportResult) null;
-        Task task = Task.Run((Action) (() =>
+        ValidateImportResult vir = null;
+        Task task = Task.Run(() =>
         {
           try
           {
             // The package is uploaded to a temporary file with a fresh GUID name; if the upload
             // fails only the log records it and validation runs with whatever TempFileId holds.
             using (Stream packageStream = this.GetPackageStream())
-              this.TempFileId = ((Connection) this.Addon.Connection).CreateFile("ERP", Guid.NewGuid().ToString() + ".tmp", packageStream);
+              this.TempFileId = this.Addon.Connection.CreateFile("ERP", Guid.NewGuid().ToString() + ".tmp", packageStream);
           }
           catch (Exception ex)
           {
             Logging.WriteException(ex);
           }
 
-          vir = this.Addon.ERPConnection.ValidateImportPackage(this.TempFileId, (Stream) null);
-        }));
-        WaitWindow.Show(tr._("ImportDialogModelImportWaitMessage", Array.Empty<object>()), task, (IHelperService) this.HelperService);
+          vir = this.Addon.ERPConnection.ValidateImportPackage(this.TempFileId, null);
+        });
+        WaitWindow.Show(tr._("ImportDialogModelImportWaitMessage", Array.Empty<object>()), task, this.HelperService);
         if (vir.Error != null)
           message = vir.Error.ToString();
         else
         {
           // Only the highest version in the package is considered; if it cannot be imported its
           // error becomes the message, and older versions are not tried.
-          ValidateImportVersionResult versionResult = ((IEnumerable<ValidateImportVersionResult>) vir.Versions).OrderByDescending<ValidateImportVersionResult, int>((Func<ValidateImportVersionResult, int>) (a => a.Version))
+          ValidateImportVersionResult versionResult = vir.Versions.OrderByDescending<ValidateImportVersionResult, int>(a => a.Version)
             .FirstOrDefault<ValidateImportVersionResult>();
           if (versionResult != null && versionResult.CanImport)
             itemToImport = this.ToImport(versionResult);
@@ -722,7 +722,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         this.ApplicationId = null;
         this.Filename = null;
         this.m_installedVersion = new int?();
-        this.SelectedPackage = (ImportDialogModel.ImportVersion) null;
+        this.SelectedPackage = null;
         this.NeedsRootDir = false;
         this.RootDirSuggestion = null;
         this.PackageName = null;
@@ -765,10 +765,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
     private MgmtApplication FindInstalledApplication(string exportId)
     {
-      MgmtApplication installedApplication = (MgmtApplication) null;
-      foreach (MgmtApplication mgmtApplication in ((IEnumerable<MgmtApplication>) this.ElementCache
-                 .GetMgmtApplications()).Where<MgmtApplication>((Func<MgmtApplication, bool>) (a => a
-                 .ImportInformation != null)))
+      MgmtApplication installedApplication = null;
+      foreach (MgmtApplication mgmtApplication in this.ElementCache
+                 .GetMgmtApplications().Where<MgmtApplication>(a => a
+                 .ImportInformation != null))
       {
         if (mgmtApplication.ImportInformation.ExportID == exportId)
         {
@@ -804,7 +804,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         return;
 
       string validLink = DMSHelper.ToValidLink(this.ElementCache.DMSConnection, this.RootDir);
-      Connection dmsConnection = (Connection) this.ElementCache.DMSConnection;
+      Connection dmsConnection = this.ElementCache.DMSConnection;
       OpenFileResult openFileResult = Helper.MelveVo.OpenFile(new OpenFileRequest()
       {
         MultiSelection = false,
@@ -817,7 +817,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         return;
 
       string id = DMSHelper.LinkToId(this.ElementCache.DMSConnection,
-        ((IEnumerable<SelectedFile>) openFileResult.SelectedFiles).FirstOrDefault<SelectedFile>()
+        openFileResult.SelectedFiles.FirstOrDefault<SelectedFile>()
         .FileLink, this.ElementCache.Addon.ERPConnection);
       // Choosing the "MAIN" root itself is stored as no root folder.
       if (id == "MAIN")
@@ -879,7 +879,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         return;
       try
       {
-        ((Connection) this.Addon.Connection).RemoveFile(this.TempFileId, true);
+        this.Addon.Connection.RemoveFile(this.TempFileId, true);
       }
       catch (Exception ex)
       {

@@ -142,7 +142,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         var selectResult = Helper.MelveVo.SelectFields(new SelectFieldsRequest()
         {
           MultiSelection = false,
-          Connection = ((Connection)m_elementCache.DMSConnection).URI.ToString(),
+          Connection = m_elementCache.DMSConnection.URI.ToString(),
           SelectedFields = alloedFields.ToArray(),
           ParentWindow = m_HelperService
         });
@@ -150,7 +150,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         if (selectResult.SelectedFields != null)
         {
           var selField = selectResult.SelectedFields.FirstOrDefault();
-          MetaField aField = ((Connection)m_elementCache.DMSConnection).GetFieldData(new string[] { selField }).FirstOrDefault();
+          MetaField aField = m_elementCache.DMSConnection.GetFieldData(new string[] { selField }).FirstOrDefault();
           TableColumnWithMetaField anCol = (obj.Tag as TableColumnWithMetaField);
           // A DateTime column must get a DATUM field and a non-date column must not; on a mismatch
           // the value stays unchanged.
@@ -181,7 +181,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
     private void DoEdit(ButtonEdit edit)
     {
-      ((IHelperService)m_HelperService).ThreadDispatcher.BeginInvoke(new Action(() =>
+      m_HelperService.ThreadDispatcher.BeginInvoke(new Action(() =>
       {
         DoEditInternal(edit);
       }));

@@ -717,7 +717,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             catch (Exception ex)
             {
                 Logging.WriteException(ex);
-                ((IMessageBoxService)HelperService).ShowMessage(ex.Message, _("Error"), MessageButton.OK, MessageIcon.Error);
+                HelperService.ShowMessage(ex.Message, _("Error"), MessageButton.OK, MessageIcon.Error);
             }
         }
 
@@ -794,7 +794,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                             DataSource = null;
                             Headers?.Clear();
                             Logging.WriteException(ex);
-                            ((IMessageBoxService)HelperService).ShowMessage(ex.Message, _("Error"), MessageButton.OK, MessageIcon.Error);
+                            HelperService.ShowMessage(ex.Message, _("Error"), MessageButton.OK, MessageIcon.Error);
                         }
                     }
                 }

@@ -142,7 +142,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         public Dispatcher Dispatcher
         {
             get
-            { return ((IHelperService)Parent.HelperService).ThreadDispatcher; }
+            { return Parent.HelperService.ThreadDispatcher; }
         }
 
         public ERPDataType Type

@@ -448,7 +448,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 // early returns and exceptions before that.
                 WeakEventManager<ReportDesigner, EventArgs>.AddHandler(designer, "Loaded", delegate { if (DevExpress.Xpf.Core.DXSplashScreen.IsActive) { DevExpress.Xpf.Core.DXSplashScreen.Close(); } });
 
-                ((DMS.ClientPlugin.API.IParentWindow)HelperService).HostDialog(designer);
+                HelperService.HostDialog(designer);
                 // SourceUrl is set only if the designer saved the report. Closing without saving
                 // leaves the config untouched.
                 if (report.SourceUrl != null) {
@@ -513,7 +513,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                     designer.ShowSaveAs = true;
                     designer.OpenReport(report);
                     WeakEventManager<ReportDesigner, EventArgs>.AddHandler(designer, "Loaded", delegate { if (DevExpress.Xpf.Core.DXSplashScreen.IsActive) { DevExpress.Xpf.Core.DXSplashScreen.Close(); } });
-                    ((DMS.ClientPlugin.API.IParentWindow)HelperService).HostDialog(designer);
+                    HelperService.HostDialog(designer);
                     // The designer updates SourceUrl when the report is saved under another name.
                     // Only then does the config switch to the new file.
                     if (report.SourceUrl != link)

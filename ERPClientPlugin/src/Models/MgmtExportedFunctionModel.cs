@@ -158,7 +158,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         /// </summary>
         public ISMEHelperService HelperService
         {
-            get { return ((ISMEHelperService)this.GetService<ISMEHelperService>()); }
+            get { return this.GetService<ISMEHelperService>(); }
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
             m_Function.Name = Name;
             m_Function.Method = Method;
-            ((IHelperService)HelperService).CurrentWindow.DialogResult = true;
+            HelperService.CurrentWindow.DialogResult = true;
         }
 
         private bool CanSave()

@@ -41,7 +41,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     public void Update(MgmtPermissionGroup group)
     {
       // Clears the cached data info so that it is rebuilt for the table of the new group.
-      this.m_dataInfo = (ERPDataInfo) null;
+      this.m_dataInfo = null;
       this.Group = group;
       this.DisplayName = group.DisplayName;
       this.Description = group.Description;
@@ -53,21 +53,21 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       {
         // First() throws if the cache has no table with this id, so a group with a TableId needs
         // its table to be loaded.
-        this.Table = ((IEnumerable<MgmtTable>) this.Parent.ElementCache.GetTables(group.TableId.Value)).First<MgmtTable>();
+        this.Table = this.Parent.ElementCache.GetTables(group.TableId.Value).First<MgmtTable>();
       }
       else
       {
-        this.Table = (MgmtTable) null;
+        this.Table = null;
       }
       // A group with a column list edits column permissions. Without one, it edits table-level
       // permissions and has no column picker.
       if (group.TableColumns != null)
       {
         // Column ids that no longer exist in the table are silently dropped from the selection.
-        this.SelectedColumns = new ObservableCollection<MgmtTableColumn>(((IEnumerable<int>) group.TableColumns).Select<int, MgmtTableColumn>((Func<int, MgmtTableColumn>) (c => this.Table.TableColumns.FirstOrDefault<MgmtTableColumn>((Func<MgmtTableColumn, bool>) (tc => tc.Id == c)))).Where<MgmtTableColumn>((Func<MgmtTableColumn, bool>) (tc => tc != null)));
+        this.SelectedColumns = new ObservableCollection<MgmtTableColumn>(group.TableColumns.Select<int, MgmtTableColumn>(c => this.Table.TableColumns.FirstOrDefault<MgmtTableColumn>(tc => tc.Id == c)).Where<MgmtTableColumn>(tc => tc != null));
         // System fields are never offered for selection. Every wrapper shares SelectedColumns as
         // its selection list.
-        this.Columns = new ObservableCollection<MgmtPermissionGroupModel.ColumnWrapper>(this.Table.TableColumns.Where<MgmtTableColumn>((Func<MgmtTableColumn, bool>) (a => !a.IsSystemField)).Select<MgmtTableColumn, MgmtPermissionGroupModel.ColumnWrapper>((Func<MgmtTableColumn, MgmtPermissionGroupModel.ColumnWrapper>) (c => new MgmtPermissionGroupModel.ColumnWrapper(this.Parent.ElementCache, c, (IList<MgmtTableColumn>) this.SelectedColumns))));
+        this.Columns = new ObservableCollection<MgmtPermissionGroupModel.ColumnWrapper>(this.Table.TableColumns.Where<MgmtTableColumn>(a => !a.IsSystemField).Select<MgmtTableColumn, MgmtPermissionGroupModel.ColumnWrapper>(c => new MgmtPermissionGroupModel.ColumnWrapper(this.Parent.ElementCache, c, this.SelectedColumns)));
         // A weak handler is used so that the shared collection does not keep this model alive.
         WeakEventManager<ObservableCollection<MgmtTableColumn>, NotifyCollectionChangedEventArgs>.AddHandler(this.SelectedColumns, "CollectionChanged", new EventHandler<NotifyCollectionChangedEventArgs>(this.ColumnsCollectionChanged));
         this.AvailablePermissions = ApplicationPermissionGroupModel.ColumnPermissions;
@@ -75,23 +75,23 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       }
       else
       {
-        this.Columns = (ObservableCollection<MgmtPermissionGroupModel.ColumnWrapper>) null;
-        this.SelectedColumns = (ObservableCollection<MgmtTableColumn>) null;
+        this.Columns = null;
+        this.SelectedColumns = null;
         this.AvailablePermissions = ApplicationPermissionGroupModel.TablePermissions;
         this.HasColumnSelection = false;
       }
       // Entities is copied into a new collection, so edits do not touch group.Objects until
       // ToGroup is called.
-      this.Entities = new ObservableCollection<ERPCredObject>((IEnumerable<ERPCredObject>) group.Objects);
+      this.Entities = new ObservableCollection<ERPCredObject>(group.Objects);
       WeakEventManager<ObservableCollection<ERPCredObject>, NotifyCollectionChangedEventArgs>.AddHandler(this.Entities, "CollectionChanged", new EventHandler<NotifyCollectionChangedEventArgs>(this.EntitiesCollectionChanged));
       // Only the first rule of the group is read. If its permission name is not among the
       // available permissions, the first available one is used, which assumes AvailablePermissions
       // is never empty.
-      this.Permission = this.AvailablePermissions.FirstOrDefault<ApplicationPermissionGroupModel.PermissionInfo>((Func<ApplicationPermissionGroupModel.PermissionInfo, bool>) (p => p.Name == ((IEnumerable<MgmtPermissionRule>) group.Rules).First<MgmtPermissionRule>().Permission)) ?? this.AvailablePermissions.First<ApplicationPermissionGroupModel.PermissionInfo>();
-      this.Deny = ((IEnumerable<MgmtPermissionRule>) group.Rules).First<MgmtPermissionRule>().Deny;
+      this.Permission = this.AvailablePermissions.FirstOrDefault<ApplicationPermissionGroupModel.PermissionInfo>(p => p.Name == group.Rules.First<MgmtPermissionRule>().Permission) ?? this.AvailablePermissions.First<ApplicationPermissionGroupModel.PermissionInfo>();
+      this.Deny = group.Rules.First<MgmtPermissionRule>().Deny;
       // The stored condition is kept only when the chosen permission supports one. Otherwise it is
       // dropped here and the Condition getter returns null as well.
-      this.Condition = this.Permission.HasCondition ? ((IEnumerable<MgmtPermissionRule>) group.Rules).First<MgmtPermissionRule>().Condition : (string) null;
+      this.Condition = this.Permission.HasCondition ? group.Rules.First<MgmtPermissionRule>().Condition : (string) null;
       // Raises change notifications for all properties, because the derived strings and flags
       // depend on the fields set above.
       this.RaisePropertiesChanged();
@@ -120,7 +120,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           return true;
         // Entity sets are compared by count and then by their ids sorted and joined with "|", so
         // reordering entities alone does not count as a change.
-        if (this.Permission?.Name != ((IEnumerable<MgmtPermissionRule>) this.Group.Rules).First<MgmtPermissionRule>().Permission || this.DisplayName != this.Group.DisplayName || this.Description != this.Group.Description || this.Deny != ((IEnumerable<MgmtPermissionRule>) this.Group.Rules).First<MgmtPermissionRule>().Deny || this.Condition != ((IEnumerable<MgmtPermissionRule>) this.Group.Rules).First<MgmtPermissionRule>().Condition || this.Entities.Count != this.Group.Objects.Length || string.Join("|", this.Entities.OrderBy<ERPCredObject, string>((Func<ERPCredObject, string>) (a => a.Id)).Select<ERPCredObject, string>((Func<ERPCredObject, string>) (a => a.Id))) != string.Join("|", ((IEnumerable<ERPCredObject>) this.Group.Objects).OrderBy<ERPCredObject, string>((Func<ERPCredObject, string>) (a => a.Id)).Select<ERPCredObject, string>((Func<ERPCredObject, string>) (a => a.Id))))
+        if (this.Permission?.Name != this.Group.Rules.First<MgmtPermissionRule>().Permission || this.DisplayName != this.Group.DisplayName || this.Description != this.Group.Description || this.Deny != this.Group.Rules.First<MgmtPermissionRule>().Deny || this.Condition != this.Group.Rules.First<MgmtPermissionRule>().Condition || this.Entities.Count != this.Group.Objects.Length || string.Join("|", this.Entities.OrderBy<ERPCredObject, string>(a => a.Id).Select<ERPCredObject, string>(a => a.Id)) != string.Join("|", this.Group.Objects.OrderBy<ERPCredObject, string>(a => a.Id).Select<ERPCredObject, string>(a => a.Id)))
           return true;
         if (this.SelectedColumns != null)
         {
@@ -133,7 +133,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             return true;
           // Columns are compared as sorted id lists, so selecting the same columns in a different
           // order is not a change.
-          if (string.Join<int>("|", (IEnumerable<int>) ((IEnumerable<MgmtTableColumn>) this.SelectedColumns).OrderBy<MgmtTableColumn, int>((Func<MgmtTableColumn, int>) (a => a.Id)).Select<MgmtTableColumn, int>((Func<MgmtTableColumn, int>) (a => a.Id))) != string.Join<int>("|", ((IEnumerable<int>) this.Group.TableColumns).OrderBy<int, int>((Func<int, int>) (a => a))))
+          if (string.Join<int>("|", this.SelectedColumns.OrderBy<MgmtTableColumn, int>(a => a.Id).Select<MgmtTableColumn, int>(a => a.Id)) != string.Join<int>("|", this.Group.TableColumns.OrderBy<int, int>(a => a)))
             return true;
         }
         return false;
@@ -145,7 +145,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       // A new group gets its internal name from the display name, or from "Unknown" if that is
       // blank. Names of the other groups are passed in, and groups without a name are skipped.
       if (this.Group.State == MgmtChangeState.New)
-        this.Group.Name = this.Group.Name = DBNameHelper.ConvertName(string.IsNullOrWhiteSpace(this.DisplayName) ? "Unknown" : this.DisplayName, ((IEnumerable<MgmtPermissionGroupModel>) this.Parent.Groups.Collection).Where<MgmtPermissionGroupModel>((Func<MgmtPermissionGroupModel, bool>) (g => g != this && !string.IsNullOrEmpty(g.Group.Name))).Select<MgmtPermissionGroupModel, string>((Func<MgmtPermissionGroupModel, string>) (g => g.Group.Name)).ToArray<string>());
+        this.Group.Name = this.Group.Name = DBNameHelper.ConvertName(string.IsNullOrWhiteSpace(this.DisplayName) ? "Unknown" : this.DisplayName, this.Parent.Groups.Collection.Where<MgmtPermissionGroupModel>(g => g != this && !string.IsNullOrEmpty(g.Group.Name)).Select<MgmtPermissionGroupModel, string>(g => g.Group.Name).ToArray<string>());
       // The clone is edited, not this.Group, so the stored group stays the baseline for
       // HasChanges.
       MgmtPermissionGroup group = this.Group.Clone(this.Parent.ElementCache.Addon.ERPConnection);
@@ -155,10 +155,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         group.State = MgmtChangeState.Changed;
       group.DisplayName = this.DisplayName;
       group.Description = this.Description;
-      group.Objects = ((IEnumerable<ERPCredObject>) this.Entities).ToArray<ERPCredObject>();
+      group.Objects = this.Entities.ToArray<ERPCredObject>();
       // When there is no column selection, the cloned column list is left as it was.
       if (this.SelectedColumns != null)
-        group.TableColumns = this.SelectedColumns?.Select<MgmtTableColumn, int>((Func<MgmtTableColumn, int>) (a => a.Id)).ToArray<int>();
+        group.TableColumns = this.SelectedColumns?.Select<MgmtTableColumn, int>(a => a.Id).ToArray<int>();
       // Everything is saved as exactly one rule, which matches the way Update reads only the first
       // rule.
       group.Rules = new MgmtPermissionRule[1]
@@ -220,7 +220,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       {
         if (this.SelectedColumns == null)
           return "-";
-        return this.SelectedColumns.Count == 0 ? tr.@_("instanceID") : string.Join(", ", this.SelectedColumns.OrderBy<MgmtTableColumn, string>((Func<MgmtTableColumn, string>) (a => a.DisplayName)).Select<MgmtTableColumn, string>((Func<MgmtTableColumn, string>) (a => a.DisplayName)));
+        return this.SelectedColumns.Count == 0 ? tr.@_("instanceID") : string.Join(", ", this.SelectedColumns.OrderBy<MgmtTableColumn, string>(a => a.DisplayName).Select<MgmtTableColumn, string>(a => a.DisplayName));
       }
     }
 
@@ -253,12 +253,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         List<string> stringList = new List<string>();
         // Everyone comes first, then virtual groups, then other Windows groups, then users.
         // Entities of any other type are not listed.
-        if (this.Entities.Any<ERPCredObject>((Func<ERPCredObject, bool>) (a => a.Type == CredObjectType.WindowsGroup && string.Equals(a.Name, "Everyone", StringComparison.OrdinalIgnoreCase))))
+        if (this.Entities.Any<ERPCredObject>(a => a.Type == CredObjectType.WindowsGroup && string.Equals(a.Name, "Everyone", StringComparison.OrdinalIgnoreCase)))
           stringList.Add(tr.@_("Everyone"));
-        stringList.AddRange(this.Entities.Where<ERPCredObject>((Func<ERPCredObject, bool>) (a => a.Type == CredObjectType.VirtualGroup)).Select<ERPCredObject, string>((Func<ERPCredObject, string>) (a => a.Name)));
-        stringList.AddRange(this.Entities.Where<ERPCredObject>((Func<ERPCredObject, bool>) (a => a.Type == CredObjectType.WindowsGroup && !string.Equals(a.Name, "Everyone", StringComparison.OrdinalIgnoreCase))).Select<ERPCredObject, string>((Func<ERPCredObject, string>) (a => a.Name)));
-        stringList.AddRange(this.Entities.Where<ERPCredObject>((Func<ERPCredObject, bool>) (a => a.Type == CredObjectType.WindowsUser)).Select<ERPCredObject, string>((Func<ERPCredObject, string>) (a => a.Name)));
-        return string.Join(", ", (IEnumerable<string>) stringList);
+        stringList.AddRange(this.Entities.Where<ERPCredObject>(a => a.Type == CredObjectType.VirtualGroup).Select<ERPCredObject, string>(a => a.Name));
+        stringList.AddRange(this.Entities.Where<ERPCredObject>(a => a.Type == CredObjectType.WindowsGroup && !string.Equals(a.Name, "Everyone", StringComparison.OrdinalIgnoreCase)).Select<ERPCredObject, string>(a => a.Name));
+        stringList.AddRange(this.Entities.Where<ERPCredObject>(a => a.Type == CredObjectType.WindowsUser).Select<ERPCredObject, string>(a => a.Name));
+        return string.Join(", ", stringList);
       }
     }
 
@@ -316,7 +316,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         // Hides any stored condition while the permission does not support one. The stored value
         // is kept and comes back if a permission with a condition is chosen again.
         if (this.Permission?.HasCondition != true)
-          return (string) null;
+          return null;
         return this.GetValue<string>(nameof (Condition));
       }
       set => this.SetValue<string>(value, nameof (Condition));
@@ -364,11 +364,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       {
         if (this.Columns == null)
           return new bool?(false);
-        if (((IEnumerable<MgmtPermissionGroupModel.ColumnWrapper>) this.Columns).All<MgmtPermissionGroupModel.ColumnWrapper>((Func<MgmtPermissionGroupModel.ColumnWrapper, bool>) (a => a.IsSelected)))
+        if (this.Columns.All<MgmtPermissionGroupModel.ColumnWrapper>(a => a.IsSelected))
           return new bool?(true);
         // Returns true if all columns are selected and false if none are. A partial selection
         // returns null, which shows an indeterminate check box.
-        return !((IEnumerable<MgmtPermissionGroupModel.ColumnWrapper>) this.Columns).All<MgmtPermissionGroupModel.ColumnWrapper>((Func<MgmtPermissionGroupModel.ColumnWrapper, bool>) (a => !a.IsSelected)) ? new bool?() : new bool?(false);
+        return !this.Columns.All<MgmtPermissionGroupModel.ColumnWrapper>(a => !a.IsSelected) ? new bool?() : new bool?(false);
       }
       set
       {
@@ -380,18 +380,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
     private void PerformAddEntity()
     {
-      MgmtApplication app = ((IEnumerable<MgmtApplication>) this.Parent.ElementCache.GetMgmtApplications(this.Parent.Application.Id)).First<MgmtApplication>();
+      MgmtApplication app = this.Parent.ElementCache.GetMgmtApplications(this.Parent.Application.Id).First<MgmtApplication>();
       EntityPickerWindow entityPickerWindow = new EntityPickerWindow();
       EntityPickerModel entityPickerModel = new EntityPickerModel()
       {
-        CredObjects = (IEnumerable<ICredentialObject>) ((IEnumerable<MgmtVirtualGroup>) app.VirtualGroups).Select<MgmtVirtualGroup, MgmtVirtualGroupCredentialObjectWrapper>((Func<MgmtVirtualGroup, MgmtVirtualGroupCredentialObjectWrapper>) (n => new MgmtVirtualGroupCredentialObjectWrapper(app, n))).ToArray<MgmtVirtualGroupCredentialObjectWrapper>(),
+        CredObjects = app.VirtualGroups.Select<MgmtVirtualGroup, MgmtVirtualGroupCredentialObjectWrapper>(n => new MgmtVirtualGroupCredentialObjectWrapper(app, n)).ToArray<MgmtVirtualGroupCredentialObjectWrapper>(),
         MultiSelection = true
       };
       entityPickerWindow.DataContext = entityPickerModel;
       entityPickerWindow.Owner = ((IHelperService) this.Parent.HelperService)?.CurrentWindow;
       // Shown through the host service when there is one, otherwise as a normal modal dialog. A
       // cancelled or null result leaves everything unchanged.
-      bool? nullable = this.Parent.HelperService != null ? ((IParentWindow) this.Parent.HelperService).HostDialog((Window) entityPickerWindow) : entityPickerWindow.ShowDialog();
+      bool? nullable = this.Parent.HelperService != null ? this.Parent.HelperService.HostDialog(entityPickerWindow) : entityPickerWindow.ShowDialog();
       if (!nullable.GetValueOrDefault())
         return;
       this.SelectedEntities.Clear();
@@ -399,7 +399,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       {
         // Entities that are already assigned are reused, not added again, so picking them twice
         // makes no duplicate. Either way, they end up selected.
-        ERPCredObject erpCredObject = ((IEnumerable<ERPCredObject>) this.Entities).FirstOrDefault<ERPCredObject>((Func<ERPCredObject, bool>) (s => s.Id == credentialObject.Id));
+        ERPCredObject erpCredObject = this.Entities.FirstOrDefault<ERPCredObject>(s => s.Id == credentialObject.Id);
         if (erpCredObject == null)
         {
           // Assumes every picked object derives from CredentialObjectWrapperBase.
@@ -416,7 +416,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     {
       // The position of the first selected entity is taken before removal so that a neighbouring
       // entity can be selected afterwards.
-      int index = this.Entities.IndexOf(((IEnumerable<ERPCredObject>) this.SelectedEntities).First<ERPCredObject>());
+      int index = this.Entities.IndexOf(this.SelectedEntities.First<ERPCredObject>());
       // The selection is copied to an array first, because removing entities can change
       // SelectedEntities while it is being iterated.
       foreach (ERPCredObject selectedEntity in this.SelectedEntities.ToArray<ERPCredObject>())
@@ -472,7 +472,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         {
           // Matched by column id, not by reference, so equal columns from other instances count as
           // selected.
-          return ((IEnumerable<MgmtTableColumn>) this.m_selection).Any<MgmtTableColumn>((Func<MgmtTableColumn, bool>) (s => s.Id == this.Column.Id));
+          return this.m_selection.Any<MgmtTableColumn>(s => s.Id == this.Column.Id);
         }
         set
         {
@@ -486,7 +486,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           else
           {
             // Removes the entry with the same id, which may be a different instance than Column.
-            this.m_selection.Remove(((IEnumerable<MgmtTableColumn>) this.m_selection).First<MgmtTableColumn>((Func<MgmtTableColumn, bool>) (c => c.Id == this.Column.Id)));
+            this.m_selection.Remove(this.m_selection.First<MgmtTableColumn>(c => c.Id == this.Column.Id));
             this.RaisePropertyChanged("IsSelected");
           }
         }

@@ -39,8 +39,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
   internal class ViewWindowModel : ViewModelBase
   {
     private object m_toolbarItemsLock = new object();
-    private ERPTableView? m_viewCtrl = (ERPTableView) null;
-    private TableViewModel? m_model = (TableViewModel) null;
+    private ERPTableView? m_viewCtrl = null;
+    private TableViewModel? m_model = null;
     private ToolbarItemModel? m_changeViewItem;
     private ToolbarItemModel m_changePreviewSeparatorItem;
     private ToolbarItemModel m_changePreviewItem;
@@ -69,7 +69,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     private IAppParentWindow? m_parentWindow;
     private FavoriteAppWindow m_favWindow;
     private ConcurrentDictionary<string, ColumnPreviewWrapper> m_previewItems = new ConcurrentDictionary<string, ColumnPreviewWrapper>();
-    private Task? m_attachTask = (Task) null;
+    private Task? m_attachTask = null;
     private SemaphoreSlim m_previewLock = new SemaphoreSlim(1, 1);
 
     public ViewWindowModel(
@@ -117,31 +117,31 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           {
             Name = tr._(w.bcm(-643473987)),
             IconName = null,
-            Command = new DelegateCommand((Action) (() =>
+            Command = new DelegateCommand(() =>
             {
               this.PreviewMode = 2;
               this.SaveState();
-            }))
+            })
           },
           new ToolbarItemModel()
           {
             Name = tr._(w.bcm(-643474014)),
             IconName = null,
-            Command = new DelegateCommand((Action) (() =>
+            Command = new DelegateCommand(() =>
             {
               this.PreviewMode = 1;
               this.SaveState();
-            }))
+            })
           },
           new ToolbarItemModel()
           {
             Name = tr._(w.bcm(-643474019)),
             IconName = null,
-            Command = new DelegateCommand((Action) (() =>
+            Command = new DelegateCommand(() =>
             {
               this.PreviewMode = 0;
               this.SaveState();
-            }))
+            })
           }
         },
         IsPermanent = true
@@ -157,7 +157,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.SwitchView(viewId, para);
       if (Helper.MelveVo.HasPreviewSupport())
       {
-        this.PreviewController = Helper.MelveVo.GetPreviewController((IParentWindow) pwin);
+        this.PreviewController = Helper.MelveVo.GetPreviewController(pwin);
         this.PreviewController.InfoText = tr._(w.bcm(-643562942));
       }
       this.InitStatusbar();
@@ -180,16 +180,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.Reload();
     }
 
-    public IFavoriteAppWindow AppWindow => (IFavoriteAppWindow) this.m_favWindow;
+    public IFavoriteAppWindow AppWindow => this.m_favWindow;
 
     public IAppParentWindow ParentWindow => this.m_parentWindow;
 
-    public ISMEHelperService HelperService => (ISMEHelperService) this.GetService<ISMEHelperService>();
+    public ISMEHelperService HelperService => this.GetService<ISMEHelperService>();
 
     private void ERPConnectionNotifications(object sender, NotificationEventArgs e)
     {
       // The view list is rebuilt only for command or view-structure notifications.
-      if (!e.Notifications.Any<Notification>((Func<Notification, bool>) (a => a.Type == NotificationType.Command || a.Type == NotificationType.Command || a.Type == NotificationType.ViewStructure)))
+      if (!e.Notifications.Any<Notification>(a => a.Type == NotificationType.Command || a.Type == NotificationType.Command || a.Type == NotificationType.ViewStructure))
         return;
       this.UpdateViewList();
     }
@@ -235,10 +235,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
     private void CloseParentWindow()
     {
-      if (this.m_parentWindow == null || !((IParentWindow) this.m_parentWindow).InvokeRequired)
+      if (this.m_parentWindow == null || !this.m_parentWindow.InvokeRequired)
         ((IParentWindowEx) this.m_parentWindow)?.Close();
       else
-        ((IParentWindow) this.m_parentWindow).Invoke((Action) (() => ((IParentWindowEx) this.m_parentWindow).Close()));
+        this.m_parentWindow.Invoke(() => this.m_parentWindow.Close());
     }
 
     public ObservableCollection<ToolbarItemModel> ToolbarItems { get; } = new ObservableCollection<ToolbarItemModel>();
@@ -246,7 +246,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     public Task? WaitLoadTask()
     {
       if (this.m_attachTask == null)
-        return (Task) null;
+        return null;
       return this.m_attachTask;
     }
 
@@ -266,7 +266,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         // DestroyInternal.
         if (this.m_attached)
           return;
-        this.m_attachTask = Task.Run((Action) (() =>
+        this.m_attachTask = Task.Run(() =>
         {
           // m_detached is checked again after each slow step. If Destroy ran while this task was
           // in progress, the task tears down whatever it has built so far and stops.
@@ -275,7 +275,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           this.m_addon.ViewChanged += new EventHandler<int>(this.Addon_ViewChanged);
           lock (this)
             this.LoadModel();
-          CultureInfo cultureInfo = (CultureInfo) null;
+          CultureInfo cultureInfo = null;
           if (this.m_view != null)
             cultureInfo = TranslationCache.GetCulture(this.m_view.Info.TranslationInfo?.CultureCode);
           if (this.m_detached)
@@ -290,15 +290,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           }
           // The view control has to be created on the container's UI thread. The culture is set on
           // that thread so the grid formats values for the view's culture.
-          this.Control.Dispatcher.Invoke((Action) (() =>
+          this.Control.Dispatcher.Invoke(() =>
           {
             if (this.m_detached)
               return;
             if (cultureInfo != null)
               Thread.CurrentThread.CurrentCulture = cultureInfo;
-            this.Control.ContentElement = (FrameworkElement) (this.m_viewCtrl = new ERPTableView(this.m_model));
+            this.Control.ContentElement = (this.m_viewCtrl = new ERPTableView(this.m_model));
             this.m_viewCtrl.Loaded += new RoutedEventHandler(this.ViewCtrlLoaded);
-          }));
+          });
           if (this.m_detached)
           {
             this.DestroyInternal();
@@ -312,19 +312,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           }
           this.UpdateViewList();
           List<ToolbarItemModel>? toolbarActions = this.Model?.ToolbarActions;
-          ((IParentWindow) this.HelperService).Invoke((Action) (() =>
+          this.HelperService.Invoke(() =>
           {
             // Only non-permanent items belong to the previous view. The permanent items, which are
             // view switching and preview layout, stay in the toolbar.
-            foreach (ToolbarItemModel toolbarItem in ((IEnumerable<ToolbarItemModel>) this.ToolbarItems.ToArray<ToolbarItemModel>()).Where<ToolbarItemModel>((Func<ToolbarItemModel, bool>) (a => !a.IsPermanent)))
+            foreach (ToolbarItemModel toolbarItem in this.ToolbarItems.ToArray<ToolbarItemModel>().Where<ToolbarItemModel>(a => !a.IsPermanent))
               this.ToolbarItems.Remove(toolbarItem);
-            toolbarActions?.ForEach((Action<ToolbarItemModel>) (i => this.AddToolbarItem(i)));
-          }));
+            toolbarActions?.ForEach(i => this.AddToolbarItem(i));
+          });
           // This flag is set last. The view-switch menu commands use it as their CanExecute, so
           // switching stays disabled until loading has finished.
           this.m_attached = true;
           this.m_addon.SessionLost += new EventHandler(this.SessionLost);
-        }));
+        });
       }
     }
 
@@ -334,10 +334,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       if (this.m_appId.HasValue)
       {
         ERPViewStructure erpViewStructure = this.Addon.RootItem.ViewStructure ?? this.Addon.ERPConnection.GetViewStructure();
-        ERPApplication erpApplication = ((IEnumerable<ERPApplication>) erpViewStructure.Applications).FirstOrDefault<ERPApplication>((Func<ERPApplication, bool>) (a => a.Id == this.m_appId.Value));
+        ERPApplication erpApplication = erpViewStructure.Applications.FirstOrDefault<ERPApplication>(a => a.Id == this.m_appId.Value);
         if (erpApplication != null)
         {
-          if (((IEnumerable<IERPMenu>) erpApplication.Menu).Any<IERPMenu>((Func<IERPMenu, bool>) (a => a.ShowOldMenu)))
+          if (erpApplication.Menu.Any<IERPMenu>(a => a.ShowOldMenu))
             toolbarItemModels = this.BuildViewTree(erpViewStructure, erpApplication.RootViewGroup.Id);
           else
             toolbarItemModels = this.BuildMenuTree(erpViewStructure, erpApplication.Menu);
@@ -357,7 +357,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       if (!(sender is ERPTableView erpTableView1))
         return;
       erpTableView1.Grid?.view?.SearchControl?.Focus();
-      Task.Run((Action) (() => this.ExecuteInitialAction()));
+      Task.Run(() => this.ExecuteInitialAction());
       erpTableView1.Loaded -= new RoutedEventHandler(this.ViewCtrlLoaded);
     }
 
@@ -386,12 +386,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     {
       try
       {
-        ERPViewEntity[] selectedEntities = (ERPViewEntity[]) null;
+        ERPViewEntity[] selectedEntities = null;
         if (selectEntities)
         {
           try
           {
-            QueryableResult queryableResult = this.m_addon.ERPConnection.GetViewQuerable(this.Model.View.Info, this.Model.View.Actions.ViewRef, (string) null, true);
+            QueryableResult queryableResult = this.m_addon.ERPConnection.GetViewQuerable(this.Model.View.Info, this.Model.View.Actions.ViewRef, null, true);
             IQueryable<ERPViewEntity> queryable = (IQueryable<ERPViewEntity>) queryableResult.Queryable;
             if (!string.IsNullOrEmpty(selectionFilter))
             {
@@ -407,15 +407,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           catch (Exception ex)
           {
             Logging.WriteException(ex);
-            this.HelperService.ShowMessage(tr._(w.bcm(-643474112), (object) ex.Message));
+            this.HelperService.ShowMessage(tr._(w.bcm(-643474112), ex.Message));
             return;
           }
         }
         // If a selection was requested but no entity matched, nothing is done: no action runs and
         // the selection stays as it is.
-        if (selectEntities && !((IEnumerable<ERPViewEntity>) selectedEntities).Any<ERPViewEntity>())
+        if (selectEntities && !selectedEntities.Any<ERPViewEntity>())
           return;
-        this.Model.Dispatcher.BeginInvoke((Action) (() =>
+        this.Model.Dispatcher.BeginInvoke(() =>
         {
           if (!string.IsNullOrWhiteSpace(actionName))
           {
@@ -424,11 +424,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           else
           {
             if (selectedEntities != null)
-              this.Model?.SelectByKey(w.bcm(-643540534), true, ((IEnumerable<ERPViewEntity>) selectedEntities).Select<ERPViewEntity, object>((Func<ERPViewEntity, object>) (a => a.__Id)).ToArray<object>());
+              this.Model?.SelectByKey(w.bcm(-643540534), true, selectedEntities.Select<ERPViewEntity, object>(a => a.__Id).ToArray<object>());
             else
               this.Model?.SelectFirstRow();
           }
-        }));
+        });
       }
       catch (Exception ex)
       {
@@ -497,7 +497,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
               Name = viewItem.Name,
               IconName = viewItem.Icon,
-              Command = new DelegateCommand((Action) (() =>
+              Command = new DelegateCommand(() =>
               {
                 this.SaveState();
                 this.SwitchView(view.Id, new ViewWindowParams()
@@ -506,7 +506,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                   RestoreId = restoreId,
                   IconName = this.m_iconName
                 });
-              }), (Func<bool>) (() => this.m_attached))
+              }, () => this.m_attached)
             });
           }
         }
@@ -520,7 +520,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       ERPViewStructure viewStruct,
       int parentId)
     {
-      ERPViewGroup[] array = viewStruct?.ViewGroups.Where<ERPViewGroup>((Func<ERPViewGroup, bool>) (a => a.ParentId == parentId)).ToArray<ERPViewGroup>();
+      ERPViewGroup[] array = viewStruct?.ViewGroups.Where<ERPViewGroup>(a => a.ParentId == parentId).ToArray<ERPViewGroup>();
       if (array == null || array.Length == 0)
         return null;
       List<ToolbarItemModel> source = new List<ToolbarItemModel>();
@@ -529,7 +529,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         int? viewId = viewGroup.ViewId;
         int currentViewId = this.ViewId;
         // The group for the view that is currently shown is skipped, and so are hidden groups.
-        if (!(viewId.GetValueOrDefault() == currentViewId & viewId.HasValue) && !viewGroup.Flags.HasFlag((Enum) ERPViewFlags.Hidden))
+        if (!(viewId.GetValueOrDefault() == currentViewId & viewId.HasValue) && !viewGroup.Flags.HasFlag(ERPViewFlags.Hidden))
         {
           viewId = viewGroup.ViewId;
           if (viewId.HasValue)
@@ -538,7 +538,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             {
               Name = viewGroup.DisplayName,
               IconName = w.bcm(-643542397),
-              Command = new DelegateCommand((Action) (() =>
+              Command = new DelegateCommand(() =>
               {
                 this.SaveState();
                 this.SwitchView(viewGroup.ViewId.Value, new ViewWindowParams()
@@ -547,7 +547,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                   RestoreId = string.Concat(w.bcm(-643444748), viewGroup.Id.ToString()),
                   IconName = this.m_iconName
                 });
-              }), (Func<bool>) (() => this.m_attached))
+              }, () => this.m_attached)
             });
           }
           else
@@ -566,14 +566,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       if (!source.Any<ToolbarItemModel>())
         return null;
       // Leaf views are sorted before submenus, and within each kind items are sorted by name.
-      source.Sort((Comparison<ToolbarItemModel>) ((a, b) =>
+      source.Sort((a, b) =>
       {
         int rankA = a.SubItems == null || !a.SubItems.Any<IToolbarItem>() ? 0 : 1;
         int rankB = b.SubItems == null || !b.SubItems.Any<IToolbarItem>() ? 0 : 1;
         if (rankA != rankB)
           return rankA == 0 ? -1 : 1;
         return a.Name.CompareTo(b.Name);
-      }));
+      });
       return source;
     }
 
@@ -586,7 +586,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       {
         Message = tr._(w.bcm(-643554971))
       };
-      this.Control.ContentElement = (FrameworkElement) null;
+      this.Control.ContentElement = null;
       this.ViewId = viewId;
       this.m_actionName = para.ActionName;
       this.m_DoSelection = para.DoSelection;
@@ -645,7 +645,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         return;
       XlsxExportOptionsEx options = new XlsxExportOptionsEx();
       options.CustomizeCell += new CustomizeCellEventHandler(this.CustomizeExportCell);
-      this.m_viewCtrl.Grid.view.ExportToXlsx(filename, (XlsxExportOptions) options);
+      this.m_viewCtrl.Grid.view.ExportToXlsx(filename, options);
       // The handler is removed after the export, so later exports through the same path do not run
       // this customisation.
       options.CustomizeCell -= new CustomizeCellEventHandler(this.CustomizeExportCell);
@@ -709,14 +709,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         this.m_addon.ViewChanged -= new EventHandler<int>(this.Addon_ViewChanged);
         ERPTableView viewInternal = this.m_viewCtrl;
         if (this.m_viewCtrl != null)
-          this.m_viewCtrl = (ERPTableView) null;
+          this.m_viewCtrl = null;
         if (this.m_model != null)
         {
           this.m_model.OnLeaving();
           this.m_model.EditorClosed -= new EventHandler(this.model_EditorClosed);
           this.m_model.GridSelectionChanged -= new EventHandler(this.GridSelectionChanged);
           this.m_model.Dispose();
-          this.m_model = (TableViewModel) null;
+          this.m_model = null;
         }
         if (this.Control != null)
         {
@@ -725,19 +725,19 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           // meantime is not removed.
           if (this.Control.Dispatcher.CheckAccess())
           {
-            this.Control.ContentElement = (FrameworkElement) null;
+            this.Control.ContentElement = null;
           }
           else
           {
             ViewLoadingContainer control = this.Control;
-            Task.Run((Action) (() => control.Dispatcher.Invoke((Action) (() =>
+            Task.Run(() => control.Dispatcher.Invoke(() =>
             {
               if (control.ContentElement != viewInternal)
                 return;
-              control.ContentElement = (FrameworkElement) null;
-            }))));
+              control.ContentElement = null;
+            }));
           }
-          this.Control = (ViewLoadingContainer) null;
+          this.Control = null;
           this.RaisePropertyChanged(w.bcm(-643558429));
         }
         this.m_attached = false;
@@ -748,12 +748,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     {
       if (this.m_model == null)
         return;
-      this.Control?.Dispatcher.Invoke((Action) (() =>
+      this.Control?.Dispatcher.Invoke(() =>
       {
         if (this.m_detached)
           return;
         this.m_model.Reload(new int?(), false);
-      }));
+      });
       try
       {
         ERPView erpView = this.Model?.View;
@@ -773,12 +773,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         Logging.WriteException(ex);
       }
       List<ToolbarItemModel>? toolbarActions = this.m_model.ToolbarActions;
-      ((IParentWindow) this.HelperService).Invoke((Action) (() =>
+      this.HelperService.Invoke(() =>
       {
-        foreach (ToolbarItemModel toolbarItem in ((IEnumerable<ToolbarItemModel>) this.ToolbarItems.ToArray<ToolbarItemModel>()).Where<ToolbarItemModel>((Func<ToolbarItemModel, bool>) (a => !a.IsPermanent)))
+        foreach (ToolbarItemModel toolbarItem in this.ToolbarItems.ToArray<ToolbarItemModel>().Where<ToolbarItemModel>(a => !a.IsPermanent))
           this.ToolbarItems.Remove(toolbarItem);
-        toolbarActions?.ForEach((Action<ToolbarItemModel>) (i => this.AddToolbarItem(i)));
-      }));
+        toolbarActions?.ForEach(i => this.AddToolbarItem(i));
+      });
     }
 
     private bool CanPreview
@@ -787,7 +787,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       {
         // A preview is possible only if the platform supports previews, the view configuration
         // enables them, and at least one document column does not opt out.
-        return !Helper.MelveVo.HasPreviewSupport() || !(this.m_model?.View?.Info?.Configuration?.ShowPreview ?? false) ? false : ((IEnumerable<IColumnInfo>) (this.m_model?.DocumentPreviewColumns)).Any<IColumnInfo>((Func<IColumnInfo, bool>) (c => !PreviewConfig.FromConfig(c.Config).NoPreview));
+        return !Helper.MelveVo.HasPreviewSupport() || !(this.m_model?.View?.Info?.Configuration?.ShowPreview ?? false) ? false : (this.m_model?.DocumentPreviewColumns).Any<IColumnInfo>(c => !PreviewConfig.FromConfig(c.Config).NoPreview);
       }
     }
 
@@ -795,7 +795,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     {
       if (this.CanPreview)
       {
-        MenuViewConfig viewConfig = ConfigHelper.GetViewConfig(((MelnoTec.DMS.App.Connect.Connection) this.m_addon.Connection).URI.ToString(), this.ViewId.ToString());
+        MenuViewConfig viewConfig = ConfigHelper.GetViewConfig(this.m_addon.Connection.URI.ToString(), this.ViewId.ToString());
         if (viewConfig != null && viewConfig.PreviewMode != 0)
         {
           this.ShowPreview = viewConfig.PreviewMode > 1;
@@ -840,8 +840,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     {
       try
       {
-        this.m_view = ((IEnumerable<ERPView>) this.m_addon.ERPConnection.GetViews(this.ViewId)).First<ERPView>();
-        ERPViewActions erpViewActions = (ERPViewActions) null;
+        this.m_view = this.m_addon.ERPConnection.GetViews(this.ViewId).First<ERPView>();
+        ERPViewActions erpViewActions = null;
         Dictionary<string, string>? prefilterState = this.m_prefilterState;
         // Filtered view actions are only fetched when a non-empty prefilter state was passed in.
         bool hasPrefilter = prefilterState != null && prefilterState.Any<KeyValuePair<string, string>>();
@@ -896,12 +896,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       // Navigation waits for the attach task and then for the data source to finish loading. It
       // only proceeds if loading reported success. If no attach task has started yet, the call
       // does nothing.
-      this.m_attachTask?.ContinueWith((Action<Task>) (a => this.m_model.DataSourceLoadedTask.Task.ContinueWith((Action<Task<bool>>) (t =>
+      this.m_attachTask?.ContinueWith((Action<Task>) (a => this.m_model.DataSourceLoadedTask.Task.ContinueWith(t =>
       {
         if (!t.Result)
           return;
         this.m_model.Goto(contentPath);
-      }))));
+      })));
     }
 
     private void AddToolbarItem(ToolbarItemModel model)
@@ -909,7 +909,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       ToolbarItemModel mod = model;
       // The item is inserted before the first item with a higher OrderIndex. An index of 0 appends
       // instead of inserting at the front, so the item ends up at the end of the list.
-      int index = this.ToolbarItems.ToList().FindIndex((Predicate<ToolbarItemModel>) (a => a.OrderIndex > mod.OrderIndex));
+      int index = this.ToolbarItems.ToList().FindIndex(a => a.OrderIndex > mod.OrderIndex);
       if (index > 0)
         this.ToolbarItems.Insert(index, mod);
       else
@@ -1016,7 +1016,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       {
         if (this.PreviewController == null)
         {
-          this.PreviewController = Helper.MelveVo.GetPreviewController((IParentWindow) this.m_parentWindow);
+          this.PreviewController = Helper.MelveVo.GetPreviewController(this.m_parentWindow);
           this.PreviewController.InfoText = tr._(w.bcm(-643562942));
         }
         // The previews are rebuilt from scratch for the current columns, and then the selection is
@@ -1024,7 +1024,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         this.m_previewItems.Clear();
         await this.PreviewController.ClearPreviews();
         if (this.m_model != null)
-          this.PreviewController.Control.Dispatcher.Invoke((Action) (() =>
+          this.PreviewController.Control.Dispatcher.Invoke(() =>
           {
             foreach (IColumnInfo column in this.m_model.DocumentPreviewColumns)
             {
@@ -1034,10 +1034,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
               {
                 foreach (IPreviewItemCollection previewItemCollection in previewWrapper.Previews)
                   this.PreviewController.PreviewItems.Add(previewItemCollection);
-                this.m_previewItems.AddOrUpdate(column.FieldName, previewWrapper, (Func<string, ColumnPreviewWrapper, ColumnPreviewWrapper>) ((a, b) => previewWrapper));
+                this.m_previewItems.AddOrUpdate(column.FieldName, previewWrapper, (a, b) => previewWrapper);
               }
             }
-          }));
+          });
         this.GridSelectionChanged(this, EventArgs.Empty);
       }
     }
@@ -1077,7 +1077,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         // rows, every preview is hidden.
         if (this.m_model.SelectedEntities.Count != 1)
         {
-          foreach (ColumnPreviewWrapper value in ((IEnumerable<ColumnPreviewWrapper>) this.m_previewItems.Values).ToArray<ColumnPreviewWrapper>())
+          foreach (ColumnPreviewWrapper value in this.m_previewItems.Values.ToArray<ColumnPreviewWrapper>())
             value.SetVisibility(false);
         }
         else
@@ -1103,7 +1103,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
     {
       if (!this.CanPreview)
         return;
-      MenuViewConfig menuViewConfig = ConfigHelper.GetViewConfig(((MelnoTec.DMS.App.Connect.Connection) this.m_addon.Connection).URI.ToString(), this.ViewId.ToString()) ?? new MenuViewConfig();
+      MenuViewConfig menuViewConfig = ConfigHelper.GetViewConfig(this.m_addon.Connection.URI.ToString(), this.ViewId.ToString()) ?? new MenuViewConfig();
       // The stored mode is PreviewMode + 1 so that 0 can mean "nothing saved": hidden is stored as
       // 1, horizontal as 2, vertical as 3. UpdatePreviewState reads it back the same way, treating
       // anything above 1 as visible and only 3 as vertical.
@@ -1115,7 +1115,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
         menuViewConfig.PreviewWidthFactor = this.ActualPreviewWidth * 100.0 / (this.ActualPreviewWidth + this.ActualContentWidth);
       else if (this.PreviewMode == 2)
         menuViewConfig.PreviewHeightFactor = this.ActualPreviewHeight * 100.0 / (this.ActualPreviewHeight + this.ActualContentHeight);
-      ConfigHelper.SaveViewConfig(((MelnoTec.DMS.App.Connect.Connection) this.m_addon.Connection).URI.ToString(), this.ViewId.ToString(), menuViewConfig);
+      ConfigHelper.SaveViewConfig(this.m_addon.Connection.URI.ToString(), this.ViewId.ToString(), menuViewConfig);
     }
 
     public IStatusBarItem StatusbarContent
@@ -1130,8 +1130,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
       this.StatusbarContent = statusBarItems;
       FilterWarningStatusBarItem warningStatusBarItem = new FilterWarningStatusBarItem();
       this.m_filterWarning = warningStatusBarItem;
-      statusBarItems.Add((IStatusBarItem) warningStatusBarItem);
-      statusBarItems.Add((IStatusBarItem) new ConnectionInfoStatusBarItem(this.m_addon.Connection));
+      statusBarItems.Add(warningStatusBarItem);
+      statusBarItems.Add(new ConnectionInfoStatusBarItem(this.m_addon.Connection));
     }
   }
 }

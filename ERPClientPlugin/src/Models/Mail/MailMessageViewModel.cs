@@ -160,7 +160,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mail
 
             // Passing this as the URI provider makes the export call CreateImageUri for each
             // image, which fills Attachments.
-            HtmlText = ((SubDocument)control.Document).GetHtmlText(((SubDocument)control.Document).Range, this);
+            HtmlText = control.Document.GetHtmlText(control.Document.Range, this);
 
             control.BeforeExport -= OnBeforeExport;
             // Set before sending, so AskForClose closes without asking, even when sending fails.

@@ -81,8 +81,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             }
 
             // Edit-Command anpassen
-            ChangeIconCommand = new DelegateCommand((Action) PerformChangeIcon,
-                (Func<Boolean>) (() => DialogAction == null));
+            ChangeIconCommand = new DelegateCommand(PerformChangeIcon,
+                () => DialogAction == null);
 
             // Dialog-Parameter setzen
             UpdateDialogParams();
@@ -101,8 +101,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             m_type = action.ActionType;
 
             // Edit-Command anpassen
-            ChangeIconCommand = new DelegateCommand((Action) PerformChangeIcon,
-                (Func<Boolean>) (() => DialogAction == null));
+            ChangeIconCommand = new DelegateCommand(PerformChangeIcon,
+                () => DialogAction == null);
 
             // Dialog-Parameter setzen
             UpdateDialogParams();

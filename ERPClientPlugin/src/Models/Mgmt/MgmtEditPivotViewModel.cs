@@ -78,7 +78,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             // are stored in the configuration.
             SyncStateFromGrid();
 
-            (HelperService as IHelperService).CurrentWindow.DialogResult = true;
+            HelperService.CurrentWindow.DialogResult = true;
         }
 
         public bool CanSave()

@@ -103,12 +103,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             // Ask user if he really wants to modify the language!
             if(LanguageCode != m_initCultureCode && !m_isCreate)
             {
-                var result = (HelperService as IParentWindow).ShowMessage(tr._("Do you really want to modify the language.\nThis may break references from other languages to this translation! The missing translations will remain untranslated!"),
+                var result = HelperService.ShowMessage(tr._("Do you really want to modify the language.\nThis may break references from other languages to this translation! The missing translations will remain untranslated!"),
                     tr._("Modify selected language"), MessageBoxButton.YesNo, MessageBoxImage.Warning);
                 if(result == MessageBoxResult.No)
                     return;
             }
-            (HelperService as IHelperService).CurrentWindow.DialogResult = true;
+            HelperService.CurrentWindow.DialogResult = true;
         }
 
         private void SelectFile()
@@ -143,7 +143,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
                         catch (Exception x)
                         {
                             Logging.WriteException(x);
-                            (HelperService as IParentWindow).ShowMessage(tr._("An error occured during validating of the translation file."),
+                            HelperService.ShowMessage(tr._("An error occured during validating of the translation file."),
                                 tr._("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
                             return;
                         }
@@ -169,7 +169,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
             catch (Exception x)
             {
                 Logging.WriteException(x);
-                (HelperService as IParentWindow).ShowMessage(tr._("Selecting of file failed!\n{0}", x.Message),
+                HelperService.ShowMessage(tr._("Selecting of file failed!\n{0}", x.Message),
                     tr._("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }

@@ -324,8 +324,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Mgmt
 						// then fall back to false, false and an empty string.
 						m_SelectFileAndCreateParameters = JsonConvert.DeserializeObject<SelectFileAndCreateParameters>(value);
 						// Comparing with true maps both a missing object and false to false.
-						ShowDialog = (bool)(m_SelectFileAndCreateParameters?.ShowDialog == true);
-						AllowMultiSelection = (bool)(m_SelectFileAndCreateParameters?.AllowMultiSelection == true);
+						ShowDialog = m_SelectFileAndCreateParameters?.ShowDialog == true;
+						AllowMultiSelection = m_SelectFileAndCreateParameters?.AllowMultiSelection == true;
 						AllowedFileExtensions = AllowedFileExtensionsToModelValue(m_SelectFileAndCreateParameters?.AllowedFileExtensions);
 					}
 					catch (Exception ex)
