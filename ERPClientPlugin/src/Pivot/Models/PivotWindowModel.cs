@@ -268,7 +268,7 @@ internal class PivotWindowModel : ViewModelBase
     {
         if (m_parentWindow?.InvokeRequired == true)
         {
-            (m_parentWindow as IParentWindow).Invoke(new Action(() => (m_parentWindow as IParentWindowEx).Close()));
+            m_parentWindow.Invoke(new Action(() => m_parentWindow.Close()));
         }
         else
         {
@@ -369,7 +369,7 @@ internal class PivotWindowModel : ViewModelBase
 
                     List<ToolbarItemModel> ti = Model?.ToolbarActions;
 
-                    (HelperService as IParentWindow).Invoke(new Action(() =>
+                    HelperService.Invoke(new Action(() =>
                     {
                         // Permanent items built in the constructor stay. Only the items supplied
                         // by the previous model are replaced with the current model's
@@ -421,7 +421,7 @@ internal class PivotWindowModel : ViewModelBase
 
         diag.DataContext = modelView;
 
-        if ((HelperService as IParentWindow).HostDialog(diag) == true)
+        if (HelperService.HostDialog(diag) == true)
         {
             try
             {
@@ -472,7 +472,7 @@ internal class PivotWindowModel : ViewModelBase
             {
                 Logging.WriteException(e);
 
-                (HelperService as IParentWindow).ShowMessage(tr._("Konfigurationen konnten nicht gespeichert werden.\n\nDetails: {0}", e.Message),
+                HelperService.ShowMessage(tr._("Konfigurationen konnten nicht gespeichert werden.\n\nDetails: {0}", e.Message),
                     tr._("Fehler"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
             }
 
@@ -490,7 +490,7 @@ internal class PivotWindowModel : ViewModelBase
 
         diag.DataContext = modelView;
 
-        if ((HelperService as IParentWindow).HostDialog(diag) == true)
+        if (HelperService.HostDialog(diag) == true)
         {
             try
             {
@@ -522,7 +522,7 @@ internal class PivotWindowModel : ViewModelBase
             {
                 Logging.WriteException(e);
 
-                (HelperService as IParentWindow).ShowMessage(tr._("Konfigurationen konnten nicht gespeichert werden.\n\nDetails: {0}", e.Message),
+                HelperService.ShowMessage(tr._("Konfigurationen konnten nicht gespeichert werden.\n\nDetails: {0}", e.Message),
                     tr._("Fehler"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
             }
 
@@ -822,7 +822,7 @@ internal class PivotWindowModel : ViewModelBase
         {
             Logging.WriteException(e);
 
-            (HelperService as IParentWindow).ShowMessage(e.Message, tr._("Fehler"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            HelperService.ShowMessage(e.Message, tr._("Fehler"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
         }
     }
 
@@ -889,7 +889,7 @@ internal class PivotWindowModel : ViewModelBase
     {
         if (m_model == null) return;
 
-        (HelperService as IParentWindow).Invoke(new Action(() =>
+        HelperService.Invoke(new Action(() =>
         {
             if (m_detached == false)
             {
@@ -913,7 +913,7 @@ internal class PivotWindowModel : ViewModelBase
 
         List<ToolbarItemModel> ti = Model.ToolbarActions;
 
-        (HelperService as IParentWindow).Invoke(new Action(() =>
+        HelperService.Invoke(new Action(() =>
         {
             foreach (var m in ToolbarItems.Where(i => !i.IsPermanent).ToArray())
             {

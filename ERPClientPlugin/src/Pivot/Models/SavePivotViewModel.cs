@@ -23,7 +23,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Pivot.Models
         [Command]
         public void Save()
         {
-            ((IHelperService)this.HelperService).CurrentWindow.DialogResult = true;
+            this.HelperService.CurrentWindow.DialogResult = true;
         }
 
         public bool CanSave()
