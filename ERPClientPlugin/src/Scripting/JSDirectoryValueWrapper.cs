@@ -165,7 +165,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
 				if (dir == null) return null;
 				// The directory wrapper needs both the folder and its first entry; when either is
 				// missing scripts get null.
-				var dirEntry = ((MelnoTec.DMS.App.Connect.Connection)ScriptContext.Addon.Connection).GetEntries(dir.Id).FirstOrDefault();
+				var dirEntry = ScriptContext.Addon.Connection.GetEntries(dir.Id).FirstOrDefault();
 				if (dirEntry == null) return null;
 				return new DMS.DirectoryObject(ScriptContext, dirEntry, dir);
 			} catch (Exception ex) { Logging.WriteException(ex); }

@@ -428,7 +428,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
 				if (file == null) return null;
 				// The file object is built from the file and its first entry; a missing file or
 				// entry gives null and exceptions are logged.
-				var fileEntry = ((MelnoTec.DMS.App.Connect.Connection)ScriptContext.Addon.Connection).GetEntries(file.Id).FirstOrDefault();
+				var fileEntry = ScriptContext.Addon.Connection.GetEntries(file.Id).FirstOrDefault();
 				if (fileEntry == null) return null;
 				return new DMS.FileObject(ScriptContext, fileEntry, file);
 			} catch (Exception ex) { Logging.WriteException(ex); }

@@ -160,7 +160,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
 
         void SaveInternal()
         {
-            var model = m_model as EntityEditModel;
+            var model = m_model;
 
             // Checked before either save path, so a read-only model throws rather than silently
             // skipping.

@@ -168,7 +168,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             int i = 0;
             foreach (var elem in m_list)
             {
-                func((T)elem, i++, this);
+                func(elem, i++, this);
             }
         }
 

@@ -648,7 +648,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                 }
                 else if (typeof(int).IsAssignableFrom(valueType))
                 {
-                    ticks = (long)(int)rv;
+                    ticks = (int)rv;
                 }
 
                 if (ticks != null)

@@ -59,9 +59,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
                 if (Dispatcher?.CheckAccess() == false) {
                     // Writes from another thread are queued with BeginInvoke and return at once,
                     // so an immediate read from script may still see the old value.
-                    Dispatcher.BeginInvoke((System.Action)(() => {
+                    Dispatcher.BeginInvoke(() => {
                         Action.IsVisible = visible;
-                    }));
+                    });
                     return;
                 }
                 Action.IsVisible = visible;
@@ -83,9 +83,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
             set {
                 var enabled = value;
                 if (Dispatcher?.CheckAccess() == false) {
-                    Dispatcher.BeginInvoke((System.Action)(() => {
+                    Dispatcher.BeginInvoke(() => {
                         Action.IsEnabled = enabled;
-                    }));
+                    });
                     return;
                 }
                 Action.IsEnabled = enabled;

@@ -45,9 +45,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting {
                 if (Dispatcher?.CheckAccess() == false) {
                     // Setting the filter from another thread is queued, and a missing parent or
                     // model makes the change a no-op.
-                    Dispatcher.BeginInvoke((Action)(() => {
+                    Dispatcher.BeginInvoke(() => {
                         m_parent?.ReferenceModel?.SetActionFilter(m_selectAction, filter);
-                    }));
+                    });
                     return;
                 }
                 m_parent?.ReferenceModel?.SetActionFilter(m_selectAction, filter);

@@ -143,7 +143,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
             int index = 0;
             foreach (var entityValueContainer in m_model.FieldList.Values)
             {
-                action((JSEntityContainerWrapper)new JSEntityContainerWrapper(GetScriptContext(), this.m_model, entityValueContainer), index++, this);
+                action(new JSEntityContainerWrapper(GetScriptContext(), this.m_model, entityValueContainer), index++, this);
             }
         }
 

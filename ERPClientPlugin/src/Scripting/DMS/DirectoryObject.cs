@@ -153,7 +153,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
             if( childEntries == null )
                 return null;
             return childEntries.Where( a => a.Type == FileSystemEntryType.File && fidsr.ContainsKey( a.Id ) )
-                .Select( a => new Scripting.DMS.FileObject( this.ScriptContext , a , fidsr[a.Id] ) as Scripting.DMS.FileObject ).ToJSList();
+                .Select( a => new Scripting.DMS.FileObject( this.ScriptContext , a , fidsr[a.Id] ) ).ToJSList();
         }
 
         [ScriptMember( "getDirectories" )]
@@ -186,7 +186,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 if( path.Last().Type != FileSystemEntryType.File )
                     return null;
                 
-                return new Scripting.DMS.FileObject( this.ScriptContext , path.Last() ) as Scripting.DMS.FileObject;
+                return new Scripting.DMS.FileObject( this.ScriptContext , path.Last() );
             }
             catch( Exception ex )
             {
@@ -250,7 +250,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 stream.Seek( 0, SeekOrigin.Begin );
                 // The stream is disposed when this method returns, so CreateFile must consume it
                 // before then.
-                return this.CreateFile( name , stream ) as FileObject;
+                return this.CreateFile( name , stream );
             }
         }
 
@@ -290,7 +290,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 if( data == null )
                     return null;
 
-                return new Scripting.DMS.FileObject( this.ScriptContext , data ) as Scripting.DMS.FileObject;
+                return new Scripting.DMS.FileObject( this.ScriptContext , data );
             }
             catch( Exception ex )
             {

@@ -31,7 +31,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
         /// </summary>
         internal FileObject(ScriptContext ctx, FileSystemEntry entry) : base(ctx, entry)
         {
-            m_fdi = ((Connection)ScriptContext.Addon.Connection).GetFiles(entry.Id).FirstOrDefault();
+            m_fdi = ScriptContext.Addon.Connection.GetFiles(entry.Id).FirstOrDefault();
         }
 
         [ScriptMember("type", ScriptAccess.ReadOnly)]
@@ -52,7 +52,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
         {
             base.Update();
             // Reads m_fdi.Id, so this throws if m_fdi is already null.
-            m_fdi = ((Connection)ScriptContext.Addon.Connection).GetFiles(m_fdi.Id).FirstOrDefault();
+            m_fdi = ScriptContext.Addon.Connection.GetFiles(m_fdi.Id).FirstOrDefault();
         }
 
         [ScriptMember("created")]
@@ -215,10 +215,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 string newId = null;
                 // The source is locked for the copy; the lock is released before the new entry is
                 // looked up.
-                using (((Connection)ScriptContext.Addon.Connection).AcquireLock(Id, false, false))
+                using (ScriptContext.Addon.Connection.AcquireLock(Id, false, false))
                 {
                     // With no destination name the copy keeps the source file's name.
-                    newId = ((Connection)ScriptContext.Addon.Connection).CopyEntry(Id, dst.Id, destinationName ?? m_fdi.Name);
+                    newId = ScriptContext.Addon.Connection.CopyEntry(Id, dst.Id, destinationName ?? m_fdi.Name);
                 }
                 // A null id or an entry that cannot be found both yield null to the script rather
                 // than an error.
@@ -226,7 +226,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 {
                     return null;
                 }
-                FileSystemEntry entry = ((Connection)ScriptContext.Addon.Connection).GetEntries(newId).FirstOrDefault();
+                FileSystemEntry entry = ScriptContext.Addon.Connection.GetEntries(newId).FirstOrDefault();
                 if (entry == null)
                 {
                     return null;
@@ -249,9 +249,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 {
                     throw new Exception(tr._("No metadata information about the file available. Object has been removed via fingerCRAWL."));
                 }
-                using (((Connection)ScriptContext.Addon.Connection).AcquireLock(Id, false, false))
+                using (ScriptContext.Addon.Connection.AcquireLock(Id, false, false))
                 {
-                    ((Connection)ScriptContext.Addon.Connection).RemoveFile(Id, true);
+                    ScriptContext.Addon.Connection.RemoveFile(Id, true);
                     // Cleared inside the lock, so after a successful delete this object answers as
                     // a missing file.
                     m_fdi = null;
@@ -283,9 +283,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 {
                     throw new Exception(tr._("No metadata information about the file available. Object has been removed via fingerCRAWL."));
                 }
-                using (((Connection)ScriptContext.Addon.Connection).AcquireLock(Id, false, false))
+                using (ScriptContext.Addon.Connection.AcquireLock(Id, false, false))
                 {
-                    ((Connection)ScriptContext.Addon.Connection).DestroyFile(Id, true, comment);
+                    ScriptContext.Addon.Connection.DestroyFile(Id, true, comment);
                     // Cleared only if DestroyFile did not throw, so a failed destroy leaves the
                     // object usable.
                     m_fdi = null;
@@ -312,9 +312,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                     // Rewound so UpdateFile reads from the first byte, not from the end left by
                     // Write.
                     stream.Seek(0, SeekOrigin.Begin);
-                    using (((Connection)ScriptContext.Addon.Connection).AcquireLock(Id, false, false))
+                    using (ScriptContext.Addon.Connection.AcquireLock(Id, false, false))
                     {
-                        ((Connection)ScriptContext.Addon.Connection).UpdateFile(Id, stream);
+                        ScriptContext.Addon.Connection.UpdateFile(Id, stream);
                     }
                 }
                 return true;
@@ -332,9 +332,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
             try
             {
                 // The caller keeps ownership of the stream; it is not disposed here.
-                using (((Connection)ScriptContext.Addon.Connection).AcquireLock(Id, false, false))
+                using (ScriptContext.Addon.Connection.AcquireLock(Id, false, false))
                 {
-                    ((Connection)ScriptContext.Addon.Connection).UpdateFile(Id, stream);
+                    ScriptContext.Addon.Connection.UpdateFile(Id, stream);
                 }
                 return true;
             }
@@ -379,7 +379,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
             {
                 try
                 {
-                    ((Connection)ScriptContext.Addon.Connection).DownloadToStream(m_fdi, pipeStream);
+                    ScriptContext.Addon.Connection.DownloadToStream(m_fdi, pipeStream);
                 }
                 catch (Exception ex)
                 {

@@ -47,9 +47,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 {
                     throw new Exception(tr._("No metadata information about the file or directory available. Object has been removed via fingerCRAWL."));
                 }
-                using (((Connection)ScriptContext.Addon.Connection).AcquireLock(Id, false, false))
+                using (ScriptContext.Addon.Connection.AcquireLock(Id, false, false))
                 {
-                    ((Connection)ScriptContext.Addon.Connection).RenameEntry(Id, value);
+                    ScriptContext.Addon.Connection.RenameEntry(Id, value);
                 }
                 // Reloads after the rename so name reads return the stored name; an exception from
                 // the rename is not caught here and reaches the script.
@@ -64,7 +64,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
             {
                 return null;
             }
-            return CreateObject(ScriptContext, ((Connection)ScriptContext.Addon.Connection).GetEntries(Entry.Parent).FirstOrDefault());
+            return CreateObject(ScriptContext, ScriptContext.Addon.Connection.GetEntries(Entry.Parent).FirstOrDefault());
         }
 
         [ScriptMember("moveTo")]
@@ -76,7 +76,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 {
                     throw new Exception(tr._("No metadata information about the file or directory available. Object has been removed via fingerCRAWL."));
                 }
-                ((Connection)ScriptContext.Addon.Connection).MoveEntry(Id, null, dst.Id);
+                ScriptContext.Addon.Connection.MoveEntry(Id, null, dst.Id);
                 Update();
                 return true;
             }
@@ -131,7 +131,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
 
         protected virtual void Update()
         {
-            Entry = ((Connection)ScriptContext.Addon.Connection).GetEntries(Id).FirstOrDefault();
+            Entry = ScriptContext.Addon.Connection.GetEntries(Id).FirstOrDefault();
         }
 
         /// <summary>
