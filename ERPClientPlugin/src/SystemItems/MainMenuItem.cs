@@ -38,7 +38,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
         {
             get
             {
-                return (ICommand)m_command;
+                return m_command;
             }
         }
         public string RestoreId { get; private set; }
@@ -177,7 +177,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             {
                 // All items of all groups are flattened into one list keyed by item Id; existing
                 // sub-items are updated rather than recreated.
-                this.m_subItems.ChangeCollection(this.m_config?.Groups?.SelectMany<IMenuGroup, ERPMenuItem>((Func<IMenuGroup, IEnumerable<ERPMenuItem>>)(a => (IEnumerable<ERPMenuItem>)a.Items ?? Enumerable.Empty<ERPMenuItem>())));
+                this.m_subItems.ChangeCollection(this.m_config?.Groups?.SelectMany<IMenuGroup, ERPMenuItem>(a => (IEnumerable<ERPMenuItem>)a.Items ?? Enumerable.Empty<ERPMenuItem>()));
                 this.UpdateIndicator();
             }
             catch (Exception ex)
@@ -195,10 +195,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             {
                 // Only visible, positive sub-item counts add up; e.g. sub-items showing 3, 0 and 5
                 // give a badge of 8.
-                this.IndicatorValue = this.m_subItems.Collection.ToArray().Where<IMenuItem>((Func<IMenuItem, bool>)(a => a.ShowIndicator && a.IndicatorValue > 0)).Sum<IMenuItem>((Func<IMenuItem, int>)(a =>
+                this.IndicatorValue = this.m_subItems.Collection.ToArray().Where<IMenuItem>(a => a.ShowIndicator && a.IndicatorValue > 0).Sum<IMenuItem>(a =>
                 {
                     return a.IndicatorValue;
-                }));
+                });
                 this.ShowIndicator = this.IndicatorValue > 0;
             }
         }
@@ -208,7 +208,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
             {
                 // Hidden only when there is no home view, no visible sub-item, and either no main
                 // action name or no sub-item visible in the app menu.
-                if (!this.HasView && (this.SubItems.Count <= 0 || !this.SubItems.Any<IMenuItem>((Func<IMenuItem, bool>)(a => a.IsVisible))) 
+                if (!this.HasView && (this.SubItems.Count <= 0 || !this.SubItems.Any<IMenuItem>(a => a.IsVisible)) 
                     && (string.IsNullOrEmpty(MainItemName) 
                     || !this.SubItems.OfType<ISubMenuItem>().Any(a => a.IsVisibleAppMenu)))
                 {

@@ -66,36 +66,36 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       this.m_config = config;
       if (!string.IsNullOrEmpty(this.m_config.Icon))
         this.IconName = this.m_config.Icon;
-      ERPView view = Helper.GetView(ctx, ((IIndicatorConfig) this.m_config).IndicatorAppName, ((IIndicatorConfig) this.m_config).IndicatorViewName);
+      ERPView view = Helper.GetView(ctx, this.m_config.IndicatorAppName, this.m_config.IndicatorViewName);
       // The previous badge subscription is removed and disposed before a new one is requested, so
       // repeated updates never leave a stale handler raising the parent indicator.
       if (this.Indicator != null)
       {
         this.Indicator.PropertyChanged -= new PropertyChangedEventHandler(this.IndicatorPropertyChanged);
         this.Indicator.Dispose();
-        this.Indicator = (EntryCountManager.EntryCount) null;
+        this.Indicator = null;
         this.ShowIndicator = false;
       }
       if (view != null)
       {
-        this.Indicator = this.m_addon.EntryCountManager.RequestEntryCount(view.Id, ((IIndicatorConfig) this.m_config).IndicatorFilter, view);
+        this.Indicator = this.m_addon.EntryCountManager.RequestEntryCount(view.Id, this.m_config.IndicatorFilter, view);
         this.Indicator.PropertyChanged += new PropertyChangedEventHandler(this.IndicatorPropertyChanged);
         this.ShowIndicator = this.Indicator.Value != 0;
         this.IndicatorValue = this.Indicator.Value;
       }
       // The root view group icon of the configured application becomes the window icon; it stays
       // null when the application is absent or has no root group.
-      this.m_appIcon = ((IEnumerable<ERPApplication>) ctx.Applications)?.FirstOrDefault<ERPApplication>((Func<ERPApplication, bool>) (a => string.Equals(this.m_config.AppName, a?.Name)))?.RootViewGroup?.IconName;
+      this.m_appIcon = ((IEnumerable<ERPApplication>) ctx.Applications)?.FirstOrDefault<ERPApplication>(a => string.Equals(this.m_config.AppName, a?.Name))?.RootViewGroup?.IconName;
       this.m_view = Helper.GetView(ctx, this.m_config.AppName, this.m_config.ViewName);
       // If the configured action is not available for this view, the view is dropped, which hides
       // the entry and disables its command unless the action is "URL" or "Setting".
       if (this.m_view != null && !string.IsNullOrWhiteSpace(this.m_config.ViewAction) && !TableViewModel.ActionAvailable(this.m_view, this.m_config.ViewAction, this.m_config.ViewActionParameter, this.m_addon))
-        this.m_view = (ERPView) null;
+        this.m_view = null;
       this.m_isSpecialAction = this.m_config.ViewAction == "URL" || this.m_config.ViewAction == "Setting";
       if (!string.IsNullOrEmpty(this.m_config.ViewAction))
-        this.m_viewAction = this.m_view?.Actions.ViewActions.FirstOrDefault<ERPViewAction>((Func<ERPViewAction, bool>) (a => a.ActionName == this.m_config.ViewAction));
+        this.m_viewAction = this.m_view?.Actions.ViewActions.FirstOrDefault<ERPViewAction>(a => a.ActionName == this.m_config.ViewAction);
       else
-        this.m_viewAction = (ERPViewAction) null;
+        this.m_viewAction = null;
       // Analysis entries add the action parameter to the restore id, so two pivot entries on the
       // same view with different saved states are restored separately. A missing view contributes
       // 0.
@@ -142,8 +142,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
           {
             // Only windows belonging to this parent count, so a matching model in another parent
             // window does not block opening a new one here.
-            HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>((Func<IParentWindowEx, string>) (a => a.Id)) ?? Enumerable.Empty<string>());
-            PivotWindowModel pivotWindowModel = this.ActiveAnalyzeModels.FirstOrDefault<PivotWindowModel>((Func<PivotWindowModel, bool>) (a => a.ViewId == this.m_view.Id && a.StateId == this.m_config.ViewActionParameter && windowIds.Contains(a.AppWindow.Id)));
+            HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>(a => a.Id) ?? Enumerable.Empty<string>());
+            PivotWindowModel pivotWindowModel = this.ActiveAnalyzeModels.FirstOrDefault<PivotWindowModel>(a => a.ViewId == this.m_view.Id && a.StateId == this.m_config.ViewActionParameter && windowIds.Contains(a.AppWindow.Id));
             if (pivotWindowModel != null)
             {
               pivotWindowModel.ParentWindow.Activate();
@@ -158,10 +158,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       {
         if (this.ActiveModels.Count > 0)
         {
-          HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>((Func<IParentWindowEx, string>) (a => a.Id)) ?? Enumerable.Empty<string>());
+          HashSet<string> windowIds = new HashSet<string>(Helper.MelveVo.GetWindows(parentId)?.Select<IParentWindowEx, string>(a => a.Id) ?? Enumerable.Empty<string>());
           // Views being edited are skipped, so running the action never disturbs unsaved edits. A
           // new window is opened instead.
-          ViewWindowModel viewWindowModel = this.ActiveModels.FirstOrDefault<ViewWindowModel>((Func<ViewWindowModel, bool>) (a => a.ViewId == this.m_view.Id && a.Model?.InEdit == false && windowIds.Contains(a.AppWindow.Id)));
+          ViewWindowModel viewWindowModel = this.ActiveModels.FirstOrDefault<ViewWindowModel>(a => a.ViewId == this.m_view.Id && a.Model?.InEdit == false && windowIds.Contains(a.AppWindow.Id));
           if (viewWindowModel != null)
           {
             viewWindowModel.ParentWindow.Activate();
@@ -235,11 +235,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       // The model is tracked until its window closes, so later clicks can reuse it. Removal takes
       // the same lock as the lookup.
       this.ActiveModels.Add(viewWindowModel);
-      viewWindowModel.ParentWindow.Closed += (EventHandler) ((a, b) =>
+      viewWindowModel.ParentWindow.Closed += (a, b) =>
       {
         lock (this.ActiveModels)
           this.ActiveModels.Remove(viewWindowModel);
-      });
+      };
       return viewWindowModel.AppWindow;
     }
 
@@ -270,11 +270,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
         StateId = this.m_config.ViewActionParameter
       }, pwin);
       this.ActiveAnalyzeModels.Add(pivotWindowModel);
-      pivotWindowModel.ParentWindow.Closed += (EventHandler) ((a, b) =>
+      pivotWindowModel.ParentWindow.Closed += (a, b) =>
       {
         lock (this.ActiveAnalyzeModels)
           this.ActiveAnalyzeModels.Remove(pivotWindowModel);
-      });
+      };
       return pivotWindowModel.AppWindow;
     }
 
@@ -321,7 +321,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
         {
           this.Indicator.PropertyChanged -= new PropertyChangedEventHandler(this.IndicatorPropertyChanged);
           this.Indicator.Dispose();
-          this.Indicator = (EntryCountManager.EntryCount) null;
+          this.Indicator = null;
         }
         this.disposedValue = true;
       }

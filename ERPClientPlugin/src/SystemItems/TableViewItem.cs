@@ -29,7 +29,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       bool hasView = this.m_viewTask?.Result != null;
       // The view loads in the background. The continuation works out the preview flag before
       // returning the view, so readers of View see a matching flag.
-      this.m_viewTask = Task.Run<ERPView>((Func<Task<ERPView>>) (() => this.GetView())).ContinueWith<ERPView>((Func<Task<ERPView>, ERPView>) (a =>
+      this.m_viewTask = Task.Run<ERPView>(() => this.GetView()).ContinueWith<ERPView>(a =>
       {
         this.m_isPreviewActive = false;
         if (a.Result != null)
@@ -38,7 +38,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
           {
             // A preview is shown only when the view configuration asks for one and at least one
             // column holds Xml or HandFax data. Any failure leaves it off.
-            this.m_isPreviewActive = a.Result.Info.Configuration.ShowPreview && a.Result.Info.ViewColumns.Any<ERPViewColumn>((Func<ERPViewColumn, bool>) (c => c.DataType == ERPDataType.Xml || c.DataType == ERPDataType.HandFax));
+            this.m_isPreviewActive = a.Result.Info.Configuration.ShowPreview && a.Result.Info.ViewColumns.Any<ERPViewColumn>(c => c.DataType == ERPDataType.Xml || c.DataType == ERPDataType.HandFax);
           }
           catch (Exception ex)
           {
@@ -47,7 +47,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
         }
         // Wrappers are refreshed in a separate task, so the view task completes without waiting
         // for them.
-        Task.Run((Action) (() =>
+        Task.Run(() =>
         {
           List<ERPTableViewWrapper> wrappers;
           lock (this.CurrentViews)
@@ -76,9 +76,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
           }
           if (hasView != (a.Result != null))
             this.RaisePropertyChanged("ShowViewControl");
-        }));
+        });
         return a.Result;
-      }));
+      });
     }
 
     private ERPView View
@@ -115,7 +115,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
       get
       {
         if (!this.ShowViewControl)
-          return (IViewControlWrapper) null;
+          return null;
         // Each thread keeps its own wrapper, keyed by managed thread id, so every UI thread gets
         // its own control instance.
         int managedThreadId = Thread.CurrentThread.ManagedThreadId;
@@ -123,7 +123,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.SystemItems
         {
           if (!this.CurrentViews.ContainsKey(managedThreadId))
             this.CurrentViews[managedThreadId] = new ERPTableViewWrapper(this.Addon, this.View, this.m_isPreviewActive, this.Path);
-          return (IViewControlWrapper) this.CurrentViews[managedThreadId];
+          return this.CurrentViews[managedThreadId];
         }
       }
     }
