@@ -288,7 +288,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                             newClone = await this.model.ElementCache.SaveDialog(newClone, new WaitWindowProgressModel(status, this.model.HelperService));
                         });
                         // Returns once the task is done; failures surface into the catch below.
-                        WaitWindow.Show(status, task, (MelnoTec.Common.WPF.IHelperService)this.model.HelperService);
+                        WaitWindow.Show(status, task, this.model.HelperService);
 
                         // The tree is reloaded before selecting so the clone's item exists.
                         dialogroot.ReloadChildren();

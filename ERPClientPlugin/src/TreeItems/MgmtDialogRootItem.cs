@@ -118,7 +118,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.TreeItems
                         {
                             newDlg = await this.model.ElementCache.SaveDialog(ew.Dialog, new WaitWindowProgressModel(status, this.model.HelperService));
                         });
-                        WaitWindow.Show(status, task, (MelnoTec.Common.WPF.IHelperService)this.model.HelperService);
+                        WaitWindow.Show(status, task, this.model.HelperService);
                         // The children are reloaded first so the saved dialog has a tree item to
                         // select.
                         ReloadChildren();

@@ -127,7 +127,7 @@ internal class MgmtInterfaceItem : TreeItemBase
                     {
                         loadedInterface = appModel.ElementCache.GetInterfaces(new int[] { Interface.Id }).FirstOrDefault();
                     });
-                    WaitWindow.Show(tr.@_(w.bcm(-643531848)), loadTask, (IHelperService)appModel.HelperService);
+                    WaitWindow.Show(tr.@_(w.bcm(-643531848)), loadTask, appModel.HelperService);
                     // If no interface is found, loadedInterface stays null and is passed on as is.
                     editModel = new MgmtEditInterfaceModel(appModel.ElementCache, appModel, loadedInterface, rootItem.App, this, false);
                     editControl = new EditInterfaceControl();

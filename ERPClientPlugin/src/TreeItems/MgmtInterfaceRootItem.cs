@@ -122,7 +122,7 @@ internal class MgmtInterfaceRootItem : TreeItemBase, IApplicationItem
             return;
         }
         CreateInterfaceDlg dialog = new CreateInterfaceDlg(appModel.ElementCache);
-        if (((IParentWindow)appModel.HelperService).HostDialog(dialog) != true)
+        if (appModel.HelperService.HostDialog(dialog) != true)
         {
             return;
         }
@@ -163,7 +163,7 @@ internal class MgmtInterfaceRootItem : TreeItemBase, IApplicationItem
                 // read only after Show returns.
                 createdInterface = await appModel.ElementCache.SaveInterface(dialog.Interface, new WaitWindowProgressModel(status, appModel.HelperService));
             });
-            WaitWindow.Show(status, waitTask, (IHelperService)appModel.HelperService);
+            WaitWindow.Show(status, waitTask, appModel.HelperService);
             ReloadChildren();
             // The freshly created item is selected; if the save returned null, the lookup throws
             // and lands in the handler below.
@@ -171,7 +171,7 @@ internal class MgmtInterfaceRootItem : TreeItemBase, IApplicationItem
         }
         catch (Exception ex)
         {
-            ((IMessageBoxService)appModel.HelperService).Show(ex.Message, tr.@_(w.bcm(-643500375)), MessageBoxButton.OK, MessageBoxImage.Hand);
+            appModel.HelperService.Show(ex.Message, tr.@_(w.bcm(-643500375)), MessageBoxButton.OK, MessageBoxImage.Hand);
             Logging.WriteException(ex);
         }
     }
