@@ -78,7 +78,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
             }
             else
             {
-                Dispatcher.BeginInvoke((Action)(() => { ChangeFocusedItem(column); }));
+                Dispatcher.BeginInvoke(() => { ChangeFocusedItem(column); });
             }
         }
 

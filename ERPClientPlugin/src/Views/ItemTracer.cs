@@ -10,27 +10,27 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
     /// <summary>
     /// Determines if this item is the first item within the visual field.
     /// </summary>
-    public static readonly DependencyProperty IsFirstInLineProperty = DependencyProperty.Register( "IsFirstInLine", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( ( object ) false ) );
+    public static readonly DependencyProperty IsFirstInLineProperty = DependencyProperty.Register( "IsFirstInLine", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( false ) );
 
     /// <summary>
     /// Determines if this item is the last item within the visual field.
     /// </summary>
-    public static readonly DependencyProperty IsLastInLineProperty = DependencyProperty.Register( "IsLastInLine", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( ( object ) false ) );
+    public static readonly DependencyProperty IsLastInLineProperty = DependencyProperty.Register( "IsLastInLine", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( false ) );
 
     /// <summary>
     /// Determines if this item is the first item of a collection.
     /// </summary>
-    public static readonly DependencyProperty IsFirstItemProperty = DependencyProperty.Register( "IsFirstItem", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( ( object ) false ) );
+    public static readonly DependencyProperty IsFirstItemProperty = DependencyProperty.Register( "IsFirstItem", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( false ) );
 
     /// <summary>
     /// Determines if this item is the last item of a collection.
     /// </summary>
-    public static readonly DependencyProperty IsLastItemProperty = DependencyProperty.Register( "IsLastItem", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( ( object ) false ) );
+    public static readonly DependencyProperty IsLastItemProperty = DependencyProperty.Register( "IsLastItem", typeof( bool ), typeof( ItemTracer ), new PropertyMetadata( false ) );
 
     /// <summary>
     /// Specifies the width of the container.
     /// </summary>
-    public static readonly DependencyProperty ContainerWidthProperty = DependencyProperty.Register( "ContainerWidth", typeof( double ), typeof( ItemTracer ), new PropertyMetadata( ( object ) 0d, OnContainerWidthChanged ) );
+    public static readonly DependencyProperty ContainerWidthProperty = DependencyProperty.Register( "ContainerWidth", typeof( double ), typeof( ItemTracer ), new PropertyMetadata( 0d, OnContainerWidthChanged ) );
 
     /// <summary>
     /// Specifies the container the x-coordinates are measured against.
@@ -40,12 +40,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Views
     /// <summary>
     /// Specifies the amount of items in the parent collection.
     /// </summary>
-    public static readonly DependencyProperty ItemsCountProperty = DependencyProperty.Register( "ItemsCount", typeof( int ), typeof( ItemTracer ), new PropertyMetadata( ( object ) 0, OnItemsCountChanged ) );
+    public static readonly DependencyProperty ItemsCountProperty = DependencyProperty.Register( "ItemsCount", typeof( int ), typeof( ItemTracer ), new PropertyMetadata( 0, OnItemsCountChanged ) );
 
     /// <summary>
     /// Specifies the index of the item within its collection.
     /// </summary>
-    public static readonly DependencyProperty ItemIndexProperty = DependencyProperty.Register( "ItemIndex", typeof( int ), typeof( ItemTracer ), new PropertyMetadata( ( object ) 0, OnItemIndexChanged ) );
+    public static readonly DependencyProperty ItemIndexProperty = DependencyProperty.Register( "ItemIndex", typeof( int ), typeof( ItemTracer ), new PropertyMetadata( 0, OnItemIndexChanged ) );
 
     /// <summary>
     /// Initializes a new instance of the <see cref="ItemTracer"/> class.
