@@ -365,7 +365,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     LoadLastConfig = stateId == null,
                     SaveConfig = true,
                     StateId = stateId
-                }, pwin).AppWindow as IFavoriteAppWindow;
+                }, pwin).AppWindow;
             }
             if (restoreId == null || !restoreId.StartsWith("VIEW") || !int.TryParse(restoreId.Substring(4), out int groupId))
                 return null;
@@ -379,7 +379,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 RestoreId = restoreId,
                 RestoreParam = restoreParams,
             }, pwin);
-            return window.AppWindow as IFavoriteAppWindow;
+            return window.AppWindow;
         }
 
         public IEnumerable<IPluginConfigItem> LoadPluginConfigurationItems()

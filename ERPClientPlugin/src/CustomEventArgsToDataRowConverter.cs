@@ -35,7 +35,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     GridControl gridControl = sender as GridControl;
                     // Hit testing needs a TableView; other view types yield null.
-                    TableView tableView = gridControl.View as TableView;
+                    TableView tableView = gridControl.View;
                     if (tableView != null)
                     {
                         TableViewHitInfo info = tableView.CalcHitInfo(eventArgs.OriginalSource as System.Windows.DependencyObject);

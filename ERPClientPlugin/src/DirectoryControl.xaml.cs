@@ -96,7 +96,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 // again keeps it alive.
                 if (_item != null)
                 {
-                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.RemoveHandler((INotifyPropertyChanged)_item, nameof(INotifyPropertyChanged.PropertyChanged), this.Item_PropertyChanged);
+                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.RemoveHandler(_item, nameof(INotifyPropertyChanged.PropertyChanged), this.Item_PropertyChanged);
                     if (_item != value)
                     {
                         if (_item is IDisposable disposable)
@@ -108,7 +108,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     // A weak handler lets the item raise changes without keeping this control
                     // alive.
-                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.AddHandler((INotifyPropertyChanged)_item, nameof(INotifyPropertyChanged.PropertyChanged), this.Item_PropertyChanged);
+                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.AddHandler(_item, nameof(INotifyPropertyChanged.PropertyChanged), this.Item_PropertyChanged);
                 }
                 this.FirePropertyChanged(nameof(Item));
                 this.FirePropertyChanged("DisplayText");

@@ -81,7 +81,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 if (_item != null)
                 {
-                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.RemoveHandler((INotifyPropertyChanged)_item, "PropertyChanged", Item_PropertyChanged);
+                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.RemoveHandler(_item, "PropertyChanged", Item_PropertyChanged);
                     if (_item != value)
                     {
                         var disp = _item as IDisposable;
@@ -93,7 +93,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 if (_item != null)
                 {
                     // A weak subscription keeps the item from holding this control alive.
-                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.AddHandler((INotifyPropertyChanged)_item, "PropertyChanged", Item_PropertyChanged);
+                    WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.AddHandler(_item, "PropertyChanged", Item_PropertyChanged);
                 }
 
                 NotifyPropertyChanged("Item");

@@ -352,7 +352,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     var mc = m_Container;
                     var mg = grid;
                     m_Container.IsVisibleChanged -= M_ViewLoadingContainer_IsVisibleChanged;
-                    m_Container.Dispatcher.BeginInvoke((Action)(() =>
+                    m_Container.Dispatcher.BeginInvoke(() =>
                     {
                         // The content is cleared only if it is still this grid. If a new attach
                         // has already placed another view, that view stays.
@@ -360,7 +360,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         {
                             mc.ContentElement = null;
                         }
-                    }));
+                    });
                 }
                 m_Initialized = false;
             }

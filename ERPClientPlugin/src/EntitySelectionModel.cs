@@ -79,7 +79,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 // The data source is built asynchronously on the UI thread, so the grid may still
                 // be empty when this returns.
-                helperService.ThreadDispatcher.BeginInvoke((Action)(SetDataSource));
+                helperService.ThreadDispatcher.BeginInvoke(SetDataSource);
             }
             // Reports whether the new view has any rows.
             return m_view != null && m_view.Queryable.Count() > 0;

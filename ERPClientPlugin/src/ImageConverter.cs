@@ -30,7 +30,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			{
 				try
 				{
-					return new BitmapImage(new Uri((string)data));
+					return new BitmapImage(new Uri(data));
 				}
 				catch { }
 				// An unreadable file path restores as no image instead of failing the whole read.

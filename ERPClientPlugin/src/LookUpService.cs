@@ -52,10 +52,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             var grid = GetChildOfType<GridControl>(((IPopupContentOwner)AssociatedObject).Child);
             if (grid != null)
             {
-                var gridWrapper = ((DataControlBase)grid).ItemsSource as AsyncVisibleListWrapper;
+                var gridWrapper = grid.ItemsSource as AsyncVisibleListWrapper;
                 if (gridWrapper != null)
                     gridWrapper.Wrapper.SetReceiver(null);
-                ((DataControlBase)grid).ItemsSource = null;
+                grid.ItemsSource = null;
             }
         }
 

@@ -437,7 +437,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 iconDialog.DataContext = model;
 				// The cast assumes the helper service also implements IParentWindow; a cancelled
 				// dialog leaves name and icon unchanged.
-				if ((HelperService as IParentWindow).HostDialog(iconDialog).GetValueOrDefault())
+				if (HelperService.HostDialog(iconDialog).GetValueOrDefault())
 				{
                     Application.DisplayName = model.Name;
 					Application.IconName = model.SelectedIconName;
@@ -472,7 +472,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			EditPhoneConfig editDialog = new EditPhoneConfig();
 			editDialog.DataContext = viewModel;
 
-			if ((HelperService as IParentWindow).HostDialog(editDialog).GetValueOrDefault())
+			if (HelperService.HostDialog(editDialog).GetValueOrDefault())
 			{
 				SelectedPhoneView.DataInfo = viewModel.PhoneConfigModel.DataInfo;
                 SelectedPhoneView.Config = viewModel.PhoneConfigModel.GetConfig() as PhoneConfig;
@@ -750,7 +750,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			EditOutlookActions editDialog = new EditOutlookActions();
 			editDialog.DataContext = viewModel;
 
-			if ((HelperService as IParentWindow).HostDialog(editDialog).GetValueOrDefault())
+			if (HelperService.HostDialog(editDialog).GetValueOrDefault())
 			{
                 SelectedActionView.Config = viewModel.OfficeConfigurationModel.GetConfig(true);
 			}
@@ -767,7 +767,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			EditDashboard editDialog = new EditDashboard();
 			editDialog.DataContext = viewModel;
 
-			if ((HelperService as IParentWindow).HostDialog(editDialog).GetValueOrDefault())
+			if (HelperService.HostDialog(editDialog).GetValueOrDefault())
 			{
 				DashboardConfiguration[] config = null;
 

@@ -75,7 +75,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		[System.ComponentModel.Bindable(true)]
 		public object Value
 		{
-			get { return (object)GetValue(ValueProperty); }
+			get { return GetValue(ValueProperty); }
 			set { SetValue(ValueProperty, value); }
 		}
 

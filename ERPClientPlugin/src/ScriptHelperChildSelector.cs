@@ -109,7 +109,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 // The cast selects the ScriptContainerTreeItem overload, so a dialog control only
                 // shows its script members.
-                return GetChildren((ScriptContainerTreeItem)(item as DialogControlItem));
+                return GetChildren(item as DialogControlItem);
             }
             else if (item is ERPConfigTreeItem)
             {
@@ -165,7 +165,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             {
                 // The cast selects the ScriptContainerTreeItem overload, so a preview item only
                 // shows its script members.
-                return GetChildren((ScriptContainerTreeItem)(item as DialogPreviewItem));
+                return GetChildren(item as DialogPreviewItem);
             }
             else if (item is ControlTemplateRootItem)
             {

@@ -206,7 +206,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                     case MelnoTec.ERP.Connection.ERPDataType.MemoText:
                         // Memo text can take a metadata field unless the DMS configuration lists
                         // NO_TABLE_METAFIELD.
-                        return !((MelnoTec.DMS.App.Connect.Connection)this.ElementCache.DMSConnection).Configuration.Infos.Contains(MelnoTec.DMS.Connection.DMSConnection.NO_TABLE_METAFIELD);
+                        return !this.ElementCache.DMSConnection.Configuration.Infos.Contains(MelnoTec.DMS.Connection.DMSConnection.NO_TABLE_METAFIELD);
                     case MelnoTec.ERP.Connection.ERPDataType.Filearchive:
                     case MelnoTec.ERP.Connection.ERPDataType.FilearchiveSet:
                         return false;

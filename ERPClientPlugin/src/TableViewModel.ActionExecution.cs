@@ -60,7 +60,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			// The handler wraps shown so the same delegate can be removed again after the dialog
 			// closes; it stays null when no callback was given.
 			RoutedEventHandler loadedHandler = ((shown == null) ? null : new RoutedEventHandler((sender, e) => shown()));
-			if (((IHelperService)base.HelperService).CurrentWindow != null)
+			if (base.HelperService.CurrentWindow != null)
 			{
 				// The embedded dialog is created once and reused, so the Shown subscription is
 				// attached only on first creation.
@@ -73,7 +73,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				{
 					// Setting Owner can throw InvalidOperationException; in that case the dialog
 					// is not shown and the call returns after a debug log entry.
-					m_editDialog.Owner = ((IHelperService)base.HelperService).CurrentWindow;
+					m_editDialog.Owner = base.HelperService.CurrentWindow;
 				}
 				catch (InvalidOperationException ex)
 				{
@@ -90,7 +90,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				catch (Exception exception)
 				{
 					Logging.WriteException(exception);
-					((IParentWindow)base.HelperService).ShowMessage(tr._("An error has occurred while saving. Please contact administrator."), tr._("Support Request"), MessageBoxButton.OK, MessageBoxImage.Hand);
+					base.HelperService.ShowMessage(tr._("An error has occurred while saving. Please contact administrator."), tr._("Support Request"), MessageBoxButton.OK, MessageBoxImage.Hand);
 					return;
 				}
 				if (loadedHandler != null)
@@ -99,7 +99,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					// callback is queued on the dispatcher instead.
 					if (m_editDialog.editCtrl.IsLoaded)
 					{
-						((IHelperService)base.HelperService).ThreadDispatcher.BeginInvoke((Delegate)shown);
+						base.HelperService.ThreadDispatcher.BeginInvoke(shown);
 					}
 					else
 					{
@@ -108,7 +108,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				}
 				model.InitPreviewController(base.HelperService);
 				model.EmbeddedDialog = m_editDialog;
-				var adornerDecorator = ((IHelperService)base.HelperService).GetParentOfType<AdornerDecorator>();
+				var adornerDecorator = base.HelperService.GetParentOfType<AdornerDecorator>();
 				// Starting from the nearest decorator tagged "normal", this walks up through
 				// consecutive "normal"-tagged ancestors. It stops at the first ancestor with
 				// another tag, and the dialog is shown over that ancestor; at the top it stays on
@@ -117,7 +117,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				{
 					while (true)
 					{
-						AdornerDecorator parentOfType = ((DependencyObject)adornerDecorator).GetParentOfType<AdornerDecorator>();
+						AdornerDecorator parentOfType = adornerDecorator.GetParentOfType<AdornerDecorator>();
 						if (parentOfType == null)
 						{
 							break;
@@ -130,8 +130,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 						}
 					}
 				}
-				await m_editDialog.ShowDialog(MelnoTec.SME.GUI.Views.AppWindow.GetParentWindow((IHelperService)base.HelperService), adornerDecorator);
-				((FrameworkElement)m_editDialog).DataContext = null;
+				await m_editDialog.ShowDialog(MelnoTec.SME.GUI.Views.AppWindow.GetParentWindow(base.HelperService), adornerDecorator);
+				m_editDialog.DataContext = null;
 				if (loadedHandler != null)
 				{
 					// Detaching is required because the embedded dialog is reused; otherwise every
@@ -149,7 +149,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			{
 				entityEditDialog.Loaded += loadedHandler;
 			}
-			((IParentWindow)base.HelperService).HostDialog(entityEditDialog);
+			base.HelperService.HostDialog(entityEditDialog);
 			// HostDialog is awaited by nothing here, so the cleanup that follows runs as soon as
 			// HostDialog returns.
 			entityEditDialog.DataContext = null;
@@ -197,7 +197,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				{
 					try
 					{
-						if (!ViewActionHelper.QueryFilesToAdd(action, View, Addon, Dispatcher, ((IHelperService)base.HelperService).CurrentWindow, paths, out showDialog, out selectedFilePath) || !paths.Any())
+						if (!ViewActionHelper.QueryFilesToAdd(action, View, Addon, Dispatcher, base.HelperService.CurrentWindow, paths, out showDialog, out selectedFilePath) || !paths.Any())
 						{
 							return;
 						}
@@ -273,7 +273,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					}
 				});
 				DevExpress.Xpf.Core.LoadingDecorator loadingDecorator = ((IHelperService)base.HelperService)?.GetLoadingDecorator();
-				if (showDialog && loadingDecorator != null && ((IHelperService)base.HelperService).CurrentWindow != null)
+				if (showDialog && loadingDecorator != null && base.HelperService.CurrentWindow != null)
 				{
 					try
 					{
@@ -326,7 +326,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				{
 					// Fallback when no embedded decorator is available. The edit dialog opens only
 					// if showDialog was requested.
-					MelnoTec.Common.WPF.WaitWindow.Show(status, writeData, (IHelperService)base.HelperService);
+					MelnoTec.Common.WPF.WaitWindow.Show(status, writeData, base.HelperService);
 					if (model == null)
 					{
 						return;

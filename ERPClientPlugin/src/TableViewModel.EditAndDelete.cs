@@ -55,7 +55,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				m_documentPreviewColumns = null;
 				m_viewTimestamp = tmpView.Timestamp;
 
-				var viewSettingsData = ConfigHelper.GetView(((MelnoTec.DMS.App.Connect.Connection)Addon.Connection).URI.ToString(), m_view.Id.ToString());
+				var viewSettingsData = ConfigHelper.GetView(Addon.Connection.URI.ToString(), m_view.Id.ToString());
 
 				if (viewSettingsData != null)
 				{
@@ -139,12 +139,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			var tmpDataSource = Addon.ERPConnection.GetViewQuerable(View.Info, ViewActions.ViewRef, ServerFilter, true);
 			// The query is built on the calling thread, but DataSource and FocusedRowHandle are
 			// set through the dispatcher because they are bound to grid controls.
-			Dispatcher.BeginInvoke((Action)(() =>
+			Dispatcher.BeginInvoke(() =>
 			{
 				try
 				{
 					m_dataSource = tmpDataSource.GetDataSource();
-					DataSource = (System.ComponentModel.IListSource)m_dataSource.Data;
+					DataSource = m_dataSource.Data;
 					SchedulerDataSource = tmpDataSource.Queryable;
 
 					// Focus is restored only for the grid; calendar views have no row handle to
@@ -158,7 +158,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				{
 					LogAndPrintException(ex);
 				}
-			}));
+			});
 		}
 
 		private void LogAndPrintException(Exception ex)
@@ -177,10 +177,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			// dispatcher so that background threads can call this method.
 			if (HelperService != null)
 			{
-				Dispatcher.BeginInvoke((Action)(() =>
+				Dispatcher.BeginInvoke(() =>
 				{
 					HelperService.ShowMessage(msg, tr._("Load Error"), MessageButton.OK, MessageIcon.Warning);
-				}));
+				});
 			}
 		}
 
@@ -344,10 +344,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				// reloaded so the stale row disappears, and no dialog opens.
 				if (!container.HasAction)
 				{
-					Dispatcher.BeginInvoke((Action)(() =>
+					Dispatcher.BeginInvoke(() =>
 					{
 						ReloadDataSource();
-					}));
+					});
 					return null;
 				}
 

@@ -265,7 +265,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
                 // Saved colours are used only when the stored version equals the current
                 // appointment colour version. Otherwise the dictionary starts empty and the old
                 // styles are ignored.
-                var versionJSON = ConfigHelper.GetConfiguration(((Connection)Addon.Connection).URI.ToString(), View.Id, "view_styles_version");
+                var versionJSON = ConfigHelper.GetConfiguration(Addon.Connection.URI.ToString(), View.Id, "view_styles_version");
 
                 uint version = 0;
 
@@ -275,7 +275,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
 
                 if (version == ERPScheduler.AppointmentColourVersion)
                 {
-                    var configJSON = ConfigHelper.GetConfiguration(((Connection)Addon.Connection).URI.ToString(), View.Id, "view_styles");
+                    var configJSON = ConfigHelper.GetConfiguration(Addon.Connection.URI.ToString(), View.Id, "view_styles");
 
                     if (!string.IsNullOrEmpty(configJSON))
                     {
@@ -329,10 +329,10 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
 
             string json = JsonConvert.SerializeObject(copy);
 
-            ConfigHelper.SetConfiguration(((Connection)Addon.Connection).URI.ToString(), View.Id, "view_styles", json);
+            ConfigHelper.SetConfiguration(Addon.Connection.URI.ToString(), View.Id, "view_styles", json);
             // The version is written with the styles so the next load accepts them. A mismatch
             // would discard them in SchedulerColorDict.
-            ConfigHelper.SetConfiguration(((Connection)Addon.Connection).URI.ToString(), View.Id, "view_styles_version", ERPScheduler.AppointmentColourVersion.ToString());
+            ConfigHelper.SetConfiguration(Addon.Connection.URI.ToString(), View.Id, "view_styles_version", ERPScheduler.AppointmentColourVersion.ToString());
         }
     }
 
@@ -770,7 +770,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
             ConfigHelper.SaveView(new ViewWrapper()
             {
                 Timestamp = m_viewTimestamp,
-                ServerURI = ((Connection)Addon.Connection).URI.ToString(),
+                ServerURI = Addon.Connection.URI.ToString(),
                 ViewConfig = viewConfig,
                 SchedulerViewIndex = this.ActiveSchedulerViewIndex,
                 ViewID = m_view.Id.ToString()
@@ -784,7 +784,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
         // layout is used again.
         View = null;
 
-        ConfigHelper.DeleteView(((Connection)Addon.Connection).URI.ToString(), m_view.Id.ToString());
+        ConfigHelper.DeleteView(Addon.Connection.URI.ToString(), m_view.Id.ToString());
 
         Reload(null, false);
     }

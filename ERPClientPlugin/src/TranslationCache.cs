@@ -26,7 +26,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 		{
 			NGettext.ICatalog catalog = null;
 			if (!string.IsNullOrEmpty(translationInfo.TranslationId)) {
-				string serverUri = ((MelnoTec.DMS.App.Connect.Connection)this._addon.Connection).URI.ToString();
+				string serverUri = this._addon.Connection.URI.ToString();
 				TranslationInfo info = ConfigHelper.GetTranslationInfo(serverUri, translationInfo.TranslationId);
 				// One lock covers download, file write and catalog load, so parallel callers never
 				// write the same file twice.

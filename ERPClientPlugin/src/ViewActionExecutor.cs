@@ -111,7 +111,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 {
                     // The work is queued on the view model's dispatcher and runs later, so
                     // exceptions inside the lambda are not caught by the surrounding try.
-                    ViewModel().Dispatcher.BeginInvoke((Action) (() =>
+                    ViewModel().Dispatcher.BeginInvoke(() =>
                     {
                         if (!string.IsNullOrWhiteSpace(actionName))
                             ViewModel()?.ExecuteAction(actionName, doSelection, actionParam, selectedERPViewEntity, callback);
@@ -129,7 +129,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                                 ViewModel()?.SelectFirstRow();
                             }
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)

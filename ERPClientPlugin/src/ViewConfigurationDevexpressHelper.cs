@@ -15,7 +15,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         public static ERPViewConfiguration CreateViewConfiguration(this ERPGrid erpGrid, ERPGridModelBase model)
         {
             GridControlEx grid = erpGrid.grid;
-            TableView tableView = grid.View as TableView;
+            TableView tableView = grid.View;
 
             // Only visible total summaries are stored; hidden ones are dropped from the saved
             // view.
@@ -79,7 +79,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         /// </summary>
         public static void RestoreViewConfiguration(this ERPViewConfiguration vc, GridControl grid, ERPGridModelBase model)
         {
-            var tableView = grid.View as TableView;
+            var tableView = grid.View;
 
             // Cleared even when the stored summary list is null, so a view without summaries ends
             // with none.

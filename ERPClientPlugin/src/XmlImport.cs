@@ -290,7 +290,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 			dynamic parent = null;
 			if (model.ParentModel?.FieldList?.Values?.Count() == 1)
 				parent = model.ParentModel.FieldList.Values[0].ResolveEntity();
-			model.FieldList.AssignExpression(action.Expression, pprop as IPrimitiveProperty, parent, false);
+			model.FieldList.AssignExpression(action.Expression, pprop, parent, false);
 		}
 
 		private void ImportActionReference(EntityEditModel model, XmlImportReference action)
