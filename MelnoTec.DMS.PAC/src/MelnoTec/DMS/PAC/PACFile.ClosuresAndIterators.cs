@@ -1217,8 +1217,8 @@ namespace MelnoTec.DMS.PAC
             {
                 get
                 {
-                    // A direct cast, so an inner status that does not also implement IWindow
-                    // throws InvalidCastException; a null inner status gives a zero handle.
+                    // Every IProgressStatus is an IWindow, so the inner status is used as is; a null
+                    // inner status gives a zero handle.
                     IWindow window = this.innerStatus;
                     IntPtr result;
                     if (window == null)
