@@ -134,11 +134,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                 return displayName;
             }
             HashSet<string> siblingNames = Parent.GetSiblingNames();
-            int num = 1;
+            int suffix = 1;
             string text = displayName;
             while (siblingNames.Contains(text))
             {
-                text = displayName + "(" + ++num + ")";
+                text = displayName + "(" + ++suffix + ")";
             }
             return text;
         }

@@ -286,14 +286,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					return true;
 				}
 
-				int num;
-				if (int.TryParse(strValue, out num))
+				int year;
+				if (int.TryParse(strValue, out year))
 				{
 					// Four-digit years strictly between 1800 and 2200 match the whole year, e.g.
 					// 2023 gives 2023-01-01 up to 2024-01-01.
-					if (num > 1800 && num < 2200)
+					if (year > 1800 && year < 2200)
 					{
-						leftBound = new DateTime(num, 1, 1);
+						leftBound = new DateTime(year, 1, 1);
 						rightBound = leftBound.AddYears(1);
 						filterCondition = FilterCondition.Default;
 						property = property >= leftBound & property < rightBound;
@@ -302,10 +302,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					// Two-digit years go through the culture calendar, so "24" becomes a full year
 					// per its two-digit-year rule; 0 and 1800 or 2200 and above fall through to no
 					// match.
-					if (num >= 0 && num <= 99)
+					if (year >= 0 && year <= 99)
 					{
-						num = culture.Calendar.ToFourDigitYear(num);
-						leftBound = new DateTime(num, 1, 1);
+						year = culture.Calendar.ToFourDigitYear(year);
+						leftBound = new DateTime(year, 1, 1);
 						rightBound = leftBound.AddYears(1);
 						filterCondition = FilterCondition.Default;
 						property = property >= leftBound & property < rightBound;

@@ -239,10 +239,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 					{
 						using FileStream fileStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 						// A single Read call is assumed to fill the buffer; only the bytes
-						// actually read (num) are encoded.
+						// actually read (bytesRead) are encoded.
 						byte[] array = new byte[fileStream.Length];
-						int num = fileStream.Read(array, 0, (int)fileStream.Length);
-						list.Add(Convert.ToBase64String(array, 0, num));
+						int bytesRead = fileStream.Read(array, 0, (int)fileStream.Length);
+						list.Add(Convert.ToBase64String(array, 0, bytesRead));
 					}
 					// With a named document field, every file is uploaded into that field of a
 					// single model. Without one, only the action's model is built (no file goes into it).

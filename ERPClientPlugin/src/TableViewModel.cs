@@ -676,13 +676,13 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
                     Guid.NewGuid() + Path.GetFileName(file.FileName + file.FileExtension)
                 );
 
-                int num = 0;
+                int attempts = 0;
 
                 while (File.Exists(fullPath))
                 {
                     // A fresh GUID name is retried up to 21 times before giving up with an
                     // IOException.
-                    if (num > 20)
+                    if (attempts > 20)
                     {
                         throw new IOException(tr._("Could not create temporary file '{0}' because it already exists.", fullPath));
                     }
@@ -692,7 +692,7 @@ internal partial class TableViewModel : ERPGridModelBase, IToolbarActionContaine
                         Guid.NewGuid() + Path.GetFileName(file.FileName + file.FileExtension)
                     );
 
-                    num++;
+                    attempts++;
                 }
 
                 file.WriteFile(fullPath);

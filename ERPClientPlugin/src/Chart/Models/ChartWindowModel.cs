@@ -307,15 +307,15 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Chart.Models
 						};
 
 					// create temp file path
-					string tempFilename; int num = 0; // num just to safeguard against the infinite loop
+					string tempFilename; int tries = 0; // tries just to safeguard against the infinite loop
 					// Picks a random five-digit name such as erp_temp_04711.jpg. It stops after
 					// 10000 tries even if the name is taken, and that file is then overwritten.
 					do
 						{
 						tempFilename = "erp_temp_" + string.Format("{0:D5}", new Random().Next(0, 65535)) + fileFormat;
-						++num;
+						++tries;
 						}
-					while (File.Exists(Path.GetTempPath() + tempFilename) && (num < 10000)); // don't overwrite existing files
+					while (File.Exists(Path.GetTempPath() + tempFilename) && (tries < 10000)); // don't overwrite existing files
 					filePath = Path.GetTempPath() + tempFilename;
 					// ask dms to delete the image after it's closed
 					Helper.MelveVo.AddTempFile(filePath);

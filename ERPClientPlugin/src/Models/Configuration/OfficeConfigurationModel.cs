@@ -255,16 +255,16 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models.Configuration
         /// </summary>
         private static int GetMailFieldListVersion(MelveVoConnection connection)
         {
-            int num = 0;
+            int version = 0;
             if (!connection.Configuration.Infos.Contains(DMSConnection.NO_MAILFIELDLIST_V2))
             {
-                num = 2;
+                version = 2;
             }
             else if (!connection.Configuration.Infos.Contains(DMSConnection.NO_MAILFIELDLIST_V1))
             {
-                num = 1;
+                version = 1;
             }
-            return num;
+            return version;
         }
         private static int GetDocumentFieldListVersion(MelveVoConnection connection)
         {
