@@ -71,18 +71,18 @@ internal sealed class MailServerSettings : MailProtocolBase
       throw new Exception(tr._(StringTable.yf(-1086282608)));
     bool ssl = config.GetBoolSetting(StringTable.yf(-1086282687), true);
     int portNumber = config.GetIntSetting(StringTable.yf(-1086282676), this.GetPort(flags, ssl));
-    string stringSetting1 = config.GetStringSetting(StringTable.yf(-1086282663), string.Empty);
-    if (string.IsNullOrEmpty(stringSetting1))
+    string userName = config.GetStringSetting(StringTable.yf(-1086282663), string.Empty);
+    if (string.IsNullOrEmpty(userName))
       throw new Exception(tr._(StringTable.yf(-1086282650)));
-    string stringSetting2 = config.GetStringSetting(StringTable.yf(-1086277946), string.Empty);
-    if (string.IsNullOrEmpty(stringSetting2))
+    string password = config.GetStringSetting(StringTable.yf(-1086277946), string.Empty);
+    if (string.IsNullOrEmpty(password))
       throw new Exception(tr._(StringTable.yf(-1086282714)));
     // Marks the password setting as encrypted in the stored configuration.
     ProviderRegistry.EnsureDefaultSetting(config, StringTable.yf(-1086277946));
     this.SetPort(portNumber);
     this.SetUseSsl(ssl);
-    this.SetUsername(stringSetting1);
-    this.SetPassword(stringSetting2);
+    this.SetUsername(userName);
+    this.SetPassword(password);
   }
 
   public override void OnMessageService(MailService service)
