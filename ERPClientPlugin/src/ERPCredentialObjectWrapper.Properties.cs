@@ -32,6 +32,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
                         return CredentialObjectType.OperatingRole;
                     case CredObjectType.User:
                         return CredentialObjectType.User;
+                    case CredObjectType.UserGroup:
+                        return CredentialObjectType.UserGroup;
+                    case CredObjectType.Definition:
+                        return CredentialObjectType.ERPDefinition;
+                    case CredObjectType.Authority:
+                        return CredentialObjectType.Authority;
                     default:
                         return CredentialObjectType.Unknown;
                 }
