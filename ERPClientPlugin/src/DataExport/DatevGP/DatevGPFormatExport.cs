@@ -102,7 +102,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevGP
 			new ExportField
 			{
 				Name = LEDGER_ACCOUNT_LENGTH,
-				DMSField = null,
+				DMSField = DatevFormatExportType.BEZ_KONTENRLAENGE_FIELD,
 				Optional = false,
 				CanBeExpression = true,
 				CanBeRef = true,
@@ -112,7 +112,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.DataExport.DatevGP
 			new ExportField
 			{
 				Name = FY_BEGIN_FIELD,
-				DMSField = DatevFormatExportType.BEZ_KONTENRLAENGE_FIELD,
+				DMSField = null,
 				Optional = false,
 				CanBeExpression = true,
 				CanBeRef = true,
