@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Markup;
 using System.Xml;
 using Newtonsoft.Json.Converters;
@@ -36,7 +37,18 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
             if (reader.TokenType == JsonToken.Null)
                 return null;
             var jo = JObject.Load(reader);
-            return XamlReader.Parse(JsonConvert.DeserializeXmlNode(jo.ToString()).InnerXml);
+            var xaml = JsonConvert.DeserializeXmlNode(jo.ToString()).InnerXml;
+            // The text comes from stored view settings: only media objects (brushes, fonts and their
+            // parts, as WriteJson writes them) are created, as any other type may run code when built.
+            using (var nodes = new System.Xaml.XamlXmlReader(new StringReader(xaml), XamlReader.GetWpfSchemaContext()))
+            {
+                while (nodes.Read())
+                {
+                    if (nodes.NodeType == System.Xaml.XamlNodeType.StartObject && nodes.Type.UnderlyingType?.Namespace?.StartsWith("System.Windows.Media") != true)
+                        throw new JsonSerializationException("XAML type " + nodes.Type.Name + " is not allowed in a format value");
+                }
+            }
+            return XamlReader.Parse(xaml);
         }
 
         public override bool CanConvert(Type objectType)
