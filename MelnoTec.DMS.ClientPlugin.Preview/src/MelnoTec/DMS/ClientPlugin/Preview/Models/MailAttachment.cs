@@ -130,6 +130,14 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models;
             }
 		}
 
+		// File types that run code when the shell opens them; opening one asks first.
+		private static readonly string[] s_executableExtensions =
+		{
+			".asp", ".bat", ".java", ".cmd", ".exe", ".com", ".scr", ".pif", ".cpl", ".msi", ".msp", ".msc",
+			".vb", ".vbs", ".vbe", ".js", ".jse", ".ws", ".wsf", ".wsc", ".wsh", ".ps1", ".psm1", ".hta",
+			".jar", ".lnk", ".reg", ".inf", ".scf", ".sct", ".application"
+		};
+
 		private ProcessStartInfo GetOpenDocumentInfo(string path)
 		{
 			bool saveFile = false;
@@ -137,10 +145,7 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models;
 
 		    var extension = Path.GetExtension(path);
 
-            if (extension.Equals(".asp", StringComparison.InvariantCultureIgnoreCase) ||
-				extension.Equals(".bat", StringComparison.InvariantCultureIgnoreCase) ||
-				extension.Equals(".java", StringComparison.InvariantCultureIgnoreCase) ||
-				extension.Equals(".cmd", StringComparison.InvariantCultureIgnoreCase))
+            if (Array.Exists(s_executableExtensions, e => e.Equals(extension, StringComparison.InvariantCultureIgnoreCase)))
 			{
 				if (MelnoTec.Common.WPF.Message.Question(null, MelnoTec.Common.Translator._("Файл  [b]{0}[/b] cодержит вредоносный код. Открыть?", Name)) != MessageBoxResult.Yes)
 					return null;
