@@ -129,24 +129,33 @@ namespace MelnoTec.ERP.Connection.ServerREST
 
 		private void ProcessTimeouts()
 		{
-			// Only one sweep runs at a time; it starts again on the next CreateJob call, so it
-			// fires only while new jobs keep arriving.
+			// Only one sweep runs at a time; it checks every second until no job is left, and the
+			// next CreateJob call starts it again.
 			if (m_task != null && !m_task.IsCompleted) {
 				return;
 			}
 
 			m_task = Task.Run(async () =>
 			{
-				await Task.Delay(1000);
-
-				lock (m_jobs)
+				while (true)
 				{
-					// ToArray takes a copy so that removing entries does not change the sequence
-					// being enumerated.
-					foreach (var job in m_jobs.Where(j => j.HasTimeout).ToArray())
+					await Task.Delay(1000);
+
+					lock (m_jobs)
 					{
-						job.Cancel();
-						m_jobs.Remove(job);
+						// ToArray takes a copy so that removing entries does not change the sequence
+						// being enumerated.
+						foreach (var job in m_jobs.Where(j => j.HasTimeout).ToArray())
+						{
+							job.Cancel();
+							m_jobs.Remove(job);
+						}
+						// Ends under the lock, so a job added afterwards starts a new sweep.
+						if (!m_jobs.Any())
+						{
+							m_task = null;
+							return;
+						}
 					}
 				}
 			});

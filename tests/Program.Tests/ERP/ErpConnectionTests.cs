@@ -333,6 +333,25 @@ namespace Program.Tests.ERP
         }
 
         [Fact]
+        public void ABackgroundJobThatGetsNoFurtherNotification_IsCancelledByALaterSweep()
+        {
+            // No further job is created after this one, and the server sends nothing more for it.
+            var jobs = new BgJobManager(null);
+            var task = jobs.CreateJob(1, null, false);
+            // The sweep a second after CreateJob finds the job still within its time.
+            Thread.Sleep(2500);
+            Assert.False(task.IsCompleted);
+
+            // As if the job's time without a notification had run out since then.
+            var job = ((List<BgJob>)typeof(BgJobManager).GetField("m_jobs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(jobs)).Single();
+            typeof(BgJob).GetField("m_lastNotificationTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(job, DateTime.Now.AddSeconds(-BgJobManager.Timeout - 1));
+
+            Assert.True(SpinWait.SpinUntil(() => task.IsCompleted, 5000));
+            Assert.True(task.IsFaulted);
+            Assert.False(jobs.HasJobs);
+        }
+
+        [Fact]
         public async Task ImportEntities_SendsAResXPackage_AndGetsAResultPerTransaction()
         {
             var connection = Connect();
