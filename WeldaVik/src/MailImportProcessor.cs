@@ -80,8 +80,8 @@ internal sealed class MailImportProcessor : DmsImportTask
                         }
                         catch (Exception e)
                         {
-                            data.Close();
                             ex = e;
+                            data.Close();
                             Logging.WriteException(e);
                         }
 
