@@ -454,7 +454,7 @@ namespace TorroNix.Config
             if (!string.IsNullOrEmpty(CurrentLock))
             {
                 AcquireLockIconName = "baseline_lock_open_white_18dp.png";
-                AcquireLockText = tr._("bearbeiten freischalten");
+                AcquireLockText = tr._("bearbeiten beenden");
             }
             else
             {
@@ -467,7 +467,7 @@ namespace TorroNix.Config
                 }
 
                 AcquireLockIconName = iconBase;
-                AcquireLockText = tr._("bearbeiten beenden");
+                AcquireLockText = tr._("bearbeiten freischalten");
             }
 
             // Warns when the node's lock id differs from the one held here, for example a lock
