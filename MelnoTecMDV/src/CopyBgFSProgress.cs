@@ -210,12 +210,13 @@ namespace TorroNix
                     act.Invoke();
                 }
 
-                // Closing the dialog without a choice leaves ret null and returns false.
-                if (result == SimpleTaskResult.None)
+                // Beenden, like no result at all, leaves ret null and returns false, so the copy
+                // job is cancelled.
+                if (result == SimpleTaskResult.None || result == SimpleTaskResult.Kill)
                     return false;
                 ret = new Dictionary<string, string>();
-                // Info restarts the job; any other choice, including Beenden, sends the
-                // keep-counter command.
+                // Info restarts the job; any other choice (closing the window gives Cancel) sends
+                // the keep-counter command.
                 if (result == SimpleTaskResult.Info)
                     ret[DMSConstants.COMMAND] = DMSConstants.CMD_RESTART;
                 else
