@@ -91,8 +91,11 @@ namespace TorroNix
                 switch (notification.Type)
                 {
                     case DMSItemNotification.NotificationType.CREATED_ENTRY:
+                    // A restored entry comes back into the favourites like a created one.
+                    case DMSItemNotification.NotificationType.RESTORED_ENTRY:
                         {
-                            // A duplicate create notice for an id already held is ignored.
+                            // A duplicate create or restore notice for an id already held is
+                            // ignored.
                             if (!ItemIds.Contains(notification.ItemId))
                             {
                                 // Only file system entries are kept; a null or other item type
@@ -106,9 +109,7 @@ namespace TorroNix
                         }
                         break;
 
-                    case DMSItemNotification.NotificationType.RESTORED_ENTRY:
-                    // Restore and delete are handled alike: the entry leaves the favourites and
-                    // also its notice flag.
+                    // A deleted entry leaves the favourites and also its notice flag.
                     case DMSItemNotification.NotificationType.DELETED_ENTRY:
                         if (ItemIds.Contains(notification.ItemId))
                         {
