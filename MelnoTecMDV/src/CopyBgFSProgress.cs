@@ -109,9 +109,10 @@ namespace TorroNix
                         bool isNew;
                         cpr.CopyFile(m_destination, cp, out isNew, cp.Options);
 
-                        // When a temporary upload hit an existing document, the returned id is
-                        // recorded against the destination.
-                        if (TmpUpload && !isNew )
+                        // A temporary upload records the id of a document it created (isNew is
+                        // CopyFile's fileUpdated: false) against the destination; a skipped file
+                        // has no id and is not recorded.
+                        if (TmpUpload && !isNew && cpr.ParentNewID != null)
                             TmpItems.Add(cpr.ParentNewID, m_destination.Id);
                     }
                     else if (cp.UploadType == UploadType.Directory)
