@@ -47,6 +47,19 @@ namespace Program.Tests.Expression
         }
 
         [Fact]
+        public void DivisionAndModuloBindTighterThanSubtraction()
+        {
+            Assert.Equal(2m, ExpressionProcessing.ProcessExpression("10/2-3", Vars()));
+            Assert.Equal(-1m, ExpressionProcessing.ProcessExpression("1-6/3", Vars()));
+            Assert.Equal(2m, ExpressionProcessing.ProcessExpression("7%4-1", Vars()));
+            Assert.Equal(0m, ExpressionProcessing.ProcessExpression("a-10/2", Vars()));
+            // A minus right after another operator is the sign of the number that follows.
+            Assert.Equal(-5m, ExpressionProcessing.ProcessExpression("10/-2", Vars()));
+            Assert.Equal(1m, ExpressionProcessing.ProcessExpression("7%-3", Vars()));
+            Assert.Equal(-6m, ExpressionProcessing.ProcessExpression("2*-3", Vars()));
+        }
+
+        [Fact]
         public void ReplacesEmbeddedExpressionsInText()
         {
             Assert.Equal("Hallo has 5 letters, 6 with !", ExpressionProcessing.Process("${&{s}}$ has ${&{s.Length}}$ letters, ${&{@(s ^ \"!\")}}$ with !", Vars()));

@@ -83,6 +83,12 @@ namespace MelnoTec.Common.Expression
             {
                 return ret;
             }
+            //subtract
+            ret = ParseOperatorXY("-", e, ji, ref idxtable);
+            if (ret != null)
+            {
+                return ret;
+            }
             //divide
             ret = ParseOperatorXY("/", e, ji, ref idxtable);
             if (ret != null)
@@ -91,12 +97,6 @@ namespace MelnoTec.Common.Expression
             }
             //modulo
             ret = ParseOperatorXY("%", e, ji, ref idxtable);
-            if (ret != null)
-            {
-                return ret;
-            }
-            //subtract
-            ret = ParseOperatorXY("-", e, ji, ref idxtable);
             if (ret != null)
             {
                 return ret;
@@ -116,6 +116,12 @@ namespace MelnoTec.Common.Expression
         private static Expression ParseOperatorXY(string op, ExpressionContext e, TrackedString ji, ref Dictionary<string, Expression> idxtable)
         {
             int index = ji.IndexOfText(op);
+            // A '-' right after '/', '%' or '*' is the sign of the right operand, as in "10/-2":
+            // the split is left to that operator.
+            if (op == "-" && index > 0 && "/%*".IndexOf(ji[index - 1]) >= 0)
+            {
+                return null;
+            }
             if (index >= 0)
             {
                 TrackedString str1 = ji.Slice(0, index);
