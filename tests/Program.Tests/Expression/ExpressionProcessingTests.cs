@@ -60,6 +60,14 @@ namespace Program.Tests.Expression
         }
 
         [Fact]
+        public void ConditionalWithAMissingPartIsAnError()
+        {
+            Assert.Equal("small", ExpressionProcessing.ProcessExpression("a>9 ? \"big\" : \"small\"", Vars()));
+            Assert.Throws<ExpressionContextException>(() => ExpressionProcessing.ProcessExpression("a>9 ? \"big\" :", Vars()));
+            Assert.Throws<ExpressionContextException>(() => ExpressionProcessing.ProcessExpression("a>3 ? : \"small\"", Vars()));
+        }
+
+        [Fact]
         public void ReplacesEmbeddedExpressionsInText()
         {
             Assert.Equal("Hallo has 5 letters, 6 with !", ExpressionProcessing.Process("${&{s}}$ has ${&{s.Length}}$ letters, ${&{@(s ^ \"!\")}}$ with !", Vars()));

@@ -54,15 +54,11 @@ namespace MelnoTec.Common.Expression
                         _false = ExpressionHandler.ParseOperand(context, thirdArg, ref cache);
                     }
 
-                    // If a branch fails to parse, the other branch is returned and the test is
-                    // dropped.
-                    if (_false == null)
+                    // A missing part, as in "a?b:" or "a?:c", is an error rather than a branch
+                    // without its test.
+                    if (_test == null || _true == null || _false == null)
                     {
-                        return _true;
-                    }
-                    if (_true == null || _test == null)
-                    {
-                        return _false;
+                        throw new ExpressionContextException(context, "Expression missing at conditional operator '?:'", null, expr.GetOriginalIndex(posCH));
                     }
 
                     return new ExpressionChoose(context, _test, _true, _false);
