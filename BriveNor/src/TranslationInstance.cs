@@ -192,10 +192,14 @@ namespace BriveNor
             if (cultureInfo == null)
                 cultureInfo = m_fallbackCulture;
 
-            // If loading fails, the current culture and catalog stay unchanged and LanguageChanged
-            // is not raised.
+            // Catalogs are keyed by neutral cultures, as in LoadCulture: "de-AT" takes the "de" one.
+            if (!cultureInfo.IsNeutralCulture)
+                cultureInfo = cultureInfo.Parent;
+
+            // If loading fails or finds no catalog (no resource, the invariant culture), the
+            // current culture and catalog stay unchanged and LanguageChanged is not raised.
             if (!m_translationCats.ContainsKey(cultureInfo))
-                if (!LoadCulture(cultureInfo))
+                if (!LoadCulture(cultureInfo) || !m_translationCats.ContainsKey(cultureInfo))
                     return;
 
             m_currentTranslationCat = m_translationCats[cultureInfo];
