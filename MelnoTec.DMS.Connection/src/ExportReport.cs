@@ -276,6 +276,9 @@ namespace MelnoTec.DMS.Connection
             }
             fileContent.AppendLine();
 
+            var columnDelimiter = "   ";
+            var filesListMargin = "    ";
+
             // Exported Files
             if (m_Files.Count > 0)
             {
@@ -303,8 +306,6 @@ namespace MelnoTec.DMS.Connection
                 var maxHashLength = m_Files.Select((file) => { return file.FileHash.Length; }).Max();
                 var maxMetaFilePathLength = m_Files.Select((file) => { return file.MetaFilePath.Length; }).Max();
                 var maxMetaHashLength = m_Files.Select((file) => { return file.MetaFileHash.Length; }).Max();
-                var columnDelimiter = "   ";
-                var filesListMargin = "    ";
 
                 // Add header
                 fileContent.AppendLine(ExportReportTexts.Files);
@@ -330,27 +331,26 @@ namespace MelnoTec.DMS.Connection
                     AppendColumnData(fileContent, columnDelimiter, metaFilePathFormat, maxMetaFilePathLength, file.MetaFilePath);
                     fileContent.AppendLine();
                 }
+            }
 
-                //Errors
-                if(0 < m_errors.Count)
+            //Errors
+            if(0 < m_errors.Count)
+            {
+                var maxErrorSourceLength = m_errors.Max(e => e.Source?.Length ?? 0);
+                var maxDescriptionLength = m_errors.Max(e => e.Description?.Length ?? 0);
+
+                fileContent.AppendLine();
+                fileContent.AppendLine(ExportReportTexts.Errors);
+                fileContent.Append(filesListMargin);
+                var sourceFormat = AppendColumnHeader(fileContent, maxErrorSourceLength, ExportReportTexts.Col_ErrorSource, string.Empty);
+                var descFormat = AppendColumnHeader(fileContent, maxDescriptionLength, ExportReportTexts.Col_ErrorDescription, columnDelimiter);
+                fileContent.AppendLine();
+                foreach (var error in m_errors)
                 {
-                    var maxErrorSourceLength = m_errors.Max(e => e.Source?.Length ?? 0);
-                    var maxDescriptionLength = m_errors.Max(e => e.Description?.Length ?? 0);
-
-                    fileContent.AppendLine();
-                    fileContent.AppendLine(ExportReportTexts.Errors);
                     fileContent.Append(filesListMargin);
-                    var sourceFormat = AppendColumnHeader(fileContent, maxErrorSourceLength, ExportReportTexts.Col_ErrorSource, string.Empty);
-                    var descFormat = AppendColumnHeader(fileContent, maxDescriptionLength, ExportReportTexts.Col_ErrorDescription, columnDelimiter);
+                    AppendColumnData(fileContent, string.Empty, sourceFormat, maxErrorSourceLength, error.Source);
+                    AppendColumnData(fileContent, columnDelimiter, descFormat, maxDescriptionLength, error.Description);
                     fileContent.AppendLine();
-                    foreach (var error in m_errors)
-                    {
-                        fileContent.Append(filesListMargin);
-                        AppendColumnData(fileContent, string.Empty, sourceFormat, maxErrorSourceLength, error.Source);
-                        AppendColumnData(fileContent, columnDelimiter, descFormat, maxDescriptionLength, error.Description);
-                        fileContent.AppendLine();
-                    }
-
                 }
 
             }

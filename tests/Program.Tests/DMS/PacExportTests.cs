@@ -58,5 +58,31 @@ namespace Program.Tests.DMS
             var links = written.GetEntries(folder.Id, PacFSEntryType.Any).ToDictionary(e => e.Name, e => written.GetEntry(e.LinkTo).Name);
             Assert.Equal(new Dictionary<string, string> { { "Briefe-Link", "Briefe" }, { "brief-link.txt", "brief.txt" } }, links);
         }
+
+        /// <summary>
+        /// A folder export whose only file cannot be written (its name is longer than the local
+        /// file system takes) ends with no exported file and one error, which the report lists.
+        /// </summary>
+        [Fact]
+        public void DirectoryExportReportListsTheErrorsWhenNoFileWasExported()
+        {
+            PACFile pac = PACFile.NewPac(progress, "", true);
+            Assert.True(pac.ChangePassword(string.Empty, "pw"));
+            string top = pac.CreateFolder(RootFolder, "Ablage");
+            string name = new string('b', 300) + ".txt";
+            pac.CreateFile(progress, top, name, new MemoryStream(Encoding.UTF8.GetBytes("Hallo")));
+            string path = Path.Combine(dir, "ablage.dmsx");
+            pac.SaveTo(progress, Path.Combine(dir, "saved.dmsx"));
+            File.Copy(Path.Combine(dir, "saved.dmsx"), path);
+            DMSConnection conn = DMSConnectionFactory.GetConnection(new Uri(path).AbsoluteUri, "Ablage", "test", null);
+            conn.Login(progress, null, "pw", null);
+
+            Assert.True(new DirectoryExport(this, conn, top, dir, DirectoryExportMode.OnlyCurrentVersion, false).Export(progress));
+
+            string report = File.ReadAllText(Directory.GetFiles(dir, "*_ExportReport.txt", SearchOption.AllDirectories).Single());
+            Assert.DoesNotContain("Exportierte Dateien:", report);
+            Assert.Contains("Export nicht erfolgreich:", report);
+            Assert.Contains(name, report.Substring(report.IndexOf("Export nicht erfolgreich:")));
+        }
     }
 }
