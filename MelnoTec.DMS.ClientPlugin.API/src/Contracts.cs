@@ -90,7 +90,8 @@ namespace MelnoTec.DMS.ClientPlugin.API
 		public int ConnectionAPI = ConnectAPI.ConnectAPIVersion;
 	}
 
-	
+	[MessageContract()]
+	[System.Reflection.Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
 	public class CallbackRequest
 	{
 		[MessageHeader]
