@@ -40,6 +40,11 @@ internal abstract class AttachmentBase : IFileAttachment
 
     private void Open(IParentWindow parentWindow)
     {
+        // An executable or script asks first, as a mail attachment opened from the mail's view does.
+        if (MelnoTec.DMS.ClientPlugin.Preview.Models.MailAttachment.IsExecutable(Name) &&
+            MelnoTec.Common.WPF.Message.Question(null, MelnoTec.Common.Translator._("Файл  [b]{0}[/b] cодержит вредоносный код. Открыть?", Name)) != System.Windows.MessageBoxResult.Yes)
+            return;
+
         // A folder of its own keeps the attachment's name, even when several have the same.
         string directory = Path.Combine(Path.GetTempPath(), "DMS", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(directory);

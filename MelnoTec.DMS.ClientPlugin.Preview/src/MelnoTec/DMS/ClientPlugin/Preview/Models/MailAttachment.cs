@@ -138,14 +138,18 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models;
 			".jar", ".lnk", ".reg", ".inf", ".scf", ".sct", ".application"
 		};
 
+		internal static bool IsExecutable(string path)
+		{
+			var extension = Path.GetExtension(path);
+			return Array.Exists(s_executableExtensions, e => e.Equals(extension, StringComparison.InvariantCultureIgnoreCase));
+		}
+
 		private ProcessStartInfo GetOpenDocumentInfo(string path)
 		{
 			bool saveFile = false;
             bool clearVerb = false;
 
-		    var extension = Path.GetExtension(path);
-
-            if (Array.Exists(s_executableExtensions, e => e.Equals(extension, StringComparison.InvariantCultureIgnoreCase)))
+            if (IsExecutable(path))
 			{
 				if (MelnoTec.Common.WPF.Message.Question(null, MelnoTec.Common.Translator._("Файл  [b]{0}[/b] cодержит вредоносный код. Открыть?", Name)) != MessageBoxResult.Yes)
 					return null;
