@@ -57,6 +57,7 @@ namespace Program.Tests.Expression
             Assert.Equal(-5m, ExpressionProcessing.ProcessExpression("10/-2", Vars()));
             Assert.Equal(1m, ExpressionProcessing.ProcessExpression("7%-3", Vars()));
             Assert.Equal(-6m, ExpressionProcessing.ProcessExpression("2*-3", Vars()));
+            Assert.Equal(-7m, ExpressionProcessing.ProcessExpression("2*-3-1", Vars()));
         }
 
         [Fact]

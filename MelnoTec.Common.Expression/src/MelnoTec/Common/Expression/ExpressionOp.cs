@@ -116,11 +116,11 @@ namespace MelnoTec.Common.Expression
         private static Expression ParseOperatorXY(string op, ExpressionContext e, TrackedString ji, ref Dictionary<string, Expression> idxtable)
         {
             int index = ji.IndexOfText(op);
-            // A '-' right after '/', '%' or '*' is the sign of the right operand, as in "10/-2":
-            // the split is left to that operator.
-            if (op == "-" && index > 0 && "/%*".IndexOf(ji[index - 1]) >= 0)
+            // A '-' right after '/', '%' or '*' is the sign of the number that follows, as in
+            // "10/-2": the split is at the next '-', or left to that operator.
+            while (op == "-" && index > 0 && "/%*".IndexOf(ji[index - 1]) >= 0)
             {
-                return null;
+                index = ji.IndexOfCharFrom('-', index + 1);
             }
             if (index >= 0)
             {
