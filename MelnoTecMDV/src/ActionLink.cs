@@ -128,7 +128,7 @@ namespace TorroNix
             // passes the 14-character pattern. Their segments before the owner are appended to the
             // fixed cloud host.
             if (uri.Authority.Equals("cdms.cloud",StringComparison.CurrentCultureIgnoreCase) && 
-                new Regex("^[A-Z0-9]{14}$").IsMatch(segments[1]))
+                new Regex("^[A-Z0-9]{14}$").IsMatch(segments[1].TrimEnd(new char[] { '/' })))
             {
                 //MelveVo Cloud URL
                 //Beispiel: dmsaction://<cloud-host>/<ClientId>/<owner>

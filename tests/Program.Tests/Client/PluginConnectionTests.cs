@@ -111,6 +111,15 @@ namespace Program.Tests.Client
             Assert.Equal(new byte[] { 1, 2 }, data);
         }
 
+        [Fact]
+        public void ACloudHostsActionLinkGivesTheCloudAddress()
+        {
+            ActionLink.SplitLink("dmsaction://cdms.cloud/AB12CD34EF56GH/MelveVo?AQI", out Uri host, out string owner, out byte[] data);
+
+            Assert.Equal(new Uri("https://melvevo.cloud/AB12CD34EF56GH"), host);
+            Assert.Equal(ActionLink.CoreOwner, owner);
+        }
+
         /// <summary>
         /// A link's stored connection id of a cloud connection (LinkHelper) finds that cloud connection.
         /// </summary>
