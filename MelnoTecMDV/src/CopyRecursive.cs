@@ -518,8 +518,7 @@ namespace TorroNix
                 info.Name = name;
                 // Fields are cleared so the new folder does not take over the source's metadata.
                 info.Fields = null;
-                // The opt argument is not passed on; the folder is always created with None.
-                return CopyFolderIntern(parent, src, info, FileSystemEditOptions.None);
+                return CopyFolderIntern(parent, src, info, opt);
             }
             catch (DMSException e)
             {
