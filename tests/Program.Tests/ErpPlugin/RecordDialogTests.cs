@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using MelnoTec.DMS.App.Connect;
+using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.ClientPlugin.ERP;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
 using MelnoTec.ERP.Connection;
+using Program.Tests.PluginBase;
 using Xunit;
 
 namespace Program.Tests.ErpPlugin
@@ -13,7 +17,8 @@ namespace Program.Tests.ErpPlugin
     /// <summary>
     /// A record's values as the record dialog's field list holds them (EntityValueContainer, one value per dialog
     /// field whose type has a value model; the field models read them). The document, mail document and directory
-    /// values lock and read their DMS entries through the add-on's connection, which needs the host: left out.
+    /// values lock and read their DMS entries through the add-on's connection, which needs the host: left out, but
+    /// for a folder assigned to a directory value, on a stand-in host.
     /// </summary>
     public class RecordDialogTests
     {
@@ -49,6 +54,32 @@ namespace Program.Tests.ErpPlugin
             translations.DataTable.Rows[1]["Quantity"] = "5";
 
             Assert.Equal(5, quantity.Value);
+        }
+
+        [Fact]
+        public void AnExistingFolderAssignedToADirectoryField_IsStoredWithItsNameAndLink()
+        {
+            string folderId = "6f9619ff-8b86-d011-b42d-00c04fc964ff";
+            var host = new FakeConnectionLink();
+            host.Answer("GetURI", new Uri("https://dms.example/archive"));
+            host.Answer("SplitLink", folderId);
+            host.Answer("GetFolders", new[] { new FolderInfo { Id = folderId, Name = "Rechnungen" } });
+            var connection = MelveVoConnection.OpenConnection(host, new Uri("https://dms.example/archive"));
+            var addon = (MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon)FormatterServices.GetUninitializedObject(typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon));
+            typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon).GetProperty("Connection").SetValue(addon, connection);
+            var model = (EntityEditModel)FormatterServices.GetUninitializedObject(typeof(EntityEditModel));
+            typeof(EntityEditModel).GetProperty(nameof(EntityEditModel.LockDict)).SetValue(model, new DMSLockDictionary(connection));
+            var list = (EntityPropertyList)FormatterServices.GetUninitializedObject(typeof(EntityPropertyList));
+            typeof(EntityPropertyList).GetProperty(nameof(EntityPropertyList.Addon)).SetValue(list, addon);
+            typeof(EntityPropertyList).GetProperty(nameof(EntityPropertyList.Model)).SetValue(list, model);
+            var field = new ERPDialogField { FieldName = "Ordner", DataType = ERPDataType.Directory, Config = new Dictionary<string, string>() };
+            var record = new EntityValueContainer(list, new[] { field }, new ERPEntity(), new Dictionary<ERPDialogField, object>(), 0);
+            var directory = (EntityDirectoryValueModel)record.Values["Ordner"];
+
+            directory.AssignDirectory(connection.CreateLink(folderId));
+
+            Assert.Equal("Rechnungen", DMSHelper.GetLinkName(connection, directory.Value));
+            Assert.Equal(connection.CreateLink(folderId), DMSHelper.GetLinkLink(connection, directory.Value));
         }
     }
 }

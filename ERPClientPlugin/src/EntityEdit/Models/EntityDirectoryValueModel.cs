@@ -85,13 +85,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             FolderInfo folderInfo = DMSHelper.GetFolderFromDMSLink(this.Parent.Addon.Connection, link);
             if (folderInfo == null)
                 throw new Exception(Common.tr._("Der Posten-Ordnerlink {0} ist ungültig. Der angegebene Ordner existiert nicht.", link));
-            // Only the link's root part, as returned by SplitDMSLink, is stored after the folder
-            // name.
+            // Only the folder's id, the item part returned by SplitDMSLink, is stored after the
+            // folder name.
             link = resultRootConnection;
 
             string oldValue = Value;
-            // The stored form is "<folder name>" followed by "<" and the root link.
-            Value = folderInfo.Name + "<" + link;
+            // The stored form is "<folder name>|<folder id>", the form CreateDMSLink builds and
+            // GetLinkParts reads.
+            Value = folderInfo.Name + "|" + link;
             // The lock moves from the previous folder value to the new one, so it must be read
             // before Value changes.
             this.Parent.Model.LockDict.SwitchLock(oldValue, Value);
