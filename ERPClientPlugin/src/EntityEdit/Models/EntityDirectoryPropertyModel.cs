@@ -227,11 +227,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 throw new Exception(tr.@_("Directory {0} doesn't exist!", link));
             }
 
-            // The stored value has the form "name;id", for example "Invoices;4711" for folder
+            // The stored value has the form "name|id", for example "Invoices|4711" for folder
             // Invoices with id 4711.
             link = id;
             var prevVal = Value;
-            SetValue(folder.Name + ";" + link, true);
+            SetValue(folder.Name + "|" + link, true);
 
             // The lock moves from the old value to the new one, so prevVal has to be captured
             // before SetValue replaces it.
