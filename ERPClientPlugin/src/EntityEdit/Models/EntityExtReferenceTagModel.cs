@@ -140,8 +140,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
         #region Entity updates and model replacements
         /// <summary>
         /// Runs the action inline when already on the dispatcher thread or when there is no
-        /// dispatcher. In both cases it returns an already finished task, so the continuation in
-        /// PerformExclusive still runs.
+        /// dispatcher. In both cases it returns an already finished task.
         /// </summary>
         private System.Threading.Tasks.Task OnGuiThread(Action ac)
         {
@@ -195,25 +194,36 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
             if (this.IsDisposed)
                 return;
 
-            this.m_actionQueue.Enqueue(ea);
-
             // Only the first caller schedules ProcessActions. Actions queued while that loop runs
             // are drained by the same loop, so they still run in order on the interface thread.
-            // The flag is cleared in the continuation once the loop has finished.
-            if (!this.m_inProcessing)
+            // The loop clears the flag once it finds the queue empty.
+            lock (this.m_actionProcessingLock)
             {
+                this.m_actionQueue.Enqueue(ea);
+                if (this.m_inProcessing)
+                    return;
                 this.m_inProcessing = true;
-                OnGuiThread(ProcessActions)
-                    .ContinueWith(t => this.m_inProcessing = false);
             }
+            OnGuiThread(ProcessActions);
         }
 
         private void ProcessActions()
         {
             // Each action runs in its own try block, so one failing action does not stop the rest.
             // Disposal ends the draining, and anything still queued is dropped.
-            while (this.m_actionQueue.TryDequeue(out var dequeued))
+            while (true)
             {
+                Action dequeued;
+                // The flag is cleared under the lock PerformExclusive queues under, so an action
+                // queued from any thread is either taken by this loop or schedules a new one.
+                lock (this.m_actionProcessingLock)
+                {
+                    if (!this.m_actionQueue.TryDequeue(out dequeued))
+                    {
+                        this.m_inProcessing = false;
+                        break;
+                    }
+                }
                 try
                 {
                     if (this.IsDisposed)
