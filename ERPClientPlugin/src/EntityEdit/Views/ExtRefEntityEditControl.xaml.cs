@@ -186,9 +186,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
                 var formView = GetParentOfType<EditExtRefControl>(control);
                 var parentModel = PropertyChangeProxy.GetObject<EntityReferencePropertyModelBase>(formView?.DataContext);
                 // A parent that already holds a child model is mid-edit, so a second model is not
-                // created for it.
+                // created for it, and the form showing that model is made visible again.
                 if (parentModel?.ChildModel != null)
                 {
+                    control.Visibility = Visibility.Visible;
                     return;
                 }
                 // Deferred to the dispatcher so the visual tree and grid are settled before the
