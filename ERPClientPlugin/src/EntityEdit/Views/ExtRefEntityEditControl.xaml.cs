@@ -127,8 +127,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Views
             var form = GetFormOwner(this.RowData);
             if (form != null)
             {
-                // Closing the form raises EditFormClosing before the action runs; the false
-                // argument is passed through as given.
+                // The save runs first, while the model still exists; closing the form then
+                // raises EditFormClosing. The false argument is passed through as given.
                 form.CloseAndPerformAction(() =>
                 {
                     try
