@@ -201,22 +201,20 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
 
             // The old list's handler is detached before a new list is built, so a replaced list
             // can no longer mark this model as changed. If the app has no exported functions, the
-            // previous list stays in place without a handler.
+            // new list stays empty.
             if (ExportedFunctions != null) {
                 ExportedFunctions.ListChanged -= ExportedFunctionsListChanged;
             }
 
+            ExportedFunctions = new ObservableBindingList<ExportedFunction>();
+
             if (m_app.ExportedFunctions != null) {
-                ExportedFunctions = new ObservableBindingList<ExportedFunction>();
-
-
                 foreach (var f in m_app.ExportedFunctions) {
                     ExportedFunctions.Add(new ExportedFunction() { Name = f.Name, Method = f.Callback, ActionType = f.ActionType, Params = f.Parameters });
                 }
-
-                ExportedFunctions.ListChanged += ExportedFunctionsListChanged;
-
             }
+
+            ExportedFunctions.ListChanged += ExportedFunctionsListChanged;
 
             // The flag is reset after the list is rebuilt, because filling the new list happens
             // before the handler is attached and must not count as a user change.
