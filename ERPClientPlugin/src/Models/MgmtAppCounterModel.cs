@@ -175,9 +175,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
         public void UpdateCounter(MgmtCounter src)
         {
-            // Any source with another name, or with a different or missing ApplicationId, drops
-            // the counter. Because of this, global counters can never be refreshed.
-            if (src == null || src.Name != m_counter?.Name || !src.ApplicationId.HasValue ||
+            // Any source with another name or another ApplicationId drops the counter. A global
+            // counter is refreshed by a source that is global too.
+            if (src == null || src.Name != m_counter?.Name ||
                 src.ApplicationId != m_counter?.ApplicationId)
             {
                 m_counter = null;

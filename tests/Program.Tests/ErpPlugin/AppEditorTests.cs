@@ -20,5 +20,17 @@ namespace Program.Tests.ErpPlugin
             model.DefaultLanguage = "en";
             Assert.True(model.HasChanges);
         }
+
+        [Fact]
+        public void AGlobalCounterRefreshedWithItsOwnData_IsKept()
+        {
+            var counter = new MgmtCounter { Name = "Rechnungsnummer", DisplayName = "Rechnungen", Mask = "R-{0}", StartValue = 1, NextValue = 5 };
+            var model = new MgmtAppCounterModel(null, counter);
+
+            model.UpdateCounter(counter);
+
+            Assert.Equal("Rechnungsnummer", model.UniqueName);
+            Assert.False(model.HasChanges);
+        }
     }
 }
