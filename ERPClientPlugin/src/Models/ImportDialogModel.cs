@@ -230,29 +230,30 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
           List<MgmtInterface> interfaces = new List<MgmtInterface>();
           if (!this.m_basicMode)
           {
-            // In basic mode no interface pages are built and m_importedApp stays unset. The
-            // mapping loop below dereferences m_importedApp without a null check, so an
-            // ApplicationId that does not resolve ends in the failure branch.
+            // In basic mode no interface pages are built and m_importedApp stays unset. An
+            // ApplicationId that does not resolve has no interfaces or tables of its own.
             this.m_importedApp = this.ElementCache.GetMgmtApplication(this.ApplicationId);
             if (this.m_importedApp != null)
-              interfaces.AddRange(this.ElementCache.GetApplicationInterfaces(this.m_importedApp.Id));
-            foreach (MgmtTable mgmtTable in this.ElementCache.GetApplicationTables(this.m_importedApp.Id).Where<MgmtTable>(a => a.InterfaceMapping != null && a.InterfaceMapping.Any<MgmtInterfaceMapping>()))
             {
-              foreach (MgmtInterfaceMapping mapping in mgmtTable.InterfaceMapping)
+              interfaces.AddRange(this.ElementCache.GetApplicationInterfaces(this.m_importedApp.Id));
+              foreach (MgmtTable mgmtTable in this.ElementCache.GetApplicationTables(this.m_importedApp.Id).Where<MgmtTable>(a => a.InterfaceMapping != null && a.InterfaceMapping.Any<MgmtInterfaceMapping>()))
               {
-                MgmtInterface mgmtInterface = this.ElementCache.GetInterface(mapping);
-                // Only interfaces that are not bound to a mapping table or mapping column are
-                // offered, and each interface id is added once even when several tables map to it.
-                if (mgmtInterface != null && !mgmtInterface.MappingTableId.HasValue &&
-                    !mgmtInterface.MappingTableColumnId.HasValue &&
-                    !interfaces.Any<MgmtInterface>(a => a.Id == mgmtInterface.Id))
-                  interfaces.Add(mgmtInterface);
+                foreach (MgmtInterfaceMapping mapping in mgmtTable.InterfaceMapping)
+                {
+                  MgmtInterface mgmtInterface = this.ElementCache.GetInterface(mapping);
+                  // Only interfaces that are not bound to a mapping table or mapping column are
+                  // offered, and each interface id is added once even when several tables map to it.
+                  if (mgmtInterface != null && !mgmtInterface.MappingTableId.HasValue &&
+                      !mgmtInterface.MappingTableColumnId.HasValue &&
+                      !interfaces.Any<MgmtInterface>(a => a.Id == mgmtInterface.Id))
+                    interfaces.Add(mgmtInterface);
+                }
               }
             }
 
             // Interfaces of other applications are included when their mapping points at the
             // imported application, so both directions of a link get an edit page.
-            foreach (MgmtInterface otherInterface in this.ElementCache.GetInterfaces().Where<MgmtInterface>(i => i.ApplicationId != this.m_importedApp.Id))
+            foreach (MgmtInterface otherInterface in this.ElementCache.GetInterfaces().Where<MgmtInterface>(i => i.ApplicationId != this.m_importedApp?.Id))
             {
               MgmtInterface mgmtInterface = otherInterface;
               if (mgmtInterface.InterfaceMapping != null && mgmtInterface.InterfaceMapping.ApplicationId == this.ApplicationId &&

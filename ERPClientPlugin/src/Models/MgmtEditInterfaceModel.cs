@@ -999,9 +999,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 }
                 else if (Interface.Type == MgmtInterfaceType.ExternalReference)
                 {
-                    // Unlike the normal branch, this branch dereferences app and ExtRefColumns
-                    // without null checks.
-                    var proposal = ExtRefColumns.FirstOrDefault(a=>a.Mapping != null && (Interface.ApplicationId == app.Id || a.Table.ApplicationId == app.Id));
+                    // Unlike the normal branch, this branch dereferences ExtRefColumns without a
+                    // null check.
+                    var proposal = ExtRefColumns.FirstOrDefault(a=>a.Mapping != null && (Interface.ApplicationId == app?.Id || a.Table.ApplicationId == app?.Id));
                     if(proposal != null)
                     {
                         SelectedRefColumn = proposal;
