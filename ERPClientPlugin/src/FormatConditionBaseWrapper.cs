@@ -379,10 +379,10 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
         [OnDeserialized]
         internal void OnDeserializedMethod(StreamingContext context)
         {
-            if (this.Version < 2)
+            // A condition without a field name (an expression-only row condition) has nothing to
+            // re-case.
+            if (this.Version < 2 && this.FieldName.Value != null)
             {
-                // This assumes FieldName and its Value are present in old layouts. A null Value
-                // makes GetFieldName throw.
                 var fieldName = GetFieldName(this.FieldName.Value);
                 this.FieldName.Value = fieldName;
             }
