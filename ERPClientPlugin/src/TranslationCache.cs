@@ -54,22 +54,22 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 							}
 							// Dropping the cached catalog forces the next step to reload it from
 							// the file just written.
-							this._catalogs.Remove(info.TranslationId);
+							this._catalogs.Remove(translationInfo.TranslationId);
 						} finally {
 							if (stream != null) {
 								((IDisposable)stream).Dispose();
 							}
 						}
 					}
-					if (!this._catalogs.ContainsKey(translationInfo.TranslationId)) {
-						// If info is still null here, because no entry existed and the server sent
-						// nothing, this line throws.
+					// With no entry recorded and nothing sent by the server there is no file, and no
+					// catalog is returned.
+					if (info != null && !this._catalogs.ContainsKey(translationInfo.TranslationId)) {
 						using (FileStream fileStream = File.OpenRead(info.File)) {
 							catalog = new NGettext.Catalog(fileStream, TranslationCache.GetCulture(translationInfo.CultureCode));
 						}
 						this._catalogs[translationInfo.TranslationId] = catalog;
 					} else {
-						catalog = this._catalogs[translationInfo.TranslationId];
+						this._catalogs.TryGetValue(translationInfo.TranslationId, out catalog);
 					}
 				}
 			}
