@@ -121,12 +121,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models {
         /// <summary>
         /// The defaults in dest set the order and the set of fields; source only provides the
         /// Expression and TableColumnName values. Saved fields with no match in the defaults are
-        /// kept only when dynamic. If either side is null the result is empty, so all fields are
-        /// lost.
+        /// kept only when dynamic. A null source keeps the defaults; a null dest gives an empty
+        /// result.
         /// </summary>
         private MgmtExportField[] MergeFields(MgmtExportField[] source, MgmtExportField[] dest) {
             if (source == null || dest == null) {
-                return Array.Empty<MgmtExportField>();
+                return dest ?? Array.Empty<MgmtExportField>();
             }
             var nlist = new List<MgmtExportField>();
             foreach (var field in dest) {

@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Runtime.Serialization;
 using MelnoTec.DMS.ClientPlugin.ERP.Models;
 using MelnoTec.ERP.Connection;
 using Xunit;
@@ -5,9 +7,9 @@ using Xunit;
 namespace Program.Tests.ErpPlugin
 {
     /// <summary>
-    /// The application editor's translations as they decide what is saved: MgmtAppTranslationsModel.HasChanges
-    /// gates the save of the default language and the translation files. The editor's windows and the server
-    /// are left out.
+    /// The application editor's models as they decide what is saved: MgmtAppTranslationsModel.HasChanges gates
+    /// the save of the default language and the translation files, and MgmtEditExportConfigsModel builds a
+    /// table's export setups. The editor's windows and the server are left out.
     /// </summary>
     public class AppEditorTests
     {
@@ -31,6 +33,16 @@ namespace Program.Tests.ErpPlugin
 
             Assert.Equal("Rechnungsnummer", model.UniqueName);
             Assert.False(model.HasChanges);
+        }
+
+        [Fact]
+        public void AnExportSetupSavedWithoutFields_KeepsTheFieldsOfItsType()
+        {
+            var defaults = new[] { new MgmtExportField { Name = "Amount" } };
+            var model = FormatterServices.GetUninitializedObject(typeof(MgmtEditExportConfigsModel));
+            var merged = (MgmtExportField[])typeof(MgmtEditExportConfigsModel).GetMethod("MergeFields", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(model, new object[] { null, defaults });
+            Assert.Equal(defaults, merged);
         }
     }
 }
