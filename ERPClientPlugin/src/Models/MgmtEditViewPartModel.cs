@@ -158,8 +158,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             IsDashboardValid = true;
             this.DashboardConfig = m_view.DashboardConfig;
-            // InitExtConfiguration keeps the loaded text. HasChanges does not compare against it,
-            // so edits made only to ExtConfiguration do not enable Save or Revert.
+            // InitExtConfiguration keeps the loaded text as the baseline HasChanges compares
+            // ExtConfiguration against.
             this.InitExtConfiguration = this.ExtConfiguration = extConfig;
 
             this.RaisePropertyChanged(nameof(DisplayName));
@@ -288,8 +288,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             copy.Columns = cols.ToArray();
             copy.ViewConfig.ExtendedConfiguration = extConfig;
                         
-            // State is set to Updated only when a sub-model or the dashboard text differs, not for
-            // free-form extension edits.
+            // State is set to Updated only when a sub-model, the dashboard text or the free-form
+            // extension text differs.
             if (HasChanges)
                 copy.State = MgmtChangeState.Updated;
             return copy;
@@ -306,6 +306,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 // Plain string comparison, so a change in formatting alone also counts as a
                 // change.
                 if (this.DashboardConfig != m_view.DashboardConfig) return true;
+                if (this.ExtConfiguration != this.InitExtConfiguration) return true;
                 return false;
             }
         }

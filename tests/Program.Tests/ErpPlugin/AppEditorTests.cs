@@ -8,8 +8,9 @@ namespace Program.Tests.ErpPlugin
 {
     /// <summary>
     /// The application editor's models as they decide what is saved: MgmtAppTranslationsModel.HasChanges gates
-    /// the save of the default language and the translation files, and MgmtEditExportConfigsModel builds a
-    /// table's export setups. The editor's windows and the server are left out.
+    /// the save of the default language and the translation files, MgmtEditViewPartModel.HasChanges that of a
+    /// view's settings, and MgmtEditExportConfigsModel builds a table's export setups. The editor's windows and
+    /// the server are left out.
     /// </summary>
     public class AppEditorTests
     {
@@ -33,6 +34,18 @@ namespace Program.Tests.ErpPlugin
 
             Assert.Equal("Rechnungsnummer", model.UniqueName);
             Assert.False(model.HasChanges);
+        }
+
+        [Fact]
+        public void AnEditOfTheExtendedConfigurationText_OfAView_IsAChange()
+        {
+            var model = (MgmtEditViewPartModel)FormatterServices.GetUninitializedObject(typeof(MgmtEditViewPartModel));
+            typeof(MgmtEditViewPartModel).GetField("m_view", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, new MgmtView());
+            typeof(MgmtEditViewPartModel).GetProperty("InitExtConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, "{}");
+            model.ExtConfiguration = "{}";
+            Assert.False(model.HasChanges);
+            model.ExtConfiguration = "{\"rows\":10}";
+            Assert.True(model.HasChanges);
         }
 
         [Fact]
