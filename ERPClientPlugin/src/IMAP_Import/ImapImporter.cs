@@ -163,10 +163,6 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
           imapClient.ServerCertificateValidationCallback = ServerValidationCallback;
           _wndStatus.WaitSubMessage = tr._("Verify IMAP Server");
 
-          // XOAUTH2 is dropped so the server never gets offered token login; Authenticate then
-          // uses one of the remaining mechanisms with the configured username and password.
-          imapClient.AuthenticationMechanisms.Remove("XOAUTH2");
-
           try 
           {
             //Verbinden
@@ -183,6 +179,11 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.IMAP_Import
             Logging.WriteException(ex);
             throw new Exception(tr.@_("Unable to Connect"));
           }
+
+          // XOAUTH2 is dropped so the server never gets offered token login; Authenticate then
+          // uses one of the remaining mechanisms with the configured username and password.
+          // Connect fills the list from the server's capabilities, so this runs after it.
+          imapClient.AuthenticationMechanisms.Remove("XOAUTH2");
 
           try
           {
