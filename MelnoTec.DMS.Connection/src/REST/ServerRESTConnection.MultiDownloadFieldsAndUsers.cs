@@ -373,11 +373,11 @@ namespace MelnoTec.DMS.Connection.REST
         }
 
         /// <summary>
-        /// Always returns true when the request does not throw; the httpClient argument is not
-        /// passed on to PerformRequest.
+        /// Always returns true when the request does not throw; the request is sent through the
+        /// given httpClient.
         /// </summary>
         private async Task<bool> PerformDummyRequest(HttpClient httpClient) {
-            CallResult<GetAvailableOptionsResult> req = await PerformRequest<GetAvailableOptionsRequest, GetAvailableOptionsResult>(HttpMethod.Get, "dms/availableoptions", null);
+            CallResult<GetAvailableOptionsResult> req = await PerformRequestInt<GetAvailableOptionsRequest, GetAvailableOptionsResult>(httpClient, HttpMethod.Get, "dms/availableoptions", null, null);
 
             return true;
         }

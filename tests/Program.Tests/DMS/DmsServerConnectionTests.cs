@@ -141,6 +141,29 @@ namespace Program.Tests.DMS
             Assert.Equal("bob", connection.UserName);
         }
 
+        /// <summary>A server behind HTTP authentication that refuses the credentials sent to it.</summary>
+        private class RefusingAuthHandler : System.Net.Http.HttpMessageHandler
+        {
+            protected override System.Threading.Tasks.Task<System.Net.Http.HttpResponseMessage> SendAsync(System.Net.Http.HttpRequestMessage request, CancellationToken cancellationToken) =>
+                System.Threading.Tasks.Task.FromResult(new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.Unauthorized));
+        }
+
+        [Fact]
+        public void LegacyServerCheck_InLoginMode_SendsTheEnteredCredentials()
+        {
+            var authHandler = ServerConnection.GetAuthHttpMessageHandler;
+            ServerConnection.GetAuthHttpMessageHandler = cred => new RefusingAuthHandler();
+            try
+            {
+                using (var connection = new MelnoTec.DMS.Connection.REST.ServerRESTConnection("Archive", m_server.BaseUri.ToString(), null) { ConnectionLogin = true })
+                    Assert.Equal(LoginResultType.WrongUsernameOrPassword, Fails<DMSLoginException>(() => connection.IsLegacyDMSServer("alice", "wrong").Wait()).Type);
+            }
+            finally
+            {
+                ServerConnection.GetAuthHttpMessageHandler = authHandler;
+            }
+        }
+
         [Fact]
         public void ChangePassword_TheNewOneLogsIn_TheOldOneNoLonger()
         {
