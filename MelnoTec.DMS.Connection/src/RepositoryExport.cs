@@ -528,7 +528,8 @@ namespace MelnoTec.DMS.Connection
                         var next = m_items.First.Value;
 
                         // If the download belongs to an item further back, every download item
-                        // skipped on the way is reported as missing data. A download that matches
+                        // skipped on the way is reported as missing data, and the non-download
+                        // actions between them are still applied. A download that matches
                         // nothing in the queue is reported as unrequested and dropped.
                         if (!next.Matches(id))
                         {
@@ -537,6 +538,30 @@ namespace MelnoTec.DMS.Connection
                                 while (next.Matches(id) == false)
                                 {
                                     m_items.RemoveFirst();
+
+                                    if (!next.IsDownload)
+                                    {
+                                        switch (next.Type)
+                                        {
+                                            case ExportItem.ActionType.CreateFile:
+                                                CreateFile(rangeProgress, next);
+                                                break;
+                                            case ExportItem.ActionType.CreateVersion:
+                                                CreateVersion(rangeProgress, next);
+                                                break;
+                                            case ExportItem.ActionType.FinishFile:
+                                                FinishFile(rangeProgress, next);
+                                                break;
+                                            case ExportItem.ActionType.UpdateFile:
+                                                UpdateFile(rangeProgress, next);
+                                                break;
+                                            case ExportItem.ActionType.DeleteFile:
+                                                DeleteFile(rangeProgress, next);
+                                                break;
+                                        }
+                                        next = m_items.First.Value;
+                                        continue;
+                                    }
 
                                     string itemName = System.IO.Path.Combine(next.FileInfo.Path, next.FileInfo.Name);
                                     if (next.VersionInfo != null)
