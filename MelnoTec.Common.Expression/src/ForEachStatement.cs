@@ -38,7 +38,7 @@ sealed class ForEachStatement : Directive
 			context.PushContext();
 			try
 			{
-				context[VariableName] = item;
+				context.SetLocalVariable(VariableName, item);
 				result.AddRange(Body.Expand(settings, context, macros));
 			}
 			finally

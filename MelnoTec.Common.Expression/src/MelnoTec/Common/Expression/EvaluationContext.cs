@@ -107,6 +107,15 @@ namespace MelnoTec.Common.Expression
 
 
         /// <summary>
+        /// Writes the name into the innermost pushed context, so it shadows the same name in outer
+        /// scopes and is gone when that context is popped.
+        /// </summary>
+        internal void SetLocalVariable(string var, object value)
+        {
+            _contexts.First()[var] = value;
+        }
+
+        /// <summary>
         /// Requires a pushed context; 'this' is always written to the innermost one.
         /// </summary>
         public void SetThis(object obj)
