@@ -286,7 +286,7 @@ internal sealed class Program
 
             // The element's only child is the text node, whose ToString returns the XML-escaped
             // text, e.g. a<b becomes a&lt;b.
-            return x.LastNode.ToString().Trim('"');
+            return x.LastNode.ToString();
         }
         catch (Exception Ex)
         {

@@ -34,5 +34,12 @@ namespace Program.Tests.ImportRobot
                 Assert.Contains("XmlConfig.LoadXml", output);
             }
         }
+
+        [Fact]
+        public void XMLEscapeKeepsQuotesAtTheEnds()
+        {
+            var escape = typeof(ProviderRegistry).Assembly.GetType("Program").GetMethod("XMLEscape", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Equal("\"a&lt;b\"", escape.Invoke(null, new object[] { new object[] { "\"a<b\"" } }));
+        }
     }
 }
