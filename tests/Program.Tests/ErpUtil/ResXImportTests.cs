@@ -124,7 +124,7 @@ namespace Program.Tests.ErpUtil
             entity.Actions.Add(document);
             entity.Actions.Add(new ResXImportAssignExtReferenceAction { FieldName = "Kontakte", Entities = new[] { sub } });
             var existing = new ResXImportEntity { RefId = 7, EntityId = 42 };
-            existing.Actions.Add(new ResXImportAssignExpressionAction { FieldName = "Stand", Expression = "now()" });
+            existing.Actions.Add(new ResXImportAssignExpressionAction { FieldName = "Stand", Expression = "now()", Overwrite = false });
             var data = new Dictionary<ResXImportAction, byte[]> { { document, new byte[] { 1, 2, 3 } }, { subDocument, Encoding.UTF8.GetBytes("Hallo") } };
             string pac = Path.Combine(dir, "import.pac");
 
@@ -149,6 +149,7 @@ namespace Program.Tests.ErpUtil
                 ResXImportEntity second = transactions["t2"].Single();
                 Assert.Equal(42, second.EntityId);
                 Assert.Equal("now()", ((ResXImportAssignExpressionAction)second.Actions.Single()).Expression);
+                Assert.False(((ResXImportAssignExpressionAction)second.Actions.Single()).Overwrite);
             }
         }
 

@@ -63,6 +63,7 @@ namespace MelnoTec.Common.ResXImport
         /// Defaults to true, so a configuration that leaves this out overwrites the field.
         /// </summary>
         [JsonProperty]
+        [DefaultValue(true)]
         public bool Overwrite { get; set; } = true;
 
 
