@@ -113,6 +113,22 @@ namespace Program.Tests.ErpUtil
         }
 
         [Fact]
+        public void Xml_value_for_an_ext_reference_field_becomes_a_document_in_its_list()
+        {
+            var conn = new DialogConnection();
+            conn.Dialogs[7] = new ERPDialogConfig { Id = 7, Fields = new[] { Field("Anlagen", ERPDataType.ExtReference) } };
+            File.WriteAllBytes(Path.Combine(dir, "anlage.pdf"), new byte[] { 4, 5 });
+            string xml = Path.Combine(dir, "kunde.xml");
+            File.WriteAllText(xml, "<ERPImport><Entity><Value FieldName=\"Anlagen\">anlage.pdf</Value></Entity></ERPImport>");
+
+            var result = new XmlExtractor(() => conn, new ERPViewAction[0]).GetXmlImportEntities(new[] { xml }, true, new ERPViewAction { DialogRef = 7 });
+
+            var document = (ResXImportAddDocumentToDirectoryAction)result[xml].Entities.Single().Actions.Single();
+            Assert.Equal("Anlagen", document.FieldName);
+            Assert.Equal(new byte[] { 4, 5 }, result[xml].Data[document]);
+        }
+
+        [Fact]
         public void Import_package_is_written_to_a_pac_file_and_read_back()
         {
             var entity = new ResXImportEntity { RefId = 7, CreateNewEntity = true };

@@ -718,7 +718,7 @@ namespace MelnoTec.ERP.Util.XmlImporter
                             DefaultFileName = fileName,
                         };
                     }
-                    else if (dialogField.DataType == ERPDataType.DocumentDirectory)
+                    else if (dialogField.DataType == ERPDataType.DocumentDirectory || dialogField.DataType == ERPDataType.ExtendedReference)
                     {
                         action = new ResXImportAddDocumentToDirectoryAction()
                         {
