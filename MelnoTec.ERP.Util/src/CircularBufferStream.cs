@@ -10,6 +10,9 @@ internal sealed class CircularBufferStream : System.IO.Stream
 {
     private byte[] ringBuffer;
 
+    // The lock stays when ReleaseBuffer drops the buffer, so Close still works after it.
+    private readonly object sync = new object();
+
     private int readPosition;
 
     private int writePosition;
@@ -65,9 +68,9 @@ internal sealed class CircularBufferStream : System.IO.Stream
         paused = pause;
         if (!paused)
         {
-            lock (ringBuffer)
+            lock (sync)
             {
-                Monitor.Pulse(ringBuffer);
+                Monitor.Pulse(sync);
             }
         }
     }
@@ -93,10 +96,10 @@ internal sealed class CircularBufferStream : System.IO.Stream
     /// </summary>
     public override void Close()
     {
-        lock (ringBuffer)
+        lock (sync)
         {
             closed = true;
-            Monitor.Pulse(ringBuffer);
+            Monitor.Pulse(sync);
             dataEvent.Set();
         }
     }
@@ -141,7 +144,7 @@ internal sealed class CircularBufferStream : System.IO.Stream
         while (count > 0)
         {
             int chunk = 0;
-            lock (ringBuffer)
+            lock (sync)
             {
                 // Counts only the contiguous readable run up to the physical end of the array;
                 // wrapped data is read on the next loop pass.
@@ -162,7 +165,7 @@ internal sealed class CircularBufferStream : System.IO.Stream
                         // Signals the writer that space may be free before this thread waits for
                         // data.
                         dataEvent.Set();
-                        Monitor.Wait(ringBuffer);
+                        Monitor.Wait(sync);
                         continue;
                     }
 
@@ -181,7 +184,7 @@ internal sealed class CircularBufferStream : System.IO.Stream
                     readPosition = 0;
                 }
 
-                Monitor.Pulse(ringBuffer);
+                Monitor.Pulse(sync);
                 dataEvent.Set();
             }
         }
@@ -230,7 +233,7 @@ internal sealed class CircularBufferStream : System.IO.Stream
                     continue;
                 }
 
-                lock (ringBuffer)
+                lock (sync)
                 {
                     // A new write reopens the stream, so a Close that lands while data still
                     // arrives does not end reading.
@@ -251,7 +254,7 @@ internal sealed class CircularBufferStream : System.IO.Stream
                         isFull = true;
                     }
 
-                    Monitor.Pulse(ringBuffer);
+                    Monitor.Pulse(sync);
                     continue;
                 }
             }

@@ -8,6 +8,8 @@ using System.Threading;
 sealed class RingBufferStream : Stream
 {
     private byte[] buffer;
+    // The lock stays when ReleaseBuffer drops the buffer, so Close still works after it.
+    private readonly object sync = new object();
     private int readPos;
     private int writePos;
     private bool isFull;
@@ -51,9 +53,9 @@ sealed class RingBufferStream : Stream
         stopped = value;
         if (!stopped)
         {
-            lock (buffer)
+            lock (sync)
             {
-                Monitor.Pulse(buffer);
+                Monitor.Pulse(sync);
             }
         }
     }
@@ -78,10 +80,10 @@ sealed class RingBufferStream : Stream
     /// </summary>
     public override void Close()
     {
-        lock (buffer)
+        lock (sync)
         {
             closed = true;
-            Monitor.Pulse(buffer);
+            Monitor.Pulse(sync);
             spaceAvailable.Set();
         }
     }
@@ -113,7 +115,7 @@ sealed class RingBufferStream : Stream
         int total = 0;
         while (count > 0)
         {
-            lock (buffer)
+            lock (sync)
             {
                 int available;
                 // Equal positions mean empty unless isFull is set; reads only run up to the buffer
@@ -136,7 +138,7 @@ sealed class RingBufferStream : Stream
                     if (total == 0 || (total > 0 && !IsEndOfData()) || stopped)
                     {
                         spaceAvailable.Set();
-                        Monitor.Wait(buffer);
+                        Monitor.Wait(sync);
                         continue;
                     }
 
@@ -156,7 +158,7 @@ sealed class RingBufferStream : Stream
                 if (readPos >= capacity)
                     readPos = 0;
 
-                Monitor.Pulse(buffer);
+                Monitor.Pulse(sync);
                 spaceAvailable.Set();
             }
         }
@@ -195,7 +197,7 @@ sealed class RingBufferStream : Stream
             }
             else
             {
-                lock (buffer)
+                lock (sync)
                 {
                     if (closed)
                         throw new EndOfStreamException();
@@ -209,7 +211,7 @@ sealed class RingBufferStream : Stream
                     if (writePos == readPos)
                         isFull = true;
 
-                    Monitor.Pulse(buffer);
+                    Monitor.Pulse(sync);
                 }
             }
         }

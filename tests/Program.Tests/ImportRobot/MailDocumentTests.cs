@@ -106,5 +106,13 @@ namespace Program.Tests.ImportRobot
 
             Assert.Throws<EndOfStreamException>(() => data.Write(new byte[4], 0, 4));
         }
+
+        [Fact]
+        public void AReleasedMailBufferStillCloses()
+        {
+            var data = new RingBufferStream(16);
+            data.ReleaseBuffer();
+            data.Dispose();
+        }
     }
 }
