@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using MelnoTec.BAF.Connection;
 using MelnoTec.BAF.Connection.ServerREST;
+using MelnoTec.DMS.ClientPlugin.BAF.Configuration;
 using MelnoTec.DMS.ClientPlugin.BAF.Models;
 using Xunit;
 
@@ -68,6 +73,28 @@ namespace Program.Tests.BafPlugin
                 Assert.Empty(rule.Allowed);
                 Assert.Equal(names, rule.Denied);
             }
+        }
+
+        [Fact]
+        public void RevertBeforeTheRulesArriveLeavesTheEditorEmpty()
+        {
+            // A server that takes the rule request and has not answered yet.
+            var slow = new TcpListener(IPAddress.Loopback, 0);
+            slow.Start();
+            using (var baf = new BAFServerRESTConnection("http://127.0.0.1:" + ((IPEndPoint)slow.LocalEndpoint).Port + "/", "s1", "t1"))
+            {
+                var addon = (MelnoTec.DMS.ClientPlugin.BAF.ConnectionAddon)FormatterServices.GetUninitializedObject(typeof(MelnoTec.DMS.ClientPlugin.BAF.ConnectionAddon));
+                GC.SuppressFinalize(addon);
+                addon.BAFConnection = baf;
+                // The manager without its constructor, which needs WPF's WeakEventManager.
+                var parent = (ApplicationsManagerModel)FormatterServices.GetUninitializedObject(typeof(ApplicationsManagerModel));
+                typeof(ApplicationsManagerModel).GetField("<Cache>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(parent, new ConfCache(addon, null));
+                var app = new ManagerApplicationModel(parent, new BAFApplication { Id = CrmId, Name = "crm" });
+
+                app.Revert();
+                Assert.Empty(app.CredEditModel.Entities);
+            }
+            slow.Stop();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace MelnoTec.DMS.ClientPlugin.BAF.Configuration {
     /// rules editor.
     /// </summary>
     internal class ManagerApplicationModel : ViewModelBase {
-        private BAFCredRule[] m_initialRules;
+        private BAFCredRule[] m_initialRules = Array.Empty<BAFCredRule>();
         private bool m_rootDirWarnShown;
 
         public ManagerApplicationModel(ApplicationsManagerModel parent, BAFApplication app) {
