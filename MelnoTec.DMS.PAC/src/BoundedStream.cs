@@ -86,10 +86,10 @@ internal sealed class BoundedStream : Stream
 				remaining -= offset;
 				return baseStream.Seek(offset, origin);
 			case SeekOrigin.End:
-				remaining = offset;
-				// Offsets from End count backwards from start plus limit; for limit 100 and offset
-				// 10 this seeks to start+90.
-				return baseStream.Seek(start + limit - offset, SeekOrigin.Begin);
+				remaining = -offset;
+				// Offsets from End count from start plus limit, so negative ones go backwards; for
+				// limit 100 and offset -10 this seeks to start+90.
+				return baseStream.Seek(start + limit + offset, SeekOrigin.Begin);
 			default:
 				return baseStream.Seek(offset, origin);
 		}

@@ -396,5 +396,18 @@ namespace Program.Tests.PAC
             Assert.Equal(PacErrorType.InvalidFile, Assert.Throws<PacException>(() => PACFile.Open(progress, PathOf("text.pac"), "pw")).Type);
             Assert.Equal(PacErrorType.FileNotExists, Assert.Throws<PacException>(() => PACFile.Open(progress, PathOf("fehlt.pac"), "pw")).Type);
         }
+
+        [Fact]
+        public void TheArchivesBoundedStreamSeeksBackFromItsEndAsStreamsDo()
+        {
+            // The stream that ReadZip hands the zip reader: the bytes after the header, up to a limit.
+            var type = typeof(PACFile).Assembly.GetType("BoundedStream", true);
+            var stream = (Stream)Activator.CreateInstance(type, new MemoryStream(Encoding.ASCII.GetBytes("headabcdef")) { Position = 4 }, 5L);
+            stream.Seek(-2, SeekOrigin.End);
+            var buffer = new byte[4];
+
+            Assert.Equal(3, stream.Position);
+            Assert.Equal("de", Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, 4)));
+        }
     }
 }
