@@ -46,15 +46,10 @@ namespace MelnoTec.DMS.Connection.REST
 			while (true)
 			{
 				WebSocketMessage message;
+				object item;
 				try
 				{
-					object item = queue.Take();
-					if (item is Exception error)
-						throw error;
-
-					message = item as WebSocketMessage;
-					if (message == null)
-						yield break;
+					item = queue.Take();
 				}
 				catch (InvalidOperationException)
 				{
@@ -64,6 +59,13 @@ namespace MelnoTec.DMS.Connection.REST
 				{
 					yield break;
 				}
+				// Raised outside the try, whose catches are for Take alone and end the enumeration.
+				if (item is Exception error)
+					throw error;
+
+				message = item as WebSocketMessage;
+				if (message == null)
+					yield break;
 
 				switch (message.Type)
 				{
