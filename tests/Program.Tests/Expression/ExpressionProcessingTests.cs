@@ -13,6 +13,7 @@ namespace Program.Tests.Expression
             public string Name;
             public int Age { get; set; }
             public List<string> Tags { get; set; }
+            public string Greet(string greeting = "Hi") { return greeting + " " + Name; }
         }
 
         private static EvaluationVars Vars()
@@ -116,6 +117,13 @@ namespace Program.Tests.Expression
             Assert.Equal(13m, ExpressionProcessing.ProcessExpression("convert(\"12\",\"int\")+1", Vars()));
             Assert.Equal(12, ExpressionProcessing.ProcessExpression("convert(\"12\",\"int\")", Vars()));
             Assert.Equal("ab", ExpressionProcessing.ProcessExpression("new(\"System.Text.StringBuilder\",\"ab\").ToString()", Vars()));
+        }
+
+        [Fact]
+        public void MissingArgumentsMustBeOptional()
+        {
+            Assert.Equal("Hi Ann", ExpressionProcessing.ProcessExpression("people[0].Greet()", Vars()));
+            Assert.Throws<ExpressionContextException>(() => ExpressionProcessing.ProcessExpression("s.Substring()", Vars()));
         }
 
         [Fact]

@@ -271,7 +271,7 @@ namespace MelnoTec.Common.Expression {
       foreach (var method in mi.OrderBy(m => m.GetParameters().Length)) {
         var p = method.GetParameters();
         if (p.Length >= param.Length || (p.Length > 0 && Attribute.IsDefined(p.Last(), typeof(ParamArrayAttribute)))) {
-          if (p.Length <= param.Length || !p.Skip(param.Length).Any(x => x.IsOptional || (x==p.Last() && Attribute.IsDefined(p.Last(), typeof(ParamArrayAttribute))))) {
+          if (p.Length <= param.Length || p.Skip(param.Length).All(x => x.IsOptional || (x==p.Last() && Attribute.IsDefined(p.Last(), typeof(ParamArrayAttribute))))) {
             if (!method.IsGenericMethodDefinition) {
               var paramScore = p.Length == param.Length ? 1 : 0;
               foreach (var ParamType in p.Take(Math.Min(param.Length, p.Length))) {
