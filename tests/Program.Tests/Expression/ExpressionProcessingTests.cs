@@ -127,6 +127,12 @@ namespace Program.Tests.Expression
         }
 
         [Fact]
+        public void MethodReturningNullGivesNull()
+        {
+            Assert.Null(ExpressionProcessing.ProcessExpression("type(\"System.Type\").GetType(\"No.Such.Type\")", Vars()));
+        }
+
+        [Fact]
         public void LengthOfAnEmptyValueIsZero()
         {
             var vars = Vars();

@@ -251,8 +251,8 @@ namespace MelnoTec.Common.Expression {
 
 
       try {
-        object jo = Resolve(mis.Where(x => x.Name == Operation && x.ReturnType != typeof(void)).Cast<MethodBase>(), param.Select(p => p.Evaluate(ctx)).ToArray(), o);
-        if (jo != null) {
+        object jo = Resolve(mis.Where(x => x.Name == Operation && x.ReturnType != typeof(void)).Cast<MethodBase>(), param.Select(p => p.Evaluate(ctx)).ToArray(), o, out bool found);
+        if (found) {
           return jo;
         }
       } catch (Exception e) {
@@ -266,7 +266,8 @@ namespace MelnoTec.Common.Expression {
       throw new ExpressionContextException(Context, "Unable to find method '" + Operation + "' on dynamic object of type " + name + " - could be a protected or private method", this, Start + Operation.Length / 2);
     }
 
-    static object Resolve(IEnumerable<MethodBase> mi, object[] param, object o) {
+    static object Resolve(IEnumerable<MethodBase> mi, object[] param, object o, out bool found) {
+      found = false;
       var methodScores = new List<KeyValuePair<int, MethodBase>>();
       foreach (var method in mi.OrderBy(m => m.GetParameters().Length)) {
         var p = method.GetParameters();
@@ -347,6 +348,7 @@ namespace MelnoTec.Common.Expression {
           continue;
         }
 
+        found = true;
         if (method is ConstructorInfo) {
           return ((ConstructorInfo)method).Invoke(ps);
         } else {
@@ -607,7 +609,7 @@ namespace MelnoTec.Common.Expression {
 
     static object ObjectCreate(object[] param) {
       try {
-        return Resolve(TypeFromName(param[0].ToString()).GetConstructors(BindingFlags.Public|BindingFlags.Instance).Cast<MethodBase>(), param.Skip(1).ToArray(), null);
+        return Resolve(TypeFromName(param[0].ToString()).GetConstructors(BindingFlags.Public|BindingFlags.Instance).Cast<MethodBase>(), param.Skip(1).ToArray(), null, out _);
       } catch (Exception e) {
         throw new ExpressionException("Unable to convert to type " + e.Message, e);
       }
