@@ -50,7 +50,7 @@ namespace TorroNix
 
             if (link.StartsWith(@"D:\", StringComparison.CurrentCultureIgnoreCase))
             {
-                link = link.Substring(4);
+                link = link.Substring(3);
             }
             // 012's links (DMSLinkHelper.CreateLink) have the same parts under their own scheme: [url:]melvevo://
             if (link.StartsWith(@"url:", StringComparison.OrdinalIgnoreCase))

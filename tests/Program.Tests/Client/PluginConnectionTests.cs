@@ -156,5 +156,15 @@ namespace Program.Tests.Client
             Assert.Equal(new Uri("cloud://ab12cd34/Letters"), new Uri((string)args[1]));
             Assert.Equal("7", args[3]);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task APluginLinkWithADrivePrefixIsReadAsTheBareLink()
+        {
+            // The connection lookup loads WPF types: a link with too few segments stops before it, with the link it read.
+            var bare = await Assert.ThrowsAnyAsync<Exception>(() => PluginAPIHelpers.ResolveLink("syntheos-omnios://host/item"));
+            var prefixed = await Assert.ThrowsAnyAsync<Exception>(() => PluginAPIHelpers.ResolveLink(@"D:\syntheos-omnios://host/item"));
+
+            Assert.Equal(bare.Message, prefixed.Message);
+        }
     }
 }
