@@ -1373,6 +1373,8 @@ File Information
         public FileGroupList GetDeps(bool forEdit) {
             if (m_info == null)
                 UpdateInfo(false);
+            if (m_info == null)
+                return null;
 
             if (forEdit || MaxVersionInfo == null)
                 return new FileGroupList(Connection, Id, null, Helper.CloneGroupDataArr(m_info.FileInfo.GroupData));
