@@ -90,11 +90,11 @@ namespace TorroNix.SystemItems
         /// The action properties below work only if the wrapped node implements IActionItem;
         /// otherwise every access throws NotImplementedException.
         /// </summary>
-        public virtual string ParentId => _actionitem?.ParentId ?? throw new NotImplementedException();
-        public virtual string FileId => _actionitem?.FileId ?? throw new NotImplementedException();
-        public virtual string FileName => _actionitem?.FileName ?? throw new NotImplementedException();
-        public virtual CKVersion Version => _actionitem?.Version ?? throw new NotImplementedException();
-        public virtual byte[] Hash => _actionitem?.Hash ?? throw new NotImplementedException();
+        public virtual string ParentId => (_actionitem ?? throw new NotImplementedException()).ParentId;
+        public virtual string FileId => (_actionitem ?? throw new NotImplementedException()).FileId;
+        public virtual string FileName => (_actionitem ?? throw new NotImplementedException()).FileName;
+        public virtual CKVersion Version => (_actionitem ?? throw new NotImplementedException()).Version;
+        public virtual byte[] Hash => (_actionitem ?? throw new NotImplementedException()).Hash;
         public virtual long Size => _actionitem?.Size ?? throw new NotImplementedException();
         public virtual bool IsVersion => _actionitem?.IsVersion ?? throw new NotImplementedException();
         public bool CanDatevExport => _actionitem?.CanDatevExport ?? throw new NotImplementedException();
@@ -105,7 +105,7 @@ namespace TorroNix.SystemItems
         public bool AutomaticOCR => _actionitem?.AutomaticOCR ?? throw new NotImplementedException();
 
         public virtual bool HasFileDeps(bool forEdit) => _actionitem?.HasFileDeps(forEdit) ?? throw new NotImplementedException();
-        public virtual FileGroupList GetDeps(bool forEdit) => _actionitem?.GetDeps(forEdit) ?? throw new NotImplementedException();
+        public virtual FileGroupList GetDeps(bool forEdit) => (_actionitem ?? throw new NotImplementedException()).GetDeps(forEdit);
 
         public virtual bool CanOpen => _actionitem?.CanOpen ?? throw new NotImplementedException();
         public virtual bool CanEdit => _actionitem?.CanEdit ?? throw new NotImplementedException();
@@ -124,7 +124,7 @@ namespace TorroNix.SystemItems
         public bool CanReadInfo => _actionitem?.CanReadInfo ?? throw new NotImplementedException();
         public bool CanLinkTo => _actionitem?.CanLinkTo ?? throw new NotImplementedException();
 
-        public virtual GotoPath GotoPath => _actionitem?.GotoPath ?? throw new NotImplementedException();
+        public virtual GotoPath GotoPath => (_actionitem ?? throw new NotImplementedException()).GotoPath;
 
         public override Task<IBaseItemCollection> GetChildItems(ViewMode mode)
         {
