@@ -5,9 +5,12 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using MelnoTec.DMS.App.Connect;
+using MelnoTec.DMS.ClientPlugin.API;
 using MelnoTec.DMS.ClientPlugin.Base;
 using MelnoTec.DMS.ClientPlugin.ERP;
 using MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models;
+using MelnoTec.DMS.ClientPlugin.ERP.Scripting;
+using MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS;
 using MelnoTec.ERP.Connection;
 using Program.Tests.PluginBase;
 using Xunit;
@@ -80,6 +83,23 @@ namespace Program.Tests.ErpPlugin
 
             Assert.Equal("Rechnungen", DMSHelper.GetLinkName(connection, directory.Value));
             Assert.Equal(connection.CreateLink(folderId), DMSHelper.GetLinkLink(connection, directory.Value));
+        }
+
+        [Fact]
+        public void AScriptReadingAFileWhoseDownloadFails_GetsTheErrorInsteadOfWaiting()
+        {
+            var host = new FakeConnectionLink();
+            host.Answers["DownloadToStreamFile"] = new ConnectionActionResult { Exception = new SerializedException { Type = "FileNotFound" } };
+            var addon = (MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon)FormatterServices.GetUninitializedObject(typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon));
+            typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon).GetProperty("Connection").SetValue(addon, MelveVoConnection.OpenConnection(host, new Uri("https://dms.example/archive")));
+            var context = (ScriptContext)FormatterServices.GetUninitializedObject(typeof(ScriptContext));
+            typeof(ScriptContext).GetField("<Addon>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context, addon);
+            var file = new FileObject(context, new FileSystemEntry { Id = "4711", Name = "Notiz.txt" }, new FileDataInfo { Id = "4711", Name = "Notiz.txt" });
+
+            var read = System.Threading.Tasks.Task.Run(() => file.ReadTextFile());
+
+            Assert.True(read.ContinueWith(_ => { }).Wait(10000));
+            Assert.IsType<ConnectionException>(read.Exception?.InnerException);
         }
     }
 }

@@ -372,9 +372,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
         public Stream ReadFile()
         {
             // The download runs on a worker task and the stream is returned at once; a download
-            // error is only logged, so the reader may get short or empty data instead of an
-            // exception.
-            var pipeStream = new PipeStream();
+            // error ends the pipe and is thrown to the reader once the data before it is read.
+            var pipeStream = new MelnoTec.DMS.Connection.PipeStreamEx();
             Task.Run(() =>
             {
                 try
@@ -383,6 +382,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting.DMS
                 }
                 catch (Exception ex)
                 {
+                    pipeStream.ThrowException(ex);
                     Logging.WriteException(ex);
                 }
             });
