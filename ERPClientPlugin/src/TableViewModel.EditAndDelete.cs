@@ -65,7 +65,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP
 				GridColumns = new ObservableCollection<IColumnInfo>(InitView(tmpView, viewSettingsData));
 
 				IsDashboardView = GridColumns.Any(a => a.ColumnName == IdColumn.ColName && a.DataType == ERPDataType.Int) &&
-								  GridColumns.Any(a => a.ColumnName == IdColumn.ColName && a.DataType == ERPDataType.Int);
+								  GridColumns.Any(a => a.ColumnName == nameof(DashboardViewEntity.ObjectName));
 
 				m_view = tmpView;
 
