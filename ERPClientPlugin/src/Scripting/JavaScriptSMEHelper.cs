@@ -263,7 +263,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Scripting
                         RestoreParam = string.Empty,
                         Filter = filter,
                         SaveConfig = false,
-                        StateId = stateId
+                        StateId = stateId,
+                        PrefilterState = prefilterValues
                 };
                 viewWindow = PivotViewWindow.CreatePivotViewWindow(Model.Addon, myApplication.Id, myView.Id, viewParams, parentWindow);
                     return viewWindow.AppWindow;
