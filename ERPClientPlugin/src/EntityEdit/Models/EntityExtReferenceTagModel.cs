@@ -66,7 +66,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             this.TagNameColumnName = this.TagFieldName;
 
-            EntityPropertyList.AddHandler(this.m_parent, nameof(m_parent.IsRefEditable), new EventHandler<PropertyChangedEventArgs>(ParentPropertyChanged));
+            EntityPropertyList.AddHandler(this.m_parent, nameof(INotifyPropertyChanged.PropertyChanged), new EventHandler<PropertyChangedEventArgs>(ParentPropertyChanged));
         }
 
         public ObservableCollection<ExpandoObject> AvailableTags
@@ -1114,7 +1114,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
                 this.IsDisposed = true;
                 if (disposing)
                 {
-                    EntityPropertyList.RemoveHandler(this.m_parent, nameof(this.m_parent.IsRefEditable), new EventHandler<PropertyChangedEventArgs>(ParentPropertyChanged));
+                    EntityPropertyList.RemoveHandler(this.m_parent, nameof(INotifyPropertyChanged.PropertyChanged), new EventHandler<PropertyChangedEventArgs>(ParentPropertyChanged));
                     // Also disposes the notification request for the tag view.
                     StopTagTableListen();
                 }
