@@ -108,13 +108,12 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 {
                     return true;
                 }
-                // The null-safe comparisons count a null edited value as changed even when the
-                // stored value is null too.
-                if (DisplayName?.Equals(m_counter.DisplayName) != true)
+                // A null edited value is unchanged when the stored value is null too.
+                if (!string.Equals(DisplayName, m_counter.DisplayName))
                 {
                     return true;
                 }
-                if (Mask?.Equals(m_counter.Mask) != true)
+                if (!string.Equals(Mask, m_counter.Mask))
                 {
                     return true;
                 }
@@ -122,7 +121,7 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                 {
                     return true;
                 }
-                if (NextValue?.Equals(m_counter.NextValue) != true)
+                if (NextValue != m_counter.NextValue)
                 {
                     return true;
                 }

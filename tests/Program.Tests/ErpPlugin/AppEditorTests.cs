@@ -37,6 +37,14 @@ namespace Program.Tests.ErpPlugin
         }
 
         [Fact]
+        public void AnUneditedCounterWithoutMaskAndNextValue_IsUnmodified()
+        {
+            var model = new MgmtAppCounterModel(null, new MgmtCounter { Name = "Lfd", DisplayName = "Laufend", StartValue = 1 });
+            Assert.False(model.HasChanges);
+            Assert.Equal(MgmtChangeState.Unmodified, model.State);
+        }
+
+        [Fact]
         public void AnEditOfTheExtendedConfigurationText_OfAView_IsAChange()
         {
             var model = (MgmtEditViewPartModel)FormatterServices.GetUninitializedObject(typeof(MgmtEditViewPartModel));
