@@ -266,9 +266,8 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
 
             if (!string.IsNullOrWhiteSpace(DisplayName) && !string.IsNullOrWhiteSpace(other.DisplayName))
             {
-                // The emptiness check uses the edited DisplayName, but the comparison uses the
-                // stored one, which may be null.
-                return m_counter.DisplayName.CompareTo(other.DisplayName);
+                // Both the check and the comparison use the edited DisplayName.
+                return DisplayName.CompareTo(other.DisplayName);
             }
             else if (!string.IsNullOrWhiteSpace(m_counter.Name) && !string.IsNullOrWhiteSpace(other.UniqueName))
             {

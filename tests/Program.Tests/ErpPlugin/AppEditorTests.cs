@@ -45,6 +45,14 @@ namespace Program.Tests.ErpPlugin
         }
 
         [Fact]
+        public void ANewCounterNamedInTheEditor_SortsByThatName()
+        {
+            var typed = new MgmtAppCounterModel(null, new MgmtCounter()) { DisplayName = "Rechnungen" };
+            var stored = new MgmtAppCounterModel(null, new MgmtCounter { Name = "Lfd", DisplayName = "Angebote" });
+            Assert.True(typed.CompareTo(stored) > 0);
+        }
+
+        [Fact]
         public void AnEditOfTheExtendedConfigurationText_OfAView_IsAChange()
         {
             var model = (MgmtEditViewPartModel)FormatterServices.GetUninitializedObject(typeof(MgmtEditViewPartModel));
