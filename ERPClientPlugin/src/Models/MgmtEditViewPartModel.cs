@@ -260,9 +260,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
             // Edits go onto a clone. m_view stays unchanged until the save succeeds.
             MgmtView copy = m_view.Clone(ElementCache.Addon.ERPConnection);
 
-            // Existing phone columns are always removed and replaced by at most one column from
-            // the phone model. With a null model, any phone column is dropped.
-            var cols = copy.Columns.Where(a => !MgmtEditPhoneConfigModel.IsPhoneInfo(a)).ToList();
+            // Existing phone columns are replaced by at most one column from the phone model. With
+            // a null model (scheduler settings), the phone columns stay as they are.
+            var cols = copy.Columns.Where(a => PhoneConfigModel == null || !MgmtEditPhoneConfigModel.IsPhoneInfo(a)).ToList();
             var phoneColumn = PhoneConfigModel?.GetColumn();
             if (phoneColumn != null)
                 cols.Add(phoneColumn);

@@ -65,6 +65,22 @@ namespace Program.Tests.ErpPlugin
         }
 
         [Fact]
+        public void AViewWithSchedulerSettings_KeepsItsPhoneColumnOnSave()
+        {
+            // With scheduler settings UpdateData leaves the phone model null.
+            var phone = new MgmtViewColumn { Type = MgmtViewColumnType.Expression, ExtendedConfiguration = ERPUtil.ExtendedConfigurationPhone };
+            var addon = (MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon)FormatterServices.GetUninitializedObject(typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon));
+            typeof(MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon).GetProperty("ERPConnection").SetValue(addon, new ERPDummyConnection());
+            var cache = (MelnoTec.DMS.ClientPlugin.ERP.MgmtCache)FormatterServices.GetUninitializedObject(typeof(MelnoTec.DMS.ClientPlugin.ERP.MgmtCache));
+            typeof(MelnoTec.DMS.ClientPlugin.ERP.MgmtCache).GetProperty("Addon").SetValue(cache, addon);
+            var model = (MgmtEditViewPartModel)FormatterServices.GetUninitializedObject(typeof(MgmtEditViewPartModel));
+            typeof(MgmtEditViewPartModel).GetField("m_view", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, new MgmtView { Columns = new[] { phone }, ViewConfig = new ERPViewConfiguration() });
+            typeof(MgmtEditViewPartModel).GetProperty("ElementCache").SetValue(model, cache);
+            var saved = (MgmtView)typeof(MgmtEditViewPartModel).GetMethod("GetView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(model, null);
+            Assert.Single(saved.Columns);
+        }
+
+        [Fact]
         public void AnExportSetupSavedWithoutFields_KeepsTheFieldsOfItsType()
         {
             var defaults = new[] { new MgmtExportField { Name = "Amount" } };
