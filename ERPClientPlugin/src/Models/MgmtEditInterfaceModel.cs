@@ -1237,8 +1237,14 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.Models
                         // The loaded Interface itself is marked deleted, not a clone, so this
                         // instance should not be edited further afterwards.
                         Interface.State = MgmtChangeState.Deleted;
+                        // With the box ticked, clones of the application's other interfaces with the
+                        // same (non-empty) extended configuration are deleted along with it.
+                        var ifaces = new List<MgmtInterface> { Interface };
+                        if (dlg.IsChecked && !string.IsNullOrEmpty(Interface.ExtendedConfiguration))
+                            ifaces.AddRange(ElementCache.GetApplicationInterfaces(Interface.ApplicationId).Where(a => a.Id != Interface.Id && a.ExtendedConfiguration == Interface.ExtendedConfiguration).Select(a => a.Clone(ElementCache.Addon.ERPConnection)));
+                        ifaces.ForEach(a => a.State = MgmtChangeState.Deleted);
 
-                        await ElementCache.SaveInterface(Interface, new WaitWindowProgressModel(status, HelperService));
+                        await ElementCache.SaveInterfaces(ifaces.ToArray(), new WaitWindowProgressModel(status, HelperService));
                     });
                     WaitWindow.Show(status, task, HelperService);
                     Parent.ReloadTree();
