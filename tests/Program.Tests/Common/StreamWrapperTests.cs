@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using MelnoTec.Common;
 using Xunit;
 
@@ -26,6 +28,17 @@ namespace Program.Tests.Common
             {
                 Marshal.FreeHGlobal(position);
             }
+        }
+
+        [Fact]
+        public void AWrapperRefusedForANullStreamIsFinalizedQuietly()
+        {
+            Assert.Throws<ArgumentNullException>(() => new StreamWrapper(null));
+
+            // The finalizer of the wrapper left behind, run here rather than by the collector (which ends the process on an exception).
+            var refused = (StreamWrapper)FormatterServices.GetUninitializedObject(typeof(StreamWrapper));
+            GC.SuppressFinalize(refused);
+            typeof(StreamWrapper).GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(refused, null);
         }
     }
 }

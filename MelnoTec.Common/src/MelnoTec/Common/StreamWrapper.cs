@@ -67,8 +67,8 @@ namespace MelnoTec.Common
         ~StreamWrapper()
         {
             // The wrapper owns the base stream. Finalization closes it, even if other code still
-            // holds the stream.
-            this._stream.Close();
+            // holds the stream. A wrapper whose constructor refused a null stream has none.
+            this._stream?.Close();
         }
         #endregion
 
