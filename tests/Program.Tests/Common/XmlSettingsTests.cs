@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Xml;
 using MelnoTec.Common;
 using Xunit;
 
@@ -24,6 +26,41 @@ namespace Program.Tests.Common
 
                 Assert.NotNull(ex);
                 Assert.Contains("StringResolver", ex.StackTrace);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // An XmlConfig over a document already loaded in its place, so the hidden root name is not needed;
+        // a negative interval keeps that document.
+        private static XmlConfig Loaded(string file, string xml)
+        {
+            var config = new XmlConfig(file, -1);
+            var doc = new XmlDocument();
+            doc.LoadXml(xml);
+            typeof(XmlConfig).GetField("xmlDoc", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, doc);
+            typeof(XmlConfig).GetField("memberMasterNode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, doc.DocumentElement);
+            return config;
+        }
+
+        [Fact]
+        public void ASettingThatWasReadReportsWhatTheDocumentHolds()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                var config = Loaded(file, "<config><st name=\"a\" val=\"1\"/></config>");
+
+                Assert.Null(config.GetStringSetting("missing"));
+                Assert.False(config.HasSetting("missing"));
+
+                Assert.Equal("1", config.GetStringSetting("a"));
+                config.SaveStringSetting("a", "2");
+                Assert.Equal("2", config.GetStringSetting("a"));
+                config.SaveStringSetting("a", null);
+                Assert.False(config.HasSetting("a"));
             }
             finally
             {

@@ -197,6 +197,14 @@ namespace Program.Tests.ERP
             Assert.Equal(EntityRefenceState.Set, entity.Clone().ReferenceState);
         }
 
+        [Fact]
+        public void AnEntityPropertysCloneStillContainsItsReferenceEntities()
+        {
+            var property = new ERPEntityEntityProperty { FieldName = "Contacts", ContainsRefEntities = true };
+
+            Assert.True(((ERPEntityEntityProperty)property.Clone()).ContainsRefEntities);
+        }
+
         /// <summary>026's add-on with its ERP connection only (its constructor needs the host).</summary>
         private static MelnoTec.DMS.ClientPlugin.ERP.ConnectionAddon Addon(ERPServerRESTConnection connection)
         {

@@ -206,7 +206,7 @@ namespace MelnoTec.Common
             if (rootNode == null)
                 return false;
 
-           if (valueCache.ContainsKey(name))
+           if ((object)rootNode == (object)rootnodecache && valueCache.TryGetValue(name, out string cached) && cached != null)
                 return true;
 
             return (rootNode.SelectSingleNode("st[@name=\"" + name + "\"]/@val") ??
@@ -380,6 +380,8 @@ namespace MelnoTec.Common
 
             lock (updateDocument)
             {
+                valueCache.TryRemove(name, out _);
+
                 // check if this config can have an encrypted value
                 ConfigValueFlag flag = ConfigValueFlag.None;
 
