@@ -227,7 +227,8 @@ namespace MelnoTec.ERP.Connection
                 Type = Type,
                 IsHidden = IsHidden,
                 IsReadOnly = IsReadOnly,
-                Options = Options
+                Options = Options,
+                ContainsRefEntities = ContainsRefEntities
             };
             clone.Entities = Entities == null ? null : new ObservableCollection<ERPEntity>(Entities.Select(e => e.Clone()));
             clone.ViewActions = ViewActions;
