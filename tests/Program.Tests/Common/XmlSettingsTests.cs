@@ -67,5 +67,23 @@ namespace Program.Tests.Common
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void ADefaultSettingsCommentIsFoundBeforeItsElement()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                var config = Loaded(file, "<config/>");
+                config.SetDefaultSettings(new[] { new ConfigDefaultSetting { Name = "a", Value = "1", Comment = "the a" } });
+
+                Assert.True(config.HasSettingComment("a"));
+                Assert.Equal("the a", config.GetSettingComment("a"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

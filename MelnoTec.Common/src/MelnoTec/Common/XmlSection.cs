@@ -655,8 +655,7 @@ namespace MelnoTec.Common
             if (rootNode == null)
                 return false;
 
-            XmlNode stNode = rootNode.SelectSingleNode("st[@name=\"" + name + "\"]/@val") ??
-                             rootNode.SelectSingleNode("st[@name=\"" + name + "\"]/text()");
+            XmlNode stNode = rootNode.SelectSingleNode("st[@name=\"" + name + "\"]");
 
             return stNode != null && stNode.PreviousSibling != null && stNode.PreviousSibling is XmlComment;
         }
@@ -691,9 +690,8 @@ namespace MelnoTec.Common
             if (rootNode == null)
                 return null;
 
-            // try to get comment of "val" or node, if all is null
-            XmlNode stNode = rootNode.SelectSingleNode("st[@name=\"" + name + "\"]/@val") ??
-                             rootNode.SelectSingleNode("st[@name=\"" + name + "\"]/text()");
+            // the comment stands before the setting's element, where SetDefaultSettings writes it
+            XmlNode stNode = rootNode.SelectSingleNode("st[@name=\"" + name + "\"]");
             if (stNode != null && stNode.PreviousSibling != null && stNode.PreviousSibling is XmlComment)
             {
                 return ((XmlComment)stNode.PreviousSibling).InnerText;
