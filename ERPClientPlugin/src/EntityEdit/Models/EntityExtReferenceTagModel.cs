@@ -429,10 +429,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
             // A reload of the same view (or one after InitInt forgot the view id) releases the
             // earlier handler and request first, so each reload does not add another.
-            EntityPropertyList.RemoveHandler(this.m_parent.Parent.Addon.ERPConnection, nameof(this.m_parent.Parent.Addon.ERPConnection.Notifications), new EventHandler<NotificationEventArgs>(ERPConnectionNotification));
+            StopTagTableListen();
             EntityPropertyList.AddHandler(this.m_parent.Parent.Addon.ERPConnection, nameof(this.m_parent.Parent.Addon.ERPConnection.Notifications), new EventHandler<NotificationEventArgs>(ERPConnectionNotification));
             this.m_tagViewId = viewId;
-            this.m_notificationFlag?.Dispose();
             this.m_notificationFlag = this.m_parent.Parent.Addon.ERPConnection.RequestViewNotifications(new int[] { viewId });
         }
 
