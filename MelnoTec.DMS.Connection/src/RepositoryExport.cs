@@ -485,6 +485,29 @@ namespace MelnoTec.DMS.Connection
 
                 using (var rangeProgress = progress.GetProgressRange(10, 80, null, null, blockProgressUpdates))
                 {
+                    // Runs a queued action that has no download data.
+                    Action<ExportItem> applyAction = (item) =>
+                    {
+                        switch (item.Type)
+                        {
+                            case ExportItem.ActionType.CreateFile:
+                                CreateFile(rangeProgress, item);
+                                break;
+                            case ExportItem.ActionType.CreateVersion:
+                                CreateVersion(rangeProgress, item);
+                                break;
+                            case ExportItem.ActionType.FinishFile:
+                                FinishFile(rangeProgress, item);
+                                break;
+                            case ExportItem.ActionType.UpdateFile:
+                                UpdateFile(rangeProgress, item);
+                                break;
+                            case ExportItem.ActionType.DeleteFile:
+                                DeleteFile(rangeProgress, item);
+                                break;
+                        }
+                    };
+
                     // Downloads must arrive in queue order. Before a download is applied, all
                     // queued non-download actions ahead of it are run, so parents and earlier
                     // versions exist first.
@@ -505,24 +528,7 @@ namespace MelnoTec.DMS.Connection
                             var item = m_items.First.Value;
                             m_items.RemoveFirst();
 
-                            switch (item.Type)
-                            {
-                                case ExportItem.ActionType.CreateFile:
-                                    CreateFile(rangeProgress, item);
-                                    break;
-                                case ExportItem.ActionType.CreateVersion:
-                                    CreateVersion(rangeProgress, item);
-                                    break;
-                                case ExportItem.ActionType.FinishFile:
-                                    FinishFile(rangeProgress, item);
-                                    break;
-                                case ExportItem.ActionType.UpdateFile:
-                                    UpdateFile(rangeProgress, item);
-                                    break;
-                                case ExportItem.ActionType.DeleteFile:
-                                    DeleteFile(rangeProgress, item);
-                                    break;
-                            }
+                            applyAction(item);
                         }
 
                         var next = m_items.First.Value;
@@ -541,24 +547,7 @@ namespace MelnoTec.DMS.Connection
 
                                     if (!next.IsDownload)
                                     {
-                                        switch (next.Type)
-                                        {
-                                            case ExportItem.ActionType.CreateFile:
-                                                CreateFile(rangeProgress, next);
-                                                break;
-                                            case ExportItem.ActionType.CreateVersion:
-                                                CreateVersion(rangeProgress, next);
-                                                break;
-                                            case ExportItem.ActionType.FinishFile:
-                                                FinishFile(rangeProgress, next);
-                                                break;
-                                            case ExportItem.ActionType.UpdateFile:
-                                                UpdateFile(rangeProgress, next);
-                                                break;
-                                            case ExportItem.ActionType.DeleteFile:
-                                                DeleteFile(rangeProgress, next);
-                                                break;
-                                        }
+                                        applyAction(next);
                                         next = m_items.First.Value;
                                         continue;
                                     }
@@ -681,24 +670,7 @@ namespace MelnoTec.DMS.Connection
                             continue;
                         }
 
-                        switch (pending.Type)
-                        {
-                            case ExportItem.ActionType.CreateFile:
-                                CreateFile(rangeProgress, pending);
-                                break;
-                            case ExportItem.ActionType.CreateVersion:
-                                CreateVersion(rangeProgress, pending);
-                                break;
-                            case ExportItem.ActionType.FinishFile:
-                                FinishFile(rangeProgress, pending);
-                                break;
-                            case ExportItem.ActionType.UpdateFile:
-                                UpdateFile(rangeProgress, pending);
-                                break;
-                            case ExportItem.ActionType.DeleteFile:
-                                DeleteFile(rangeProgress, pending);
-                                break;
-                        }
+                        applyAction(pending);
                     }
                 }
             }
