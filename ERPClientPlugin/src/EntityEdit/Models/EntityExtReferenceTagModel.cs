@@ -418,17 +418,9 @@ namespace MelnoTec.DMS.ClientPlugin.ERP.EntityEdit.Models
 
         private void StartTagTableListen(int viewId)
         {
-            // Switching to another view first ends the subscription to the previous one.
-            if (this.m_tagViewId.HasValue)
-            {
-                if (this.m_tagViewId.Value != viewId)
-                {
-                    StopTagTableListen();
-                }
-            }
-
-            // A reload of the same view (or one after InitInt forgot the view id) releases the
-            // earlier handler and request first, so each reload does not add another.
+            // Switching to another view first ends the subscription to the previous one. A reload
+            // of the same view (or one after InitInt forgot the view id) releases the earlier
+            // handler and request too, so each reload does not add another.
             StopTagTableListen();
             EntityPropertyList.AddHandler(this.m_parent.Parent.Addon.ERPConnection, nameof(this.m_parent.Parent.Addon.ERPConnection.Notifications), new EventHandler<NotificationEventArgs>(ERPConnectionNotification));
             this.m_tagViewId = viewId;
