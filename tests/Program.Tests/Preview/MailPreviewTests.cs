@@ -51,7 +51,7 @@ namespace Program.Tests.Preview
                 "Content-Disposition: attachment",
                 "",
                 "From: x@example.org",
-                "Subject: Earlier mail",
+                "Subject: Re: Earlier mail?",
                 "",
                 "Earlier text.",
                 "--b1--",
@@ -67,7 +67,8 @@ namespace Program.Tests.Preview
             Assert.Equal(new[] { "bob@example.org", "Carl <carl@example.org>" }, model.To.Select(a => a.ToString()));
             Assert.Equal(new[] { false, true }, model.To.Select(a => a.IsLast));
             Assert.True(model.HasCC);
-            Assert.Equal(new[] { "offer.pdf", "Earlier mail.eml" }, model.Attachments.Select(a => a.Name));
+            // an embedded mail is named by its subject, made a valid file name
+            Assert.Equal(new[] { "offer.pdf", "Re_ Earlier mail_.eml" }, model.Attachments.Select(a => a.Name));
             Assert.True(model.Attachments.Last().IsLast);
 
             string pdf = Path.Combine(_dir, "offer.pdf");
@@ -75,7 +76,7 @@ namespace Program.Tests.Preview
             Assert.Equal(new byte[] { 0x25, 0x50, 0x44, 0x46, 0x00, 0xFF }, File.ReadAllBytes(pdf));
             string attached = Path.Combine(_dir, "attached.eml");
             model.Attachments[1].WriteTo(attached);
-            Assert.Contains("Subject: Earlier mail", File.ReadAllText(attached));
+            Assert.Contains("Subject: Re: Earlier mail?", File.ReadAllText(attached));
 
             // Only mail files are read this way (Outlook's .msg goes through Outlook)
             string msg = Path.Combine(_dir, "offer.msg");

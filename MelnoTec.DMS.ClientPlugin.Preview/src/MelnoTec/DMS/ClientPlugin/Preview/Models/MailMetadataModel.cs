@@ -300,7 +300,8 @@ namespace MelnoTec.DMS.ClientPlugin.Preview.Models
                 // generated name is added, if no name
                 string no_name = _("[noname]");
                 string subject = rfc822.Message?.Subject;
-                result = string.IsNullOrWhiteSpace(subject) ? no_name : subject;
+                // the subject becomes a file name: characters a file name can't hold become "_"
+                result = string.IsNullOrWhiteSpace(subject) ? no_name : subject.CreateValidFileSystemName();
                 result += Resources.MailMessageFileExtension;
             }
 
