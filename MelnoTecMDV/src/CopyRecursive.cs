@@ -795,8 +795,7 @@ namespace TorroNix
             try
             {
                 string name = actionItem.FileName;
-                // Credentials are checked on the referenced file id, but Retry drops the cache
-                // entry for src.Id.
+                // Credentials are checked on the referenced file id; Retry drops its cache entry.
                 while (!GetCredentials(src.Connection, actionItem.FileId).Contains(Credential.GetDataSource))
                 {
                     if (DefaultCredAction == ConflictAction.Skip)
@@ -843,7 +842,7 @@ namespace TorroNix
                     }
 
                     // invalidate credentials cache
-                    CredentialCache.Remove(src.Id);
+                    CredentialCache.Remove(actionItem.FileId);
                 }
 
                 // check access correctness
